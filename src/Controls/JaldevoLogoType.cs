@@ -1,0 +1,23 @@
+using DevExpress.Xpf.Utils;
+using System.ComponentModel;
+using System.Windows;
+
+namespace LanvaNo.Controls
+{
+    /// <summary>
+    /// The type converter lets this enum be set from a string, for example in XAML.
+    /// </summary>
+    [TypeConverter(typeof(JaldevoLogoTypeConverter))]
+    public enum JaldevoLogoType
+    {
+        Mail,
+        Contact,
+        Card,
+        Mma,
+        Vessel,
+        Project,
+        Comment,
+        Circulation,
+        History
+    }
+}

@@ -1,0 +1,264 @@
+using DevExpress.Mvvm.UI.Interactivity;
+using DevExpress.Xpf.Bars;
+using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Grid;
+using DevExpress.Xpf.Grid.DragDrop;
+using DevExpress.Xpf.Grid.TreeList;
+using LanvaNo.Controls.Mail.DragDrop;
+using LanvaNo.Controls.Mail.Utils;
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+
+namespace LanvaNo.Controls.Mail
+{
+    public partial class MailAccountTreeControl : UserControl
+    {
+        static MailAccountTreeControl()
+        {
+            // Registered in the static constructor so the property exists before any instance sets
+            // it through SetContextMenuTargetNode.
+            ContextMenuTargetNodeProperty = DependencyProperty.Register(nameof(ContextMenuTargetNode), typeof(TreeListNode), typeof(MailAccountTreeControl));
+        }
+
+        public void InitializeComponent()
+        {
+            ucMailAccountTree = this;
+            PreviewMouseDown += UserControl_PreviewMouseDown;
+
+            treeListView = new TreeListView();
+            treeListView.CustomNodeFilter += TreeListView_CustomNodeFilter;
+            treeListView.FocusedRowHandleChanged += TreeListView_FocusedRowHandleChanged;
+            treeListView.PreviewMouseRightButtonDown += TreeListView_PreviewMouseRightButtonDown;
+            treeListView.HiddenEditor += TreeListView_HiddenEditor;
+            treeListView.ShowingEditor += TreeListView_ShowingEditor;
+
+            treeListDragDropManager = new MailTreeDragDropManager();
+
+            treeListControl = new TreeListControl { View = treeListView };
+            Interaction.GetBehaviors(treeListControl).Add(treeListDragDropManager);
+
+            bciChangeVisibleAllInbox = CreateFavoriteFolderItem();
+            bciChangeVisibleAllStarred = CreateFavoriteFolderItem();
+            bciChangeVisibleAllSent = CreateFavoriteFolderItem();
+            bciChangeVisibleAllUnread = CreateFavoriteFolderItem();
+            bciChangeVisibleAllHasCards = CreateFavoriteFolderItem();
+
+            blciFavoriteFolder = new BarLinkContainerItem();
+            blciFavoriteFolder.Items.Add(bciChangeVisibleAllInbox);
+            blciFavoriteFolder.Items.Add(bciChangeVisibleAllStarred);
+            blciFavoriteFolder.Items.Add(bciChangeVisibleAllSent);
+            blciFavoriteFolder.Items.Add(bciChangeVisibleAllUnread);
+            blciFavoriteFolder.Items.Add(bciChangeVisibleAllHasCards);
+
+            var accountMenu = new PopupMenu();
+            accountMenu.Items.Add(blciFavoriteFolder);
+            accountMenu.Items.Add(CreateButtonItem(BarMoveUpAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarMoveDownAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarRemoveAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarFolderManager_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarAccountSettings_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarReconnect_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarMigrateToGraph_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem(BarNewFolder_ItemClick));
+
+            var folderMenu = new PopupMenu();
+            folderMenu.Items.Add(CreateButtonItem(BarRename_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(BarDeleteFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(BarEmptyFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(BarNewFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(BarAddToFavorites_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(MarkAsReadButtonItem_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem(BarRemoveFromFavorites_ItemClick));
+
+            var accountLoadingErrorButtonStyle = new Style(typeof(SimpleButton));
+            accountLoadingErrorButtonStyle.Setters.Add(new EventSetter(ButtonBase.ClickEvent, new RoutedEventHandler(AccountLoadingErrorButton_Click)));
+
+            Resources["AccountContextMenu"] = accountMenu;
+            Resources["FolderContextMenu"] = folderMenu;
+            Resources["AccountLoadingErrorButtonStyle"] = accountLoadingErrorButtonStyle;
+
+            Content = treeListControl;
+        }
+
+        private BarCheckItem CreateFavoriteFolderItem()
+        {
+            var item = new BarCheckItem();
+            item.ItemClick += BciChangeVisibleFavoriteFolder_ItemClick;
+            return item;
+        }
+
+        private static BarButtonItem CreateButtonItem(ItemClickEventHandler handler)
+        {
+            var item = new BarButtonItem();
+            item.ItemClick += handler;
+            return item;
+        }
+
+        private void BciChangeVisibleFavoriteFolder_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            var checkItem = (BarCheckItem)e.Item;
+            // Throws if the clicked item was never added to favoriteFolderItems.
+            var favoriteFolder = favoriteFolderItems.First(f => f.Value == checkItem);
+
+            // An undetermined check state counts as unchecked.
+            ChangeVisibleFavoriteFolder(favoriteFolder.Key, checkItem.IsChecked.GetValueOrDefault());
+        }
+
+        private void UserControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            var originalSource = e.OriginalSource;
+
+            LightweightCellEditor lightweightCellEditor = (originalSource is DependencyObject) ? LightweightCellEditor.GetOwnerLightweightCellEditor((DependencyObject)originalSource) : null;
+
+            if (lightweightCellEditor != null)
+            {
+                // The editor reports a list index, which must become a row handle before it can be
+                // compared with the focused row.
+                int rowHandle = treeListControl.GetRowHandleByListIndex(LightweightCellEditor.GetOwnerRowData(lightweightCellEditor).RowHandle.Value);
+                // Only clicks on the row that already has focus raise the handlers.
+                if (rowHandle == treeListControl.FocusedRowHandle)
+                {
+                    if (focusedRowClickHandlers != null)
+                        focusedRowClickHandlers();
+                }
+            }
+        }
+
+        private void TreeListView_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // Records the node under the pointer before the context menu opens, so menu commands
+            // know their target.
+            var rowHandle = treeListView.CalcHitInfo(e.OriginalSource as DependencyObject).RowHandle;
+            SetContextMenuTargetNode(this, treeListView.GetNodeByRowHandle(rowHandle));
+        }
+
+        private async void MarkAsReadButtonItem_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            // Selection is copied first, because it may change while each folder is awaited.
+            var targetObjs = ((ICollection<object>)ucMailAccountTree.treeListView.SelectedItems).ToList();
+
+            foreach (var targetObj in targetObjs)
+            {
+                var node = targetObj as TreeListNode;
+
+                if (node.Content is MailFolderVM treeFolder)
+                {
+                    // Folders are marked one after another; a failure stops the ones after it.
+                    await treeFolder.MarkAllAsRead(true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 이동 가능 여부를 판단합니다.
+        /// </summary>
+        /// <param name="targetVM">드롭 대상</param>
+        /// <param name="e">Dragging 이벤트</param>
+        private bool CanDropOnTarget(MailTreeBaseVM targetVM, TreeListDragOverEventArgs e)
+        {
+            if (targetVM is null)
+            {
+                return false;
+            }
+
+            var targetFolder = targetVM as MailFolderVM;
+            if (targetFolder != null && targetFolder.FolderType.IsFavoriteFolder())
+            {
+                return false;
+            }
+
+            if (e.DraggedRows.Count <= 0)
+            {
+                return false;
+            }
+
+            if (e.DraggedRows[0] is TreeListNode sourceNode && sourceNode.Content is MailFolderVM sourceFolder)
+            {
+                // Folders may only be dropped into a node, never before or after one.
+                if (e.DropTargetType != DropTargetType.InsertRowsIntoNode)
+                {
+                    return false;
+                }
+
+                if (!(targetVM is MailFolderVM) && !(targetVM is MailAccountVM))
+                {
+                    return false;
+                }
+
+                if (sourceFolder == targetVM)
+                {
+                    return false;
+                }
+
+                // A folder dropped into its current parent would not move, so this counts as no
+                // valid drop.
+                if (sourceFolder.ParentVM == targetVM)
+                {
+                    return false;
+                }
+
+                // Dropping a folder into its own subtree would make it its own ancestor, so
+                // descendants are refused.
+                if (targetVM.IsDescendantOf(sourceFolder))
+                {
+                    return false;
+                }
+
+                // Folders may only move within one account, never across accounts.
+                return sourceFolder.Account == targetVM.Account;
+            }
+
+            // Only the first dragged row decides the kind of drag; rows after it are not checked.
+            if (!(e.DraggedRows[0] is MailMessageVM))
+            {
+                return false;
+            }
+
+            var isTargetFolder = targetVM is MailFolderVM;
+            var isSameAccount = ViewModel.SelectedAccount == targetVM.Account;
+            var selectedAccount = ViewModel.SelectedAccount;
+            // Messages shown from the selected folder cannot be dropped back into that same
+            // folder.
+            var isSelectedFolder = (selectedAccount == null ? null : selectedAccount.SelectedFolder) == targetVM;
+
+            if (isTargetFolder && !isSelectedFolder && isSameAccount)
+            {
+                return e.DropTargetType == DropTargetType.InsertRowsIntoNode;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// 지정된 노드들의 첫번째 노드를 반환합니다.
+        /// </summary>
+        /// <param name="nodes">기준이 될 노드 집합</param>
+        internal static TreeListNode FindFirstFolderNode(TreeListNodeCollection nodes)
+        {
+            foreach (var node in nodes)
+            {
+                var folder = node.Content as MailFolderVM;
+                if (folder is null)
+                {
+                    continue;
+                }
+
+                // Returns the first folder that is not user-created; accounts and user folders are
+                // skipped, and null comes back when none is found.
+                if (folder.FolderType != MailFolderType.UserCreate)
+                {
+                    return node;
+                }
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace LanvaNo.Controls.Mail
+{
+    public enum MailDraggingInfoContext
+    {
+        /// <summary>
+        /// Tells a drop target where the dragged mail came from.
+        /// </summary>
+        Grid,
+        MailAccountTree,
+        ProjectTree
+    }
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using LanvaNo.Constants;
+using LanvaNo.Manager.Filter;
+using LanvaNo.Windows.Project;
+using LanvaNo.ViewModel.Filter;
+using LanvaNo.Messages.Project;
+using LanvaNo.Manager.Registry;
+using LanvaNo.Helpers.Theme;
+using LanvaNo.ViewModel.Project;
+using LanvaNo.Types.Option;
+using LanvaNo.Manager.Option;
+using LanvaNo.Types.Project;
+using Jaldevo.Extensions;
+using Jaldevo.App.Manager.Registry;
+using Jaldevo.App.Types.Registry;
+using Jaldevo.App.Manager.Hyperlink;
+using DevExpress.Xpf.Core;
+
+namespace LanvaNo.Controls.Project
+{
+    public partial class ProjectItemControl : UserControl
+    {
+        public static readonly DependencyProperty ProjectItemVMProperty;
+        public static readonly DependencyProperty SearchVMProperty;
+        public static readonly DependencyProperty SignInVMProperty;
+        public static readonly DependencyProperty RegistrySuffixProperty;
+
+        bool isSearchingCommentWithMail = false;
+        int? mentionProjectId = null;
+        SimpleButton lastSelectedTab = null;
+
+        private EventHandler<ProjectItem> projectItemChangedHandler;
+        private EventHandler<ProjectItem> projectItemSelectedHandler;
+        private LayoutOption? currentMessageLayoutOption;
+
+        public ProjectItemControl()
+        {
+            InitializeComponent();
+        }
+
+        private async Task SearchComments()
+        {
+            await this.ucProjectItem.SearchComments();
+        }
+
+        private async void GteSearchComment_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // Enter alone runs the search, while Shift+Enter falls through so the box can still
+            // take a line break. Marking the event handled after the await keeps Enter from
+            // reaching the text box.
+            if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
+            {
+                await this.ucProjectItem.SearchComments();
+                e.Handled = true;
+            }
+        }
+
+        private void SbNewComment_Click(object sender, RoutedEventArgs e)
+        {
+            // Yeni yorum penceresi gösterilir.
+            new ProjectCommentEditWindow(WindowHelper.GetWindow(this), this.ProjectItemVM).ShowAttendedDialog();
+        }
+
+        private async void SbSimpleComment_Click(object sender, RoutedEventArgs e)
+        {
+            await this.CreateSimpleComment();
+        }
+
+        private async void GteSimpleComment_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            try
+            {
+                // Focusing the quick comment box opens an edit session on the project. If that is
+                // refused, the draft text is cleared so nothing typed can be posted without a
+                // session.
+                await this.ProjectItemVM.StartProjectCommentEdit();
+            }
+            catch (AttendedCatchException ex)
+            {
+                this.ucProjectItem.ProjectWorkCommentVM.SimpleContent = null;
+                ex.AttendedCatch();
+            }
+        }
+
+        private async void GteSimpleComment_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            // Enter alone posts the quick comment and Shift+Enter is left to the text box for a
+            // new line. The event is only marked handled after the post finishes.
+            if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
+            {
+                await this.CreateSimpleComment();
+                e.Handled = true;
+            }
+        }
+
+        private async Task CreateSimpleComment()
+        {
+            try
+            {
+                if (await this.ucProjectItem.CreateSimpleComment())
+                {
+                    // The task prompt appears only when the post reported success and the user
+                    // option asks for it, so a failed post never opens it.
+                    if (ApplicationOptionManager.Instance.CurrentOption.IsAutomaticTaskComment)
+                    {
+                        await this.ShowProjectMailTimeAddTask();
+                    }
+                }
+            }
+            catch (AttendedCatchException ex)
+            {
+                ex.AttendedCatch();
+            }
+        }
+
+        private List<MentionMember> GetPickedMentionMembers()
+        {
+            // Picked members are returned only while the mention list was built for the project
+            // now shown. After a project switch an empty list is returned, so stale picks from
+            // another project are never sent.
+            return (this.mentionProjectId != null) && (this.mentionProjectId == ProjectItemVM.Project.Id) ? this.cmpSimpleComment.GetPickedMembers() : new List<MentionMember>();
+        }
+
+        private void PclcCommentList_RowDoubleClick(object sender, ProjectCommentVM commentVM)
+        {
+            this.ShowCommentEditWindow(commentVM);
+        }
+
+        private void ShowCommentEditWindow(ProjectCommentVM commentVM)
+        {
+            // Düzenle penceresi gösterilir.
+            ProjectCommentEditWindow commentEditWindow = new ProjectCommentEditWindow(WindowHelper.GetWindow(this), commentVM);
+
+            // Search results are only refreshed when the dialog returns true. A cancelled or
+            // closed dialog leaves them as they were.
+            if (commentEditWindow.ShowAttendedDialog() == true)
+            {
+                // Değişim hedefe gönderilir. 
+                this.ReplaceSearchedCommentVM(commentEditWindow.ReplaceToCommentVM);
+            }
+        }
+
+        private void ReplaceSearchedCommentVM(ProjectComment comment)
+        {
+            // Proje arama renderlerinde guncel yorumu bul.
+            if (this.ProjectItemVM.SearchedCommentVMs.Any() == true)
+            {
+                ObservableCollection<ProjectCommentVM> searchedCommentVMs = this.ProjectItemVM.SearchedCommentVMs;
+                // Comments are matched by Guid, not by reference, because the edited comment
+                // arrives as a new model object.
+                ProjectCommentVM mergeCommentVM = searchedCommentVMs.FirstOrDefault(x => x.Comment.Guid == comment.Guid);
+
+                // Bulunan yorum yenisiyle degistirilir.
+                if (mergeCommentVM != null)
+                {
+                    // The slot is overwritten with a new view model instead of updating the old
+                    // one. The ObservableCollection then raises a Replace, so the search results
+                    // redraw in place and keep their order.
+                    searchedCommentVMs[searchedCommentVMs.IndexOf(mergeCommentVM)] = new ProjectCommentVM(this.ProjectItemVM.SignInVM, this.ProjectItemVM, comment);
+                }
+            }
+        }
+
+        private async void Comment_DeleteButtonClick(object sender, ProjectCommentVM commentVM)
+        {
+            try
+            {
+                await this.ucProjectItem.DeleteComment(commentVM);
+            }
+            catch (AttendedCatchException ex)
+            {
+                ex.AttendedCatch();
+            }
+        }
+
+        private void PcpcCommentPreview_CommentSaved(object sender, ProjectComment comment)
+        {
+            this.ReplaceSearchedCommentVM(comment);
+        }
+
+        private async void PclcCommentList_CommentListScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            try
+            {
+                // Offsets are passed raw so the inner control can decide when the list is scrolled
+                // close enough to the top to page in older comments.
+                await this.ucProjectItem.LoadOldComments(e.VerticalOffset, e.ViewportHeight, e.ExtentHeight);
+            }
+            catch (AttendedCatchException ex)
+            {
+                ex.AttendedCatch();
+            }
+        }
+
+        private void GsComment_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
+        {
+            // Ayraç taşıma işlemi bitirilir.
+            this.SaveCommentGridLength();
+        }
+
+        private void LoadCommentGridLength()
+        {
+            if (this.ProjectItemListColumnDefinition != null)
+            {
+                // Yorum grid uzunlugu okunur.
+                double gridLength = AppRegistryManager.Instance.GetNumberValue(RegistryTable.CurrentUserApp, this.RegistryPath + AppRegistryConstants.ProjectItemControlCommentGridLength, RegistryConstants.DefaultGridLength);
+
+                // When the registry holds no value, DefaultGridLength is used, so the column
+                // always gets a width.
+                this.ProjectItemListColumnDefinition.Width = new GridLength(gridLength);
+            }
+        }
+
+        private void SaveCommentGridLength()
+        {
+            if (this.ProjectItemListColumnDefinition != null)
+            {
+                // Yorum grid uzunlugu kayit edilir.
+                AppRegistryManager.Instance.SaveNumberValue(RegistryTable.CurrentUserApp, this.RegistryPath + AppRegistryConstants.ProjectItemControlCommentGridLength, this.ProjectItemListColumnDefinition.Width.Value);
+            }
+        }
+
+        public async Task SearchProjectCommentWithMail(string mailGuid, string mailSubject)
+        {
+            // Mail ile arama yapildigi belirtilir. 
+            this.isSearchingCommentWithMail = true;
+
+            await this.ProjectItemVM.SearchProjectCommentWithMail(mailGuid, mailSubject);
+        }
+
+        private async void MsseMailSearch_Search(object sender, EventArgs e)
+        {
+            try
+            {
+                // Mail ile arama yapildigi belirtilir. 
+                this.isSearchingCommentWithMail = true;
+
+                // A mail search started while the quick editor is shown switches the view to the
+                // search editor first, so the results become visible.
+                if ((this.sbMail.Tag as ProjectItemCommentViewVM) == ProjectItemCommentViewVM.SimpleEditor)
+                {
+                    this.ReviewProjectMailCommentView(ProjectItemCommentViewVM.SearchEditor);
+                }
+
+                await this.ProjectItemVM.SearchComments();
+            }
+            catch (AttendedCatchException ex)
+            {
+                ex.AttendedCatch();
+            }
+        }
+
+        private async void SbSearch_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Mail ile arama islemi kapatilir.
+                this.isSearchingCommentWithMail = false;
+
+                await this.ProjectItemVM.SearchComments();
+            }
+            catch (AttendedCatchException ex)
+            {
+                ex.AttendedCatch();
+
+                // If the search fails, the view returns to the quick comment editor. The null
+                // check covers the case where the button was never created.
+                if (this.sbSimpleComment != null)
+                {
+                    this.sbSimpleComment.IsChecked = true;
+                }
+            }
+        }
+    }
+}

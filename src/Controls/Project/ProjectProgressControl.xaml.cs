@@ -1,0 +1,156 @@
+using DevExpress.Xpf.Core;
+using Jaldevo.Extensions;
+using LanvaNo.Extensions.Project;
+using LanvaNo.Types.Project;
+using LanvaNo.Types.Resources;
+using Jaldevo.Seal;
+using Jaldevo.Types;
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LanvaNo.Controls.Project
+{
+    /// <summary>
+    /// ProjectProgressControl.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class ProjectProgressControl : UserControl
+    {
+        public ProjectProgressControl()
+        {
+            InitializeComponent();
+        }
+
+        public static readonly DependencyProperty ProjectItemProperty =
+            DependencyProperty.Register("ProjectItem", typeof(ProjectItem), typeof(ProjectProgressControl), new PropertyMetadata(OnProjectItemChanged));
+
+        public ProjectItem ProjectItem
+        {
+            get { return (ProjectItem)GetValue(ProjectItemProperty); }
+            set { SetValue(ProjectItemProperty, value); }
+        }
+
+        /// <summary>
+        /// Any change to ProjectItem, including a change to null, redraws the bar.
+        /// </summary>
+        private static void OnProjectItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            var control = sender as ProjectProgressControl;
+            control?.Refresh();
+        }
+
+        public static readonly DependencyProperty IsOverGoalTimeProperty = DependencyProperty.Register("IsOverGoalTime", typeof(bool), typeof(ProjectProgressControl));
+        public bool IsOverGoalTime
+        {
+            get { return (bool)GetValue(IsOverGoalTimeProperty); }
+            set { SetValue(IsOverGoalTimeProperty, value); }
+        }
+
+        public void Refresh()
+        {
+            double? percent = null;
+
+            // Clears the bar only when both planned dates are missing; if just one is set, the
+            // later branches still run and rely on ToUtcIfEmpty for the missing one.
+            if (this.ProjectItem?.PlanStartDateTime == null && this.ProjectItem?.PlanEndDateTime == null)
+            {
+                this.ClearProgress();
+            }
+            else if (this.ProjectItem.RealStartDateTime == null)
+            {
+                this.SetPlanProgress();
+            }
+            else if (this.ProjectItem.RealEndDateTime == null)
+            {
+                this.SetRunningProgress();
+            }
+            else
+            {
+                // Only the completed branch passes on a position; the other branches leave percent
+                // null for UpdateProgressState.
+                percent = this.SetCompletedProgress();
+            }
+
+            this.UpdateProgressState(percent);
+        }
+
+        private void ClearProgress()
+        {
+            this.SetPercentLabel(null);
+
+            this.gColorGrid.ColumnDefinitions[0].Width = new GridLength(0, GridUnitType.Pixel);
+            this.gColorGrid.ColumnDefinitions[1].Width = new GridLength(0, GridUnitType.Pixel);
+            this.gColorGrid.ColumnDefinitions[2].Width = new GridLength(1, GridUnitType.Star);
+            this.gMarkerGrid.Visibility = Visibility.Collapsed;
+            // Restores the equal star columns so the marker is centred again before its next use.
+            this.gMarkerGrid.ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Star);
+            this.gMarkerGrid.ColumnDefinitions[2].Width = new GridLength(1, GridUnitType.Star);
+        }
+
+        private double? SetDateTimeColor(DateTime markDateTime, DateTime endDateTime, DateTime now)
+        {
+            var progressPosition = this.GetProgressPercent(now, endDateTime);
+            var markPosition = this.GetProgressPercent(markDateTime, endDateTime);
+
+            this.SetPercentLabel(progressPosition);
+
+            // When the mark lies at or before the current position, the part between them is drawn
+            // as the second segment; otherwise the first segment alone runs to the current
+            // position.
+            if (markPosition <= progressPosition)
+            {
+                this.gColorGrid.ColumnDefinitions[0].Width = new GridLength(markPosition, GridUnitType.Pixel);
+                this.gColorGrid.ColumnDefinitions[1].Width = new GridLength(progressPosition - markPosition, GridUnitType.Pixel);
+                // The three pixel widths always add up to 100, which matches the fixed Width of
+                // bProgress.
+                this.gColorGrid.ColumnDefinitions[2].Width = new GridLength(100 - progressPosition, GridUnitType.Pixel);
+            }
+            else
+            {
+                this.gColorGrid.ColumnDefinitions[0].Width = new GridLength(progressPosition, GridUnitType.Pixel);
+                this.gColorGrid.ColumnDefinitions[1].Width = new GridLength(0, GridUnitType.Pixel);
+                this.gColorGrid.ColumnDefinitions[2].Width = new GridLength(100 - progressPosition, GridUnitType.Pixel);
+            }
+
+            // No marker is drawn when the mark coincides with the end, and null is returned so the
+            // caller sees no mark position.
+            if (!markDateTime.Equals(endDateTime))
+            {
+                this.gMarkerGrid.ColumnDefinitions[0].Width = new GridLength(markPosition, GridUnitType.Pixel);
+                this.gMarkerGrid.ColumnDefinitions[2].Width = new GridLength(100 - markPosition, GridUnitType.Pixel);
+                this.gMarkerGrid.Visibility = Visibility.Visible;
+                return markPosition;
+            }
+
+            this.gMarkerGrid.Visibility = Visibility.Collapsed;
+            return null;
+        }
+
+        private void SetPercentLabel(double? value)
+        {
+            if (value.HasValue)
+            {
+                this.lblPercent.Text = string.Format("{0}%", Math.Round(value.Value));
+                return;
+            }
+
+            this.lblPercent.Text = "";
+        }
+
+        /// <summary>
+        /// Maps a time onto the 0–100 scale of a 100‑pixel bar, measured from the planned start;
+        /// e.g. 3 days into a 10‑day plan gives 30. Results outside the range are clamped, and if
+        /// the end equals the planned start the division is by zero days.
+        /// </summary>
+        private double GetProgressPercent(DateTime startUtcDateTime, DateTime endUtcDateTime)
+        {
+            var px = 100.0;
+
+            // Only whole units are produced, so the segment widths and the label agree with each
+            // other.
+            var pos = Math.Round((px * (startUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays) / (endUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays);
+            return Math.Max(0, Math.Min(px, pos));
+        }
+    }
+}

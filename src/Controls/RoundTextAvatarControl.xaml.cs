@@ -1,0 +1,59 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace LanvaNo.Controls
+{
+    /// <summary>
+    /// RoundTextAvatarControl.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class RoundTextAvatarControl : UserControl
+    {
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), 
+            typeof(RoundTextAvatarControl), new PropertyMetadata(new PropertyChangedCallback(TextChanged)));
+
+        public RoundTextAvatarControl()
+        {
+            InitializeComponent();
+        }
+
+        private void Update(string text)
+        {
+            ImageSource? imageSource = null;
+
+            if (!string.IsNullOrWhiteSpace(text))
+            {
+                // The image is sized from ActualWidth and ActualHeight, so a Text set before
+                // layout gives a zero-sized image; the image is not rebuilt when the size changes
+                // later.
+                imageSource = Utility.UIUtility.CreateFirstLetterImage(text, null, null,
+                    (int)this.ActualWidth, (int)this.ActualHeight);
+
+                bRound.Background = new ImageBrush(imageSource);
+            }
+            else
+            {
+                // Empty, null or whitespace text clears the avatar instead of keeping the previous
+                // image.
+                bRound.Background = Brushes.Transparent;
+            }
+        }
+
+        /// <summary>
+        /// Runs only when Text actually changes, so setting the same value again does not redraw.
+        /// </summary>
+        private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is RoundTextAvatarControl instance)
+            {
+                instance.Update(e.NewValue as string);
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using LanvaNo.Types.Card;
+
+namespace LanvaNo.Windows.Card
+{
+    /// <summary>
+    /// Result returned by a card edit dialog.
+    /// </summary>
+    public class CardEditDialogResult
+    {
+        public ICardItem Item { get; set; }
+        public bool CreateVessel { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Runtime.Remoting.Messaging;
+
+namespace LanvaNo.Windows.Contacts
+{
+    /// <summary>
+    /// 联系人列表窗口-导入第三方地址簿
+    /// </summary>
+    public class MailAddressItemObj
+    {
+        /// <summary>
+        /// One entry of an imported outside address list.
+        /// </summary>
+        public string Email { get; set; }
+
+        public string DisplayName { get; set; }
+    }
+}
