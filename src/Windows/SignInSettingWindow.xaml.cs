@@ -1,13 +1,7 @@
-using Jaldevo.App.Dialog.Core;
 using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
-using Jaldevo.Cloud.Product;
-using Jaldevo.Cloud.Security;
-using Jaldevo.Product;
 using LanvaNo.Core;
 using LanvaNo.ViewModel;
-using Jaldevo.Net;
-using Jaldevo.Net.Mail;
 using System.Windows;
 
 namespace LanvaNo.Windows

@@ -197,6 +197,11 @@ namespace LanvaNo.Windows
             }
         }
 
+        private void OpenSettingView()
+        {
+            new SignInSettingWindow(this).ShowDialog();
+        }
+
         private void SetFocus()
         {
             if (string.IsNullOrWhiteSpace(this.ViewModel.UserId))

@@ -47,7 +47,7 @@ internal class MmaAisVesselObj
             Imo = vessel.Imo,
             Flag = vessel.Flag,
             Type = vessel.Type,
-            VesselTypeGroup = AppViewModelLocator.CreatePortal().MmaManagerVM.GetAisVesselTypeGroup(vessel.MarketType)?.ToString(),
+            VesselTypeGroup = MessageLauncher.ViewModelFactory.GetPortalVM().MmaManagerVM.GetAisVesselTypeGroup(vessel.MarketType)?.ToString(),
             Dwt = vessel.Dwt,
             Built = vessel.Built,
             Received = CardConversions.DbValue(vessel.Received),

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Jaldevo.App.Dialogs
+{
+    /// <summary>
+    /// The program's message box, shown over its owner window.
+    /// </summary>
+    public static class MessageDialog
+    {
+        public static MessageBoxResult Show(string message, Window owner)
+        {
+            return MessageBox.Show(owner, message, owner.Title);
+        }
+    }
+}

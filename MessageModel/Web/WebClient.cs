@@ -1,0 +1,53 @@
+using LanvaNo.Core;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Jaldevo.App.Web
+{
+    /// <summary>
+    /// The back-end server's client. Requests go to the server host of the active profile as JSON;
+    /// an answer that is not a success carries the server's error text.
+    /// </summary>
+    public class WebClient
+    {
+        private static readonly WebClient instance = new WebClient();
+        private static readonly HttpClient http = new HttpClient();
+
+        public static WebClient GetInstance() => instance;
+
+        /// <summary>The token of the signed-in session, sent with each request.</summary>
+        public string SessionToken { get; set; }
+
+        public Task<T> GetAsync<T>(string path, string host = null) => SendAsync<T>(HttpMethod.Get, path, null, host);
+
+        public Task<T> PostAsync<T>(string path, object body) => SendAsync<T>(HttpMethod.Post, path, body, null);
+
+        private async Task<T> SendAsync<T>(HttpMethod method, string path, object body, string host)
+        {
+            var request = new HttpRequestMessage(method, new Uri(new Uri(host ?? UserProfile.Active.ServerHost), path));
+            if (body != null)
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            if (SessionToken != null)
+                request.Headers.Add("X-Session-Token", SessionToken);
+
+            using var response = await http.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            if (!response.IsSuccessStatusCode)
+            {
+                string error = null;
+                try { error = JObject.Parse(text).Value<string>("error"); } catch (JsonException) { }
+                throw new WebClientException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
+            }
+            return JsonConvert.DeserializeObject<T>(text);
+        }
+    }
+
+    public class WebClientException : Exception
+    {
+        public WebClientException(string message) : base(message) { }
+    }
+}

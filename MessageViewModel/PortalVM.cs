@@ -1,0 +1,15 @@
+namespace LanvaNo.ViewModel
+{
+    /// <summary>
+    /// The main window's view model: it holds the view models of the program's parts.
+    /// </summary>
+    public class PortalVM : ViewModelBase
+    {
+        public PortalVM(IViewModelFactory factory)
+        {
+            SignInVM = factory.SignInVM;
+        }
+
+        public SignInVM SignInVM { get; }
+    }
+}

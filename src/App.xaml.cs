@@ -1,0 +1,34 @@
+using LanvaNo.Windows;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace LanvaNo
+{
+    /// <summary>
+    /// The program's start: the view model factory builds the portal, and the user signs in.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static App Instance => (App)Current;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            var portalVM = MessageLauncher.ViewModelFactory.GetInstance().CreatePortalVM();
+
+            new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto: true).ShowDialog();
+
+            // The main window joins once its tabs compile; until then the program ends after sign-in.
+            Shutdown();
+        }
+
+        /// <summary>
+        /// An error that reaches the UI thread, such as a refused sign-in, is shown to the user and
+        /// the program goes on.
+        /// </summary>
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            MessageBox.Show(e.Exception.Message, Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,116 @@
+// Stand-in for the program's back-end server. It keeps its state in memory: sign-in is a plain
+// stand-in that opens a session for any ID with a password; single sign-on hands out one-time
+// tokens; the update service offers what was published to it (nothing at start).
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace LanvaNo.StubServer
+{
+    public sealed class StubServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly string prefix;
+        private readonly ConcurrentDictionary<string, string> sessions = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> singleSignOnTokens = new ConcurrentDictionary<string, string>();
+
+        public StubServer(string prefix)
+        {
+            this.prefix = prefix;
+            listener.Prefixes.Add(prefix);
+        }
+
+        /// <summary>The newest setup that the update service offers, if any.</summary>
+        public string LatestVersion { get; set; }
+        public string LatestSetupUrl { get; set; }
+
+        public void Start()
+        {
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = await listener.GetContextAsync(); }
+                    catch (HttpListenerException) { return; }
+                    catch (ObjectDisposedException) { return; }
+                    _ = Task.Run(() => Serve(context));
+                }
+            });
+        }
+
+        public void Dispose() => listener.Close();
+
+        private void Serve(HttpListenerContext context)
+        {
+            var request = context.Request;
+            var route = request.HttpMethod + " " + request.Url.AbsolutePath.TrimEnd('/');
+            try
+            {
+                var body = request.HasEntityBody ? JObject.Parse(new StreamReader(request.InputStream).ReadToEnd()) : new JObject();
+                switch (route)
+                {
+                    case "GET /api/account":
+                        Reply(context, 200, new { service = "account" });
+                        break;
+                    case "POST /api/auth/signin":
+                        var userId = (string)body["userId"];
+                        if (string.IsNullOrWhiteSpace(userId) || string.IsNullOrEmpty((string)body["password"]))
+                            Reply(context, 401, new { error = "The ID or password is wrong." });
+                        else
+                            Reply(context, 200, OpenSession(userId));
+                        break;
+                    case "POST /api/auth/token":
+                        if (singleSignOnTokens.TryRemove((string)body["token"] ?? string.Empty, out var ssoUser))
+                            Reply(context, 200, OpenSession(ssoUser));
+                        else
+                            Reply(context, 401, new { error = "The sign-in token is not valid." });
+                        break;
+                    case "GET /api/auth/sso":
+                        Reply(context, 200, prefix + "sso?domain=" + Uri.EscapeDataString(request.QueryString["domain"] ?? string.Empty));
+                        break;
+                    case "GET /sso":
+                        var token = Guid.NewGuid().ToString("N");
+                        singleSignOnTokens[token] = "user@" + request.QueryString["domain"];
+                        ReplyText(context, 200, "text/html", "<html><body><p>Sign-in token for the program:</p><pre>" + token + "</pre></body></html>");
+                        break;
+                    case "GET /api/update":
+                        Reply(context, 200, new { version = LatestVersion, setupUrl = LatestSetupUrl });
+                        break;
+                    default:
+                        Reply(context, 404, new { error = "Unknown request: " + route });
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Reply(context, 500, new { error = ex.Message });
+            }
+        }
+
+        private object OpenSession(string userId)
+        {
+            var token = Guid.NewGuid().ToString("N");
+            sessions[token] = userId;
+            return new { token, userId, userName = userId };
+        }
+
+        private static void Reply(HttpListenerContext context, int status, object value)
+            => ReplyText(context, status, "application/json", JsonConvert.SerializeObject(value));
+
+        private static void ReplyText(HttpListenerContext context, int status, string contentType, string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = contentType;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+    }
+}
