@@ -1,4 +1,4 @@
-// Stand-in for DevExpress WPF: shows its content while DeferedVisibility is true.
+// Stand-in for DevExpress WPF: shows its content while DeferedVisibility is true; Hide turns it off.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -23,5 +23,7 @@ namespace DevExpress.Xpf.Core
             get => (bool)GetValue(DeferedVisibilityProperty);
             set => SetValue(DeferedVisibilityProperty, value);
         }
+
+        public void Hide() => DeferedVisibility = false;
     }
 }
