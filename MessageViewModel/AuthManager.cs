@@ -21,6 +21,7 @@ namespace LanvaNo.ViewModel
         {
             var result = await signIn;
             WebClient.GetInstance().SessionToken = result.Token;
+            MessageCore.User.Current = new MessageCore.User(result.UserId);
             return result;
         }
     }

@@ -1,4 +1,8 @@
+using Jaldevo.App.Web;
+using LanvaNo.Dialogs;
+using LanvaNo.ViewModel;
 using LanvaNo.Windows;
+using System.Net.Http;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -22,12 +26,15 @@ namespace LanvaNo
         }
 
         /// <summary>
-        /// An error that reaches the UI thread, such as a refused sign-in, is shown to the user and
-        /// the program goes on.
+        /// An error that reaches the UI thread is shown and the program goes on: a refused sign-in
+        /// or a failed server request as a message, anything else as a crash report.
         /// </summary>
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            MessageBox.Show(e.Exception.Message, Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            if (e.Exception is SignInException || e.Exception is WebClientException || e.Exception is HttpRequestException)
+                MessageBox.Show(e.Exception.Message, Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            else
+                new MessageCrashReportDialog().ShowReport(e.Exception);
             e.Handled = true;
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Windows;
 using System.Windows.Media;
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Core.Native;
 
 public static class ImageLoader
 {

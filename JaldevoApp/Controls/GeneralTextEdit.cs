@@ -1,4 +1,5 @@
 using DevExpress.Xpf.Editors;
+using System.Windows;
 
 namespace Jaldevo.App.Controls
 {
@@ -7,5 +8,28 @@ namespace Jaldevo.App.Controls
     /// </summary>
     public class GeneralTextEdit : TextEdit
     {
+        public string GetText() => Text;
+
+        public void SetText(string text) => Text = text ?? string.Empty;
+
+        /// <summary>
+        /// Focuses the editor; an editor that is not loaded yet takes the focus once it is.
+        /// </summary>
+        public void FocusSave()
+        {
+            if (IsLoaded)
+            {
+                Focus();
+                return;
+            }
+
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (s, e) =>
+            {
+                Loaded -= onLoaded;
+                Focus();
+            };
+            Loaded += onLoaded;
+        }
     }
 }

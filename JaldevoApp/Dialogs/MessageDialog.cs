@@ -11,5 +11,12 @@ namespace Jaldevo.App.Dialogs
         {
             return MessageBox.Show(owner, message, owner.Title);
         }
+
+        /// <summary>Shows the message with the icon of its kind.</summary>
+        public static MessageBoxResult Show(string message, Window owner, MessageDialogType type)
+        {
+            var image = type == MessageDialogType.Error ? MessageBoxImage.Error : MessageBoxImage.Information;
+            return MessageBox.Show(owner, message, owner.Title, MessageBoxButton.OK, image);
+        }
     }
 }

@@ -7,5 +7,11 @@ namespace Jaldevo.App.Windows
     /// </summary>
     public class BaseWindow : Window
     {
+        /// <summary>Asks whether to delete the selected item; true when the user says yes.</summary>
+        protected static bool ShowDeleteConfirmationWindow(Window owner)
+        {
+            return MessageBox.Show(owner, "Do you want to delete the selected item?", LanvaNo.CommonCaption,
+                MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes;
+        }
     }
 }

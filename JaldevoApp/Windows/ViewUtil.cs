@@ -4,7 +4,7 @@ namespace Jaldevo.App.Windows
 {
     public static class ViewUtil
     {
-        public static void CloseWindow(Window window)
+        public static void CloseWindow(this Window window)
         {
             window.Close();
         }

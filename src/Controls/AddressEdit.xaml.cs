@@ -1,16 +1,10 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using MessageModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Jaldevo.Base.Globalization;
-using Jaldevo.Helper;
-using Jaldevo.Helper.Enums;
-using Jaldevo.Helper.Utils;
 using Jaldevo.App.Controls;
-using Jaldevo.App.Utils;
 
 namespace LanvaNo.Controls
 {

@@ -1,6 +1,5 @@
 namespace LanvaNo.Controls
 {
-    using DevExpress.Mvvm.DataAnnotations;
     using DevExpress.Xpf.Editors;
     using DevExpress.Xpf.Grid.LookUp;
     using LanvaNo.Input;

@@ -274,6 +274,21 @@ namespace LanvaNo.Controls
             }
         }
 
+        /// <summary>
+        /// Shows the time pickers unless DateOnlyMode is on, and the time-zone pickers only while
+        /// AllowEditTimeZone is on.
+        /// </summary>
+        private void UpdateEditorsState()
+        {
+            var timeVisibility = DateOnlyMode ? Visibility.Collapsed : Visibility.Visible;
+            cbeStartTime.Visibility = timeVisibility;
+            cbeEndTime.Visibility = timeVisibility;
+
+            var timeZoneVisibility = AllowEditTimeZone ? Visibility.Visible : Visibility.Collapsed;
+            cbStartTimeZoneInfo.Visibility = timeZoneVisibility;
+            cbEndTimeZoneInfo.Visibility = timeZoneVisibility;
+        }
+
         private void ApplyStartEditValues()
         {
             var startTime = GetTimeFromComboBox(cbeStartTime);

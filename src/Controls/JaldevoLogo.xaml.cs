@@ -1,4 +1,3 @@
-using Jaldevo.App.Ex;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -53,6 +52,18 @@ namespace LanvaNo.Controls
                 // "JaldevoLogoText.png", and null loads "JaldevoLogo.png".
                 c.img.Source = MessageCore.Tools.Imager.GetImageByAssembley($"JaldevoLogo{e.NewValue}.png");
             }
+        }
+
+        /// <summary>
+        /// A value outside the enum becomes Text; null stays null and shows the plain logo.
+        /// </summary>
+        private static object CoerceType(DependencyObject d, object baseValue)
+        {
+            if (baseValue is JaldevoLogoType type && !Enum.IsDefined(typeof(JaldevoLogoType), type))
+            {
+                return JaldevoLogoType.Text;
+            }
+            return baseValue;
         }
 
         private static void MessagePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

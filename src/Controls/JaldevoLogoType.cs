@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Utils;
 using System.ComponentModel;
 using System.Windows;
 
@@ -10,6 +9,7 @@ namespace LanvaNo.Controls
     [TypeConverter(typeof(JaldevoLogoTypeConverter))]
     public enum JaldevoLogoType
     {
+        Text,
         Mail,
         Contact,
         Card,

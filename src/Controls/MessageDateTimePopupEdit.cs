@@ -1,7 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Popups.Native;
-using MessageDevelopment.Base.Global;
-using MessageViewModel.ViewModel.EventBinding;
 using Jaldevo.App.Controls;
 using System;
 using System.Windows;
@@ -28,6 +25,8 @@ namespace LanvaNo.Controls
             // popup can be closed for canceling
             CancelMode = true;
             CommitMode = false;
+            // the picker stands inside the popup content, where GetDateTimePicker looks for it
+            PopupContent = new System.Windows.Controls.Border { Child = new DateTimePicker() };
         }
 
         /// <summary>

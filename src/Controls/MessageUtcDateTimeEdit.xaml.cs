@@ -68,6 +68,19 @@ namespace LanvaNo.Controls
             new PropertyMetadata(true,
                 DisplayPropertyChanged));
 
+        public static readonly DependencyProperty ValueWithOffsetProperty = DependencyProperty.Register(nameof(ValueWithOffset),
+            typeof(DateTimeOffset?),
+            typeof(MessageUtcDateTimeEdit));
+
+        /// <summary>
+        /// The value last picked in the popup, with its UTC offset.
+        /// </summary>
+        public DateTimeOffset? ValueWithOffset
+        {
+            get => (DateTimeOffset?)this.GetValue(ValueWithOffsetProperty);
+            set => this.SetValue(ValueWithOffsetProperty, value);
+        }
+
         public TimeSpan? DisplayUtcOffset
         {
             get => (TimeSpan?)this.GetValue(DisplayUtcOffsetProperty);
@@ -190,6 +203,11 @@ namespace LanvaNo.Controls
         /// 获取默认的日期
         /// </summary>
         private DateTime GetDefaultDateTime() => DefaultDateTime ?? DateTime.Now.Date;
+        /// <summary>
+        /// The value the picker opens at when the time is shown: the edit value, else the default
+        /// date-time, else the current time.
+        /// </summary>
+        private DateTime GetValueDateTime() => EditValue as DateTime? ?? DefaultDateTime ?? DateTime.Now;
         /// <summary>
         /// ValueWithOffset is assigned before the base call, and EditUtcOffset is read back from
         /// the picker only after it. Keep this order so the stored offset matches the picker once

@@ -82,7 +82,7 @@ namespace LanvaNo.Controls
             }
 
             // Clamped at zero so a list shorter than the view gets no scroll range.
-            scrollBar.Maximum = Math.Max(0, itemModel.TotalItems - visibleItems);
+            scrollBar.Maximum = Math.Max(0, itemModel.GetTotalItemCount() - visibleItems);
         }
 
         private void TableView_ScrollChanged(object sender, ScrollChangedEventArgs e)
@@ -98,7 +98,7 @@ namespace LanvaNo.Controls
             }
             catch (Exception ex)
             {
-                MsgBox.Warning(ex, Resources.Message.MsgScrollBarChanged, Resources.Message.MsgSystemScrollViewerScrollChanged);
+                MsgBox.Warning(ex, Utility.Resources.Message.MsgScrollBarChanged, Utility.Resources.Message.MsgSystemScrollViewerScrollChanged);
             }
         }
 
@@ -152,7 +152,7 @@ namespace LanvaNo.Controls
 
         private async Task FetchMoreItems(bool waitOnFetching = false)
         {
-            int? fetchIndex = itemModel.FetchShowFirstIndex;
+            int? fetchIndex = itemModel.GetFetchedItemCount();
 
             if (fetchIndex is null || GetFetchCount(fetchIndex.Value) is not int fetchCount)
             {
@@ -161,7 +161,7 @@ namespace LanvaNo.Controls
 
             // Only the mouse-up path waits for a running fetch, polling every 100 ms; value
             // changes skip waiting and call the model even while it is busy.
-            while (waitOnFetching && itemModel.IsBusy)
+            while (waitOnFetching && itemModel.IsFetchingItems())
             {
                 await Task.Delay(100);
             }

@@ -10,7 +10,7 @@ namespace LanvaNo.Dialogs
     /// </summary>
     public partial class CustomMailMenuEditDialog : BaseWindow
     {
-        public CustomMailMenu Menu
+        public CustomMailMenu Result
         {
             get
             {

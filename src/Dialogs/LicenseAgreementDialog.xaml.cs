@@ -31,12 +31,14 @@ namespace LanvaNo.Dialogs
         }
 
         /// <summary>
-        /// Moving past the page closes the dialog as accepted; the checkbox state is not consulted
-        /// here.
+        /// Moving past the page closes the dialog as accepted, but only once the licence is
+        /// accepted in the checkbox; until then the page stays.
         /// </summary>
         private void Wizard_Next(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            DialogResult = true;
+            e.Cancel = ceAcceptLicense.IsChecked != true;
+            if (!e.Cancel)
+                DialogResult = true;
         }
     }
 }

@@ -172,7 +172,7 @@ namespace LanvaNo.Dialogs
                     }
                     else
                     {
-                        Alert.MessageAlert.ShowMessage("Message_CrashReportSendFail".T(), this, MessageDialogType.Success);
+                        Alert.MessageAlert.ShowMessage("Message_CrashReportSendFail".T(), this, MessageDialogType.Error);
                     }
                 }
             }

@@ -1,10 +1,12 @@
 // Stand-in for the program's back-end server. It keeps its state in memory: sign-in is a plain
 // stand-in that opens a session for any ID with a password; single sign-on hands out one-time
-// tokens; the update service offers what was published to it (nothing at start).
+// tokens; the update service offers what was published to it (nothing at start); crash reports
+// are kept as they come in.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -18,6 +20,8 @@ namespace LanvaNo.StubServer
         private readonly string prefix;
         private readonly ConcurrentDictionary<string, string> sessions = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> singleSignOnTokens = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<int, CrashReportEntry> crashReports = new ConcurrentDictionary<int, CrashReportEntry>();
+        private int lastCrashReportId;
 
         public StubServer(string prefix)
         {
@@ -83,6 +87,12 @@ namespace LanvaNo.StubServer
                     case "GET /api/update":
                         Reply(context, 200, new { version = LatestVersion, setupUrl = LatestSetupUrl });
                         break;
+                    case "POST /api/crashreport":
+                        if (string.IsNullOrWhiteSpace((string)body["content"]))
+                            Reply(context, 400, new { error = "The crash report is empty." });
+                        else
+                            Reply(context, 200, new { id = KeepCrashReport(body) });
+                        break;
                     default:
                         Reply(context, 404, new { error = "Unknown request: " + route });
                         break;
@@ -99,6 +109,18 @@ namespace LanvaNo.StubServer
             var token = Guid.NewGuid().ToString("N");
             sessions[token] = userId;
             return new { token, userId, userName = userId };
+        }
+
+        /// <summary>Keeps a crash report with its attachments (sent as base64) and gives its number.</summary>
+        private int KeepCrashReport(JObject body)
+        {
+            var attachments = new Dictionary<string, byte[]>();
+            foreach (var attachment in body["attachments"] as JArray ?? new JArray())
+                attachments[(string)attachment["name"]] = Convert.FromBase64String((string)attachment["data"] ?? string.Empty);
+
+            var id = System.Threading.Interlocked.Increment(ref lastCrashReportId);
+            crashReports[id] = new CrashReportEntry(id, DateTime.Now, (string)body["userMailAddress"], (string)body["userDescription"], (string)body["content"], attachments);
+            return id;
         }
 
         private static void Reply(HttpListenerContext context, int status, object value)

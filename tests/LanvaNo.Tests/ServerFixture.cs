@@ -5,6 +5,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Xunit;
+
+// The tests share the active profile and the server's client, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace LanvaNo.Tests
 {

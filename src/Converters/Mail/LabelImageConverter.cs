@@ -1,4 +1,3 @@
-using Jaldevo.Utility.CommonDatas.Types;
 using System;
 using System.Globalization;
 using System.Windows;
@@ -19,7 +18,7 @@ namespace LanvaNo.Converters.Mail
 
             if (mailLabel != null)
             {
-                return InstanceHolder048.LoadTintedImage("LabelTagImage", mailLabel.Color(), StringResourceLoader.GetString(12627));
+                return InstanceHolder048.LoadTintedImage("LabelTagImage", mailLabel.Color, StringResourceLoader.GetString(12627));
             }
             else
             {

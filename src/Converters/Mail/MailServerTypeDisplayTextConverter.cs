@@ -1,10 +1,16 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Markup;
-using LanvaNo.Service.Mail;
 
 namespace LanvaNo.Converters.Mail {
     public partial class MailServerTypeDisplayTextConverter : MarkupExtension, IValueConverter {
+        /// <summary>
+        /// The mail server type's name, for example "Imap"; null stays null.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            return value?.ToString();
+        }
+
         /// <summary>
         /// Display text is one-way; converting back always throws.
         /// </summary>

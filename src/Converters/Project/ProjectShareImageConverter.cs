@@ -1,4 +1,3 @@
-using Jaldevo.Utility.CommonDatas.Types;
 using System;
 using System.Globalization;
 using System.Windows;

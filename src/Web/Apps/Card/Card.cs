@@ -7,7 +7,6 @@ using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Types.Card.Tonnage;
-using LanvaNo.ViewModel.Card;
 using LanvaNo.Web.Apps.Area;
 using System;
 using System.Collections.Generic;
@@ -182,7 +181,7 @@ class TonnageCardObj
     /// OpenArea is projected with Select, so the card item's OpenArea must not be null or this
     /// throws.
     /// </summary>
-    public static TonnageCardObj From(Message.Card.Records.Tonnage.TonnageRecord record)
+    public static TonnageCardObj From(TonnageRecord record)
     {
         var cardItem = record.ToCardItem();
         
@@ -225,7 +224,7 @@ class CargoCardObj
     /// <summary>
     /// LoadingPort and DischargingPort are both projected directly; either being null throws.
     /// </summary>
-    public static CargoCardObj From(Message.Card.Records.Cargo.CargoRecord record)
+    public static CargoCardObj From(CargoRecord record)
     {
         var cardItem = record.ToCardItem();
         
@@ -269,7 +268,7 @@ class TcCardObj
     /// <summary>
     /// DeliveryArea and RedeliveryArea must be non-null, as they are projected with Select.
     /// </summary>
-    public static TcCardObj From(Message.Card.Records.Tc.TcRecord record)
+    public static TcCardObj From(TcRecord record)
     {
         var cardItem = record.ToCardItem();
 

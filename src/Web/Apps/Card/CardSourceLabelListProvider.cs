@@ -341,7 +341,7 @@ namespace LanvaNo.Web.Apps.Card
 	}
 }
 
-internal static class CardConversions
+internal static partial class CardConversions
 {
 	/// <summary>
 	/// Makes a new collection on every call. A null list throws, and an empty list gives an empty

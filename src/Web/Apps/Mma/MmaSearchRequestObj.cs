@@ -1,5 +1,4 @@
 using LanvaNo.Types;
-using LanvaNo.Types.Bunker;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Mma.Ranking;
 using System;

@@ -1,0 +1,11 @@
+using DevExpress.Xpf.Editors;
+
+namespace Jaldevo.App.Controls
+{
+    /// <summary>
+    /// The program's number editor.
+    /// </summary>
+    public class GeneralSpinEdit : SpinEdit
+    {
+    }
+}

@@ -1,0 +1,39 @@
+using Jaldevo.App.Web;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Wpf;
+using System;
+using System.Threading.Tasks;
+
+namespace Jaldevo.App.Controls
+{
+    /// <summary>
+    /// Shows a local page in WebView2 and carries the page's requests to a handler, whose answers
+    /// go back to the page as messages.
+    /// </summary>
+    internal sealed class WebPageHost
+    {
+        private readonly Func<ApiParams, Task<ApiResult>> handler;
+
+        public WebPageHost(Func<ApiParams, Task<ApiResult>> handler)
+        {
+            this.handler = handler;
+            Browser.WebMessageReceived += Browser_WebMessageReceived;
+        }
+
+        public WebView2 Browser { get; } = new WebView2();
+
+        public async Task NavigateAsync(string url)
+        {
+            await Browser.EnsureCoreWebView2Async();
+            Browser.CoreWebView2.Navigate(url);
+        }
+
+        /// <summary>Sends a message to the page, a JSON text.</summary>
+        public void PostMessage(string json) => Browser.CoreWebView2?.PostWebMessageAsJson(json);
+
+        private async void Browser_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
+        {
+            PostMessage(await ApiRequestDispatcher.DispatchAsync(e.WebMessageAsJson, handler));
+        }
+    }
+}
