@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace LanvaNo.StubServer
 {
-    public sealed class StubServer : IDisposable
+    public sealed partial class StubServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly string prefix;
@@ -94,7 +94,8 @@ namespace LanvaNo.StubServer
                             Reply(context, 200, new { id = KeepCrashReport(body) });
                         break;
                     default:
-                        Reply(context, 404, new { error = "Unknown request: " + route });
+                        if (!ServeArea(context, route, body))
+                            Reply(context, 404, new { error = "Unknown request: " + route });
                         break;
                 }
             }
@@ -102,6 +103,37 @@ namespace LanvaNo.StubServer
             {
                 Reply(context, 500, new { error = ex.Message });
             }
+        }
+
+        /// <summary>The areas' services, each in its own file: the first that knows the route answers it.</summary>
+        private bool ServeArea(HttpListenerContext context, string route, JObject body)
+        {
+            var handled = false;
+            ServeMail(context, route, body, ref handled);
+            if (!handled) ServeContacts(context, route, body, ref handled);
+            if (!handled) ServeCards(context, route, body, ref handled);
+            if (!handled) ServeVessels(context, route, body, ref handled);
+            if (!handled) ServeSchedule(context, route, body, ref handled);
+            if (!handled) ServeOptions(context, route, body, ref handled);
+            if (!handled) ServeProjects(context, route, body, ref handled);
+            if (!handled) ServeAnalysis(context, route, body, ref handled);
+            return handled;
+        }
+
+        partial void ServeMail(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeContacts(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeCards(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeVessels(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeSchedule(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeOptions(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeProjects(HttpListenerContext context, string route, JObject body, ref bool handled);
+        partial void ServeAnalysis(HttpListenerContext context, string route, JObject body, ref bool handled);
+
+        /// <summary>The user that the request's session token names, or null.</summary>
+        private string SessionUser(HttpListenerContext context)
+        {
+            var token = context.Request.Headers["X-Session-Token"] ?? string.Empty;
+            return sessions.TryGetValue(token, out var user) ? user : null;
         }
 
         private object OpenSession(string userId)
