@@ -1,13 +1,8 @@
-using DevExpress.Mvvm.Native;
 using Jaldevo.App;
-using Jaldevo.App.Json;
 using Jaldevo.App.Web;
 using LanvaNo.Card.Records.Cargo;
 using LanvaNo.Card.Records.Tc;
 using LanvaNo.Card.Records.Tonnage;
-using LanvaNo.Enumeration;
-using LanvaNo.Model.Html;
-using LanvaNo.Models.Project;
 using LanvaNo.Types;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
@@ -123,8 +118,8 @@ public partial class CardApiHandlers
 
         return new CardStatusMessageObj 
         {
-            Status = loadingStatus.ToString(),
-            Msg = loadingStatus.GetDescription()
+            Code = loadingStatus.ToString(),
+            Message = loadingStatus.GetDescription()
         };
     }
 
@@ -176,8 +171,8 @@ public partial class CardApiHandlers
 
     private async Task<ApiResult> GetTonnageCard(ApiParams param)
     {
-        // No mail info is supplied when building a card for display.
-        ICardItem card = await this.CreateCard(param,CardType.Tonnage,null);
+        // The stored card is fetched; no card is made for display.
+        ICardItem card = await this.GetCardById(param, CardType.Tonnage);
 
         return ApiResult.Ok(this.ConvertCardItem(card));
     }
@@ -190,7 +185,7 @@ public partial class CardApiHandlers
         // The request is copied onto a new TonnageItem, so the request object itself is never
         // handed to the manager.
         TonnageItem item = new TonnageItem();
-        obj.Assign(item);
+        obj.Card.ApplyTo(item);
 
         return this.CardManager.SaveTonnageForApp(item, index,cardMailInfo);
     }
@@ -203,9 +198,9 @@ public partial class CardApiHandlers
 
         // An Id of zero or less is passed on as a null index, so SaveTonnageForApp receives no
         // position; only a positive Id is passed through as the index.
-        if (tonnageSaveRequestObj.Id > 0)
+        if (tonnageSaveRequestObj.Card.Id > 0)
         {
-            index = tonnageSaveRequestObj.Id;
+            index = tonnageSaveRequestObj.Card.Id;
         }
 
         await this.SaveTonnageRecord(tonnageSaveRequestObj, index);
@@ -218,7 +213,7 @@ public partial class CardApiHandlers
 
     private async Task<ApiResult> GetCargoCard(ApiParams param)
     {
-        return ApiResult.Ok(this.ConvertCardItem(await this.CreateCard(param,CardType.Cargo,null)));
+        return ApiResult.Ok(this.ConvertCardItem(await this.GetCardById(param, CardType.Cargo)));
     }
 
     #endregion

@@ -21,6 +21,8 @@ namespace Jaldevo.App.Web
 
         public static ApiResult Success(object data = null) => new ApiResult(true, data);
 
+        public static ApiResult Ok(object data = null) => Success(data);
+
         public static ApiResult Error(string message) => new ApiResult(false, null, message);
 
         /// <summary>The answer as the page receives it, tagged with the id of its request.</summary>

@@ -90,6 +90,7 @@ namespace MessageLauncher
         private readonly Lazy<SignInVM> signInVM;
         private readonly Lazy<LanvaNo.ViewModel.Vessel.VesselListVM> vesselListVM;
         private readonly ViewModelConfig viewModelConfig = new ViewModelConfig();
+        private readonly Lazy<LanvaNo.ViewModel.Card.CardPageVM> cardPageVM;
 
         private ViewModelFactory()
         {
@@ -108,7 +109,13 @@ namespace MessageLauncher
             messageWindowVM = new Lazy<MessageWindowVM>(CreateMessageWindowVM);
             signInVM = new Lazy<SignInVM>(CreateSignInVM);
             vesselListVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselListVM>(CreateVesselListVM);
+            // The user's cards are kept in the profile's folder, under "Cards".
+            cardPageVM = new Lazy<LanvaNo.ViewModel.Card.CardPageVM>(() => new LanvaNo.ViewModel.Card.CardPageVM(
+                new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
+                    System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards")))), dispatcher));
         }
+
+        public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);
 
         public ThemeService ThemeService => Resolve(themeService);
         public ClipboardService ClipboardService => Resolve(clipboardService);

@@ -1,19 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using LanvaNo.Types.Area;
-using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 
 namespace LanvaNo.Card.Records.Cargo
 {
     /// <summary>
-    /// A stored cargo card of the user's card list, with the mail it came from.
+    /// A stored cargo card, of the user's card list or read out of a mail by mail analysis.
     /// </summary>
-    public class CargoRecord
+    public class CargoRecord : CardRecord
     {
-        public int Id { get; set; }
-
         public string CargoName { get; set; }
 
         public int QuantityMin { get; set; }
@@ -28,19 +26,10 @@ namespace LanvaNo.Card.Records.Cargo
 
         public DateTime? CancelDay { get; set; }
 
-        public string Details { get; set; }
-
-        public DateTime? Sent { get; set; }
-
-        public bool Starred { get; set; }
-
-        public string MailAccountSid { get; set; }
-
-        public string MailMessageId { get; set; }
-
-        public int? ProjectMailId { get; set; }
-
-        /// <summary>A new card item with the record's values; the port lists are copied.</summary>
+        /// <summary>
+        /// A new card item with the record's values; the port lists are copied, and HasMemo tells
+        /// whether the memo has text.
+        /// </summary>
         public CargoItem ToCardItem()
         {
             return new CargoItem
@@ -55,13 +44,24 @@ namespace LanvaNo.Card.Records.Cargo
                 CancelDay = CancelDay,
                 Details = Details,
                 Sent = Sent,
+                Read = Read,
                 Starred = Starred,
+                HasMemo = string.IsNullOrEmpty(Memo) == false,
+                ThreadCount = ThreadCount,
             };
         }
 
-        public CardMailInfo GetCardMailInfo()
+        /// <summary>Takes the card's values as they were edited; id, marks and mail link stay.</summary>
+        public void CopyFrom(CargoItem item)
         {
-            return new CardMailInfo { AccountSid = MailAccountSid, MessageId = MailMessageId, ProjectMailId = ProjectMailId };
+            CargoName = item.CargoName;
+            QuantityMin = item.QuantityMin;
+            QuantityMax = item.QuantityMax;
+            LoadingPort = item.LoadingPort.ToList();
+            DischargingPort = item.DischargingPort.ToList();
+            LayDay = item.LayDay;
+            CancelDay = item.CancelDay;
+            Details = item.Details;
         }
     }
 }

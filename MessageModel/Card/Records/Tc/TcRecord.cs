@@ -1,19 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using LanvaNo.Types.Area;
-using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tc;
 
 namespace LanvaNo.Card.Records.Tc
 {
     /// <summary>
-    /// A stored time-charter card of the user's card list, with the mail it came from.
+    /// A stored time-charter card, of the user's card list or read out of a mail by mail analysis.
     /// </summary>
-    public class TcRecord
+    public class TcRecord : CardRecord
     {
-        public int Id { get; set; }
-
         public string Account { get; set; }
 
         public int QuantityMin { get; set; }
@@ -32,19 +30,10 @@ namespace LanvaNo.Card.Records.Tc
 
         public int DurationMax { get; set; }
 
-        public string Details { get; set; }
-
-        public DateTime? Sent { get; set; }
-
-        public bool Starred { get; set; }
-
-        public string MailAccountSid { get; set; }
-
-        public string MailMessageId { get; set; }
-
-        public int? ProjectMailId { get; set; }
-
-        /// <summary>A new card item with the record's values; the area lists are copied.</summary>
+        /// <summary>
+        /// A new card item with the record's values; the area lists are copied, and HasMemo tells
+        /// whether the memo has text.
+        /// </summary>
         public TcItem ToCardItem()
         {
             return new TcItem
@@ -61,13 +50,26 @@ namespace LanvaNo.Card.Records.Tc
                 DurationMax = DurationMax,
                 Details = Details,
                 Sent = Sent,
+                Read = Read,
                 Starred = Starred,
+                HasMemo = string.IsNullOrEmpty(Memo) == false,
+                ThreadCount = ThreadCount,
             };
         }
 
-        public CardMailInfo GetCardMailInfo()
+        /// <summary>Takes the card's values as they were edited; id, marks and mail link stay.</summary>
+        public void CopyFrom(TcItem item)
         {
-            return new CardMailInfo { AccountSid = MailAccountSid, MessageId = MailMessageId, ProjectMailId = ProjectMailId };
+            Account = item.Account;
+            QuantityMin = item.QuantityMin;
+            QuantityMax = item.QuantityMax;
+            DeliveryArea = item.DeliveryArea.ToList();
+            RedeliveryArea = item.RedeliveryArea.ToList();
+            LayDay = item.LayDay;
+            CancelDay = item.CancelDay;
+            DurationMin = item.DurationMin;
+            DurationMax = item.DurationMax;
+            Details = item.Details;
         }
     }
 }

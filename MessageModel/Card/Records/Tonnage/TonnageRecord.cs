@@ -1,19 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using Jaldevo.Types;
 using LanvaNo.Types.Area;
-using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
 
 namespace LanvaNo.Card.Records.Tonnage
 {
     /// <summary>
-    /// A stored tonnage card of the user's card list, with the mail it came from.
+    /// A stored tonnage card, of the user's card list or read out of a mail by mail analysis.
     /// </summary>
-    public class TonnageRecord
+    public class TonnageRecord : CardRecord
     {
-        public int Id { get; set; }
-
         public string VesselName { get; set; }
 
         public int Dwt { get; set; }
@@ -26,21 +25,20 @@ namespace LanvaNo.Card.Records.Tonnage
 
         public DateTime? OpenDateEnd { get; set; }
 
-        public string Details { get; set; }
-
         public int? VesselId { get; set; }
 
-        public DateTime? Sent { get; set; }
+        public VesselDataSpeed FullSpeed { get; set; } = new VesselDataSpeed();
 
-        public bool Starred { get; set; }
+        public VesselDataConsumptionData FullBunkerConsumption { get; set; } = new VesselDataConsumptionData();
 
-        public string MailAccountSid { get; set; }
+        public VesselDataSpeed EcoSpeed { get; set; } = new VesselDataSpeed();
 
-        public string MailMessageId { get; set; }
+        public VesselDataConsumptionData EcoBunkerConsumption { get; set; } = new VesselDataConsumptionData();
 
-        public int? ProjectMailId { get; set; }
-
-        /// <summary>A new card item with the record's values; the areas are copied.</summary>
+        /// <summary>
+        /// A new card item with the record's values; the areas are copied, and HasMemo tells
+        /// whether the memo has text.
+        /// </summary>
         public TonnageItem ToCardItem()
         {
             return new TonnageItem
@@ -55,13 +53,32 @@ namespace LanvaNo.Card.Records.Tonnage
                 Details = Details,
                 VesselId = VesselId,
                 Sent = Sent,
+                Read = Read,
                 Starred = Starred,
+                HasMemo = string.IsNullOrEmpty(Memo) == false,
+                ThreadCount = ThreadCount,
+                FullSpeed = FullSpeed,
+                FullBunkerConsumption = FullBunkerConsumption,
+                EcoSpeed = EcoSpeed,
+                EcoBunkerConsumption = EcoBunkerConsumption,
             };
         }
 
-        public CardMailInfo GetCardMailInfo()
+        /// <summary>Takes the card's values as they were edited; id, marks and mail link stay.</summary>
+        public void CopyFrom(TonnageItem item)
         {
-            return new CardMailInfo { AccountSid = MailAccountSid, MessageId = MailMessageId, ProjectMailId = ProjectMailId };
+            VesselName = item.VesselName;
+            Dwt = item.Dwt;
+            Built = item.Built;
+            OpenArea = item.OpenArea.ToList();
+            OpenDateStart = item.OpenDateStart;
+            OpenDateEnd = item.OpenDateEnd;
+            Details = item.Details;
+            VesselId = item.VesselId;
+            FullSpeed = item.FullSpeed;
+            FullBunkerConsumption = item.FullBunkerConsumption;
+            EcoSpeed = item.EcoSpeed;
+            EcoBunkerConsumption = item.EcoBunkerConsumption;
         }
     }
 }

@@ -1,73 +1,11 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using LanvaNo.Types.Area;
-using LanvaNo.Types.Card.Tc;
+using LanvaNo.Card.Records.Tc;
 
 namespace LanvaNo.Mma.Records.Tc
 {
     /// <summary>
-    /// A stored time-charter card that mail analysis read out of a mail.
+    /// A stored Tc card as mail analysis names it: the card list's record.
     /// </summary>
-    public class MmaTcRecord
+    public class MmaTcRecord : TcRecord
     {
-        public int Id { get; set; }
-
-        public string Account { get; set; }
-
-        public int QuantityMin { get; set; }
-
-        public int QuantityMax { get; set; }
-
-        public List<AreaItem> DeliveryArea { get; set; } = new List<AreaItem>();
-
-        public List<AreaItem> RedeliveryArea { get; set; } = new List<AreaItem>();
-
-        public DateTime? LayDay { get; set; }
-
-        public DateTime? CancelDay { get; set; }
-
-        public int DurationMin { get; set; }
-
-        public int DurationMax { get; set; }
-
-        public string Details { get; set; }
-
-        public DateTime? Sent { get; set; }
-
-        public bool Read { get; set; }
-
-        public bool Starred { get; set; }
-
-        public string Memo { get; set; }
-
-        public int ThreadCount { get; set; }
-
-        /// <summary>
-        /// A new card item with the record's values; the area lists are copied, and HasMemo tells
-        /// whether the memo has text.
-        /// </summary>
-        public TcItem ToCardItem()
-        {
-            return new TcItem
-            {
-                Id = Id,
-                Account = Account,
-                QuantityMin = QuantityMin,
-                QuantityMax = QuantityMax,
-                DeliveryArea = new ObservableCollection<AreaItem>(DeliveryArea),
-                RedeliveryArea = new ObservableCollection<AreaItem>(RedeliveryArea),
-                LayDay = LayDay,
-                CancelDay = CancelDay,
-                DurationMin = DurationMin,
-                DurationMax = DurationMax,
-                Details = Details,
-                Sent = Sent,
-                Read = Read,
-                Starred = Starred,
-                HasMemo = string.IsNullOrEmpty(Memo) == false,
-                ThreadCount = ThreadCount,
-            };
-        }
     }
 }

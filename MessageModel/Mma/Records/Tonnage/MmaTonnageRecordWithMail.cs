@@ -1,4 +1,3 @@
-using LanvaNo.Types.Card;
 using LanvaNo.Types.Mma;
 
 namespace LanvaNo.Mma.Records.Tonnage
@@ -10,35 +9,5 @@ namespace LanvaNo.Mma.Records.Tonnage
     public class MmaTonnageRecordWithMail : MmaTonnageRecord
     {
         public TonnageThreadCriteria? ThreadCriteria { get; set; }
-
-        public string MailAccountSid { get; set; }
-
-        public string MailMessageId { get; set; }
-
-        public int? ProjectMailId { get; set; }
-
-        public string SenderName { get; set; }
-
-        public string SenderMail { get; set; }
-
-        public string SenderPhone { get; set; }
-
-        public string SenderMobile { get; set; }
-
-        public CardMailInfo GetCardMailInfo()
-        {
-            return new CardMailInfo { AccountSid = MailAccountSid, MessageId = MailMessageId, ProjectMailId = ProjectMailId };
-        }
-
-        /// <summary>The mail's sender, or null when the mail names no sender.</summary>
-        public CardContactInfo GetCardContactInfo()
-        {
-            if (string.IsNullOrEmpty(SenderName) && string.IsNullOrEmpty(SenderMail))
-            {
-                return null;
-            }
-
-            return new CardContactInfo { From = SenderName, Mail = SenderMail, Phone = SenderPhone, Mobile = SenderMobile };
-        }
     }
 }

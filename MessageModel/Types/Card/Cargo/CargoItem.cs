@@ -7,7 +7,7 @@ namespace LanvaNo.Types.Card.Cargo
     /// <summary>
     /// A cargo card: a cargo and its quantity to carry between ports within a laycan.
     /// </summary>
-    public class CargoItem
+    public class CargoItem : ICardItem
     {
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }

@@ -8,7 +8,7 @@ namespace LanvaNo.Types.Card.Tc
     /// A time-charter card: a charterer's demand for a vessel size, delivered and redelivered in
     /// given areas, for a duration in days.
     /// </summary>
-    public class TcItem
+    public class TcItem : ICardItem
     {
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }

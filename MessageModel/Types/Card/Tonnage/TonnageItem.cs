@@ -9,7 +9,7 @@ namespace LanvaNo.Types.Card.Tonnage
     /// <summary>
     /// A tonnage card: a vessel offered open at a place and time, with its speeds and consumption.
     /// </summary>
-    public class TonnageItem
+    public class TonnageItem : ICardItem
     {
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }

@@ -5,7 +5,6 @@ using Jaldevo.Types;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace LanvaNo.Web.Apps.Area;
 

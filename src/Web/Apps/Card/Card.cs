@@ -2,7 +2,6 @@ using LanvaNo.Card;
 using LanvaNo.Card.Records.Cargo;
 using LanvaNo.Card.Records.Tc;
 using LanvaNo.Card.Records.Tonnage;
-using LanvaNo.Converters;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;

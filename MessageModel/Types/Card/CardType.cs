@@ -1,0 +1,10 @@
+namespace LanvaNo.Types.Card
+{
+    /// <summary>The kinds of card: a vessel open (tonnage), a cargo to carry, a time charter.</summary>
+    public enum CardType
+    {
+        Tonnage,
+        Cargo,
+        Tc,
+    }
+}

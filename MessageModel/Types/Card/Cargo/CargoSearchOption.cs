@@ -1,0 +1,21 @@
+namespace LanvaNo.Types.Card.Cargo
+{
+    /// <summary>
+    /// A search over the user's cargo cards: starred ones only or all, one page of FetchCount
+    /// cards, ordered by a field (Id, Sent, CargoName, LayDay…) ascending or descending.
+    /// </summary>
+    public class CargoSearchOption
+    {
+        public bool Starred { get; set; }
+
+        /// <summary>The page, counted from 1.</summary>
+        public int PageNumber { get; set; }
+
+        public int FetchCount { get; set; }
+
+        public string OrderField { get; set; }
+
+        /// <summary>"desc" for descending; anything else ascends.</summary>
+        public string OrderDirection { get; set; }
+    }
+}

@@ -1,0 +1,289 @@
+using LanvaNo.Card.Records;
+using LanvaNo.Card.Records.Cargo;
+using LanvaNo.Card.Records.Tc;
+using LanvaNo.Card.Records.Tonnage;
+using LanvaNo.Types;
+using LanvaNo.Types.Card;
+using LanvaNo.Types.Card.Cargo;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.Types.Card.Tonnage;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace LanvaNo.ViewModel.Card
+{
+    public class CardCreatedEventArgs : EventArgs
+    {
+        public CardCreatedEventArgs(CardType cardType, int cardId)
+        {
+            CardType = cardType;
+            CardId = cardId;
+        }
+
+        public CardType CardType { get; }
+
+        public int CardId { get; }
+    }
+
+    /// <summary>
+    /// The user's tonnage, cargo and TC cards: loads them from the card store, creates, saves,
+    /// copies, deletes and searches them, and tells its listeners when cards were created, sent
+    /// or (re)loaded. Every change is written to the store at once.
+    /// </summary>
+    public class CardManager
+    {
+        private readonly CardStore store;
+        private readonly object sync = new object();
+        private Dictionary<CardType, List<CardRecord>> cards;
+        private LoadingStatus loadingStatus;
+
+        public CardManager(CardStore store)
+        {
+            this.store = store;
+        }
+
+        public event EventHandler<CardCreatedEventArgs> CardCreated;
+
+        public event EventHandler CardSended;
+
+        public event EventHandler<LoadingStatus> CardLoadingStatusChanged;
+
+        /// <summary>Cards that the user chose to send; the mail compose takes them up.</summary>
+        public event EventHandler<List<ICardItem>> SendRequested;
+
+        public LoadingStatus LoadingStatus => loadingStatus;
+
+        /// <summary>The stored cards of the type, read from the store when first asked for.</summary>
+        public List<CardRecord> GetRecords(CardType cardType)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                return cards[cardType].ToList();
+            }
+        }
+
+        /// <summary>Reads all cards from the store again.</summary>
+        public void Refresh()
+        {
+            lock (sync)
+            {
+                cards = null;
+                EnsureLoaded();
+            }
+        }
+
+        public CardRecord GetRecord(CardType cardType, int cardId)
+        {
+            return GetRecords(cardType).FirstOrDefault(x => x.Id == cardId);
+        }
+
+        /// <summary>The card as an item of its type, or null when there is no such card.</summary>
+        public Task<ICardItem> GetItem(CardType cardType, int cardId)
+        {
+            return Task.FromResult(ToCardItem(GetRecord(cardType, cardId)));
+        }
+
+        /// <summary>The cards of the ids that exist, in the order of the ids.</summary>
+        public Task<List<ICardItem>> GetItemListByIds(CardType cardType, List<int> cardIds)
+        {
+            var records = GetRecords(cardType);
+            return Task.FromResult(cardIds
+                .Select(id => records.FirstOrDefault(x => x.Id == id))
+                .Where(x => x != null)
+                .Select(ToCardItem)
+                .ToList());
+        }
+
+        public Task<TonnageRecord> SaveTonnage(TonnageItem item, int? cardId, CardMailInfo mailInfo)
+        {
+            return Task.FromResult(Save<TonnageRecord>(CardType.Tonnage, cardId, mailInfo, x => x.CopyFrom(item)));
+        }
+
+        public Task<CargoRecord> SaveCargo(CargoItem item, int? cardId, CardMailInfo mailInfo)
+        {
+            return Task.FromResult(Save<CargoRecord>(CardType.Cargo, cardId, mailInfo, x => x.CopyFrom(item)));
+        }
+
+        public Task<TcRecord> SaveTc(TcItem item, int? cardId, CardMailInfo mailInfo)
+        {
+            return Task.FromResult(Save<TcRecord>(CardType.Tc, cardId, mailInfo, x => x.CopyFrom(item)));
+        }
+
+        /// <summary>
+        /// Copies the cards as new cards (new ids, not sent) after the last card; returns the new
+        /// ids. Ids of no card are passed over.
+        /// </summary>
+        public Task<List<int>> Copy(CardType cardType, List<int> cardIds)
+        {
+            var newIds = new List<int>();
+            lock (sync)
+            {
+                EnsureLoaded();
+                var list = cards[cardType];
+                foreach (var record in cardIds.Select(id => list.FirstOrDefault(x => x.Id == id)).Where(x => x != null).ToList())
+                {
+                    var copy = (CardRecord)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(record), record.GetType());
+                    copy.Id = NextId(list);
+                    copy.Sent = null;
+                    list.Add(copy);
+                    newIds.Add(copy.Id);
+                }
+                store.Save(cardType, list);
+            }
+            foreach (var id in newIds)
+            {
+                CardCreated?.Invoke(this, new CardCreatedEventArgs(cardType, id));
+            }
+            return Task.FromResult(newIds);
+        }
+
+        /// <summary>Deletes the cards; returns how many there were.</summary>
+        public Task<int> Delete(CardType cardType, List<int> cardIds)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                var count = cards[cardType].RemoveAll(x => cardIds.Contains(x.Id));
+                store.Save(cardType, cards[cardType]);
+                return Task.FromResult(count);
+            }
+        }
+
+        /// <summary>
+        /// One page of the cargo cards, starred ones only when asked, ordered by the option's
+        /// field (by id when it names none), and, with a mail, only the cards made from that mail.
+        /// </summary>
+        public SearchPage<CargoRecord> SearchCargo(CargoSearchOption option, CardMailInfo mailInfo)
+        {
+            IEnumerable<CargoRecord> found = GetRecords(CardType.Cargo).Cast<CargoRecord>();
+            if (option.Starred)
+            {
+                found = found.Where(x => x.Starred);
+            }
+            if (mailInfo != null && mailInfo.IsValid())
+            {
+                found = found.Where(x => x.MailAccountSid == mailInfo.AccountSid && x.MailMessageId == mailInfo.MessageId && x.ProjectMailId == mailInfo.ProjectMailId);
+            }
+
+            var property = typeof(CargoRecord).GetProperty(string.IsNullOrEmpty(option.OrderField) ? nameof(CargoRecord.Id) : option.OrderField,
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            if (property == null)
+            {
+                throw new ArgumentException($"Cargo cards have no field '{option.OrderField}'.");
+            }
+            found = string.Equals(option.OrderDirection, "desc", StringComparison.OrdinalIgnoreCase)
+                ? found.OrderByDescending(property.GetValue)
+                : found.OrderBy(property.GetValue);
+
+            var all = found.ToList();
+            var pageSize = option.FetchCount > 0 ? option.FetchCount : Math.Max(all.Count, 1);
+            var pageNumber = Math.Max(option.PageNumber, 1);
+            return new SearchPage<CargoRecord>
+            {
+                DataArray = all.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList(),
+                TotalCount = all.Count,
+                TotalPage = (all.Count + pageSize - 1) / pageSize,
+                PageSize = pageSize,
+                PageNumber = pageNumber,
+            };
+        }
+
+        /// <summary>Hands the cards to the mail compose, which sends them as a mail.</summary>
+        public async Task Send(CardType cardType, List<int> cardIds)
+        {
+            var items = await GetItemListByIds(cardType, cardIds);
+            SendRequested?.Invoke(this, items);
+        }
+
+        /// <summary>Marks the cards as sent now, once their mail went out.</summary>
+        public void MarkSent(CardType cardType, List<int> cardIds)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                foreach (var record in cards[cardType].Where(x => cardIds.Contains(x.Id)))
+                {
+                    record.Sent = DateTime.Now;
+                }
+                store.Save(cardType, cards[cardType]);
+            }
+            CardSended?.Invoke(this, EventArgs.Empty);
+        }
+
+        private T Save<T>(CardType cardType, int? cardId, CardMailInfo mailInfo, Action<T> apply) where T : CardRecord, new()
+        {
+            T record;
+            bool created = false;
+            lock (sync)
+            {
+                EnsureLoaded();
+                var list = cards[cardType];
+                if (cardId.HasValue)
+                {
+                    record = (T)list.FirstOrDefault(x => x.Id == cardId.Value)
+                        ?? throw new KeyNotFoundException($"There is no {cardType} card {cardId.Value}.");
+                }
+                else
+                {
+                    record = new T { Id = NextId(list) };
+                    list.Add(record);
+                    created = true;
+                }
+                apply(record);
+                record.SetCardMailInfo(mailInfo);
+                store.Save(cardType, list);
+            }
+            if (created)
+            {
+                CardCreated?.Invoke(this, new CardCreatedEventArgs(cardType, record.Id));
+            }
+            return record;
+        }
+
+        private void EnsureLoaded()
+        {
+            if (cards != null)
+            {
+                return;
+            }
+
+            SetLoadingStatus(LoadingStatus.Loading);
+            try
+            {
+                cards = Enum.GetValues<CardType>().ToDictionary(x => x, store.Load);
+            }
+            catch
+            {
+                SetLoadingStatus(LoadingStatus.Failed);
+                throw;
+            }
+            SetLoadingStatus(LoadingStatus.Loaded);
+        }
+
+        private void SetLoadingStatus(LoadingStatus status)
+        {
+            loadingStatus = status;
+            CardLoadingStatusChanged?.Invoke(this, status);
+        }
+
+        private static int NextId(List<CardRecord> list) => list.Count == 0 ? 1 : list.Max(x => x.Id) + 1;
+
+        private static ICardItem ToCardItem(CardRecord record)
+        {
+            switch (record)
+            {
+                case TonnageRecord tonnage:
+                    return tonnage.ToCardItem();
+                case CargoRecord cargo:
+                    return cargo.ToCardItem();
+                case TcRecord tc:
+                    return tc.ToCardItem();
+            }
+            return null;
+        }
+    }
+}

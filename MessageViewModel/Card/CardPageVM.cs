@@ -1,0 +1,39 @@
+using System;
+
+namespace LanvaNo.ViewModel.Card
+{
+    /// <summary>
+    /// The card page: its card manager view model, and the way its requests reach the view
+    /// models' thread.
+    /// </summary>
+    public class CardPageVM
+    {
+        public CardPageVM(CardManagerVM cardManagerVM, IUIDispatcher invokeVM)
+        {
+            CardManagerVM = cardManagerVM;
+            InvokeVM = invokeVM;
+        }
+
+        public CardManagerVM CardManagerVM { get; }
+
+        public IUIDispatcher InvokeVM { get; }
+
+        /// <summary>The card lists, loaded into the view model when first asked for.</summary>
+        public object GetCardsForApp()
+        {
+            CardManagerVM.UpdateCardsForApp();
+            return CardManagerVM.GetCards();
+        }
+    }
+
+    public static class UIDispatcherExtensions
+    {
+        /// <summary>Runs the function through the dispatcher and hands back its result.</summary>
+        public static T Invoke<T>(this IUIDispatcher dispatcher, Func<T> function)
+        {
+            T result = default;
+            dispatcher.Invoke(() => result = function());
+            return result;
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using Jaldevo.App.Web;
+using LanvaNo.Card.Records;
+using LanvaNo.Card.Records.Cargo;
+using LanvaNo.Card.Records.Tc;
+using LanvaNo.Card.Records.Tonnage;
+using LanvaNo.Types.Card;
+using LanvaNo.Types.Card.Cargo;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.ViewModel.Card;
+using LanvaNo.Web.Apps.Card;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+/// <summary>
+/// The card page's handler: the page, the targets of Run that the other pieces do not hold,
+/// written from the card manager calls of their siblings.
+/// </summary>
+public partial class CardApiHandlers
+{
+    public CardApiHandlers(CardPageVM projectPage)
+    {
+        ProjectPage = projectPage;
+    }
+
+    private CardPageVM ProjectPage { get; }
+
+    private CardPageVM ProjectModel => ProjectPage;
+
+    /// <summary>The request's type's cards, as the page shows them.</summary>
+    private Task<ApiResult> ListCard(ApiParams param)
+    {
+        CardIdsRequestObj request = ParamFactory.Create<CardIdsRequestObj>(param);
+        List<CardRecord> records = this.CardManager.ListCardsForApp(this.ParseCardType(request.Type));
+
+        return Task.FromResult(ApiResult.Ok(records.Select(ConvertCardRecord).ToList()));
+    }
+
+    private async Task<ApiResult> GetCard(ApiParams param)
+    {
+        CardItemRequestObj request = ParamFactory.Create<CardItemRequestObj>(param);
+
+        return ApiResult.Ok(this.ConvertCardItem(await this.GetStoredCard(this.ParseCardType(request.Type), request.CardId.GetValueOrDefault())));
+    }
+
+    private Task<ApiResult> GetStatus()
+    {
+        return Task.FromResult(ApiResult.Ok(this.BuildStatus()));
+    }
+
+    private async Task<ApiResult> SaveCargoCard(ApiParams param)
+    {
+        CargoSaveRequestObj request = ParamFactory.Create<CargoSaveRequestObj>(param);
+        CargoItem item = new CargoItem();
+        request.Card.ApplyTo(item);
+
+        await this.CardManager.SaveCargoForApp(item, request.Card.Id > 0 ? request.Card.Id : null, null);
+        this.ResetCard();
+
+        return ApiResult.Ok();
+    }
+
+    private async Task<ApiResult> SaveTcCard(ApiParams param)
+    {
+        TcSaveRequestObj request = ParamFactory.Create<TcSaveRequestObj>(param);
+        TcItem item = new TcItem();
+        request.Card.ApplyTo(item);
+
+        await this.CardManager.SaveTcForApp(item, request.Card.Id > 0 ? request.Card.Id : null, null);
+        this.ResetCard();
+
+        return ApiResult.Ok();
+    }
+
+    private async Task<ApiResult> GetTcCard(ApiParams param)
+    {
+        return ApiResult.Ok(this.ConvertCardItem(await this.GetCardById(param, CardType.Tc)));
+    }
+
+    private Task<ApiResult> CopyTonnageCard(ApiParams param) => this.CopyCard(param, CardType.Tonnage);
+
+    private Task<ApiResult> CopyCargoCard(ApiParams param) => this.CopyCard(param, CardType.Cargo);
+
+    private Task<ApiResult> CopyTcCard(ApiParams param) => this.CopyCard(param, CardType.Tc);
+
+    private Task<ApiResult> Update()
+    {
+        this.ResetCard();
+
+        return Task.FromResult(ApiResult.Ok());
+    }
+
+    /// <summary>Hands the request's cards on to be sent as a mail.</summary>
+    private async Task<ApiResult> SendCard(ApiParams param)
+    {
+        await this.CardManager.SendCardsForApp(param);
+
+        return ApiResult.Ok();
+    }
+
+    /// <summary>The stored card that the request names; a fetch makes no card.</summary>
+    private Task<ICardItem> GetCardById(ApiParams param, CardType cardType)
+    {
+        return this.GetStoredCard(cardType, ParamFactory.Create<GetCardByIdRequestObj>(param).CardId);
+    }
+
+    private async Task<ICardItem> GetStoredCard(CardType cardType, int cardId)
+    {
+        return await this.CardManager.GetCardForApp(cardType, cardId)
+            ?? throw new KeyNotFoundException($"There is no {cardType} card {cardId}.");
+    }
+
+    private async Task<ApiResult> CopyCard(ApiParams param, CardType cardType)
+    {
+        GetCardByIdRequestObj request = ParamFactory.Create<GetCardByIdRequestObj>(param);
+        ICardItem copy = await this.CardManager.CopyCardForApp(cardType, request.CardId)
+            ?? throw new KeyNotFoundException($"There is no {cardType} card {request.CardId}.");
+
+        return ApiResult.Ok(this.ConvertCardItem(copy));
+    }
+
+    private static object ConvertCardRecord(CardRecord record)
+    {
+        switch (record)
+        {
+            case TonnageRecord tonnage:
+                return TonnageCardObj.From(tonnage);
+            case CargoRecord cargo:
+                return CargoCardObj.From(cargo);
+            default:
+                return TcCardObj.From((TcRecord)record);
+        }
+    }
+}
