@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using LanvaNo.Types.Card;
-using LanvaNo.Types.Card.Base;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Types.Card.Tonnage;
