@@ -51,10 +51,8 @@ public partial class CardApiHandlers
     private async Task<ApiResult> SaveCargoCard(ApiParams param)
     {
         CargoSaveRequestObj request = ParamFactory.Create<CargoSaveRequestObj>(param);
-        CargoItem item = new CargoItem();
-        request.Card.ApplyTo(item);
 
-        await this.CardManager.SaveCargoForApp(item, request.Card.Id > 0 ? request.Card.Id : null, null);
+        await this.SaveCargoRecord(request, request.Card.Id > 0 ? request.Card.Id : null);
         this.ResetCard();
 
         return ApiResult.Ok();
@@ -63,13 +61,45 @@ public partial class CardApiHandlers
     private async Task<ApiResult> SaveTcCard(ApiParams param)
     {
         TcSaveRequestObj request = ParamFactory.Create<TcSaveRequestObj>(param);
-        TcItem item = new TcItem();
-        request.Card.ApplyTo(item);
 
-        await this.CardManager.SaveTcForApp(item, request.Card.Id > 0 ? request.Card.Id : null, null);
+        await this.SaveTcRecord(request, request.Card.Id > 0 ? request.Card.Id : null);
         this.ResetCard();
 
         return ApiResult.Ok();
+    }
+
+    private Task<CargoRecord> SaveCargoRecord(CargoSaveRequestObj obj, int? index, CardMailInfo cardMailInfo = null)
+    {
+        CargoItem item = new CargoItem();
+        obj.Card.ApplyTo(item);
+
+        return this.CardManager.SaveCargoForApp(item, index, cardMailInfo);
+    }
+
+    private Task<TcRecord> SaveTcRecord(TcSaveRequestObj obj, int? index, CardMailInfo cardMailInfo = null)
+    {
+        TcItem item = new TcItem();
+        obj.Card.ApplyTo(item);
+
+        return this.CardManager.SaveTcForApp(item, index, cardMailInfo);
+    }
+
+    /// <summary>
+    /// A new card of the type from the page's request, linked to the mail it is made from (the
+    /// body of CreateCardState in CardApiHandlers_region0); the mail reading calls it.
+    /// </summary>
+    internal async Task<ICardItem> CreateCard(ApiParams param, CardType cardType, CardMailInfo mailInfo)
+    {
+        if (cardType == CardType.Tonnage)
+        {
+            return await this.SaveTonnageRecord(ParamFactory.Create<TonnageSaveRequestObj>(param), null, mailInfo);
+        }
+        if (cardType == CardType.Cargo)
+        {
+            return await this.SaveCargoRecord(ParamFactory.Create<CargoSaveRequestObj>(param), null, mailInfo);
+        }
+
+        return await this.SaveTcRecord(ParamFactory.Create<TcSaveRequestObj>(param), null, mailInfo);
     }
 
     private async Task<ApiResult> GetTcCard(ApiParams param)

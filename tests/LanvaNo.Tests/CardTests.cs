@@ -1,8 +1,11 @@
 using Jaldevo.App.Web;
+using LanvaNo.Types.Card;
+using LanvaNo.Types.Card.Cargo;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Card;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,11 +17,13 @@ namespace LanvaNo.Tests
     public class CardTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-cards-" + Guid.NewGuid().ToString("N"));
+        private readonly CardManager manager;
         private readonly CardApiHandlers handler;
 
         public CardTests()
         {
-            handler = NewHandler();
+            manager = new CardManager(new CardStore(folder));
+            handler = new CardApiHandlers(new CardPageVM(new CardManagerVM(manager), new UIDispatcher()));
         }
 
         public void Dispose()
@@ -131,6 +136,27 @@ namespace LanvaNo.Tests
 
             var cargo = Ok(await Send("list", new { type = "Cargo" }, NewHandler()));
             Assert.Equal("Grain", (string)cargo.Single()["CargoName"]);
+        }
+
+        [Fact]
+        public async Task Status_TellsWhereTheLoadingStands()
+        {
+            Ok(await SaveCargo("Coal"));
+
+            Assert.Equal("Loaded", (string)Ok(await Send("getCardStatus", null))["Code"]);
+        }
+
+        [Fact]
+        public async Task SendCards_HandsTheNamedCardsToTheMailCompose()
+        {
+            List<ICardItem> handed = null;
+            manager.SendRequested += (s, items) => handed = items;
+            Ok(await SaveCargo("Coal"));
+            Ok(await SaveCargo("Grain"));
+
+            Ok(await Send("send", new { type = "Cargo", cardIds = new[] { 2 } }));
+
+            Assert.Equal("Grain", ((CargoItem)handed.Single()).CargoName);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace LanvaNo.Windows.Card
             // Empty strings are sent when there is no id, so the web editor always receives every
             // key.
             urlParams["label-id"] = labelId.GetValueOrDefault() == 0 ? string.Empty : $"label-id{labelId}";
-            urlParams["vessel-id"] = vesselId != null && vesselId != 0 ? $"label-id{vesselId}" : string.Empty;
+            urlParams["vessel-id"] = vesselId != null && vesselId != 0 ? $"vessel-id{vesselId}" : string.Empty;
             urlParams["vessel-editable"] = allowCreateVessel ? "vessel-editable" : string.Empty;
         }
 
@@ -157,7 +157,7 @@ namespace LanvaNo.Windows.Card
             if (initialItem != null && IsCardFetch(apiMethod))
                 return OK(cardHandler.GetItemByApi(initialItem));
 
-            if (inMemoryEdit && IsCardSave(apiMethod))
+            if (inMemoryEdit && (IsCardSave(apiMethod) || IsCardCreate(apiMethod)))
             {
                 if (saveMailInfo != null && IsCardCreate(apiMethod))
                 {
