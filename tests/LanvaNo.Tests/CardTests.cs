@@ -139,6 +139,18 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task Refresh_ReadsCardsThatAnotherProgramSaved()
+        {
+            var other = NewHandler();
+            Assert.Empty(Ok(await Send("get", null))["Cargo"]);
+            Ok(await Send("saveCargo", new { card = new { cargoName = "Coal" } }, other));
+
+            Ok(await Send("refresh", null));
+
+            Assert.Equal("Coal", (string)Ok(await Send("get", null))["Cargo"].Single()["CargoName"]);
+        }
+
+        [Fact]
         public async Task Status_TellsWhereTheLoadingStands()
         {
             Ok(await SaveCargo("Coal"));
