@@ -42,7 +42,6 @@ namespace LanvaNo.ViewModel.Bridge
 namespace LanvaNo.ViewModel.Calendar
 {
     public class CalendarManager { }
-    public class ScheduleManager { }
 }
 
 namespace LanvaNo.ViewModel.Debug

@@ -87,13 +87,9 @@ public class ScheduleApi {
         var status = SchedVM.GetLiveGatewayStatus();
         LanvaNo.Web.Apps.Schedule.ScheduleStatusObj data =
             new LanvaNo.Web.Apps.Schedule.ScheduleStatusObj();
-        // Item1 and Item2 are the event-changed and tree-changed flags from the view model's live
-        // status; Item3 carries the active calendar and key.
-        data.EventChanged = status.Item1;
-        data.TreeHasChange = status.Item2;
-        data.ActiveCalendarID = status.Item3.ActiveCalendarID.ToString();
-        // A null key is replaced by an empty string so GetHashCodes always has a value to work on.
-        data.WaiForSchKey = (status.Item3.WaiForSchkey ?? string.Empty).GetHashCodes();
+        // Item1 and Item2 are the ready and loading flags from the view model's live status.
+        data.IsReady = status.Item1;
+        data.IsLoading = status.Item2;
         return data;
     }
 
@@ -106,7 +102,7 @@ public class ScheduleApi {
     }
 
     private async Task<ApiResult> DeleteCalendar(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleCalendarRequestObj>();
+        var req = ap.Data.GetValue<ScheduleCalendarRequestObj>();
         // A missing CalendarId is sent on as 0 rather than rejected; the same default applies to
         // group ids and indexes in the other handlers.
         await SchedVM.DeleteCalendarAsync(req.CalendarId ?? 0);
@@ -114,152 +110,146 @@ public class ScheduleApi {
     }
 
     private async Task<ApiResult> GetEventSummary(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventActionObj>();
-        // The event key travels in the request's CalendarId field and is converted with DbKey
-        // before lookup.
-        var eventOccurrence = await SchedVM.GetEventOccurrence(req.CalendarId.DbKey());
+        var req = ap.Data.GetValue<ScheduleEventActionObj>();
+        var eventOccurrence = await SchedVM.GetEventOccurrenceAsync(req.Target.ToTarget());
         ScheduleEventSummaryObj obj = new ScheduleEventSummaryObj();
-        obj.EventSummary = _EventSummaryObj.From(eventOccurrence);
-        string foldersJson = eventOccurrence.Event.BuildFoldersJson();
-        // A null folders string is stored as empty so FoldersJson is never null in the response.
-        if (foldersJson == null)
-            foldersJson = string.Empty;
-        obj.FoldersJson = foldersJson.ToDbString();
+        obj.Event = ScheduleOccurrenceObj.From(eventOccurrence);
+        // A null content is sent as empty so Content is never null in the response.
+        obj.Content = eventOccurrence.Event.Content ?? string.Empty;
         return ApiResult.Success(obj);
     }
 
     private async Task<ApiResult> MoveEvent(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventActionObj>();
+        var req = ap.Data.GetValue<ScheduleEventActionObj>();
         // Both dates use the front end's JSON date format; start and end are passed unchanged,
         // with no check that start precedes end.
-        var start = DateConvert.FromJson(req.StartDate);
-        var end = DateConvert.FromJson(req.EndDate);
-        await SchedVM.MoveEventAsync(req.CalendarId.DbKey(), start, end);
+        var start = ScheduleFormat.ParseDateTime(req.Start);
+        var end = ScheduleFormat.ParseDateTime(req.End);
+        await SchedVM.MoveEventAsync(req.Target.ToTarget(), req.AllSeries, start, end);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> RemoveEvent(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventActionObj>();
-        // The original date identifies which occurrence is meant, since an event key alone may
-        // cover several occurrences.
-        await SchedVM.RemoveEventAsync(req.CalendarId.DbKey(), req.GetOriginalDate());
+        var req = ap.Data.GetValue<ScheduleEventActionObj>();
+        // The target's occurrence index identifies which occurrence is meant, since an event alone
+        // may cover several occurrences.
+        await SchedVM.DeleteEventAsync(req.Target.ToTarget(), req.AllSeries);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> SaveEvent(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventActionObj>();
-        await SchedVM.SaveEventAsync(req.CalendarId.DbKey(), req.GetOriginalDate());
+        var req = ap.Data.GetValue<ScheduleEventActionObj>();
+        await SchedVM.SaveEventLabelAsync(req.Target.ToTarget(), req.AllSeries, req.LabelId);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> CopyEvent(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventActionObj>();
-        await SchedVM.CopyEventAsync(req.CalendarId.DbKey());
+        var req = ap.Data.GetValue<ScheduleEventActionObj>();
+        await SchedVM.CopyEventAsync(req.Target.ToTarget(), req.AllSeries,
+            req.Start == null ? null : ScheduleFormat.ParseDateTime(req.Start),
+            req.End == null ? null : ScheduleFormat.ParseDateTime(req.End));
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> GetEventsInRange(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleEventRangeObj>();
-        var start = DateConvert.FromJson(req.StartDate);
-        var end = DateConvert.FromJson(req.EndDate);
-        // Only calendars listed in VisibleCalendarIDs are searched; the range bounds come from the
-        // same JSON date format as MoveEvent.
-        var occurrences = await SchedVM.GetEventsInRangeAsync(start, end, req.VisibleCalendarIDs.ToList());
+        var req = ap.Data.GetValue<ScheduleEventRangeObj>();
+        var start = ScheduleFormat.ParseDateTime(req.Start);
+        var end = ScheduleFormat.ParseDateTime(req.End);
+        // Only visible calendars are searched; the range bounds come from the same date format as
+        // MoveEvent.
+        var occurrences = await SchedVM.GetEventsInRangeAsync(start, end, req.LabelFilter?.ToFilter());
         return ApiResult.Success(occurrences.Select(ScheduleOccurrenceObj.From).ToList());
     }
 
     private async Task<ApiResult> CreateGroup(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleGroupRequestObj>();
+        var req = ap.Data.GetValue<ScheduleGroupRequestObj>();
         var r = await SchedVM.CreateGroupAsync(req.Name);
-        // Only the second tuple item is returned, as a message; the first is not sent to the front
-        // end.
-        return ApiResult.Success(r.Item2.ToMessage());
+        return ApiResult.Success(ScheduleGroupObj.From(r, new System.Collections.Generic.List<ScheduleCalendar>()));
     }
 
     private async Task<ApiResult> RenameGroup(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleGroupRequestObj>();
+        var req = ap.Data.GetValue<ScheduleGroupRequestObj>();
         await SchedVM.RenameGroupAsync(req.GroupId ?? 0, req.Name);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> MoveGroup(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleGroupRequestObj>();
-        await SchedVM.MoveGroupAsync(req.GroupId ?? 0, req.DestinationIndex ?? 0);
+        var req = ap.Data.GetValue<ScheduleGroupRequestObj>();
+        await SchedVM.MoveGroupAsync(req.GroupId ?? 0, req.TargetGroupId);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> CreateCalendar(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleCalendarRequestObj>();
+        var req = ap.Data.GetValue<ScheduleCalendarRequestObj>();
         // The color string is parsed here, so a malformed color fails before the calendar is
         // created.
         var calendar = await SchedVM.CreateCalendarAsync(req.GroupId ?? 0, req.Name,
-            ScheduleColor.Parse(req.Color));
-        return ApiResult.Success(_CalendarObj.From(calendar));
+            ScheduleFormat.ParseColor(req.Color));
+        return ApiResult.Success(ScheduleCalendarObj.From(calendar));
     }
 
     private async Task<ApiResult> SaveCalendar(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleCalendarRequestObj>();
+        var req = ap.Data.GetValue<ScheduleCalendarRequestObj>();
         await SchedVM.SaveCalendarAsync(req.CalendarId ?? 0, req.Name,
-            ScheduleColor.Parse(req.Color));
+            ScheduleFormat.ParseColor(req.Color));
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> MoveCalendar(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleCalendarRequestObj>();
+        var req = ap.Data.GetValue<ScheduleCalendarRequestObj>();
         await SchedVM.MoveCalendarAsync(req.CalendarId ?? 0,
-            req.GroupId ?? 0, req.DestinationIndex, req.DropPosition);
+            req.GroupId ?? 0, req.AfterCalendarId, req.BeforeCalendarId);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> SaveSubscription(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleSubscriptionRequestObj>();
-        await SchedVM.SaveSubscriptionAsync(req.Url, ScheduleColor.Parse(req.Color), req.Name);
+        var req = ap.Data.GetValue<ScheduleSubscriptionRequestObj>();
+        await SchedVM.SaveSubscriptionAsync(req.Url, ScheduleFormat.ParseColor(req.Color), req.Name);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> GetHolidayCountries() {
         var countries = await SchedVM.GetCountriesAsync();
         var outList = countries.Select(item => new HolidayCountryObj {
-            Name = item.Name,
-            AppliesWW = item.AppliesWW,
-            UrlID = item.UrlID,
+            CountryCode = item.Item1,
+            CountryName = item.Item2,
+            IsChecked = item.Item3,
         }).ToList();
         return ApiResult.Success(outList);
     }
 
     private async Task<ApiResult> SaveHoliday(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleHolidayRequestObj>();
-        await SchedVM.SaveHolidayAsync(req.Holidays);
+        var req = ap.Data.GetValue<ScheduleHolidayRequestObj>();
+        await SchedVM.SaveHolidayAsync(req.CountryCodes);
         return ApiResult.Success();
     }
 
     private async Task<ApiResult> DeleteGroup(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleGroupRequestObj>();
+        var req = ap.Data.GetValue<ScheduleGroupRequestObj>();
         await SchedVM.DeleteGroupAsync(req.GroupId ?? 0);
         return ApiResult.Success();
     }
 
     private ApiResult LoadOptions() {
-        return ApiResult.Success(SchedVM.Options.ToObj());
+        return ApiResult.Success(ScheduleViewOptionsObj.From(SchedVM.Options));
     }
 
     private ApiResult SetView(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleViewRequestObj>();
-        // A missing View falls back to 0; ViewDate is passed through as sent.
-        SchedVM.SetView(req.ViewDate, req.View ?? 0);
+        var req = ap.Data.GetValue<ScheduleViewRequestObj>();
+        // Null members leave the current setting unchanged.
+        SchedVM.SetView(req.ViewMode, req.DayCount, null, req.SplitView);
         return ApiResult.Success();
     }
 
     private ApiResult SetVisibleTime(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleViewRequestObj>();
-        // VisibleTime is a number of hours; 8 becomes a TimeSpan of 8:00:00, and a missing value
-        // becomes zero.
-        SchedVM.VisibleTime = TimeSpan.FromHours(req.VisibleTime ?? 0);
+        var req = ap.Data.GetValue<ScheduleViewRequestObj>();
+        // The time scale is a number of minutes; a missing value leaves it unchanged.
+        SchedVM.SetView(null, null, req.TimeScaleMinutes, null);
         return ApiResult.Success();
     }
 
     private ApiResult SetIsSelected(ApiParams ap) {
-        var req = ap.Params.ConvertTo<ScheduleViewRequestObj>();
+        var req = ap.Data.GetValue<ScheduleViewRequestObj>();
         // A missing Selected value clears the selection rather than leaving it unchanged.
         SchedVM.IsSelected = req.Selected ?? false;
         return ApiResult.Success();

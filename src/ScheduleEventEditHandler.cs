@@ -32,9 +32,9 @@ public class ScheduleEventEditHandler
 
     private Task<ApiResult> Dispatch(ApiParams p)
     {
-        // An unknown method header throws NotSupportedException instead of returning an error
+        // An unknown action throws NotSupportedException instead of returning an error
         // result.
-        var method = p.ParseRequestHeader("method");
+        var method = p.Action;
         return method switch
         {
             "SCHEDULE_EVENT_EDIT_GET_INITIAL_DATA" => this.GetInitialData(),
@@ -88,7 +88,7 @@ public class ScheduleEventEditHandler
 
     internal ViewModel.Schedule.ScheduleEventEditVM.EditData ParseEditData(ApiParams p)
     {
-        var data = RequestBinder.ParseRequest<ScheduleEventEditDataObj>(p.Json);
+        var data = RequestBinder.Bind<ScheduleEventEditDataObj>(p.Data);
         return data.ToData();
     }
 
@@ -99,11 +99,11 @@ public class ScheduleEventEditHandler
         {
             case ScheduleEditMode.Edit:
                 // Edit and Open load the same way; the last argument is true only for Open.
-                await editor.LoadEventAsync(request.Target.CalendarIds, request.AllSeries, false);
+                await editor.LoadEventAsync(request.Target.ToTarget(), request.AllSeries, false);
                 break;
 
             case ScheduleEditMode.Open:
-                await editor.LoadEventAsync(request.Target.CalendarIds, request.AllSeries, true);
+                await editor.LoadEventAsync(request.Target.ToTarget(), request.AllSeries, true);
                 break;
 
             case ScheduleEditMode.Create:
@@ -112,7 +112,7 @@ public class ScheduleEventEditHandler
                 break;
 
             case ScheduleEditMode.Duplicate:
-                await editor.DuplicateAsync(request.Target.CalendarIds);
+                await editor.DuplicateAsync(request.Target.ToTarget());
                 break;
 
             default:

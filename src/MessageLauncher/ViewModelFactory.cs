@@ -108,6 +108,7 @@ namespace MessageLauncher
             messageWindowVM = new Lazy<MessageWindowVM>(CreateMessageWindowVM);
             signInVM = new Lazy<SignInVM>(CreateSignInVM);
             vesselListVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselListVM>(CreateVesselListVM);
+            VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
         }
 
         public ThemeService ThemeService => Resolve(themeService);

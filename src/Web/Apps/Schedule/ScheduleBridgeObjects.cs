@@ -147,6 +147,7 @@ namespace LanvaNo.Web.Apps.Schedule
         public int? DayCount { get; set; }
         public double? TimeScaleMinutes { get; set; }
         public bool? SplitView { get; set; }
+        public bool? Selected { get; set; }
     }
 
     internal class ScheduleLabelFilterObj

@@ -53,7 +53,8 @@ namespace LanvaNo.Web.Apps.Schedule
                 WeekOfMonth = (WeekOfMonth)Enum.Parse(typeof(WeekOfMonth), this.WeekOfMonth!),
                 Range = (RecurrenceRange)Enum.Parse(typeof(RecurrenceRange), this.Range!),
                 OccurrenceCount = this.OccurrenceCount,
-                End = ScheduleFormat.ParseDateTime(this.End)
+                // A rule without an end date (NoEndDate, OccurrenceCount) may send none.
+                End = this.End == null ? default : ScheduleFormat.ParseDateTime(this.End)
             };
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress WPF: the recurrence enums of a scheduled event. Their names travel as
+// Stand-in for DevExpress's scheduler (XtraScheduler): the recurrence enums of a scheduled event. Their names travel as
 // text (and WeekDays as its flag bits) between the program and its web pages.
 using System;
 

@@ -1,0 +1,70 @@
+using LanvaNo.Core;
+using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
+using LanvaNo.Types.Schedule;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace LanvaNo.ViewModel.Calendar
+{
+    /// <summary>
+    /// The schedule's store: groups, calendars, events, labels and view settings, kept as one JSON
+    /// file in the app's data folder and written after each change.
+    /// </summary>
+    public class ScheduleManager
+    {
+        private const string FileName = "schedule.json";
+        private readonly string folder;
+        private Data data;
+
+        public ScheduleManager() : this(UserProfile.Active.Folder) { }
+
+        public ScheduleManager(string folder)
+        {
+            this.folder = folder;
+        }
+
+        public class Data
+        {
+            public int NextId { get; set; } = 1;
+            public List<ScheduleGroup> Groups { get; set; } = new List<ScheduleGroup>();
+            public List<ScheduleCalendar> Calendars { get; set; } = new List<ScheduleCalendar>();
+            public List<ScheduleEvent> Events { get; set; } = new List<ScheduleEvent>();
+            public List<MailLabel> Labels { get; set; } = new List<MailLabel>();
+            /// <summary>Subscribed calendars' feed addresses by calendar id.</summary>
+            public Dictionary<int, string> SubscriptionUrls { get; set; } = new Dictionary<int, string>();
+            public List<string> HolidayCountryCodes { get; set; } = new List<string>();
+            public CalendarViewOption ViewOption { get; set; } = new CalendarViewOption();
+            public bool SplitView { get; set; }
+        }
+
+        /// <summary>The stored data, read on first use; a new store gets the default group and calendar.</summary>
+        public Data Current
+        {
+            get
+            {
+                if (data != null)
+                    return data;
+                var path = Path.Combine(folder, FileName);
+                data = File.Exists(path) ? JsonConvert.DeserializeObject<Data>(File.ReadAllText(path)) : new Data();
+                if (!data.Groups.Any())
+                {
+                    var group = new ScheduleGroup { Id = NewId(), Name = "My calendars", Type = ScheduleGroupType.Connected, IsDefaultGroup = true };
+                    data.Groups.Add(group);
+                    data.Calendars.Add(new ScheduleCalendar { Id = NewId(), Name = "Calendar", Color = System.Drawing.Color.SteelBlue, IsVisible = true, GroupId = group.Id, IsDefaultCalendar = true });
+                }
+                return data;
+            }
+        }
+
+        public int NewId() => (data ?? Current).NextId++;
+
+        public void Save()
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, FileName), JsonConvert.SerializeObject(Current, Formatting.Indented));
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using DevExpress.XtraScheduler;
+using Ical.Net;
+using Ical.Net.CalendarComponents;
+using Ical.Net.DataTypes;
+using Ical.Net.Evaluation;
+using LanvaNo.Types.Schedule;
+using RecurrenceRange = DevExpress.XtraScheduler.RecurrenceRange;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace LanvaNo.ViewModel.Schedule
+{
+    /// <summary>
+    /// Turns the editor's recurrence rule into iCalendar RRULE text and back, and expands a
+    /// recurring event into its occurrences, through Ical.Net.
+    /// </summary>
+    internal static class ScheduleRecurrence
+    {
+        private static readonly Dictionary<RecurrenceType, FrequencyType> Frequencies = new Dictionary<RecurrenceType, FrequencyType>
+        {
+            [RecurrenceType.Daily] = FrequencyType.Daily,
+            [RecurrenceType.Weekly] = FrequencyType.Weekly,
+            [RecurrenceType.Monthly] = FrequencyType.Monthly,
+            [RecurrenceType.Yearly] = FrequencyType.Yearly,
+            [RecurrenceType.Minutely] = FrequencyType.Minutely,
+            [RecurrenceType.Hourly] = FrequencyType.Hourly,
+        };
+
+        private static IEnumerable<DayOfWeek> Days(WeekDays days)
+            => Enum.GetValues<DayOfWeek>().Where(d => days.HasFlag((WeekDays)(1 << (int)d)));
+
+        public static string ToRRule(ScheduleEventEditVM.RecurrenceRule rule, DateTime start)
+        {
+            var pattern = new RecurrencePattern(Frequencies[rule.Type], Math.Max(1, rule.Periodicity));
+            var days = Days(rule.WeekDays).ToList();
+            if (rule.Type == RecurrenceType.Weekly)
+                pattern.ByDay.AddRange((days.Any() ? days : new List<DayOfWeek> { start.DayOfWeek }).Select(d => new WeekDay(d)));
+            if (rule.Type == RecurrenceType.Monthly || rule.Type == RecurrenceType.Yearly)
+            {
+                if (rule.WeekOfMonth == WeekOfMonth.None || !days.Any())
+                    pattern.ByMonthDay.Add(start.Day);
+                else
+                    pattern.ByDay.AddRange(days.Select(d => new WeekDay(d, rule.WeekOfMonth == WeekOfMonth.Last ? -1 : (int)rule.WeekOfMonth)));
+                if (rule.Type == RecurrenceType.Yearly)
+                    pattern.ByMonth.Add(start.Month);
+            }
+            if (rule.Range == RecurrenceRange.OccurrenceCount)
+                pattern.Count = Math.Max(1, rule.OccurrenceCount);
+            else if (rule.Range == RecurrenceRange.EndByDate)
+                // The end is a day: occurrences that start on it still count.
+                pattern.Until = new CalDateTime(rule.End.Date.AddDays(1).AddSeconds(-1));
+            return pattern.ToString();
+        }
+
+        public static ScheduleEventEditVM.RecurrenceRule FromRRule(string text)
+        {
+            var pattern = new RecurrencePattern(text);
+            var offset = pattern.ByDay.Select(d => d.Offset).FirstOrDefault();
+            return new ScheduleEventEditVM.RecurrenceRule
+            {
+                Type = Frequencies.First(f => f.Value == pattern.Frequency).Key,
+                Periodicity = pattern.Interval,
+                WeekDays = pattern.ByDay.Aggregate((WeekDays)0, (all, d) => all | (WeekDays)(1 << (int)d.DayOfWeek)),
+                WeekOfMonth = offset == null ? WeekOfMonth.None : offset < 0 ? WeekOfMonth.Last : (WeekOfMonth)offset,
+                Range = pattern.Count > 0 ? RecurrenceRange.OccurrenceCount : pattern.Until != null ? RecurrenceRange.EndByDate : RecurrenceRange.NoEndDate,
+                OccurrenceCount = pattern.Count ?? 0,
+                End = pattern.Until?.Value.Date ?? default,
+            };
+        }
+
+        /// <summary>
+        /// The starts of a recurring event's occurrences that begin before the given time (null: no
+        /// bound), with their index in the series (deleted and moved ones included).
+        /// </summary>
+        public static IEnumerable<(int Index, DateTime Start)> Occurrences(ScheduleEvent e, DateTime? before)
+        {
+            var calendarEvent = new CalendarEvent
+            {
+                DtStart = new CalDateTime(e.Start),
+                DtEnd = new CalDateTime(e.End),
+                RecurrenceRule = new RecurrencePattern(e.RecurrenceRule),
+            };
+            var occurrences = calendarEvent.GetOccurrences();
+            if (before.HasValue)
+                occurrences = occurrences.TakeWhileBefore(new CalDateTime(before.Value));
+            return occurrences.Select((o, i) => (i, o.Period.StartTime.Value));
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using Jaldevo.App.Web;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Calendar;
+using LanvaNo.ViewModel.Schedule;
+using LanvaNo.Web.Apps.Schedule;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>The schedule page's jobs, through ScheduleApi and the event editor's handler, on a store in a temporary folder.</summary>
+    public class ScheduleTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-schedule-" + Guid.NewGuid().ToString("N"));
+
+        public ScheduleTests()
+        {
+            VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        private static async Task<JToken> Call(string action, object data = null)
+        {
+            var result = await new ScheduleApi().Run(new ApiParams(action, data == null ? null : JObject.FromObject(data)));
+            Assert.True(result.Result);
+            return result.Data == null ? null : JToken.FromObject(result.Data);
+        }
+
+        private static async Task<bool> SaveInEditor(object form)
+        {
+            var handler = new ScheduleEventEditHandler(new ScheduleEventEditVM(VMLocator.ScheduleManager),
+                new ScheduleOpenEventObj { Mode = "create", Start = "2026-01-05T09:00:00", End = "2026-01-05T10:00:00" });
+            var initial = (ScheduleEventEditInitialObj)(await handler.Run(new ApiParams("SCHEDULE_EVENT_EDIT_GET_INITIAL_DATA", null))).Data;
+            // The page sends the form back with the calendar that the initial data chose.
+            var data = JObject.FromObject(form);
+            data["CalendarId"] = initial.Event.CalendarId;
+            var result = await handler.Run(new ApiParams("SCHEDULE_EVENT_EDIT_SAVE_DATA", data));
+            return (bool)result.Data;
+        }
+
+        private static Task<JToken> List(string start, string end)
+            => Call("loadoccurrence3", new { Start = start, End = end });
+
+        [Fact]
+        public async Task Calendar_MadeInAGroup_StandsInTheTree_AndStaysInTheStore()
+        {
+            var group = await Call("creategroup", new { Name = "Chartering" });
+            var calendar = await Call("createcalendar", new { GroupId = (int)group["Id"], Name = "Fixtures", Color = "#336699" });
+            Assert.Equal("#336699", (string)calendar["Color"]);
+
+            VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
+            var tree = await Call("loadtree");
+            var chartering = tree.Single(g => (string)g["Name"] == "Chartering");
+            Assert.Equal("Fixtures", (string)chartering["Calendars"].Single()["Name"]);
+        }
+
+        [Fact]
+        public async Task Group_RenamedMovedAndDeleted_TakesItsCalendarsAlong()
+        {
+            var first = (int)(await Call("loadtree"))[0]["Id"];
+            var id = (int)(await Call("creategroup", new { Name = "Ops" }))["Id"];
+            await Call("createcalendar", new { GroupId = id, Name = "Port calls", Color = "#FF0000" });
+            await Call("renamegroup", new { GroupId = id, Name = "Operations" });
+            await Call("movegroup", new { GroupId = id, TargetGroupId = first });
+            var tree = await Call("loadtree");
+            Assert.Equal("Operations", (string)tree[0]["Name"]);
+
+            await Call("deletegroup", new { GroupId = id });
+            tree = await Call("loadtree");
+            Assert.DoesNotContain(tree, g => (int)g["Id"] == id);
+            Assert.DoesNotContain(tree.SelectMany(g => g["Calendars"]), c => (string)c["Name"] == "Port calls");
+        }
+
+        [Fact]
+        public async Task Calendar_RenamedAndMovedBeforeAnother()
+        {
+            var tree = await Call("loadtree");
+            var groupId = (int)tree[0]["Id"];
+            var first = (int)tree[0]["Calendars"][0]["Id"];
+            var id = (int)(await Call("createcalendar", new { GroupId = groupId, Name = "B", Color = "#00FF00" }))["Id"];
+            await Call("savecalendar", new { CalendarId = id, Name = "Bunkers", Color = "#0000FF" });
+            await Call("movecalendar", new { CalendarId = id, GroupId = groupId, BeforeCalendarId = first });
+            var calendars = (await Call("loadtree"))[0]["Calendars"];
+            Assert.Equal(new[] { id, first }, calendars.Select(c => (int)c["Id"]));
+            Assert.Equal("#0000FF", (string)calendars[0]["Color"]);
+        }
+
+        [Fact]
+        public async Task WeeklyEventWithEndDate_ListsItsOccurrences_OneMovedAndOneDeleted()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Fixture call", Start = "2026-01-05T09:00:00", End = "2026-01-05T10:00:00",
+                Recurrence = new { Type = "Weekly", Periodicity = 1, WeekDays = 2 | 8, WeekOfMonth = "None", Range = "EndByDate", End = "2026-01-21T00:00:00" },
+            }));
+
+            var occurrences = await List("2026-01-01T00:00:00", "2026-03-01T00:00:00");
+            Assert.Equal(new[] { "2026-01-05T09:00:00", "2026-01-07T09:00:00", "2026-01-12T09:00:00", "2026-01-14T09:00:00", "2026-01-19T09:00:00", "2026-01-21T09:00:00" },
+                occurrences.Select(o => (string)o["Start"]));
+            var id = (int)occurrences[0]["Id"];
+            Assert.All(occurrences, o => Assert.Equal(id, (int)o["PatternId"]));
+
+            await Call("moveevent", new { Target = new { Id = id, CalendarId = (int)occurrences[2]["CalendarId"], OccurrenceIndex = 2 }, Start = "2026-01-13T15:00:00", End = "2026-01-13T16:00:00" });
+            await Call("deleteevent", new { Target = new { Id = id, CalendarId = (int)occurrences[3]["CalendarId"], OccurrenceIndex = 3 } });
+
+            occurrences = await List("2026-01-10T00:00:00", "2026-01-20T00:00:00");
+            Assert.Equal(new[] { "2026-01-13T15:00:00", "2026-01-19T09:00:00" }, occurrences.Select(o => (string)o["Start"]));
+            Assert.Equal("Fixture call", (string)occurrences[0]["Title"]);
+            Assert.Equal(2, (int)occurrences[0]["OccurrenceIndex"]);
+        }
+
+        [Fact]
+        public async Task RecurrenceWithoutEnd_IsSaved_AndRunsOn()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Month end", Start = "2026-01-31T08:00:00", End = "2026-01-31T09:00:00",
+                Recurrence = new { Type = "Monthly", Periodicity = 1, WeekDays = 64, WeekOfMonth = "Last", Range = "NoEndDate" },
+            }));
+            var occurrences = await List("2027-05-01T00:00:00", "2027-06-01T00:00:00");
+            Assert.Equal("2027-05-29T08:00:00", (string)occurrences.Single()["Start"]);
+        }
+
+        [Fact]
+        public async Task Editor_RefusesAnEventThatEndsBeforeItStarts()
+        {
+            Assert.False(await SaveInEditor(new { Title = "Backwards", Start = "2026-01-05T10:00:00", End = "2026-01-05T09:00:00" }));
+            Assert.Empty(await List("2026-01-01T00:00:00", "2026-02-01T00:00:00"));
+        }
+
+        [Fact]
+        public async Task Event_CopiedLabelledAndDetailed_ThenDeletedWholeSeries()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Daily", Content = "Noon report", Start = "2026-02-02T12:00:00", End = "2026-02-02T12:30:00",
+                Recurrence = new { Type = "Daily", Periodicity = 1, WeekOfMonth = "None", Range = "OccurrenceCount", OccurrenceCount = 3 },
+            }));
+            var id = (int)(await List("2026-02-01T00:00:00", "2026-03-01T00:00:00"))[0]["Id"];
+            var second = new { Id = id, CalendarId = 0, OccurrenceIndex = 1 };
+
+            var details = await Call("getoccurrencedetails", new { Target = second });
+            Assert.Equal("2026-02-03T12:00:00", (string)details["Event"]["Start"]);
+            Assert.Equal("Noon report", (string)details["Content"]);
+
+            await Call("copyevent", new { Target = second, Start = "2026-02-10T08:00:00" });
+            await Call("save", new { Target = second, LabelId = "urgent" });
+            await Call("deleteevent", new { Target = new { Id = id, CalendarId = 0 }, AllSeries = true });
+
+            var left = await List("2026-02-01T00:00:00", "2026-03-01T00:00:00");
+            var copy = left.Single();
+            Assert.Equal(new[] { "2026-02-10T08:00:00", "2026-02-10T08:30:00" }, new[] { (string)copy["Start"], (string)copy["End"] });
+            Assert.Null((int?)copy["PatternId"]);
+            var filtered = await Call("loadoccurrence3", new { Start = "2026-02-01T00:00:00", End = "2026-03-01T00:00:00", LabelFilter = new { LabelIds = new[] { "urgent" }, IncludeNoLabel = false } });
+            Assert.Empty(filtered);
+        }
+
+        [Fact]
+        public async Task ViewTypeAndTimeScale_AreKept()
+        {
+            await Call("viewtype", new { ViewMode = "Week", DayCount = 7, SplitView = true });
+            await Call("viewtime", new { TimeScaleMinutes = 15 });
+            VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
+            var options = await Call("loadoptions");
+            Assert.Equal(("Week", 7, 15.0, true), ((string)options["ViewMode"], (int)options["DayCount"], (double)options["TimeScaleMinutes"], (bool)options["SplitView"]));
+        }
+
+        [Fact]
+        public async Task UnknownAction_Faults()
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() => new ScheduleApi().Run(new ApiParams("nothing", null)));
+        }
+    }
+}
