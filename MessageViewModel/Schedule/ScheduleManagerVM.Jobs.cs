@@ -69,6 +69,12 @@ namespace LanvaNo.ViewModel.Schedule
             return Task.FromResult(group);
         }
 
+        internal void AddCloudGroup(ScheduleGroupType type, string email)
+        {
+            Data.Groups.Add(new ScheduleGroup { Id = store.NewId(), Name = email, Type = type, CloudEmail = email });
+            Save();
+        }
+
         public Task RenameGroupAsync(int groupId, string name)
         {
             GetGroup(groupId).Name = name;

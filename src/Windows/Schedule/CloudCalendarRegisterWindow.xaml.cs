@@ -8,8 +8,6 @@ using Microsoft.Web.WebView2.Core;
 using Jaldevo.App.Windows;
 using LanvaNo.Types.Schedule;
 using LanvaNo.ViewModel.Schedule;
-using LanvaNo.Windows.Group;
-using Jaldevo.ViewModel;
 
 namespace LanvaNo.Windows.Schedule
 {
