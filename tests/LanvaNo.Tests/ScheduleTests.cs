@@ -176,6 +176,33 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task Subscription_BecomesAReadOnlyCalendarOfTheSubscriptionGroup()
+        {
+            Assert.True((bool)(await Call("loaddata"))["IsReady"]);
+            await Call("sendsubscriptionrequest", new { Name = "Holidays", Color = "#AA0000", Url = "http://127.0.0.1/holidays.ics" });
+            var group = (await Call("loadtree")).Single(g => (string)g["Type"] == "Subscription");
+            var calendar = group["Calendars"].Single();
+            Assert.Equal(("Holidays", true), ((string)calendar["Name"], (bool)calendar["IsReadOnly"]));
+        }
+
+        [Fact]
+        public async Task HolidayCountries_ChosenOnesComeBackChecked()
+        {
+            await Call("saveholiday", new { CountryCodes = new[] { "NO", "GR" } });
+            var countries = await Call("importholidays");
+            Assert.Equal(new[] { "GR", "NO" }, countries.Where(c => (bool)c["IsChecked"]).Select(c => (string)c["CountryCode"]));
+        }
+
+        [Fact]
+        public async Task RefreshEvents_IsSetByAChange_AndClearedByTheNextListing()
+        {
+            Assert.True(await SaveInEditor(new { Title = "Survey", Start = "2026-03-02T09:00:00", End = "2026-03-02T11:00:00" }));
+            Assert.True((bool)await Call("isrefreshevents"));
+            await List("2026-03-01T00:00:00", "2026-03-03T00:00:00");
+            Assert.False((bool)await Call("isrefreshevents"));
+        }
+
+        [Fact]
         public async Task UnknownAction_Faults()
         {
             await Assert.ThrowsAsync<InvalidOperationException>(() => new ScheduleApi().Run(new ApiParams("nothing", null)));

@@ -39,7 +39,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 			string name = WindowUtils.GetWindowKey(this);
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("CalendarMode", ProjectUtils.IsPersonalProject(ProjectUtils.GetProject(IM3App.ProjectId)) ? "Schedule" : "TeamEvent");
-			dictionary.Add("EventId", WebUtils.Serialize(ScheduleManagerVM.CurrentRequest));
+			dictionary.Add("EventId", WebUtils.Serialize(this.request));
 			return WebApps.GetAppUrl(text, userConfig.GetWindowQuery(text2, name, dictionary));
 		}
 	}
