@@ -156,6 +156,9 @@ namespace LanvaNo.ViewModel.Schedule
                 e.EventType = e.RecurrenceRule == null ? ScheduleEventType.Normal : ScheduleEventType.Recurring;
             }
             manager.SaveEvents();
+            // A second save writes the same event, not another occurrence taken out of the series.
+            editing = new ScheduleManagerVM.EventOccurrence { Event = e, Start = e.Start, End = e.End };
+            allSeries = true;
             data = changed;
             data.Id = e.Id;
             return true;

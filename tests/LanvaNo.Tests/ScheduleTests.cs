@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -61,7 +63,7 @@ namespace LanvaNo.Tests
             VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
             var tree = await Call("loadtree");
             var chartering = tree.Single(g => (string)g["Name"] == "Chartering");
-            Assert.Equal("Fixtures", (string)chartering["Calendars"].Single()["Name"]);
+            Assert.Equal(("Fixtures", "#336699"), ((string)chartering["Calendars"].Single()["Name"], (string)chartering["Calendars"].Single()["Color"]));
         }
 
         [Fact]
@@ -200,6 +202,56 @@ namespace LanvaNo.Tests
             Assert.True((bool)await Call("isrefreshevents"));
             await List("2026-03-01T00:00:00", "2026-03-03T00:00:00");
             Assert.False((bool)await Call("isrefreshevents"));
+        }
+
+        [Fact]
+        public async Task CalendarExported_AndImportedIntoAnother_KeepsItsOccurrences()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Laycan", Start = "2026-04-06T08:00:00", End = "2026-04-06T09:00:00",
+                Recurrence = new { Type = "Weekly", Periodicity = 1, WeekDays = 2, WeekOfMonth = "None", Range = "OccurrenceCount", OccurrenceCount = 4 },
+            }));
+            var first = await List("2026-04-01T00:00:00", "2026-05-01T00:00:00");
+            await Call("deleteevent", new { Target = new { Id = (int)first[0]["Id"], CalendarId = 0, OccurrenceIndex = 1 } });
+            var vm = VMLocator.ScheduleManager;
+            var source = vm.GetCalendar((int)first[0]["CalendarId"]);
+            var file = Path.Combine(folder, "export.ics");
+            await vm.ScheduleSave(source, file);
+
+            await Call("deletecalendar", new { CalendarId = source.Id });
+            var target = await Call("createcalendar", new { GroupId = (int)(await Call("loadtree"))[0]["Id"], Name = "Imported", Color = "#123456" });
+            await vm.ScheduleImport((int)target["Id"], file);
+
+            var occurrences = await List("2026-04-01T00:00:00", "2026-05-01T00:00:00");
+            Assert.Equal(new[] { "2026-04-06T08:00:00", "2026-04-20T08:00:00", "2026-04-27T08:00:00" }, occurrences.Select(o => (string)o["Start"]));
+            Assert.All(occurrences, o => Assert.Equal(("Laycan", (int)target["Id"]), ((string)o["Title"], (int)o["CalendarId"])));
+        }
+
+        [Fact]
+        public async Task SubscribedFeed_IsFetched_AndItsEventsListed()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var feed = new HttpListener();
+            feed.Prefixes.Add($"http://127.0.0.1:{port}/");
+            feed.Start();
+            var serve = Task.Run(async () =>
+            {
+                var context = await feed.GetContextAsync();
+                var body = System.Text.Encoding.UTF8.GetBytes("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nBEGIN:VEVENT\r\nUID:1\r\nSUMMARY:Port holiday\r\nDTSTART;VALUE=DATE:20260501\r\nDTEND;VALUE=DATE:20260502\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            });
+            await Call("sendsubscriptionrequest", new { Name = "Port", Color = "#AA0000", Url = $"http://127.0.0.1:{port}/port.ics" });
+
+            await VMLocator.ScheduleManager.ScheduleSubscribeSynchronize();
+            await serve;
+
+            var occurrence = (await List("2026-05-01T00:00:00", "2026-05-02T00:00:00")).Single();
+            Assert.Equal(("Port holiday", true, "2026-05-01T00:00:00"), ((string)occurrence["Title"], (bool)occurrence["IsAllDay"], (string)occurrence["Start"]));
         }
 
         [Fact]
