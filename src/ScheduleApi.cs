@@ -121,7 +121,7 @@ public class ScheduleApi {
 
     private async Task<ApiResult> MoveEvent(ApiParams ap) {
         var req = ap.Data.GetValue<ScheduleEventActionObj>();
-        // Both dates use the front end's JSON date format; start and end are passed unchanged,
+        // Both dates use the page's date format (ScheduleFormat); start and end are passed unchanged,
         // with no check that start precedes end.
         var start = ScheduleFormat.ParseDateTime(req.Start);
         var end = ScheduleFormat.ParseDateTime(req.End);
