@@ -113,6 +113,7 @@ namespace MessageLauncher
             cardPageVM = new Lazy<LanvaNo.ViewModel.Card.CardPageVM>(() => new LanvaNo.ViewModel.Card.CardPageVM(
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
                     System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards")))), dispatcher));
+            VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);
