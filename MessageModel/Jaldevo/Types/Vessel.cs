@@ -13,5 +13,15 @@ namespace Jaldevo.Types
 
         /// <summary>The year built; 0 when not known.</summary>
         public int Built { get; set; }
+
+        public string Imo { get; set; }
+
+        public int? TypeId { get; set; }
+
+        /// <summary>The folder of the vessel list that holds it; null at the root.</summary>
+        public int? FolderId { get; set; }
+
+        /// <summary>The user who shared it through the server; null for the user's own vessels.</summary>
+        public string SharedBy { get; set; }
     }
 }

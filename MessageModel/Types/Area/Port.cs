@@ -14,5 +14,8 @@ namespace LanvaNo.Types.Area
         public double Longitude { get; set; }
 
         public int Priority { get; set; }
+
+        /// <summary>The country (an area of type Country) that the port lies in.</summary>
+        public int CountryId { get; set; }
     }
 }

@@ -1,0 +1,195 @@
+using Jaldevo.App.Web;
+using LanvaNo.Core;
+using LanvaNo.Types.Area;
+using LanvaNo.Types.Vessel;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Area;
+using LanvaNo.ViewModel.Vessel;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+using Vessel = Jaldevo.Types.Vessel;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>The vessel page's and the area page's jobs, through the view models that their handlers call.</summary>
+    public class VesselTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture server;
+        private readonly VesselManagerVM vm = new VesselManagerVM();
+
+        public VesselTests(ServerFixture server)
+        {
+            this.server = server;
+            server.NewProfile();
+        }
+
+        [Fact]
+        public async Task Folders_AreAddedRenamedMovedAndDeletedWithWhatTheyHold()
+        {
+            var fleet = await Vessel.AddFolder(vm, "Fleet", null);
+            var tankers = await Vessel.AddFolder(vm, "Tankers", null);
+            var vlcc = await Vessel.AddFolder(vm, "VLCC", tankers.Id);
+            await Vessel.RenameFolder(vm, fleet.Id, " Bulkers ");
+            await Vessel.MoveFolder(vm, tankers.Id, fleet.Id);
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Front Page" }, vlcc.Id);
+
+            // A folder can't go under its own subfolder.
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Vessel.MoveFolder(vm, fleet.Id, vlcc.Id));
+
+            // The tree is kept in the profile's folder: a new view model reads it back.
+            var roots = await Vessel.LoadFolders(new VesselManagerVM());
+            var root = Assert.Single(roots);
+            Assert.Equal("Bulkers", root.Data.Name);
+            Assert.Equal("VLCC", Assert.Single(Assert.Single(root.Children).Children).Data.Name);
+
+            await Vessel.DeleteFolder(vm, tankers.Id);
+            Assert.Empty(Assert.Single(await Vessel.LoadFolders(vm)).Children);
+            Assert.Equal(0, (await Vessel.SearchVessels(vm, new VesselSearchData())).TotalCount);
+        }
+
+        [Fact]
+        public async Task Vessels_AreListedInTheOrderAskedForAndSearchedAPageAtATime()
+        {
+            var folder = await Vessel.AddFolder(vm, "Capes", null);
+            var sub = await Vessel.AddFolder(vm, "Old", folder.Id);
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Cape Arrow", Imo = "9300001", Dwt = 180000, Built = 2005 }, folder.Id);
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "cape Breeze", Imo = "9300002", Dwt = 205000, Built = 2011 }, sub.Id);
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Cape Coral", Imo = "9300003", Dwt = 176000, Built = 2011 }, folder.Id);
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Panamax One", Imo = "9300004", Dwt = 75000 }, null);
+            await Assert.ThrowsAsync<ArgumentException>(() => Vessel.AddVessel(vm, new Vessel { VesselName = " " }, null));
+
+            var byDwt = new VesselSearchData { FolderId = folder.Id, OrderField = VesselOrderField.Dwt, OrderDirection = OrderDirection.Descending };
+            Assert.Equal(new[] { "cape Breeze", "Cape Arrow", "Cape Coral" }, (await Vessel.SearchVessels(vm, byDwt)).Items.Select(v => v.VesselName));
+
+            var search = new VesselSearchData { OrderField = VesselOrderField.Name, PageIndex = 1, PageSize = 1, MinDwt = 100000, BuiltYear = 2011 };
+            search.Filters.Add(new VesselFilter { FilterType = VesselFilterType.Name, Value = "CAPE" });
+            var (items, total) = await Vessel.SearchVessels(vm, search);
+            Assert.Equal(2, total);
+            Assert.Equal("Cape Coral", Assert.Single(items).VesselName);
+
+            var imo = new VesselSearchData();
+            imo.Filters.Add(new VesselFilter { FilterType = VesselFilterType.Imo, Value = "04" });
+            Assert.Equal("Panamax One", Assert.Single((await Vessel.SearchVessels(vm, imo)).Items).VesselName);
+        }
+
+        [Fact]
+        public async Task Import_LeavesOutTheBadRowAndActsOnDuplicatesAsAsked()
+        {
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Old Name", Imo = "9400001", Dwt = 1 }, null);
+            var file = Path.Combine(UserProfile.Active.Folder, "import.csv");
+            Directory.CreateDirectory(UserProfile.Active.Folder);
+            File.WriteAllLines(file, new[]
+            {
+                "VesselName,Imo,Dwt,Built,TypeId",
+                "Ocean Star,9400001,82000,2014,",
+                "Sea Wind,9400002,58000.5,2019,3",
+                "Broken Row,9400003,lots,2010,",
+                "",
+            });
+
+            var result = await Vessel.ImportVessels(vm, file, "csv", VesselImportAction.Overwrite, null);
+
+            Assert.Equal(VesselImportState.Success, result.State);
+            Assert.Equal(1, result.ImportedDocumentsCount);
+            Assert.Equal(1, result.RevisionsCount);
+            Assert.Equal(1, result.SkippedDocuments);
+            var names = (await Vessel.SearchVessels(vm, new VesselSearchData())).Items.Select(v => v.VesselName);
+            Assert.Equal(new[] { "Ocean Star", "Sea Wind" }, names);
+
+            var again = await Vessel.ImportVessels(vm, file, "Csv", VesselImportAction.Skip, null);
+            Assert.Equal((0, 0, 3), (again.ImportedDocumentsCount, again.RevisionsCount, again.SkippedDocuments));
+            await Assert.ThrowsAsync<NotSupportedException>(() => Vessel.ImportVessels(vm, file, "xls", VesselImportAction.Skip, null));
+        }
+
+        [Fact]
+        public async Task Export_WritesWhatTheImportReadsBack()
+        {
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Nord Ice", Imo = "9500001", Dwt = 63500.5, Built = 2016, TypeId = 2 }, null);
+            var path = await Vessel.ExportVessel(vm, new List<int> { 1 }, Path.Combine(UserProfile.Active.Folder, "export"));
+            await Vessel.RemoveVessels(vm, new List<int> { 1 });
+
+            await Vessel.ImportVessels(vm, path, null, VesselImportAction.Skip, null);
+
+            var vessel = await Vessel.GetVessel(vm, 2);
+            Assert.Equal(("Nord Ice", "9500001", 63500.5, 2016, (int?)2), (vessel.VesselName, vessel.Imo, vessel.Dwt, vessel.Built, vessel.TypeId));
+        }
+
+        [Fact]
+        public async Task SharedVessels_ReachTheUserWhoOpenedTheLinkUntilReleased()
+        {
+            await new AuthManager().SignInAsync("owner", "secret");
+            await Vessel.AddVessel(vm, new Vessel { VesselName = "Shared Spirit", Imo = "9600001" }, null);
+            var link = await Vessel.CreateShareLink(vm, null);
+            Assert.True(vm.ShareInfo.ExpiresAt > DateTime.UtcNow.AddDays(6));
+
+            await new AuthManager().SignInAsync("charterer", "secret");
+            server.NewProfile();
+            var other = new VesselManagerVM();
+            await WebClient.GetInstance().GetAsync<object>(link);
+            Assert.Equal((Types.LoadingStatus.Loading, false), Vessel.StartRetrievingData(other));
+            await WaitUntilRetrieved(other);
+            var shared = Assert.Single((await Vessel.SearchVessels(other, new VesselSearchData())).Items);
+            Assert.Equal("Shared Spirit", shared.VesselName);
+
+            await new AuthManager().SignInAsync("owner", "secret");
+            var user = Assert.Single(await Vessel.GetSharedUsers(vm));
+            Assert.Equal(("charterer", 1), (user.UserId, user.VesselId));
+            await Vessel.ReleaseSharedUser(vm, 1, "charterer");
+            Assert.Empty(await Vessel.GetSharedUsers(vm));
+
+            await new AuthManager().SignInAsync("charterer", "secret");
+            Vessel.StartRetrievingData(other);
+            await WaitUntilRetrieved(other);
+            Assert.Equal(0, (await Vessel.SearchVessels(other, new VesselSearchData())).TotalCount);
+        }
+
+        private static async Task WaitUntilRetrieved(VesselManagerVM vm)
+        {
+            for (var i = 0; i < 100 && vm.RetrievingStatus == Types.LoadingStatus.Loading; i++)
+                await Task.Delay(50);
+            Assert.Equal(Types.LoadingStatus.Completed, vm.RetrievingStatus);
+        }
+
+        [Fact]
+        public async Task SubPorts_AreARegionsPortsInsideItsOutlineAndACountrysOwn()
+        {
+            var areas = new AreaManagerVM();
+            var initial = await areas.GetInitialData();
+            var northSea = initial.Regions.Single(r => r.Name == "North Sea");
+
+            var ports = await areas.GetSubPorts(northSea);
+
+            Assert.Equal(new[] { "Antwerp", "Hamburg", "Rotterdam", "Felixstowe" }, ports.Select(p => p.Name));
+            Assert.All(ports, p => Assert.Equal(AreaType.Port, p.Type));
+            var us = initial.Countries.Single(c => c.Name == "United States");
+            Assert.Equal(new[] { "Houston", "New Orleans" }, (await areas.GetSubPorts(us)).Select(p => p.Name));
+            Assert.Empty(await areas.GetSubPorts(ports[0]));
+
+            // A region that the user draws takes in the ports inside it, and the search finds it.
+            var drawn = new Jaldevo.Geo.Types.Polygon();
+            drawn.Points.AddRange(new[] { new Jaldevo.Geo.Types.GeoPoint(51, 3), new Jaldevo.Geo.Types.GeoPoint(51, 5), new Jaldevo.Geo.Types.GeoPoint(52.5, 4) });
+            var region = areas.SaveUserRegion(null, "Rhine mouth", drawn);
+            var user = new AreaItem { Type = AreaType.UserRegion, Id = region.Id };
+            Assert.Equal(new[] { "Antwerp", "Rotterdam" }, (await areas.GetSubPorts(user)).Select(p => p.Name));
+            Assert.Contains((await areas.GetInitialData()).SearchItems, i => i.Type == AreaType.UserRegion && i.Name == "Rhine mouth");
+        }
+
+        [Fact]
+        public async Task DetailMapInfo_FramesARegionByItsOutlineAndAPortCloseUp()
+        {
+            var areas = new AreaManagerVM();
+            var gulf = await areas.GetDetailMapInfo(new AreaItem { Type = AreaType.Region, Id = 4 });
+            Assert.Equal((27.0, 52.25, 5.0, false), (gulf.Center.Latitude, gulf.Center.Longitude, gulf.MaxZoom, gulf.IsWorldWide));
+            Assert.Equal(4, gulf.Polygon.Points.Count);
+
+            var port = await areas.GetDetailMapInfo(new AreaItem { Type = AreaType.Port, Id = 10 });
+            Assert.Equal((1.26, 103.84, 10.0), (port.Center.Latitude, port.Center.Longitude, port.MaxZoom));
+            Assert.True((await areas.GetDetailMapInfo(new AreaItem { Type = AreaType.Region, Id = 1 })).IsWorldWide);
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => areas.GetDetailMapInfo(new AreaItem { Type = AreaType.Region, Id = 99 }));
+        }
+    }
+}
