@@ -4,12 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using JaldevoSeal;
 using Jaldevo.App;
 using Jaldevo.App.Web;
-using LanvaNo.DI.ServiceAdapter.Area;
 using LanvaNo.ViewModel.Area;
-using LanvaNo.Services.Web;
 using LanvaNo.Web.Apps.Area;
 
 public partial class AreaApiHandler
@@ -21,9 +18,9 @@ public partial class AreaApiHandler
         var vm = await AreaManagerVM.GetInitialData();
 
         var result = new InitialDataResultObj();
-        result.AreaItems.AddRange(vm.AreaItems.Select(AreaItemObj.From));
-        result.CameraItems.AddRange(vm.CameraItems.Select(AreaItemObj.From));
-        result.MemberItems.AddRange(vm.MemberItems.Select(AreaItemObj.From));
+        result.Regions.AddRange(vm.Regions.Select(AreaItemObj.From));
+        result.Countries.AddRange(vm.Countries.Select(AreaItemObj.From));
+        result.SearchItems.AddRange(vm.SearchItems.Select(AreaItemObj.From));
 
         return result.ToApiResult();
     }
@@ -34,11 +31,11 @@ public partial class AreaApiHandler
         // works on the copy.
         var port = new ApiParams(req).To<AreaItemObj>();
 
-        var vm = await AreaManagerVM.GetSubPorts(port.ToLogic());
+        var vm = await AreaManagerVM.GetSubPorts(port.ToAreaItem());
 
         var ports = vm.Select(AreaItemObj.From).ToList();
         var result = new SubPortsResultObj();
-        result.Ports = ports;
+        result.Items = ports;
 
         return result.ToApiResult();
     }
@@ -47,13 +44,13 @@ public partial class AreaApiHandler
     {
         var port = new ApiParams(req).To<AreaItemObj>();
 
-        var vm = await AreaManagerVM.GetDetailMapInfo(port.ToLogic());
+        var vm = await AreaManagerVM.GetDetailMapInfo(port.ToAreaItem());
 
         var result = new AreaMapInfoResultObj();
-        result.MapCoordinate = vm.MapCoordinate;
-        result.MapWidget = vm.MapWidget;
-        result.MapCoordiMark = vm.MapCoordiMark;
-        result.MapCoordiArea = vm.MapCoordiArea;
+        result.Center = vm.Center;
+        result.MaxZoom = vm.MaxZoom;
+        result.IsWorldWide = vm.IsWorldWide;
+        result.Polygon = vm.Polygon;
 
         return result.ToApiResult();
     }

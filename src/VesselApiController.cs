@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Jaldevo.App.Data;
 using Jaldevo.App.Web;
-using LanvaNo.Bindings;
-using LanvaNo.Classes;
 using LanvaNo.Controls;
 using LanvaNo.Dialogs;
 using LanvaNo.Types;
@@ -16,7 +14,6 @@ using LanvaNo.Types.Vessel;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Vessel;
 using LanvaNo.Web.Apps.Vessel;
-using LanvaNo.Web.PC;
 using Jaldevo.Types;
 
 public partial class VesselApiController
@@ -104,7 +101,7 @@ public partial class VesselApiController
         // The action name is matched case-insensitively against VesselImportAction. An unknown or
         // null name throws here, before any import starts.
         VesselImportAction importAction = (VesselImportAction)Enum.Parse(typeof(VesselImportAction), request.ImportAction, true);
-        VesselImportResult value = await Vessel.ImportVessels(VesselManagerVm, request.ImportType, importAction, request.ReleaseId, request.FilterId, request.AssignedTo);
+        VesselImportResult value = await Vessel.ImportVessels(VesselManagerVm, request.FilePath, request.ImportType, importAction, request.FolderId);
 
         string message = null;
         // Only the three listed states map to a message. Any other state leaves ErrorMessage null,

@@ -1,5 +1,6 @@
 using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
+using Microsoft.Web.WebView2.Core;
 using System;
 using System.Threading.Tasks;
 
@@ -17,10 +18,24 @@ namespace Jaldevo.App.Windows
         {
             host = new WebPageHost(InvokeApi);
             Content = host.Browser;
-            Loaded += async (s, e) => await host.NavigateAsync(PageUrl);
+            Loaded += async (s, e) =>
+            {
+                await host.Browser.EnsureCoreWebView2Async();
+                await InitializeAsync();
+                await host.NavigateAsync(PageUrl);
+            };
         }
 
         protected abstract string PageUrl { get; }
+
+        /// <summary>The browser's profile, once the browser is ready.</summary>
+        protected CoreWebView2Profile WebViewProfile => host.Browser.CoreWebView2?.Profile;
+
+        /// <summary>Runs once the browser is ready, before the page is shown.</summary>
+        protected virtual Task InitializeAsync() => Task.CompletedTask;
+
+        /// <summary>Shows the page afresh.</summary>
+        public void Reload() => host.Browser.Reload();
 
         /// <summary>Answers a request of the page.</summary>
         public virtual Task<ApiResult> InvokeApi(ApiParams param)

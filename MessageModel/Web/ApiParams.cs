@@ -1,6 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Jaldevo.App.Web
 {
@@ -15,6 +17,9 @@ namespace Jaldevo.App.Web
             Data = data ?? new JObject();
             Id = id;
         }
+
+        /// <summary>A copy of the request.</summary>
+        public ApiParams(ApiParams other) : this(other.Action, other.Data.DeepClone(), other.Id) { }
 
         /// <summary>The page's tag for the request, which its answer carries back.</summary>
         public string Id { get; }
@@ -52,6 +57,16 @@ namespace Jaldevo.App.Web
                 throw new ApiParamsException($"The request has no parameter '{name}'.");
             return value.Bind<T>();
         }
+
+        /// <summary>The whole parameter object as a T; parameters that do not fit are refused.</summary>
+        public T ReadJson<T>() => Data.Bind<T>();
+
+        /// <summary>The whole parameter object as a T, as ReadJson.</summary>
+        public T To<T>() => Data.Bind<T>();
+
+        /// <summary>The parameters that are plain values, as text by name; a missing name is refused.</summary>
+        public IReadOnlyDictionary<string, string> Params => (Data as JObject ?? new JObject()).Properties()
+            .Where(p => p.Value is JValue).ToDictionary(p => p.Name, p => (string)p.Value);
 
         /// <summary>True when the named parameter is the given text.</summary>
         public bool Is(string name, string value) => (string)(Data as JObject)?[name] == value;

@@ -21,6 +21,9 @@ namespace Jaldevo.App.Web
 
         public static ApiResult Success(object data = null) => new ApiResult(true, data);
 
+        /// <summary>A success that carries the handler's result as its data.</summary>
+        public static ApiResult FromResult(object result) => Success(result);
+
         public static ApiResult Error(string message) => new ApiResult(false, null, message);
 
         /// <summary>The answer as the page receives it, tagged with the id of its request.</summary>

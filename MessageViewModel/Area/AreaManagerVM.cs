@@ -125,7 +125,16 @@ namespace LanvaNo.ViewModel.Area
         }
 
         /// <summary>Replaces the user's regions by the given ones.</summary>
-        public void SetUserRegions(List<AreaRegion> userRegions) => SaveUserRegions(userRegions);
+        public void SetUserRegions(List<AreaRegion> userRegions)
+        {
+            if (userRegions.Any(r => string.IsNullOrWhiteSpace(r.Name) || r.Polygon == null || r.Polygon.Points.Count < 3))
+                throw new ArgumentException("A region needs a name and an outline of three points or more.");
+            // A region without an id (0) gets the next free one.
+            var lastId = userRegions.Select(r => r.Id).DefaultIfEmpty(0).Max();
+            foreach (var region in userRegions.Where(r => r.Id == 0))
+                region.Id = ++lastId;
+            SaveUserRegions(userRegions);
+        }
 
         private AreaRegion FindRegion(AreaItem area)
             => (area.Type == AreaType.Region ? regions.FirstOrDefault(r => r.Id == area.Id) : LoadUserRegions().FirstOrDefault(r => r.Id == area.Id))

@@ -90,6 +90,8 @@ namespace MessageLauncher
         private readonly Lazy<SignInVM> signInVM;
         private readonly Lazy<LanvaNo.ViewModel.Vessel.VesselListVM> vesselListVM;
         private readonly ViewModelConfig viewModelConfig = new ViewModelConfig();
+        private readonly Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM> vesselManagerVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM>();
+        private readonly Lazy<LanvaNo.ViewModel.Area.AreaManagerVM> areaManagerVM = new Lazy<LanvaNo.ViewModel.Area.AreaManagerVM>();
 
         private ViewModelFactory()
         {
@@ -115,6 +117,8 @@ namespace MessageLauncher
         public PrintService PrintService => Resolve(printService);
         public LogService LogService => Resolve(logService);
         public UpdateService UpdateService => Resolve(updateService);
+        public LanvaNo.ViewModel.Vessel.VesselManagerVM VesselManagerVM => Resolve(vesselManagerVM);
+        public LanvaNo.ViewModel.Area.AreaManagerVM AreaManagerVM => Resolve(areaManagerVM);
 
         private static T Resolve<T>(Lazy<T> service) => service.Value;
 

@@ -1,18 +1,15 @@
 using DevExpress.Xpf.Grid;
 using Jaldevo.App.Web;
-using LanvaNo.Model;
+using Jaldevo.App.Windows;
 using LanvaNo.ViewModel;
 using LanvaNo.Types.Area;
-using LanvaNo.Types.Pub;
 using LanvaNo.Utility;
 using LanvaNo.Web.Apps.Area;
-using Jaldevo.Core.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using LanvaNo.Main;
 
 namespace LanvaNo.Windows.Mma {
     /// <summary>
@@ -25,7 +22,7 @@ namespace LanvaNo.Windows.Mma {
             private set;
         }
 
-        protected override string ViewKey => UrlNames.AREA;
+        protected override string PageUrl => BuildPageUrl();
 
         private string BuildPageUrl() {
             var root = App.AppSite;
@@ -45,28 +42,28 @@ namespace LanvaNo.Windows.Mma {
         /// Only the select request is handled here; every other method from the page goes to the
         /// shared area handler.
         /// </summary>
-        public override async Task<ApiResult> InvokeAsync(ApiParams param) {
-            switch (param.Method) {
+        public override async Task<ApiResult> InvokeApi(ApiParams param) {
+            switch (param.Action) {
                 case AreaConcept.SELECT:
                     return SelectArea(param);
 
                 default:
-                    return await areaHandler.OnCallApi(param);
+                    return await areaHandler.Run(param);
             }
         }
 
         private ApiResult SelectArea(ApiParams param) {
-            AreaItemObj obj = ParamUtil.Retrieve<AreaItemObj>(param);
-            AreaItem areaItem = AreaItemModel.ParseAreaItemObj(obj);
+            AreaItemObj obj = param.To<AreaItemObj>();
+            AreaItem areaItem = obj.ToAreaItem();
             // Setting DialogResult closes the dialog and must happen on the UI thread, since this
             // call can arrive from the web page off that thread.
-            App.UiThreadInvoke(() => {
+            Dispatcher.Invoke(() => {
                 // Set the selection before DialogResult so the caller sees it once the dialog
                 // returns.
                 SelectedAreaItem = areaItem;
                 DialogResult = true;
             });
-            return RetCtrl.Ok();
+            return ApiResult.Success();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Web.Apps.Vessel;
 using Newtonsoft.Json.Linq;
 
@@ -13,7 +14,7 @@ namespace LanvaNo.Windows.Vessel
     {
         #region プロパティ
 
-        public Types.Vessel Vessel { get; private set; }
+        public Jaldevo.Types.Vessel Vessel { get; private set; }
 
         public int VesselId { get; private set; }
 
@@ -21,7 +22,7 @@ namespace LanvaNo.Windows.Vessel
 
         #region プロパティオーバーライド
 
-        protected override string HostPageName
+        protected override string PageUrl
         {
             get { return BuildPageUrl(); }
         }
@@ -32,7 +33,7 @@ namespace LanvaNo.Windows.Vessel
 
         private string BuildPageUrl()
         {
-            ResourceLoader2 baseUri = VirtualHost.BaseUrl;
+            string baseUri = VirtualHost.BaseUrl;
             string relativePath = "vessel/edit";
             string relativeUri = UrlHelper.Action(this);
 
@@ -73,7 +74,7 @@ namespace LanvaNo.Windows.Vessel
         /// </summary>
         /// <param name="initVessel">初期値</param>
         /// <param name="owner">親ウィンドウ</param>
-        static public void OpenWithValues(Types.Vessel initVessel, Window owner = null)
+        static public void OpenWithValues(Jaldevo.Types.Vessel initVessel, Window owner = null)
         {
             new VesselEditWindow(initVessel, owner).Show();
         }
@@ -97,7 +98,7 @@ namespace LanvaNo.Windows.Vessel
         /// <param name="initVessel">初期値</param>
         /// <param name="owner">親ウィンドウ</param>
         /// <returns>保存されたVessel</returns>
-        static public Types.Vessel OpenAsDialog(Types.Vessel initVessel, Window owner = null)
+        static public Jaldevo.Types.Vessel OpenAsDialog(Jaldevo.Types.Vessel initVessel, Window owner = null)
         {
             var window = new VesselEditWindow(initVessel, owner);
             // ShowDialog returns null or false when the dialog closes without an ok result; only
@@ -120,7 +121,7 @@ namespace LanvaNo.Windows.Vessel
 
         #region JavaScript -> .NET
 
-        public override async Task<ApiResult> HandleApiRequestAsync(ApiParams param)
+        public override async Task<ApiResult> InvokeApi(ApiParams param)
         {
             ApiResult result;
 
@@ -140,7 +141,7 @@ namespace LanvaNo.Windows.Vessel
             }
             else
             {
-                var invokeResult = await vesselHandler.Invoke(param);
+                var invokeResult = await vesselHandler.Run(param);
                 // Runs after the handler call returns, so Vessel is only set once the handler has
                 // produced its result.
                 SetVesselIfSaved(apiMethod, invokeResult);
@@ -155,7 +156,7 @@ namespace LanvaNo.Windows.Vessel
         {
             EditRequestObj editRequest = RequestBinder.Bind<EditRequestObj>(param.Data);
 
-            if (editRequest.action == "close")
+            if (editRequest.Action == "close")
             {
                 // The close is queued on the dispatcher rather than done inside the request, so
                 // this method returns its result before the window closes.
@@ -165,7 +166,7 @@ namespace LanvaNo.Windows.Vessel
                     {
                         // In a modal window, setting DialogResult closes it; only the result "ok"
                         // makes ShowDialog return true.
-                        DialogResult = editRequest.result == "ok";
+                        DialogResult = editRequest.Result == "ok";
                     }
                     else
                     {
@@ -174,7 +175,7 @@ namespace LanvaNo.Windows.Vessel
                 }));
             }
 
-            return ApiResult.Succeeded();
+            return ApiResult.Success();
         }
         #endregion
 
@@ -183,7 +184,7 @@ namespace LanvaNo.Windows.Vessel
         private ApiResult GetInitialVessel()
         {
             // With no initial vessel, the page gets an empty Vessel.
-            return ApiResult.Succeeded(initVessel ?? new Types.Vessel());
+            return ApiResult.Success(initVessel ?? new Jaldevo.Types.Vessel());
         }
 
         private void SetVesselIfSaved(string apiMethod, ApiResult result)
@@ -192,7 +193,7 @@ namespace LanvaNo.Windows.Vessel
             // Result is not a Vessel.
             if (apiMethod == "VesselEditor.Cancel" || apiMethod == "VesselEditor.Check")
             {
-                Types.Vessel savedVessel = (Types.Vessel)result.Result;
+                Jaldevo.Types.Vessel savedVessel = (Jaldevo.Types.Vessel)result.Data;
                 // Assigned through the dispatcher because this may run after an await, off the UI
                 // thread.
                 Dispatcher.BeginInvoke(new Action(() => Vessel = savedVessel));

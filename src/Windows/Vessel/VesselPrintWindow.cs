@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Web.WebView2.Core;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 
 namespace LanvaNo.Windows.Vessel
 {
@@ -16,7 +17,7 @@ namespace LanvaNo.Windows.Vessel
         /// HTML表示アドレスを取得する。
         /// </summary>
         /// <returns>URL文字列</returns>
-        protected override string HostPageName => BuildPageUrl();
+        protected override string PageUrl => BuildPageUrl();
 
         /// <summary>
         /// UrlHelperで生成したHTMLの表示先アドレスを取得する
@@ -24,7 +25,7 @@ namespace LanvaNo.Windows.Vessel
         /// <returns>URL文字列</returns>
         private string BuildPageUrl()
         {
-            ResourceLoader2 baseUri = VirtualHost.BaseUrl;
+            string baseUri = VirtualHost.BaseUrl;
             string relativePath = "vessel/template";
             string relativeUri = UrlHelper.Action(this);
 
@@ -105,11 +106,11 @@ namespace LanvaNo.Windows.Vessel
         /// </summary>
         /// <param name="param">渡すパラメータ</param>
         /// <returns>リクエストに応じた応答</returns>
-        public override async Task<ApiResult> HandleApiRequestAsync(ApiParams param)
+        public override async Task<ApiResult> InvokeApi(ApiParams param)
         {
             // Every page request goes straight to the vessel handler; this window handles none
             // itself.
-            return await vesselHandler.Invoke(param);
+            return await vesselHandler.Run(param);
         }
 
         #endregion

@@ -92,3 +92,9 @@ internal class UserRegionSaveRequestObj
     public string Name { get; set; }
     public Polygon Polygon { get; set; }
 };
+
+internal static class AreaResultExtensions
+{
+    /// <summary>The page object as a handler's successful answer.</summary>
+    public static Jaldevo.App.Web.ApiResult ToApiResult(this object result) => Jaldevo.App.Web.ApiResult.Success(result);
+}

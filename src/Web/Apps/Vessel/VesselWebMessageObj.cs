@@ -25,6 +25,12 @@ namespace LanvaNo.Web.Apps.Vessel
         public string Message { get; set; }
 
         public bool IsLoading { get; set; }
+
+        public string Status { get; set; }
+
+        public int StatusCode { get; set; }
+
+        public bool HasWarning { get; set; }
     }
 
     internal class VesselRefreshStatusObj
@@ -78,9 +84,9 @@ namespace LanvaNo.Web.Apps.Vessel
 
     internal class FolderRequestObj
     {
-        public int? FolderId { get; set; }
+        public int? TreeId { get; set; }
 
-        public int? ParentFolderId { get; set; }
+        public int? ParentId { get; set; }
 
         public string? Name { get; set; }
     }
@@ -95,6 +101,8 @@ namespace LanvaNo.Web.Apps.Vessel
         public List<int>? VesselIds { get; set; }
 
         public int? FolderId { get; set; }
+
+        public int? ParentFolderId { get; set; }
     }
 
     internal class WindowRequestObj
@@ -102,12 +110,18 @@ namespace LanvaNo.Web.Apps.Vessel
         public int? VesselId { get; set; }
 
         public string? Mode { get; set; }
+
+        public string? WindowName { get; set; }
     }
     internal class VesselSearchRequestObj
     {
         public int? FolderId { get; set; }
 
-        public string? VesselName { get; set; }
+        public string? Name { get; set; }
+
+        public string? Imo { get; set; }
+
+        public int? TypeId { get; set; }
 
         public string? Flag { get; set; }
 
@@ -115,9 +129,11 @@ namespace LanvaNo.Web.Apps.Vessel
         /// The DWT and built-year bounds are each optional; null means that side of the range is
         /// open.
         /// </summary>
-        public int? DwtMin { get; set; }
+        public int? MinDwt { get; set; }
 
-        public int? DwtMax { get; set; }
+        public int? MaxDwt { get; set; }
+
+        public int? BuiltYear { get; set; }
 
         public int? BuiltMin { get; set; }
 
@@ -125,33 +141,41 @@ namespace LanvaNo.Web.Apps.Vessel
 
         public string? OrderBy { get; set; }
 
-        public string? OrderDir { get; set; }
+        public string? OrderDirection { get; set; }
 
         /// <summary>
-        /// Skip and Fetch page the search results; Total in ItemsResultObj gives the full count so
-        /// the screen can page.
+        /// PageIndex and PageSize page the search results; TotalCount in ItemsResultObj gives the
+        /// full count so the screen can page.
         /// </summary>
-        public int? Skip { get; set; }
+        public int PageIndex { get; set; }
 
-        public int? Fetch { get; set; }
+        public int PageSize { get; set; }
     }
 
     internal class ShareLinkRequestObj
     {
         public bool ReadOnly { get; set; }
+
+        public int? ExpirationTimeInDays { get; set; }
     }
 
     internal class SharedUserReleaseRequestObj
     {
+        public int VesselId { get; set; }
+
+        public string? UserId { get; set; }
+
         public bool UnlinkAll { get; set; }
 
         public List<SharedUser>? Users { get; set; }
     }
     internal class ExportRequestObj
     {
-        public string? DirectoryPath { get; set; }
+        public string? FolderPath { get; set; }
 
         public int VesselId { get; set; }
+
+        public List<int> ExportIds { get; set; } = new();
     }
     internal class ImportResultObj
     {
@@ -165,6 +189,14 @@ namespace LanvaNo.Web.Apps.Vessel
         /// Zero when the import found no duplicate, since the field is a non-nullable int.
         /// </summary>
         public int DuplicatedVesselId { get; set; }
+
+        public string? ErrorMessage { get; set; }
+
+        public int ImportedDocumentsCount { get; set; }
+
+        public int RevisionsCount { get; set; }
+
+        public int SkippedDocuments { get; set; }
     }
 
     internal class ImportRequestObj
@@ -173,7 +205,9 @@ namespace LanvaNo.Web.Apps.Vessel
 
         public string? VesselName { get; set; }
 
-        public string? Action { get; set; }
+        public string? ImportAction { get; set; }
+
+        public string? ImportType { get; set; }
 
         public string? NewName { get; set; }
 
@@ -190,7 +224,7 @@ namespace LanvaNo.Web.Apps.Vessel
     {
         public List<Types.Vessel.VesselItem> Items { get; set; } = null!;
 
-        public int Total { get; set; }
+        public int TotalCount { get; set; }
     }
 
     internal class EditRequestObj
@@ -199,11 +233,27 @@ namespace LanvaNo.Web.Apps.Vessel
 
         public string? Action { get; set; }
 
+        public string? Result { get; set; }
+
         public int? VesselId { get; set; }
 
         public int? FolderId { get; set; }
 
         public bool ReadOnly { get; set; }
+    }
+
+    /// <summary>The share that the page shows: its link and end, or the days a new share lasts.</summary>
+    internal class ShareInfoObj
+    {
+        public string? Link { get; set; }
+
+        public DateTime? ExpiresAt { get; set; }
+
+        public int? ExpirationTimeInDays { get; set; }
+
+        public static ShareInfoObj From(ViewModel.VesselShareInfo info) => new ShareInfoObj { Link = info.Link, ExpiresAt = info.ExpiresAt };
+
+        public static ShareInfoObj From(ViewModel.VesselShareSettings settings) => new ShareInfoObj { ExpirationTimeInDays = settings.ExpirationTimeInDays };
     }
 
     internal class CardRequestObj
