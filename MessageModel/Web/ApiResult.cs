@@ -22,6 +22,8 @@ namespace Jaldevo.App.Web
         public static ApiResult Success(object data = null) => new ApiResult(true, data);
 
         public static ApiResult Ok(object data = null) => Success(data);
+        /// <summary>A success that carries the handler's result as its data.</summary>
+        public static ApiResult FromResult(object result) => Success(result);
 
         public static ApiResult Error(string message) => new ApiResult(false, null, message);
 
