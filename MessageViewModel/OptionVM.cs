@@ -6,9 +6,10 @@ namespace LanvaNo.ViewModel
 {
     /// <summary>
     /// The options' view model. Before sign-in it edits the profile's server host: Test asks the
-    /// server's account service at that host, Save keeps it.
+    /// server's account service at that host, Save keeps it. The options window's pages are in
+    /// Option/OptionVM.Pages.cs.
     /// </summary>
-    public class OptionVM : ViewModelBase
+    public partial class OptionVM : ViewModelBase
     {
         private readonly UserProfile profile;
         private string serverHost;

@@ -25,14 +25,6 @@ namespace LanvaNo.ViewModel
     }
 }
 
-namespace LanvaNo.ViewModel.BackgroundTask
-{
-    public class BackgroundTaskManagerVM : LanvaNo.ViewModel.ViewModelBase
-    {
-        public BackgroundTaskManagerVM(LanvaNo.ViewModel.IViewModelFactory factory) { }
-    }
-}
-
 namespace LanvaNo.ViewModel.Bridge
 {
     public class CirculationManager { }

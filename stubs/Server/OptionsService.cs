@@ -1,0 +1,47 @@
+// Stand-in for the back-end server's user services of the options area: it keeps the feedback
+// that users send and gives the signed-in user's account page.
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+
+namespace LanvaNo.StubServer
+{
+    /// <summary>A feedback as the server received it.</summary>
+    public sealed record FeedbackEntry(string UserId, string EmailAddress, string Content, DateTime Received);
+
+    public sealed partial class StubServer
+    {
+        /// <summary>The feedback received, oldest first.</summary>
+        public ConcurrentQueue<FeedbackEntry> Feedbacks { get; } = new ConcurrentQueue<FeedbackEntry>();
+
+        partial void ServeOptions(HttpListenerContext context, string route, JObject body, ref bool handled)
+        {
+            switch (route)
+            {
+                case "POST /api/feedback":
+                    if (string.IsNullOrWhiteSpace((string)body["content"]))
+                        Reply(context, 400, new { error = "The feedback is empty." });
+                    else
+                    {
+                        Feedbacks.Enqueue(new FeedbackEntry(SessionUser(context) ?? (string)body["userId"], (string)body["emailAddress"], (string)body["content"], DateTime.Now));
+                        Reply(context, 200, new { received = true });
+                    }
+                    break;
+                case "GET /api/user/member":
+                    var user = SessionUser(context);
+                    if (user == null)
+                        Reply(context, 401, new { error = "Sign in first." });
+                    else
+                        Reply(context, 200, prefix + "member?user=" + Uri.EscapeDataString(user));
+                    break;
+                case "GET /member":
+                    ReplyText(context, 200, "text/html", "<html><body><p>Account of " + WebUtility.HtmlEncode(context.Request.QueryString["user"]) + "</p></body></html>");
+                    break;
+                default:
+                    return;
+            }
+            handled = true;
+        }
+    }
+}
