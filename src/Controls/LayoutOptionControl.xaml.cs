@@ -58,10 +58,10 @@ namespace LanvaNo.Controls
             DependencyProperty.Register("SinglePageOptionText", typeof(string), typeof(LayoutOptionControl), new PropertyMetadata("One-Column"));
 
         public static readonly DependencyProperty HorizontalSplitOptionTextProperty =
-            DependencyProperty.Register("HorizontalSplitOptionText", typeof(string), typeof(LayoutOptionControl), new PropertyMetadata("Paired Vertical Layout"));
+            DependencyProperty.Register("HorizontalSplitOptionText", typeof(string), typeof(LayoutOptionControl), new PropertyMetadata("Paired Horizontal Layout"));
 
         public static readonly DependencyProperty VerticalSplitOptionTextProperty =
-            DependencyProperty.Register("VerticalSplitOptionText", typeof(string), typeof(LayoutOptionControl), new PropertyMetadata("Paired Horizontal Layout"));
+            DependencyProperty.Register("VerticalSplitOptionText", typeof(string), typeof(LayoutOptionControl), new PropertyMetadata("Paired Vertical Layout"));
 
         /// <summary>
         /// Swaps the button icon to match the current layout. Values other than OFF,
@@ -111,8 +111,6 @@ namespace LanvaNo.Controls
             if (LayoutOptionClick == null)
                 return;
 
-            // The horizontal-split item is labelled "Paired Vertical Layout" by default, so this
-            // label and the value sent point opposite ways.
             LayoutOptionClick(this, LayoutOption.Split_Horizontal);
         }
 
@@ -121,8 +119,6 @@ namespace LanvaNo.Controls
             if (LayoutOptionClick == null)
                 return;
 
-            // The vertical-split item is labelled "Paired Horizontal Layout" by default, so this
-            // label and the value sent point opposite ways.
             LayoutOptionClick(this, LayoutOption.Split_Vertical);
         }
 

@@ -21,5 +21,12 @@ namespace LanvaNo.Windows
         MmaAccount = 10,
         MmaOperation = 11,
         MmaMatching = 12,
+
+        // The names that the callers outside the window use for the page they open.
+        General = GeneralDisplay,
+        Inbox = MailDisplay,
+        Account = MailAccount,
+        Mma = MmaAccount,
+        Schedule = CalendarView,
     }
 }

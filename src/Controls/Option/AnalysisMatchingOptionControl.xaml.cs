@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Editors.Validation;
 using Jaldevo.App.Controls;
 
 namespace LanvaNo.Controls.Option

@@ -6,7 +6,6 @@ using LanvaNo.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace LanvaNo.Controls.Option
 {
@@ -31,7 +30,7 @@ namespace LanvaNo.Controls.Option
 
         private void AddBlackListButton_Click(object sender, RoutedEventArgs e)
         {
-            var ruleAddDialog = new AntiSpamRuleDialog(VisualTreeHelper.GetParent(this), "Antispam_Rule_Add_Title", null);
+            var ruleAddDialog = new AntiSpamRuleDialog(Window.GetWindow(this), "Antispam_Rule_Add_Title", null);
             if (ruleAddDialog.ShowDialog() == true)
             {
                 AntiSpamOption.Rules.Add(ruleAddDialog.Rule);
@@ -45,7 +44,7 @@ namespace LanvaNo.Controls.Option
             {
                 // The dialog edits a clone, so cancelling leaves the listed rule untouched; on OK
                 // the returned rule replaces the original in place.
-                var ruleAddDialog = new AntiSpamRuleDialog(VisualTreeHelper.GetParent(this), "Antispam_Rule_Modify_Title", (AntiSpamRule)rule.Clone());
+                var ruleAddDialog = new AntiSpamRuleDialog(Window.GetWindow(this), "Antispam_Rule_Modify_Title", (AntiSpamRule)rule.Clone());
                 if (ruleAddDialog.ShowDialog() == true)
                 {
                     // Looks the rule up again by reference because its position in Rules can

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Helpers;
 using LanvaNo.Types.Option;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Editors.Settings;
 using DevExpress.XtraRichEdit.Fonts;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel;

@@ -1,9 +1,7 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Validation;
 using Jaldevo.App.Controls;
-using Jaldevo.App.Extensions;
+using Jaldevo.App.Windows;
 using LanvaNo.Types.Option;
-using LanvaNo.ViewModule.Request;
 using System.Windows;
 using System.Windows.Controls;
 
