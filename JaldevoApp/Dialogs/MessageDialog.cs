@@ -5,7 +5,7 @@ namespace Jaldevo.App.Dialogs
     /// <summary>
     /// The program's message box, shown over its owner window.
     /// </summary>
-    public static class MessageDialog
+    public static partial class MessageDialog
     {
         public static MessageBoxResult Show(string message, Window owner)
         {

@@ -4,6 +4,9 @@ namespace Jaldevo.App.Dialogs
     public enum MessageDialogType
     {
         Success,
-        Error
+        Error,
+        Information,
+        Info,
+        Question
     }
 }

@@ -38,7 +38,7 @@ namespace LanvaNo.Windows
         //取消
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
+            DialogResult = false;
         }
 
         //发送

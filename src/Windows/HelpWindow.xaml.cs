@@ -2,7 +2,6 @@ using System.Windows;
 using Jaldevo.App;
 using Jaldevo.App.Windows;
 using Jaldevo.App.Business;
-using LanvaNo.Business.Mail;
 
 namespace LanvaNo.Windows
 {
@@ -33,10 +32,10 @@ namespace LanvaNo.Windows
         private void SbOpenSourceLibraries_Click(object sender, RoutedEventArgs e)
         {
             // Every button closes this dialog before opening its target, so the help menu never
-            // stays open behind it.
+            // stays open behind it; the target opens over this dialog's owner.
             Close();
             var window = new OpenSourceWindow();
-            window.Owner = this;
+            window.Owner = Owner;
             window.ShowDialog();
         }
 

@@ -9,15 +9,9 @@ using System.Windows.Navigation;
 using System.Windows.Shapes;
 using Jaldevo.App.Windows;
 using LanvaNo.ViewModel;
-using LanvaNo.Auth;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.ViewModel.Options;
-using LanvaNo.ViewModel.Receive;
-using LanvaNo.ViewModel.Send;
-using LanvaNo.Common;
-using LanvaNo.Mail;
 
 namespace LanvaNo.Windows
 {

@@ -29,7 +29,7 @@ namespace LanvaNo.Windows
         }
 		private void SbSignOut_Click(object sender, RoutedEventArgs e)
 		{
-			Close();
+			// The owner signs out when the dialog answers true.
 			DialogResult = true;
 		}
 
@@ -41,7 +41,7 @@ namespace LanvaNo.Windows
             if (Uri.TryCreate(result, UriKind.Absolute, out Uri accountUri)
                 && (accountUri.Scheme == Uri.UriSchemeHttps || accountUri.Scheme == Uri.UriSchemeHttp))
             {
-                Process.Start(accountUri.AbsoluteUri);
+                Process.Start(new ProcessStartInfo(accountUri.AbsoluteUri) { UseShellExecute = true });
             }
         }
     }

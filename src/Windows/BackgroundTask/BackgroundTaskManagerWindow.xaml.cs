@@ -4,7 +4,6 @@ using Jaldevo.App;
 using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
 using LanvaNo.ViewModel.BackgroundTask;
-using LanvaNo.ViewModel.Graph;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 
@@ -30,7 +29,7 @@ namespace LanvaNo.Windows.BackgroundTask
         {
             InitializeComponent();
 
-            this.DataContext = viewModel = new BackgroundTaskManagerVM();
+            this.DataContext = viewModel = MessageLauncher.ViewModelFactory.GetBackgroundTaskManagerVM();
             this.ceShowInStatusBar.IsChecked = ShowInStatusBar;
             this.DefaultSize = new Size(Width, Height);
         }
@@ -95,7 +94,7 @@ namespace LanvaNo.Windows.BackgroundTask
                 return;
 
             // The info button reacts only to failed tasks; other statuses do nothing.
-            if (row.Status == BackgroundTask.BackgroundTaskStatus.Fail)
+            if (row.Status == BackgroundTaskStatus.Fail)
                 row.ShowEmailException();
         }
         #endregion
@@ -107,7 +106,7 @@ namespace LanvaNo.Windows.BackgroundTask
                 return;
 
             // Only successful tasks show their result message on double-click.
-            if (row.Status == BackgroundTask.BackgroundTaskStatus.Success)
+            if (row.Status == BackgroundTaskStatus.Success)
                 MessageDialog.Show(row.ResultMessage, this, MessageDialogType.Info, "Hành động", Orientation.Horizontal);
         }
 
