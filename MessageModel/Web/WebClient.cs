@@ -1,7 +1,9 @@
+using Jaldevo.App.Helpers;
 using LanvaNo.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -22,6 +24,9 @@ namespace Jaldevo.App.Web
         /// <summary>The token of the signed-in session, sent with each request.</summary>
         public string SessionToken { get; set; }
 
+        /// <summary>Raised after each request with what was sent and answered.</summary>
+        public static event Action<CommunicatorLog> Communicated;
+
         public Task<T> GetAsync<T>(string path, string host = null) => SendAsync<T>(HttpMethod.Get, path, null, host);
 
         public Task<T> PostAsync<T>(string path, object body) => SendAsync<T>(HttpMethod.Post, path, body, null);
@@ -34,15 +39,31 @@ namespace Jaldevo.App.Web
             if (SessionToken != null)
                 request.Headers.Add("X-Session-Token", SessionToken);
 
-            using var response = await http.SendAsync(request);
-            var text = await response.Content.ReadAsStringAsync();
-            if (!response.IsSuccessStatusCode)
+            var log = new CommunicatorLog { Method = method.Method, Url = request.RequestUri.ToString(), Created = DateTime.Now, Request = body == null ? null : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)) };
+            var watch = Stopwatch.StartNew();
+            try
             {
-                string error = null;
-                try { error = JObject.Parse(text).Value<string>("error"); } catch (JsonException) { }
-                throw new WebClientException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
+                using var response = await http.SendAsync(request);
+                var text = await response.Content.ReadAsStringAsync();
+                log.Response = Encoding.UTF8.GetBytes(text);
+                if (!response.IsSuccessStatusCode)
+                {
+                    string error = null;
+                    try { error = JObject.Parse(text).Value<string>("error"); } catch (JsonException) { }
+                    throw new WebClientException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
+                }
+                return JsonConvert.DeserializeObject<T>(text);
             }
-            return JsonConvert.DeserializeObject<T>(text);
+            catch (Exception ex)
+            {
+                log.Error = ex.Message;
+                throw;
+            }
+            finally
+            {
+                log.ResponseTime = watch.ElapsedMilliseconds;
+                Communicated?.Invoke(log);
+            }
         }
     }
 

@@ -196,7 +196,7 @@ namespace LanvaNo.Windows
                 File.WriteAllBytes(path, data);
             });
 
-            File.Delete(path);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("notepad.exe", path) { UseShellExecute = true });
         }
         #endregion
 

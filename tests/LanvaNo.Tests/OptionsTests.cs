@@ -141,6 +141,28 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task ServerInformation_LogsTheRequestsWhileOpen_AndSavesTheChosenServer()
+        {
+            var info = new ServerInformationVM(new UIDispatcher());
+            Assert.True(info.UseCustomCloud);
+            info.WindowContentRendered();
+            await info.Check();
+            await Assert.ThrowsAsync<WebClientException>(() => WebClient.GetInstance().GetAsync<object>("api/nothing"));
+            info.WindowClosing();
+            await info.Check();
+
+            Assert.Equal(2, info.Logs.Count);
+            Assert.Equal("GET", info.Logs[0].Method);
+            Assert.Null(info.Logs[0].Error);
+            Assert.Equal("Unknown request: GET /api/nothing", info.Logs[1].Error);
+
+            info.UseCustomCloud = false;
+            info.Save();
+            Restart();
+            Assert.Equal(UserProfile.DefaultServerHost, UserProfile.Active.ServerHost);
+        }
+
+        [Fact]
         public async Task BackgroundTasks_RunThroughTheOneManager_AFailureIsKeptAndDoesNotStopTheNext()
         {
             var manager = new BackgroundTaskManagerVM(server);

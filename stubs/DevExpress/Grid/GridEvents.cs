@@ -184,6 +184,9 @@ namespace DevExpress.Xpf.Grid
 
         public void ApplyForegound(Brush brush) => Apply(brush, false);
 
+        /// <summary>With contrast, white text for a coloured background.</summary>
+        public void ApplyForegound(bool contrast) => Apply(contrast ? Brushes.White : null, false);
+
         private void Apply(Brush brush, bool background)
         {
             bool isBackground = Property == System.Windows.Controls.Control.BackgroundProperty

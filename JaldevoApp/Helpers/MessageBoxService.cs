@@ -1,0 +1,17 @@
+using Jaldevo.App.Controls;
+using System.Windows;
+
+namespace Jaldevo.App.Helpers
+{
+    public static class MessageBoxService
+    {
+        public static void Warning(Window owner, string message)
+            => MessageBox.Show(owner, message, LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+    }
+
+    public static class TextEditHelpers
+    {
+        /// <summary>Shows the text in the editor.</summary>
+        public static void SetLoad(this GeneralTextEdit edit, string text) => edit.SetText(text);
+    }
+}
