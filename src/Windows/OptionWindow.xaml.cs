@@ -1,9 +1,7 @@
 using DevExpress.Xpf.Core;
-using Jaldevo.App.Configs;
 using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
 using Jaldevo.Globalization;
-using LanvaNo.Configs;
 using LanvaNo.Controls.Option;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
@@ -36,7 +34,7 @@ namespace LanvaNo.Windows
 
             viewModel = optionVM;
             DataContext = optionVM;
-            Size = new Size(ActualWidth, ActualHeight);
+            DefaultSize = new Size(Width, Height);
             Owner = owner;
         }
 
@@ -78,7 +76,7 @@ namespace LanvaNo.Windows
 
                 // The view model is built and fully loaded before the window exists, so the window
                 // never shows unloaded values.
-                var optionVM = new OptionVM(mailVM.MainVM, mailVM, accountVM);
+                var optionVM = new OptionVM(mailVM, accountVM);
                 await optionVM.Load();
 
                 if (IsOptionPanelOpened())
@@ -134,9 +132,9 @@ namespace LanvaNo.Windows
                 case OptionPage.GeneralNetwork: await viewModel.SaveGeneralNetworkOption(); break;
                 case OptionPage.MailAccount: await viewModel.SaveMailAccountOption(); break;
                 case OptionPage.MailCompose: await viewModel.SaveMailComposeOption(); break;
-                // The signature control saves its own edits first, so the view model's signature
+                // The signature control writes its editors back first, so the view model's signature
                 // save runs after them.
-                case OptionPage.MailSignature: await socSignature.Save(); await viewModel.SaveMailSignature(); break;
+                case OptionPage.MailSignature: await socSignature.UpdatePrevSignatureContent(); await viewModel.SaveMailSignature(); break;
                 case OptionPage.MailDisplay: await viewModel.SaveMailDisplayOption(); break;
                 case OptionPage.MailAntiSpam: await viewModel.SaveMailAntiSpamOption(); break;
                 case OptionPage.CalendarView: await viewModel.SaveCalendarViewOption(); break;

@@ -69,6 +69,12 @@ namespace LanvaNo.Controls.Option
 
                         if (eventHandler != null)
                             eventHandler(this, true);
+
+                        // The editors show the selected signature, then the window is no longer busy.
+                        isHeaderFooterInitialized = true;
+                        viewModel.InitializeHeaderFooterOption();
+                        SetSignatureEditorContent();
+                        eventHandler?.Invoke(this, false);
                     }
 
                 }
