@@ -21,6 +21,13 @@ namespace LanvaNo
 
             new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto: true).ShowDialog();
 
+            // The server's feeds start once the user is signed in.
+            if (portalVM.SignInVM.IsSignedIn)
+            {
+                ResourceLoader2.GetInstance().Start();
+                _ = Jaldevo.App.SettingsManager.Setting.RefreshAsync();
+            }
+
             // The main window joins once its tabs compile; until then the program ends after sign-in.
             Shutdown();
         }

@@ -1,5 +1,5 @@
 // Stand-in for the back-end server's user services of the options area: it keeps the feedback
-// that users send and gives the signed-in user's account page.
+// that users send, gives the signed-in user's account page, and feeds the program's settings.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -12,6 +12,9 @@ namespace LanvaNo.StubServer
 
     public sealed partial class StubServer
     {
+        /// <summary>The settings that the server gives the program (its settings feed).</summary>
+        public ConcurrentDictionary<string, string> ClientSettings { get; } = new ConcurrentDictionary<string, string>();
+
         /// <summary>The feedback received, oldest first.</summary>
         public ConcurrentQueue<FeedbackEntry> Feedbacks { get; } = new ConcurrentQueue<FeedbackEntry>();
 
@@ -27,6 +30,9 @@ namespace LanvaNo.StubServer
                         Feedbacks.Enqueue(new FeedbackEntry(SessionUser(context) ?? (string)body["userId"], (string)body["emailAddress"], (string)body["content"], DateTime.Now));
                         Reply(context, 200, new { received = true });
                     }
+                    break;
+                case "GET /api/settings":
+                    Reply(context, 200, new { values = ClientSettings });
                     break;
                 case "GET /api/user/member":
                     var user = SessionUser(context);

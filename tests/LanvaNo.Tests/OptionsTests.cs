@@ -163,6 +163,20 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task SettingsFeed_TellsItsListenersWhetherThePagesScriptChanged()
+        {
+            server.Server.ClientSettings["scriptVersion"] = "7";
+            var received = new List<bool>();
+            Jaldevo.App.SettingsManager.Setting.SettingsReceived += (s, loadScript) => received.Add(loadScript);
+
+            await Jaldevo.App.SettingsManager.Setting.RefreshAsync();
+            await Jaldevo.App.SettingsManager.Setting.RefreshAsync();
+
+            Assert.Equal(new[] { true, false }, received);
+            Assert.Equal("7", Jaldevo.App.SettingsManager.Setting.Values["scriptVersion"]);
+        }
+
+        [Fact]
         public async Task BackgroundTasks_RunThroughTheOneManager_AFailureIsKeptAndDoesNotStopTheNext()
         {
             var manager = new BackgroundTaskManagerVM(server);
