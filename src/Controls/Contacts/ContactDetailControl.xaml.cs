@@ -1,8 +1,6 @@
-using LanvaNo.ViewModels.Contact;
 using LanvaNo.Types.Contacts;
 using System.Windows;
 using System.Windows.Controls;
-using LanvaNo.Helpers.Contacts;
 
 namespace LanvaNo.Controls.Contacts
 {

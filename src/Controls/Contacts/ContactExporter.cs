@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Jaldevo.App.ViewModels;
-using LanvaNo.ViewModels.Contact;
 using LanvaNo.Types.Contacts;
-using Jaldevo.App.Extensions;
-using Jaldevo.App.Helpers;
-using LanvaNo.Factories.Contacts;
-using LanvaNo.Helpers.Contacts;
 
 namespace LanvaNo.Controls.Contacts
 {
@@ -61,7 +55,7 @@ namespace LanvaNo.Controls.Contacts
 
                     // The temporary file sits in the target's directory so the final move stays on
                     // one volume and can replace the target; a random name avoids collisions.
-                    sourcePath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), $"{Guid.NewGuid().ToString("N")}.xlsx");
+                    sourcePath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), $"{Guid.NewGuid().ToString("N")}.csv");
 
                     // Results are read lazily, so cancellation is checked between contacts while
                     // the file is being written.

@@ -74,7 +74,7 @@ namespace LanvaNo.Controls.Contacts
 
                     // The existence check comes before the Pid/Name check, so an existing user
                     // whose row lacks a name counts as a duplicate, not a failure.
-                    var status = await contactManager.ExistsUserAsync(contact.Pid, 0);
+                    var status = defaultEmails.Contains(contact.Pid) || await contactManager.ExistsUserAsync(contact.Pid, 0);
 
                     if (status)
                     {

@@ -1,0 +1,20 @@
+using System;
+
+/// <summary>A failure of the program's own rules, whose message is meant for the user.</summary>
+public class JaldevoException : Exception
+{
+    public JaldevoException(string message)
+        : base(message)
+    {
+    }
+}
+
+public static class JaldevoExceptionExtensions
+{
+    /// <summary>The message to show for an exception: the innermost one's, where one task wraps another.</summary>
+    public static string GetMessage(this Exception exception)
+    {
+        var inner = exception is AggregateException aggregate ? aggregate.GetBaseException() : exception;
+        return inner.Message;
+    }
+}

@@ -1,0 +1,180 @@
+using LanvaNo.Controls.Contacts;
+using LanvaNo.Types.Contacts;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Contacts;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    public class ContactsTests : IClassFixture<ServerFixture>, IDisposable
+    {
+        /// <summary>The composition root's part that the export takes, as ViewModelFactory gives it.</summary>
+        private sealed class Provider : IManagerProvider
+        {
+            public AddressBookVM CreateContactRepositoryViewModel() => new AddressBookVM();
+            public ContactTranslator CreateExporter(ContactTranslationType translationType) => ContactTranslation.CreateTranslator(translationType, this);
+        }
+
+        private readonly ServerFixture server;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-contacts-" + Guid.NewGuid().ToString("N"));
+        private readonly AddressBookVM book = new AddressBookVM();
+
+        public ContactsTests(ServerFixture server)
+        {
+            this.server = server;
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        /// <summary>Signs in as a user of its own, whose address book starts empty.</summary>
+        private async Task SignInAsNewUser()
+        {
+            await server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret");
+            await book.RefreshAsync();
+        }
+
+        private string WriteFile(string name, string text)
+        {
+            var path = Path.Combine(folder, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public async Task ImportCsv_ThenExport_WritesTheImportedContactsBack()
+        {
+            await SignInAsNewUser();
+            var group = await book.CreateGroup("Owners");
+            var csv = WriteFile("in.csv",
+                "Name,E-mail,Company,Phone,Remark\r\n" +
+                "Anna Berg,anna@owners.example,\"Berg, Shipping\",+47 1,\r\n" +
+                "No Address,,Nowhere,,\r\n" +
+                "Carl Dahl,carl@owners.example,Dahl AS,,\"says \"\"hi\"\"\"\r\n");
+
+            var importer = new ContactImporter(group.Id, ContactTranslationType.Standard, csv);
+            await importer.Import();
+
+            Assert.Null(importer.ErrorMessage);
+            Assert.Equal((3, 2, 1, 0), (importer.TotalContactCount, importer.SuccessCount, importer.FailedCount, importer.DuplicatedCount));
+            var members = await book.GetContacts(group.Id);
+            Assert.Equal(new[] { "anna@owners.example", "carl@owners.example" }, members.Select(c => c.Pid).OrderBy(p => p));
+
+            var target = Path.Combine(folder, "out.csv");
+            var exporter = new ContactExporter(new Provider(), group.Id, ContactTranslationType.Standard, target);
+            await exporter.Export();
+
+            Assert.Null(exporter.ErrorMessage);
+            Assert.True(exporter.HasSuccess);
+            Assert.Equal((2, 2, 0), (exporter.TotalContactCount, exporter.SuccessCount, exporter.FailedCount));
+            Assert.Equal(new[] { csv, target }.OrderBy(f => f), Directory.GetFiles(folder).OrderBy(f => f));
+            var read = ContactHelper.GetContacts(ContactHelper.GetContactHeaderByType(ContactTranslationType.Standard, null), target).ToList();
+            Assert.All(read, row => Assert.True(row.Item1));
+            var anna = read.Single(row => row.Item2.Pid == "anna@owners.example").Item2;
+            Assert.Equal(("Anna Berg", "Berg, Shipping", "+47 1"), (anna.Name, anna.Company, anna.Phone));
+            Assert.Equal("says \"hi\"", read.Single(row => row.Item2.Pid == "carl@owners.example").Item2.Remark);
+        }
+
+        [Fact]
+        public async Task ImportCsv_CountsAddressesTheBookOrTheFileHoldsAsDuplicates()
+        {
+            await SignInAsNewUser();
+            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+            var csv = WriteFile("apple.csv",
+                "First Name,Last Name,E-mail Address,Organization,Phone,Note\n" +
+                "Anna,Berg,ANNA@owners.example,,,\n" +
+                "Carl,Dahl,carl@owners.example,,,\n" +
+                "Carl,Again,carl@owners.example,,,\n" +
+                "Too,Many,x@owners.example,,,,extra\n");
+
+            var importer = new ContactImporter(null, ContactTranslationType.FromApple, csv);
+            await importer.Import();
+
+            Assert.Equal((4, 1, 1, 2), (importer.TotalContactCount, importer.SuccessCount, importer.FailedCount, importer.DuplicatedCount));
+            Assert.Equal("Carl Dahl", (await book.SearchContacts(null, "CARL")).Single().Name);
+        }
+
+        [Fact]
+        public async Task ImportAndExport_Cancelled_ChangeNothing()
+        {
+            await SignInAsNewUser();
+            var csv = WriteFile("in.csv", "Name,E-mail,Company,Phone,Remark\nAnna,anna@owners.example,,,\n");
+            var importer = new ContactImporter(null, ContactTranslationType.Standard, csv);
+            importer.Cancel();
+            await importer.Import();
+            Assert.NotNull(importer.ErrorMessage);
+            Assert.Empty(await book.GetContacts(null));
+
+            // An empty address book is refused as well.
+            var target = Path.Combine(folder, "out.csv");
+            var refused = new ContactExporter(new Provider(), null, ContactTranslationType.Standard, target);
+            await refused.Export();
+            Assert.NotNull(refused.ErrorMessage);
+
+            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+            var exporter = new ContactExporter(new Provider(), null, ContactTranslationType.Standard, target);
+            exporter.Cancel();
+            await exporter.Export();
+            Assert.False(exporter.HasSuccess);
+            Assert.Equal("Export canceled!", exporter.ErrorMessage);
+            Assert.DoesNotContain(Directory.GetFiles(folder), f => f != csv);
+        }
+
+        [Fact]
+        public async Task AddContactToGroup_MakesItAMemberAndTargetOfTheGroup()
+        {
+            await SignInAsNewUser();
+            var changes = new List<ContactChangedEventArgs>();
+            EventHandler<ContactChangedEventArgs> listen = (s, e) => changes.Add(e);
+            ContactManager.Instance.ContactChanged += listen;
+            try
+            {
+                var owners = await book.CreateGroup(" Owners ");
+                var charterers = await book.CreateGroup("Charterers");
+                var anna = await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, charterers.Id);
+                var carl = await book.CreateContact(new Contact { Pid = "carl@owners.example", Name = "Carl" }, null);
+
+                await book.AddContactsToGroup(new List<int> { anna.Id, carl.Id }, owners.Id);
+
+                var targets = await book.GetContactTargets(new List<int>(), owners.Id);
+                Assert.Equal("Owners", targets.Group.GroupName);
+                Assert.Equal(new[] { anna.Id, carl.Id }, targets.Contacts.Select(c => c.Id));
+                Assert.Equal(new[] { ("Owners", 2), ("Charterers", 1) }, (await book.GetGroups()).Select(g => (g.Group.Name, g.Count)));
+                Assert.IsType<PersonalContactsFolder>(changes.Last());
+
+                // Moving takes the contact out of its other groups; deleting it empties the group.
+                await book.MoveContacts(new List<int> { anna.Id }, charterers.Id);
+                Assert.Equal(new[] { carl.Id }, (await book.GetContacts(owners.Id)).Select(c => c.Id));
+                await book.DeleteContacts(new List<int> { anna.Id });
+                Assert.Empty(await book.GetContacts(charterers.Id));
+                Assert.Single((await book.GetContactTargets(new List<int> { anna.Id, carl.Id }, null)).Contacts);
+            }
+            finally
+            {
+                ContactManager.Instance.ContactChanged -= listen;
+            }
+        }
+
+        [Fact]
+        public async Task EditContact_RefusesAnAddressAnotherContactHas()
+        {
+            await SignInAsNewUser();
+            var anna = await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+            var carl = await book.CreateContact(new Contact { Pid = "carl@owners.example", Name = "Carl" }, null);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => book.CreateContact(new Contact { Pid = "Anna@Owners.example", Name = "Dup" }, null));
+            carl.Pid = "anna@owners.example";
+            await Assert.ThrowsAsync<InvalidOperationException>(() => book.UpdateContact(carl));
+
+            anna.Name = "Anna Berg";
+            await book.UpdateContact(anna);
+            Assert.Equal("Anna Berg", (await book.GetContact(anna.Id)).Name);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => book.LoadGroupAsync(999));
+        }
+    }
+}
