@@ -5,7 +5,7 @@ namespace Jaldevo.App.Windows
     /// <summary>
     /// The base of the program's windows.
     /// </summary>
-    public class BaseWindow : Window
+    public partial class BaseWindow : Window
     {
         /// <summary>Asks whether to delete the selected item; true when the user says yes.</summary>
         protected static bool ShowDeleteConfirmationWindow(Window owner)

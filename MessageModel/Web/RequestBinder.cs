@@ -6,5 +6,8 @@ namespace Jaldevo.App.Web
     public static class RequestBinder
     {
         public static T Bind<T>(JToken data) => data.Bind<T>();
+
+        /// <summary>Binds parameters sent as JSON text.</summary>
+        public static T FromJson<T>(string json) => JToken.Parse(json).Bind<T>();
     }
 }

@@ -2,6 +2,10 @@ using LanvaNo.Controls.Contacts;
 using LanvaNo.Types.Contacts;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Contacts;
+using LanvaNo.Web.Apps.Contacts;
+using LanvaNo.Windows.Contacts;
+using Jaldevo.App.Web;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,6 +179,37 @@ namespace LanvaNo.Tests
             await book.UpdateContact(anna);
             Assert.Equal("Anna Berg", (await book.GetContact(anna.Id)).Name);
             await Assert.ThrowsAsync<InvalidOperationException>(() => book.LoadGroupAsync(999));
+        }
+
+        private static ApiParams Request(string method, object data)
+        {
+            var json = JObject.FromObject(data);
+            if (method != null)
+                json["header"] = new JObject { ["method"] = method };
+            return new ApiParams("AddressBook", json);
+        }
+
+        [Fact]
+        public async Task PagesOfTheEditAndMemberWindows_AddAContactAndListTheGroupsMembers()
+        {
+            await SignInAsNewUser();
+            var group = await book.CreateGroup("Brokers");
+            var carl = await book.CreateContact(new Contact { Pid = "carl@brokers.example", Name = "Carl Dahl" }, null);
+            var handler = new AddressBookHandler(book);
+
+            // The edit window's page adds a contact into the group, then reads it back.
+            var added = (Contact)(await handler.EditContactAsync(Request("POST", new { contact = new { pid = "anna@brokers.example", name = "Anna Berg" }, groupId = group.Id }))).Data;
+            Assert.Equal("Anna Berg", ((Contact)(await handler.EditContactAsync(Request(null, new { contactId = added.Id }))).Data).Name);
+
+            // The member window's page adds Carl to the group and lists the members holding "dahl".
+            await handler.EditContactGroupAsync(Request("POST", new { contactIds = new[] { carl.Id }, folderId = group.Id }));
+            var all = (ContactsResultObj)(await handler.EditContactGroupAsync(Request(null, new { groupId = group.Id, skip = 1 }))).Data;
+            Assert.Equal((2, 1), (all.Total, all.Items.Count));
+            var found = (ContactsResultObj)(await handler.EditContactGroupAsync(Request(null, new { groupId = group.Id, filters = new[] { new { type = "Name", keyword = "dahl" } } }))).Data;
+            Assert.Equal(carl.Id, found.Items.Single().Id);
+
+            var refused = Request("POST", new { contactIds = new[] { carl.Id } });
+            await Assert.ThrowsAsync<ArgumentException>(() => handler.EditContactGroupAsync(refused));
         }
     }
 }

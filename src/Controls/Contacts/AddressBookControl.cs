@@ -1,6 +1,7 @@
 using DevExpress.Xpf.Grid;
 using Microsoft.Web.WebView2.Core;
 using Jaldevo.App;
+using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
 using Jaldevo.Core;
 using LanvaNo.Core;
@@ -9,6 +10,7 @@ using LanvaNo.Types.Contacts;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Web.Apps.Contacts;
+using LanvaNo.Windows.Contacts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,14 +59,10 @@ namespace LanvaNo.Controls.Contacts
         public event Action<ContactGroup> GroupSelected;
         public event Action SelectionCanceled;
 
-        /// <summary>
-        /// This is null when the main window's DataContext is not an AddressBookVM, and every
-        /// handler that uses it would then throw.
-        /// </summary>
         private ViewModel.Contacts.AddressBookVM AddressBookVM =>
-            Application.Current.MainWindow.DataContext as ViewModel.Contacts.AddressBookVM;
+            MessageLauncher.ViewModelFactory.GetInstance().AddressBookVM;
 
-        protected override string AddressBookHandler => GetType().Name;
+        private string addressBookHandler => GetType().Name;
 
         private string BuildPageUrl()
         {
@@ -75,9 +73,9 @@ namespace LanvaNo.Controls.Contacts
         private Dictionary<string, string> GetUrlParams()
         {
             var urlParams = new Dictionary<string, string>();
-            // Any non-empty language name for the current culture selects "zh"; an empty or null
-            // name falls back to "en".
-            Util.AddKeyValue(urlParams, "culture", !Util.IsNullOrEmpty(Util.GetLanguageName(Web.Asset.AssetLoader.Culture)) ? "zh" : "en");
+            // The current culture's language name; an empty or null name falls back to "en".
+            var languageName = Util.GetLanguageName(Web.Asset.AssetLoader.Culture);
+            Util.AddKeyValue(urlParams, "culture", !Util.IsNullOrEmpty(languageName) ? languageName : "en");
             // In selection mode the page opens read-only, and the add-group control is hidden only
             // when group selection is not allowed.
             if (SelectionMode)
@@ -96,18 +94,14 @@ namespace LanvaNo.Controls.Contacts
             return urlParams;
         }
 
-        protected override void RegisterContactManagerEvents()
+        private void RegisterContactManagerEvents()
         {
-            // Base events are registered first and unregistered first, so both sets are added and
-            // removed as a pair.
-            base.RegisterContactManagerEvents();
             ContactManager.Instance.ContactLoadingStatusChanged += ContactManager_ContactLoadingStatusChanged;
             ContactManager.Instance.ContactChanged += ContactManager_ContactChanged;
         }
 
-        protected override void UnregisterContactManagerEvents()
+        private void UnregisterContactManagerEvents()
         {
-            base.UnregisterContactManagerEvents();
             ContactManager.Instance.ContactLoadingStatusChanged -= ContactManager_ContactLoadingStatusChanged;
             ContactManager.Instance.ContactChanged -= ContactManager_ContactChanged;
         }
@@ -156,28 +150,6 @@ namespace LanvaNo.Controls.Contacts
                 return null;
             }
             return contactsChanged.Contacts[contactsChanged.Contacts.Count - 1].Id;
-        }
-
-        private async Task<ApiResult> ImportFromAccount(ApiParams param)
-        {
-            var body = RequestBinder.FromJson<ImportExportRequestObj>(param.Body);
-            // The group is loaded before the dialog opens so the dialog is created for a loaded
-            // folder.
-            await AddressBookVM.LoadGroupAsync(body.folderId);
-            Util.Invoke(() =>
-            {
-                var mailAccounts = Util.GetMailAccounts(Window.GetWindow(this));
-                // Accounts are matched by exact email address; when none matches, no dialog opens
-                // and the call still returns an empty result.
-                var account = mailAccounts.FirstOrDefault(vm => vm.Account.EmailAddress == body.accountName);
-                if (account == null)
-                {
-                    return;
-                }
-                var dialog = new ImportFromAccountWindow(account, body.folderId, Util.CreateDialogOwner(Window.GetWindow(this), WindowStartupLocation.CenterOwner));
-                dialog.ShowDialog();
-            });
-            return Util.GetEmptyApiResult();
         }
 
         private ContactImporter contactImporter;
@@ -259,7 +231,7 @@ namespace LanvaNo.Controls.Contacts
             return Util.GetEmptyApiResult();
         }
 
-        public override Task<ApiResult> ControlMethod(ApiParams param)
+        public override Task<ApiResult> Run(ApiParams param)
         {
             Func<ApiParams, Task<ApiResult>> controlMethod = FindControlMethod(param.Params.GetString(Definition.ApiParam_Method));
 
@@ -311,8 +283,8 @@ namespace LanvaNo.Controls.Contacts
                 // the dialog.
                 case Definition.AppAddressBook_AddContact:
                     return WithLogging(param => Task.FromResult(EditContact(param)));
-                case Definition.AppAddressBook_ImportFromAccount:
-                    return WithLogging(ImportFromAccount);
+                case Definition.AppAddressBook_GetMailAccounts:
+                    return WithLogging(param => Task.FromResult(GetMailAccounts(param)));
                 case Definition.AppAddressBook_ExportContacts:
                     return WithLogging(ExportContacts);
                 case Definition.AppAddressBook_SubmitContacts:
@@ -328,7 +300,7 @@ namespace LanvaNo.Controls.Contacts
         {
             var body = RequestBinder.FromJson<ContactEditRequestObj>(param.Body);
             // A missing contactId becomes 0 through GetValueOrDefault.
-            Util.Invoke(() => ContactEditDialog.Show(body.contactId.GetValueOrDefault(), body.folderId, Window.GetWindow(this)));
+            Util.Invoke(() => AddressBookEditWindow.Open(body.contactId.GetValueOrDefault(), body.folderId, Window.GetWindow(this)));
             return Util.GetEmptyApiResult();
         }
 
@@ -452,7 +424,7 @@ namespace LanvaNo.Controls.Contacts
                     Util.SendMessage(this, Definition.AppAddressBook_Import_Complete, new ContactImportCompletedMessageObj()
                     {
                         SuccessCount = contactImporter.SuccessCount,
-                        TotalCount = contactImporter.TotalCount,
+                        TotalCount = contactImporter.TotalContactCount,
                         FailedCount = contactImporter.FailedCount,
                         DuplicatedCount = contactImporter.DuplicatedCount,
                         ErrorMessage = contactImporter.ErrorMessage
@@ -490,14 +462,14 @@ namespace LanvaNo.Controls.Contacts
                 return;
             }
 
-            Util.Log(addressBookHandler, "GetGroupById");
+            Util.Log(addressBookHandler, "LoadGroupAsync");
             await AddressBookVM.LoadGroupAsync(groupId);
 
             // Re-checked after the awaits, since another export request may have set
             // contactExporter while this one waited on the dialog or group load.
             if (contactExporter == null)
             {
-                contactExporter = new ContactExporter(groupId, translationType, dialog.FileName);
+                contactExporter = new ContactExporter(MessageLauncher.ViewModelFactory.GetInstance(), groupId, translationType, dialog.FileName);
                 Util.FireAndForget(ExportContactsAsync);
             }
 
@@ -517,7 +489,7 @@ namespace LanvaNo.Controls.Contacts
                     Util.SendMessage(this, Definition.AppAddressBook_Export_Complete, new ContactExportCompletedMessageObj()
                     {
                         SuccessCount = contactExporter.SuccessCount,
-                        TotalCount = contactExporter.TotalCount,
+                        TotalCount = contactExporter.TotalContactCount,
                         FailedCount = contactExporter.FailedCount,
                         FailedNames = contactExporter.FailedContacts.Select(contact => Util.GetFullName(contact)).ToList(),
                         ErrorMessage = contactExporter.ErrorMessage
@@ -525,7 +497,7 @@ namespace LanvaNo.Controls.Contacts
 
                     // Explorer is opened only when the exporter reports completion, so a cancelled
                     // or failed export leaves no folder window.
-                    if (contactExporter.IsCompleted)
+                    if (contactExporter.HasSuccess)
                     {
                         OpenExportedFolder(dialog.FileName);
                     }

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using LanvaNo.Web.Apps;
-using LanvaNo.Handlers;
+using Jaldevo.App.Windows;
 using Jaldevo.App.Web;
 using LanvaNo.Web.Apps.Contacts;
 using Newtonsoft.Json;
@@ -21,7 +21,7 @@ public partial class AddressBookEditWindow : ApiWindowBase
     public int ContactId { get; private set; }
 
     /// <inheritdoc />
-    protected override string EditPageRoute => BuildPageUrl();
+    protected override string PageUrl => BuildPageUrl();
 
     /// <summary>
     /// 저장 시 생성된 연락처.
@@ -49,9 +49,9 @@ public partial class AddressBookEditWindow : ApiWindowBase
 
         sb.Query = sb.BuildUrlQueryString(args);
         
-        // The leading slash makes the path replace the base path, so only the scheme, host, port
-        // and query survive from the builder.
-        return new Uri(sb.Uri, $"/view/#/contact").ToString();
+        // The leading slash makes the path replace the base path, so only the scheme, host and
+        // port survive from the builder; the query is carried over explicitly.
+        return new Uri(sb.Uri, $"/view/{sb.Uri.Query}#/contact").ToString();
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ public partial class AddressBookEditWindow : ApiWindowBase
     /// <summary>
     /// Called by jsbridge external service.
     /// </summary>
-    public override async Task<ApiResult> HandleRequestAsync(ApiParams param)
+    public override async Task<ApiResult> InvokeApi(ApiParams param)
     {
         var method = param.Header.Get("method");
 

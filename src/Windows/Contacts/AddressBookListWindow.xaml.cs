@@ -31,8 +31,8 @@ namespace LanvaNo.Windows.Contacts
             this.InitializeComponent();
 
             this.Position = windowPosition;
-            abcAddressBook.IsReadOnly = readOnly;
-            abcAddressBook.IsContainerSelectable = allowSelectGroup;
+            abcAddressBook.ReadOnly = readOnly;
+            abcAddressBook.AllowSelectGroup = allowSelectGroup;
             abcAddressBook.GroupSelected += this.AddressBookControl_GroupSelected;
             // The starting size becomes the minimum, so the window can never shrink below it.
             this.MinSize = new System.Windows.Size(InitSize.Width, InitSize.Height);

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Jaldevo.App;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Web.Apps;
 using LanvaNo.Types.Contacts;
-using LanvaNo.Types.Project;
 
 namespace LanvaNo.Windows.Contacts;
 
 /// <summary>
 /// 그룹 멤버 확인 창
 /// </summary>
-public class ContactGroupMemberListWindow : ApiWindowBase
+public partial class ContactGroupMemberListWindow : ApiWindowBase
 {
     /// <inheritdoc />
-    protected override string MemberListPageRoute => BuildPageUrl();
+    protected override string PageUrl => BuildPageUrl();
 
     /// <summary>
     /// The parameter names come from fields here, and the group id and name are passed so the page
@@ -36,14 +36,14 @@ public class ContactGroupMemberListWindow : ApiWindowBase
         sb.Query = sb.BuildUrlQueryString(args);
 
         // The fragment selects the member-list view; the leading slash drops the builder's base
-        // path.
-        return new Uri(sb.Uri, $"/view/#/group/member-list").ToString();
+        // path and query, so the query is carried over explicitly.
+        return new Uri(sb.Uri, $"/view/{sb.Uri.Query}#/group/member-list").ToString();
     }
 
     /// <summary>
     /// Called by jsbridge external service.
     /// </summary>
-    public override async Task<ApiResult> HandleRequestAsync(ApiParams param)
+    public override async Task<ApiResult> InvokeApi(ApiParams param)
     {
         // Every page request goes to the group handler unchanged, and its result is returned as
         // is.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
 
 namespace LanvaNo.Windows.Contacts
 {
@@ -11,6 +10,6 @@ namespace LanvaNo.Windows.Contacts
         /// <summary>
         /// List of address entries brought in from an outside address book.
         /// </summary>
-        public List<MailAddressItemObj> Items { get; set; }
+        public List<MailAddressItemObj> mailAddressItemList { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using System.Runtime.Remoting.Messaging;
 
 namespace LanvaNo.Windows.Contacts
 {
@@ -10,8 +9,8 @@ namespace LanvaNo.Windows.Contacts
         /// <summary>
         /// One entry of an imported outside address list.
         /// </summary>
-        public string Email { get; set; }
+        public string mailAddress { get; set; }
 
-        public string DisplayName { get; set; }
+        public string name { get; set; }
     }
 }

@@ -67,8 +67,8 @@ namespace LanvaNo.Web.Apps.Contacts
 
     internal class ContactEditRequestObj
     {
-        public int? ContactId { get; set; }
-        public int? GroupId { get; set; }
+        public int? contactId { get; set; }
+        public int? folderId { get; set; }
         public string Action { get; set; }
     }
 
@@ -78,8 +78,8 @@ namespace LanvaNo.Web.Apps.Contacts
         /// Only the list type is fixed here; an empty or null list and duplicate ids are not ruled
         /// out by this shape.
         /// </summary>
-        public List<int> ContactIds { get; set; }
-        public int? GroupId { get; set; }
+        public List<int> contactIds { get; set; }
+        public int? folderId { get; set; }
     }
 
     internal class EmailRequestObj
@@ -94,9 +94,9 @@ namespace LanvaNo.Web.Apps.Contacts
 
     internal class ImportExportRequestObj
     {
-        public string Type { get; set; }
-        public string AccountId { get; set; }
-        public int? GroupId { get; set; }
+        public string translationType { get; set; }
+        public string accountName { get; set; }
+        public int? folderId { get; set; }
     }
 
     internal class AccountItemObj
