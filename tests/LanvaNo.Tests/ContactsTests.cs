@@ -181,6 +181,21 @@ namespace LanvaNo.Tests
             await Assert.ThrowsAsync<InvalidOperationException>(() => book.LoadGroupAsync(999));
         }
 
+        [Fact]
+        public async Task ImportMailAddresses_AddsTheNewAddressesIntoTheGroup()
+        {
+            await SignInAsNewUser();
+            var group = await book.CreateGroup("From mail");
+            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+
+            var added = await book.ImportMailAddresses(new[] { ("ANNA@owners.example", "Anna B"), (" ", "Nobody"), ("carl@owners.example", "") }, group.Id);
+
+            Assert.Equal(1, added);
+            var carl = (await book.GetContacts(group.Id)).Single();
+            Assert.Equal(("carl@owners.example", "carl@owners.example"), (carl.Pid, carl.Name));
+            Assert.Equal(2, (await book.GetContacts(null)).Count);
+        }
+
         private static ApiParams Request(string method, object data)
         {
             var json = JObject.FromObject(data);
