@@ -102,6 +102,24 @@ public partial class CardApiHandlers
         return await this.SaveTcRecord(ParamFactory.Create<TcSaveRequestObj>(param), null, mailInfo);
     }
 
+    /// <summary>The request's card saved: the stored card of its id, else a new card; answers the stored card.</summary>
+    internal async Task<CardRecord> SaveCard(ApiParams param, CardType cardType)
+    {
+        if (cardType == CardType.Tonnage)
+        {
+            var request = ParamFactory.Create<TonnageSaveRequestObj>(param);
+            return await this.SaveTonnageRecord(request, request.Card.Id > 0 ? request.Card.Id : null);
+        }
+        if (cardType == CardType.Cargo)
+        {
+            var request = ParamFactory.Create<CargoSaveRequestObj>(param);
+            return await this.SaveCargoRecord(request, request.Card.Id > 0 ? request.Card.Id : null);
+        }
+
+        var tcRequest = ParamFactory.Create<TcSaveRequestObj>(param);
+        return await this.SaveTcRecord(tcRequest, tcRequest.Card.Id > 0 ? tcRequest.Card.Id : null);
+    }
+
     private async Task<ApiResult> GetTcCard(ApiParams param)
     {
         return ApiResult.Ok(this.ConvertCardItem(await this.GetCardById(param, CardType.Tc)));
@@ -112,6 +130,9 @@ public partial class CardApiHandlers
     private Task<ApiResult> CopyCargoCard(ApiParams param) => this.CopyCard(param, CardType.Cargo);
 
     private Task<ApiResult> CopyTcCard(ApiParams param) => this.CopyCard(param, CardType.Tc);
+
+    /// <summary>Before a card's editor opens: the lists are read afresh, so page and editor start from the same cards.</summary>
+    internal void BeginEdit() => this.ResetCard();
 
     private Task<ApiResult> Update()
     {

@@ -20,6 +20,7 @@ namespace Jaldevo.App.Windows
             Content = host.Browser;
             Loaded += async (s, e) =>
             {
+                Title = WindowTitle ?? Title;
                 await host.Browser.EnsureCoreWebView2Async();
                 await InitializeAsync();
                 await host.NavigateAsync(PageUrl);
@@ -37,8 +38,17 @@ namespace Jaldevo.App.Windows
         /// <summary>Shows the page afresh.</summary>
         public void Reload() => host.Browser.Reload();
 
+        /// <summary>The window's title, where a window names one.</summary>
+        protected virtual string WindowTitle => null;
+
+        /// <summary>What the window shows; by default its page's address.</summary>
+        protected virtual string WindowKey => PageUrl;
+
         /// <summary>Answers a request of the page.</summary>
-        public virtual Task<ApiResult> InvokeApi(ApiParams param)
+        public virtual Task<ApiResult> InvokeApi(ApiParams param) => ExecuteAsync(param);
+
+        /// <summary>Answers a request of the page (the name that windows override).</summary>
+        public virtual Task<ApiResult> ExecuteAsync(ApiParams param)
             => throw new NotSupportedException($"{GetType().Name} does not handle '{param.Action}'.");
 
         /// <summary>Sends a message to the page.</summary>

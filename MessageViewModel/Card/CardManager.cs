@@ -8,6 +8,7 @@ using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Types.Card.Tonnage;
 using Newtonsoft.Json;
+using LanvaNo.ViewModel.Vessel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,6 +97,22 @@ namespace LanvaNo.ViewModel.Card
                 .Where(x => x != null)
                 .Select(ToCardItem)
                 .ToList());
+        }
+
+        /// <summary>The user's vessel list, which tonnage cards link to (handed in by the composition root).</summary>
+        public VesselManagerVM Vessels { get; set; }
+
+        /// <summary>The vessel of the user's vessel list with the id; null when there is none.</summary>
+        public async Task<Jaldevo.Types.Vessel> GetVesselInfo(int vesselId)
+        {
+            try
+            {
+                return await Jaldevo.Types.Vessel.GetVessel(Vessels, vesselId);
+            }
+            catch (KeyNotFoundException)
+            {
+                return null;
+            }
         }
 
         public Task<TonnageRecord> SaveTonnage(TonnageItem item, int? cardId, CardMailInfo mailInfo)

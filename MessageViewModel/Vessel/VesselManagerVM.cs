@@ -39,6 +39,16 @@ namespace LanvaNo.ViewModel.Vessel
             Loading = new CancellationTokenSource();
         }
 
+        /// <summary>The vessel of the list with the id; none is refused.</summary>
+        public System.Threading.Tasks.Task<Jaldevo.Types.Vessel> GetVessel(int vesselId) => Jaldevo.Types.Vessel.GetVessel(this, vesselId);
+
+        /// <summary>Reads the vessel list afresh from the profile's folder.</summary>
+        public void Refresh()
+        {
+            lock (StoreLock)
+                store = null;
+        }
+
         internal static bool IsSignedIn => !string.IsNullOrEmpty(WebClient.GetInstance().SessionToken);
     }
 

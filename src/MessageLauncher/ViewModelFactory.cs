@@ -114,7 +114,7 @@ namespace MessageLauncher
             // The user's cards are kept in the profile's folder, under "Cards".
             cardPageVM = new Lazy<LanvaNo.ViewModel.Card.CardPageVM>(() => new LanvaNo.ViewModel.Card.CardPageVM(
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
-                    System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards")))), dispatcher));
+                    System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards"))) { Vessels = VesselManagerVM }), dispatcher));
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
         }
 

@@ -12,6 +12,10 @@ namespace LanvaNo.Card.Records
     {
         public int Id { get; set; }
 
+        CardType ICardItem.Type => RecordType;
+
+        protected abstract CardType RecordType { get; }
+
         public string Details { get; set; }
 
         public DateTime? Sent { get; set; }

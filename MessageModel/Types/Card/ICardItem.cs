@@ -5,5 +5,9 @@ namespace LanvaNo.Types.Card
     /// </summary>
     public interface ICardItem
     {
+        CardType Type { get; }
+
+        /// <summary>The stored card's id; 0 for a card not yet stored.</summary>
+        int Id { get; }
     }
 }

@@ -1,36 +1,26 @@
 using System;
+using Jaldevo.App.Controls;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using Jaldevo.App;
 using Jaldevo.App.Web;
-using Jaldevo.Context;
-using Jaldevo.Core;
-using LanvaNo.CardItems;
-using LanvaNo.Converters.Common;
-using LanvaNo.Dialogs.Vessel;
 using LanvaNo.Types;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
-using LanvaNo.Types.Common;
 using LanvaNo.ViewModel.Card;
-using LanvaNo.ViewModel.Card.Portbill;
 using LanvaNo.ViewModel.Card.Tonnage;
 using LanvaNo.Web;
 using LanvaNo.Web.Apps.Card;
-using Jaldevo.Model;
+using LanvaNo.Windows.Card;
 using System.Windows.Controls;
 using LanvaNo.Web.Apps.Vessel;
-using LanvaNo.Extensions;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Diagnostics;
 using DevExpress.Xpf.Grid.TreeList;
 using LanvaNo.Converters.Project;
-using LanvaNo.Extend;
-using LanvaNo.Web.Apps.Rider;
-using LanvaNo.Web.Apps.Webview;
 
 #pragma warning disable CS1998
 #pragma warning disable CS8629
@@ -38,7 +28,7 @@ using LanvaNo.Web.Apps.Webview;
 
 namespace LanvaNo.Controls.Card
 {
-    public class CardManagerControl : BrowserControlBase
+    public partial class CardManagerControl : BrowserControlBase
     {
         public static readonly DependencyProperty SelectionModeProperty =
             DependencyProperty.Register("SelectionMode", typeof(bool), typeof(CardManagerControl), new PropertyMetadata(false));
@@ -83,6 +73,11 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         protected override string ContentKey => BuildPageUrl();
 
+        protected override string PageUrl
+        {
+            get { return BuildPageUrl(); }
+        }
+
         #region Events
 
         public event EventHandler<(CardMailInfo mailInfo, ICardItem cardItem)> OnShowMail;
@@ -120,8 +115,8 @@ namespace LanvaNo.Controls.Card
                     if (vessel != null)
                     {
                         select.Vessel = new VesselRefObj();
-                        select.Vessel.VesselName = vessel.VesselName;
-                        select.Vessel.VesselTypeID = (int)vessel.VesselTypeID;
+                        select.Vessel.Id = vessel.Id;
+                        select.Vessel.Name = vessel.VesselName;
                     }
                 }
 
@@ -141,7 +136,7 @@ namespace LanvaNo.Controls.Card
                 {
                     CardType = cardType.ToString().ToCamelCase(),
                     CardId = cardId,
-                    Mail = (mailInfo != null) ? MessagesExtension.BuildMail(mailInfo) : null,
+                    MailInfo = (mailInfo != null) ? CardMailInfoObj.From(mailInfo) : null,
                     MailSubject = mailSubject,
                 };
 
@@ -220,13 +215,13 @@ namespace LanvaNo.Controls.Card
 
         /// <summary>
         /// Adds this control's card-manager handlers on top of the base subscriptions. The matching
-        /// removals are in AttachCardEvents, and both lists must be kept in step.
+        /// removals are in DetachCardEvents, and both lists must be kept in step.
         /// </summary>
         protected override void SubscribeCardEvents()
         {
             base.SubscribeCardEvents();
 
-            ICirculationModel cardManager = MessagesContext.CardManager;
+            CardManager cardManager = GetCardManager().CardManager;
             cardManager.CardCreated += CardManager_CardCreated;
             cardManager.CardSended += CardManager_CardSended;
             cardManager.CardLoadingStatusChanged += CardManager_CardLoadingStatusChanged;
@@ -236,11 +231,11 @@ namespace LanvaNo.Controls.Card
         /// Removes exactly the three handlers added in SubscribeCardEvents. A handler added there
         /// but not removed here would keep this control reachable from the card manager.
         /// </summary>
-        protected override void AttachCardEvents()
+        protected override void DetachCardEvents()
         {
-            base.AttachCardEvents();
+            base.DetachCardEvents();
 
-            ICirculationModel cardManager = MessagesContext.CardManager;
+            CardManager cardManager = GetCardManager().CardManager;
             cardManager.CardCreated -= CardManager_CardCreated;
             cardManager.CardSended -= CardManager_CardSended;
             cardManager.CardLoadingStatusChanged -= CardManager_CardLoadingStatusChanged;
@@ -292,7 +287,7 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         public override async Task<ApiResult> InvokeApiAsync(ApiParams param)
         {
-            switch (param.Method)
+            switch (param.Action)
             {
                 case MessagesConst.CARD_API_EDIT_CARD:
                     return EditCard(param);
@@ -325,7 +320,7 @@ namespace LanvaNo.Controls.Card
                     return ConsumePendingSelect(param);
 
                 default:
-                    return await cardHandler.Execute(param);
+                    return await cardHandler.Run(param);
             }
         }
 
@@ -335,9 +330,9 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         private ApiResult EditCard(ApiParams param)
         {
-            var body = RequestBinder.Parse<EditCardRequestObj>(param.Body);
+            var body = RequestBinder.Bind<EditCardRequestObj>(param.Data);
 
-            var cardType = cardHandler.ParseCardType(body.CardType);
+            var cardType = cardHandler.ParseCardType(body.Type);
 
             // Runs before the editor is queued on the main window, so the handler is in edit state
             // before the editor can appear.
@@ -345,32 +340,32 @@ namespace LanvaNo.Controls.Card
 
             RunOnMainWindow(() =>
             {
-                CardEditor.ShowCardEditor(cardType, body.CardId.Value, body.CargoIndex, null, this.GetCurrentOwner());
+                CardEditWindow.Open(cardType, body.CardId.Value, body.LabelId, null, Window.GetWindow(this));
             });
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         private async Task<ApiResult> SendCards(ApiParams param)
         {
-            var cardRequest = RequestBinder.Parse<CardIdsRequestObj>(param.Body);
+            var cardRequest = RequestBinder.Bind<CardIdsRequestObj>(param.Data);
 
-            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.CardType), cardRequest.CardIds);
+            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.Type), cardRequest.CardIds);
 
             RunOnMainWindow(() => SendButtonClicked?.Invoke(this, cardItems));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         private async Task<ApiResult> Circulation(ApiParams param)
         {
-            var cardRequest = RequestBinder.Parse<CardIdsRequestObj>(param.Body);
+            var cardRequest = RequestBinder.Bind<CardIdsRequestObj>(param.Data);
 
-            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.CardType), cardRequest.CardIds);
+            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.Type), cardRequest.CardIds);
 
             RunOnMainWindow(() => CirculationButtonClicked?.Invoke(this, cardItems));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         /// <summary>
@@ -379,12 +374,12 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         private async Task<ApiResult> CreateVessel(ApiParams param)
         {
-            var body = RequestBinder.Parse<CardItemRequestObj>(param.Body);
+            var body = RequestBinder.Bind<CardItemRequestObj>(param.Data);
             var cardItems = await LoadCardItems(CardType.Tonnage, new List<int> { body.CardId.GetValueOrDefault() });
 
             RunOnMainWindow(() => NewVesselButtonClicked?.Invoke(this, new TonnageItemVM(CultureInfo.CurrentCulture, (TonnageItem)cardItems[0], null, false)));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         /// <summary>
@@ -392,32 +387,32 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         private async Task<ApiResult> ShowMail(ApiParams param)
         {
-            var body = RequestBinder.Parse<ShowMailRequestObj>(param.Body);
-            var mailInfo = body.CardMail.ToCardMailInfo();
-            var cardItems = await LoadCardItems(cardHandler.ParseCardType(body.CardType), new List<int> { body.CardId.GetValueOrDefault() });
+            var body = RequestBinder.Bind<ShowMailRequestObj>(param.Data);
+            var mailInfo = body.MailInfo.ToCardMailInfo();
+            var cardItems = await LoadCardItems(cardHandler.ParseCardType(body.Type), new List<int> { body.CardId.GetValueOrDefault() });
 
             RunOnMainWindow(() =>
             OnShowMail?.Invoke(this, (mailInfo, cardItems[0])));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         private ApiResult ShowSentCardMail(ApiParams param)
         {
-            var body = RequestBinder.Parse<ShowSentCardMailRequestObj>(param.Body);
+            var body = RequestBinder.Bind<ShowSentCardMailRequestObj>(param.Data);
 
-            var mailItem = body.Mail.ToCardMailItem();
+            var mailItem = body.MailItem.ToCardMailItem();
 
             RunOnMainWindow(() => OnShowSentCardMail?.Invoke(this, mailItem));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         private ApiResult OpenHelp(ApiParams param)
         {
-            RunOnMainWindow(() => System.Diagnostics.Process.Start(CardsConst.URL_CARD_OPS_HELP));
+            RunOnMainWindow(() => System.Diagnostics.Process.Start(new ProcessStartInfo(CardsConst.URL_CARD_OPS_HELP) { UseShellExecute = true }));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         /// <summary>
@@ -426,13 +421,13 @@ namespace LanvaNo.Controls.Card
         /// </summary>
         private async Task<ApiResult> SubmitCards(ApiParams param)
         {
-            var cardRequest = RequestBinder.Parse<CardIdsRequestObj>(param.Body);
+            var cardRequest = RequestBinder.Bind<CardIdsRequestObj>(param.Data);
 
-            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.CardType), cardRequest.CardIds);
+            var cardItems = await LoadCardItems(cardHandler.ParseCardType(cardRequest.Type), cardRequest.CardIds);
 
             RunOnMainWindow(() => CardsSelected?.Invoke(cardItems));
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         private ApiResult CancelSelection(ApiParams param)
@@ -442,7 +437,7 @@ namespace LanvaNo.Controls.Card
                 SelectionCanceled?.Invoke();
             });
 
-            return ApiResult.Void;
+            return ApiResult.Success();
         }
 
         /// <summary>
@@ -454,7 +449,7 @@ namespace LanvaNo.Controls.Card
             var data = pendingSelect;
             pendingSelect = null;
 
-            return new ApiResult(data);
+            return ApiResult.Success(data);
         }
 
         /// <summary>

@@ -1,14 +1,8 @@
 using Jaldevo.App;
-using Jaldevo.App.Service;
+using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
-using Jaldevo.App.Web.Loader;
-using Jaldevo.Common;
-using LanvaNo.Service;
 using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.Web.Apps.Vessel;
-using LanvaNo.Web.Handlers.Email;
-using LanvaNo.Web.Handlers.Vessel;
-using LanvaNo.Web.Loaders.Vessel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -109,6 +103,11 @@ namespace LanvaNo.Controls.Vessel
                 dic.Add("searchKeyword", SearchKeyword);
             }
 
+            if (!string.IsNullOrEmpty(CardShipId))
+            {
+                dic.Add("cardShipId", CardShipId);
+            }
+
             return dic;
         }
 
@@ -138,7 +137,7 @@ namespace LanvaNo.Controls.Vessel
         /// <returns>비동기 API 결과</returns>
         public override async Task<ApiResult> DispatchAsync(ApiParams param)
         {
-            var method = param.Method;
+            var method = param.Action;
 
             if (emailHandler.CanHandle(param))
             {
@@ -149,10 +148,10 @@ namespace LanvaNo.Controls.Vessel
             // reaches the vessel cases below; unknown names fall through to the vessel handler.
             return method switch
             {
-                nameof(VesselEditHandler) => EditVessel(param),
-                nameof(VesselSelectHandler) => SelectVessel(param),
-                nameof(EmailCreateCardHandler) => CreateCard(param),
-                _ => await vesselHandler.HandleAsync(param)
+                "VesselEditHandler" => EditVessel(param),
+                "VesselSelectHandler" => SelectVessel(param),
+                "EmailCreateCardHandler" => CreateCard(param),
+                _ => await vesselHandler.Run(param)
             };
         }
 
@@ -162,7 +161,7 @@ namespace LanvaNo.Controls.Vessel
         private ApiResult EditVessel(ApiParams param)
         {
             // 웹에서 요청이 들어오면 데이터 편집화면을 띄운다.
-            var editRequest = RequestBinder.Bind<EditRequestObj>(param.GetBodyObject());
+            var editRequest = RequestBinder.Bind<EditRequestObj>(param.Data);
 
             // Only the "report" template type opens an editor; any other type still answers
             // success with no UI.
@@ -186,7 +185,7 @@ namespace LanvaNo.Controls.Vessel
         /// </summary>
         private ApiResult SelectVessel(ApiParams param)
         {
-            var vesselRequest = RequestBinder.Bind<VesselRequestObj>(param.GetBodyObject());
+            var vesselRequest = RequestBinder.Bind<VesselRequestObj>(param.Data);
 
             // The id is read on the calling thread, so a missing id throws here rather than inside
             // the dispatcher callback.
@@ -204,7 +203,7 @@ namespace LanvaNo.Controls.Vessel
         /// </summary>
         private ApiResult CreateCard(ApiParams param)
         {
-            var cardRequest = RequestBinder.Bind<CardRequestObj>(param.GetBodyObject());
+            var cardRequest = RequestBinder.Bind<CardRequestObj>(param.Data);
 
             // The load and confirm run later on the dispatcher, so the web call returns success
             // before the vessel is fetched or the user answers.
@@ -221,8 +220,8 @@ namespace LanvaNo.Controls.Vessel
         /// </summary>
         private async Task SelectVesselAsync(int vesselId)
         {
-            var svc = AppService.GetService<VesselService>();
-            var loaded = await svc.GetVesselAsync(vesselId);
+            var svc = MessagesExtension.GetService<LanvaNo.ViewModel.Vessel.VesselManagerVM>();
+            var loaded = await svc.GetVessel(vesselId);
             TonnageItem vessel = CardItemFactory2.Create(loaded, OwnerWindowResolver.Resolve(this)) as TonnageItem;
 
             // A null here means the factory produced nothing or something other than a tonnage

@@ -1,4 +1,5 @@
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Web.Apps.Card;
 using Jaldevo.Types;
@@ -44,7 +45,7 @@ namespace LanvaNo.Windows.Card
 
         /// <summary>
         /// Requests are tried in a fixed order: close, vessel selection, area handler, option
-        /// handler, then the base class; the first match wins.
+        /// handler, then the card service; the first match wins.
         /// </summary>
         public override async Task<ApiResult> ExecuteAsync(ApiParams param)
         {
@@ -69,7 +70,7 @@ namespace LanvaNo.Windows.Card
             }
             else
             {
-                rslt = await base.ExecuteAsync(param);
+                rslt = await RunCardService(param);
             }
 
             return rslt;
@@ -81,7 +82,7 @@ namespace LanvaNo.Windows.Card
             // returns, so the task is already complete when handed back.
             return Task.FromResult(DispatcherInvoker.Invoke(new Func<ApiResult>(() =>
             {
-                Vessel vessel = SelectedVesselProvider.GetSelectedVessel(this);
+                var vessel = SelectedVesselProvider.GetSelectedVessel(this);
                 // With no vessel selected the page gets an empty result instead of an error.
                 if (vessel == null)
                 {

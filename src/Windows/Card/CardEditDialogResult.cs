@@ -9,5 +9,8 @@ namespace LanvaNo.Windows.Card
     {
         public ICardItem Item { get; set; }
         public bool CreateVessel { get; set; }
+
+        /// <summary>The card as the card service answered it.</summary>
+        public object ResponsedData { get; set; }
     }
 }

@@ -1,23 +1,17 @@
-using Jaldevo.App.Security;
 using Jaldevo.App.Web;
-using LanvaNo.Converters.Address;
-using LanvaNo.Services.Card;
 using LanvaNo.Types.Card;
 using LanvaNo.Web.Apps.Card;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using LanvaNo.Web.Apps.Mail;
-using LanvaNo.Bindings;
-using LanvaNo.Services.Mail;
 
 namespace LanvaNo.Windows.Card
 {
     /// <summary>
     /// 구조화된 화물 정보 등록 창
     /// </summary>
-    public class CardEditWindow : BaseCardEditWindow
+    public partial class CardEditWindow : BaseCardEditWindow
     {
         protected override string CardSource
         {
@@ -74,6 +68,7 @@ namespace LanvaNo.Windows.Card
 
             // 입력에만 목적
             editWindow.inMemoryEdit = true;
+            editWindow.initialItem = item;
 
             // Cancelling or closing without confirming yields null. Any other result returns the
             // edited item.
@@ -96,6 +91,7 @@ namespace LanvaNo.Windows.Card
 
             // 입력에만 목적
             editWindow.inMemoryEdit = true;
+            editWindow.initialItem = item;
             editWindow.saveMailInfo = mailInfo;
             editWindow.allowCreateVessel = allowCreateVessel;
 
@@ -103,8 +99,8 @@ namespace LanvaNo.Windows.Card
             if (editWindow.ShowDialog() is false)
                 return null;
 
-            var result = CardEditDialogResult.Create();
-            result.LocalCardItem = editWindow.GetCardItem();
+            var result = new CardEditDialogResult();
+            result.Item = editWindow.GetCardItem();
             // The caller receives both the local card item and the raw data the service answered
             // with.
             result.ResponsedData = editWindow.ResponsedCardData;
@@ -151,7 +147,7 @@ namespace LanvaNo.Windows.Card
         {
             // A missing method name becomes empty, which matches no fetch or save name, so the
             // request falls through to the card service.
-            var apiMethod = param.apiMethod ?? string.Empty;
+            var apiMethod = param.Action ?? string.Empty;
             // Fetch requests for a card handed in as the starting item are answered from that
             // item, so the web editor shows the caller's data rather than what the server holds.
             if (initialItem != null && IsCardFetch(apiMethod))

@@ -1,3 +1,4 @@
+using LanvaNo.Types.Card;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,6 +13,8 @@ namespace LanvaNo.Card.Records.Cargo
     /// </summary>
     public class CargoRecord : CardRecord
     {
+        protected override CardType RecordType => CardType.Cargo;
+
         public string CargoName { get; set; }
 
         public int QuantityMin { get; set; }

@@ -1,3 +1,4 @@
+using LanvaNo.Types.Card;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,6 +13,8 @@ namespace LanvaNo.Card.Records.Tc
     /// </summary>
     public class TcRecord : CardRecord
     {
+        protected override CardType RecordType => CardType.Tc;
+
         public string Account { get; set; }
 
         public int QuantityMin { get; set; }

@@ -1,3 +1,4 @@
+using LanvaNo.Types.Card;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,6 +14,8 @@ namespace LanvaNo.Card.Records.Tonnage
     /// </summary>
     public class TonnageRecord : CardRecord
     {
+        protected override CardType RecordType => CardType.Tonnage;
+
         public string VesselName { get; set; }
 
         public int Dwt { get; set; }

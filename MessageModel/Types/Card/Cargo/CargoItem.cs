@@ -9,6 +9,10 @@ namespace LanvaNo.Types.Card.Cargo
     /// </summary>
     public class CargoItem : ICardItem
     {
+        CardType ICardItem.Type => CardType.Cargo;
+
+        int ICardItem.Id => Id ?? 0;
+
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }
 

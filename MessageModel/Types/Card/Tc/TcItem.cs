@@ -10,6 +10,10 @@ namespace LanvaNo.Types.Card.Tc
     /// </summary>
     public class TcItem : ICardItem
     {
+        CardType ICardItem.Type => CardType.Tc;
+
+        int ICardItem.Id => Id ?? 0;
+
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }
 

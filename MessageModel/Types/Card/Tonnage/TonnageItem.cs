@@ -11,6 +11,10 @@ namespace LanvaNo.Types.Card.Tonnage
     /// </summary>
     public class TonnageItem : ICardItem
     {
+        CardType ICardItem.Type => CardType.Tonnage;
+
+        int ICardItem.Id => Id ?? 0;
+
         /// <summary>Null for a card not yet stored.</summary>
         public int? Id { get; set; }
 
@@ -30,6 +34,15 @@ namespace LanvaNo.Types.Card.Tonnage
 
         /// <summary>The vessel of the user's vessel list that the card is about, if any.</summary>
         public int? VesselId { get; set; }
+
+        /// <summary>The vessel's IMO number.</summary>
+        public string ImoNumber { get; set; }
+
+        /// <summary>The vessel's name as the vessel wizard takes it.</summary>
+        public string VesselNameKrEn => VesselName;
+
+        /// <summary>The card's vessel id as text, empty when the card names no vessel of the list.</summary>
+        public string ShipId => VesselId?.ToString() ?? string.Empty;
 
         public DateTime? Sent { get; set; }
 

@@ -150,6 +150,8 @@ namespace LanvaNo.Web.Apps.Card
 	{
 		public string Action { get; set; }
 		public bool CreateVessel { get; set; }
+		/// <summary>True when the page lets the window close.</summary>
+		public bool AllowClose { get; set; }
 	}
 
 	internal class GetCardByIdRequestObj

@@ -240,6 +240,13 @@ namespace LanvaNo.Web.Apps.Vessel
         public int? FolderId { get; set; }
 
         public bool ReadOnly { get; set; }
+
+        /// <summary>"report": the vessel's particulars are to be edited.</summary>
+        public string? TemplateType { get; set; }
+
+        public string? ImoNumber { get; set; }
+
+        public string? VesselName { get; set; }
     }
 
     /// <summary>The share that the page shows: its link and end, or the days a new share lasts.</summary>
