@@ -4,6 +4,8 @@ namespace Jaldevo.App.Windows
 {
     public static class WindowHelper
     {
+        public static void Close(Window window) => window.Close();
+
         /// <summary>
         /// Centres the window over the given position; without one the window keeps its own place.
         /// </summary>

@@ -52,6 +52,16 @@ namespace LanvaNo.ViewModel.Card
 
         public event EventHandler<LoadingStatus> CardLoadingStatusChanged;
 
+        /// <summary>A card's mail to be opened; the mail reading takes it up.</summary>
+        public event EventHandler<CardMailInfo> MailOpenRequested;
+
+        /// <summary>A card's mail to be marked as handled; the mail layer takes it up.</summary>
+        public event EventHandler<CardMailInfo> MailMarkRequested;
+
+        public void OpenMail(CardMailInfo mailInfo) => MailOpenRequested?.Invoke(this, mailInfo);
+
+        public void MarkMailHandled(CardMailInfo mailInfo) => MailMarkRequested?.Invoke(this, mailInfo);
+
         /// <summary>Cards that the user chose to send; the mail compose takes them up.</summary>
         public event EventHandler<List<ICardItem>> SendRequested;
 

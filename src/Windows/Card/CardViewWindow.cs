@@ -1,7 +1,6 @@
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
-using LanvaNo.Types.Mails;
-using LanvaNo.ViewModels.Card;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -27,7 +26,7 @@ public partial class CardViewWindow : ApiWindowBase
         queryParams.Add(MessageConstants.LocalServerDeviceKeyParam, LanvaNoEnvironment.IsMailWorkMode ? MessageConstants.LocalServerMailWorkDeviceKey : MessageConstants.LocalServerCardDeviceKey);
         // The id is URL-encoded before it goes into the query, so ids with reserved characters
         // survive the page address.
-        queryParams.Add(MessageConstants.LocalServerCardItemIdParam, HttpUtility.UrlEncode(item.InternalId.ToString()));
+        queryParams.Add(MessageConstants.LocalServerCardItemIdParam, HttpUtility.UrlEncode(item.Id.ToString()));
         var queryString = JaldevoAppConstants.MakePageQueryString(queryParams);
 
         var url = $"{scheme}://mapp/{endpoint}/{serverEndpointId}?{queryString}";
@@ -41,12 +40,14 @@ public partial class CardViewWindow : ApiWindowBase
 
     public override Task<ApiResult> ExecuteAsync(ApiParams param)
     {
-        var cmd = param.GetValue(VmValueKeys.ApiCommand);
+        var cmd = param.GetValue<string>(VmValueKeys.ApiCommand);
 
-        // Print, mark-handled and open-source all go to the same print handler with the shown
-        // item; the page cannot tell them apart by result.
-        if (cmd is CardViewWindowCommands.PrintCard or CardViewWindowCommands.MarkMailHandled or CardViewWindowCommands.OpenMailSource)
+        if (cmd is CardViewWindowCommands.PrintCard)
             return Task.FromResult(cardHandler.OnPrintCard(item));
+        else if (cmd is CardViewWindowCommands.MarkMailHandled)
+            return Task.FromResult(cardHandler.OnMarkMailHandled(mailInfo));
+        else if (cmd is CardViewWindowCommands.OpenMailSource)
+            return Task.FromResult(cardHandler.OnOpenMailSource(mailInfo));
         else if (cmd is CardViewWindowCommands.CopyToCardManager)
             return Task.FromResult(CopyToCardManager(param));
         else if (cmd is CardViewWindowCommands.CloseViewWindow)
@@ -64,11 +65,11 @@ public partial class CardViewWindow : ApiWindowBase
         UIHelper.InvokeOnUIThread(() =>
         {
             var owner = OwnerWindow;
-            CardEditWindow.OpenEditWindowWithItem(item, mailInfo, false, owner);
+            CardEditWindow.OpenWithItemAsDialog(item, mailInfo, false, owner);
             WindowHelper.Close(this);
         });
 
-        return ApiResponses.NoReturn;
+        return ApiResult.Success();
     }
 
     private ApiResult CloseViewWindow(ApiParams param)
@@ -78,6 +79,6 @@ public partial class CardViewWindow : ApiWindowBase
             WindowHelper.Close(this);
         });
 
-        return ApiResponses.NoReturn;
+        return ApiResult.Success();
     }
 }
