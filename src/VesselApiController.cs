@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Jaldevo.App.Data;
 using Jaldevo.App.Web;
-using LanvaNo.Controls;
-using LanvaNo.Dialogs;
 using LanvaNo.Types;
 using LanvaNo.Types.Vessel;
 using LanvaNo.ViewModel;

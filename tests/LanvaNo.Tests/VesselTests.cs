@@ -27,18 +27,26 @@ namespace LanvaNo.Tests
             server.NewProfile();
         }
 
+        /// <summary>A request as the vessel page sends it, through the page's handler.</summary>
+        private Task<ApiResult> Page(string action, object data)
+        {
+            MessagesExtension.Vessels = vm;
+            return new VesselApiController().Run(new ApiParams(action, data == null ? null : Newtonsoft.Json.Linq.JObject.FromObject(data)));
+        }
+
         [Fact]
         public async Task Folders_AreAddedRenamedMovedAndDeletedWithWhatTheyHold()
         {
-            var fleet = await Vessel.AddFolder(vm, "Fleet", null);
-            var tankers = await Vessel.AddFolder(vm, "Tankers", null);
-            var vlcc = await Vessel.AddFolder(vm, "VLCC", tankers.Id);
-            await Vessel.RenameFolder(vm, fleet.Id, " Bulkers ");
-            await Vessel.MoveFolder(vm, tankers.Id, fleet.Id);
+            await server.AuthManager.SignInAsync("broker", "secret");
+            var fleet = (VesselFolder)(await Page("AddFolder", new { Name = "Fleet" })).Data;
+            var tankers = (VesselFolder)(await Page("AddFolder", new { Name = "Tankers" })).Data;
+            var vlcc = (VesselFolder)(await Page("AddFolder", new { Name = "VLCC", ParentId = tankers.Id })).Data;
+            await Page("RenameFolder", new { TreeId = fleet.Id, Name = " Bulkers " });
+            await Page("MoveFolder", new { TreeId = tankers.Id, ParentId = fleet.Id });
             await Vessel.AddVessel(vm, new Vessel { VesselName = "Front Page" }, vlcc.Id);
 
             // A folder can't go under its own subfolder.
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Vessel.MoveFolder(vm, fleet.Id, vlcc.Id));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Page("MoveFolder", new { TreeId = fleet.Id, ParentId = vlcc.Id }));
 
             // The tree is kept in the profile's folder: a new view model reads it back.
             var roots = await Vessel.LoadFolders(new VesselManagerVM());
@@ -46,9 +54,34 @@ namespace LanvaNo.Tests
             Assert.Equal("Bulkers", root.Data.Name);
             Assert.Equal("VLCC", Assert.Single(Assert.Single(root.Children).Children).Data.Name);
 
-            await Vessel.DeleteFolder(vm, tankers.Id);
+            await Page("DeleteFolder", new { TreeId = tankers.Id });
             Assert.Empty(Assert.Single(await Vessel.LoadFolders(vm)).Children);
             Assert.Equal(0, (await Vessel.SearchVessels(vm, new VesselSearchData())).TotalCount);
+        }
+
+        [Fact]
+        public async Task VesselPage_RefusesAnUnknownActionAndAnyRequestBeforeSignIn()
+        {
+            MessageCore.User.Current = null;
+            await Assert.ThrowsAsync<Exception>(() => Page("LoadFolders", null));
+
+            await server.AuthManager.SignInAsync("broker", "secret");
+            await Assert.ThrowsAsync<NotSupportedException>(() => Page("FormatDisk", null));
+        }
+
+        [Fact]
+        public async Task AreaPage_RefusesACommandThatMatchesNoneAndAnyRequestBeforeSignIn()
+        {
+            var signIn = new SignInVM(server) { UserId = "broker", Password = "secret" };
+            ViewModelLocator.Instance.Account = signIn;
+            ViewModelLocator.Instance.AreaManagerVM = new AreaManagerVM();
+            // The command travels under the key that the program's string table names.
+            var request = new ApiParams("area", new Newtonsoft.Json.Linq.JObject { [StringResourceLoader.GetString(12853)] = "noSuchCommand" });
+
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => new AreaApiHandler().Run(request));
+
+            await signIn.SignIn();
+            await Assert.ThrowsAsync<NotSupportedException>(() => new AreaApiHandler().Run(request));
         }
 
         [Fact]
