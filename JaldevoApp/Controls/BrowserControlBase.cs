@@ -25,7 +25,7 @@ namespace Jaldevo.App.Controls
                 SubscribeToPathChanges();
                 // A control loaded again (a tab shown again) keeps its page while its content is the same.
                 var key = ContentKey;
-                if (key != shownKey)
+                if (key != shownKey || WebView == null)
                 {
                     shownKey = key;
                     await host.NavigateAsync(PageUrl);
