@@ -7,45 +7,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
-/// <summary>The names of the card page's requests and of the events that the program posts to it.</summary>
-public static class MessagesConst
-{
-    public const string CARD_API_EDIT_CARD = "EditCard";
-    public const string CARD_API_SEND_CARDS = "SendCards";
-    public const string CARD_API_CIRCULATION = "Circulation";
-    public const string CARD_API_CREATE_VESSEL = "CreateVessel";
-    public const string CARD_API_SHOW_MAIL = "ShowMail";
-    public const string CARD_API_SHOW_SENT_CARD_MAIL = "ShowSentCardMail";
-    public const string CARD_API_OPEN_HELP = "OpenHelp";
-    public const string CARD_API_SUBMIT_CARDS = "SubmitCards";
-    public const string CARD_API_CANCEL_SELECTION = "CancelSelection";
-    public const string CARD_API_CONSUME_PENDING_SELECT = "consumePendingSelect";
-
-    public const string CARD_OPS_DATA_CARD_SELECT = "select";
-    public const string CARD_CLD_REFRESH_WORKSPACE = "refresh";
-    public const string CARD_CLD_EVENT_CARD_LOADING_STATUS_CHANGED = "consoleMessage";
-
-    public const string SCOPE_ADD = "add";
-    public const string SCOPE_REMOVE = "remove";
-}
-
-/// <summary>The card manager page's address and parameters.</summary>
-public static class CardsConst
-{
-    public static string URL_BASE => VirtualHost.BaseUrl + "WebApp/";
-    public const string URL_PAGE_CARD_MANAGER = "card/manager";
-    public static string URL_CARD_OPS_HELP => URL_BASE + "help/cards.html";
-
-    public const string URL_PARAM_LICENSED = "licensed";
-    public const string URL_VALUE_LICENSED = "1";
-    public const string URL_VALUE_UNLICENSED = "0";
-    public const string URL_PARAM_SELECTION_MODE = "opType";
-    public const string URL_VALUE_SELECTION_MODE = "select";
-    public const string URL_PARAM_READ_ONLY = "readOnly";
-    public const string URL_VALUE_READ_ONLY = "1";
-    public const string URL_PARAM_ALLOW_TYPES = "allowTypes";
-}
-
 /// <summary>The signed-in user as the pages see him.</summary>
 public static class MessagesContext
 {
@@ -97,15 +58,57 @@ public static class UrlResolver
     public static string Resolve(string baseUrl, string relative) => Combine(baseUrl, relative);
 }
 
-public static class ErrorRecorder
+namespace LanvaNo.Controls.Card
 {
-    public static void RecordException(Exception e, string message, object context)
-        => Trace.TraceError("{0}: {1}", message, e);
-}
+    /// <summary>The names of the card page's requests and of the events that the program posts to it.</summary>
+    public static class MessagesConst
+    {
+        public const string CARD_API_EDIT_CARD = "EditCard";
+        public const string CARD_API_SEND_CARDS = "SendCards";
+        public const string CARD_API_CIRCULATION = "Circulation";
+        public const string CARD_API_CREATE_VESSEL = "CreateVessel";
+        public const string CARD_API_SHOW_MAIL = "ShowMail";
+        public const string CARD_API_SHOW_SENT_CARD_MAIL = "ShowSentCardMail";
+        public const string CARD_API_OPEN_HELP = "OpenHelp";
+        public const string CARD_API_SUBMIT_CARDS = "SubmitCards";
+        public const string CARD_API_CANCEL_SELECTION = "CancelSelection";
+        public const string CARD_API_CONSUME_PENDING_SELECT = "consumePendingSelect";
 
-public static class StringCaseExtensions
-{
-    /// <summary>The text with its first letter in lower case ("Tonnage" → "tonnage").</summary>
-    public static string ToCamelCase(this string text)
-        => string.IsNullOrEmpty(text) ? text : char.ToLowerInvariant(text[0]) + text.Substring(1);
+        public const string CARD_OPS_DATA_CARD_SELECT = "select";
+        public const string CARD_CLD_REFRESH_WORKSPACE = "refresh";
+        public const string CARD_CLD_EVENT_CARD_LOADING_STATUS_CHANGED = "consoleMessage";
+
+        public const string SCOPE_ADD = "add";
+        public const string SCOPE_REMOVE = "remove";
+    }
+
+    /// <summary>The card manager page's address and parameters.</summary>
+    public static class CardsConst
+    {
+        public static string URL_BASE => VirtualHost.BaseUrl + "WebApp/";
+        public const string URL_PAGE_CARD_MANAGER = "card/manager";
+        public static string URL_CARD_OPS_HELP => URL_BASE + "help/cards.html";
+
+        public const string URL_PARAM_LICENSED = "licensed";
+        public const string URL_VALUE_LICENSED = "1";
+        public const string URL_VALUE_UNLICENSED = "0";
+        public const string URL_PARAM_SELECTION_MODE = "opType";
+        public const string URL_VALUE_SELECTION_MODE = "select";
+        public const string URL_PARAM_READ_ONLY = "readOnly";
+        public const string URL_VALUE_READ_ONLY = "1";
+        public const string URL_PARAM_ALLOW_TYPES = "allowTypes";
+    }
+
+    public static class ErrorRecorder
+    {
+        public static void RecordException(Exception e, string message, object context)
+            => Trace.TraceError("{0}: {1}", message, e);
+    }
+
+    public static class StringCaseExtensions
+    {
+        /// <summary>The text with its first letter in lower case ("Tonnage" → "tonnage").</summary>
+        public static string ToCamelCase(this string text)
+            => string.IsNullOrEmpty(text) ? text : char.ToLowerInvariant(text[0]) + text.Substring(1);
+    }
 }

@@ -2,30 +2,9 @@ using System.Windows;
 
 namespace Jaldevo.App.Windows
 {
-    /// <summary>A window's size: the one it starts with, the least it may have, and keeping to the screen.</summary>
+    /// <summary>A window's size as its code sets it, and where windows open.</summary>
     public partial class BaseWindow
     {
-        /// <summary>The least size the window may be made.</summary>
-        public Size MinSize
-        {
-            get => new Size(MinWidth, MinHeight);
-            set
-            {
-                MinWidth = value.Width;
-                MinHeight = value.Height;
-            }
-        }
-
-        /// <summary>The size the window starts with (0 where its markup gives none).</summary>
-        protected Size InitSize => new Size(double.IsNaN(Width) ? 0 : Width, double.IsNaN(Height) ? 0 : Height);
-
-        /// <summary>The bounds of the window that this one opens over.</summary>
-        public WindowPosition Position
-        {
-            get => WindowPosition;
-            set => WindowPosition = value;
-        }
-
         protected void SetWindowSize(Size size)
         {
             if (!double.IsNaN(size.Width))
@@ -35,9 +14,6 @@ namespace Jaldevo.App.Windows
         }
 
         protected void FitToScreen() => WindowPlacementExtensions.FitToScreen(this);
-
-        /// <summary>Keeps a resized window within the screen.</summary>
-        protected void WhenWindowSizeChanged() => FitToScreen();
     }
 
     public partial class WindowPosition

@@ -10,18 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
-/// <summary>Changes of where the program keeps its data.</summary>
-public class ServiceLoader
-{
-    public static ServiceLoader Default { get; } = new ServiceLoader();
-
-    /// <summary>Raised when the vessel list's folder changes (old path, new path).</summary>
-    public event Func<object, (string OldVesselPath, string NewVesselPath), Task> OnVesselPathChangedEvent;
-
-    public Task RaiseVesselPathChanged(string oldPath, string newPath)
-        => OnVesselPathChangedEvent?.Invoke(this, (oldPath, newPath)) ?? Task.CompletedTask;
-}
-
 /// <summary>Runs work on the UI thread without waiting for it.</summary>
 public static class UiDispatcher
 {
@@ -31,20 +19,6 @@ public static class UiDispatcher
     public static void Post(Action action) => RunInDispatcher(action);
 
     public static void RunInDispatcherAsync(Func<Task> action) => Application.Current.Dispatcher.BeginInvoke(new Action(async () => await action()));
-}
-
-public static class QueryString
-{
-    /// <summary>"?name=value&…", or empty for no parameters.</summary>
-    public static string Create(Dictionary<string, string> parameters)
-        => parameters.Count == 0 ? string.Empty : "?" + string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
-}
-
-/// <summary>The program's folders.</summary>
-public static class Directories
-{
-    /// <summary>The pages folder beside the program.</summary>
-    public static string Agent => VirtualHost.BaseUrl + "WebApp";
 }
 
 /// <summary>The signed-in user's settings as the pages need them.</summary>
@@ -57,32 +31,9 @@ public class CurrentUserProvider
     public bool IsLightTheme => !OptionStore.Load<GeneralOption>("General").IsDarkTheme;
 }
 
-public static class NullOrEmptyExtensions
-{
-    public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
-}
-
-public static class OwnerWindowResolver
-{
-    public static Window Resolve(DependencyObject element) => Window.GetWindow(element) ?? Application.Current.MainWindow;
-}
-
 public static class MainWindowProvider
 {
     public static Window GetMainWindow() => Application.Current.MainWindow;
-}
-
-public static class MessageBoxDialogHelper
-{
-    public static bool Confirm(Window owner, string message)
-        => MessageBox.Show(owner, message, Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
-}
-
-/// <summary>The vessel's particulars editor, opened from the vessel page.</summary>
-public static class VesselDataEditorForm
-{
-    public static void OpenTonnageForm(int vesselId, string imoNumber, string vesselName, Window owner)
-        => VesselEditWindow.Open(vesselId, null, false, owner);
 }
 
 /// <summary>Makes a tonnage card for a vessel of the list: the card editor opens with the vessel's particulars.</summary>
@@ -102,11 +53,63 @@ public static class CardItemFactory2
     }
 }
 
-/// <summary>The vessel wizard: the particulars of the vessel with the IMO number, to be changed.</summary>
-public static class WizardForm
+namespace LanvaNo.Controls.Vessel
 {
-    public static void OpenWizardForm(Window owner, string imoNumber, string vesselName)
-        => VesselEditWindow.OpenWithValues(new Jaldevo.Types.Vessel { Imo = imoNumber, VesselName = vesselName }, owner);
+    /// <summary>Changes of where the program keeps its data.</summary>
+    public class ServiceLoader
+    {
+        public static ServiceLoader Default { get; } = new ServiceLoader();
+
+        /// <summary>Raised when the vessel list's folder changes (old path, new path).</summary>
+        public event Func<object, (string OldVesselPath, string NewVesselPath), Task> OnVesselPathChangedEvent;
+
+        public Task RaiseVesselPathChanged(string oldPath, string newPath)
+            => OnVesselPathChangedEvent?.Invoke(this, (oldPath, newPath)) ?? Task.CompletedTask;
+    }
+
+    public static class QueryString
+    {
+        /// <summary>"?name=value&…", or empty for no parameters.</summary>
+        public static string Create(Dictionary<string, string> parameters)
+            => parameters.Count == 0 ? string.Empty : "?" + string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+    }
+
+    /// <summary>The program's folders.</summary>
+    public static class Directories
+    {
+        /// <summary>The pages folder beside the program.</summary>
+        public static string Agent => VirtualHost.BaseUrl + "WebApp";
+    }
+
+    public static class NullOrEmptyExtensions
+    {
+        public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
+    }
+
+    public static class OwnerWindowResolver
+    {
+        public static Window Resolve(DependencyObject element) => Window.GetWindow(element) ?? Application.Current.MainWindow;
+    }
+
+    public static class MessageBoxDialogHelper
+    {
+        public static bool Confirm(Window owner, string message)
+            => MessageBox.Show(owner, message, Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+    }
+
+    /// <summary>The vessel's particulars editor, opened from the vessel page.</summary>
+    public static class VesselDataEditorForm
+    {
+        public static void OpenTonnageForm(int vesselId, string imoNumber, string vesselName, Window owner)
+            => VesselEditWindow.Open(vesselId, null, false, owner);
+    }
+
+    /// <summary>The vessel wizard: the particulars of the vessel with the IMO number, to be changed.</summary>
+    public static class WizardForm
+    {
+        public static void OpenWizardForm(Window owner, string imoNumber, string vesselName)
+            => VesselEditWindow.OpenWithValues(new Jaldevo.Types.Vessel { Imo = imoNumber, VesselName = vesselName }, owner);
+    }
 }
 
 namespace LanvaNo.MessageCore

@@ -40,44 +40,44 @@ namespace LanvaNo.Windows.Card
         /// <summary>The parameter that names a page's command.</summary>
         public const string ApiCommand = "command";
     }
-}
 
-/// <summary>The program's local pages: the host name and the view that a page address names.</summary>
-public static class EndpointManager
-{
-    public static string CurrentEndpoint => "card";
-}
+    /// <summary>The program's local pages: the host name and the view that a page address names.</summary>
+    public static class EndpointManager
+    {
+        public static string CurrentEndpoint => "card";
+    }
 
-public static class JaldevoAppConstants
-{
-    /// <summary>The program's pages are shown under https://mapp/…, the program's pages folder.</summary>
-    public const string LocalServerUrlScheme = "https";
+    public static class JaldevoAppConstants
+    {
+        /// <summary>The program's pages are shown under https://mapp/…, the program's pages folder.</summary>
+        public const string LocalServerUrlScheme = "https";
 
-    public static string MakePageQueryString(Dictionary<string, string> parameters)
-        => string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + p.Value));
-}
+        public static string MakePageQueryString(Dictionary<string, string> parameters)
+            => string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + p.Value));
+    }
 
-public static class MessageConstants
-{
-    public const string LocalServerDeviceKeyParam = "device";
-    public const string LocalServerMailWorkDeviceKey = "mailwork";
-    public const string LocalServerCardDeviceKey = "card";
-    public const string LocalServerCardItemIdParam = "itemId";
-}
+    public static class MessageConstants
+    {
+        public const string LocalServerDeviceKeyParam = "device";
+        public const string LocalServerMailWorkDeviceKey = "mailwork";
+        public const string LocalServerCardDeviceKey = "card";
+        public const string LocalServerCardItemIdParam = "itemId";
+    }
 
-public static class LanvaNoEnvironment
-{
-    /// <summary>True when the program runs for mail work only; this program runs in full.</summary>
-    public static bool IsMailWorkMode => false;
-}
+    public static class LanvaNoEnvironment
+    {
+        /// <summary>True when the program runs for mail work only; this program runs in full.</summary>
+        public static bool IsMailWorkMode => false;
+    }
 
-public static class UIHelper
-{
-    public static void InvokeOnUIThread(Action action) => Application.Current.Dispatcher.Invoke(action);
-}
+    public static class UIHelper
+    {
+        public static void InvokeOnUIThread(Action action) => Application.Current.Dispatcher.Invoke(action);
+    }
 
-public static class UniqueIdExtensions
-{
-    /// <summary>The object's id for this run, as text.</summary>
-    public static string ToUniqueIdString(this object value) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(value).ToString();
+    public static class UniqueIdExtensions
+    {
+        /// <summary>The object's id for this run, as text.</summary>
+        public static string ToUniqueIdString(this object value) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(value).ToString();
+    }
 }
