@@ -8,6 +8,7 @@ using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Types.Card.Tonnage;
 using Newtonsoft.Json;
+using LanvaNo.ViewModel.Vessel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +51,16 @@ namespace LanvaNo.ViewModel.Card
         public event EventHandler CardSended;
 
         public event EventHandler<LoadingStatus> CardLoadingStatusChanged;
+
+        /// <summary>A card's mail to be opened; the mail reading takes it up.</summary>
+        public event EventHandler<CardMailInfo> MailOpenRequested;
+
+        /// <summary>A card's mail to be marked as handled; the mail layer takes it up.</summary>
+        public event EventHandler<CardMailInfo> MailMarkRequested;
+
+        public void OpenMail(CardMailInfo mailInfo) => MailOpenRequested?.Invoke(this, mailInfo);
+
+        public void MarkMailHandled(CardMailInfo mailInfo) => MailMarkRequested?.Invoke(this, mailInfo);
 
         /// <summary>Cards that the user chose to send; the mail compose takes them up.</summary>
         public event EventHandler<List<ICardItem>> SendRequested;
@@ -96,6 +107,22 @@ namespace LanvaNo.ViewModel.Card
                 .Where(x => x != null)
                 .Select(ToCardItem)
                 .ToList());
+        }
+
+        /// <summary>The user's vessel list, which tonnage cards link to (handed in by the composition root).</summary>
+        public VesselManagerVM Vessels { get; set; }
+
+        /// <summary>The vessel of the user's vessel list with the id; null when there is none.</summary>
+        public async Task<Jaldevo.Types.Vessel> GetVesselInfo(int vesselId)
+        {
+            try
+            {
+                return await Jaldevo.Types.Vessel.GetVessel(Vessels, vesselId);
+            }
+            catch (KeyNotFoundException)
+            {
+                return null;
+            }
         }
 
         public Task<TonnageRecord> SaveTonnage(TonnageItem item, int? cardId, CardMailInfo mailInfo)
