@@ -25,12 +25,6 @@ namespace LanvaNo.ViewModel
     }
 }
 
-namespace LanvaNo.ViewModel.Bridge
-{
-    public class CirculationManager { }
-    public class MailCirculationManager { }
-}
-
 namespace LanvaNo.ViewModel.Calendar
 {
     public class CalendarManager { }

@@ -1,0 +1,183 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using LanvaNo.Types.Circulation;
+using LanvaNo.Types.Contacts;
+using LanvaNo.Types.LiteDB;
+
+namespace LanvaNo.ViewModel.Circulation
+{
+    /// <summary>
+    /// A folder of the circulation tree with its circulations and drafts.
+    /// </summary>
+    public class CirculationFolderVM : ViewModelBase
+    {
+        private const int PageSize = 50;
+
+        private readonly CirculationVM owner;
+        private string title;
+        private CirculationItemVM selectedCirculation;
+        private int totalCirculationCount;
+
+        public CirculationFolderVM(CirculationVM owner, CirculationFolder folder, CirculationFolderVM parent)
+        {
+            this.owner = owner;
+            Folder = folder;
+            ParentFolderVM = parent;
+            title = folder.name;
+        }
+
+        public CirculationFolder Folder { get; }
+
+        public CirculationFolderVM ParentFolderVM { get; private set; }
+
+        public int FieldKey => Folder.id;
+
+        public int ParentFieldKey => Folder.parentId ?? 0;
+
+        /// <summary>The name that the tree shows and edits; ChangeFolderName keeps it.</summary>
+        public string Title { get => title; set => SetProperty(ref title, value); }
+
+        public bool IsBaseFolder => Folder.parentId == null;
+
+        public bool IsInactive => false;
+
+        public ObservableCollection<CirculationItemVM> CirculationList { get; } = new ObservableCollection<CirculationItemVM>();
+
+        public int TotalCirculationCount { get => totalCirculationCount; private set => SetProperty(ref totalCirculationCount, value); }
+
+        public CirculationItemVM SelectedCirculation { get => selectedCirculation; set => SetProperty(ref selectedCirculation, value); }
+
+        public CirculationDraftMessageManager DraftMessageMgr { get; } = new CirculationDraftMessageManager();
+
+        internal CirculationVM Owner => owner;
+
+        public bool IsDescendantOf(CirculationFolderVM folderVM)
+        {
+            for (var parent = ParentFolderVM; parent != null; parent = parent.ParentFolderVM)
+                if (parent == folderVM)
+                    return true;
+            return false;
+        }
+
+        public Task ChangeFolderName(string name)
+        {
+            owner.Manager.RenameFolder(Folder.id, name);
+            Title = name;
+            return Task.CompletedTask;
+        }
+
+        public Task<CirculationFolderVM> CreateChildFolder(string name)
+        {
+            var folderVM = new CirculationFolderVM(owner, owner.Manager.CreateFolder(Folder.id, name), this);
+            owner.TreeViewItemsSource.Add(folderVM);
+            return Task.FromResult(folderVM);
+        }
+
+        /// <summary>Deletes a sub-folder with what it holds.</summary>
+        public Task DeleteFolder(CirculationFolderVM child)
+        {
+            owner.Manager.DeleteFolder(child.Folder.id);
+            owner.RemoveFromTree(child);
+            return Task.CompletedTask;
+        }
+
+        public Task MoveTo(CirculationFolderVM target)
+        {
+            owner.Manager.MoveFolder(Folder.id, target.Folder.id);
+            ParentFolderVM = target;
+            RaisePropertyChanged(nameof(ParentFieldKey));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Lists the folder's first circulations and drafts again.</summary>
+        public void Reload()
+        {
+            CirculationList.Clear();
+            DraftMessageMgr.Messages.Clear();
+            SelectedCirculation = null;
+            LoadMore(0);
+            FetchMoreMessages(PageSize);
+        }
+
+        /// <summary>Lists the next circulations from the given position of the folder's list.</summary>
+        public Task LoadMore(int offset)
+        {
+            var circulations = owner.Manager.GetCirculations(Folder.id);
+            TotalCirculationCount = circulations.Count;
+            foreach (var circulation in circulations.Skip(offset).Take(PageSize))
+                CirculationList.Add(new CirculationItemVM(this, circulation));
+            return Task.CompletedTask;
+        }
+
+        public Task SelectCirculation(CirculationItemVM item)
+        {
+            SelectedCirculation = item;
+            return Task.CompletedTask;
+        }
+
+        public Task Delete(List<CirculationItemVM> items)
+        {
+            owner.Manager.DeleteCirculations(items.Select(i => i.Circulation.Id));
+            foreach (var item in items)
+                CirculationList.Remove(item);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// A new circulation in this folder to the given contacts, sent at once: one mail a member.
+        /// </summary>
+        public async Task<CirculationItemVM> SendNewCirculationAsync(string from, string subject, string body, IEnumerable<string> attachments, IEnumerable<Contact> members)
+        {
+            var item = new CirculationItemVM(this, new Types.Circulation.Circulation
+            {
+                FolderId = Folder.id,
+                From = from,
+                Subject = subject,
+                Body = body,
+                Attachments = attachments?.ToList() ?? new List<string>(),
+                Created = System.DateTime.Now,
+            });
+            item.AddMembers(members);
+            CirculationList.Insert(0, item);
+            TotalCirculationCount++;
+            await item.SendAsync();
+            return item;
+        }
+
+        /// <summary>Lists the folder's next drafts.</summary>
+        public Task FetchMoreMessages(int count)
+        {
+            DraftMessageMgr.IsFetchingMessages = true;
+            foreach (var draft in owner.Manager.GetDrafts(Folder.id).Skip(DraftMessageMgr.MessageCount).Take(count))
+                DraftMessageMgr.Messages.Add(new CirculationDraftMessageVM(this, draft));
+            DraftMessageMgr.IsFetchingMessages = false;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Keeps a circulation mail as a draft of this folder and lists it first.</summary>
+        public Task<CirculationDraftMessageVM> KeepDraftAsync(CirculationDraftMessage draft)
+        {
+            draft.FolderId = Folder.id;
+            draft.Saved = System.DateTime.Now;
+            owner.Manager.SaveDraft(draft);
+            var existing = DraftMessageMgr.Messages.FirstOrDefault(m => m.Draft.Id == draft.Id);
+            if (existing != null)
+                DraftMessageMgr.Messages.Remove(existing);
+            var draftVM = new CirculationDraftMessageVM(this, draft);
+            DraftMessageMgr.Messages.Insert(0, draftVM);
+            return Task.FromResult(draftVM);
+        }
+    }
+
+    /// <summary>The drafts of a folder that the draft list shows.</summary>
+    public class CirculationDraftMessageManager
+    {
+        public ObservableCollection<CirculationDraftMessageVM> Messages { get; } = new ObservableCollection<CirculationDraftMessageVM>();
+
+        public int MessageCount => Messages.Count;
+
+        public bool IsFetchingMessages { get; set; }
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using LanvaNo.Types.Circulation;
+using LanvaNo.Types.Contacts;
+
+namespace LanvaNo.ViewModel.Circulation
+{
+    /// <summary>
+    /// A circulation as its list, information card and member tabs show it.
+    /// </summary>
+    public class CirculationItemVM : ViewModelBase
+    {
+        private readonly CirculationFolderVM folderVM;
+        private CirculationMemberVM selectedMemberItem;
+        private CirculationMessageVM selectedCirculationMessageVM;
+        private bool isAutoReceiveMail;
+
+        public CirculationItemVM(CirculationFolderVM folderVM, Types.Circulation.Circulation circulation)
+        {
+            this.folderVM = folderVM;
+            Circulation = circulation;
+            isAutoReceiveMail = circulation.IsAutoReceiveMail;
+            foreach (var member in circulation.Members)
+                Members.Add(new CirculationMemberVM(member));
+            LoadProjectDatasAsync();
+        }
+
+        public event EventHandler MemberSelected;
+
+        public Types.Circulation.Circulation Circulation { get; }
+
+        public CirculationFolderVM CurrentFolder => folderVM;
+
+        public ObservableCollection<CirculationMemberVM> Members { get; } = new ObservableCollection<CirculationMemberVM>();
+
+        public CirculationMemberVM SelectedMemberItem { get => selectedMemberItem; private set => SetProperty(ref selectedMemberItem, value); }
+
+        /// <summary>The last mail sent to the selected member, or null when none went out.</summary>
+        public CirculationMessageVM SelectedCirculationMessageVM { get => selectedCirculationMessageVM; private set => SetProperty(ref selectedCirculationMessageVM, value); }
+
+        public bool IsAutoReceiveMail { get => isAutoReceiveMail; set => SetProperty(ref isAutoReceiveMail, value); }
+
+        public ObservableCollection<CirculationProjectData> ProjectDatas { get; } = new ObservableCollection<CirculationProjectData>();
+
+        private Bridge.CirculationManager Manager => folderVM.Owner.Manager;
+
+        /// <summary>Adds the contacts as members, after the others; a contact without an address or already a member is left out.</summary>
+        public void AddMembers(IEnumerable<Contact> contacts)
+        {
+            foreach (var contact in contacts)
+            {
+                if (string.IsNullOrWhiteSpace(contact.Pid) || Circulation.Members.Any(m => string.Equals(m.Email, contact.Pid, StringComparison.OrdinalIgnoreCase)))
+                    continue;
+                var member = new CirculationMember { Email = contact.Pid, Name = contact.Name };
+                Circulation.Members.Add(member);
+                Members.Add(new CirculationMemberVM(member));
+            }
+            Manager.SaveCirculation(Circulation);
+        }
+
+        public void RemoveMembers(IEnumerable<CirculationMemberVM> members)
+        {
+            foreach (var member in members.ToList())
+            {
+                Circulation.Members.Remove(member.Member);
+                Members.Remove(member);
+            }
+            Manager.SaveCirculation(Circulation);
+        }
+
+        /// <summary>Moves the member at one position of the order to another.</summary>
+        public Task SetMemberOrderNoAsync(int fromIndex, int toIndex)
+        {
+            var member = Circulation.Members[fromIndex];
+            Circulation.Members.RemoveAt(fromIndex);
+            Circulation.Members.Insert(toIndex, member);
+            Members.Move(fromIndex, toIndex);
+            Manager.SaveCirculation(Circulation);
+            return Task.CompletedTask;
+        }
+
+        public Task SetCurrentCirculationMemberAsync(CirculationMemberVM member)
+        {
+            SelectedMemberItem = member;
+            var sent = member == null ? null : Circulation.History.LastOrDefault(h => h.Email == member.UserMail);
+            SelectedCirculationMessageVM = sent == null ? null : new CirculationMessageVM(Circulation, sent);
+            MemberSelected?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Keeps the automatic receiving of replies switched the other way.</summary>
+        public Task ModifyCirculationNoticeCHAsync()
+        {
+            IsAutoReceiveMail = Circulation.IsAutoReceiveMail = !Circulation.IsAutoReceiveMail;
+            Manager.SaveCirculation(Circulation);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Links the circulation to a project (0 for none).</summary>
+        public Task LinkProjectAsync(int projectId)
+        {
+            Circulation.ProjectId = projectId;
+            Manager.SaveCirculation(Circulation);
+            return LoadProjectDatasAsync();
+        }
+
+        public Task LoadProjectDatasAsync()
+        {
+            ProjectDatas.Clear();
+            if (Circulation.ProjectId != 0)
+                ProjectDatas.Add(new CirculationProjectData { ProjectId = Circulation.ProjectId });
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Sends the circulation's mail to each member in order, one mail a member, through the
+        /// mail send path, and keeps each member's result in the history as a new round. A member
+        /// whose mail fails doesn't stop the others.
+        /// </summary>
+        public async Task<List<CirculationSendData>> SendAsync()
+        {
+            if (Circulation.Members.Count == 0)
+                throw new InvalidOperationException("The circulation has no members.");
+            int round = Circulation.History.Count == 0 ? 1 : Circulation.History.Max(h => h.Round) + 1;
+            var results = new List<CirculationSendData>();
+            foreach (var member in Circulation.Members)
+            {
+                var result = new CirculationSendData { Round = round, Email = member.Email, Name = member.Name };
+                try
+                {
+                    await folderVM.Owner.Mail.SendAsync(new CirculationMail
+                    {
+                        From = Circulation.From,
+                        To = member.Email,
+                        Subject = Circulation.Subject,
+                        Body = Circulation.Body,
+                        Attachments = Circulation.Attachments,
+                    });
+                    result.Succeeded = member.IsApproved = true;
+                }
+                catch (Exception ex)
+                {
+                    result.Error = ex.Message;
+                }
+                result.SentAt = DateTime.Now;
+                results.Add(result);
+            }
+            Circulation.History.AddRange(results);
+            Manager.SaveCirculation(Circulation);
+            foreach (var memberVM in Members)
+                memberVM.Refresh();
+            return results;
+        }
+    }
+}

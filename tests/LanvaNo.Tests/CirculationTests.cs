@@ -1,0 +1,146 @@
+using LanvaNo.Types.Circulation;
+using LanvaNo.Types.Contacts;
+using LanvaNo.Types.LiteDB;
+using LanvaNo.ViewModel.Bridge;
+using LanvaNo.ViewModel.Circulation;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    public class CirculationTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-circulation-" + Guid.NewGuid().ToString("N"));
+        private readonly List<CirculationMail> sent = new List<CirculationMail>();
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        /// <summary>The tab as the program makes it, over this test's store; the send path keeps the mails handed to it.</summary>
+        private CirculationVM OpenTab(Func<CirculationMail, Task> sendPath = null) =>
+            new CirculationVM(new CirculationManager(folder), new MailCirculationManager
+            {
+                SendPath = sendPath ?? (mail => { sent.Add(mail); return Task.CompletedTask; }),
+            });
+
+        private static List<Contact> Contacts(params string[] addresses) =>
+            addresses.Select(a => new Contact { Pid = a, Name = a.Split('@')[0] }).ToList();
+
+        [Fact]
+        public async Task CirculationSendsOneMailAMemberAndKeepsEachResult()
+        {
+            var tab = OpenTab();
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "Open tonnage", "MV Alpha open Busan",
+                new[] { "list.pdf" }, Contacts("a@example.test", "b@example.test", "c@example.test"));
+
+            Assert.Equal(new[] { "a@example.test", "b@example.test", "c@example.test" }, sent.Select(m => m.To));
+            Assert.All(sent, m => Assert.Equal(("me@example.test", "Open tonnage", "MV Alpha open Busan", "list.pdf"), (m.From, m.Subject, m.Body, m.Attachments.Single())));
+
+            // The history, as its window shows it after the program starts again.
+            var reopened = OpenTab();
+            await reopened.SetFocusedFolderVM(reopened.BaseFolderVM);
+            var history = new CirculationSendHistoryVM(reopened.FocusedFolderVM.CirculationList.Single());
+            Assert.Equal(3, history.SendDatas.Count);
+            Assert.All(history.SendDatas, h => Assert.True(h.Succeeded));
+            Assert.All(reopened.FocusedFolderVM.CirculationList.Single().Members, m => Assert.True(m.IsApproved));
+
+            // A resend is a new round, listed first.
+            await reopened.FocusedFolderVM.CirculationList.Single().SendAsync();
+            history = new CirculationSendHistoryVM(reopened.FocusedFolderVM.CirculationList.Single());
+            Assert.Equal(new[] { 2, 2, 2, 1, 1, 1 }, history.SendDatas.Select(h => h.Round));
+            var message = await history.GetCirculationMessage(item, history.SendDatas[0]);
+            Assert.Equal(("a@example.test", "Open tonnage"), (message.To, message.Subject));
+        }
+
+        [Fact]
+        public async Task FailedMailIsKeptAsThatMembersResultAndTheOthersGoOut()
+        {
+            var tab = OpenTab(mail => mail.To == "b@example.test" ? throw new InvalidOperationException("550 mailbox unavailable") : Task.CompletedTask);
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "s", "b", null, Contacts("a@example.test", "b@example.test", "c@example.test"));
+
+            var results = item.Circulation.History;
+            Assert.Equal(new[] { true, false, true }, results.Select(r => r.Succeeded));
+            Assert.Equal("550 mailbox unavailable", results[1].Error);
+            Assert.False(item.Members[1].IsApproved);
+
+            // With no send path plugged in, every member's mail fails; a circulation without members isn't sent.
+            var unplugged = new CirculationVM(new CirculationManager(folder), new MailCirculationManager());
+            await unplugged.SetFocusedFolderVM(unplugged.BaseFolderVM);
+            var again = unplugged.FocusedFolderVM.CirculationList.Single();
+            Assert.All(await again.SendAsync(), r => Assert.False(r.Succeeded));
+            again.RemoveMembers(again.Members);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => again.SendAsync());
+        }
+
+        [Fact]
+        public async Task FoldersAreCreatedRenamedMovedAndDeletedWithWhatTheyHold()
+        {
+            var tab = OpenTab();
+            var root = tab.BaseFolderVM;
+            var ships = await root.CreateChildFolder("Ships");
+            var cargo = await root.CreateChildFolder("Cargo");
+            var coal = await cargo.CreateChildFolder("Coal");
+            await ships.ChangeFolderName("Tonnage");
+            await coal.MoveTo(ships);
+            await tab.SetFocusedFolderVM(coal);
+            await coal.SendNewCirculationAsync("me@example.test", "s", "b", null, Contacts("a@example.test"));
+
+            var reopened = OpenTab();
+            Assert.Equal(new[] { "Circulations", "Tonnage", "Coal", "Cargo" }, reopened.TreeViewItemsSource.Select(f => f.Title));
+            var tonnage = reopened.TreeViewItemsSource[1];
+            Assert.True(reopened.TreeViewItemsSource[2].IsDescendantOf(tonnage));
+            Assert.Equal(tonnage.FieldKey, reopened.TreeViewItemsSource[2].ParentFieldKey);
+
+            await reopened.BaseFolderVM.DeleteFolder(tonnage);
+            Assert.Equal(new[] { "Circulations", "Cargo" }, OpenTab().TreeViewItemsSource.Select(f => f.Title));
+            Assert.Empty(new CirculationManager(folder).GetCirculations(coal.Folder.id));
+        }
+
+        [Fact]
+        public async Task MembersAreAddedFromContactsReorderedAndRemoved()
+        {
+            var tab = OpenTab();
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "s", "b", null, Contacts("a@example.test"));
+            // An address already a member (in any case) and a contact without one are left out.
+            item.AddMembers(Contacts("b@example.test", "A@example.test", "c@example.test").Append(new Contact { Name = "none" }));
+            await item.SetMemberOrderNoAsync(2, 0);
+            await item.SetCurrentCirculationMemberAsync(item.Members[1]);
+            Assert.Equal("a@example.test", item.SelectedCirculationMessageVM.To);
+            item.RemoveMembers(new[] { item.Members[2] });
+            await item.LinkProjectAsync(42);
+
+            var reopened = OpenTab();
+            await reopened.SetFocusedFolderVM(reopened.BaseFolderVM);
+            var kept = reopened.FocusedFolderVM.CirculationList.Single();
+            Assert.Equal(new[] { "c@example.test", "a@example.test" }, kept.Members.Select(m => m.UserMail));
+            Assert.Equal(42, kept.ProjectDatas.Single().ProjectId);
+        }
+
+        [Fact]
+        public async Task DraftIsKeptAndReopened()
+        {
+            var tab = OpenTab();
+            var folderVM = await tab.BaseFolderVM.CreateChildFolder("Drafts");
+            await folderVM.KeepDraftAsync(new CirculationDraftMessage { From = "me@example.test", To = { "a@example.test", "b@example.test" }, Subject = "Cargo wanted", Body = "50k mt coal" });
+            var second = await folderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Other" });
+            await second.SetStarred(true);
+
+            var reopened = OpenTab();
+            var drafts = reopened.TreeViewItemsSource.Single(f => f.Title == "Drafts");
+            await reopened.SetFocusedFolderVM(drafts);
+            Assert.Equal(new[] { "Other", "Cargo wanted" }, drafts.DraftMessageMgr.Messages.Select(m => m.Subject));
+            Assert.True(drafts.DraftMessageMgr.Messages[0].IsStarred);
+            var draft = drafts.DraftMessageMgr.Messages[1].Draft;
+            Assert.Equal(("me@example.test", "50k mt coal", 2), (draft.From, draft.Body, draft.To.Count));
+
+            await drafts.DraftMessageMgr.Messages[0].MoveToForeverDelete();
+            Assert.Equal("Cargo wanted", new CirculationManager(folder).GetDrafts(drafts.Folder.id).Single().Subject);
+        }
+    }
+}
