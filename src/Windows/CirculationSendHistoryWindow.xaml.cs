@@ -23,7 +23,7 @@ namespace LanvaNo.Windows
             InitializeComponent();
             this.circulationItemVM = circulationItemVM;
 
-            SetWindowStartupLocation(windowPostion, this);
+            SetWindowStartupLocation(windowPostion, this, Owner);
             DataContext = new CirculationSendHistoryVM(circulationItemVM);
         }
 

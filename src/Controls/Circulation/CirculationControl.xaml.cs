@@ -29,7 +29,7 @@ public partial class CirculationControl : UserControl
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-        if (!IsLoaded)
+        if (IsLoaded)
             LoadGridLength();
     }
 

@@ -1,14 +1,11 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Jaldevo.CommonControls.Grid;
 using LanvaNo.Converters.Project;
-using LanvaNo.Extensions;
 using LanvaNo.Types.LiteDB;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Circulation;
 using LanvaNo.Windows;
-using LanvaNo.Windows.NetworkStatus;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -75,7 +75,7 @@ namespace LanvaNo.Controls.Circulation
         /// </summary>
         private void SendHistory_Click(object sender, RoutedEventArgs e)
         {
-            CirculationHistoryWindow circulationHistoryWindow = new CirculationHistoryWindow(this.CirculationVM) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            LanvaNo.Windows.CirculationSendHistoryWindow circulationHistoryWindow = new LanvaNo.Windows.CirculationSendHistoryWindow(this.CirculationVM, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
             circulationHistoryWindow.Show();
         }
 

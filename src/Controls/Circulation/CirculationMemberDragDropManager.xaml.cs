@@ -36,7 +36,7 @@ namespace LanvaNo.Controls.Circulation
             {
                 base.OnDragOver(sourceManager, source, pt);
 
-                DraggingInfo = "DropDisabledCirculationGrid";
+                DraggingInfo = DropDisabledCirculation;
             }
         }
 

@@ -100,7 +100,7 @@ namespace LanvaNo.Controls.Circulation
 
                 // With two or more matches the user picks one; an empty or null answer leaves the
                 // current tab unchanged.
-                string selectedAddress = this.ShowSelectionDialog("", string.Join("", matchedAddresses), Orientation.Horizontal);
+                string selectedAddress = this.ShowSelectionDialog("", string.Join(",", matchedAddresses), Orientation.Horizontal);
                 if (!string.IsNullOrEmpty(selectedAddress))
                     cmtcMemberTabList.SellectedCirculationMemberVM = selectedAddress;
             }
