@@ -1,0 +1,55 @@
+using Newtonsoft.Json;
+using System;
+
+namespace LanvaNo.Types.Mail
+{
+    /// <summary>
+    /// A mail account: its address, the password that signs in to its servers, the IMAP server
+    /// that holds its mail and the SMTP server that sends it.
+    /// </summary>
+    public class MailAccount
+    {
+        /// <summary>The account's id in the program's store.</summary>
+        public string Sid { get; set; } = Guid.NewGuid().ToString("N");
+
+        public string EmailAddress { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public string Password { get; set; }
+
+        public MailAccountType Type { get; set; } = MailAccountType.Imap;
+
+        public MailAccountPermission AccountPermission { get; set; }
+
+        public MailServer IncomingServer { get; set; } = new MailServer();
+
+        public MailServer OutgoingServer { get; set; } = new MailServer();
+
+        /// <summary>Whether the SMTP server is signed in to before sending.</summary>
+        public bool UseSmtpAuthentication { get; set; } = true;
+
+        /// <summary>Whether the servers' SSL mode, protocol and authentication methods are the user's own.</summary>
+        public bool UseCustomOption { get; set; }
+
+        /// <summary>True until the account is kept in the program's store.</summary>
+        [JsonIgnore]
+        public bool IsNew { get; set; } = true;
+
+        /// <summary>The user name for the incoming server: its own one when set, else the address.</summary>
+        public string IncomingUserName => string.IsNullOrEmpty(IncomingServer.UserName) ? EmailAddress : IncomingServer.UserName;
+
+        /// <summary>The user name and password for the outgoing server.</summary>
+        public (string UserName, string Password) OutgoingCredentials()
+        {
+            if (OutgoingServer.UseSeparateAccount && !string.IsNullOrEmpty(OutgoingServer.UserName))
+                return (OutgoingServer.UserName, OutgoingServer.Password);
+            if (OutgoingServer.UseCustomAccount && !string.IsNullOrEmpty(OutgoingServer.CustomAccount))
+                return (OutgoingServer.CustomAccount, OutgoingServer.CustomAccountPassword);
+            return (IncomingUserName, Password);
+        }
+
+        /// <summary>Only Microsoft 365 group mailboxes are group mailboxes.</summary>
+        public bool IsGroupMailBox() => Type == MailAccountType.GroupMailbox;
+    }
+}

@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+
+namespace LanvaNo.Types.Mail
+{
+    /// <summary>
+    /// One condition of a mail rule: which part of a message is looked at and the text it must
+    /// hold (Exclusion: must not hold).
+    /// </summary>
+    public class MailFilter
+    {
+        public MailFilterType FilterType { get; set; }
+
+        public string Text { get; set; }
+
+        [JsonIgnore]
+        public MailFilterType Type { get => FilterType; set => FilterType = value; }
+
+        [JsonIgnore]
+        public string KeyWord { get => Text; set => Text = value; }
+
+        [JsonIgnore]
+        public string FilterText { get => Text; set => Text = value; }
+    }
+
+    public enum MailFilterType
+    {
+        From,
+        To,
+        Subject,
+        Body,
+        Exclusion,
+    }
+}

@@ -1,0 +1,22 @@
+namespace LanvaNo.Types.Mail
+{
+    /// <summary>
+    /// A folder of a mail account's IMAP server: its full path, its last name, its special use
+    /// and its counts.
+    /// </summary>
+    public class MailFolder
+    {
+        public string FullName { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>The full name of the folder above, or null for a top folder.</summary>
+        public string ParentFullName { get; set; }
+
+        public MailFolderType Type { get; set; }
+
+        public int MessageCount { get; set; }
+
+        public int UnreadCount { get; set; }
+    }
+}

@@ -1,0 +1,132 @@
+using LanvaNo.Types.Mail;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace LanvaNo.ViewModel.Mail
+{
+    /// <summary>
+    /// One mail rule of an account as the rule windows edit it: its conditions, its actions (the
+    /// folder it moves to and the label it gives stand as actions), the messages of the inbox that
+    /// it finds, and saving it.
+    /// </summary>
+    public class MailRuleVM : ViewModelBase
+    {
+        private MailLabel selectedMailLabel;
+        private MailFolder selectedFolder;
+        private bool applyImmediately;
+
+        public MailRuleVM(PortalVM appContext, MailRule mailRule, MailAccountVM mailAccountVM)
+        {
+            AppContext = appContext;
+            MailAccountVM = mailAccountVM;
+            // The windows edit a copy; the store's rule changes only on saving.
+            MailRule = new MailRule { Id = mailRule.Id, AccountSid = mailRule.AccountSid ?? mailAccountVM.MailAccount.Sid, Order = mailRule.Order };
+            MailFilterList = new ObservableCollection<MailFilter>(mailRule.Filters.Select(filter => new MailFilter { FilterType = filter.FilterType, Text = filter.Text }));
+            Actions = new ObservableCollection<RuleAction>(mailRule.Actions.Select(action => new RuleAction { ActionType = action.ActionType, Value = action.Value }));
+            var move = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.MoveMessageToFolder);
+            if (move != null)
+                selectedFolder = mailAccountVM.GetMailFolderByPath(move.Value)?.Folder ?? new MailFolder { FullName = move.Value, Name = move.Value };
+            var label = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.ApplyCategory);
+            if (label != null)
+                selectedMailLabel = MailStore.Active.Labels.FirstOrDefault(item => item.Id == label.Value);
+        }
+
+        public PortalVM AppContext { get; }
+
+        public MailAccountVM MailAccountVM { get; }
+
+        public MailRule MailRule { get; }
+
+        public ObservableCollection<MailFilter> MailFilterList { get; }
+
+        public IEnumerable<MailFilter> MailFilter => MailFilterList;
+
+        public ObservableCollection<RuleAction> Actions { get; }
+
+        /// <summary>The inbox messages that the rule's conditions found.</summary>
+        public ObservableCollection<MailMessageVM> MailMessageList { get; } = new ObservableCollection<MailMessageVM>();
+
+        /// <summary>Whether saving also runs the rule on the messages found.</summary>
+        public bool ApplyImmediately { get => applyImmediately; set => SetProperty(ref applyImmediately, value); }
+
+        /// <summary>The folder the rule moves messages to.</summary>
+        public MailFolder SelectedFolder
+        {
+            get => selectedFolder;
+            set
+            {
+                if (SetProperty(ref selectedFolder, value))
+                    SetAction(RuleActionType.MoveMessageToFolder, value?.FullName);
+            }
+        }
+
+        /// <summary>The label the rule gives messages.</summary>
+        public MailLabel SelectedMailLabel
+        {
+            get => selectedMailLabel;
+            set
+            {
+                if (SetProperty(ref selectedMailLabel, value))
+                    SetAction(RuleActionType.ApplyCategory, value?.Id);
+            }
+        }
+
+        /// <summary>Adds the action with the value, replaces its value, or takes it away for a null value.</summary>
+        public void SetAction(RuleActionType actionType, string value)
+        {
+            var action = Actions.FirstOrDefault(item => item.ActionType == actionType);
+            if (action != null)
+                Actions.Remove(action);
+            if (value != null)
+                Actions.Add(new RuleAction { ActionType = actionType, Value = value });
+        }
+
+        /// <summary>Sets the conditions that the window hands in (from a message) unless the rule has its own.</summary>
+        public Task LoadExtraVMAsync(List<(MailFilter Filter, bool IsChecked)> filterList)
+        {
+            if (MailFilterList.Count == 0)
+                foreach (var (filter, _) in filterList.Where(item => !string.IsNullOrEmpty(item.Filter.Text)))
+                    MailFilterList.Add(filter);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Finds the inbox messages that meet the rule's conditions.</summary>
+        public async Task SearchAsync()
+        {
+            MailMessageList.Clear();
+            var inbox = MailAccountVM.GetFolder(MailFolderType.Inbox);
+            if (inbox == null)
+                return;
+            var rule = new MailRule { Filters = MailFilterList.ToList() };
+            foreach (var message in await MailRuleEngine.MatchAsync(MailAccountVM, rule, inbox, await inbox.GetMessagesAsync()))
+                MailMessageList.Add(message);
+        }
+
+        public void EmptyMailMessageList() => MailMessageList.Clear();
+
+        /// <summary>
+        /// Keeps the rule in the store (a new rule goes last) and, when asked, runs it on the
+        /// messages found. A rule needs a condition and an action; without them nothing is saved.
+        /// </summary>
+        public async Task<bool> SaveAsync()
+        {
+            if (!MailFilterList.Any(filter => !string.IsNullOrEmpty(filter.Text)) || Actions.Count == 0)
+                return false;
+            var store = MailStore.Active;
+            var stored = store.Rules.FirstOrDefault(rule => rule.Id == MailRule.Id);
+            if (stored == null)
+            {
+                stored = new MailRule { Id = MailRule.Id, AccountSid = MailRule.AccountSid, Order = store.Rules.Where(rule => rule.AccountSid == MailRule.AccountSid).Select(rule => rule.Order + 1).DefaultIfEmpty(0).Max() };
+                store.Rules.Add(stored);
+            }
+            stored.Filters = MailFilterList.ToList();
+            stored.Actions = Actions.ToList();
+            store.Save();
+            if (ApplyImmediately && MailMessageList.Count > 0)
+                await MailRuleEngine.ApplyAsync(MailAccountVM, stored, MailMessageList[0].Folder, MailMessageList.ToList());
+            return true;
+        }
+    }
+}

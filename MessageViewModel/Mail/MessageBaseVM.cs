@@ -1,0 +1,13 @@
+using LanvaNo.Types.Mail;
+using System.Collections.ObjectModel;
+
+namespace LanvaNo.ViewModel.Mail
+{
+    /// <summary>
+    /// What every message in the program's lists has: its labels.
+    /// </summary>
+    public abstract class MessageBaseVM : ViewModelBase
+    {
+        public ObservableCollection<MailLabel> Labels { get; } = new ObservableCollection<MailLabel>();
+    }
+}
