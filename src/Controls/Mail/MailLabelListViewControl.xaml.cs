@@ -1,7 +1,5 @@
 using Ical.Net;
-using LanvaNo.Helpers;
 using LanvaNo.Types.Mail;
-using JaldevoApp.ExtClasses.DevExpress.Template;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

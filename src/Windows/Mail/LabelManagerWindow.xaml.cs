@@ -9,7 +9,7 @@ namespace LanvaNo.Windows.Mail
     /// <summary>
     /// LabelManagerWindow.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class LabelManagerWindow : App.Windows.BaseWindow
+    public partial class LabelManagerWindow : Jaldevo.App.Windows.BaseWindow
     {
         /// <summary>
         /// Created once per window and shared with the tree as its DataContext; create, edit and
@@ -104,7 +104,7 @@ namespace LanvaNo.Windows.Mail
                 return;
             }
 
-            var labelItem = await this.LabelVM.AddAsync(mailLabelEditWindow.GetLabel().Color, mailLabelEditWindow.GetLabel().Name);
+            var labelItem = await this.LabelVM.AddAsync(mailLabelEditWindow.Label.Color, mailLabelEditWindow.Label.Name);
             // Selects the newly added label, which updates SelectedLabelItem through the binding.
             this.treeListControl.AssignSelectedLabelItem(labelItem);
         }
@@ -124,7 +124,7 @@ namespace LanvaNo.Windows.Mail
                 return;
             }
                         
-            await this.LabelVM.UpdateAsync(labelItemVM, mailLabelEditWindow.GetLabel());
+            await this.LabelVM.UpdateAsync(labelItemVM, mailLabelEditWindow.Label);
         }
 
         private async Task DeleteLabel()

@@ -31,9 +31,9 @@ namespace LanvaNo.Windows.Mail
                 // to 0xFFC86432.
                 Label = new MailLabel()
                 {
-                    ID = Guid.NewGuid().ToString(),
+                    Id = Guid.NewGuid().ToString(),
                     Name = "",
-                    Color = (255 << 24) | (red << 16) | (green << 8) | blue
+                    Color = System.Drawing.Color.FromArgb(255, red, green, blue)
                 };
             }
             else
@@ -58,7 +58,7 @@ namespace LanvaNo.Windows.Mail
             }
 
             // The label is written only after the name check passes.
-            Label.Color = pceColor.GetSelectedColorAsInt32();
+            Label.Color = System.Drawing.Color.FromArgb(pceColor.GetSelectedColorAsInt32());
             Label.Name = teName.GetText();
 
             DialogResult = true;
@@ -83,7 +83,7 @@ namespace LanvaNo.Windows.Mail
                     break;
 
                 case Key.Return:
-                    this.DialogResult = true;
+                    OkButton_Click(null, null);
                     break;
             }
         }

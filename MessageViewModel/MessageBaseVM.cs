@@ -1,7 +1,7 @@
 using LanvaNo.Types.Mail;
 using System.Collections.ObjectModel;
 
-namespace LanvaNo.ViewModel.Mail
+namespace LanvaNo.ViewModel
 {
     /// <summary>
     /// What every message in the program's lists has: its labels.
