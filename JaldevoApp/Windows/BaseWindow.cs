@@ -13,5 +13,17 @@ namespace Jaldevo.App.Windows
             return MessageBox.Show(owner, "Do you want to delete the selected item?", LanvaNo.CommonCaption,
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes;
         }
+
+        /// <summary>The size the window has on the screen.</summary>
+        public Size ActualSize => new Size(ActualWidth, ActualHeight);
+
+        /// <summary>Warns the user about what stops the window from going on.</summary>
+        public static void ShowCommonWarningWindow(Window owner, string message)
+        {
+            MessageBox.Show(owner, message, LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
+
+        /// <summary>Opens the window centred on the place that the position describes.</summary>
+        protected void SetWindowPosition(WindowPosition position) => position?.SetWindowBound(this);
     }
 }

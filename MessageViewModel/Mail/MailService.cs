@@ -63,7 +63,7 @@ namespace LanvaNo.ViewModel.Mail
                 Restrict(client.AuthenticationMechanisms, account, account.OutgoingServer);
                 if (account.UseSmtpAuthentication && client.Capabilities.HasFlag(SmtpCapabilities.Authentication))
                 {
-                    var (userName, password) = account.OutgoingCredentials();
+                    var (userName, password) = OutgoingCredentials(account);
                     await client.AuthenticateAsync(userName, password ?? "", cancellationToken);
                 }
                 return client;
@@ -73,6 +73,20 @@ namespace LanvaNo.ViewModel.Mail
                 client.Dispose();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// The user name and password for the outgoing server: its separate account, else the
+        /// custom option window's account (its password kept encrypted), else the account's own.
+        /// </summary>
+        private static (string UserName, string Password) OutgoingCredentials(MailAccount account)
+        {
+            var server = account.OutgoingServer;
+            if (server.UseSeparateAccount && !string.IsNullOrEmpty(server.UserName))
+                return (server.UserName, server.Password);
+            if (server.UseCustomAccount && !string.IsNullOrEmpty(server.CustomAccount))
+                return (server.CustomAccount, string.IsNullOrEmpty(server.CustomAccountPassword) ? "" : server.CustomAccountPassword.Decrypt(BcryptHelper.PasswordEncryptionKey));
+            return (account.IncomingUserName, account.Password);
         }
 
         /// <summary>Signs in to both servers of the account; throws what the first one that fails says.</summary>

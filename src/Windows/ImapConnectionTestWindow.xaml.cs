@@ -80,6 +80,12 @@ namespace LanvaNo.Windows
             }
         }
 
+        /// <summary>Puts the focus in the command box that a toolbar button filled.</summary>
+        private void SetCommandFromToolbarToElement(object sender, RoutedEventArgs e)
+        {
+            gteParam.Focus();
+        }
+
         /// <summary>
         /// Runs on a worker thread so the window stays responsive. A new MailExtender is created
         /// and disposed for each test. Exceptions come back as their description text instead of

@@ -71,6 +71,19 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public void ConnectionTestSendsTheTypedCommandAndShowsTheReply()
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            using var extender = new LanvaNo.Business.Mail.MailExtender(account, null);
+
+            var reply = extender.ExecuteImapCommand("STATUS INBOX (MESSAGES)");
+
+            Assert.Contains("* STATUS INBOX (MESSAGES", reply);
+            Assert.Contains("A2 OK", reply);
+        }
+
+        [Fact]
         public async Task FoldersAreCreatedRenamedEmptiedAndDeletedOnTheServer()
         {
             var (mailVM, account) = await RegisterAsync();

@@ -39,16 +39,6 @@ namespace LanvaNo.Types.Mail
         /// <summary>The user name for the incoming server: its own one when set, else the address.</summary>
         public string IncomingUserName => string.IsNullOrEmpty(IncomingServer.UserName) ? EmailAddress : IncomingServer.UserName;
 
-        /// <summary>The user name and password for the outgoing server.</summary>
-        public (string UserName, string Password) OutgoingCredentials()
-        {
-            if (OutgoingServer.UseSeparateAccount && !string.IsNullOrEmpty(OutgoingServer.UserName))
-                return (OutgoingServer.UserName, OutgoingServer.Password);
-            if (OutgoingServer.UseCustomAccount && !string.IsNullOrEmpty(OutgoingServer.CustomAccount))
-                return (OutgoingServer.CustomAccount, OutgoingServer.CustomAccountPassword);
-            return (IncomingUserName, Password);
-        }
-
         /// <summary>Only Microsoft 365 group mailboxes are group mailboxes.</summary>
         public bool IsGroupMailBox() => Type == MailAccountType.GroupMailbox;
     }

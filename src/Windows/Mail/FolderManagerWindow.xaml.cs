@@ -15,7 +15,7 @@ namespace LanvaNo.Windows.Mail
 
         public FolderManagerWindow(MailAccountVM mailAccountVM, WindowPosition windowPosition)
         {
-            DataContext = new FolderManagerVM(mailAccountVM.MailFolderManager, mailAccountVM);
+            DataContext = new FolderManagerVM(mailAccountVM);
             InitializeComponent();
 
             windowPosition.Load(this);
