@@ -3,15 +3,11 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using Jaldevo.App.Windows;
-using LanvaNo.Model.Mail;
 using LanvaNo.Types.Mail;
 using System.Linq;
-using LanvaNo.Model;
 using System.Windows.Controls;
-using Jaldevo.MessageCore.Types;
 using Jaldevo.App;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.DataProviders;
 
 namespace LanvaNo.Windows.Mail.Rule
 {

@@ -68,7 +68,7 @@ namespace LanvaNo.Windows.Mail.Rule
             var selectedItem = gcRules.SelectedItems;
 
 
-            if (MessageBoxService.ShowConfirm(this, "No Selected Rule") is false || selectedItem.Count <= 0)
+            if (selectedItem.Count <= 0 || MessageBoxService.ShowConfirm(this, "No Selected Rule") is false)
                 return;
 
             // Only the first selected item is type-checked. Cast below expects every selected item
