@@ -39,7 +39,18 @@ namespace LanvaNo.ViewModel.Mail
         public bool IsDefault { get => isDefault; set => SetProperty(ref isDefault, value); }
 
         /// <summary>What went wrong when the account last reached its servers; None when nothing did.</summary>
-        public NodeStatusData Status { get => status; set => SetProperty(ref status, value); }
+        public NodeStatusData Status
+        {
+            get => status;
+            set
+            {
+                if (SetProperty(ref status, value))
+                    RaisePropertyChanged(nameof(IsActive));
+            }
+        }
+
+        /// <summary>Whether the account reaches its servers.</summary>
+        public bool IsActive => Status.Status == NodeStatus.None;
 
         /// <summary>The main window's view model that the account's windows work in; set by the program.</summary>
         public PortalVM PortalVM { get; set; }

@@ -205,6 +205,7 @@ namespace LanvaNo.ViewModel.Mail
                 Type = type,
                 MessageCount = folder.Count,
                 UnreadCount = folder.Unread,
+                ItemUsable = !folder.Attributes.HasFlag(FolderAttributes.NoSelect) && !folder.Attributes.HasFlag(FolderAttributes.NonExistent),
             };
         }
 

@@ -18,5 +18,8 @@ namespace LanvaNo.Types.Mail
         public int MessageCount { get; set; }
 
         public int UnreadCount { get; set; }
+
+        /// <summary>Whether the folder can hold messages (some servers' folders only hold folders).</summary>
+        public bool ItemUsable { get; set; } = true;
     }
 }
