@@ -14,6 +14,25 @@ namespace Jaldevo.App.Windows
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes;
         }
 
+        /// <summary>Whether the window takes no input while a window it owns is open.</summary>
+        public bool IsBlocked { get => !IsEnabled; set => IsEnabled = !value; }
+
+        /// <summary>Whether the window was closed.</summary>
+        public bool IsClosed { get; private set; }
+
+        protected override void OnClosed(System.EventArgs e)
+        {
+            IsClosed = true;
+            base.OnClosed(e);
+        }
+
+        /// <summary>Shows the window as a dialog once the caller's work has yielded; ends when it closes.</summary>
+        public async System.Threading.Tasks.Task<bool?> ShowDialogAsync()
+        {
+            await System.Windows.Threading.Dispatcher.Yield();
+            return ShowDialog();
+        }
+
         /// <summary>The size the window has on the screen.</summary>
         public Size ActualSize => new Size(ActualWidth, ActualHeight);
 

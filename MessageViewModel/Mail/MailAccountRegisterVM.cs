@@ -13,6 +13,7 @@ namespace LanvaNo.ViewModel.Mail
     {
         private string progressText;
         private string errorMessage;
+        private string oauthVerificationUrl;
 
         public MailAccount MailAccount { get; private set; } = new MailAccount();
 
@@ -28,6 +29,9 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>What the window shows while a submit runs.</summary>
         public string ProgressText { get => progressText; private set { SetProperty(ref progressText, value); RaisePropertyChanged(nameof(IsManualAccountEnabled)); } }
+
+        /// <summary>The provider's sign-in page that the Gmail sign-in window shows.</summary>
+        public string OAuthVerificationUrl { get => oauthVerificationUrl; set => SetProperty(ref oauthVerificationUrl, value); }
 
         public string ErrorMessage { get => errorMessage; private set => SetProperty(ref errorMessage, value); }
 

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Jaldevo.App.Windows;
-using LanvaNo.Services.Mail;
 using LanvaNo.ViewModel.Mail;
 using System;
 using System.ComponentModel;

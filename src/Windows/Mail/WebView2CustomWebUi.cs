@@ -135,9 +135,8 @@ namespace LanvaNo.Windows.Mail
 			{
 				if (!e.IsSuccess)
 					return;
-				// The match is on the whole URI string, so a redirect that adds a query string or
-				// fragment never completes sign-in.
-				if (webView.Source.ToString() != AuthorizationContext.redirectUri.ToString())
+				// The redirect carries the code in its query string: only the address before it is matched.
+				if (webView.Source.GetLeftPart(UriPartial.Path) != AuthorizationContext.redirectUri.GetLeftPart(UriPartial.Path))
 					return;
 
 				authResult = webView.Source;
