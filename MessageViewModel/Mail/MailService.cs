@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
+using AuthenticationException = MailKit.Security.AuthenticationException;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,9 +61,9 @@ namespace LanvaNo.ViewModel.Mail
             {
                 Secure(client, account, account.OutgoingServer);
                 await client.ConnectAsync(account.OutgoingServer.Host, account.OutgoingServer.Port, Security(account, account.OutgoingServer), cancellationToken);
-                Restrict(client.AuthenticationMechanisms, account, account.OutgoingServer);
                 if (account.UseSmtpAuthentication && client.Capabilities.HasFlag(SmtpCapabilities.Authentication))
                 {
+                    Restrict(client.AuthenticationMechanisms, account, account.OutgoingServer);
                     var (userName, password) = OutgoingCredentials(account);
                     await client.AuthenticateAsync(userName, password ?? "", cancellationToken);
                 }
@@ -131,6 +132,9 @@ namespace LanvaNo.ViewModel.Mail
             if (methods.HasFlag(MailAuthenticationMethods.Login)) allowed.Add("LOGIN");
             if (methods.HasFlag(MailAuthenticationMethods.CramMd5)) allowed.Add("CRAM-MD5");
             mechanisms.RemoveWhere(mechanism => !allowed.Contains(mechanism, StringComparer.OrdinalIgnoreCase));
+            // Without one of the chosen methods the client would fall back to a plain LOGIN.
+            if (mechanisms.Count == 0)
+                throw new AuthenticationException("The server offers none of the chosen sign-in methods.");
         }
 
         private async Task<T> WithImapAsync<T>(MailAccount account, Func<ImapClient, Task<T>> work)

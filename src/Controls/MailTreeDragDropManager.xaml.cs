@@ -14,26 +14,23 @@ namespace LanvaNo.Controls
     /// </summary>
     public partial class MailTreeDragDropManager : TreeListDragDropManager
     {
-        /// <summary>
-        /// Registered with TreeListDragDropManager as the owner type rather than this class.
-        /// </summary>
         public static readonly DependencyProperty MaxDraggingInfoVisibleLineCountProperty =
-            DependencyProperty.Register(nameof(MaxDraggingInfoVisibleLineCount), typeof(int), typeof(TreeListDragDropManager), new PropertyMetadata(5));
+            DependencyProperty.Register(nameof(MaxDraggingInfoVisibleLineCount), typeof(int), typeof(MailTreeDragDropManager), new PropertyMetadata(5));
 
         public static readonly DependencyProperty DropDisabledMessageProperty =
-            DependencyProperty.Register(nameof(DropDisabledMessage), typeof(string), typeof(TreeListDragDropManager), new PropertyMetadata("Drop cancel message"));
+            DependencyProperty.Register(nameof(DropDisabledMessage), typeof(string), typeof(MailTreeDragDropManager), new PropertyMetadata("Drop cancel message"));
 
         public static readonly DependencyProperty DraggingActionProperty =
-            DependencyProperty.Register(nameof(DraggingAction), typeof(string), typeof(TreeListDragDropManager), new PropertyMetadata("Move message"));
+            DependencyProperty.Register(nameof(DraggingAction), typeof(string), typeof(MailTreeDragDropManager), new PropertyMetadata("Move message"));
 
         public static readonly DependencyProperty DraggingInfoProperty =
-            DependencyProperty.Register(nameof(DraggingInfo), typeof(string), typeof(TreeListDragDropManager), new PropertyMetadata(""));
+            DependencyProperty.Register(nameof(DraggingInfo), typeof(string), typeof(MailTreeDragDropManager), new PropertyMetadata(""));
         
         public static readonly DependencyProperty CopyDraggingActionProperty =
-            DependencyProperty.Register(nameof(CopyDraggingAction), typeof(string), typeof(TreeListDragDropManager));
+            DependencyProperty.Register(nameof(CopyDraggingAction), typeof(string), typeof(MailTreeDragDropManager));
 
         public static readonly DependencyProperty IsCopyDraggingActionProperty =
-            DependencyProperty.Register(nameof(IsCopyDraggingAction), typeof(bool), typeof(TreeListDragDropManager), new PropertyMetadata(false));
+            DependencyProperty.Register(nameof(IsCopyDraggingAction), typeof(bool), typeof(MailTreeDragDropManager), new PropertyMetadata(false));
 
         public int MaxDraggingInfoVisibleLineCount
         {

@@ -71,6 +71,24 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task CustomServerOptionsAreUsedForTheSignIn()
+        {
+            var register = new MailAccountRegisterVM();
+            servers.FillIn(register.MailAccount);
+            register.MailAccount.UseCustomOption = true;
+            register.MailAccount.IncomingServer.SslMode = (int)MailSslMode.None;
+            register.MailAccount.IncomingServer.AuthenticationMethods = (int)MailAuthenticationMethods.CramMd5;
+
+            Assert.False(await register.AccountRegisterSubmitManual());
+
+            register.MailAccount.IncomingServer.AuthenticationMethods = (int)MailAuthenticationMethods.Plain;
+            register.MailAccount.OutgoingServer.UseCustomAccount = true;
+            register.MailAccount.OutgoingServer.CustomAccount = "relay";
+            register.MailAccount.OutgoingServer.CustomAccountPassword = "relay-secret".Encrypt(BcryptHelper.PasswordEncryptionKey);
+            Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
+        }
+
+        [Fact]
         public void ConnectionTestSendsTheTypedCommandAndShowsTheReply()
         {
             var account = new MailAccount();

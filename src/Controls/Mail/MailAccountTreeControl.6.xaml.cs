@@ -37,12 +37,11 @@ namespace LanvaNo.Controls.Mail
                 treeListNode = e.TargetNode;
                 o = treeListNode?.Content;
                 targetVM = o as MailTreeBaseVM;
-                // Only index 1 of DraggedRows is inspected to decide between a folder drop and a
-                // message drop, so fewer than two entries means nothing is moved.
-                if (targetVM == null || e.DraggedRows.Count <= 1)
+                // The first dragged row decides between a folder drop and a message drop.
+                if (targetVM == null || e.DraggedRows.Count == 0)
                     return;
 
-                treeListNode = e.DraggedRows[1] as TreeListNode;
+                treeListNode = e.DraggedRows[0] as TreeListNode;
                 o = treeListNode?.Content;
                 draggedVM = o as MailFolderVM;
                 if (draggedVM != null)
@@ -51,7 +50,7 @@ namespace LanvaNo.Controls.Mail
                     return;
                 }
 
-                o = e.DraggedRows[1] as MailMessageVM;
+                o = e.DraggedRows[0] as MailMessageVM;
                 if (o == null)
                     return;
                 // Cast throws if any dragged row is not a MailMessageVM; the catch below logs that
@@ -89,7 +88,7 @@ namespace LanvaNo.Controls.Mail
                 return;
 
             string newName = currentFolder.GetName();
-            currentKey = currentFolder.ParentVM.GetMailFolderName();
+            currentKey = currentFolder.Folder.Name;
             if (currentKey == newName)
                 return;
 

@@ -26,34 +26,40 @@ namespace LanvaNo.Windows.Mail
             // tree; a control not hosted in a window gives null and ends the method below.
             var owner = Window.GetWindow(control);
 
-            setProgress(true);
-            // Yielding at Render priority lets the busy state paint before the modal dialog blocks
-            // this thread.
-            await Dispatcher.Yield(DispatcherPriority.Render);
-
-            // Returning here leaves progress set to true; the caller gets no reset.
-            if (owner == null || !owner.IsLoaded || !owner.IsVisible)
+            try
             {
-                return;
+                setProgress(true);
+                // Yielding at Render priority lets the busy state paint before the modal dialog blocks
+                // this thread.
+                await Dispatcher.Yield(DispatcherPriority.Render);
+
+                if (owner == null || !owner.IsLoaded || !owner.IsVisible)
+                {
+                    return;
+                }
+
+                var dlg = new MailAccountFolderListDialog(accountVM)
+                {
+                    Owner = owner
+                };
+
+                var result = dlg.ShowDialog();
+                // A null result counts as cancel, same as false.
+                if (!(result ?? false))
+                {
+                    return;
+                }
+
+                setProgress(true);
+                await Dispatcher.Yield(DispatcherPriority.Render);
+                await accountVM.
+                    AppyExtensionToMmaIfLicensed(saveIfApplied: true,
+                    dlg.Folders.Select(x => x.DisplayNameWithFullPath).ToList());
             }
-
-            var dlg = new MailAccountFolderListDialog(accountVM)
+            finally
             {
-                Owner = owner
-            };
-
-            var result = dlg.ShowDialog();
-            // A null result counts as cancel, same as false.
-            if (!(result ?? false))
-            {
-                return;
+                setProgress(false);
             }
-
-            setProgress(true);
-            await Dispatcher.Yield(DispatcherPriority.Render);
-            await accountVM.
-                AppyExtensionToMmaIfLicensed(saveIfApplied: true,
-                dlg.Folders.Select(x => x.DisplayNameWithFullPath).ToList());
         }
     }
 }

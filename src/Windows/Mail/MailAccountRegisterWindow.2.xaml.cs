@@ -31,7 +31,7 @@ namespace LanvaNo.Windows.Mail
         {
             await viewModel.InitSubmitTask("Ms365 정보 초기화");
 
-            await Task.Delay(100);
+            await viewModel.AddSharedMailbox();
         }
         private void Ms365Group_Click(object sender, RoutedEventArgs e)
         {
