@@ -41,7 +41,8 @@ namespace LanvaNo.ViewModel.Mail
         public async Task DeleteFolderAsync(MailFolderVM folder)
         {
             await MailService.Instance.DeleteFolderAsync(Account.MailAccount, folder.FullName);
-            Account.SetFavorite(folder, false);
+            foreach (var deleted in new[] { folder }.Concat(folder.Descendants()).ToList())
+                Account.SetFavorite(deleted, false);
             SubFolders.Remove(folder);
         }
 
