@@ -1,20 +1,54 @@
-using System;
-using System.Linq;
+using Jaldevo.App.Web;
 using LanvaNo.Types.Project;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Project
 {
     /// <summary>
-    /// A project as the project screens show it.
+    /// A project as the project screens show it: its information, its mails and its comments.
     /// </summary>
-    public class ProjectItemVM : ViewModelBase
+    public class ProjectItemVM : ProjectTreeBaseVM
     {
+        /// <summary>The tag of a project whose work has ended.</summary>
+        public const string CompletedTag = "Completed";
+
         public ProjectItemVM(ProjectItem projectItem)
         {
             ProjectItem = projectItem;
+            projectItem.PropertyChanged += (sender, e) => RaisePropertyChanged(e.PropertyName);
+            foreach (var mail in projectItem.Mails)
+                MessageList.Add(new ProjectMessageVM(this, mail));
+        }
+
+        public ProjectItemVM(ProjectVM projectVM, ProjectItem projectItem) : this(projectItem)
+        {
+            ProjectVM = projectVM;
         }
 
         public ProjectItem ProjectItem { get; }
+
+        public ProjectItem Item => ProjectItem;
+
+        public ProjectItem Model => ProjectItem;
+
+        public ProjectVM ProjectVM { get; }
+
+        public override string Name => ProjectItem.Name;
+
+        public string Tag => ProjectItem.RealEndDateTime != null ? CompletedTag : null;
+
+        /// <summary>The project's mails.</summary>
+        public ObservableCollection<ProjectMessageVM> MessageList { get; } = new ObservableCollection<ProjectMessageVM>();
+
+        /// <summary>The project's comments as threads: each with its replies.</summary>
+        public ObservableCollection<ProjectCommentVM> CommentList { get; } = new ObservableCollection<ProjectCommentVM>();
+
+        /// <summary>The signed-in user may change the project: it is his own.</summary>
+        public bool CanEdit => ProjectItem.OwnerId == null;
 
         /// <summary>
         /// The name of the user in the project's share list with the given id (compared ignoring
@@ -22,5 +56,36 @@ namespace LanvaNo.ViewModel.Project
         /// </summary>
         public string OwnerName(string ownerUserId) =>
             ProjectItem.SharedUsers.FirstOrDefault(user => string.Equals(user.Id, ownerUserId, StringComparison.OrdinalIgnoreCase))?.Name;
+
+        /// <summary>Saves the project's information (name, remark, plan and real dates).</summary>
+        public Task SaveAsync()
+        {
+            ProjectVM.CheckName(ProjectItem.Name);
+            ProjectVM.Store.Save();
+            RaisePropertyChanged(nameof(Tag));
+            return PublishAsync();
+        }
+
+        /// <summary>Reads the project's comments from the server and threads them.</summary>
+        public async Task LoadCommentsAsync()
+        {
+            var comments = (await ProjectAPIHelper.GetProjectCommentsAsync(this)).Select(c => new ProjectCommentVM(ProjectVM, this, c)).ToList();
+            CommentList.Clear();
+            foreach (var comment in comments)
+            {
+                var parent = comments.FirstOrDefault(c => c.Id == comment.ParentId && comment.ParentId != 0);
+                if (parent != null)
+                    parent.Replies.Add(comment);
+                else
+                    CommentList.Add(comment);
+            }
+        }
+
+        /// <summary>Sends the owner's copy of a shared project to the server, for the users it is shared with.</summary>
+        internal async Task PublishAsync()
+        {
+            if (ProjectItem.Sharing == SharingStatus.Sender)
+                await WebClient.GetInstance().PostAsync<JObject>("api/projects/share", new { projectId = ProjectItem.ProjectItemId, project = ProjectItem });
+        }
     }
 }

@@ -93,6 +93,7 @@ namespace MessageLauncher
         private readonly Lazy<LanvaNo.ViewModel.Card.CardPageVM> cardPageVM;
         private readonly Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM> vesselManagerVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM>();
         private readonly Lazy<LanvaNo.ViewModel.Area.AreaManagerVM> areaManagerVM = new Lazy<LanvaNo.ViewModel.Area.AreaManagerVM>();
+        private readonly Lazy<LanvaNo.ViewModel.Project.ProjectVM> projectVM = new Lazy<LanvaNo.ViewModel.Project.ProjectVM>();
 
         private ViewModelFactory()
         {
@@ -127,6 +128,8 @@ namespace MessageLauncher
         public UpdateService UpdateService => Resolve(updateService);
         public LanvaNo.ViewModel.Vessel.VesselManagerVM VesselManagerVM => Resolve(vesselManagerVM);
         public LanvaNo.ViewModel.Area.AreaManagerVM AreaManagerVM => Resolve(areaManagerVM);
+        /// <summary>The project tab's view model; the tab loads it (LoadAsync) once the user has signed in.</summary>
+        public LanvaNo.ViewModel.Project.ProjectVM ProjectVM => Resolve(projectVM);
 
         private static T Resolve<T>(Lazy<T> service) => service.Value;
 

@@ -5,10 +5,24 @@ namespace LanvaNo.Types.Project
     /// </summary>
     public class ProjectSharedUser
     {
+        /// <summary>Where a user stands in the share: invited, taking part, refused, or let go.</summary>
+        public enum State
+        {
+            Wait,
+            Active,
+            Reject,
+            Cancel,
+        }
+
         public string Id { get; set; }
 
         public string Name { get; set; }
 
         public bool IsOwner { get; set; }
+
+        public State UserState { get; set; }
+
+        /// <summary>The message the owner left when he ended this user's share.</summary>
+        public string ShareEndMessage { get; set; }
     }
 }

@@ -1,0 +1,56 @@
+using LanvaNo.Types.Project;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace LanvaNo.ViewModel.Project
+{
+    /// <summary>A comment of a project, with its replies.</summary>
+    public class ProjectCommentVM : ViewModelBase
+    {
+        public ProjectCommentVM(ProjectVM projectVM, ProjectItemVM itemVM, ProjectComment comment)
+        {
+            ItemVM = itemVM;
+            Comment = comment;
+            comment.ProjectItemId ??= itemVM.Item.ProjectItemId;
+            foreach (var message in itemVM.MessageList.Where(m => comment.RelatedMessageIds.Contains(m.Model.ProjectMessageId)))
+                RelatedMessageList.Add(message);
+        }
+
+        public ProjectItemVM ItemVM { get; }
+
+        public ProjectComment Comment { get; private set; }
+
+        public ProjectComment Model => Comment;
+
+        public long Id => Comment.ID;
+
+        public string ProjectId => Comment.ProjectItemId;
+
+        public long ParentId => Comment.ParentId;
+
+        public string Content => Comment.CommentText;
+
+        public DateTime WriteDate => Comment.WriteDate;
+
+        public bool IsNew => Comment.ID == 0;
+
+        public bool IsMine => IsNew || Comment.WriterId == ProjectVM.CurrentUserId;
+
+        /// <summary>Only its writer changes a comment.</summary>
+        public bool CanEdit => IsMine;
+
+        public bool IsEditable => CanEdit;
+
+        public ObservableCollection<ProjectCommentVM> Replies { get; } = new ObservableCollection<ProjectCommentVM>();
+
+        /// <summary>The project mails that the comment names.</summary>
+        public ObservableCollection<ProjectMessageVM> RelatedMessageList { get; } = new ObservableCollection<ProjectMessageVM>();
+
+        internal void Updated(ProjectComment comment)
+        {
+            Comment = comment;
+            RaisePropertyChanged(null);
+        }
+    }
+}

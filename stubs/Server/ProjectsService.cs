@@ -1,0 +1,184 @@
+// Stand-in for the back-end server's project services: a project's comments, its sharing with
+// other users (invited, accepted, refused, let go, left) and what the users did with its mails.
+// A project is known to the server from its owner's first request about it; the owner's copy
+// (name and mails) is kept while it is shared, so that the users it is shared with see it.
+// Everything is kept in memory.
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+
+namespace LanvaNo.StubServer
+{
+    public sealed partial class StubServer
+    {
+        private sealed class SharedProject
+        {
+            public string Owner;
+            public bool Shared;
+            public string ShareUrl;
+            public JObject Project;
+            public readonly Dictionary<string, (string State, string Message)> Members = new Dictionary<string, (string, string)>();
+            public long LastCommentId;
+            public readonly SortedDictionary<long, JObject> Comments = new SortedDictionary<long, JObject>();
+            public readonly List<JObject> Activities = new List<JObject>();
+        }
+
+        private readonly ConcurrentDictionary<string, SharedProject> projects = new ConcurrentDictionary<string, SharedProject>();
+
+        partial void ServeProjects(HttpListenerContext context, string route, JObject body, ref bool handled)
+        {
+            if (!route.StartsWith("POST /api/projects/"))
+                return;
+            handled = true;
+            var user = SessionUser(context);
+            if (user == null)
+            {
+                Reply(context, 401, new { error = "Sign in first." });
+                return;
+            }
+            var action = route.Substring("POST /api/projects/".Length);
+
+            if (action == "shared")
+            {
+                // The shared projects that the user is invited to or takes part in.
+                var offered = projects.Values.Where(p => p.Shared && p.Members.TryGetValue(user, out var m) && (m.State == "Wait" || m.State == "Active"))
+                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = p.Members[user].State }).ToList();
+                Reply(context, 200, offered);
+                return;
+            }
+
+            var id = (string)body?["projectId"];
+            if (string.IsNullOrEmpty(id))
+            {
+                Reply(context, 400, new { error = "No project." });
+                return;
+            }
+            var project = projects.GetOrAdd(id, _ => new SharedProject { Owner = user });
+            lock (project)
+            {
+                var isOwner = project.Owner == user;
+                var isMember = project.Shared && project.Members.TryGetValue(user, out var me) && me.State == "Active";
+                if (!isOwner && !(project.Shared && project.Members.ContainsKey(user)))
+                {
+                    Reply(context, 403, new { error = "The project is not shared with you." });
+                    return;
+                }
+                if (!isOwner && !isMember && action != "accept" && action != "reject")
+                {
+                    Reply(context, 403, new { error = "Accept the project first." });
+                    return;
+                }
+                switch (action)
+                {
+                    case "share":
+                    case "stop":
+                    case "link":
+                    case "invite":
+                    case "unshare":
+                        if (!isOwner)
+                        {
+                            Reply(context, 403, new { error = "Only the project's owner can do that." });
+                            return;
+                        }
+                        ServeShareByOwner(context, action, project, body);
+                        return;
+                    case "accept":
+                        project.Members[user] = ("Active", null);
+                        Reply(context, 200, new { project = project.Project, ownerId = project.Owner });
+                        return;
+                    case "reject":
+                        project.Members[user] = ("Reject", null);
+                        break;
+                    case "leave":
+                        project.Members[user] = ("Cancel", null);
+                        break;
+                    case "users":
+                        var users = new List<object> { new { id = project.Owner, name = project.Owner, isOwner = true, userState = "Active" } };
+                        users.AddRange(project.Members.Select(m => new { id = m.Key, name = m.Key, isOwner = false, userState = m.Value.State, shareEndMessage = m.Value.Message }));
+                        Reply(context, 200, users);
+                        return;
+                    case "comments":
+                        Reply(context, 200, project.Comments.Values);
+                        return;
+                    case "comments/save":
+                        var comment = (JObject)body["comment"];
+                        var commentId = (long?)comment["ID"] ?? 0;
+                        if (commentId == 0)
+                        {
+                            commentId = ++project.LastCommentId;
+                            comment["ID"] = commentId;
+                            comment["WriterId"] = user;
+                            comment["WriterName"] = user;
+                            comment["WriteDate"] = DateTime.Now;
+                        }
+                        else if (!project.Comments.TryGetValue(commentId, out var old) || (string)old["WriterId"] != user)
+                        {
+                            Reply(context, 403, new { error = "Only its writer can change a comment." });
+                            return;
+                        }
+                        else
+                        {
+                            comment["WriterId"] = old["WriterId"];
+                            comment["WriterName"] = old["WriterName"];
+                            comment["WriteDate"] = old["WriteDate"];
+                        }
+                        project.Comments[commentId] = comment;
+                        Reply(context, 200, comment);
+                        return;
+                    case "comments/delete":
+                        var deleted = (long)body["id"];
+                        if (project.Comments.TryGetValue(deleted, out var gone) && (string)gone["WriterId"] != user)
+                        {
+                            Reply(context, 403, new { error = "Only its writer can delete a comment." });
+                            return;
+                        }
+                        project.Comments.Remove(deleted);
+                        break;
+                    case "activity":
+                        project.Activities.Add(new JObject { ["messageId"] = body["messageId"], ["UserId"] = user, ["Action"] = body["action"], ["Date"] = DateTime.Now });
+                        break;
+                    case "activities":
+                        Reply(context, 200, project.Activities.Where(a => (string)a["messageId"] == (string)body["messageId"]));
+                        return;
+                    default:
+                        Reply(context, 404, new { error = "Unknown request: " + route });
+                        return;
+                }
+                Reply(context, 200, new { });
+            }
+        }
+
+        private void ServeShareByOwner(HttpListenerContext context, string action, SharedProject project, JObject body)
+        {
+            switch (action)
+            {
+                case "share":
+                    // Starts the share, or brings the shared copy up to date.
+                    project.Project = (JObject)body["project"];
+                    project.ShareUrl ??= prefix + "projects/" + Guid.NewGuid().ToString("N");
+                    project.Shared = true;
+                    break;
+                case "link":
+                    project.ShareUrl = prefix + "projects/" + Guid.NewGuid().ToString("N");
+                    break;
+                case "stop":
+                    project.Shared = false;
+                    project.ShareUrl = null;
+                    project.Members.Clear();
+                    break;
+                case "invite":
+                    foreach (var invited in body["users"].Values<string>().Where(u => u != project.Owner))
+                        project.Members[invited] = ("Wait", null);
+                    break;
+                case "unshare":
+                    foreach (var released in body["users"].Values<string>().Where(project.Members.ContainsKey))
+                        project.Members[released] = ("Cancel", (string)body["message"]);
+                    break;
+            }
+            Reply(context, 200, new { shareUrl = project.ShareUrl });
+        }
+    }
+}

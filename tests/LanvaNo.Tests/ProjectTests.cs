@@ -1,0 +1,219 @@
+using Jaldevo.App.Web;
+using LanvaNo.Types.Project;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Project;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>The project tab's jobs, through the project view models as its controls and windows call them.</summary>
+    public class ProjectTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture server;
+
+        public ProjectTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>Signs in as a user of his own, with a profile of his own, and loads his project tab.</summary>
+        private async Task<(string User, ProjectVM VM)> SignInAsNewUser()
+        {
+            var user = "broker-" + Guid.NewGuid().ToString("N");
+            server.NewProfile();
+            await server.AuthManager.SignInAsync(user, "secret");
+            var vm = new ProjectVM();
+            await vm.LoadAsync();
+            return (user, vm);
+        }
+
+        private static Task SignInAs(string user) => new AuthManager().SignInAsync(user, "secret");
+
+        private static ProjectMail Mail(uint uid, string subject, string sender = "ops@owners.example") =>
+            new ProjectMail { AccountId = "broker@example", FolderName = "INBOX", Uid = uid, MessageId = $"<{uid}@owners.example>", Subject = subject, Sender = sender, Date = new DateTime(2026, 12, 1) };
+
+        private static async Task<ProjectItemVM> NewProject(ProjectVM vm, string name, ProjectFolderVM folder = null) =>
+            await (folder ?? vm.ProjectFolderVM).CreateNewItem(new ProjectItem(name, null));
+
+        [Fact]
+        public async Task NewProject_WithTwoMails_IsKeptInTheStore()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Cape Iron Ore");
+
+            var added = await vm.AddMailsAsync(project, new[] { Mail(1, "Capesize open Qingdao"), Mail(2, "Firm offer") });
+            var again = await vm.AddMailsAsync(project, new[] { Mail(2, "Firm offer") });
+
+            Assert.Equal(2, added.Count);
+            Assert.Empty(again);
+            var reloaded = new ProjectVM();
+            await reloaded.LoadAsync();
+            var item = Assert.Single(reloaded.ProjectItemVMs);
+            Assert.Equal("Cape Iron Ore", item.Name);
+            Assert.Equal(new[] { "Capesize open Qingdao", "Firm offer" }, item.MessageList.Select(m => m.Title));
+            Assert.Equal(new uint[] { 1, 2 }, item.MessageList.Select(m => m.Model.Uid));
+        }
+
+        [Fact]
+        public async Task BlankProjectName_IsRefused()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Grain");
+
+            await Assert.ThrowsAsync<InputInvalidException>(() => NewProject(vm, "  "));
+            await Assert.ThrowsAsync<InputInvalidException>(() => vm.RenameAsync(project, ""));
+            Assert.Equal("Grain", Assert.Single(vm.ProjectItemVMs).Name);
+        }
+
+        [Fact]
+        public async Task Tree_FoldersAndProjectsAreRenamedMovedAndDeleted()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var fixtures = vm.ProjectFolderVM.CreateFolder("Fixtures");
+            var closed = fixtures.CreateFolder("Closed");
+            var project = await NewProject(vm, "Coal", closed);
+
+            await vm.RenameAsync(project, "Coal Newcastle");
+            vm.Move(project, vm.ProjectFolderVM);
+            Assert.Throws<InvalidOperationException>(() => vm.Move(fixtures, closed));
+            await vm.DeleteAsync(fixtures);
+
+            var reloaded = new ProjectVM();
+            await reloaded.LoadAsync();
+            var item = Assert.IsType<ProjectItemVM>(Assert.Single(reloaded.ProjectFolderVM.Children));
+            Assert.Equal("Coal Newcastle", item.Name);
+            Assert.Empty(reloaded.Store.Folders);
+        }
+
+        [Fact]
+        public async Task Comments_AreWrittenEditedThreadedAndMention()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Fertiliser");
+            await vm.AddMailsAsync(project, new[] { Mail(7, "Urea cargo") });
+            var share = vm.ProjectShareVM;
+            share.Initialize(project);
+            await share.ShareStart();
+            var (partner, partnerVM) = await SignInAsNewUser();
+            await SignInAs(owner);
+            await share.Invite(new() { partner });
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            await partnerVM.ShareAgent.AcceptShare(Assert.Single(partnerVM.ProjectItemVMs));
+            await SignInAs(owner);
+
+            var first = await ProjectAPIHelper.CreateProjectCommentAsync(project, new ProjectComment { CommentText = $"<p>@{partner} please check</p>" },
+                new() { new ProjectCommentMessageRelation { ProjectMessageId = project.MessageList[0].Model.ProjectMessageId } });
+            first.Comment.CommentText = $"<p>@{partner} checked the urea terms</p>";
+            await ProjectAPIHelper.UpdateProjectCommentAsync(project, first.Comment, null, null);
+            await SignInAs(partner);
+            var received = Assert.Single(partnerVM.ProjectItemVMs);
+            await ProjectAPIHelper.CreateProjectCommentAsync(received, new ProjectComment { CommentText = "Agreed", ParentId = first.Id }, null);
+            var notMine = (await ProjectAPIHelper.GetProjectCommentsAsync(received)).First(c => c.ID == first.Id);
+            notMine.CommentText = "changed";
+            await Assert.ThrowsAsync<WebClientException>(() => ProjectAPIHelper.UpdateProjectCommentAsync(received, notMine, null, null));
+
+            await SignInAs(owner);
+            await project.LoadCommentsAsync();
+            var thread = Assert.Single(project.CommentList);
+            Assert.Equal($"@{partner} checked the urea terms", thread.Comment.PlainText);
+            Assert.Equal(partner, Assert.Single(thread.Comment.Mentions).Id);
+            Assert.Equal("Urea cargo", Assert.Single(thread.RelatedMessageList).Title);
+            var reply = Assert.Single(thread.Replies);
+            Assert.Equal(partner, reply.Comment.WriterId);
+            Assert.False(reply.CanEdit);
+        }
+
+        [Fact]
+        public async Task SharedProject_IsSeenAcceptedAndUnsharedByTheSecondUser()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Bauxite Kamsar");
+            await vm.AddMailsAsync(project, new[] { Mail(1, "Bauxite stem"), Mail(2, "Laycan" ) });
+            var share = vm.ProjectShareVM;
+            share.Initialize(project);
+            await share.ShareStart();
+            var (partner, partnerVM) = await SignInAsNewUser();
+            Assert.Empty(partnerVM.ProjectItemVMs);
+
+            await SignInAs(owner);
+            await share.Invite(new() { partner });
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            var offered = Assert.Single(partnerVM.ProjectItemVMs);
+            Assert.Equal(SharingStatus.Invited, offered.Item.Sharing);
+            await Assert.ThrowsAsync<WebClientException>(() => ProjectAPIHelper.GetProjectCommentsAsync(offered));
+            await partnerVM.ShareAgent.AcceptShare(offered);
+            Assert.Equal(SharingStatus.Receiver, offered.Item.Sharing);
+            Assert.Equal(new[] { "Bauxite stem", "Laycan" }, offered.MessageList.Select(m => m.Title));
+            await offered.MessageList[1].SetSeenAsync();
+
+            await SignInAs(owner);
+            Assert.Equal(SharingStatus.Sender, project.Item.Sharing);
+            await share.Refresh();
+            Assert.Equal(ProjectSharedUser.State.Active, share.SharedUsers.Single(u => u.Id == partner).UserState);
+            var activity = Assert.Single(await project.MessageList[1].GetProjectMessageActivitiesAsync());
+            Assert.Equal((partner, "Read"), (activity.UserId, activity.Action));
+            await share.UnshareRange(new() { partner }, "Fixed elsewhere");
+            Assert.Equal(("Fixed elsewhere", ProjectSharedUser.State.Cancel), share.SharedUsers.Where(u => u.Id == partner).Select(u => (u.ShareEndMessage, u.UserState)).Single());
+
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            Assert.Empty(partnerVM.ProjectItemVMs);
+        }
+
+        [Fact]
+        public async Task Search_FindsProjectsByNameMailAndComment()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var grain = await NewProject(vm, "Grain Santos");
+            var coal = await NewProject(vm, "Coal");
+            await vm.AddMailsAsync(coal, new[] { Mail(3, "Panamax open", "chartering@santos.example") });
+            await ProjectAPIHelper.CreateProjectCommentAsync(grain, new ProjectComment { CommentText = "<b>Demurrage</b> agreed" }, null);
+
+            await vm.Search.SearchAsync("SANTOS");
+            Assert.Equal(new[] { grain, coal }, vm.Search.SearchResultList);
+            Assert.Equal("Panamax open", Assert.Single(vm.Search.SearchMailList).Title);
+            await vm.Search.SearchAsync("demurrage");
+            Assert.Empty(vm.Search.SearchResultList);
+            Assert.Equal(grain, Assert.Single(vm.Search.SearchCommentList).ItemVM);
+            await vm.Search.SearchAsync(" ");
+            Assert.False(vm.Search.IsSearch);
+        }
+
+        [Fact]
+        public async Task Backup_OfAReceivedProject_KeepsItAsTheUsersOwn()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Steel coils");
+            await vm.AddMailsAsync(project, new[] { Mail(4, "Coils Antwerp") });
+            await ProjectAPIHelper.CreateProjectCommentAsync(project, new ProjectComment { CommentText = "Owners' terms" }, null);
+            vm.ProjectShareVM.Initialize(project);
+            await vm.ProjectShareVM.ShareStart();
+            var (partner, partnerVM) = await SignInAsNewUser();
+            await SignInAs(owner);
+            await vm.ProjectShareVM.Invite(new() { partner });
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            var received = Assert.Single(partnerVM.ProjectItemVMs);
+            await partnerVM.ShareAgent.AcceptShare(received);
+
+            var backup = new ProjectBackupVM(received);
+            await backup.ExecuteAsync();
+
+            Assert.Equal(100, backup.Progress);
+            Assert.False(backup.Executing);
+            Assert.Contains("Owners' terms", File.ReadAllText(backup.BackupPath));
+            Assert.Equal(SharingStatus.Personal, received.Item.Sharing);
+            var own = Assert.Single(partnerVM.ProjectItemVMs);
+            Assert.NotSame(received, own);
+            Assert.Equal(("Steel coils", "Coils Antwerp"), (own.Name, Assert.Single(own.MessageList).Title));
+            await partnerVM.LoadSharedAsync();
+            Assert.Single(partnerVM.ProjectItemVMs);
+        }
+    }
+}
