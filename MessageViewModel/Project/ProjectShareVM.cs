@@ -84,8 +84,8 @@ namespace LanvaNo.ViewModel.Project
             await Refresh();
         }
 
-        /// <summary>Ends the share for the users, leaving them the owner's message.</summary>
-        public async Task UnshareRange(List<string> userIds, string shareEndMessage)
+        /// <summary>Ends the share for the users; with shareEndMessage they are told that it ended.</summary>
+        public async Task UnshareRange(List<string> userIds, bool shareEndMessage)
         {
             await Post<JObject>("unshare", new { projectId = Item.ProjectItemId, users = userIds, message = shareEndMessage });
             await Refresh();

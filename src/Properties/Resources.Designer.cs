@@ -46,5 +46,17 @@ namespace LanvaNo.Properties {
                 resourceCulture = value;
             }
         }
+            
+        internal static string StrMenuPullOutProject {
+            get {
+                return ResourceManager.GetString("StrMenuPullOutProject", resourceCulture);
+            }
+        }
+        
+        internal static string StrMenuShareProject {
+            get {
+                return ResourceManager.GetString("StrMenuShareProject", resourceCulture);
+            }
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace LanvaNo.StubServer
             public bool Shared;
             public string ShareUrl;
             public JObject Project;
-            public readonly Dictionary<string, (string State, string Message)> Members = new Dictionary<string, (string, string)>();
+            public readonly Dictionary<string, (string State, bool Message)> Members = new Dictionary<string, (string, bool)>();
             public long LastCommentId;
             public readonly SortedDictionary<long, JObject> Comments = new SortedDictionary<long, JObject>();
             public readonly List<JObject> Activities = new List<JObject>();
@@ -86,14 +86,14 @@ namespace LanvaNo.StubServer
                         ServeShareByOwner(context, action, project, body);
                         return;
                     case "accept":
-                        project.Members[user] = ("Active", null);
+                        project.Members[user] = ("Active", false);
                         Reply(context, 200, new { project = project.Project, ownerId = project.Owner });
                         return;
                     case "reject":
-                        project.Members[user] = ("Reject", null);
+                        project.Members[user] = ("Reject", false);
                         break;
                     case "leave":
-                        project.Members[user] = ("Cancel", null);
+                        project.Members[user] = ("Cancel", false);
                         break;
                     case "users":
                         var users = new List<object> { new { id = project.Owner, name = project.Owner, isOwner = true, userState = "Active" } };
@@ -171,11 +171,11 @@ namespace LanvaNo.StubServer
                     break;
                 case "invite":
                     foreach (var invited in body["users"].Values<string>().Where(u => u != project.Owner))
-                        project.Members[invited] = ("Wait", null);
+                        project.Members[invited] = ("Wait", false);
                     break;
                 case "unshare":
                     foreach (var released in body["users"].Values<string>().Where(project.Members.ContainsKey))
-                        project.Members[released] = ("Cancel", (string)body["message"]);
+                        project.Members[released] = ("Cancel", (bool?)body["message"] == true);
                     break;
             }
             Reply(context, 200, new { shareUrl = project.ShareUrl });

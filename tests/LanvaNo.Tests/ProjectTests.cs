@@ -158,8 +158,8 @@ namespace LanvaNo.Tests
             Assert.Equal(ProjectSharedUser.State.Active, share.SharedUsers.Single(u => u.Id == partner).UserState);
             var activity = Assert.Single(await project.MessageList[1].GetProjectMessageActivitiesAsync());
             Assert.Equal((partner, "Read"), (activity.UserId, activity.Action));
-            await share.UnshareRange(new() { partner }, "Fixed elsewhere");
-            Assert.Equal(("Fixed elsewhere", ProjectSharedUser.State.Cancel), share.SharedUsers.Where(u => u.Id == partner).Select(u => (u.ShareEndMessage, u.UserState)).Single());
+            await share.UnshareRange(new() { partner }, true);
+            Assert.Equal((true, ProjectSharedUser.State.Cancel), share.SharedUsers.Where(u => u.Id == partner).Select(u => (u.ShareEndMessage, u.UserState)).Single());
 
             await SignInAs(partner);
             await partnerVM.LoadSharedAsync();

@@ -22,7 +22,7 @@ namespace LanvaNo.Types.Project
 
         public State UserState { get; set; }
 
-        /// <summary>The message the owner left when he ended this user's share.</summary>
-        public string ShareEndMessage { get; set; }
+        /// <summary>The user was told that the owner ended his share.</summary>
+        public bool ShareEndMessage { get; set; }
     }
 }

@@ -1,10 +1,6 @@
 using DevExpress.Xpf.Core;
-using Jaldevo.Extensions;
 using LanvaNo.Extensions.Project;
 using LanvaNo.Types.Project;
-using LanvaNo.Types.Resources;
-using Jaldevo.Seal;
-using Jaldevo.Types;
 using System;
 using System.Linq;
 using System.Windows;
@@ -149,8 +145,54 @@ namespace LanvaNo.Controls.Project
 
             // Only whole units are produced, so the segment widths and the label agree with each
             // other.
-            var pos = Math.Round((px * (startUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays) / (endUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays);
+            var span = (endUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays;
+            // A plan that ends where it starts has no span: a time at or past its end is all of it.
+            if (span <= 0)
+            {
+                return startUtcDateTime >= endUtcDateTime ? px : 0;
+            }
+            var pos = Math.Round((px * (startUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays) / span);
             return Math.Max(0, Math.Min(px, pos));
         }
-    }
+    
+        /// <summary>Not started yet: the bar shows how much of the planned time has gone.</summary>
+        private void SetPlanProgress()
+        {
+            var end = this.ProjectItem.PlanEndDateTime.ToUtcIfEmpty();
+            this.SetDateTimeColor(end, end, DateTime.UtcNow);
+            this.SetTimeLabels(null);
+        }
+
+        /// <summary>Under way: the mark is the real start, the bar runs to now.</summary>
+        private void SetRunningProgress()
+        {
+            var start = this.ProjectItem.RealStartDateTime.ToUtcIfEmpty();
+            this.SetDateTimeColor(start, this.ProjectItem.PlanEndDateTime.ToUtcIfEmpty(), DateTime.UtcNow);
+            this.SetTimeLabels(start);
+        }
+
+        /// <summary>Finished: the bar runs to the real end; past the plan's end, the mark is the plan's end.</summary>
+        private double? SetCompletedProgress()
+        {
+            var planEnd = this.ProjectItem.PlanEndDateTime.ToUtcIfEmpty();
+            var realEnd = this.ProjectItem.RealEndDateTime.ToUtcIfEmpty();
+            this.SetTimeLabels(realEnd);
+            return this.SetDateTimeColor(planEnd, realEnd > planEnd ? realEnd : planEnd, realEnd);
+        }
+
+        private void SetTimeLabels(DateTime? markUtcDateTime)
+        {
+            this.lblStartTime.Text = this.ProjectItem.PlanStartDateTime?.ToString("d") ?? "";
+            this.lblEndTime.Text = this.ProjectItem.PlanEndDateTime?.ToString("d") ?? "";
+            this.lblMarkTime.Text = markUtcDateTime?.ToLocalTime().ToString("d") ?? "";
+        }
+
+        /// <summary>The project is over its goal time when it ended, or is still going, after the plan's end.</summary>
+        private void UpdateProgressState(double? percent)
+        {
+            var planEnd = this.ProjectItem?.PlanEndDateTime;
+            var end = this.ProjectItem?.RealEndDateTime ?? DateTime.Now;
+            this.IsOverGoalTime = planEnd != null && end > planEnd.Value;
+        }
+}
 }

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Markup;
 using LanvaNo.Types.Project;
+using LanvaNo.Transaction.Project;
 
 namespace LanvaNo.Controls.Project
 {
@@ -19,7 +20,7 @@ namespace LanvaNo.Controls.Project
             {
                 // Every status other than private is treated as shared, so the entry offers
                 // withdrawing the share.
-                if (rowData.SharingStatus != SharingStatus.Private)
+                if (rowData.SharingStatus() != SharingStatus.Private)
                 {
                     return Properties.Resources.StrMenuPullOutProject;
                 }

@@ -10,6 +10,12 @@ namespace LanvaNo.Controls.Project
     /// </summary>
     public partial class ProjectTreeNodeImageSelector : TreeListNodeImageSelector
     {//イメージセレクタ。
+        public System.Windows.Media.ImageSource FolderImage { get; set; }
+
+        public System.Windows.Media.ImageSource ProjectIssuedImage { get; set; }
+
+        public System.Windows.Media.ImageSource ProjectNotIssuedImage { get; set; }
+
         /// <summary>
         /// Folders always get the folder image; items get the issued image only when their tag
         /// equals the completed tag, otherwise the not-issued image.

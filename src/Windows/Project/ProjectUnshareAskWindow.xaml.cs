@@ -13,9 +13,9 @@ namespace LanvaNo.Windows.Project
         #region [Properties]
 
         /// <summary>
-        /// Silinsin mi?
+        /// Whether the users let go are told that their share has ended.
         /// </summary>
-        public bool IsDelete { get; set; }
+        public bool ShareEndMessage { get; set; }
 
         #endregion [Properties]
 
@@ -38,9 +38,9 @@ namespace LanvaNo.Windows.Project
         private void BtnYes_Click(object sender, RoutedEventArgs e)
         {
             // Convert.ToBoolean turns a null (indeterminate or unset) check state into false, so
-            // deletion needs an explicit check.
-            IsDelete = Convert.ToBoolean(ceIsDelete.IsChecked);
-            // Yes means unshare; IsDelete only matters when the result is true.
+            // the message needs an explicit check.
+            ShareEndMessage = Convert.ToBoolean(ceIsDelete.IsChecked);
+            // Yes means unshare; ShareEndMessage only matters when the result is true.
             this.DialogResult = true;
         }
 
