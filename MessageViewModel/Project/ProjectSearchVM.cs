@@ -1,4 +1,6 @@
+using LanvaNo.Types.Project;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,27 +33,36 @@ namespace LanvaNo.ViewModel.Project
 
         public void RaiseSearchCommentsChanged() => SearchCommentsChanged?.Invoke(this, EventArgs.Empty);
 
-        /// <summary>Searches for the keyword (ignoring case); an empty keyword ends the search.</summary>
-        public async Task SearchAsync(string keyword)
+        /// <summary>Searches for the keyword (ignoring case) everywhere; an empty keyword ends the search.</summary>
+        public Task SearchAsync(string keyword) =>
+            SearchAsync(Enum.GetValues<ProjectFilterType>().Select(t => new ProjectFilter { FilterType = t, Keyword = keyword }));
+
+        /// <summary>
+        /// Searches for each filter's keyword (ignoring case) where the filter says: a project is
+        /// found when one of its filters matches; filters without a keyword end the search.
+        /// </summary>
+        public async Task SearchAsync(IEnumerable<ProjectFilter> filters)
         {
             SearchResultList.Clear();
             SearchMailList.Clear();
             SearchCommentList.Clear();
-            IsSearch = !string.IsNullOrWhiteSpace(keyword);
+            var terms = filters.Where(f => !string.IsNullOrWhiteSpace(f.Keyword)).ToList();
+            IsSearch = terms.Any();
             if (!IsSearch)
                 return;
-            bool Matches(string text) => text?.IndexOf(keyword.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+            bool Matches(ProjectFilterType type, string text) =>
+                terms.Any(f => f.FilterType == type && text?.IndexOf(f.Keyword.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
             foreach (var item in projectVM.ProjectItemVMs.ToList())
             {
-                var mails = item.MessageList.Where(m => Matches(m.Model.Subject) || Matches(m.Model.Sender)).ToList();
+                var mails = item.MessageList.Where(m => Matches(ProjectFilterType.MailSubject, m.Model.Subject) || Matches(ProjectFilterType.MailSender, m.Model.Sender)).ToList();
                 foreach (var mail in mails)
                     SearchMailList.Add(mail);
-                if (Matches(item.Name) || Matches(item.Item.Remark) || mails.Any())
+                if (Matches(ProjectFilterType.ProjectName, item.Name) || Matches(ProjectFilterType.Remark, item.Item.Remark) || mails.Any())
                     SearchResultList.Add(item);
-                if (item.Item.Sharing == Types.Project.SharingStatus.Invited || ProjectVM.CurrentUserId == null)
+                if (!terms.Any(f => f.FilterType == ProjectFilterType.Comment) || item.Item.Sharing == SharingStatus.Invited || ProjectVM.CurrentUserId == null)
                     continue;
                 await item.LoadCommentsAsync();
-                foreach (var comment in item.CommentList.SelectMany(c => new[] { c }.Concat(c.Replies)).Where(c => Matches(c.Comment.PlainText)))
+                foreach (var comment in item.CommentList.SelectMany(c => new[] { c }.Concat(c.Replies)).Where(c => Matches(ProjectFilterType.Comment, c.Comment.PlainText)))
                     SearchCommentList.Add(comment);
             }
             RaiseSearchCommentsChanged();

@@ -178,6 +178,8 @@ namespace LanvaNo.Tests
             await vm.Search.SearchAsync("SANTOS");
             Assert.Equal(new[] { grain, coal }, vm.Search.SearchResultList);
             Assert.Equal("Panamax open", Assert.Single(vm.Search.SearchMailList).Title);
+            await vm.Search.SearchAsync(new[] { new ProjectFilter { FilterType = ProjectFilterType.ProjectName, Keyword = "santos" } });
+            Assert.Equal(grain, Assert.Single(vm.Search.SearchResultList));
             await vm.Search.SearchAsync("demurrage");
             Assert.Empty(vm.Search.SearchResultList);
             Assert.Equal(grain, Assert.Single(vm.Search.SearchCommentList).ItemVM);

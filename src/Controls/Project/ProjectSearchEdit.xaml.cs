@@ -1,4 +1,3 @@
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using LanvaNo.Types.Project;
