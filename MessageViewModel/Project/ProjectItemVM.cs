@@ -57,10 +57,10 @@ namespace LanvaNo.ViewModel.Project
         public string OwnerName(string ownerUserId) =>
             ProjectItem.SharedUsers.FirstOrDefault(user => string.Equals(user.Id, ownerUserId, StringComparison.OrdinalIgnoreCase))?.Name;
 
-        /// <summary>Saves the project's information (name, remark, plan and real dates).</summary>
-        public Task SaveAsync()
+        /// <summary>Saves the owner's changes to the project's information (name, remark, plan and real dates).</summary>
+        public Task OwnerUpdateAsync(ProjectItem projectItem)
         {
-            ProjectVM.CheckName(ProjectItem.Name);
+            ProjectVM.CheckName(projectItem.Name);
             ProjectVM.Store.Save();
             RaisePropertyChanged(nameof(Tag));
             return PublishAsync();

@@ -30,13 +30,13 @@ namespace LanvaNo.ViewModel.Project
 
         public bool Starred => Model.Starred;
 
-        /// <summary>Marks the mail read; the users of a shared project see it in its activity.</summary>
-        public async Task SetSeenAsync()
+        /// <summary>Marks the mail read or unread; the users of a shared project see it in its activity.</summary>
+        public async Task SetSeenAsync(bool seen)
         {
-            Model.Seen = true;
+            Model.Seen = seen;
             RaisePropertyChanged(nameof(Seen));
             ProjectItemVM.ProjectVM.Store.Save();
-            await RecordAsync("Read");
+            await RecordAsync(seen ? "Read" : "Unread");
         }
 
         public async Task SetStarredAsync(bool starred)

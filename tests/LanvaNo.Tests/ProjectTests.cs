@@ -66,6 +66,9 @@ namespace LanvaNo.Tests
 
             await Assert.ThrowsAsync<InputInvalidException>(() => NewProject(vm, "  "));
             await Assert.ThrowsAsync<InputInvalidException>(() => vm.RenameAsync(project, ""));
+            project.Item.Name = " ";
+            await Assert.ThrowsAsync<InputInvalidException>(() => project.OwnerUpdateAsync(project.Item));
+            project.Item.Name = "Grain";
             Assert.Equal("Grain", Assert.Single(vm.ProjectItemVMs).Name);
         }
 
@@ -150,7 +153,7 @@ namespace LanvaNo.Tests
             await partnerVM.ShareAgent.AcceptShare(offered);
             Assert.Equal(SharingStatus.Receiver, offered.Item.Sharing);
             Assert.Equal(new[] { "Bauxite stem", "Laycan" }, offered.MessageList.Select(m => m.Title));
-            await offered.MessageList[1].SetSeenAsync();
+            await offered.MessageList[1].SetSeenAsync(true);
 
             await SignInAs(owner);
             Assert.Equal(SharingStatus.Sender, project.Item.Sharing);
@@ -158,6 +161,15 @@ namespace LanvaNo.Tests
             Assert.Equal(ProjectSharedUser.State.Active, share.SharedUsers.Single(u => u.Id == partner).UserState);
             var activity = Assert.Single(await project.MessageList[1].GetProjectMessageActivitiesAsync());
             Assert.Equal((partner, "Read"), (activity.UserId, activity.Action));
+            project.Item.Name = "Bauxite Boke";
+            project.Item.RealEndDateTime = DateTime.Now;
+            await project.OwnerUpdateAsync(project.Item);
+            Assert.Equal(ProjectItemVM.CompletedTag, project.Tag);
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            Assert.Equal("Bauxite Boke", Assert.Single(partnerVM.ProjectItemVMs).Name);
+
+            await SignInAs(owner);
             await share.UnshareRange(new() { partner }, true);
             Assert.Equal((true, ProjectSharedUser.State.Cancel), share.SharedUsers.Where(u => u.Id == partner).Select(u => (u.ShareEndMessage, u.UserState)).Single());
 
