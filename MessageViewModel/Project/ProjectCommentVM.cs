@@ -1,7 +1,10 @@
+using Jaldevo.App.Web;
 using LanvaNo.Types.Project;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Project
 {
@@ -41,6 +44,24 @@ namespace LanvaNo.ViewModel.Project
         public bool CanEdit => IsMine;
 
         public bool IsEditable => CanEdit;
+
+        /// <summary>The comment was sent to the user by another user of the project.</summary>
+        public bool IsSent => !IsNew && !IsMine;
+
+        public async Task MarkAsReadAsync()
+        {
+            await WebClient.GetInstance().PostAsync<JObject>("api/projects/comments/read", new { projectId = ProjectId, id = Id });
+            Comment.IsRead = true;
+            RaisePropertyChanged(nameof(Comment));
+        }
+
+        /// <summary>Confirms the writer's alarm: the comment no longer asks this user.</summary>
+        public async Task ConfirmAlarmAsync()
+        {
+            await WebClient.GetInstance().PostAsync<JObject>("api/projects/comments/confirm", new { projectId = ProjectId, id = Id });
+            Comment.UseAlarm = false;
+            RaisePropertyChanged(nameof(Comment));
+        }
 
         public ObservableCollection<ProjectCommentVM> Replies { get; } = new ObservableCollection<ProjectCommentVM>();
 

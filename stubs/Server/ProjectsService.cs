@@ -24,6 +24,9 @@ namespace LanvaNo.StubServer
             public long LastCommentId;
             public readonly SortedDictionary<long, JObject> Comments = new SortedDictionary<long, JObject>();
             public readonly List<JObject> Activities = new List<JObject>();
+            /// <summary>Per comment, the users who read it and those who confirmed its alarm.</summary>
+            public readonly Dictionary<long, HashSet<string>> ReadBy = new Dictionary<long, HashSet<string>>();
+            public readonly Dictionary<long, HashSet<string>> ConfirmedBy = new Dictionary<long, HashSet<string>>();
         }
 
         private readonly ConcurrentDictionary<string, SharedProject> projects = new ConcurrentDictionary<string, SharedProject>();
@@ -101,8 +104,26 @@ namespace LanvaNo.StubServer
                         Reply(context, 200, users);
                         return;
                     case "comments":
-                        Reply(context, 200, project.Comments.Values);
+                        // Each comment as the user sees it: read by him, and its alarm (for its writer, as he set it;
+                        // for the others, while still theirs to confirm).
+                        Reply(context, 200, project.Comments.Values.Select(c =>
+                        {
+                            var seen = (JObject)c.DeepClone();
+                            var id = (long)c["ID"];
+                            var mine = (string)c["WriterId"] == user;
+                            seen["IsRead"] = mine || project.ReadBy.TryGetValue(id, out var readers) && readers.Contains(user);
+                            seen["UseAlarm"] = (bool?)c["UseAlarm"] == true && (mine || !(project.ConfirmedBy.TryGetValue(id, out var confirmed) && confirmed.Contains(user)));
+                            return seen;
+                        }));
                         return;
+                    case "comments/read":
+                    case "comments/confirm":
+                        var marks = action == "comments/read" ? project.ReadBy : project.ConfirmedBy;
+                        var marked = (long)body["id"];
+                        if (!marks.TryGetValue(marked, out var markers))
+                            marks[marked] = markers = new HashSet<string>();
+                        markers.Add(user);
+                        break;
                     case "comments/save":
                         var comment = (JObject)body["comment"];
                         var commentId = (long?)comment["ID"] ?? 0;

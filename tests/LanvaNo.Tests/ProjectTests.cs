@@ -109,12 +109,19 @@ namespace LanvaNo.Tests
             await partnerVM.ShareAgent.AcceptShare(Assert.Single(partnerVM.ProjectItemVMs));
             await SignInAs(owner);
 
-            var first = await ProjectAPIHelper.CreateProjectCommentAsync(project, new ProjectComment { CommentText = $"<p>@{partner} please check</p>" },
+            var first = await ProjectAPIHelper.CreateProjectCommentAsync(project, new ProjectComment { CommentText = $"<p>@{partner} please check</p>", UseAlarm = true },
                 new() { new ProjectCommentMessageRelation { ProjectMessageId = project.MessageList[0].Model.ProjectMessageId } });
             first.Comment.CommentText = $"<p>@{partner} checked the urea terms</p>";
             await ProjectAPIHelper.UpdateProjectCommentAsync(project, first.Comment, null, null);
             await SignInAs(partner);
             var received = Assert.Single(partnerVM.ProjectItemVMs);
+            await received.LoadCommentsAsync();
+            var unread = Assert.Single(received.CommentList);
+            Assert.Equal((false, true), (unread.Comment.IsRead, unread.Comment.UseAlarm));
+            await unread.MarkAsReadAsync();
+            await unread.ConfirmAlarmAsync();
+            await received.LoadCommentsAsync();
+            Assert.Equal((true, false), (received.CommentList[0].Comment.IsRead, received.CommentList[0].Comment.UseAlarm));
             await ProjectAPIHelper.CreateProjectCommentAsync(received, new ProjectComment { CommentText = "Agreed", ParentId = first.Id }, null);
             var notMine = (await ProjectAPIHelper.GetProjectCommentsAsync(received)).First(c => c.ID == first.Id);
             notMine.CommentText = "changed";

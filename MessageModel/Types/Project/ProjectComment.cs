@@ -33,6 +33,12 @@ namespace LanvaNo.Types.Project
 
         public bool HasRelatedMessages { get; set; }
 
+        /// <summary>The signed-in user has read the comment.</summary>
+        public bool IsRead { get; set; }
+
+        /// <summary>The writer asks the project's users to confirm the comment; for a reader, his confirmation is still due.</summary>
+        public bool UseAlarm { get; set; }
+
         /// <summary>The project mails that the comment names.</summary>
         public List<string> RelatedMessageIds { get; set; } = new List<string>();
 

@@ -2,7 +2,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using LanvaNo.ViewModel.Project;
-using JaldevoApp;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
