@@ -24,6 +24,9 @@ namespace LanvaNo.ViewModel.Project
 
         public ProjectMail ProjectMail => Model;
 
+        /// <summary>What the project keeps of the mail, with when it was added (DateSent).</summary>
+        public ProjectMail ProjectRelatedInfo => Model;
+
         public string Title => Model.Subject;
 
         public bool Seen => Model.Seen;
