@@ -1,5 +1,4 @@
 using Jaldevo.App.Classes;
-using LanvaNo.Convert;
 using LanvaNo.Types.Mail;
 using System;
 using System.Windows;

@@ -38,7 +38,7 @@ namespace LanvaNo.Windows.Mail
     }
 }
 
-namespace LanvaNo.Convert
+namespace Jaldevo.App.Classes
 {
     public static class ColorConvertExtensions
     {
