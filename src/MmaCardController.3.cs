@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using DevExpress.Mvvm;
 using Jaldevo.App.Web;
 using LanvaNo.ViewModel.Mma;
 

@@ -1,5 +1,6 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types;
+using LanvaNo.ViewModel;
 using LanvaNo.Web;
 using LanvaNo.Web.Apps.Card;
 using LanvaNo.Web.Apps.Mma;
@@ -13,7 +14,7 @@ public partial class MmaCardController
         var card = apiParams.ParseFirstParameter<CardAreaMarkersRequestObj>();
         // Markers are resolved against the shared map view model, so the result depends on the
         // map's current state.
-        var result = card.GetMarkers(ViewModelLocator.Instance.MapVM);
+        var result = CardAreaMarkerObj.ConvertMarkers(card, ViewModelLocator.Instance.AreaManagerVM);
         return new ApiResult(result);
     }
 
@@ -90,7 +91,7 @@ public partial class MmaCardController
         // BuildMailAccounts and BuildStatus dereference mmaMainCore without a null check, unlike
         // CurrentCardId and HasLocalData below, so this handler throws if the core is missing.
         var mailAccounts = BuildMailAccounts();
-        var dwtPresets = cargoService.GetDwtPresets();
+        var dwtPresets = cargoService.BuildPresets();
         var result = new MmaInitialDataObj()
         {
             MailAccounts = mailAccounts,
@@ -162,9 +163,7 @@ public partial class MmaCardController
     private async Task<ApiResult> SearchMatchedTcCards(ApiParams apiParams)
     {
         var vesselParams = apiParams.ParseFirstParameter<VesselSearchParams>();
-        // This uses the same SearchMatchedCardList call as the cargo search, so both handlers
-        // return the same list for equal parameters.
-        var searchResult = await (mmaMainCore?.SearchMatchedCardList(vesselParams) ?? Task.FromResult(new MmaMatchingResultObj()));
+        var searchResult = await (mmaMainCore?.SearchMatchedCardList(vesselParams, TcKey) ?? Task.FromResult(new MmaMatchingResultObj()));
 
         return new ApiResult(searchResult?.ToList() ?? []);
     }

@@ -1,40 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Jaldevo.App.WebServer;
-using Jaldevo.App.WebServer.Printing;
 using LanvaNo.Types.Card.Tc;
-using LanvaNo.Types.Category;
-using Jaldevo.WebServer.Printing;
 using LanvaNo.Types;
 using LanvaNo.Web.Apps.Mma;
-using Jaldevo.Text.Types.AutoCompletes;
 using Jaldevo.App.Web;
-using Jaldevo.Text.Web.Apps.Reports;
-using System.Text.RegularExpressions;
-using LanvaNo.Print;
-using Jaldevo.App.WebServer.Types;
-using Jaldevo.Core.IO;
-using LanvaNo.Web.Apps.Queries;
-using System.Security.Policy;
-using System.Linq.Expressions;
-using Jaldevo.Core;
-using Jaldevo.App.WebServer.Mail;
-using LanvaNo.Types.Card.ActivityReports;
-using Jaldevo.App.WebServer.Mail.Messages;
-using LanvaNo.Types.Card.Check;
-using Jaldevo.App.WebServer.Mails.Algorithm;
 using LanvaNo.Types.Card;
-using Jaldevo.App.WebServer.Algorithm.Mails;
-using LanvaNo.Types.Person;
-using Jaldevo.App.WebServer.Types.Wbs;
-using Jaldevo.Text.Types;
-using Jaldevo.App.WebServer.Mails;
-using LanvaNo.Web.Times;
-using Jaldevo.App.WebServer.Algorithm;
-using LanvaNo.Types.Person.Login.Times;
-using LanvaNo.Types.Card.Intake;
-using System.Diagnostics.CodeAnalysis;
 
 public partial class MmaCardController
 {
@@ -48,16 +19,16 @@ public partial class MmaCardController
     private async Task<ApiResult> CreateTcFilter(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
 
         var procObj = new CallTcInsertFilterProcObj() {
             UID_PERSON = cs.VC_USERID,
-            FILTER = filterObj == null ? null : TcFilter.Serialize(filterObj.ToTcModel()),
+            FILTER = filterObj == null ? null : TcFilter.Serialize(filterObj.ToTcFilter()),
         };
         var resultObj = await JaldevoDb.ExecProcsync<CallTcInsertFilterObj>(procObj);
 
         var result = NewApiResult();
-        result.SetData("filter", new TcFilterObj().SetData(resultObj.Res));
+        result.SetData("filter", MmaTcFilterObj.From(resultObj.Res));
 
         return result;
     }
@@ -68,16 +39,16 @@ public partial class MmaCardController
     private async Task<ApiResult> SaveTcFilter(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
 
-        var procObj = new CallTcInsertFilterProcObj() {
-            UID_PERSON = cs.VC_USERID,
-            FILTER = filterObj == null ? null : TcFilter.Serialize(filterObj.ToTcModel()),
+        var procObj = new CallTcUpdateFilterProcObj() {
+            UID_FLT = filterObj?.Id,
+            FILTER = filterObj == null ? null : TcFilter.Serialize(filterObj.ToTcFilter()),
         };
-        var resultObj = await JaldevoDb.ExecProcsync<CallTcInsertFilterObj>(procObj);
+        var resultObj = await JaldevoDb.ExecProcsync<CallTcUpdateFilterObj>(procObj);
 
         var result = NewApiResult();
-        result.SetData("filter", new TcFilterObj().SetData(resultObj.Res));
+        result.SetData("filter", MmaTcFilterObj.From(resultObj.Res));
         return result;
     }
 
@@ -86,16 +57,16 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> RenameTcFilter(ApiParams p)
     {
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
 
         var procObj = new CallTcUpdateFilterNmProcObj() {
-            UID_FLT = filterObj?.Uid,
+            UID_FLT = filterObj?.Id,
             NM_FILTER = filterObj?.Name,
         };
         var resultObj = await JaldevoDb.ExecProcsync<CallTcUpdateFilterNmObj>(procObj);
 
         var result = NewApiResult();
-        result.SetData("filter", new TcFilterObj().SetData(resultObj.Res));
+        result.SetData("filter", MmaTcFilterObj.From(resultObj.Res));
         return result;
     }
 
@@ -105,11 +76,11 @@ public partial class MmaCardController
     private async Task<ApiResult> DeleteTcFilter(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
 
         var procObj = new CallTcDeleteFilterProcObj() {
             UID_PERSON = cs.VC_USERID,
-            UID_FLT = filterObj?.Uid,
+            UID_FLT = filterObj?.Id,
         };
         var resultObj = await JaldevoDb.ExecProcsync<CallTcDeleteFilterObj>(procObj);
 
@@ -123,12 +94,12 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> MoveTcFilter(ApiParams p)
     {
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
-        var filterParentObj = p.GetParam<TcFilterObj>("filterParent", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
+        var filterParentObj = p.GetParam<MmaTcFilterObj>("filterParent", null);
 
         var procObj = new CallTcMoveFilterProcObj() {
-            UID_FLT = filterObj?.Uid,
-            UID_FLT_PRT = filterParentObj?.Uid,
+            UID_FLT = filterObj?.Id,
+            UID_FLT_PRT = filterParentObj?.Id,
         };
         var resultObj = await JaldevoDb.ExecProcsync<CallTcMoveFilterObj>(procObj);
 
@@ -141,13 +112,13 @@ public partial class MmaCardController
     private async Task<ApiResult> SetTcFilterUseAlarm(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var filterObj = p.GetParam<TcFilterObj>("filter", null);
+        var filterObj = p.GetParam<MmaTcFilterObj>("filter", null);
         var isUseAlarm = p.GetParam<sbool?>("isUseAlarm", null) ?? false;
 
         var procObj = new CallSetUseFilterAlarmProcObj()
         {
             UID_PERSON = cs.VC_USERID,
-            UID_FLT = filterObj?.Uid,
+            UID_FLT = filterObj?.Id,
             FG_USE_ALARM = isUseAlarm,
         };
         var resultObj = new CallSetUseFilterAlarmObj() { Res = true };
@@ -183,7 +154,7 @@ public partial class MmaCardController
         var searchObj = p.GetValueToObject<MmaTcSearchRequestObj>();
         var filterObj = searchObj.Filter;
 
-        return SearchTcCards(filterObj.ToTcModel(), searchObj);
+        return SearchTcCards(filterObj.ToTcFilter(), searchObj);
     }
     /// <summary>
     /// TC 카드 검색
@@ -198,10 +169,10 @@ public partial class MmaCardController
         var resultObj = await JaldevoDb.ExecProcsync<CallSearchTcObj>(procObj);
 
         var tbl = resultObj.TableGr.T1;
-        var list = new List<MmaTcObj>();
+        var list = new List<MmaTcCardObj>();
         foreach (var row in tbl)
         {
-            list.Add(new MmaTcObj().SetData(row));
+            list.Add(MmaTcCardObj.From(row));
         }
         var result = NewApiResult();
         result.SetData("list", list);
@@ -226,15 +197,15 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> GetTcCardItem(ApiParams p)
     {
-        var tcObj = p.GetParam<MmaTcObj>("tc", null);
-        var uid = tcObj?.Uid;
+        var tcObj = p.GetParam<MmaTcCardObj>("tc", null);
+        var uid = tcObj?.Id;
 
         // 프로시저 수행
         var procObj = new CallGetTcCardItemProcObj() { UID_TC = uid };
         var resultObj = await JaldevoDb.ExecProcsync<CallGetTcCardItemObj>(procObj);
 
         var result = NewApiResult();
-        result.SetData("tc", new TcCardObj().SetData(resultObj.Res));
+        result.SetData("tc", MmaTcCardObj.From(resultObj.Res));
         return result;
     }
 
@@ -243,7 +214,7 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> GetTcCardContent(ApiParams p)
     {
-        var tcObj = p.GetParam<MmaTcObj>("tc", null);
+        var tcObj = p.GetParam<MmaTcCardObj>("tc", null);
 
         var result = NewApiResult();
         result.SetData("content", "");
@@ -255,8 +226,8 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> GetTcCardDetails(ApiParams p)
     {
-        var tcObj = p.GetParam<MmaTcObj>("tc", null);
-        var uid = tcObj?.Uid;
+        var tcObj = p.GetParam<MmaTcCardObj>("tc", null);
+        var uid = tcObj?.Id;
 
         // 프로시저 수행
         var procObj = new CallGetTcCardDetailsProcObj() { UID_TC = uid };
@@ -273,8 +244,8 @@ public partial class MmaCardController
     private async Task<ApiResult> SetTcCardRead(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var tcObj = p.GetParam<MmaTcObj>("tc", null);
-        var tccUid = tcObj?.Uid;
+        var tcObj = p.GetParam<MmaTcCardObj>("tc", null);
+        var tccUid = tcObj?.Id;
 
         // 프로시저 수행
         var procObj = new CallSetTcCardReadProcObj() { UID_TCC = tccUid, UID_PERSON = cs.VC_USERID, };
@@ -289,8 +260,8 @@ public partial class MmaCardController
     private async Task<ApiResult> SetTcCardStarred(ApiParams p)
     {
         var cs = p.GetClientOption<MessageClientOptionObj>();
-        var tcObj = p.GetParam<MmaTcObj>("tc", null);
-        var tccUid = tcObj?.Uid;
+        var tcObj = p.GetParam<MmaTcCardObj>("tc", null);
+        var tccUid = tcObj?.Id;
 
         // 프로시저 수행
         var procObj = new CallSetTcCardStarredProcObj() { UID_PERSON = cs.VC_USERID, UID_TCC = tccUid };

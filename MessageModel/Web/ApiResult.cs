@@ -15,6 +15,9 @@ namespace Jaldevo.App.Web
             Message = message;
         }
 
+        /// <summary>A successful answer with the given data.</summary>
+        public ApiResult(object data) : this(true, data) { }
+
         public bool Result { get; }
         public object Data { get; }
         public string Message { get; }

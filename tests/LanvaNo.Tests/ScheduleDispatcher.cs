@@ -14,10 +14,16 @@ namespace System.Windows
 
 namespace System.Windows.Threading
 {
-    internal enum DispatcherPriority { SystemIdle }
+    internal enum DispatcherPriority { SystemIdle, Normal, Input }
 
     internal class Dispatcher
     {
+        public static Dispatcher CurrentDispatcher { get; } = new Dispatcher();
+
+        public bool CheckAccess() => true;
+
+        public T Invoke<T>(Func<T> action, DispatcherPriority priority) => action();
+
         public DispatcherOperation<T> InvokeAsync<T>(Func<T> action, DispatcherPriority priority)
             => new DispatcherOperation<T> { Task = System.Threading.Tasks.Task.FromResult(action()) };
     }

@@ -46,5 +46,8 @@ namespace LanvaNo.Types.Card.Tc
 
         /// <summary>Only cards whose mail was sent within this many days.</summary>
         public int? SentWithin { get; set; }
+
+        /// <summary>The filter as the card database keeps it (JSON).</summary>
+        public static string Serialize(TcFilter filter) => Newtonsoft.Json.JsonConvert.SerializeObject(filter);
     }
 }

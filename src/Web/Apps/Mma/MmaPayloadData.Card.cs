@@ -70,6 +70,10 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaCardRefObj
     {
+        public int Id { get; set; }
+
+        public bool CanAddNewCard { get; set; }
+
         /// <summary>
         /// Optional (.NET API Tonnage/Cargo/TC CardId)
         /// </summary>
@@ -243,6 +247,10 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaInitialDataObj
     {
+        public int? CurrentCardId { get; set; }
+
+        public bool HasLocalData { get; set; }
+
         /// <summary>
         /// Required
         /// </summary>
@@ -276,6 +284,12 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaAnalysisObj
     {
+        public bool HasValue { get; set; }
+
+        public int MessageCount { get; set; }
+
+        public int IncomingMessageCount { get; set; }
+
         /// <summary>
         /// Required
         /// </summary>
@@ -313,6 +327,12 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaStatusObj
     {
+        public string Text { get; set; }
+
+        public bool CanRefresh { get; set; }
+
+        public bool IsMutating { get; set; }
+
         /// <summary>
         /// Optional
         /// </summary>
@@ -339,6 +359,10 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaMailAccountObj
     {
+        public MmaMailAccountObj() { }
+
+        public MmaMailAccountObj(string sid) => Sid = sid;
+
         /// <summary>
         /// Required (.NET API Mail AccountSid)
         /// </summary>
@@ -431,8 +455,24 @@ namespace LanvaNo.Web.Apps.Mma
     /// <summary>
     /// Payload: MmaFilterNodeObj - ５データカード管理ポップアップ専用
     /// </summary>
+    class MmaFilterNodeStateObj
+    {
+        public bool Opened { get; set; }
+    }
     class MmaFilterNodeObj
     {
+        public MmaFilterNodeStateObj State { get; set; }
+        public string Icon { get; set; }
+        public int FilterUid { get; set; }
+        public string FilterName { get; set; }
+        public int? FilterParentUid { get; set; }
+        public bool CanRename { get; set; }
+        public bool CanDelete { get; set; }
+        public bool CanMove { get; set; }
+        public bool CanInsert { get; set; }
+        public string ProjectFilterPath { get; set; }
+        public string CardFilterPath { get; set; }
+
         /// <summary>
         /// Required (.NET API TonnageRanking/Tonnage/Cargo/TC FilterId)
         /// </summary>
@@ -507,6 +547,20 @@ namespace LanvaNo.Web.Apps.Mma
     /// </summary>
     class MmaSearchRequestObj
     {
+        public int Top { get; set; }
+
+        public int Skip { get; set; }
+
+        public string Keyword { get; set; }
+
+        public string ProjectGrp { get; set; }
+
+        public string Pjso { get; set; }
+
+        public string Group { get; set; }
+
+        public string Sorts { get; set; }
+
         /// <summary>
         /// Required
         /// </summary>

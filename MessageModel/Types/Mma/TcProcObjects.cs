@@ -1,0 +1,159 @@
+using LanvaNo.Card.Records.Tc;
+using LanvaNo.Mma.Records.Tc;
+using Newtonsoft.Json;
+
+namespace LanvaNo.Types.Card.Tc
+{
+    // The card database's TC procedures (JaldevoDb): each …ProcObj carries the parameters, each
+    // …Obj the answer.
+
+    public class CallTcInsertFilterProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public string FILTER { get; set; }
+    }
+
+    public class CallTcInsertFilterObj
+    {
+        public TcFilter Res { get; set; }
+    }
+
+    public class CallTcUpdateFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public string FILTER { get; set; }
+    }
+
+    public class CallTcUpdateFilterObj
+    {
+        public TcFilter Res { get; set; }
+    }
+
+    public class CallTcUpdateFilterNmProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public string NM_FILTER { get; set; }
+    }
+
+    public class CallTcUpdateFilterNmObj
+    {
+        public TcFilter Res { get; set; }
+    }
+
+    public class CallTcDeleteFilterProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public int? UID_FLT { get; set; }
+    }
+
+    public class CallTcDeleteFilterObj
+    {
+        public ProcTableAdapter TableAdp { get; set; } = new ProcTableAdapter();
+    }
+
+    public class CallTcMoveFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public int? UID_FLT_PRT { get; set; }
+    }
+
+    public class CallTcMoveFilterObj
+    {
+    }
+
+    public class CallSetUseFilterAlarmProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public int? UID_FLT { get; set; }
+        public bool FG_USE_ALARM { get; set; }
+    }
+
+    public class CallSetUseFilterAlarmObj
+    {
+        public bool Res { get; set; }
+    }
+
+    public class CallGetMmaNodesProcObj
+    {
+        public string TABLE { get; set; }
+    }
+
+    public class CallGetMmaNodesObj
+    {
+        public ProcTables<MmaNodeRow> TableGr { get; set; } = new ProcTables<MmaNodeRow>();
+    }
+
+    public class CallTcClearIntakeNewCardProcObj
+    {
+        public string UID_PERSON { get; set; }
+    }
+
+    public class CallTcClearIntakeNewCardObj
+    {
+    }
+
+    public class CallSearchTcProcObj
+    {
+        public string OPTION { get; set; }
+    }
+
+    public class CallSearchTcObj
+    {
+        public ProcTables<MmaTcRecordWithMail> TableGr { get; set; } = new ProcTables<MmaTcRecordWithMail>();
+    }
+
+    public class CallGetTcCardItemProcObj
+    {
+        public int? UID_TC { get; set; }
+    }
+
+    public class CallGetTcCardItemObj
+    {
+        public MmaTcRecordWithMail Res { get; set; }
+    }
+
+    public class CallGetTcCardDetailsProcObj
+    {
+        public int? UID_TC { get; set; }
+    }
+
+    public class CallGetTcCardDetailsObj
+    {
+        public MmaTcRecordWithMail Res { get; set; }
+    }
+
+    public class CallSetTcCardReadProcObj
+    {
+        public int? UID_TCC { get; set; }
+        public string UID_PERSON { get; set; }
+    }
+
+    public class CallSetTcCardReadObj
+    {
+    }
+
+    public class CallSetTcCardStarredProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public int? UID_TCC { get; set; }
+    }
+
+    public class CallSetTcCardStarredObj
+    {
+    }
+
+    /// <summary>A TC card search: paging, keyword, grouping, sorts and the filter it runs under.</summary>
+    public class TcSearchOption
+    {
+        public int Top { get; set; }
+        public int Skip { get; set; }
+        public string Keyword { get; set; }
+        public string ProjectGrp { get; set; }
+        public string Pjso { get; set; }
+        public string Group { get; set; }
+        public string Sorts { get; set; }
+        public TcFilter Filter { get; set; }
+
+        public static string Serialize(TcSearchOption option) => JsonConvert.SerializeObject(option);
+    }
+}

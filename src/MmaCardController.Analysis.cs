@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Jaldevo.App.Web;
+using LanvaNo.Types;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.Web.Apps.Mma;
+using Newtonsoft.Json.Linq;
+
+public partial class MmaCardController
+{
+    private MmaMainCore core;
+
+    /// <summary>The analysis that the program made, as the page works on it; null before there is one.</summary>
+    private MmaMainCore mmaMainCore => MmaManager == null ? null : core ??= new MmaMainCore(MmaManager);
+
+    /// <summary>An answer whose data is a set of named values.</summary>
+    private static ApiResult NewApiResult() => ApiResult.Success(new Dictionary<string, object>());
+
+    /// <summary>The nodes of one of the card database's trees (by table), each made by the given function from its id, name and parent.</summary>
+    private async Task<List<T>> GetMmaNodes<T>(string table, System.Func<int, string, int?, T> make)
+    {
+        var resultObj = await JaldevoDb.ExecProcsync<CallGetMmaNodesObj>(new CallGetMmaNodesProcObj { TABLE = table });
+        return resultObj.TableGr.T1.Select(row => make(row.UID, row.NAME, row.UID_PRT)).ToList();
+    }
+
+    /// <summary>The AIS vessels that the request's filter admits, or all of them for the whole map.</summary>
+    private async Task<ApiResult> RunAisSearch(ApiParams a, bool fullMap)
+    {
+        var request = fullMap ? null : a.GetValueToObject<MmaAisSearchRequestObj>();
+        var vessels = await WebClient.GetInstance().PostAsync<List<JObject>>("api/mma/ais/search", new { request?.Filter });
+        return ApiResult.Success(new { TotalCount = vessels.Count, LimitExceeded = false, Items = vessels });
+    }
+}

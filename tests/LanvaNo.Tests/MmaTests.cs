@@ -1,0 +1,150 @@
+using Jaldevo.App.Web;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Mma;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>
+    /// Mail analysis through MmaCardController.Run with the MMA page's requests, on the stand-in
+    /// server. Each test signs in as a new user, so the server's analysis state starts empty.
+    /// </summary>
+    public class MmaTests : IClassFixture<ServerFixture>
+    {
+        private static readonly DateTime MailDate = new DateTime(2026, 12, 14, 9, 0, 0);
+
+        private readonly MmaManagerVM viewModel;
+        private readonly MmaCardController controller = new MmaCardController();
+
+        public MmaTests(ServerFixture server)
+        {
+            server.NewProfile();
+            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
+            viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
+            ViewModelLocator.Instance.MmaVM = viewModel;
+            ViewModelSource.SetMasterViewModel(viewModel);
+        }
+
+        private async Task<JObject> Send(string action, object data)
+        {
+            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = data == null ? null : JToken.FromObject(data) };
+            return JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
+        }
+
+        private async Task<JToken> Ok(string action, object data = null)
+        {
+            var answer = await Send(action, data);
+            Assert.True((bool)answer["result"], (string)answer["message"]);
+            return answer["data"];
+        }
+
+        private Task<MmaAnalysisResult> Analyze(string subject, string body)
+            => viewModel.Manager.AnalyzeAsync(new MmaMail { MessageId = Guid.NewGuid().ToString("N"), AccountSid = "chartering", Subject = subject, Body = body, Sender = "owner@example.com", Date = MailDate });
+
+        [Fact]
+        public async Task MailText_IsReadIntoATonnageCard_ThatMatchesTheCargoItCanCarry()
+        {
+            var tonnage = (await Analyze("MV OCEAN STAR open Busan", "MV OCEAN STAR 58,000 DWT built 2012\nopen Busan 20-22 Dec")).Tonnage.Single();
+            var cargo = (await Analyze("Coal ex Newcastle", "55,000 mt coal, loading Newcastle, discharging Busan, laycan 19-23 Dec")).Cargo.Single();
+            await Analyze("Iron ore", "70,000 mt iron ore, loading Santos, laycan 19-23 Dec");
+            var tc = (await Analyze("TC request", "TC 57,000 dwt, delivery Singapore, redelivery Japan, 30-45 days")).Tc.Single();
+
+            var card = await Ok("getTonnageCard", new { CardId = tonnage.Id });
+            Assert.Equal(("OCEAN STAR", 58000, "Busan"), ((string)card["VesselName"], (int)card["Dwt"], (string)card["OpenArea"][0]["Name"]));
+            Assert.Equal(new DateTime(2026, 12, 20), (DateTime)card["OpenDateStart"]);
+
+            var matched = (JArray)await Ok("searchMatchedCargoCards", new { CardId = tonnage.Id, DwtRange = 5000, DateRange = 3 });
+            Assert.Equal(cargo.Id, (int)matched.Single()["Card"]["Id"]);
+            Assert.Equal(("Cargo", "coal"), ((string)matched[0]["CardType"], (string)matched[0]["Title"]));
+
+            var tooLarge = (JArray)await Ok("searchMatchedCargoCards", new { CardId = tonnage.Id, DwtRange = 1000, DateRange = 3 });
+            Assert.Empty(tooLarge);
+
+            var tcMatched = (JArray)await Ok("searchMatchedTcCards", new { CardId = tonnage.Id, DwtRange = 5000, DateRange = 3 });
+            Assert.Equal(("Tc", tc.Id), ((string)tcMatched.Single()["CardType"], (int)tcMatched[0]["Card"]["Id"]));
+        }
+
+        [Fact]
+        public async Task TcFilter_IsCreatedRenamedMovedSavedAndDeleted()
+        {
+            var parent = await Ok("createTcFilter", new { filter = new { Name = "Pacific" } });
+            var child = await Ok("createTcFilter", new { filter = new { Name = "Japan" } });
+            int parentId = (int)parent["filter"]["Id"], childId = (int)child["filter"]["Id"];
+
+            var renamed = await Ok("renameTcFilter", new { filter = new { Id = childId, Name = "Japan redelivery" } });
+            Assert.Equal("Japan redelivery", (string)renamed["filter"]["Name"]);
+
+            await Ok("moveTcFilter", new { filter = new { Id = childId }, filterParent = new { Id = parentId } });
+            var tree = (JArray)await Ok("getFilterTree");
+            Assert.Equal(parentId, (int)tree.Single(n => (int)n["FilterUid"] == childId)["FilterParentUid"]);
+
+            var underItself = await Send("moveTcFilter", new { filter = new { Id = parentId }, filterParent = new { Id = childId } });
+            Assert.False((bool)underItself["result"]);
+
+            var saved = await Ok("saveTcFilter", new { filter = new { Id = childId, Name = "Japan redelivery", DurationMin = 30, DurationMax = 60 } });
+            Assert.Equal((childId, 60), ((int)saved["filter"]["Id"], (int)saved["filter"]["DurationMax"]));
+            await Ok("setTcFilterUseAlarm", new { filter = new { Id = childId }, isUseAlarm = true });
+            Assert.Equal(2, ((JArray)await Ok("getFilterTree")).Count);
+
+            await Ok("deleteTcFilter", new { filter = new { Id = parentId } });
+            Assert.Empty((JArray)await Ok("getFilterTree"));
+        }
+
+        [Fact]
+        public async Task StartingTheAnalysis_IsRefusedByTheLicenceServer_AndMailsWait()
+        {
+            Assert.False(await viewModel.StartAnalysisAsync());
+
+            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "m1", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan", Date = MailDate });
+
+            Assert.Equal((1, 0), (viewModel.IncomingMessageCount, viewModel.MessageCount));
+            var status = await Ok("getInitialData");
+            Assert.Equal("Refused", (string)status["Status"]["Code"]);
+            Assert.Empty((JArray)await Ok("searchHistoryVessels", new { VesselName = "ALPHA" }));
+        }
+
+        [Fact]
+        public async Task TonnageHistory_ListsAVesselsOpenings_NewestFirst_AndUnknownRequestsAreRefused()
+        {
+            await Analyze("MV BETA", "MV BETA 63,500 DWT open Qingdao 2026-12-18");
+            await viewModel.Manager.AnalyzeAsync(new MmaMail { MessageId = "later", Subject = "MV BETA", Body = "MV BETA 63,500 DWT open Kaohsiung 2027-01-04", Date = MailDate.AddDays(5) });
+
+            Assert.Equal("BETA", (string)((JArray)await Ok("searchHistoryVessels", new { VesselName = "bet" })).Single());
+            var openings = (JArray)await Ok("searchOpenHistories", new { VesselName = "BETA" });
+            Assert.Equal(new[] { "Kaohsiung", "Qingdao" }, openings.Select(o => (string)o["OpenArea"]));
+
+            Assert.False((bool)(await Send("noSuchAction", null))["result"]);
+        }
+
+        [Fact]
+        public async Task WithoutTheAnalysis_CardRequestsAnswerAnEmptyCard()
+        {
+            ViewModelSource.SetMasterViewModel<MmaManagerVM>(null);
+            var fresh = new MmaCardController();
+            var request = new JObject { ["id"] = "1", ["action"] = "getTonnageCard", ["data"] = new JObject { ["CardId"] = 1 } };
+
+            var answer = JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), fresh.Run));
+
+            Assert.True((bool)answer["result"]);
+            Assert.Equal(0, (int)answer["data"]["Id"]);
+        }
+    }
+}
+
+namespace Jaldevo.App.Web
+{
+    // Test helper: MmaCardController.Run hands each request to the WPF dispatcher, which doesn't
+    // run here; this runs it at once on the calling thread.
+    internal static class DispatcherInvoker
+    {
+        public static T ExecuteWithPriority<T>(Func<T> work, System.Windows.Threading.DispatcherPriority priority) => work();
+    }
+}
+
+// Test helper: MmaAisFilterObj (linked) names the program's converters' namespace, which is WPF's
+// side and not linked here.
+namespace LanvaNo.Converters { }
