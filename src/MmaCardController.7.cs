@@ -1,162 +1,128 @@
 using Jaldevo.App.Web;
-using Jaldevo.Common;
+using LanvaNo.Types;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.Types.Mma;
 using LanvaNo.Web.Apps.Mma;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 public partial class MmaCardController
 {
-	private Task<ApiResult> SetTcCardMemo(ApiParams ap)
+	private async Task<ApiResult> SetTcCardMemo(ApiParams ap)
 	{
-		// The machine is a struct and Start takes it by ref; the builder boxes it on the first
-		// incomplete await, so all fields must be set before Start.
-		CardMemoStateMachine2 stateMachine = default(CardMemoStateMachine2);
-		// The builder must be created before Start, because Start and the returned Task both go
-		// through it.
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.ApiParams = ap;
-		// -1 marks the machine as not yet started; the first MoveNext branches on this value, so
-		// it must be set before Start.
-		stateMachine.State = -1;
-		// Start runs the machine on the calling thread until its first incomplete await, so work
-		// before that await happens before this method returns.
-		stateMachine.Builder.Start(ref stateMachine);
-		// The Task comes from the builder, so it completes or faults with whatever the machine
-		// sets, including exceptions thrown inside it.
-		return stateMachine.Builder.Task;
+		var tcObj = ap.GetParam<MmaTcCardObj>("tc", null);
+		var procObj = new CallSetTcCardMemoProcObj() { UID_TCC = tcObj?.Id, MEMO = ap.GetParam<string>("memo", null) };
+		await JaldevoDb.ExecProcAsync(procObj);
+		return NewApiResult();
 	}
 
-	private Task<ApiResult> SetTcCardsDeleted(ApiParams ap)
+	private async Task<ApiResult> SetTcCardsDeleted(ApiParams ap)
 	{
-		CardsDeletedAltStateMachine stateMachine = default(CardsDeletedAltStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.ApiParams = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var procObj = new CallSetTcCardsDeletedProcObj()
+		{
+			UID_TCCS = ap.GetParam("tcIds", new List<int>()),
+			FG_DELETED = ap.GetParam<sbool?>("isDeleted", null) ?? true,
+		};
+		await JaldevoDb.ExecProcAsync(procObj);
+		return NewApiResult();
 	}
 
-	private Task<ApiResult> DeleteTcCards(ApiParams ap)
+	private async Task<ApiResult> DeleteTcCards(ApiParams ap)
 	{
-		CardsTotalMachine stateMachine = default(CardsTotalMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.owner = this;
-		stateMachine.request = ap;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
+		var procObj = new CallDeleteTcCardsProcObj() { UID_TCCS = ap.GetParam("tcIds", new List<int>()) };
+		var resultObj = await JaldevoDb.ExecProcsync<CallDeleteCardsObj>(procObj);
+		return NewApiResult().SetData("count", resultObj.Res);
 	}
 
-	private Task<ApiResult> DeleteTcCardsFromFilter(ApiParams ap)
+	private async Task<ApiResult> DeleteTcCardsFromFilter(ApiParams ap)
 	{
-		CardsPagedMachine stateMachine = default(CardsPagedMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.owner = this;
-		stateMachine.request = ap;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
+		var filterObj = ap.GetParam<MmaTcFilterObj>("filter", null);
+		var procObj = new CallDeleteTcCardsFromFilterProcObj() { UID_FLT = filterObj?.Id };
+		var resultObj = await JaldevoDb.ExecProcsync<CallDeleteCardsObj>(procObj);
+		return NewApiResult().SetData("count", resultObj.Res);
 	}
 
-	private Task<ApiResult> LoadTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> LoadTonnageFilter(ApiParams ap)
 	{
-		FetchTonnageFilterStateMachine stateMachine = default(FetchTonnageFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Params = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var resultObj = await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(new CallTonnageGetFilterProcObj() { UID_FLT = filterObj?.Id });
+		return NewApiResult().SetData("filter", MmaTonnageFilterObj.From(resultObj.Res));
 	}
 
-	private Task<ApiResult> LoadTonnageFilters(ApiParams ap)
+	private async Task<ApiResult> LoadTonnageFilters(ApiParams ap)
 	{
-		ListTonnageFilterStateMachine stateMachine = default(ListTonnageFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		return NewApiResult().SetData("filters", await GetTonnageFilterNodes());
 	}
 
-	private Task<ApiResult> CreateTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> CreateTonnageFilter(ApiParams ap)
 	{
-		CreateTonnageFilterStateMachine stateMachine = default(CreateTonnageFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Request = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var cs = ap.GetClientOption<MessageClientOptionObj>();
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var procObj = new CallTonnageInsertFilterProcObj()
+		{
+			UID_PERSON = cs.VC_USERID,
+			FILTER = filterObj == null ? null : MmaTonnageFilter.Serialize(filterObj.ToTonnageFilter()),
+		};
+		var resultObj = await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(procObj);
+		return NewApiResult().SetData("filter", MmaTonnageFilterObj.From(resultObj.Res));
 	}
 
-	private Task<ApiResult> SaveTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> SaveTonnageFilter(ApiParams ap)
 	{
-		SaveTonnageFilterStateMachine stateMachine = default(SaveTonnageFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Parameters = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var procObj = new CallTonnageUpdateFilterProcObj()
+		{
+			UID_FLT = filterObj?.Id,
+			FILTER = filterObj == null ? null : MmaTonnageFilter.Serialize(filterObj.ToTonnageFilter()),
+		};
+		var resultObj = await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(procObj);
+		return NewApiResult().SetData("filter", MmaTonnageFilterObj.From(resultObj.Res));
 	}
 
-	private Task<ApiResult> RenameTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> RenameTonnageFilter(ApiParams ap)
 	{
-		FilterNameAlternateAsyncOperation stateMachine = default(FilterNameAlternateAsyncOperation);
-		stateMachine.MethodBuilder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.RequestParams = ap;
-		stateMachine.StateCode = -1;
-		stateMachine.MethodBuilder.Start(ref stateMachine);
-		return stateMachine.MethodBuilder.Task;
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var procObj = new CallTonnageUpdateFilterNmProcObj() { UID_FLT = filterObj?.Id, NM_FILTER = filterObj?.Name };
+		var resultObj = await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(procObj);
+		return NewApiResult().SetData("filter", MmaTonnageFilterObj.From(resultObj.Res));
 	}
 
-	private Task<ApiResult> DeleteTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> DeleteTonnageFilter(ApiParams ap)
 	{
-		DeleteTonnageFilterStateMachine stateMachine = default(DeleteTonnageFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Parameters = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var cs = ap.GetClientOption<MessageClientOptionObj>();
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var procObj = new CallTonnageDeleteFilterProcObj() { UID_PERSON = cs.VC_USERID, UID_FLT = filterObj?.Id };
+		var resultObj = await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(procObj);
+		return NewApiResult().SetData("tableName", resultObj.TableAdp.WorkingTable.TableName);
 	}
 
-	private Task<ApiResult> MoveTonnageFilter(ApiParams ap)
+	private async Task<ApiResult> MoveTonnageFilter(ApiParams ap)
 	{
-		MoveFilterStateMachine stateMachine = default(MoveFilterStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Request = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var filterParentObj = ap.GetParam<MmaTonnageFilterObj>("filterParent", null);
+		await JaldevoDb.ExecProcAsync(new CallTonnageMoveFilterProcObj() { UID_FLT = filterObj?.Id, UID_FLT_PRT = filterParentObj?.Id });
+		return NewApiResult();
 	}
 
-	private Task<ApiResult> SetTonnageFilterUseAlarm(ApiParams ap)
+	private async Task<ApiResult> SetTonnageFilterUseAlarm(ApiParams ap)
 	{
-		MmaFilterAlarmStateMachine stateMachine = default(MmaFilterAlarmStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Request = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var cs = ap.GetClientOption<MessageClientOptionObj>();
+		var filterObj = ap.GetParam<MmaTonnageFilterObj>("filter", null);
+		var procObj = new CallSetUseFilterAlarmProcObj()
+		{
+			UID_PERSON = cs.VC_USERID,
+			UID_FLT = filterObj?.Id,
+			FG_USE_ALARM = ap.GetParam<sbool?>("isUseAlarm", null) ?? false,
+		};
+		var resultObj = await JaldevoDb.ExecProcsync<CallSetUseFilterAlarmObj>(procObj);
+		return NewApiResult().SetData("result", resultObj.Res);
 	}
 
-	private Task<ApiResult> ClearTonnageNewCard(ApiParams ap)
+	private async Task<ApiResult> ClearTonnageNewCard(ApiParams ap)
 	{
-		ClearTonnageNewCardStateMachine stateMachine = default(ClearTonnageNewCardStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<ApiResult>.Create();
-		stateMachine.Owner = this;
-		stateMachine.Request = ap;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		var cs = ap.GetClientOption<MessageClientOptionObj>();
+		await JaldevoDb.ExecProcAsync(new CallTonnageClearIntakeNewCardProcObj() { UID_PERSON = cs.VC_USERID });
+		return NewApiResult();
 	}
 
 	/// <summary>
@@ -165,12 +131,17 @@ public partial class MmaCardController
 	/// </summary>
 	private Task<List<MmaFilterNodeObj>> GetTonnageFilterNodes()
 	{
-		GetTonnageFilterNodesStateMachine stateMachine = default(GetTonnageFilterNodesStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<List<MmaFilterNodeObj>>.Create();
-		stateMachine.Owner = this;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
+		return GetMmaNodes("MST_TON_FLT", (uid, name, parent) => new MmaFilterNodeObj() {
+			Id = uid,
+			Name = name,
+			FilterUid = uid,
+			FilterName = name,
+			FilterParentUid = parent,
+			CanRename = true,
+			CanDelete = true,
+			CanMove = true,
+			CanInsert = true,
+		});
 	}
 
 	/// <summary>
@@ -183,6 +154,6 @@ public partial class MmaCardController
 		MmaTonnageSearchRequestObj m = ap.Data.To<MmaTonnageSearchRequestObj>();
 		// Keywords go first to keyword text and then to a search expression; the request object is
 		// passed along as msg as well.
-		return SearchCards(expression: m.Keywords.ToKeywordText().ToSearchExpression(), item: this, msg: m);
+		return SearchCards(expression: m.Keyword.ToKeywordText().ToSearchExpression(), item: this, msg: m);
 	}
 }

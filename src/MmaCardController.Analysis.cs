@@ -24,6 +24,13 @@ public partial class MmaCardController
         return resultObj.TableGr.T1.Select(row => make(row.UID, row.NAME, row.UID_PRT)).ToList();
     }
 
+    /// <summary>The tonnage cards that hold every word of the expression and that the request's filter admits, a page of them.</summary>
+    private async Task<ApiResult> SearchCards(string[] expression, MmaCardController item, MmaTonnageSearchRequestObj msg)
+    {
+        var core = item.mmaMainCore ?? throw new System.InvalidOperationException("The mail analysis has not started.");
+        return ApiResult.Success(await core.SearchTonnageCards(msg.Filter?.ToTonnageFilter(), expression, msg));
+    }
+
     /// <summary>The AIS vessels that the request's filter admits, or all of them for the whole map.</summary>
     private async Task<ApiResult> RunAisSearch(ApiParams a, bool fullMap)
     {

@@ -22,7 +22,11 @@ namespace LanvaNo.StubServer
             {
                 ["Tonnage"] = new List<JObject>(), ["Cargo"] = new List<JObject>(), ["Tc"] = new List<JObject>(),
             };
-            public readonly List<JObject> TcFilters = new List<JObject>();
+            /// <summary>The filter trees by kind ("Tc", "Tonnage"); a filter's ParentId names its parent.</summary>
+            public readonly Dictionary<string, List<JObject>> Filters = new Dictionary<string, List<JObject>>
+            {
+                ["Tc"] = new List<JObject>(), ["Tonnage"] = new List<JObject>(),
+            };
             public readonly List<JObject> AisVessels = new List<JObject>();
         }
 
@@ -242,38 +246,48 @@ namespace LanvaNo.StubServer
 
         #region the card database's procedures
 
+        /// <summary>The tables of the filter trees, as the procedures name them.</summary>
+        private static readonly Dictionary<string, string> FilterTables = new Dictionary<string, string> { ["MST_FLT"] = "Tc", ["MST_TON_FLT"] = "Tonnage" };
+
         private static object RunProcedure(AnalysisState state, string name, JObject p)
         {
+            // The filter procedures are the same for TC and tonnage filters: Call{Tc|Tonnage}{step}.
+            var kind = Regex.Match(name ?? string.Empty, "^Call(Tc|Tonnage)(?=InsertFilter|UpdateFilter|DeleteFilter|MoveFilter|ClearIntakeNewCard|GetFilter)").Groups[1].Value;
+            var step = kind.Length > 0 ? "Call" + name.Substring(4 + kind.Length) : name;
+            var filters = kind.Length > 0 ? state.Filters[kind] : null;
             var tc = state.Cards["Tc"];
-            JObject Filter(JToken uid) => state.TcFilters.FirstOrDefault(f => (int)f["Id"] == (int?)uid) ?? throw new ArgumentException("No such filter.");
+            JObject Filter(JToken uid) => state.Filters.Values.SelectMany(f => f).FirstOrDefault(f => (int)f["Id"] == (int?)uid) ?? throw new ArgumentException("No such filter.");
             JObject TcCard(JToken uid) => tc.FirstOrDefault(c => (int)c["Id"] == (int?)uid) ?? throw new ArgumentException("No such card.");
-            switch (name)
+            IEnumerable<int> Ids(JToken list) => (list as JArray ?? new JArray()).Select(t => (int)t);
+            switch (step)
             {
-                case "CallTcInsertFilter":
+                case "CallInsertFilter":
                     var filter = p["FILTER"]?.Type == JTokenType.String ? JObject.Parse((string)p["FILTER"]) : new JObject();
                     filter["Id"] = ++state.LastId;
                     filter["Name"] = (string)filter["Name"] ?? "New filter";
-                    state.TcFilters.Add(filter);
+                    filter["ParentId"] = null;
+                    filters.Add(filter);
                     return new { Res = filter };
-                case "CallTcUpdateFilter":
+                case "CallUpdateFilter":
                     var saved = JObject.Parse((string)p["FILTER"]);
                     var old = Filter(p["UID_FLT"]);
                     saved["Id"] = old["Id"];
                     saved["ParentId"] = old["ParentId"];
-                    state.TcFilters[state.TcFilters.IndexOf(old)] = saved;
+                    filters[filters.IndexOf(old)] = saved;
                     return new { Res = saved };
-                case "CallTcUpdateFilterNm":
+                case "CallUpdateFilterNm":
                     var renamed = Filter(p["UID_FLT"]);
                     renamed["Name"] = (string)p["NM_FILTER"] ?? throw new ArgumentException("A filter needs a name.");
                     return new { Res = renamed };
-                case "CallTcDeleteFilter":
-                    var deleted = Filter(p["UID_FLT"]);
-                    var gone = new List<JObject> { deleted };
+                case "CallGetFilter":
+                    return new { Res = Filter(p["UID_FLT"]) };
+                case "CallDeleteFilter":
+                    var gone = new List<JObject> { Filter(p["UID_FLT"]) };
                     for (var i = 0; i < gone.Count; i++)
-                        gone.AddRange(state.TcFilters.Where(f => (int?)f["ParentId"] == (int)gone[i]["Id"]));
-                    state.TcFilters.RemoveAll(gone.Contains);
-                    return new { TableAdp = new { WorkingTable = new { TableName = "MST_FLT" } } };
-                case "CallTcMoveFilter":
+                        gone.AddRange(filters.Where(f => (int?)f["ParentId"] == (int)gone[i]["Id"]));
+                    filters.RemoveAll(gone.Contains);
+                    return new { TableAdp = new { WorkingTable = new { TableName = FilterTables.First(t => t.Value == kind).Key } } };
+                case "CallMoveFilter":
                     var moved = Filter(p["UID_FLT"]);
                     var parent = (int?)p["UID_FLT_PRT"];
                     for (var at = parent; at != null; at = (int?)Filter(at)["ParentId"])
@@ -281,19 +295,21 @@ namespace LanvaNo.StubServer
                             throw new ArgumentException("A filter can't move under itself.");
                     moved["ParentId"] = parent;
                     return new { };
+                case "CallClearIntakeNewCard":
+                    foreach (var card in state.Cards[kind])
+                        card["Read"] = true;
+                    return new { };
                 case "CallSetUseFilterAlarm":
                     Filter(p["UID_FLT"])["UseAlarm"] = (bool?)p["FG_USE_ALARM"] ?? false;
                     return new { Res = true };
                 case "CallGetMmaNodes":
-                    return new { TableGr = new { T1 = state.TcFilters.Select(f => new { UID = f["Id"], NAME = f["Name"], UID_PRT = f["ParentId"] }) } };
-                case "CallTcClearIntakeNewCard":
-                    foreach (var card in tc)
-                        card["Read"] = true;
-                    return new { };
+                    var tree = FilterTables.TryGetValue((string)p["TABLE"] ?? string.Empty, out var treeKind) ? state.Filters[treeKind] : throw new ArgumentException("No such table.");
+                    return new { TableGr = new { T1 = tree.Select(f => new { UID = f["Id"], NAME = f["Name"], UID_PRT = f["ParentId"] }) } };
                 case "CallSearchTc":
                     var option = p["OPTION"]?.Type == JTokenType.String ? JObject.Parse((string)p["OPTION"]) : new JObject();
                     var keyword = (string)option["Keyword"];
-                    var found = tc.Where(c => string.IsNullOrEmpty(keyword) || c.ToString().IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
+                    var found = tc.Where(c => (bool?)c["Deleted"] != true && AdmitsTc(option["Filter"] as JObject, c)
+                            && (string.IsNullOrEmpty(keyword) || c.ToString().IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0))
                         .OrderByDescending(c => (DateTime?)c["Sent"]).Skip((int?)option["Skip"] ?? 0);
                     var top = (int?)option["Top"] ?? 0;
                     return new { TableGr = new { T1 = top > 0 ? found.Take(top) : found } };
@@ -307,9 +323,38 @@ namespace LanvaNo.StubServer
                     var starred = TcCard(p["UID_TCC"]);
                     starred["Starred"] = !((bool?)starred["Starred"] ?? false);
                     return new { };
+                case "CallSetTcCardMemo":
+                    TcCard(p["UID_TCC"])["Memo"] = (string)p["MEMO"];
+                    return new { };
+                case "CallSetTcCardsDeleted":
+                    foreach (var id in Ids(p["UID_TCCS"]))
+                        TcCard(id)["Deleted"] = (bool?)p["FG_DELETED"] ?? true;
+                    return new { };
+                case "CallDeleteTcCards":
+                    var ids = Ids(p["UID_TCCS"]).ToList();
+                    return new { Res = tc.RemoveAll(c => ids.Contains((int)c["Id"])) };
+                case "CallDeleteTcCardsFromFilter":
+                    var admitted = Filter(p["UID_FLT"]);
+                    return new { Res = tc.RemoveAll(c => AdmitsTc(admitted, c)) };
                 default:
                     throw new ArgumentException("Unknown procedure: " + name);
             }
+        }
+
+        /// <summary>Whether a TC filter admits the card: its account, sender, quantity and duration ranges and laycan, where it sets them.</summary>
+        private static bool AdmitsTc(JObject filter, JObject card)
+        {
+            if (filter == null)
+                return true;
+            bool Same(string key) => string.IsNullOrEmpty((string)filter[key]) || string.Equals((string)filter[key], (string)card[key], StringComparison.OrdinalIgnoreCase);
+            bool Overlaps(int? min, int? max, int? cardMin, int? cardMax) => (min == null || (cardMax ?? int.MaxValue) >= min) && (max == null || (cardMin ?? 0) <= max);
+            var layDay = (DateTime?)filter["LayDay"];
+            var cancelDay = (DateTime?)filter["CancelDay"];
+            return Same("MailAccountSid") && Same("SenderMail") && Same("Account")
+                && Overlaps((int?)filter["QuantityItem"]?["Minimum"], (int?)filter["QuantityItem"]?["Maximum"], (int?)card["QuantityMin"], (int?)card["QuantityMax"])
+                && Overlaps((int?)filter["DurationMin"], (int?)filter["DurationMax"], (int?)card["DurationMin"], (int?)card["DurationMax"])
+                && (layDay == null || card["CancelDay"] == null || (DateTime)card["CancelDay"] >= layDay)
+                && (cancelDay == null || card["LayDay"] == null || (DateTime)card["LayDay"] <= cancelDay);
         }
 
         #endregion

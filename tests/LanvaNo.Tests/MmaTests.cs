@@ -95,6 +95,45 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task TonnageCards_AreFoundByTheirFilterAndWords_AndTheFilterIsKept()
+        {
+            var panamax = (await Analyze("MV OCEAN STAR", "MV OCEAN STAR 78,000 DWT open Busan 20-22 Dec")).Tonnage.Single();
+            await Analyze("MV RIVER JADE", "MV RIVER JADE 33,000 DWT open Busan 18 Dec");
+            await Analyze("MV GOLDEN BAY", "MV GOLDEN BAY 81,000 DWT open Santos 2027-01-10");
+
+            var created = await Ok("createTonnageFilter", new { filter = new { Name = "Panamax", DwtMin = 60000, DwtMax = 85000 } });
+            var filter = await Ok("loadTonnageFilter", new { filter = new { Id = (int)created["filter"]["Id"] } });
+            Assert.Equal(("Panamax", 60000), ((string)filter["filter"]["Name"], (int)filter["filter"]["DwtMin"]));
+
+            var found = await Ok("searchTonnageCards", new { Filter = filter["filter"], Keyword = "  busan ", PageNumber = 1, FetchCount = 10 });
+            Assert.Equal(panamax.Id, (int)((JArray)found["Items"]).Single()["Id"]);
+            Assert.Equal(2, (int)(await Ok("searchTonnageCards", new { Filter = filter["filter"] }))["TotalCount"]);
+
+            await Ok("clearTonnageNewCard");
+            Assert.True((bool)(await Ok("getTonnageCard", new { CardId = panamax.Id }))["Read"]);
+
+            await Ok("deleteTonnageFilter", new { filter = new { Id = (int)created["filter"]["Id"] } });
+            Assert.Empty((JArray)(await Ok("loadTonnageFilters"))["filters"]);
+        }
+
+        [Fact]
+        public async Task TcCard_IsReadStarredGivenAMemoAndDeleted()
+        {
+            var tc = (await Analyze("TC request", "TC 57,000 dwt, delivery Singapore, redelivery Japan, 30-45 days")).Tc.Single();
+            var card = new { tc = new { Id = tc.Id } };
+
+            await Ok("setTcCardRead", card);
+            await Ok("setTcCardStarred", card);
+            await Ok("setTcCardMemo", new { tc = new { Id = tc.Id }, memo = "Ask for the owners' ideas" });
+            var details = (await Ok("getTcCardDetails", card))["tc"];
+            Assert.Equal((true, true, "Ask for the owners' ideas"), ((bool)details["Card"]["Read"], (bool)details["Card"]["Starred"], (string)details["Memo"]));
+            Assert.Equal(("Singapore", 30), ((string)details["Card"]["DeliveryArea"][0]["Name"], (int)details["Card"]["DurationMin"]));
+
+            await Ok("setTcCardsDeleted", new { tcIds = new[] { tc.Id } });
+            Assert.Empty((JArray)(await Ok("searchTcCards", new { Filter = new { } }))["list"]);
+        }
+
+        [Fact]
         public async Task StartingTheAnalysis_IsRefusedByTheLicenceServer_AndMailsWait()
         {
             Assert.False(await viewModel.StartAnalysisAsync());

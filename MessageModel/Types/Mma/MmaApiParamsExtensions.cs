@@ -25,6 +25,17 @@ namespace Jaldevo.App.Web
         public static T ParseFirstParameter<T>(this ApiParams p)
             => (p.Data is JArray list ? list.First : p.Data) is JToken first && first.Type != JTokenType.Null ? first.Bind<T>() : default;
 
+        /// <summary>The JSON as a T.</summary>
+        public static T To<T>(this JToken data) => data.Bind<T>();
+
+        /// <summary>The page's search text with its spaces made single; null reads as empty.</summary>
+        public static string ToKeywordText(this string keywords)
+            => string.Join(" ", (keywords ?? string.Empty).Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries));
+
+        /// <summary>The words of a search, each of which a card must hold.</summary>
+        public static string[] ToSearchExpression(this string keywordText)
+            => keywordText.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+
         /// <summary>An answer's named value: the answer's data is a set of named values.</summary>
         public static ApiResult SetData(this ApiResult result, string name, object value)
         {

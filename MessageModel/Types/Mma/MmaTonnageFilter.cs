@@ -40,5 +40,8 @@ namespace LanvaNo.Types.Mma
 
         /// <summary>Only cards whose mail was sent within this many days.</summary>
         public int? SentWithin { get; set; }
+
+        /// <summary>The filter as the card database keeps it (JSON).</summary>
+        public static string Serialize(MmaTonnageFilter filter) => Newtonsoft.Json.JsonConvert.SerializeObject(filter);
     }
 }

@@ -1,6 +1,7 @@
 using LanvaNo.Card.Records.Tc;
 using LanvaNo.Mma.Records.Tc;
 using Newtonsoft.Json;
+using System.Collections.Generic;
 
 namespace LanvaNo.Types.Card.Tc
 {
@@ -155,5 +156,89 @@ namespace LanvaNo.Types.Card.Tc
         public TcFilter Filter { get; set; }
 
         public static string Serialize(TcSearchOption option) => JsonConvert.SerializeObject(option);
+    }
+}
+
+namespace LanvaNo.Types.Card.Tc
+{
+    public class CallSetTcCardMemoProcObj
+    {
+        public int? UID_TCC { get; set; }
+        public string MEMO { get; set; }
+    }
+
+    public class CallSetTcCardsDeletedProcObj
+    {
+        public List<int> UID_TCCS { get; set; } = new List<int>();
+        public bool FG_DELETED { get; set; }
+    }
+
+    public class CallDeleteTcCardsProcObj
+    {
+        public List<int> UID_TCCS { get; set; } = new List<int>();
+    }
+
+    public class CallDeleteTcCardsFromFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+    }
+
+    /// <summary>How many cards a delete took away.</summary>
+    public class CallDeleteCardsObj
+    {
+        public int Res { get; set; }
+    }
+}
+
+namespace LanvaNo.Types.Mma
+{
+    // The card database's tonnage filter procedures (JaldevoDb), in the TC filters' form.
+
+    public class CallTonnageInsertFilterProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public string FILTER { get; set; }
+    }
+
+    public class CallTonnageUpdateFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public string FILTER { get; set; }
+    }
+
+    public class CallTonnageUpdateFilterNmProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public string NM_FILTER { get; set; }
+    }
+
+    public class CallTonnageGetFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+    }
+
+    public class CallTonnageDeleteFilterProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public int? UID_FLT { get; set; }
+    }
+
+    public class CallTonnageMoveFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+        public int? UID_FLT_PRT { get; set; }
+    }
+
+    public class CallTonnageClearIntakeNewCardProcObj
+    {
+        public string UID_PERSON { get; set; }
+    }
+
+    /// <summary>A tonnage filter procedure's answer: the filter.</summary>
+    public class CallTonnageFilterObj
+    {
+        public MmaTonnageFilter Res { get; set; }
+
+        public ProcTableAdapter TableAdp { get; set; } = new ProcTableAdapter();
     }
 }

@@ -6,6 +6,7 @@ using LanvaNo.Card.Records;
 using LanvaNo.Mma.Records.Cargo;
 using LanvaNo.Mma.Records.Tc;
 using LanvaNo.Mma.Records.Tonnage;
+using LanvaNo.Types.Mma;
 using LanvaNo.ViewModel.Mma;
 using LanvaNo.Web.Apps.Area;
 
@@ -181,6 +182,45 @@ internal class MmaMainCore
         record.Read = read;
         record.Starred = starred;
         return toObj(await Service.SaveCardAsync(type, record));
+    }
+
+    #endregion
+
+    #region search
+
+    /// <summary>
+    /// The tonnage cards that the filter admits (vessel name, sender, account, open dates and
+    /// areas, DWT, build year, days since the mail) and that hold every word, newest mail first,
+    /// a page of them (pages count from 1; no page size: all).
+    /// </summary>
+    public async Task<MmaSearchResultObj<MmaTonnageCardObj>> SearchTonnageCards(MmaTonnageFilter? filter, string[] words, MmaSearchRequestObj page)
+    {
+        static bool Holds(string? text, string? part) => string.IsNullOrEmpty(part) || (text ?? string.Empty).IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
+        bool Admits(MmaTonnageRecordWithMail c) => filter == null
+            || (Holds(c.VesselName, filter.VesselName)
+                && (string.IsNullOrEmpty(filter.SenderMail) || string.Equals(c.SenderMail, filter.SenderMail, StringComparison.OrdinalIgnoreCase))
+                && (string.IsNullOrEmpty(filter.MailAccountSid) || c.MailAccountSid == filter.MailAccountSid)
+                && (filter.OpenDateStart == null || (c.OpenDateEnd ?? c.OpenDateStart) >= filter.OpenDateStart)
+                && (filter.OpenDateEnd == null || c.OpenDateStart <= filter.OpenDateEnd)
+                && (filter.OpenAreaList.Count == 0 || c.OpenArea.Any(a => filter.OpenAreaList.Any(f => string.Equals(f.Name, a.Name, StringComparison.OrdinalIgnoreCase))))
+                && (filter.DwtItem?.Minimum == null || c.Dwt >= filter.DwtItem.Minimum)
+                && (filter.DwtItem?.Maximum == null || c.Dwt <= filter.DwtItem.Maximum)
+                && (filter.Built == null || c.Built >= filter.Built)
+                && (filter.SentWithin == null || c.Sent >= DateTime.Now.AddDays(-filter.SentWithin.Value)));
+
+        var found = (await Service.GetCardsAsync<MmaTonnageRecordWithMail>(TonnageKey))
+            .Where(c => Admits(c) && (!page.Starred || c.Starred) && (!page.HasMemo || !string.IsNullOrEmpty(c.Memo))
+                && words.All(w => Holds(c.VesselName, w) || Holds(c.Details, w) || c.OpenArea.Any(a => Holds(a.Name, w))))
+            .OrderByDescending(c => c.Sent).ToList();
+        var size = page.FetchCount > 0 ? page.FetchCount : Math.Max(found.Count, 1);
+        var number = Math.Max(page.PageNumber, 1);
+        return new MmaSearchResultObj<MmaTonnageCardObj>
+        {
+            TotalCount = found.Count,
+            PageCount = (found.Count + size - 1) / size,
+            PageNumber = number,
+            Items = found.Skip((number - 1) * size).Take(size).Select(MmaTonnageCardObj.From).ToList(),
+        };
     }
 
     #endregion
