@@ -160,6 +160,17 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task AisVessels_AreFoundByTheFiltersDwt_OrAllOnTheFullMap()
+        {
+            foreach (var (imo, name, dwt) in new[] { (9300001, "CAPE ORCHID", 180000.0), (9300002, "KAMSAR SUN", 82000.0) })
+                await WebClient.GetInstance().PostAsync<bool>("api/mma/ais/report", new { vessel = new { Imo = imo, VesselName = name, Dwt = dwt, Latitude = 35.1, Longitude = 129.0 } });
+
+            var panamax = await Ok("searchAisVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000 } });
+            Assert.Equal("KAMSAR SUN", (string)((JArray)panamax["Items"]).Single()["VesselName"]);
+            Assert.Equal(2, (int)(await Ok("searchAisFullMapVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000 } }))["TotalCount"]);
+        }
+
+        [Fact]
         public async Task WithoutTheAnalysis_CardRequestsAnswerAnEmptyCard()
         {
             ViewModelSource.SetMasterViewModel<MmaManagerVM>(null);
