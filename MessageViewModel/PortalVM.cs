@@ -11,5 +11,8 @@ namespace LanvaNo.ViewModel
         }
 
         public SignInVM SignInVM { get; }
+
+        /// <summary>The mail analysis, as the program made it.</summary>
+        public Mma.MmaManagerVM MmaVM => ViewModelLocator.Instance.MmaVM;
     }
 }

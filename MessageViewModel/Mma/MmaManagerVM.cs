@@ -1,3 +1,5 @@
+using Jaldevo.App.Data;
+using Jaldevo.App.Web;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Mma
@@ -18,6 +20,24 @@ namespace LanvaNo.ViewModel.Mma
         public int MessageCount => Manager.MessageCount;
 
         public int IncomingMessageCount => Manager.IncomingMessageCount;
+
+        /// <summary>Whether the user has had the free trial.</summary>
+        public bool IsFreeTrialUsed { get; private set; }
+
+        /// <summary>Asks the licence server for the free trial: its days, or why it was refused, and whom to contact.</summary>
+        public async Task<(Result<int>, string)> GetFreeTrialAsync()
+        {
+            try
+            {
+                var trial = await Manager.Service.GetFreeTrialAsync();
+                IsFreeTrialUsed = true;
+                return (Result<int>.Success(trial.Days), trial.ContactEmailAddress);
+            }
+            catch (WebClientException ex)
+            {
+                return (Result<int>.Failure(ex.Message), null);
+            }
+        }
 
         public async Task<bool> StartAnalysisAsync()
         {

@@ -21,6 +21,13 @@ namespace LanvaNo.ViewModel.Mma
         public DateTime Date { get; set; }
     }
 
+    /// <summary>The licence server's free trial: its days and the address to contact.</summary>
+    public class MmaFreeTrial
+    {
+        public int Days { get; set; }
+        public string ContactEmailAddress { get; set; }
+    }
+
     /// <summary>The cards that the analysis read out of one mail.</summary>
     public class MmaAnalysisResult
     {
@@ -57,8 +64,8 @@ namespace LanvaNo.ViewModel.Mma
         public Task CheckLicenceAsync()
             => Client.PostAsync<object>("api/licence/check", new { product = "MMA", user = MessageCore.User.Current?.UserLoginID });
 
-        /// <summary>Asks the licence server for the free trial: its days, or fails when refused.</summary>
-        public Task<int> GetFreeTrialAsync()
-            => Client.PostAsync<int>("api/licence/trial", new { product = "MMA", user = MessageCore.User.Current?.UserLoginID });
+        /// <summary>Asks the licence server for the free trial: its days and whom to contact, or fails when refused.</summary>
+        public Task<MmaFreeTrial> GetFreeTrialAsync()
+            => Client.PostAsync<MmaFreeTrial>("api/licence/trial", new { product = "MMA", user = MessageCore.User.Current?.UserLoginID });
     }
 }

@@ -11,6 +11,9 @@ namespace LanvaNo.Controls
     {
         private const double IconLength = 16;
 
+        /// <summary>The server's purchase page of mail analysis, which the promotion shows.</summary>
+        public const string PURCHASE_WITH_SOURCE = "purchase/mma?source=client";
+
         /// <summary>The icon of the one-column layout: a single pane.</summary>
         public static Image LayoutOptionImageSource_FitIn => CreateLayoutIcon(null);
 

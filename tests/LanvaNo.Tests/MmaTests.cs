@@ -134,9 +134,11 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task StartingTheAnalysis_IsRefusedByTheLicenceServer_AndMailsWait()
+        public async Task StartingTheAnalysis_AndTheFreeTrial_AreRefusedByTheLicenceServer_AndMailsWait()
         {
             Assert.False(await viewModel.StartAnalysisAsync());
+            var (trial, _) = await viewModel.GetFreeTrialAsync();
+            Assert.False(trial.IsSuccess || viewModel.IsFreeTrialUsed);
 
             await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "m1", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan", Date = MailDate });
 
