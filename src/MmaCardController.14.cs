@@ -20,20 +20,20 @@ public partial class MmaCardController : AppWebController
     }
 
     /// <summary>
-    /// Expects a body with an Id; a missing Id makes Id.Value throw InvalidOperationException
+    /// Expects a body with a FilterId; a missing FilterId makes FilterId.Value throw InvalidOperationException
     /// before the manager is asked.
     /// </summary>
     public async Task<ApiResult> GetTcFilter(ApiParams reqParams)
     {
         MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
-        TcFilter result = await base.ManagerVM<MmaManagerVM>().GetTcFilter(request.Id.Value);
+        TcFilter result = await base.ManagerVM<MmaManagerVM>().GetTcFilter(request.FilterId.Value);
         // The cast to object picks the single-object Result overload, so the filter is sent as it
         // is rather than mapped.
         return Result((object)result);
     }
 
     /// <summary>
-    /// Builds flat nodes for the web view's tree; nodes link to their parent through ParentKey,
+    /// Builds flat nodes for the web view's tree; nodes link to their parent through FilterParentUid,
     /// which is null for a root.
     /// </summary>
     public async Task<List<MmaFilterNodeObj>> GetAvailableTcFilterList()
@@ -49,9 +49,9 @@ public partial class MmaCardController : AppWebController
             int? nullable = source.Id;
             // Every company filter must carry an Id, since a null Id throws here and fails the
             // whole list.
-            mmaFilterNodeObj.Key = nullable.Value;
-            mmaFilterNodeObj.Text = source.Name;
-            mmaFilterNodeObj.ParentKey = source.ParentId;
+            mmaFilterNodeObj.Id = nullable.Value;
+            mmaFilterNodeObj.Name = source.Name;
+            mmaFilterNodeObj.FilterParentUid = source.ParentId;
             mmaFilterNodeObj.IsUsing = valueTuple.Item2;
             mmaFilterNodeObj.IsHidden = valueTuple.Item3;
             mmaFilterNodeObjList.Add(mmaFilterNodeObj);
@@ -62,7 +62,7 @@ public partial class MmaCardController : AppWebController
     public async Task<ApiResult> GetMmaTonnageFilter(ApiParams reqParams)
     {
         MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
-        MmaTonnageFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageFilter(request.Id.Value);
+        MmaTonnageFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageFilter(request.FilterId.Value);
         return Result((object)result);
     }
 
@@ -79,9 +79,9 @@ public partial class MmaCardController : AppWebController
             List<MmaFilterNodeObj> mmaFilterNodeObjList = filterNodeObjList;
             MmaFilterNodeObj mmaFilterNodeObj = new MmaFilterNodeObj();
             int? nullable = source.Id;
-            mmaFilterNodeObj.Key = nullable.Value;
-            mmaFilterNodeObj.Text = source.Name;
-            mmaFilterNodeObj.ParentKey = source.ParentId;
+            mmaFilterNodeObj.Id = nullable.Value;
+            mmaFilterNodeObj.Name = source.Name;
+            mmaFilterNodeObj.FilterParentUid = source.ParentId;
             mmaFilterNodeObj.IsUsing = valueTuple.Item2;
             mmaFilterNodeObj.IsHidden = valueTuple.Item3;
             mmaFilterNodeObjList.Add(mmaFilterNodeObj);
@@ -99,8 +99,8 @@ public partial class MmaCardController : AppWebController
     {
         MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
         // Ranking filters share the request body of the other single-filter lookups and need its
-        // Id the same way.
-        MmaTonnageRankingFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageRankingFilter(request.Id.Value);
+        // FilterId the same way.
+        MmaTonnageRankingFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageRankingFilter(request.FilterId.Value);
         return Result((object)result);
     }
 }

@@ -1,5 +1,10 @@
 using Jaldevo.App.Data;
 using Jaldevo.App.Web;
+using LanvaNo.Types;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.Types.Mma;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Mma
@@ -20,6 +25,36 @@ namespace LanvaNo.ViewModel.Mma
         public int MessageCount => Manager.MessageCount;
 
         public int IncomingMessageCount => Manager.IncomingMessageCount;
+
+        #region filters (the card database's)
+
+        public async Task<List<TcFilter>> GetAllTcFilters()
+            => (await JaldevoDb.ExecProcsync<CallFilterObj<List<TcFilter>>>(new CallTcGetFiltersProcObj())).Res;
+
+        public async Task<TcFilter> GetTcFilter(int id)
+            => (await JaldevoDb.ExecProcsync<CallFilterObj<TcFilter>>(new CallTcGetFilterProcObj { UID_FLT = id })).Res;
+
+        /// <summary>
+        /// The filters of the company with whether each is in use and hidden: the stand-in server
+        /// keeps the user's own filters only, each in use and shown.
+        /// </summary>
+        public async Task<List<(TcFilter, bool, bool)>> GetAllTcFilterListInCompany()
+            => (await GetAllTcFilters()).Select(f => (f, true, false)).ToList();
+
+        public async Task<List<MmaTonnageFilter>> GetAllMmaTonnageFilter()
+            => (await JaldevoDb.ExecProcsync<CallFilterObj<List<MmaTonnageFilter>>>(new CallTonnageGetFiltersProcObj())).Res;
+
+        public async Task<MmaTonnageFilter> GetMmaTonnageFilter(int id)
+            => (await JaldevoDb.ExecProcsync<CallTonnageFilterObj>(new CallTonnageGetFilterProcObj { UID_FLT = id })).Res;
+
+        /// <summary>As GetAllTcFilterListInCompany, for the tonnage filters.</summary>
+        public async Task<List<(MmaTonnageFilter, bool, bool)>> GetMmaTonnageFilterListInCompany()
+            => (await GetAllMmaTonnageFilter()).Select(f => (f, true, false)).ToList();
+
+        public async Task<MmaTonnageRankingFilter> GetMmaTonnageRankingFilter(int id)
+            => (await JaldevoDb.ExecProcsync<CallFilterObj<MmaTonnageRankingFilter>>(new CallTonnageRankingGetFilterProcObj { UID_FLT = id })).Res;
+
+        #endregion
 
         /// <summary>Whether the user has had the free trial.</summary>
         public bool IsFreeTrialUsed { get; private set; }

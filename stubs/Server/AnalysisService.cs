@@ -22,10 +22,10 @@ namespace LanvaNo.StubServer
             {
                 ["Tonnage"] = new List<JObject>(), ["Cargo"] = new List<JObject>(), ["Tc"] = new List<JObject>(),
             };
-            /// <summary>The filter trees by kind ("Tc", "Tonnage"); a filter's ParentId names its parent.</summary>
+            /// <summary>The filter trees by kind ("Tc", "Tonnage", "TonnageRanking"); a filter's ParentId names its parent.</summary>
             public readonly Dictionary<string, List<JObject>> Filters = new Dictionary<string, List<JObject>>
             {
-                ["Tc"] = new List<JObject>(), ["Tonnage"] = new List<JObject>(),
+                ["Tc"] = new List<JObject>(), ["Tonnage"] = new List<JObject>(), ["TonnageRanking"] = new List<JObject>(),
             };
             public readonly List<JObject> AisVessels = new List<JObject>();
         }
@@ -251,8 +251,8 @@ namespace LanvaNo.StubServer
 
         private static object RunProcedure(AnalysisState state, string name, JObject p)
         {
-            // The filter procedures are the same for TC and tonnage filters: Call{Tc|Tonnage}{step}.
-            var kind = Regex.Match(name ?? string.Empty, "^Call(Tc|Tonnage)(?=InsertFilter|UpdateFilter|DeleteFilter|MoveFilter|ClearIntakeNewCard|GetFilter)").Groups[1].Value;
+            // The filter procedures are the same for each kind of filter: Call{Tc|Tonnage|TonnageRanking}{step}.
+            var kind = Regex.Match(name ?? string.Empty, "^Call(Tc|TonnageRanking|Tonnage)(?=InsertFilter|UpdateFilter|DeleteFilter|MoveFilter|ClearIntakeNewCard|GetFilter)").Groups[1].Value;
             var step = kind.Length > 0 ? "Call" + name.Substring(4 + kind.Length) : name;
             var filters = kind.Length > 0 ? state.Filters[kind] : null;
             var tc = state.Cards["Tc"];
@@ -281,6 +281,8 @@ namespace LanvaNo.StubServer
                     return new { Res = renamed };
                 case "CallGetFilter":
                     return new { Res = Filter(p["UID_FLT"]) };
+                case "CallGetFilters":
+                    return new { Res = filters };
                 case "CallDeleteFilter":
                     var gone = new List<JObject> { Filter(p["UID_FLT"]) };
                     for (var i = 0; i < gone.Count; i++)

@@ -81,6 +81,8 @@ namespace LanvaNo.Tests
             await Ok("moveTcFilter", new { filter = new { Id = childId }, filterParent = new { Id = parentId } });
             var tree = (JArray)await Ok("getFilterTree");
             Assert.Equal(parentId, (int)tree.Single(n => (int)n["FilterUid"] == childId)["FilterParentUid"]);
+            var nodes = (JArray)await Ok("getAvailableTcFilterList");
+            Assert.Equal(("Japan redelivery", parentId), ((string)nodes.Single(n => (int)n["Id"] == childId)["Name"], (int)nodes.Single(n => (int)n["Id"] == childId)["FilterParentUid"]));
 
             var underItself = await Send("moveTcFilter", new { filter = new { Id = parentId }, filterParent = new { Id = childId } });
             Assert.False((bool)underItself["result"]);
@@ -104,6 +106,7 @@ namespace LanvaNo.Tests
             var created = await Ok("createTonnageFilter", new { filter = new { Name = "Panamax", DwtMin = 60000, DwtMax = 85000 } });
             var filter = await Ok("loadTonnageFilter", new { filter = new { Id = (int)created["filter"]["Id"] } });
             Assert.Equal(("Panamax", 60000), ((string)filter["filter"]["Name"], (int)filter["filter"]["DwtMin"]));
+            Assert.Equal(85000, (int)((JArray)await Ok("getAllMmaTonnageFilter")).Single()["DwtMax"]);
 
             var found = await Ok("searchTonnageCards", new { Filter = filter["filter"], Keyword = "  busan ", PageNumber = 1, FetchCount = 10 });
             Assert.Equal(panamax.Id, (int)((JArray)found["Items"]).Single()["Id"]);

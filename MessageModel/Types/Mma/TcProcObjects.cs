@@ -242,3 +242,32 @@ namespace LanvaNo.Types.Mma
         public ProcTableAdapter TableAdp { get; set; } = new ProcTableAdapter();
     }
 }
+
+namespace LanvaNo.Types.Mma
+{
+    // The procedures that read the user's filters, by kind: Call{Tc|Tonnage|TonnageRanking}GetFilter(s).
+
+    public class CallTcGetFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+    }
+
+    public class CallTcGetFiltersProcObj
+    {
+    }
+
+    public class CallTonnageGetFiltersProcObj
+    {
+    }
+
+    public class CallTonnageRankingGetFilterProcObj
+    {
+        public int? UID_FLT { get; set; }
+    }
+
+    /// <summary>A filter procedure's answer: the filter, or the filters, of the kind.</summary>
+    public class CallFilterObj<TFilter>
+    {
+        public TFilter Res { get; set; }
+    }
+}

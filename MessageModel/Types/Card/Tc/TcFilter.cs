@@ -15,6 +15,9 @@ namespace LanvaNo.Types.Card.Tc
 
         public string Name { get; set; }
 
+        /// <summary>The filter's parent in the filter tree; null at the root.</summary>
+        public int? ParentId { get; set; }
+
         /// <summary>Whether new matching cards raise an alarm.</summary>
         public bool UseAlarm { get; set; }
 

@@ -455,11 +455,11 @@ namespace LanvaNo.Web.Apps.Mma
     /// <summary>
     /// Payload: MmaFilterNodeObj - ５データカード管理ポップアップ専用
     /// </summary>
-    class MmaFilterNodeStateObj
+    public class MmaFilterNodeStateObj
     {
         public bool Opened { get; set; }
     }
-    class MmaFilterNodeObj
+    public class MmaFilterNodeObj
     {
         public MmaFilterNodeStateObj State { get; set; }
         public string Icon { get; set; }
@@ -472,6 +472,8 @@ namespace LanvaNo.Web.Apps.Mma
         public bool CanInsert { get; set; }
         public string ProjectFilterPath { get; set; }
         public string CardFilterPath { get; set; }
+        public bool IsUsing { get; set; }
+        public bool IsHidden { get; set; }
 
         /// <summary>
         /// Required (.NET API TonnageRanking/Tonnage/Cargo/TC FilterId)
