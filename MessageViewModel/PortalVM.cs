@@ -13,6 +13,6 @@ namespace LanvaNo.ViewModel
         public SignInVM SignInVM { get; }
 
         /// <summary>The mail analysis, as the program made it.</summary>
-        public Mma.MmaManagerVM MmaVM => ViewModelLocator.Instance.MmaVM;
+        public Mma.MmaManagerVM MmaVM => Mma.ViewModelSource.GetMasterViewModel<Mma.MmaManagerVM>();
     }
 }

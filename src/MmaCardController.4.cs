@@ -1,6 +1,5 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types;
-using LanvaNo.ViewModel;
 using LanvaNo.Web;
 using LanvaNo.Web.Apps.Card;
 using LanvaNo.Web.Apps.Mma;

@@ -115,10 +115,8 @@ namespace MessageLauncher
                     System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards")))), dispatcher));
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
             // Mail analysis: one view model, which the analysis page's handler finds as the master.
-            var mmaVM = new LanvaNo.ViewModel.Mma.MmaManagerVM(new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService()));
-            LanvaNo.ViewModel.ViewModelLocator.Instance.MmaVM = mmaVM;
-            LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(mmaVM);
-            LanvaNo.ViewModel.ViewModelLocator.Instance.AreaManagerVM ??= new LanvaNo.ViewModel.Area.AreaManagerVM();
+            LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(
+                new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService())));
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);

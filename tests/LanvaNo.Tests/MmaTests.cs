@@ -1,5 +1,4 @@
 using Jaldevo.App.Web;
-using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mma;
 using Newtonsoft.Json.Linq;
 using System;
@@ -25,7 +24,6 @@ namespace LanvaNo.Tests
             server.NewProfile();
             server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
             viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-            ViewModelLocator.Instance.MmaVM = viewModel;
             ViewModelSource.SetMasterViewModel(viewModel);
         }
 
@@ -189,17 +187,3 @@ namespace LanvaNo.Tests
         }
     }
 }
-
-namespace Jaldevo.App.Web
-{
-    // Test helper: MmaCardController.Run hands each request to the WPF dispatcher, which doesn't
-    // run here; this runs it at once on the calling thread.
-    internal static class DispatcherInvoker
-    {
-        public static T ExecuteWithPriority<T>(Func<T> work, System.Windows.Threading.DispatcherPriority priority) => work();
-    }
-}
-
-// Test helper: MmaAisFilterObj (linked) names the program's converters' namespace, which is WPF's
-// side and not linked here.
-namespace LanvaNo.Converters { }

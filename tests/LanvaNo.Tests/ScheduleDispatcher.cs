@@ -5,7 +5,7 @@ using System;
 
 namespace System.Windows
 {
-    internal class Application
+    internal partial class Application
     {
         public static Application Current { get; } = new Application();
         public Threading.Dispatcher Dispatcher { get; } = new Threading.Dispatcher();
@@ -14,16 +14,10 @@ namespace System.Windows
 
 namespace System.Windows.Threading
 {
-    internal enum DispatcherPriority { SystemIdle, Normal, Input }
+    internal enum DispatcherPriority { SystemIdle, Render, Normal, Input }
 
-    internal class Dispatcher
+    internal partial class Dispatcher
     {
-        public static Dispatcher CurrentDispatcher { get; } = new Dispatcher();
-
-        public bool CheckAccess() => true;
-
-        public T Invoke<T>(Func<T> action, DispatcherPriority priority) => action();
-
         public DispatcherOperation<T> InvokeAsync<T>(Func<T> action, DispatcherPriority priority)
             => new DispatcherOperation<T> { Task = System.Threading.Tasks.Task.FromResult(action()) };
     }
