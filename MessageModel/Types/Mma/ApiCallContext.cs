@@ -7,11 +7,14 @@ namespace Jaldevo.App.Web
 {
     /// <summary>
     /// One page request on its way to a handler: the action names the handler's method (in any
-    /// case), which takes the request or nothing; its answer, or its value as a successful answer,
-    /// goes back. An action that no method answers is refused.
+    /// case; not its entry, Run), which takes the request or nothing; its answer, or its value as
+    /// a successful answer, goes back. An action that no method answers is refused.
     /// </summary>
     public class ApiCallContext
     {
+        /// <summary>The handler's own entry, which hands the requests here; no action names it.</summary>
+        private const string EntryName = "Run";
+
         public object Controller { get; set; }
 
         public ApiParams Request { get; set; }
@@ -20,7 +23,8 @@ namespace Jaldevo.App.Web
         {
             var method = Controller.GetType()
                 .GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => string.Equals(m.Name, Request.Action, StringComparison.OrdinalIgnoreCase) && IsAnswer(m.ReturnType))
+                .Where(m => string.Equals(m.Name, Request.Action, StringComparison.OrdinalIgnoreCase) && m.Name != EntryName
+                    && !m.ContainsGenericParameters && IsAnswer(m.ReturnType))
                 .FirstOrDefault(m => m.GetParameters().Length == 0
                     || (m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(ApiParams)))
                 ?? throw new ApiParamsException($"Unknown action '{Request.Action}'.");
