@@ -14,5 +14,7 @@ namespace LanvaNo.ViewModel
 
         /// <summary>The mail analysis, as the program made it.</summary>
         public Mma.MmaManagerVM MmaVM => Mma.ViewModelSource.GetMasterViewModel<Mma.MmaManagerVM>();
+
+        public Mma.MmaManagerVM MmaManagerVM => MmaVM;
     }
 }

@@ -5,7 +5,7 @@ using Jaldevo.App.Web;
 using LanvaNo.Types;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Web.Apps.Mma;
-using Newtonsoft.Json.Linq;
+using Jaldevo.Types;
 
 public partial class MmaCardController
 {
@@ -31,11 +31,20 @@ public partial class MmaCardController
         return ApiResult.Success(await core.SearchTonnageCards(msg.Filter?.ToTonnageFilter(), expression, msg));
     }
 
-    /// <summary>The AIS vessels that the request's filter admits, or all of them for the whole map.</summary>
+    /// <summary>
+    /// The AIS vessels that the request's filter admits (the server reads its DWT range, the
+    /// vessel type is read here by the AIS type groups), or all of them for the whole map.
+    /// </summary>
     private async Task<ApiResult> RunAisSearch(ApiParams a, bool fullMap)
     {
-        var request = fullMap ? null : a.GetValueToObject<MmaAisSearchRequestObj>();
-        var vessels = await WebClient.GetInstance().PostAsync<List<JObject>>("api/mma/ais/search", new { request?.Filter });
-        return ApiResult.Success(new { TotalCount = vessels.Count, LimitExceeded = false, Items = vessels });
+        var filter = fullMap ? null : a.GetValueToObject<MmaAisSearchRequestObj>().Filter;
+        var type = filter?.ToAisFilter().VesselType;
+        var vessels = (await WebClient.GetInstance().PostAsync<List<AisVessel>>("api/mma/ais/search", new { Filter = filter }))
+            .Where(v => type == null || MmaManager.GetAisVesselTypeGroup(v.MarketType) == type).ToList();
+        return ApiResult.Success(new MmaAisSearchResultObj
+        {
+            TotalCount = vessels.Count,
+            Items = vessels.Select(v => MmaAisVesselObj.From(v, false, null)).ToList(),
+        });
     }
 }

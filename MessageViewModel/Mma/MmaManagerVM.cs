@@ -56,6 +56,40 @@ namespace LanvaNo.ViewModel.Mma
 
         #endregion
 
+        /// <summary>
+        /// The group of an AIS ship type code, as the AIS standard groups them (20–29 wing in
+        /// ground, 30–37 by activity, 40–49 high-speed craft, 50–58 special craft, 60–69
+        /// passenger, 70–79 cargo, 80–89 tanker, 90–99 other); null for a code outside them.
+        /// </summary>
+        public AisVesselType? GetAisVesselTypeGroup(int shipType)
+        {
+            switch (shipType)
+            {
+                case >= 20 and <= 29: return AisVesselType.WingInGround;
+                case 30: return AisVesselType.Fishing;
+                case 31:
+                case 32: return AisVesselType.Towing;
+                case 33: return AisVesselType.Dredging;
+                case 34: return AisVesselType.Diving;
+                case 35: return AisVesselType.Military;
+                case 36: return AisVesselType.Sailing;
+                case 37: return AisVesselType.PleasureCraft;
+                case >= 40 and <= 49: return AisVesselType.HighSpeedCraft;
+                case 50: return AisVesselType.Pilot;
+                case 51: return AisVesselType.SearchAndRescue;
+                case 52: return AisVesselType.Tug;
+                case 53: return AisVesselType.PortTender;
+                case 54: return AisVesselType.AntiPollution;
+                case 55: return AisVesselType.LawEnforcement;
+                case 58: return AisVesselType.Medical;
+                case >= 60 and <= 69: return AisVesselType.Passenger;
+                case >= 70 and <= 79: return AisVesselType.Cargo;
+                case >= 80 and <= 89: return AisVesselType.Tanker;
+                case >= 90 and <= 99: return AisVesselType.Other;
+                default: return null;
+            }
+        }
+
         /// <summary>Whether the user has had the free trial.</summary>
         public bool IsFreeTrialUsed { get; private set; }
 

@@ -361,15 +361,13 @@ namespace LanvaNo.StubServer
 
         #endregion
 
-        /// <summary>The reported AIS vessels that the filter's DWT range and vessel type admit (all, without a filter).</summary>
+        /// <summary>The reported AIS vessels that the filter's DWT range admits (all, without a filter).</summary>
         private static List<JObject> SearchAis(AnalysisState state, JObject body)
         {
             var filter = body["Filter"] as JObject ?? new JObject();
             var min = (double?)filter["DwtMin"];
             var max = (double?)filter["DwtMax"];
-            var type = (string)filter["VesselType"];
-            return state.AisVessels.Where(v => (min == null || (double?)v["Dwt"] >= min) && (max == null || (double?)v["Dwt"] <= max)
-                && (string.IsNullOrEmpty(type) || (string)v["Type"] == type)).ToList();
+            return state.AisVessels.Where(v => (min == null || (double?)v["Dwt"] >= min) && (max == null || (double?)v["Dwt"] <= max)).ToList();
         }
     }
 }

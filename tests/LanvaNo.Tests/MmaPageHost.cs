@@ -25,3 +25,22 @@ namespace Jaldevo.App.Web
 
 // MmaAisFilterObj (linked) names the program's converters' namespace, which is WPF's side.
 namespace LanvaNo.Converters { }
+
+namespace MessageLauncher
+{
+    // The program's composition root, for MmaAisVesselObj (linked): the portal view model over the
+    // test's server fixture.
+    internal static class ViewModelFactory
+    {
+        public static LanvaNo.ViewModel.PortalVM GetPortalVM() => new LanvaNo.ViewModel.PortalVM(new LanvaNo.Tests.TestViewModelFactory());
+    }
+}
+
+namespace LanvaNo.Tests
+{
+    internal class TestViewModelFactory : LanvaNo.ViewModel.IViewModelFactory
+    {
+        public LanvaNo.ViewModel.AuthManager AuthManager { get; } = new LanvaNo.ViewModel.AuthManager();
+        public LanvaNo.ViewModel.SignInVM SignInVM => null;
+    }
+}

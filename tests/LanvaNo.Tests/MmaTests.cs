@@ -163,14 +163,15 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task AisVessels_AreFoundByTheFiltersDwt_OrAllOnTheFullMap()
+        public async Task AisVessels_AreFoundByTheFiltersDwtAndTypeGroup_OrAllOnTheFullMap()
         {
-            foreach (var (imo, name, dwt) in new[] { (9300001, "CAPE ORCHID", 180000.0), (9300002, "KAMSAR SUN", 82000.0) })
-                await WebClient.GetInstance().PostAsync<bool>("api/mma/ais/report", new { vessel = new { Imo = imo, VesselName = name, Dwt = dwt, Latitude = 35.1, Longitude = 129.0 } });
+            foreach (var (imo, name, dwt, shipType) in new[] { (9300001, "CAPE ORCHID", 180000.0, 70), (9300002, "KAMSAR SUN", 82000.0, 71), (9300003, "NORDIC TIDE", 75000.0, 80) })
+                await WebClient.GetInstance().PostAsync<bool>("api/mma/ais/report", new { vessel = new { Imo = imo, VesselName = name, Dwt = dwt, MarketType = shipType, Speed = 12.5, Course = 90, Position = new { Latitude = 35.1, Longitude = 129.0 } } });
 
-            var panamax = await Ok("searchAisVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000 } });
-            Assert.Equal("KAMSAR SUN", (string)((JArray)panamax["Items"]).Single()["VesselName"]);
-            Assert.Equal(2, (int)(await Ok("searchAisFullMapVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000 } }))["TotalCount"]);
+            var panamax = await Ok("searchAisVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000, VesselType = "Cargo" } });
+            var vessel = ((JArray)panamax["Items"]).Single();
+            Assert.Equal(("KAMSAR SUN", "Cargo", 35.1), ((string)vessel["VesselName"], (string)vessel["VesselTypeGroup"], (double)vessel["Latitude"]));
+            Assert.Equal(3, (int)(await Ok("searchAisFullMapVessels", new { Filter = new { DwtMin = 60000, DwtMax = 100000 } }))["TotalCount"]);
         }
 
         [Fact]
