@@ -1,7 +1,9 @@
 using Jaldevo.App.Web;
 using LanvaNo.ViewModel.Mma;
 using Newtonsoft.Json.Linq;
+using LanvaNo.Types.Card;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -144,8 +146,10 @@ namespace LanvaNo.Tests
             await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "m1", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan", Date = MailDate });
 
             Assert.Equal((1, 0), (viewModel.IncomingMessageCount, viewModel.MessageCount));
+            DwtOptionVM.GetInstance(MessageCore.User.Current.UserLoginID).DwtItems = new List<DwtItem> { new DwtItem { Name = "Supramax", Minimum = 50000, Maximum = 60000 } };
             var status = await Ok("getInitialData");
             Assert.Equal("Refused", (string)status["Status"]["Code"]);
+            Assert.Equal(("Supramax", 60000), ((string)status["DwtPresets"][0]["Name"], (int)status["DwtPresets"][0]["Maximum"]));
             Assert.Empty((JArray)await Ok("searchHistoryVessels", new { VesselName = "ALPHA" }));
         }
 
