@@ -453,12 +453,15 @@ namespace LanvaNo.Web.Apps.Mma
     }
 
     /// <summary>
-    /// Payload: MmaFilterNodeObj - ５データカード管理ポップアップ専用
+    /// Whether a filter tree's node is opened.
     /// </summary>
     public class MmaFilterNodeStateObj
     {
         public bool Opened { get; set; }
     }
+    /// <summary>
+    /// Payload: MmaFilterNodeObj - ５データカード管理ポップアップ専用
+    /// </summary>
     public class MmaFilterNodeObj
     {
         public MmaFilterNodeStateObj State { get; set; }
