@@ -11,5 +11,10 @@ namespace LanvaNo.ViewModel
         }
 
         public SignInVM SignInVM { get; }
+
+        /// <summary>The mail analysis, as the program made it.</summary>
+        public Mma.MmaManagerVM MmaVM => Mma.ViewModelSource.GetMasterViewModel<Mma.MmaManagerVM>();
+
+        public Mma.MmaManagerVM MmaManagerVM => MmaVM;
     }
 }

@@ -117,6 +117,9 @@ namespace MessageLauncher
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
                     System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards"))) { Vessels = VesselManagerVM }), dispatcher));
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
+            // Mail analysis: one view model, which the analysis page's handler finds as the master.
+            LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(
+                new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService())));
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);

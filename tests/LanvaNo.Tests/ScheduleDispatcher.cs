@@ -14,7 +14,7 @@ namespace System.Windows
 
 namespace System.Windows.Threading
 {
-    internal enum DispatcherPriority { SystemIdle, Render, Normal }
+    internal enum DispatcherPriority { SystemIdle, Render, Normal, Input }
 
     internal partial class Dispatcher
     {

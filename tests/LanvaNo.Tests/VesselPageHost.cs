@@ -50,7 +50,7 @@ namespace System.Windows.Forms
 }
 
 /// <summary>The view models that the handlers reach: the test's own.</summary>
-internal class ViewModelLocator
+internal partial class ViewModelLocator
 {
     public static ViewModelLocator Instance { get; } = new ViewModelLocator();
 

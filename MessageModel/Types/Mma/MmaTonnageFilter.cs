@@ -16,6 +16,9 @@ namespace LanvaNo.Types.Mma
 
         public string Name { get; set; }
 
+        /// <summary>The filter's parent in the filter tree; null at the root.</summary>
+        public int? ParentId { get; set; }
+
         /// <summary>Whether new matching cards raise an alarm.</summary>
         public bool UseAlarm { get; set; }
 
@@ -40,5 +43,8 @@ namespace LanvaNo.Types.Mma
 
         /// <summary>Only cards whose mail was sent within this many days.</summary>
         public int? SentWithin { get; set; }
+
+        /// <summary>The filter as the card database keeps it (JSON).</summary>
+        public static string Serialize(MmaTonnageFilter filter) => Newtonsoft.Json.JsonConvert.SerializeObject(filter);
     }
 }

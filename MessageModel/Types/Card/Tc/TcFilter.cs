@@ -15,6 +15,9 @@ namespace LanvaNo.Types.Card.Tc
 
         public string Name { get; set; }
 
+        /// <summary>The filter's parent in the filter tree; null at the root.</summary>
+        public int? ParentId { get; set; }
+
         /// <summary>Whether new matching cards raise an alarm.</summary>
         public bool UseAlarm { get; set; }
 
@@ -46,5 +49,8 @@ namespace LanvaNo.Types.Card.Tc
 
         /// <summary>Only cards whose mail was sent within this many days.</summary>
         public int? SentWithin { get; set; }
+
+        /// <summary>The filter as the card database keeps it (JSON).</summary>
+        public static string Serialize(TcFilter filter) => Newtonsoft.Json.JsonConvert.SerializeObject(filter);
     }
 }
