@@ -8,7 +8,7 @@ namespace LanvaNo.ViewModel.Bridge
     /// Where a circulation hands each member's mail to the mail send path. The mail layer plugs its
     /// send path in through SendPath; until then no mail can go out and each send fails.
     /// </summary>
-    public class MailCirculationManager
+    public partial class MailCirculationManager
     {
         public Func<CirculationMail, Task> SendPath { get; set; }
 

@@ -48,7 +48,8 @@ namespace MessageLauncher
         private readonly Lazy<LanvaNo.ViewModel.UserInterface.MessageWindowService> messageWindowService = new Lazy<LanvaNo.ViewModel.UserInterface.MessageWindowService>();
         private readonly Lazy<LanvaNo.ViewModel.Bridge.CirculationManager> circulationManager = new Lazy<LanvaNo.ViewModel.Bridge.CirculationManager>();
         private readonly Lazy<OptionService> optionService = new Lazy<OptionService>();
-        private readonly Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager> mailCirculationManager = new Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager>();
+        private readonly Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager> mailCirculationManager = new Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager>(
+            () => new LanvaNo.ViewModel.Bridge.MailCirculationManager { SendPath = LanvaNo.ViewModel.Bridge.MailCirculationManager.SendThroughAccountAsync });
         private readonly Lazy<LanvaNo.ViewModule.Option.OptionService> moduleOptionService = new Lazy<LanvaNo.ViewModule.Option.OptionService>();
         private readonly Lazy<SettingsService> settingsService = new Lazy<SettingsService>();
         private readonly Lazy<LanvaNo.ViewModel.Mail.MailAccountManager> mailAccountManager = new Lazy<LanvaNo.ViewModel.Mail.MailAccountManager>();

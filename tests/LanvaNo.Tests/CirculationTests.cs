@@ -1,6 +1,8 @@
 using LanvaNo.Types.Circulation;
 using LanvaNo.Types.Contacts;
 using LanvaNo.Types.LiteDB;
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Bridge;
 using LanvaNo.ViewModel.Circulation;
 using System;
@@ -141,6 +143,48 @@ namespace LanvaNo.Tests
 
             await drafts.DraftMessageMgr.Messages[0].MoveToForeverDelete();
             Assert.Equal("Cargo wanted", new CirculationManager(folder).GetDrafts(drafts.Folder.id).Single().Subject);
+        }
+    }
+
+    /// <summary>The circulation's send path as the factory plugs it in, against Dovecot and aiosmtpd on this machine.</summary>
+    public class CirculationSmtpTests : IClassFixture<MailServersFixture>
+    {
+        private readonly MailServersFixture servers;
+
+        public CirculationSmtpTests(MailServersFixture servers)
+        {
+            this.servers = servers;
+            servers.NewProfile();
+        }
+
+        [Fact]
+        public async Task CirculationOfThreeMembersSendsThreeMailsReadableOverImap()
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            MailStore.Active.Accounts.Add(account);
+            var tab = new CirculationVM(new CirculationManager(LanvaNo.Core.UserProfile.Active.Folder),
+                new MailCirculationManager { SendPath = MailCirculationManager.SendThroughAccountAsync });
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var members = new[] { "anna@owners.test", "carl@owners.test", "dora@owners.test" }.Select(a => new Contact { Pid = a, Name = a.Split('@')[0] }).ToList();
+
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync(MailServersFixture.User, "Open tonnage 20 Dec", "<p>MV Alpha open Busan</p>", null, members);
+
+            // What goes over SMTP lands in the fixture user's INBOX, whoever it is addressed to.
+            var mails = new List<MailMessageHeader>();
+            for (var i = 0; i < 50 && mails.Count < 3; i++, await Task.Delay(100))
+                mails = (await MailService.Instance.GetMessagesAsync(account, "INBOX")).Where(m => m.Subject == "Open tonnage 20 Dec").ToList();
+            Assert.Equal(new[] { "anna@owners.test", "carl@owners.test", "dora@owners.test" }, mails.Select(m => m.To.Single().Email).OrderBy(a => a));
+            Assert.All(mails, m => Assert.Equal(MailServersFixture.User, m.From.Email));
+            var body = await MailService.Instance.GetMessageAsync(account, "INBOX", mails[0].Sid);
+            Assert.Contains("MV Alpha open Busan", body.HtmlBody);
+            var history = new CirculationSendHistoryVM(item);
+            Assert.Equal(3, history.SendDatas.Count);
+            Assert.All(history.SendDatas, h => Assert.True(h.Succeeded, h.Error));
+
+            // From an address that no account of the program has, no member's mail goes out.
+            var stray = await tab.FocusedFolderVM.SendNewCirculationAsync("nobody@else.test", "s", "b", null, members.Take(1));
+            Assert.Contains("nobody@else.test", stray.Circulation.History.Single().Error);
         }
     }
 }
