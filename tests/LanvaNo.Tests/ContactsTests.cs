@@ -1,10 +1,14 @@
 using LanvaNo.Controls.Contacts;
 using LanvaNo.Types.Contacts;
 using LanvaNo.ViewModel;
+using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Contacts;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.Web.API;
 using LanvaNo.Web.Apps.Contacts;
 using LanvaNo.Windows.Contacts;
 using Jaldevo.App.Web;
+using MimeKit;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -225,6 +229,53 @@ namespace LanvaNo.Tests
 
             var refused = Request("POST", new { contactIds = new[] { carl.Id } });
             await Assert.ThrowsAsync<ArgumentException>(() => handler.EditContactGroupAsync(refused));
+        }
+    }
+
+    /// <summary>Addresses imported from a mail account's messages, as the import window asks for them, against Dovecot and aiosmtpd on this machine.</summary>
+    public class ContactImportFromAccountTests : IClassFixture<ServerFixture>, IClassFixture<MailServersFixture>
+    {
+        private readonly ServerFixture server;
+        private readonly MailServersFixture servers;
+
+        public ContactImportFromAccountTests(ServerFixture server, MailServersFixture servers)
+        {
+            this.server = server;
+            this.servers = servers;
+            server.NewProfile();
+        }
+
+        private async Task SendAsync(MailAccount account, string from, string to)
+        {
+            var message = new MimeMessage { Subject = "Open tonnage", Body = new TextPart("plain") { Text = "MV Alpha" } };
+            message.From.Add(MailboxAddress.Parse(from));
+            message.To.Add(MailboxAddress.Parse(to));
+            await MailService.Instance.SendAsync(account, message);
+        }
+
+        [Fact]
+        public async Task AddressesOfTheAccountsMessagesAreListedAndTheChosenOnesImported()
+        {
+            await server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret");
+            var book = new AddressBookVM();
+            var group = await book.CreateGroup("From mail");
+            var account = new MailAccount();
+            servers.FillIn(account);
+            await SendAsync(account, "Anna Berg <anna@owners.test>", MailServersFixture.User);
+            await SendAsync(account, MailServersFixture.User, "Carl <CARL@charter.test>");
+            await SendAsync(account, "carl@charter.test", MailServersFixture.User);
+            var api = new MessageAPI(account, book);
+
+            List<MailAddressItemObj> items = null;
+            for (var i = 0; i < 50 && items?.Count != 2; i++, await Task.Delay(100))
+                items = (List<MailAddressItemObj>)(await api.ContactImportFromCenter()).Data;
+
+            // The account's own address is left out; an address stands once, with the name it was given.
+            Assert.Equal(new[] { ("anna@owners.test", "Anna Berg"), ("CARL@charter.test", "Carl") }, items.Select(a => (a.mailAddress, a.name)));
+            // The page sends back the ones the user picked.
+            var picked = JObject.Parse("{\"mailAddressItemList\":[{\"mailAddress\":\"anna@owners.test\",\"name\":\"Anna Berg\"}]}").ToObject<MailAddressImportRequestObj>();
+            await api.ContactImportFromAccount(picked.mailAddressItemList.Select(a => new MailAddress { Email = a.mailAddress, DisplayName = a.name }).ToList(), group.Id);
+            Assert.Equal(("anna@owners.test", "Anna Berg"), (await book.GetContacts(group.Id)).Select(c => (c.Pid, c.Name)).Single());
         }
     }
 }

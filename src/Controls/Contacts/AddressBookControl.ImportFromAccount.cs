@@ -22,9 +22,6 @@ using MsWindow = System.Windows.Window;
 
 namespace LanvaNo.Controls.Contacts
 {
-    // Out of the build until the mail layer (MailAccountVM.Account, ContactImportFromAccountWindow)
-    // joins; then the dispatch in AddressBookControl.cs takes back the line
-    // "case Definition.AppAddressBook_ImportFromAccount: return WithLogging(ImportFromAccount);".
     public partial class AddressBookControl
     {
         private async Task<ApiResult> ImportFromAccount(ApiParams param)
@@ -38,7 +35,7 @@ namespace LanvaNo.Controls.Contacts
                 var mailAccounts = Util.GetMailAccounts(Window.GetWindow(this));
                 // Accounts are matched by exact email address; when none matches, no dialog opens
                 // and the call still returns an empty result.
-                var account = mailAccounts.FirstOrDefault(vm => vm.Account.EmailAddress == body.accountName);
+                var account = mailAccounts.FirstOrDefault(vm => vm.MailAccount.EmailAddress == body.accountName);
                 if (account == null)
                 {
                     return;

@@ -285,6 +285,8 @@ namespace LanvaNo.Controls.Contacts
                     return WithLogging(param => Task.FromResult(EditContact(param)));
                 case Definition.AppAddressBook_GetMailAccounts:
                     return WithLogging(param => Task.FromResult(GetMailAccounts(param)));
+                case Definition.AppAddressBook_ImportFromAccount:
+                    return WithLogging(ImportFromAccount);
                 case Definition.AppAddressBook_ExportContacts:
                     return WithLogging(ExportContacts);
                 case Definition.AppAddressBook_SubmitContacts:

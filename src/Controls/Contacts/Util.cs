@@ -1,7 +1,9 @@
 using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Core;
 using LanvaNo.Types.Contacts;
+using LanvaNo.ViewModel.Mail;
 using LanvaNo.Web.Apps.Contacts;
 using Newtonsoft.Json;
 using System;
@@ -77,6 +79,12 @@ namespace Jaldevo.Core
                 ErrorLog.Logger.Error(ex, work.Method.Name);
             }
         }
+
+        /// <summary>The mail accounts of the program for the window, the default account first.</summary>
+        public static IEnumerable<MailAccountVM> GetMailAccounts(Window owner) => MessageClientVM.GetDefaultMailAccount(owner);
+
+        /// <summary>Where a dialog opens: over its owner's bounds, or centred on the screen.</summary>
+        public static WindowPosition CreateDialogOwner(Window owner, WindowStartupLocation location) => owner.ToWindowPosition(location);
 
         /// <summary>The contact's name, or its e-mail address when it has none.</summary>
         public static string GetFullName(Contact contact) => string.IsNullOrWhiteSpace(contact.Name) ? contact.Pid : contact.Name;

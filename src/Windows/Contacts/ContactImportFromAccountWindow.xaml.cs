@@ -6,8 +6,8 @@ using System.Windows;
 using Jaldevo.App;
 using Jaldevo.App.Web;
 using Jaldevo.Core;
+using Jaldevo.App.Windows;
 using LanvaNo.Web.API;
-using LanvaNo.Windows.ViewModel;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.Types.Mail;
 
@@ -31,7 +31,7 @@ namespace LanvaNo.Windows.Contacts
 
         private void ContactImportFromAccountWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.ClampWindow();
+            this.FitToScreen();
         }
         /// <summary>
         /// Commands can arrive off the UI thread, so they run on the dispatcher at Background
@@ -48,7 +48,7 @@ namespace LanvaNo.Windows.Contacts
         {
             // Only the last path segment selects the command, so "api/x/close_window" and
             // "close_window" behave the same.
-            var cmd = param.path.Split('/').Last();
+            var cmd = param.Action.Split('/').Last();
             if (cmd == "get_mail_addresses")
             {
                 return await GetMailAddresses();
@@ -74,12 +74,12 @@ namespace LanvaNo.Windows.Contacts
         }
         private async Task<ApiResult> ImportMailAddresses(ApiParams param)
         {
-            var data = param.body.AsTypedSchema<MailAddressImportRequestObj>();
+            var data = param.ReadJson<MailAddressImportRequestObj>();
             var mailAddressList = data.mailAddressItemList.Select(
                     item => new MailAddress
                     {
-                        mailAddress = item.mailAddress,
-                        name = item.name
+                        Email = item.mailAddress,
+                        DisplayName = item.name
                     })
                 .ToList();
             // The window closes only after the import call returns; if it throws, the window stays
@@ -87,12 +87,12 @@ namespace LanvaNo.Windows.Contacts
             await MessageAPI.ContactImportFromAccount(mailAddressList, this.contactGroupId);
             // Importing also closes the dialog with a false result, the same as a plain close.
             Close(false);
-            return ApiResult.Success.SetMessage("完成");
+            return new ApiResult(true, null, "完成");
         }
         private ApiResult CloseWindow()
         {
             Close(false);
-            return ApiResult.Success.SetMessage("完成");
+            return new ApiResult(true, null, "完成");
         }
         private void Close(bool dialogResult)
         {
