@@ -6,7 +6,7 @@ namespace LanvaNo.ViewModel
     /// <summary>
     /// What every message in the program's lists has: its labels.
     /// </summary>
-    public abstract class MessageBaseVM : ViewModelBase
+    public abstract partial class MessageBaseVM : ViewModelBase
     {
         public ObservableCollection<MailLabel> Labels { get; } = new ObservableCollection<MailLabel>();
     }

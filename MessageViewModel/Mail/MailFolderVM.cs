@@ -9,7 +9,7 @@ namespace LanvaNo.ViewModel.Mail
     /// A folder of an account's IMAP server in the tree: its counts, its special use, whether it
     /// is a favourite, and the folder jobs (rename, delete, empty, read all, create under it).
     /// </summary>
-    public class MailFolderVM : MailTreeBaseVM
+    public partial class MailFolderVM : MailTreeBaseVM
     {
         private int unreadCount;
         private bool isFavorite;

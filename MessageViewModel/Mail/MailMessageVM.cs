@@ -6,7 +6,7 @@ namespace LanvaNo.ViewModel.Mail
     /// <summary>
     /// A message in one folder of an account's IMAP server, as its list shows it.
     /// </summary>
-    public class MailMessageVM : MessageBaseVM
+    public partial class MailMessageVM : MessageBaseVM
     {
         public MailMessageVM(MailMessageHeader header, MailFolderVM folder)
         {

@@ -1,0 +1,142 @@
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
+using MimeKit;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>
+    /// Listing and reading mail through the folder and message view models as the mail tab's
+    /// controls call them, against Dovecot on this machine.
+    /// </summary>
+    public class MailReadingTests : IClassFixture<MailServersFixture>
+    {
+        private readonly MailServersFixture servers;
+
+        public MailReadingTests(MailServersFixture servers)
+        {
+            this.servers = servers;
+            servers.NewProfile();
+        }
+
+        /// <summary>A registered account with a new folder of its own holding the given messages, in that order.</summary>
+        private async Task<(MailAccountVM, MailFolderVM)> FolderWithAsync(params MimeMessage[] messages)
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            var accountVM = await new MailVM().AddAccountAndApplyMmaAsync(account);
+            var folder = await accountVM.CreateFolderAsync("F" + Guid.NewGuid().ToString("N"));
+            foreach (var message in messages)
+                await MailService.Instance.AppendAsync(account, folder.FullName, message, read: false);
+            return (accountVM, folder);
+        }
+
+        private static MimeMessage Mail(string subject, string text = "Open 20 Dec")
+        {
+            var message = new MimeMessage { Subject = subject, Body = new TextPart("plain") { Text = text } };
+            message.From.Add(MailboxAddress.Parse("owner@ship.test"));
+            message.To.Add(MailboxAddress.Parse(MailServersFixture.User));
+            return message;
+        }
+
+        [Fact]
+        public async Task FolderListsNewestFirstAPageAtATime()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("one"), Mail("two"), Mail("three"));
+
+            await folder.FetchMoreMessages(2);
+            Assert.Equal(3, folder.TotalMessageCount);
+            Assert.Equal(new[] { "three", "two" }, folder.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject));
+            await folder.FetchMoreMessages(2);
+            Assert.Equal(new[] { "three", "two", "one" }, folder.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject));
+        }
+
+        [Fact]
+        public async Task MessageIsReadWithItsAttachmentAndMarkedRead()
+        {
+            var builder = new BodyBuilder { TextBody = "Please find the fixture attached." };
+            builder.Attachments.Add("fixture.txt", new byte[] { 1, 2, 3 });
+            var mail = Mail("Fixture");
+            mail.Body = builder.ToMessageBody();
+            var (_, folder) = await FolderWithAsync(mail);
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)Assert.Single(folder.ThreadMessages);
+
+            await message.LoadMailBodyAsync();
+
+            Assert.Contains("fixture attached", message.Body);
+            Assert.Contains("owner@ship.test", message.From);
+            var attachment = Assert.Single(message.Attachments);
+            Assert.Equal("fixture.txt", attachment.Name);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            await message.SaveAttachmentAsync(attachment, path);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            await folder.LoadMessagesAsync();
+            Assert.True(((MailMessageVM)folder.ThreadMessages[0]).IsRead);
+        }
+
+        [Fact]
+        public async Task MarkedReadMessageMovesToAnotherFolder()
+        {
+            var (account, folder) = await FolderWithAsync(Mail("Cargo"));
+            var other = await account.CreateFolderAsync("G" + Guid.NewGuid().ToString("N"));
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+
+            await message.SetReadAsync(true);
+            await message.MoveToAsync(other);
+
+            Assert.Empty(folder.ThreadMessages);
+            await folder.LoadMessagesAsync();
+            Assert.Empty(folder.ThreadMessages);
+            await other.LoadMessagesAsync();
+            var moved = (MailMessageVM)Assert.Single(other.ThreadMessages);
+            Assert.True(moved.IsRead);
+            Assert.Equal("Cargo", moved.Subject);
+        }
+
+        [Fact]
+        public async Task DeleteGoesToTrashAndFromTrashForGood()
+        {
+            var (account, folder) = await FolderWithAsync(Mail("Old position " + Guid.NewGuid().ToString("N")));
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+            var trash = account.GetFolder(MailFolderType.Trash);
+
+            await message.DeleteAsync();
+            await trash.SearchAsync(message.Subject, null);
+            var trashed = (MailMessageVM)Assert.Single(trash.ThreadMessages);
+            await trashed.DeleteAsync();
+            await trash.SearchAsync(message.Subject, null);
+
+            Assert.Empty(trash.ThreadMessages);
+        }
+
+        [Fact]
+        public async Task SearchFindsTheOneMessageWithTheText()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("Tonnage", "Supramax open Singapore"), Mail("Cargo", "Panamax wanted"), Mail("Other", "Nothing"));
+
+            await folder.SearchAsync("Panamax", DateTime.Today.AddDays(-7));
+
+            Assert.Equal("Cargo", ((MailMessageVM)Assert.Single(folder.ThreadMessages)).Subject);
+            Assert.Equal(1, folder.TotalMessageCount);
+        }
+
+        [Fact]
+        public async Task MessageDeletedOnTheServerMeanwhileLeavesTheList()
+        {
+            var (account, folder) = await FolderWithAsync(Mail("Gone"));
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+            await MailService.Instance.DeleteMessagesAsync(account.MailAccount, folder.FullName, new[] { message.Sid });
+
+            await Assert.ThrowsAsync<MailKit.MessageNotFoundException>(() => message.LoadMailBodyAsync());
+            Assert.Empty(folder.ThreadMessages);
+        }
+    }
+}
