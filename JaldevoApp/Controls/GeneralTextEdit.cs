@@ -12,6 +12,14 @@ namespace Jaldevo.App.Controls
 
         public void SetText(string text) => Text = text ?? string.Empty;
 
+        public void SelectAll() => (EditCore as System.Windows.Controls.TextBox)?.SelectAll();
+
+        public System.Windows.Controls.ScrollBarVisibility HorizontalScrollBarVisibility
+        {
+            get => System.Windows.Controls.ScrollViewer.GetHorizontalScrollBarVisibility(EditCore);
+            set => System.Windows.Controls.ScrollViewer.SetHorizontalScrollBarVisibility(EditCore, value);
+        }
+
         /// <summary>
         /// Focuses the editor; an editor that is not loaded yet takes the focus once it is.
         /// </summary>

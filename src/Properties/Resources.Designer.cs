@@ -58,5 +58,11 @@ namespace LanvaNo.Properties {
                 return ResourceManager.GetString("StrMenuShareProject", resourceCulture);
             }
         }
+            
+        internal static string Файл_не_найден {
+            get {
+                return ResourceManager.GetString("Файл_не_найден", resourceCulture);
+            }
+        }
     }
 }

@@ -7,6 +7,12 @@ public class JaldevoException : Exception
         : base(message)
     {
     }
+
+    /// <summary>The message with what it is about (a file's path, a name).</summary>
+    public JaldevoException(string message, string detail)
+        : base(string.IsNullOrEmpty(detail) ? message : message + " " + detail)
+    {
+    }
 }
 
 public static class JaldevoExceptionExtensions

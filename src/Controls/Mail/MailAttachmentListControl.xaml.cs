@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using LanvaNo.Types.Project;
 using LanvaNo.Types.Mail;
 using System.Collections.ObjectModel;
-using Net.JaldeVo.Seal.v21_1.Common.Sdk.Security;
 
 namespace LanvaNo.Controls.Mail
 {

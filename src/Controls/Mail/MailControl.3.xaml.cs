@@ -326,9 +326,8 @@ namespace LanvaNo.Controls.Mail
         #region "ControlKey 와 F 클릭 시 검색창에 포커스"
         private void UcControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Alt combinations arrive as SystemKey, so this fires on Alt+F.
-            if (e.SystemKey == Key.F)
-                sbSync.Focus();
+            if (e.Key == Key.F && Keyboard.Modifiers == ModifierKeys.Control)
+                SearchBox.Focus();
         }
         #endregion
         #region "ucViewerControl 의 상태 갱신"

@@ -38,8 +38,9 @@ namespace LanvaNo.Controls.Mail
 
         private async void MilcList_CirculateButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
-            var messageVMList = milcList.GetItems();
-            await MoveMessagesAsync(messageVMList, true);
+            var window = Window.GetWindow(this);
+            foreach (var messageVM in milcList.GetItems())
+                await LanvaNo.Windows.Mail.MailWindowExtensions.CirculateMail(window, messageVM);
         }
 
         private async void MilcList_NewLabelButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)

@@ -273,7 +273,7 @@ public partial class MailMessageControl : UserControl
 
     private async void EncodingItem_ItemClick(object s, ItemClickEventArgs ev)
     {
-        var checkItem = s as BarCheckItem;
+        var checkItem = ev.Item as BarCheckItem;
 
         if (checkItem == null) return;
 

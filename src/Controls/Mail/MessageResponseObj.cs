@@ -1,4 +1,3 @@
-using LanvaNo.ViewModels;
 using System.Collections.Generic;
 
 namespace LanvaNo.Controls.Mail {

@@ -64,5 +64,23 @@ namespace LanvaNo.Message.Properties {
                 return ResourceManager.GetString("MSG_SELECT_ACCOUNT", resourceCulture);
             }
         }
+            
+        internal static string ErrorOccuredWhileSavingFIle {
+            get {
+                return ResourceManager.GetString("ErrorOccuredWhileSavingFIle", resourceCulture);
+            }
+        }
+            
+        internal static string DataSavedSuccessfullyForPath {
+            get {
+                return ResourceManager.GetString("DataSavedSuccessfullyForPath", resourceCulture);
+            }
+        }
+            
+        internal static string Notice {
+            get {
+                return ResourceManager.GetString("Notice", resourceCulture);
+            }
+        }
     }
 }

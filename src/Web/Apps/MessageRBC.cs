@@ -164,7 +164,9 @@ namespace LanvaNo.Web.Apps;
 
         private static string GetScheme(string url)
         {
-            return url.Substring(0, url.IndexOf(":", StringComparison.Ordinal));
+            // An origin without a scheme (no ':') has none.
+            int index = url.IndexOf(":", StringComparison.Ordinal);
+            return index < 0 ? "" : url.Substring(0, index);
         }
 
         public Task<ApiResult> PostAsync(ApiParams postData)
@@ -183,7 +185,7 @@ namespace LanvaNo.Web.Apps;
 
             if (command.NoCaseEquals("#IsAppInstalled"))
             {
-                return Application.Current.Dispatcher.Invoke(() => CompleteCardSelectionAsync(postData), DispatcherPriority.Render);
+                return Task.FromResult(ApiResult.Success(new MamdProgram(IsSecureOrigin()).IsInstalled));
             }
 
             return messageApi.PostAsync(postData);

@@ -213,9 +213,7 @@ namespace LanvaNo.Windows.Mail
 
         private Window GetParentWindow()
         {
-            // Parent is the logical parent, not Owner; for a top-level window it is usually null,
-            // so MainWindow.Instance is the usual result.
-            return this.Parent as Window ?? MainWindow.Instance;
+            return this.Owner ?? MainWindow.Instance;
         }
 
         private void PrintButton_Click(object sender, RoutedEventArgs e)
@@ -229,7 +227,7 @@ namespace LanvaNo.Windows.Mail
             {
                 if (messageVM is MailMessageVM mailMessageVM)
                 {
-                    await mailVM.CopyToDraftsBoxAsync(this, mailVM, mailMessageVM);
+                    await MailWindowExtensions.CopyToFolderAsync(this, mailVM, mailMessageVM, true);
                 }
             }
             catch (Exception exception)
@@ -244,7 +242,7 @@ namespace LanvaNo.Windows.Mail
             {
                 if (messageVM is MailMessageVM mailMessageVM)
                 {
-                        await mailVM.MoveToDraftsBoxAsync(this, mailVM, mailMessageVM);
+                        await MailWindowExtensions.MoveToFolderAsync(this, mailVM, mailMessageVM, true);
                 }
             }
             catch (Exception exception)
