@@ -1,7 +1,9 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Label;
 using LanvaNo.ViewModel.Mail;
 using MimeKit;
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -137,6 +139,77 @@ namespace LanvaNo.Tests
 
             await Assert.ThrowsAsync<MailKit.MessageNotFoundException>(() => message.LoadMailBodyAsync());
             Assert.Empty(folder.ThreadMessages);
+        }
+
+        [Fact]
+        public async Task StarAndLabelAreSetAndTakenAwayOnTheServer()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("Starred"));
+            var label = (await new LabelVM().AddAsync(Color.Red, "Firm")).Label;
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+
+            await message.SetFlaggedAsync(true);
+            await message.SetLabelAsync(label, true);
+            await folder.LoadMessagesAsync();
+            var reread = (MailMessageVM)folder.ThreadMessages[0];
+            Assert.True(reread.Flagged);
+            Assert.Equal(label.Id, Assert.Single(reread.Labels).Id);
+
+            await reread.SetLabelAsync(label, false);
+            await folder.LoadMessagesAsync();
+            Assert.Empty(((MailMessageVM)folder.ThreadMessages[0]).Labels);
+        }
+
+        [Fact]
+        public async Task SpamGoesToJunkAndACopyStaysBehind()
+        {
+            var subject = "Cheap bunkers " + Guid.NewGuid().ToString("N");
+            var (account, folder) = await FolderWithAsync(Mail(subject));
+            var other = await account.CreateFolderAsync("C" + Guid.NewGuid().ToString("N"));
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+
+            await message.CopyToAsync(other);
+            await message.SetSpamAsync();
+
+            var junk = account.GetFolder(MailFolderType.Junk);
+            await junk.SearchAsync(subject, null);
+            Assert.Single(junk.ThreadMessages);
+            await other.LoadMessagesAsync();
+            Assert.Single(other.ThreadMessages);
+            await folder.LoadMessagesAsync();
+            Assert.Empty(folder.ThreadMessages);
+        }
+
+        [Fact]
+        public async Task ThreadHoldsTheRepliesButNotOtherMessages()
+        {
+            var first = Mail("Fixture MV Ocean");
+            first.MessageId = "fixture-1@ship.test";
+            var reply = Mail("Re: Fixture MV Ocean");
+            reply.InReplyTo = first.MessageId;
+            reply.References.Add(first.MessageId);
+            var (_, folder) = await FolderWithAsync(first, Mail("Unrelated"), reply);
+            await folder.LoadMessagesAsync();
+            var newest = (MailMessageVM)folder.ThreadMessages[0];
+
+            await newest.LoadThreadMessages();
+
+            Assert.True(newest.HasThreadMessages);
+            Assert.Equal(new[] { "Fixture MV Ocean", "Re: Fixture MV Ocean" }, newest.ThreadMessageCollection.Cast<MailMessageVM>().Select(m => m.Subject));
+        }
+
+        [Fact]
+        public async Task SourceIsTheMessageAsTheServerKeepsIt()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("Source", "Laycan 1-5 Jan"));
+            await folder.LoadMessagesAsync();
+
+            var source = await ((MailMessageVM)folder.ThreadMessages[0]).GetSourceAsync();
+
+            Assert.Contains("Subject: Source", source);
+            Assert.Contains("Laycan 1-5 Jan", source);
         }
     }
 }
