@@ -7,7 +7,10 @@ namespace LanvaNo.ViewModel
     /// </summary>
     public abstract partial class MessageBaseVM
     {
-        /// <summary>Reads the message's body (again), decoded with the given charset or, when null, its own.</summary>
-        public abstract Task LoadMailBodyAsync(string charsetName = null);
+        /// <summary>
+        /// Reads the message's body (again), decoded with the given charset or, when null, its
+        /// own. A message kept only in the program has nothing to read.
+        /// </summary>
+        public virtual Task LoadMailBodyAsync(string charsetName = null) => Task.CompletedTask;
     }
 }

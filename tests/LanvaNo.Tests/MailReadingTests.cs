@@ -211,5 +211,24 @@ namespace LanvaNo.Tests
             Assert.Contains("Subject: Source", source);
             Assert.Contains("Laycan 1-5 Jan", source);
         }
+
+        [Fact]
+        public async Task BodyIsDecodedAgainWithTheChosenEncoding()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            var part = new TextPart("plain");
+            part.SetText(System.Text.Encoding.GetEncoding("windows-1251"), "Судно открыто");
+            part.ContentType.Charset = "iso-8859-1";
+            var mail = Mail("Encoding");
+            mail.Body = part;
+            var (_, folder) = await FolderWithAsync(mail);
+            await folder.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+
+            await message.LoadMailBodyAsync();
+            Assert.DoesNotContain("Судно", message.Body);
+            await message.LoadMailBodyAsync("windows-1251");
+            Assert.Contains("Судно открыто", message.Body);
+        }
     }
 }
