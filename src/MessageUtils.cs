@@ -5,7 +5,7 @@ namespace LanvaNo
     /// <summary>
     /// What the program tells about itself in its messages.
     /// </summary>
-    public static class MessageUtils
+    public static partial class MessageUtils
     {
         /// <summary>The name of the running program.</summary>
         public static string GetApplicationName() => Assembly.GetEntryAssembly()?.GetName().Name;

@@ -11,7 +11,7 @@ namespace Jaldevo.App.Controls
     /// A control that shows its local page (PageUrl) in WebView2 once loaded; the page's requests
     /// reach Run.
     /// </summary>
-    public abstract class BrowserControlBase : UserControl
+    public abstract partial class BrowserControlBase : UserControl
     {
         private readonly WebPageHost host;
 

@@ -10,7 +10,7 @@ namespace Jaldevo.App.Windows
     /// A window that shows its local page (PageUrl) in WebView2 once shown; the page's requests
     /// reach InvokeApi.
     /// </summary>
-    public abstract class ApiWindowBase : BaseWindow
+    public abstract partial class ApiWindowBase : BaseWindow
     {
         private readonly WebPageHost host;
 

@@ -6,7 +6,7 @@ namespace Jaldevo.App.Web
     /// A handler's answer to a page: whether the request succeeded, its data, and on failure the
     /// message. The page receives it as {"id", "result", "data", "message"}.
     /// </summary>
-    public class ApiResult
+    public partial class ApiResult
     {
         public ApiResult(bool result, object data = null, string message = null)
         {

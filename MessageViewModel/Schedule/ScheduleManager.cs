@@ -32,7 +32,6 @@ namespace LanvaNo.ViewModel.Calendar
             public List<ScheduleGroup> Groups { get; set; } = new List<ScheduleGroup>();
             public List<ScheduleCalendar> Calendars { get; set; } = new List<ScheduleCalendar>();
             public List<ScheduleEvent> Events { get; set; } = new List<ScheduleEvent>();
-            public List<MailLabel> Labels { get; set; } = new List<MailLabel>();
             /// <summary>Subscribed calendars' feed addresses by calendar id.</summary>
             public Dictionary<int, string> SubscriptionUrls { get; set; } = new Dictionary<int, string>();
             public List<string> HolidayCountryCodes { get; set; } = new List<string>();
@@ -58,6 +57,13 @@ namespace LanvaNo.ViewModel.Calendar
                 return data;
             }
         }
+
+        /// <summary>How often the subscribed calendars are fetched: the calendar subscription option.</summary>
+        public ScheduleSubscribeInterval SelectedSubscribeInterval
+            => (ScheduleSubscribeInterval)OptionStore.Load<CalendarSubscribeOption>("CalendarSubscribe").SubscribeIntervalMinutes;
+
+        /// <summary>Raised when the subscription interval is changed.</summary>
+        public event System.EventHandler<ScheduleSubscribeInterval> SubscribeIntervalChanged;
 
         public int NewId() => (data ?? Current).NextId++;
 

@@ -52,20 +52,28 @@ namespace LanvaNo.ViewModel.Schedule
         /// </summary>
         public async Task ScheduleSubscribeSynchronize()
         {
-            foreach (var subscription in Data.SubscriptionUrls.ToList())
+            SetLoading(true);
+            try
             {
-                string text;
-                try
+                foreach (var subscription in Data.SubscriptionUrls.ToList())
                 {
-                    text = await Http.GetStringAsync(subscription.Value);
+                    string text;
+                    try
+                    {
+                        text = await Http.GetStringAsync(subscription.Value);
+                    }
+                    catch (HttpRequestException)
+                    {
+                        continue;
+                    }
+                    Data.Events.RemoveAll(e => e.CalendarId == subscription.Key);
+                    foreach (var e in ReadEvents(text, subscription.Key))
+                        Add(e);
                 }
-                catch (HttpRequestException)
-                {
-                    continue;
-                }
-                Data.Events.RemoveAll(e => e.CalendarId == subscription.Key);
-                foreach (var e in ReadEvents(text, subscription.Key))
-                    Add(e);
+            }
+            finally
+            {
+                SetLoading(false);
             }
             Save(true);
         }

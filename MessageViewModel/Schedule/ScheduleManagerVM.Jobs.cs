@@ -21,7 +21,7 @@ namespace LanvaNo.ViewModel.Schedule
         public ScheduleManagerVM(Calendar.ScheduleManager store)
         {
             this.store = store;
-            Labels = new ObservableCollection<MailLabel>(Data.Labels);
+            RefreshTree();
         }
 
         private Calendar.ScheduleManager.Data Data => store.Current;
@@ -34,8 +34,6 @@ namespace LanvaNo.ViewModel.Schedule
         public bool IsLoading { get; private set; }
 
         public bool IsSelected { get; set; }
-
-        public ObservableCollection<MailLabel> Labels { get; }
 
         public ViewSettings Options => new ViewSettings { Option = Data.ViewOption, SplitView = Data.SplitView };
 
@@ -54,6 +52,7 @@ namespace LanvaNo.ViewModel.Schedule
         private void Save(bool eventsChanged = false)
         {
             store.Save();
+            RefreshTree();
             if (eventsChanged)
             {
                 RefreshEvents = true;
@@ -191,6 +190,7 @@ namespace LanvaNo.ViewModel.Schedule
                 Data.ViewOption.TimeScale = TimeSpan.FromMinutes(timeScaleMinutes.Value);
             Data.SplitView = splitView ?? Data.SplitView;
             Save();
+            ViewOptions.Changed();
         }
 
         /// <summary>
@@ -200,6 +200,7 @@ namespace LanvaNo.ViewModel.Schedule
         public Task<List<EventOccurrence>> GetEventsInRangeAsync(DateTime start, DateTime end, ScheduleEventLabelFilter filter)
         {
             RefreshEvents = false;
+            SelectedLabels = filter?.IdList.ToList();
             var visible = Data.Calendars.Where(c => c.IsVisible).Select(c => c.Id).ToHashSet();
             var list = Data.Events
                 .Where(e => visible.Contains(e.CalendarId))
@@ -332,13 +333,7 @@ namespace LanvaNo.ViewModel.Schedule
 
         internal void SaveEvents() => Save(true);
 
-        internal MailLabel AddLabel(string name, Color color)
-        {
-            var label = new MailLabel { Id = Guid.NewGuid().ToString("N"), Name = name, Color = color };
-            Data.Labels.Add(label);
-            Labels.Add(label);
-            Save();
-            return label;
-        }
+        /// <summary>A new label, kept with the mail labels.</summary>
+        internal MailLabel AddLabel(string name, Color color) => LabelList.AddAsync(color, name).Result.Label;
     }
 }

@@ -94,6 +94,7 @@ namespace MessageLauncher
         private readonly Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM> vesselManagerVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselManagerVM>();
         private readonly Lazy<LanvaNo.ViewModel.Area.AreaManagerVM> areaManagerVM = new Lazy<LanvaNo.ViewModel.Area.AreaManagerVM>();
         private readonly Lazy<LanvaNo.ViewModel.Project.ProjectVM> projectVM = new Lazy<LanvaNo.ViewModel.Project.ProjectVM>();
+        private readonly Lazy<LanvaNo.ViewModel.Mail.MailVM> mailVM = new Lazy<LanvaNo.ViewModel.Mail.MailVM>();
 
         private ViewModelFactory()
         {
@@ -130,6 +131,10 @@ namespace MessageLauncher
         public LanvaNo.ViewModel.Area.AreaManagerVM AreaManagerVM => Resolve(areaManagerVM);
         /// <summary>The project tab's view model; the tab loads it (LoadAsync) once the user has signed in.</summary>
         public LanvaNo.ViewModel.Project.ProjectVM ProjectVM => Resolve(projectVM);
+        /// <summary>The schedule tab's view model (the one that the schedule page's handler reaches through VMLocator).</summary>
+        public LanvaNo.ViewModel.Schedule.ScheduleManagerVM ScheduleManagerVM => VMLocator.ScheduleManager;
+        /// <summary>The mail view model, made once, that the schedule tab opens the options with.</summary>
+        public LanvaNo.ViewModel.Mail.MailVM MailVM => Resolve(mailVM);
 
         private static T Resolve<T>(Lazy<T> service) => service.Value;
 

@@ -1,9 +1,6 @@
 using Microsoft.Identity.Client;
+using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
-using Jaldevo.DataSync;
-using Jaldevo.Forms;
-using LanvaNo.Cloud;
-using LanvaNo.Converters.Schedule;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Schedule;
@@ -15,12 +12,8 @@ using LanvaNo.Windows;
 using LanvaNo.Windows.Mail;
 using LanvaNo.Windows.Schedule;
 using LanvaNo.Types;
-using LanvaNo.Types.Cloud;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Schedule;
-using Jaldevo.Utils;
-using Jaldevo.Windows;
-using Jaldevo.Windows.Schedule;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -33,7 +26,7 @@ using Forms = System.Windows.Forms;
 
 namespace LanvaNo.Controls.Schedule {
     public partial class ScheduleManagerControl : BrowserControlBase {
-        private ScheduleVM ScheduleVM => this.ViewModel.GetRootViewModel<ScheduleVM>();
+        private ScheduleManagerVM ScheduleVM => this.ViewModel;
         private ScheduleManagerVM ViewModel => this.GetViewModel<ScheduleManagerVM>();
 
         protected override string ControlKey => nameof(ScheduleManagerControl);
@@ -60,8 +53,8 @@ namespace LanvaNo.Controls.Schedule {
             var path = "index.html";
             var initId = this.GetInitId();
             var queries = new Dictionary<string, string>();
-            // The theme value depends on whether the active user's license is active.
-            queries[LanvaNo.ViewModel.WebApps.WebAppsManagerVM.ThumbnailQuery] = CloudUser.ActiveUser.License.IsActive ? WebAppsManagerVM.DarkThemeValue : WebAppsManagerVM.LightThemeValue;
+            // The theme value follows the user's theme option.
+            queries[LanvaNo.ViewModel.WebApps.WebAppsManagerVM.ThemeQuery] = CurrentUserProvider.Current.IsLightTheme ? WebAppsManagerVM.LightThemeValue : WebAppsManagerVM.DarkThemeValue;
             // The current UI culture name goes into the cache-bust query, so switching language
             // yields a different URL.
             queries[LanvaNo.ViewModel.WebApps.WebAppsManagerVM.CacheBustQuery] = CultureInfo.CurrentUICulture.Name;
@@ -222,7 +215,7 @@ namespace LanvaNo.Controls.Schedule {
                 if (!this.isClosed) {
                     // The status payload is read on the UI thread when the post runs, so it
                     // reflects state at send time rather than when the change was raised.
-                    this.PostMessageToPage("ScheduleStatus", this.scheduleHandler.GetStatus());
+                    this.PostMessageToPage("ScheduleStatus", this.scheduleHandler.BuildStatus());
                 }
             });
         }
@@ -236,34 +229,31 @@ namespace LanvaNo.Controls.Schedule {
         }
 
         /// <summary>
-        /// Page requests run on a thread-pool task, so handlers that open WPF windows directly
-        /// depend on what those helpers do about threads. RegisterCloudCalendar marshals to the UI
-        /// thread itself. Names not listed here go to the schedule handler.
+        /// Page requests that open dialogs and windows run on the UI thread. Names not listed here
+        /// go to the schedule handler.
         /// </summary>
-        public override Task<ApiResult> InvokeWebApi(ApiParams param) {
-            var name = param.Name;
+        public override Task<ApiResult> InvokeApiAsync(ApiParams param) {
+            var name = param.Action;
             switch (name) {
-                case "ImportScheduleData": return Task.Run(() => this.ImportIcsFile(param));
-                case "ExportCalendarData": return Task.Run(() => this.ExportCalendar(param));
-                case "DeleteGroupData": return Task.Run(() => this.DeleteGroup(param));
-                case "DeleteCalendarData": return Task.Run(() => this.DeleteCalendar(param));
-                case "DeleteEventData": return Task.Run(() => this.DeleteEvent(param));
-                case "ExportEventData": return Task.Run(() => this.ExportEvent(param));
-                case "NewEventLabelData": return Task.Run(() => this.NewEventLabel(param));
-                // Task.FromResult wraps the synchronous result, so Task.Run unwraps it into a
-                // Task<ApiResult> like the async cases.
-                case "RegisterCalendarData": return Task.Run(() => Task.FromResult(this.RegisterCloudCalendar()));
-                case "ShowOptionData": return Task.Run(() => this.OpenSettings());
-                case "ShowMailLabels": return Task.Run(() => Task.FromResult(this.OpenLabels()));
-                case "ShowEventEditing": return Task.Run(() => Task.FromResult(this.OpenEventEditor(param)));
+                case "ImportScheduleData": return this.RunOnUIThread(() => this.ImportIcsFile(param));
+                case "ExportCalendarData": return this.RunOnUIThread(() => this.ExportCalendar(param));
+                case "DeleteGroupData": return this.RunOnUIThread(() => this.DeleteGroup(param));
+                case "DeleteCalendarData": return this.RunOnUIThread(() => this.DeleteCalendar(param));
+                case "DeleteEventData": return this.RunOnUIThread(() => this.DeleteEvent(param));
+                case "ExportEventData": return this.RunOnUIThread(() => this.ExportEvent(param));
+                case "NewEventLabelData": return this.RunOnUIThread(() => this.NewEventLabel(param));
+                case "RegisterCalendarData": return this.RunOnUIThread(() => Task.FromResult(this.RegisterCloudCalendar()));
+                case "ShowOptionData": return this.RunOnUIThread(() => this.OpenSettings());
+                case "ShowMailLabels": return this.RunOnUIThread(() => Task.FromResult(this.OpenLabels()));
+                case "ShowEventEditing": return this.RunOnUIThread(() => Task.FromResult(this.OpenEventEditor(param)));
             }
-            return this.scheduleHandler.HandleApi(param);
+            return this.scheduleHandler.Run(param);
         }
 
         private async Task<ApiResult> ImportIcsFile(ApiParams param) {
             var request = param.To<ScheduleCalendarRequestObj>();
             var vm = this.ViewModel;
-            var calendarId = request.Id;
+            var calendarId = request.CalendarId;
             // The result is discarded; the lookup happens before the dialog opens. Id is read
             // through Value, so a request without an id throws here.
             vm.GetCalendar(calendarId.Value);
@@ -287,14 +277,14 @@ namespace LanvaNo.Controls.Schedule {
 
         private ApiResult OpenEventEditor(ApiParams param) {
             var request = param.To<ScheduleOpenEventObj>();
-            ScheduleEditWindowUtil.Open(request, CR_Controls.GetActiveWindow(this));
+            ScheduleEventEditWindow.Open(request, CR_Controls.GetActiveWindow(this));
             return new ApiResult();
         }
 
         private async Task<ApiResult> ExportCalendar(ApiParams param) {
             var request = param.To<ScheduleCalendarRequestObj>();
             var vm = this.ViewModel;
-            var calendarId = request.Id;
+            var calendarId = request.CalendarId;
             var calendar = vm.GetCalendar(calendarId.Value);
             Forms.SaveFileDialog dialog = null;
             try {
@@ -317,11 +307,11 @@ namespace LanvaNo.Controls.Schedule {
         private async Task<ApiResult> DeleteGroup(ApiParams param) {
             var request = param.To<ScheduleGroupRequestObj>();
             var vm = this.ViewModel;
-            var groupId = request.Id;
+            var groupId = request.GroupId;
             var group = vm.GetGroup(groupId.Value);
             var message = group.Type == ScheduleGroupType.Subscription ? "Do you want to unsubscribe the selected group?" : "Do you want to delete the selected group?";
             if (this.ShowConfirmationDialog(message)) {
-                await vm.DeleteScheduleGroup(group);
+                await vm.DeleteGroupAsync(group.Id);
             }
             return new ApiResult();
         }
@@ -329,11 +319,11 @@ namespace LanvaNo.Controls.Schedule {
         private async Task<ApiResult> DeleteCalendar(ApiParams param) {
             var request = param.To<ScheduleCalendarRequestObj>();
             var vm = this.ViewModel;
-            var calendarId = request.Id;
+            var calendarId = request.CalendarId;
             var calendar = vm.GetCalendar(calendarId.Value);
             var message = "Do you want to delete the selected calendar?";
             if (this.ShowConfirmationDialog(message)) {
-                await vm.DeleteScheduleCalendar(calendar);
+                await vm.DeleteCalendarAsync(calendar.Id);
             }
             return new ApiResult();
         }
@@ -341,17 +331,17 @@ namespace LanvaNo.Controls.Schedule {
         private async Task<ApiResult> DeleteEvent(ApiParams param) {
             var request = param.To<ScheduleEventActionObj>();
             var vm = this.ViewModel;
-            var eventId = request.ToEventId();
+            var eventId = request.Target.ToTarget();
             // The occurrence is selected before the confirmation, so it shows as selected while
             // the user decides. DeleteAll chooses between the single occurrence and the whole
             // series.
-            await vm.SelectEventOccurrence(eventId, request.DeleteAll);
+            await vm.SelectEventOccurrence(eventId, request.AllSeries);
             var message = "Do you want to delete the selected event?";
             if (this.ShowConfirmationDialog(message)) {
-                await vm.DeleteScheduleEvents(eventId, request.DeleteAll);
+                await vm.DeleteEventAsync(eventId, request.AllSeries);
                 // Closes any open editor for the deleted event, only after the delete has been
                 // awaited.
-                ScheduleEditWindowUtil.CloseEditor(eventId, request.DeleteAll);
+                ScheduleEventEditWindow.CloseDeletedEventWindows(eventId, request.AllSeries);
             }
             return new ApiResult();
         }
@@ -359,19 +349,19 @@ namespace LanvaNo.Controls.Schedule {
         private async Task<ApiResult> ExportEvent(ApiParams param) {
             var request = param.To<ScheduleEventActionObj>();
             var vm = this.ViewModel;
-            var eventId = request.ToEventId();
+            var eventId = request.Target.ToTarget();
             // The occurrence is queried only to seed the file name from its subject.
-            var eventOccurrence = await vm.EventOccurrenceQuery(eventId);
+            var eventOccurrence = await vm.GetEventOccurrenceAsync(eventId);
 
             Forms.SaveFileDialog dialog = null;
             try {
                 dialog = new Forms.SaveFileDialog();
                 dialog.Title = "Export";
-                dialog.FileName = eventOccurrence.Model.Subject;
+                dialog.FileName = eventOccurrence.Event.Title;
                 dialog.CreatePrompt = false;
                 dialog.OverwritePrompt = true;
                 if (dialog.ShowDialog() == Forms.DialogResult.OK) {
-                    await vm.ScheduleSave(eventId, request.DeleteAll, dialog.FileName);
+                    await vm.ScheduleSave(eventId, request.AllSeries, dialog.FileName);
                     CR_Showing.ShowMessageBox(this, "End export.");
                 }
             }
@@ -384,7 +374,7 @@ namespace LanvaNo.Controls.Schedule {
         private async Task<ApiResult> NewEventLabel(ApiParams param) {
             var request = param.To<ScheduleEventActionObj>();
             var vm = this.ViewModel;
-            var eventId = request.ToEventId();
+            var eventId = request.Target.ToTarget();
             // Passing true selects with the same flag DeleteEvent uses for DeleteAll, applied
             // before the label dialog opens.
             await vm.SelectEventOccurrence(eventId, true);
@@ -511,7 +501,7 @@ namespace LanvaNo.Controls.Schedule {
                     await this.ViewModel.SynchronizeGroupData().ConfigureAwait(true);
                 }
                 catch (Exception ex) {
-                    Logger.WriteExceptionLog(ex, nameof(ScheduleManagerControl), nameof(this.ConnectedGroupsSynchronizeTimer_Tick));
+                    Jaldevo.App.Tools.Logger.Instance.LogError(nameof(ScheduleManagerControl) + "." + nameof(this.ConnectedGroupsSynchronizeTimer_Tick), ex);
                 }
             }
         }

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Jaldevo.App.Common;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using App = System.Windows.Application;
 using LanvaNo.Common;
 using LanvaNo.Controls;
@@ -21,7 +21,7 @@ using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Windows.Schedule;
 
-public partial class ScheduleEventEditWindow : WebAppWindow
+public partial class ScheduleEventEditWindow : ApiWindowBase
 {
 	private bool allowClose;
 
@@ -29,7 +29,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 
 	private bool closePending;
 
-	protected override string StartUrl
+	protected override string PageUrl
 	{
 		get
 		{
@@ -59,17 +59,17 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 	private static ScheduleEventEditWindow FindOpenedEditWindow(ScheduleOpenEventObj request)
 	{
 		// New events have no id to match, so every new-event request gets its own window.
-		if (!request.IsExistingEvent)
+		if (!request.IsExistingEvent())
 		{
 			return null;
 		}
-		ScheduleManagerVM.EventTarget target = new ScheduleManagerVM.EventTarget(request.Event);
-		return Vm.OpenedWindows.OfType<ScheduleEventEditWindow>().FirstOrDefault(isEditingThisOccurrence);
+		ScheduleManagerVM.EventTarget target = request.Target.ToTarget();
+		return App.Current.Windows.OfType<ScheduleEventEditWindow>().FirstOrDefault(isEditingThisOccurrence);
 		bool isEditingThisOccurrence(ScheduleEventEditWindow window)
 		{
 			if (IsOpen(window))
 			{
-				return window.IsEditing(target.EventId, GetEditingOccurrenceIndex(request));
+				return window.IsEditing(target.Id, GetEditingOccurrenceIndex(request));
 			}
 			return false;
 		}
@@ -80,7 +80,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		// With no occurrence index the target is the whole event, so every window on that event
 		// closes, whatever occurrence it edits.
 		bool isWholeEventDeleted = allSeries || !target.OccurrenceIndex.HasValue;
-		foreach (ScheduleEventEditWindow item in Vm.OpenedWindows.OfType<ScheduleEventEditWindow>().Where(isEditingTargetEvent).ToList())
+		foreach (ScheduleEventEditWindow item in App.Current.Windows.OfType<ScheduleEventEditWindow>().Where(isEditingTargetEvent).ToList())
 		{
 			item.CloseWithoutConfirm();
 		}
@@ -92,15 +92,15 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 			}
 			if (isWholeEventDeleted)
 			{
-				return window.IsEditingEvent(target.EventId);
+				return window.IsEditingEvent(target.Id);
 			}
-			return window.IsEditing(target.EventId, target.OccurrenceIndex);
+			return window.IsEditing(target.Id, target.OccurrenceIndex);
 		}
 	}
 
 	internal static void CloseAllWithoutConfirm()
 	{
-		foreach (ScheduleEventEditWindow item in Vm.OpenedWindows.OfType<ScheduleEventEditWindow>().Where((ScheduleEventEditWindow x) => IsValid(x)).ToList())
+		foreach (ScheduleEventEditWindow item in App.Current.Windows.OfType<ScheduleEventEditWindow>().Where((ScheduleEventEditWindow x) => IsValid(x)).ToList())
 		{
 			item.CloseWithoutConfirm();
 		}
@@ -121,20 +121,20 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 	/// </summary>
 	private static int? GetEditingOccurrenceIndex(ScheduleOpenEventObj request)
 	{
-		if (request.EditWholeSeries)
+		if (request.AllSeries)
 		{
 			return null;
 		}
-		return request.Event.OccurrenceIndex;
+		return request.Target.OccurrenceIndex;
 	}
 
 	private bool IsEditingEvent(int eventId)
 	{
-		if (!request.IsExistingEvent)
+		if (!request.IsExistingEvent())
 		{
 			return false;
 		}
-		return request.Event.EventId == eventId;
+		return request.Target.Id == eventId;
 	}
 
 	private bool IsEditing(int eventId, int? occurrenceIndex)
@@ -146,9 +146,9 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		return GetEditingOccurrenceIndex(request) == occurrenceIndex;
 	}
 
-	public override Task<ApiResult> HandleApiCall(ApiParams param)
+	public override Task<ApiResult> ExecuteAsync(ApiParams param)
 	{
-		switch (ApiUtils.GetAction(param.Name, "ScheduleEvent"))
+		switch (ApiUtils.GetAction(param.Action, "ScheduleEvent"))
 		{
 		case "Save":
 			return UiAsync(() => SaveEvent(param));
@@ -159,7 +159,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		case "Close":
 			return UiAsync(() => Task.FromResult(CloseEditWindow()));
 		default:
-			return handler.HandleApiCall(param);
+			return handler.Run(param);
 		}
 	}
 
@@ -173,14 +173,19 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		saving = true;
 		try
 		{
-			ScheduleEventEditVM.EditData data = handler.GetEditData(param);
+			ScheduleEventEditVM.EditData data = handler.ParseEditData(param);
 			// Answering "Cancel" to the recurrence prompt keeps the window open and reports
 			// failure to the page.
 			if (viewModel.IsRecurrenceChanged(data) && Equals(MessageUtils.Ask(this, "Recurring event", "Save the changes to all occurrences?", Orientation.Horizontal), "Cancel"))
 			{
 				return new ApiResult(false);
 			}
-			await viewModel.SaveEvent(data);
+			// The editor refuses an event that ends before it starts, a read-only event and a
+			// calendar that can't take events; the window then stays open.
+			if (!await viewModel.SaveEvent(data))
+			{
+				return new ApiResult(false);
+			}
 			allowClose = true;
 			// Close is queued rather than called so the API result reaches the page before the
 			// window starts closing.
@@ -200,8 +205,8 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 			return new ApiResult(false);
 		}
 		ScheduleOpenEventObj duplicateRequest = new ScheduleOpenEventObj();
-		duplicateRequest.Event = request.Event;
-		duplicateRequest.Action = "Duplicate";
+		duplicateRequest.Target = request.Target;
+		duplicateRequest.Mode = "Duplicate";
 		// The duplicate is opened before this window closes; a duplicate is not an existing event,
 		// so Open never reuses a window for it.
 		Open(duplicateRequest, Owner);
@@ -219,7 +224,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 			return new ApiResult(null);
 		}
 		MailLabel label = await viewModel.CreateLabel(labelWindow.Label.Name, labelWindow.Label.Color);
-		return new ApiResult(WebUtils.ToWebLabel(label));
+		return new ApiResult(ScheduleLabelObj.From(label));
 	}
 
 	private ApiResult CloseEditWindow()
@@ -251,7 +256,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		{
 			// Until the page is ready there is nothing to ask the script about, so the window
 			// counts as unchanged and closes without a prompt.
-			bool hasChanges = handler.IsReady;
+			bool hasChanges = handler.IsLoaded;
 			if (hasChanges)
 			{
 				hasChanges = await HasChanges();
@@ -264,7 +269,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		}
 		catch (Exception ex)
 		{
-			LogManager.Default.Error(ex);
+			Jaldevo.App.Tools.Logger.Instance.LogError("ScheduleEventEditWindow.OnClosing", ex);
 		}
 		finally
 		{
@@ -284,7 +289,7 @@ public partial class ScheduleEventEditWindow : WebAppWindow
 		{
 			// If the script cannot run, the window counts as unchanged, so close and duplicate go
 			// ahead without a prompt.
-			Log.Warn(ex, "ScheduleEventEditWindow", "Could not check the event for changes.");
+			Jaldevo.App.Tools.Logger.Instance.LogError("ScheduleEventEditWindow: Could not check the event for changes.", ex);
 			return false;
 		}
 	}
