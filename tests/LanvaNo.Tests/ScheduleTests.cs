@@ -168,6 +168,46 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task LabelMadeForAnEvent_IsAMailLabel_AndFiltersTheEvent()
+        {
+            var profile = LanvaNo.Core.UserProfile.Active;
+            LanvaNo.Core.UserProfile.Active = new LanvaNo.Core.UserProfile(folder);
+            try
+            {
+                Assert.True(await SaveInEditor(new { Title = "Survey", Start = "2026-03-02T09:00:00", End = "2026-03-02T10:00:00" }));
+                var id = (int)(await List("2026-03-01T00:00:00", "2026-04-01T00:00:00")).Single()["Id"];
+
+                // As the schedule tab makes a label for an event.
+                await VMLocator.ScheduleManager.NewScheduleEventLabel(new ScheduleManagerVM.EventTarget { Id = id }, System.Drawing.Color.Red, "Urgent");
+
+                var label = (await Call("getoptionlabels")).Single();
+                Assert.Equal("Urgent", (string)label["Name"]);
+                Assert.Equal((string)label["Id"], new LanvaNo.ViewModel.Label.LabelVM().Labels.Single().Id);
+                var filtered = await Call("loadoccurrence3", new { Start = "2026-03-01T00:00:00", End = "2026-04-01T00:00:00", LabelFilter = new { LabelIds = new[] { (string)label["Id"] }, IncludeNoLabel = false } });
+                Assert.Equal(id, (int)filtered.Single()["Id"]);
+            }
+            finally
+            {
+                LanvaNo.Core.UserProfile.Active = profile;
+            }
+        }
+
+        [Fact]
+        public async Task Tree_IsRebuiltWhenCalendarsChange_NotWhenTheViewDoes()
+        {
+            var changes = 0;
+            VMLocator.ScheduleManager.Tree.CollectionChanged += (s, e) => changes++;
+
+            await Call("viewtype", new { ViewMode = "Week", DayCount = 7 });
+            Assert.Equal(0, changes);
+
+            var group = (int)VMLocator.ScheduleManager.Tree.Single().Model.Id;
+            await Call("createcalendar", new { GroupId = group, Name = "Fixtures", Color = "#336699" });
+            Assert.NotEqual(0, changes);
+            Assert.Contains(VMLocator.ScheduleManager.Tree.Single().Items, c => c.Model.Name == "Fixtures");
+        }
+
+        [Fact]
         public async Task ViewTypeAndTimeScale_AreKept()
         {
             await Call("viewtype", new { ViewMode = "Week", DayCount = 7, SplitView = true });

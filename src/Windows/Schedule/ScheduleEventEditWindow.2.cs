@@ -16,6 +16,7 @@ using LanvaNo.Controls;
 using LanvaNo.MessageCore;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Schedule;
+using LanvaNo.ViewModel.WebApps;
 using LanvaNo.Web.Apps.Schedule;
 using LanvaNo.Windows.Mail;
 
@@ -40,6 +41,8 @@ public partial class ScheduleEventEditWindow : ApiWindowBase
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("CalendarMode", ProjectUtils.IsPersonalProject(ProjectUtils.GetProject(IM3App.ProjectId)) ? "Schedule" : "TeamEvent");
 			dictionary.Add("EventId", WebUtils.Serialize(this.request));
+			dictionary.Add(WebAppsManagerVM.ThemeQuery, CurrentUserProvider.Current.IsLightTheme ? WebAppsManagerVM.LightThemeValue : WebAppsManagerVM.DarkThemeValue);
+			dictionary.Add("TimeZone", TimeZoneInfo.Local.Id);
 			return WebApps.GetAppUrl(text, userConfig.GetWindowQuery(text2, name, dictionary));
 		}
 	}
