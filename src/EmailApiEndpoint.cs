@@ -3,26 +3,8 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Jaldevo.App.Web;
-using LanvaNo.Web;
-using LanvaNo.Data.Maria.Users;
-using LanvaNo.Data.Maria;
-using LanvaNo.Data.Maria.Users.Auth;
 using LanvaNo.Types;
-using LanvaNo.Types.Data;
 using Newtonsoft.Json;
-using LanvaNo.Types.Users;
-using LanvaNo.Types.Enterprise;
-using LanvaNo.Types.User.Org;
-using LanvaNo.Service;
-using LanvaNo.Types.Service;
-using LanvaNo.Types.Bunker;
-using LanvaNo.Types.Service.Popbill;
-using LanvaNo.Types.QueryFilter;
-using LanvaNo.Types.User.MyCalendar.Event;
-using LanvaNo.Types.User.MyCalendar.Event.Recurrence;
-using LanvaNo.Data.Maria.User.MyCalendar.Event;
-using LanvaNo.Data.Maria.Customer;
-using LanvaNo.Types.Customer;
 
 public partial class EmailApiEndpoint
 {
@@ -40,6 +22,6 @@ public partial class EmailApiEndpoint
             Helpers.SendEmail(Helpers.IsTest ?  "tester@mail.example":msg.Key, msg.Value.ToString());
         }
 
-        return Task.FromResult(ApiResult.Succeeded());
+        return Task.FromResult(ApiResult.Success());
     }
 }

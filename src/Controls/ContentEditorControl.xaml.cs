@@ -11,16 +11,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DevExpress.Xpf.Editors;
-using MessageCore.Message.Task;
 using MessageViewModel;
-using MessageViewModel.Opinion;
 using Microsoft.Web.WebView2.Core;
-using LanvaNo.PopupWindows;
 using LanvaNo.Types.Project;
-using LanvaNo.ViewModels.Project;
-using JaldevoApp.Web;
-using JaldevoCore.Security;
-using LanvaNo.Resources;
 
 namespace LanvaNo.Controls
 {
@@ -151,7 +144,7 @@ namespace LanvaNo.Controls
                 await Task.Delay(100);
             }
 
-            if (editContent.IsEditorLoaded)
+            if (editContent.IsInitialized)
             {
                 return;
             }
@@ -160,7 +153,7 @@ namespace LanvaNo.Controls
             {
                 isLoadingWebBrowser = true;
 
-                await editContent.InitEditorWebBrowser(this, webBrowser, GetCurrentEditorTheme(), UIOptionManager.GetGeneralOption().IsDarkTheme);
+                await editContent.Initialize(this, webBrowser, GetCurrentEditorTheme(), UIOptionManager.GetGeneralOption().IsDarkTheme);
 
                 // Theme listening and the saved zoom are applied only after the browser has
                 // initialized.
@@ -231,7 +224,7 @@ namespace LanvaNo.Controls
             DarkEditorThemeRegistryName = theme;
             SetValue(DarkEditorThemePropertyKey, theme);
 
-            await editContent.SetEditorTheme(theme);
+            await editContent.SetTheme(theme);
         }
 
         private void SetUIOptionEventListener(bool attach)
@@ -247,12 +240,12 @@ namespace LanvaNo.Controls
 
         private async void GeneralOption_IsDarkThemeChanged(object sender, bool e)
         {
-            await editContent.SetEditorTheme(GetCurrentEditorTheme());
+            await editContent.SetTheme(GetCurrentEditorTheme());
         }
 
         public async Task<string> GetHtmlContent()
         {
-            return await editContent.GetHtmlContent();
+            return await editContent.GetHtml();
         }
 
         public async Task<string> GetPlainText()
@@ -278,7 +271,7 @@ namespace LanvaNo.Controls
                     IsEnabled = false;
                 }
 
-                await editContent.SetHtmlContent(html);
+                await editContent.SetHtml(html);
             }
             finally
             {
@@ -431,14 +424,14 @@ namespace LanvaNo.Controls
 
         public async Task FocusToEditor()
         {
-            await editContent.FocusFirst();
+            await editContent.SetFocus();
 
             webBrowser.Focus();
         }
 
         public async Task FocusToEditorAfterPosition(int position)
         {
-            await editContent.FocusFirstAfterPosition(position);
+            await editContent.SetFocusAfterPosition(position);
 
             webBrowser.Focus();
         }

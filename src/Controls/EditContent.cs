@@ -13,7 +13,7 @@ using System.Windows.Threading;
 
 namespace LanvaNo.Controls
 {
-	public class EditContent : IDisposable
+	public partial class EditContent : IDisposable
 	{
 		public event EventHandler ContentChanged;
 		private ContentEditorControl control;

@@ -70,9 +70,8 @@ namespace LanvaNo.Controls
             else if (DefaultUtcDateTime is DateTime defaultUtcDate)
                 dateTime = defaultUtcDate;
             else
-                dateTime = System.DateTime.Now;
-			// The picker's value is always marked UTC; the fallback to Now only relabels local
-			// time as UTC without converting.
+                dateTime = System.DateTime.UtcNow;
+			// The picker's value is always marked UTC, as are the edit value and the default.
 			dateTimePicker.Value = System.DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
 			// The picker shows local wall-clock time derived from the stored value.
 			dateTimePicker.TimeOfDay = dateTime.ToLocalTimeOfDay(TimeZoneInfo.Local);

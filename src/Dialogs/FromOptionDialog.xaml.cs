@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Settings;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Types.Mail;
 using Jaldevo.App.Windows;

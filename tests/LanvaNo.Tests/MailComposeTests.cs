@@ -158,6 +158,36 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task PageRequestToSendGoesOutFromTheDefaultAccount()
+        {
+            var account = await RegisterAsync();
+            new MailVM();
+            var text = "Position list " + Guid.NewGuid().ToString("N");
+            var messages = new Newtonsoft.Json.Linq.JObject { [MailServersFixture.User] = "<p>" + text + "</p>" };
+            var request = new Jaldevo.App.Web.ApiParams("SendEmail", new Newtonsoft.Json.Linq.JObject { ["ApiSource"] = "Email", ["messages"] = messages.ToString() });
+            var endpoint = new EmailApiEndpoint();
+
+            Assert.True(endpoint.IsAuthorized(request));
+            Assert.True((await endpoint.Run(request)).Result);
+
+            var inbox = account.GetFolder(MailFolderType.Inbox);
+            for (var i = 0; i < 50; i++)
+            {
+                foreach (var message in (await inbox.GetMessagesAsync()).Where(m => string.IsNullOrEmpty(m.Subject)))
+                {
+                    var received = await MailService.Instance.GetMessageAsync(account.MailAccount, inbox.FullName, message.Sid);
+                    if (received.HtmlBody.Contains(text))
+                    {
+                        Assert.Equal(MailServersFixture.User, received.From.Mailboxes.Single().Address);
+                        return;
+                    }
+                }
+                await Task.Delay(100);
+            }
+            Assert.Fail("The page's mail did not arrive.");
+        }
+
+        [Fact]
         public async Task DefaultSignatureGoesUnderTheText()
         {
             LanvaNo.Types.Option.OptionStore.Save("Signatures", new List<Signature> { new Signature { Id = 1, Name = "Desk", Contents = "Chartering desk" } });

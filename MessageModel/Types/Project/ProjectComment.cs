@@ -60,6 +60,9 @@ namespace LanvaNo.Types.Project
         public string Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>The picture the editor shows beside the name; empty for none.</summary>
+        public string ProfileImageUrl { get; set; } = "";
     }
 
     /// <summary>A comment's link to a project mail.</summary>

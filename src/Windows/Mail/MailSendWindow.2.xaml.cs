@@ -253,7 +253,7 @@ namespace LanvaNo.Windows.Mail
                 }
 
                 // 重要度のボタンの見た目を調整する
-                this.sbHighPriority.IsChecked = this.viewModel.ImportanceType == ImportanceType.High || this.viewModel.ImportanceType == ImportanceType.Low;
+                this.sbHighPriority.IsChecked = this.viewModel.ImportanceType == ImportanceType.High;
 
                 // ccが非表示なら
                 if (!this.viewModel.CcIsVisible)
