@@ -102,6 +102,22 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task ReplyLeavesTheOriginalOutWhenTheComposeOptionSaysSo()
+        {
+            var account = await RegisterAsync();
+            LanvaNo.Types.Option.OptionStore.Save("MailCompose", new LanvaNo.Types.Option.MailComposeSettings { DoNotIncludeOriginalMessageForReply = true });
+            var original = new MimeMessage { Subject = "Fixture " + Guid.NewGuid().ToString("N"), Body = new TextPart("plain") { Text = "Subjects lifted" } };
+            original.From.Add(MailboxAddress.Parse("owner@ship.test"));
+            await MailService.Instance.AppendAsync(account.MailAccount, account.GetFolder(MailFolderType.Inbox).FullName, original);
+
+            var compose = new MailSendVM(new List<MailAccountVM> { account }, account);
+            await compose.Reply(await WaitForAsync(account.GetFolder(MailFolderType.Inbox), original.Subject), replyAll: false);
+
+            Assert.Equal("owner@ship.test", Assert.Single(compose.MailTo).Email);
+            Assert.DoesNotContain("Subjects lifted", compose.BuildMessage().HtmlBody);
+        }
+
+        [Fact]
         public async Task ForwardCarriesTheOriginalsAttachments()
         {
             var account = await RegisterAsync();
