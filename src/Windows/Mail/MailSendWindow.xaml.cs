@@ -286,7 +286,7 @@ public partial class MailSendWindow : BaseWindow
 	/// Starts a circulation from contacts or a contact group. When a group is given, its contained
 	/// contacts take precedence over the contacts argument.
 	/// </summary>
-	public static async Task<MailSendWindow> LoadAsCirculation(List<MailAccountVM> onlineAccountVMList, MailAccountVM accountVM, Window owner, int? parentFolderId = null, List<Contact> contacts = null, ContactGroup contactGroup = null)
+	public static async Task<MailSendWindow> OpenAsync(List<MailAccountVM> onlineAccountVMList, MailAccountVM accountVM, Window owner, int? parentFolderId = null, List<Contact> contacts = null, ContactGroup contactGroup = null)
 	{
 		MailSendVM viewModel = new MailSendVM(onlineAccountVMList, accountVM);
 		LoadingDecorator decorator = new LoadingDecorator();
