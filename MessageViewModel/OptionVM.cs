@@ -9,7 +9,7 @@ namespace LanvaNo.ViewModel
     /// server's account service at that host, Save keeps it. The options window's pages are in
     /// Option/OptionVM.Pages.cs.
     /// </summary>
-    public partial class OptionVM : ViewModelBase
+    public partial class OptionVM : MmaOptionVM
     {
         private readonly UserProfile profile;
         private string serverHost;

@@ -27,10 +27,8 @@ namespace LanvaNo.ViewModel
         private AntiSpamOption antiSpamOption;
         private CalendarViewOption calendarViewOption;
         private CalendarSubscribeOption calendarSubscribeOption;
-        private MmaAccountOption mmaAccountOption;
         private AnalysisOption analysisOption;
         private MatchingOption matchingOption;
-        private MailAccountOption mailAccountOption;
         private ObservableCollection<Signature> signatures = new ObservableCollection<Signature>();
         private Signature selectedSignature;
 
@@ -43,6 +41,8 @@ namespace LanvaNo.ViewModel
 
         public MailVM MailVM { get; }
 
+        protected override IEnumerable<MailAccountVM> AnalyzableAccounts => MailVM.MailAccounts;
+
         public bool IsBusy { get => isBusy; set => SetProperty(ref isBusy, value); }
 
         public GeneralOption GeneralOption { get => generalOption; private set => SetProperty(ref generalOption, value); }
@@ -53,12 +53,8 @@ namespace LanvaNo.ViewModel
         public AntiSpamOption AntiSpamOption { get => antiSpamOption; private set => SetProperty(ref antiSpamOption, value); }
         public CalendarViewOption CalendarViewOption { get => calendarViewOption; private set => SetProperty(ref calendarViewOption, value); }
         public CalendarSubscribeOption CalendarSubscribeOption { get => calendarSubscribeOption; private set => SetProperty(ref calendarSubscribeOption, value); }
-        public MmaAccountOption MmaAccountOption { get => mmaAccountOption; private set => SetProperty(ref mmaAccountOption, value); }
         public AnalysisOption AnalysisOption { get => analysisOption; private set => SetProperty(ref analysisOption, value); }
         public MatchingOption MatchingOption { get => matchingOption; private set => SetProperty(ref matchingOption, value); }
-
-        /// <summary>The account page's values of the account that the window was opened on.</summary>
-        public MailAccountOption MailAccountOption { get => mailAccountOption; private set => SetProperty(ref mailAccountOption, value); }
 
         public ObservableCollection<Signature> Signatures { get => signatures; private set => SetProperty(ref signatures, value); }
         public Signature SelectedSignature { get => selectedSignature; set => SetProperty(ref selectedSignature, value); }
@@ -95,21 +91,6 @@ namespace LanvaNo.ViewModel
 
         public async Task LoadGeneralNetworkOption() => NetworkOption = await Read<NetworkOption>("Network");
         public Task SaveGeneralNetworkOption() => Write("Network", NetworkOption);
-
-        public async Task LoadMailAccountOption()
-        {
-            var accounts = await Read<Dictionary<string, MailAccountOption>>("MailAccounts");
-            MailAccountOption = AccountKey != null && accounts.TryGetValue(AccountKey, out var option) ? option : new MailAccountOption();
-        }
-
-        public async Task SaveMailAccountOption()
-        {
-            if (AccountKey == null)
-                return;
-            var accounts = await Read<Dictionary<string, MailAccountOption>>("MailAccounts");
-            accounts[AccountKey] = MailAccountOption;
-            await Write("MailAccounts", accounts);
-        }
 
         /// <summary>The account page's Test: its settings are saved before the connection is reported.</summary>
         public Task SaveMailSetting() => SaveMailAccountOption();
@@ -199,8 +180,6 @@ namespace LanvaNo.ViewModel
             if (File.Exists(path))
                 File.Move(path, path + ".bak", true);
         });
-
-        private string AccountKey => accountVM?.AccountEmailAddress?.Address;
 
         private static Task<T> Read<T>(string name, Func<T> defaults = null) where T : new()
             => Task.Run(() => OptionStore.Load(name, defaults));
