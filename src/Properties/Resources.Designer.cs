@@ -58,5 +58,76 @@ namespace LanvaNo.Properties {
                 return ResourceManager.GetString("StrMenuShareProject", resourceCulture);
             }
         }
+        internal static string BACKUPSTORAGE_PATH {
+            get {
+                return ResourceManager.GetString("BACKUPSTORAGE_PATH", resourceCulture);
+            }
+        }
+        
+        internal static string CONFIRM_CHANGE_DATABASE_PATH {
+            get {
+                return ResourceManager.GetString("CONFIRM_CHANGE_DATABASE_PATH", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_PROJECT {
+            get {
+                return ResourceManager.GetString("NDB_PROJECT", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_CIRCULATION {
+            get {
+                return ResourceManager.GetString("NDB_CIRCULATION", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_ADDRESSBOOK {
+            get {
+                return ResourceManager.GetString("NDB_ADDRESSBOOK", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_CARD {
+            get {
+                return ResourceManager.GetString("NDB_CARD", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_VESSEL {
+            get {
+                return ResourceManager.GetString("NDB_VESSEL", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_MMA {
+            get {
+                return ResourceManager.GetString("NDB_MMA", resourceCulture);
+            }
+        }
+        
+        internal static string NDB_SCHEDULE {
+            get {
+                return ResourceManager.GetString("NDB_SCHEDULE", resourceCulture);
+            }
+        }
+        
+        internal static string DATABASE_PATH {
+            get {
+                return ResourceManager.GetString("DATABASE_PATH", resourceCulture);
+            }
+        }
+        
+        internal static string SELECT_TITLE {
+            get {
+                return ResourceManager.GetString("SELECT_TITLE", resourceCulture);
+            }
+        }
+        
+        internal static string CONFIRM_COMPACTION {
+            get {
+                return ResourceManager.GetString("CONFIRM_COMPACTION", resourceCulture);
+            }
+        }
     }
 }

@@ -1,7 +1,10 @@
 using LanvaNo.Core;
+using LanvaNo.Repository.Storage;
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.ViewModel.Vessel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -47,6 +50,21 @@ namespace LanvaNo.Tests
 
             Assert.False(options.ValidatePollingInterval(0));
             Assert.True(options.ValidatePollingInterval(1));
+        }
+
+        [Fact]
+        public async Task StorageCompaction_ShrinksTheVesselStore_WhichReadsBackTheSame()
+        {
+            var store = VesselStore.Load();
+            store.ArchivedIds.AddRange(new[] { 3, 5, 8 });
+            store.Save();
+            var path = System.IO.Path.Combine(UserProfile.Active.Folder, "vessels.json");
+            var before = new System.IO.FileInfo(path).Length;
+
+            await new StorageRepository().Compact(NdbType.Vessel);
+
+            Assert.True(new System.IO.FileInfo(path).Length < before);
+            Assert.Equal(new[] { 3, 5, 8 }, VesselStore.Load().ArchivedIds);
         }
 
         [Fact]

@@ -1,9 +1,8 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using LanvaNo.Models;
 using LanvaNo.Properties;
 using LanvaNo.Repository.Storage;
-using LanvaNo.ViewModels.Message;
+using LanvaNo.Types.Option;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
