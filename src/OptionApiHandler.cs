@@ -1444,15 +1444,13 @@ public partial class OptionApiHandler
             CpuPerformance = option.CpuPerformance
         };
 
-        /// <summary>
-        /// MinPerformance and MaxPerformance are sent to the page but not read back; only
-        /// CpuPerformance is saved.
-        /// </summary>
         public AnalysisOption ToOption() => new AnalysisOption
         {
             CardSavingPeriod = (LanvaNo.Types.Card.CardSavingPeriod)Enum.Parse(typeof(LanvaNo.Types.Card.CardSavingPeriod), CardSavingPeriod),
             TonnageHistorySavingPeriod = (LanvaNo.Types.Mma.TonnageHistorySavingPeriod)Enum.Parse(typeof(LanvaNo.Types.Mma.TonnageHistorySavingPeriod), TonnageHistorySavingPeriod),
             TonnageThreadCriteria = (LanvaNo.Types.Mma.TonnageThreadCriteria)Enum.Parse(typeof(LanvaNo.Types.Mma.TonnageThreadCriteria), TonnageThreadCriteria),
+            MinPerformance = MinPerformance,
+            MaxPerformance = MaxPerformance,
             CpuPerformance = CpuPerformance
         };
     }

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Validation;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;

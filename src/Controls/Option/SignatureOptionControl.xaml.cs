@@ -11,7 +11,6 @@ using DevExpress.Xpf.Grid;
 using LanvaNo.Controls.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.Types.Mail;
-using Jaldevo.Utils;
 using System.Windows.Controls.Primitives;
 using LanvaNo.Windows;
 using System.Net.Mail;

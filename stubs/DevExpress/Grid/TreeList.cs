@@ -77,6 +77,9 @@ namespace DevExpress.Xpf.Grid
         /// <summary>Scrolls to the focused row after sorting; the stand-in keeps the source order.</summary>
         public bool AutoScrollOnSorting { get; set; } = true;
 
+        /// <summary>Completes once the rows that are pending have been laid out.</summary>
+        public System.Threading.Tasks.Task WaitAsync() => Dispatcher.InvokeAsync(() => { }, System.Windows.Threading.DispatcherPriority.Loaded).Task;
+
         public object SelectedRow
         {
             get => SelectedItem;
