@@ -47,17 +47,6 @@ namespace LanvaNo.Properties {
             }
         }
             
-        internal static string StrMenuPullOutProject {
-            get {
-                return ResourceManager.GetString("StrMenuPullOutProject", resourceCulture);
-            }
-        }
-        
-        internal static string StrMenuShareProject {
-            get {
-                return ResourceManager.GetString("StrMenuShareProject", resourceCulture);
-            }
-        }
         internal static string BACKUPSTORAGE_PATH {
             get {
                 return ResourceManager.GetString("BACKUPSTORAGE_PATH", resourceCulture);
@@ -127,6 +116,18 @@ namespace LanvaNo.Properties {
         internal static string CONFIRM_COMPACTION {
             get {
                 return ResourceManager.GetString("CONFIRM_COMPACTION", resourceCulture);
+            }
+        }
+        
+        internal static string StrMenuPullOutProject {
+            get {
+                return ResourceManager.GetString("StrMenuPullOutProject", resourceCulture);
+            }
+        }
+        
+        internal static string StrMenuShareProject {
+            get {
+                return ResourceManager.GetString("StrMenuShareProject", resourceCulture);
             }
         }
     }
