@@ -1,5 +1,8 @@
 using LanvaNo.Types.Mail;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Mail
@@ -73,6 +76,7 @@ namespace LanvaNo.ViewModel.Mail
                 MailAccount.EmailAddress = MailAccount.EmailAddress?.Trim();
                 MailAccount.Type = MailAccountType.Imap;
                 await MailService.Instance.TestAccountAsync(MailAccount);
+                Registered?.Invoke(this, EventArgs.Empty);
                 return true;
             }
             catch (Exception exception)
@@ -85,5 +89,132 @@ namespace LanvaNo.ViewModel.Mail
                 ProgressText = null;
             }
         }
+
+        /// <summary>Raised when a submit has signed in to the account's servers: the window goes on to its last pages.</summary>
+        public event EventHandler Registered;
+
+        /// <summary>The account that the manual page edits.</summary>
+        public MailAccount ManualAccount => MailAccount;
+
+        /// <summary>The servers of the accounts already kept, offered on the manual page.</summary>
+        public IReadOnlyList<MailAccountSetting> AllMailAccountSettings { get; private set; } = Array.Empty<MailAccountSetting>();
+
+        private MailAccountSetting selectedManualMailAccountSetting;
+
+        /// <summary>Picking a known server puts it in as the incoming server.</summary>
+        public MailAccountSetting SelectedManualMailAccountSetting
+        {
+            get => selectedManualMailAccountSetting;
+            set
+            {
+                if (!SetProperty(ref selectedManualMailAccountSetting, value) || value == null)
+                    return;
+                MailAccount.IncomingServer.Host = value.Server;
+                MailAccount.IncomingServer.Port = value.Port;
+                MailAccount.IncomingServer.SslMode = value.EncryptType;
+            }
+        }
+
+        /// <summary>The incoming hosts of the accounts already kept, for the shared and group mailbox pages.</summary>
+        public List<string> HostCollection { get => hostCollection; private set => SetProperty(ref hostCollection, value); }
+
+        private List<string> hostCollection = new List<string>();
+
+        /// <summary>A data file to read mail from; none here, the account's mail stays on its server.</summary>
+        public string MailDirectory { get; set; }
+
+        /// <summary>Whether the import period page is skipped: an IMAP account's mail is read whole from its server.</summary>
+        public bool IsDisableOnlyAllImport { get; private set; }
+
+        public bool HasMailSettings => !string.IsNullOrEmpty(MailAccount.IncomingServer.Host);
+
+        public bool IsImapProtocol => MailAccount.Type == MailAccountType.Imap;
+
+        public Task InitializeUI()
+        {
+            AllMailAccountSettings = MailStore.Active.Accounts
+                .SelectMany(account => new[] { account.IncomingServer, account.OutgoingServer })
+                .Where(server => !string.IsNullOrEmpty(server.Host))
+                .Select(server => new MailAccountSetting { Server = server.Host, Port = server.Port, EncryptType = server.SslMode })
+                .GroupBy(setting => setting.ToString()).Select(group => group.First()).ToList();
+            return Task.CompletedTask;
+        }
+
+        public Task LoadImapSettingsAsync()
+        {
+            MailAccount.Type = MailAccountType.Imap;
+            return Task.CompletedTask;
+        }
+
+        public void LoadHostCollection() => HostCollection = MailStore.Active.Accounts
+            .Select(account => account.IncomingServer.Host).Where(host => !string.IsNullOrEmpty(host)).Distinct().ToList();
+
+        public void ResetState()
+        {
+            ErrorMessage = null;
+            ProgressText = null;
+        }
+
+        public void InitMs365Group() => MailAccount.Type = MailAccountType.GroupMailbox;
+
+        /// <summary>Signs the account in at its provider; null with the reason in ErrorMessage when refused.</summary>
+        public async Task<string> AcquireToken(CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                return await MailService.Instance.SignInAsync(MailAccount.Type, MailAccount.EmailAddress, cancellationToken);
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException)
+            {
+                ErrorMessage = exception.Message;
+                return null;
+            }
+            finally
+            {
+                ProgressText = null;
+            }
+        }
+
+        /// <summary>Puts the provider's token in as the account's password on the manual page.</summary>
+        public Task SetCredentialToCard(string token)
+        {
+            if (token != null)
+                MailAccount.Password = token;
+            return Task.CompletedTask;
+        }
+
+        public Task GetMs365Token() => AcquireToken();
+
+        public async void CreateMailAccount() => await AccountRegisterSubmitManual();
+
+        public Task AuthorizeAsync(string email, CancellationToken cancellationToken) => AuthorizeAsync(MailAccountType.Gmail, email, cancellationToken);
+
+        public Task AuthorizeExchangeAsync(string email, CancellationToken cancellationToken) => AuthorizeAsync(MailAccountType.Exchange, email, cancellationToken);
+
+        public Task AuthorizeOutlookAsync(string email, CancellationToken cancellationToken) => AuthorizeAsync(MailAccountType.Outlook, email, cancellationToken);
+
+        private async Task AuthorizeAsync(MailAccountType type, string email, CancellationToken cancellationToken)
+        {
+            MailAccount.Type = type;
+            if (!string.IsNullOrEmpty(email))
+                MailAccount.EmailAddress = email.Trim();
+            await SetCredentialToCard(await AcquireToken(cancellationToken));
+        }
+
+        public Task AddSharedMailbox() => AuthorizeAsync(MailAccountType.Exchange, MailAccount.EmailAddress, default);
+
+        public Task AccountRegisterSubmitOrigin() => AuthorizeAsync(MailAccountType.GroupMailbox, MailAccount.EmailAddress, default);
+
+        public Task AccountRegisterSubmitMock() => AccountRegisterSubmitManual();
+
+        public Task SettingCheckAndSaveAsync() => AccountRegisterSubmitManual();
+
+        public void ExsistAllImportAccountOrNot() => IsDisableOnlyAllImport = MailAccount.Type == MailAccountType.Imap;
+
+        /// <summary>An IMAP account's mail is read from its server, so there is no period to keep.</summary>
+        public void ApplyImportPeriod() { }
+
+        /// <summary>No data file is read: MailDirectory stays empty.</summary>
+        public void LoadUserMail() { }
     }
 }

@@ -25,7 +25,7 @@ namespace LanvaNo.ViewModel.Mail
     /// sent through its SMTP server (MailKit). Each call opens its own signed-in connection and
     /// closes it. Messages are named by their IMAP UID (MailMessageHeader.Sid) within a folder.
     /// </summary>
-    public class MailService
+    public partial class MailService
     {
         public static MailService Instance { get; set; } = new MailService();
 

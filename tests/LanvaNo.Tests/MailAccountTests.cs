@@ -24,13 +24,16 @@ namespace LanvaNo.Tests
             servers.NewProfile();
         }
 
-        /// <summary>Registers the fixture's account as the register window and the tree do.</summary>
+        /// <summary>Registers the fixture's account as the register window's OK and the tree do.</summary>
         private async Task<(MailVM, MailAccountVM)> RegisterAsync()
         {
             var register = new MailAccountRegisterVM();
+            var registered = false;
+            register.Registered += (sender, e) => registered = true;
             servers.FillIn(register.MailAccount);
             await register.InitSubmitTask("");
             Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
+            Assert.True(registered);
             var mailVM = new MailVM();
             return (mailVM, await mailVM.AddAccountAndApplyMmaAsync(register.MailAccount, detectProtocol: true));
         }
@@ -63,6 +66,7 @@ namespace LanvaNo.Tests
         public async Task WrongPasswordIsRefusedWithTheServersMessage()
         {
             var register = new MailAccountRegisterVM();
+            register.Registered += (sender, e) => Assert.Fail("a refused sign-in goes no further");
             servers.FillIn(register.MailAccount, "wrong");
             await register.InitSubmitTask("");
 

@@ -14,6 +14,16 @@ namespace LanvaNo.Types.Mail
 
         public string EmailAddress { get; set; }
 
+        /// <summary>The address under the names the register window reads and sets it by.</summary>
+        [JsonIgnore]
+        public string MailAddress { get => EmailAddress; set => EmailAddress = value; }
+
+        [JsonIgnore]
+        public string EmailAccount { get => EmailAddress; set => EmailAddress = value; }
+
+        [JsonIgnore]
+        public string Email { get => EmailAddress; set => EmailAddress = value; }
+
         public string DisplayName { get; set; }
 
         public string Password { get; set; }

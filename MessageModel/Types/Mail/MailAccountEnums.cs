@@ -10,6 +10,7 @@ namespace LanvaNo.Types.Mail
         Outlook,
         Gmail,
         GroupMailbox,
+        Pop,
     }
 
     /// <summary>The known mail services whose server settings the register window fills in.</summary>

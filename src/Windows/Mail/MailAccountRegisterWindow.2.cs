@@ -4,7 +4,6 @@ using System.Windows;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using LanvaNo.Types.Mail;
-using Jaldevo.Reference.Sync;
 using MailAccountPermission = LanvaNo.Types.Mail.MailAccountPermission;
 using MailAccountType = LanvaNo.Types.Mail.MailAccountType;
 

@@ -1,8 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using Jaldevo.App.Launcher;
 using Jaldevo.App.Windows;
-using LanvaNo.Types.Account;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using System;

@@ -14,7 +14,7 @@ namespace LanvaNo.Windows.Mail
 	/// <summary>
 	/// Custom web UI implementation using WebView2 for better authentication compatibility
 	/// </summary>
-	internal class WebView2CustomWebUi : ICustomWebUi
+	internal partial class WebView2CustomWebUi : ICustomWebUi
 	{
 		public string Title { get; set; }
 		public Window Owner { get; set; }
