@@ -52,7 +52,9 @@ namespace LanvaNo.ViewModel.Mail
                 OutgoingServer = account.OutgoingServer,
                 UseSmtpAuthentication = account.UseSmtpAuthentication,
                 UseCustomOption = account.UseCustomOption,
+                IsNew = account.IsNew,
             };
+            RaisePropertyChanged(nameof(MailAccount));
         }
 
         public void InitializeMailAccount(MailAccount account) => SetReconnectAccount(account);
