@@ -28,10 +28,12 @@ namespace LanvaNo.ViewModel.Mail
         public bool IsEditMode => IsReconnectMode;
 
         /// <summary>Whether the manual page may submit: not while a submit runs.</summary>
-        public bool IsManualAccountEnabled => progressText == null;
+        public bool IsManualAccountEnabled => !isSubmitting;
+
+        private bool isSubmitting;
 
         /// <summary>What the window shows while a submit runs.</summary>
-        public string ProgressText { get => progressText; private set { SetProperty(ref progressText, value); RaisePropertyChanged(nameof(IsManualAccountEnabled)); } }
+        public string ProgressText { get => progressText; private set => SetProperty(ref progressText, value); }
 
         /// <summary>The provider's sign-in page that the Gmail sign-in window shows.</summary>
         public string OAuthVerificationUrl { get => oauthVerificationUrl; set => SetProperty(ref oauthVerificationUrl, value); }
@@ -73,6 +75,7 @@ namespace LanvaNo.ViewModel.Mail
         /// </summary>
         public async Task<bool> AccountRegisterSubmitManual()
         {
+            isSubmitting = true;
             try
             {
                 MailAccount.EmailAddress = MailAccount.EmailAddress?.Trim();
@@ -88,6 +91,7 @@ namespace LanvaNo.ViewModel.Mail
             }
             finally
             {
+                isSubmitting = false;
                 ProgressText = null;
             }
         }

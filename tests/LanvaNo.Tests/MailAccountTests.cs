@@ -30,7 +30,9 @@ namespace LanvaNo.Tests
             var register = new MailAccountRegisterVM();
             var registered = false;
             register.Registered += (sender, e) => registered = true;
+            await register.InitSubmitTask("");      // the Manual page
             servers.FillIn(register.MailAccount);
+            Assert.True(register.IsManualAccountEnabled);   // the OK's first check
             await register.InitSubmitTask("");
             Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
             Assert.True(registered);
