@@ -5,6 +5,7 @@ using LanvaNo.Types.Vessel;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Area;
 using LanvaNo.ViewModel.Vessel;
+using LanvaNo.Web.Apps.Vessel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +16,10 @@ using Vessel = Jaldevo.Types.Vessel;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>The vessel page's and the area page's jobs, through the view models that their handlers call.</summary>
+    /// <summary>
+    /// The vessel page's jobs, through its handler with the page's requests. The area page's commands
+    /// are the program's hidden strings, so its sub-ports and map go through the view model its handler calls.
+    /// </summary>
     public class VesselTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture server;
@@ -31,7 +35,7 @@ namespace LanvaNo.Tests
         private Task<ApiResult> Page(string action, object data)
         {
             MessagesExtension.Vessels = vm;
-            return new VesselApiController().Run(new ApiParams(action, data == null ? null : Newtonsoft.Json.Linq.JObject.FromObject(data)));
+            return new VesselApiController().Run(new ApiParams(action, data == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(data)));
         }
 
         [Fact]
@@ -43,7 +47,7 @@ namespace LanvaNo.Tests
             var vlcc = (VesselFolder)(await Page("AddFolder", new { Name = "VLCC", ParentId = tankers.Id })).Data;
             await Page("RenameFolder", new { TreeId = fleet.Id, Name = " Bulkers " });
             await Page("MoveFolder", new { TreeId = tankers.Id, ParentId = fleet.Id });
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Front Page" }, vlcc.Id);
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Front Page" }, FolderId = vlcc.Id });
 
             // A folder can't go under its own subfolder.
             await Assert.ThrowsAsync<InvalidOperationException>(() => Page("MoveFolder", new { TreeId = fleet.Id, ParentId = vlcc.Id }));
@@ -56,7 +60,7 @@ namespace LanvaNo.Tests
 
             await Page("DeleteFolder", new { TreeId = tankers.Id });
             Assert.Empty(Assert.Single(await Vessel.LoadFolders(vm)).Children);
-            Assert.Equal(0, (await Vessel.SearchVessels(vm, new VesselSearchData())).TotalCount);
+            Assert.Equal(0, (await Search(new { })).TotalCount);
         }
 
         [Fact]
@@ -87,32 +91,33 @@ namespace LanvaNo.Tests
         [Fact]
         public async Task Vessels_AreListedInTheOrderAskedForAndSearchedAPageAtATime()
         {
-            var folder = await Vessel.AddFolder(vm, "Capes", null);
-            var sub = await Vessel.AddFolder(vm, "Old", folder.Id);
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Cape Arrow", Imo = "9300001", Dwt = 180000, Built = 2005 }, folder.Id);
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "cape Breeze", Imo = "9300002", Dwt = 205000, Built = 2011 }, sub.Id);
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Cape Coral", Imo = "9300003", Dwt = 176000, Built = 2011 }, folder.Id);
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Panamax One", Imo = "9300004", Dwt = 75000 }, null);
-            await Assert.ThrowsAsync<ArgumentException>(() => Vessel.AddVessel(vm, new Vessel { VesselName = " " }, null));
+            await server.AuthManager.SignInAsync("broker", "secret");
+            var folder = (VesselFolder)(await Page("AddFolder", new { Name = "Capes" })).Data;
+            var sub = (VesselFolder)(await Page("AddFolder", new { Name = "Old", ParentId = folder.Id })).Data;
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Cape Arrow", Imo = "9300001", Dwt = 180000, Built = 2005 }, FolderId = folder.Id });
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "cape Breeze", Imo = "9300002", Dwt = 205000, Built = 2011 }, FolderId = sub.Id });
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Cape Coral", Imo = "9300003", Dwt = 176000, Built = 2011 }, FolderId = folder.Id });
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Panamax One", Imo = "9300004", Dwt = 75000 } });
+            await Assert.ThrowsAsync<ArgumentException>(() => Page("AddVessel", new { Vessel = new Vessel { VesselName = " " } }));
 
-            var byDwt = new VesselSearchData { FolderId = folder.Id, OrderField = VesselOrderField.Dwt, OrderDirection = OrderDirection.Descending };
-            Assert.Equal(new[] { "cape Breeze", "Cape Arrow", "Cape Coral" }, (await Vessel.SearchVessels(vm, byDwt)).Items.Select(v => v.VesselName));
+            // The page names the descending order by the program's string for it.
+            var byDwt = await Search(new { FolderId = folder.Id, OrderBy = "dwt", OrderDirection = StringResourceLoader.GetString(24522) });
+            Assert.Equal(new[] { "cape Breeze", "Cape Arrow", "Cape Coral" }, byDwt.Items.Select(v => v.VesselName));
 
-            var search = new VesselSearchData { OrderField = VesselOrderField.Name, PageIndex = 1, PageSize = 1, MinDwt = 100000, BuiltYear = 2011 };
-            search.Filters.Add(new VesselFilter { FilterType = VesselFilterType.Name, Value = "CAPE" });
-            var (items, total) = await Vessel.SearchVessels(vm, search);
-            Assert.Equal(2, total);
-            Assert.Equal("Cape Coral", Assert.Single(items).VesselName);
+            var search = await Search(new { Name = "CAPE", OrderBy = "Name", PageIndex = 1, PageSize = 1, MinDwt = 100000, BuiltYear = 2011 });
+            Assert.Equal(2, search.TotalCount);
+            Assert.Equal("Cape Coral", Assert.Single(search.Items).VesselName);
 
-            var imo = new VesselSearchData();
-            imo.Filters.Add(new VesselFilter { FilterType = VesselFilterType.Imo, Value = "04" });
-            Assert.Equal("Panamax One", Assert.Single((await Vessel.SearchVessels(vm, imo)).Items).VesselName);
+            Assert.Equal("Panamax One", Assert.Single((await Search(new { Imo = "04" })).Items).VesselName);
         }
+
+        private async Task<ItemsResultObj> Search(object request) => (ItemsResultObj)(await Page("SearchVessels", request)).Data;
 
         [Fact]
         public async Task Import_LeavesOutTheBadRowAndActsOnDuplicatesAsAsked()
         {
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Old Name", Imo = "9400001", Dwt = 1 }, null);
+            await server.AuthManager.SignInAsync("broker", "secret");
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Old Name", Imo = "9400001", Dwt = 1 } });
             var file = Path.Combine(UserProfile.Active.Folder, "import.csv");
             Directory.CreateDirectory(UserProfile.Active.Folder);
             File.WriteAllLines(file, new[]
@@ -124,30 +129,28 @@ namespace LanvaNo.Tests
                 "",
             });
 
-            var result = await Vessel.ImportVessels(vm, file, "csv", VesselImportAction.Overwrite, null);
+            var result = (ImportResultObj)(await Page("ImportVessels", new { FilePath = file, ImportType = "csv", ImportAction = "overwrite" })).Data;
 
-            Assert.Equal(VesselImportState.Success, result.State);
-            Assert.Equal(1, result.ImportedDocumentsCount);
-            Assert.Equal(1, result.RevisionsCount);
-            Assert.Equal(1, result.SkippedDocuments);
-            var names = (await Vessel.SearchVessels(vm, new VesselSearchData())).Items.Select(v => v.VesselName);
-            Assert.Equal(new[] { "Ocean Star", "Sea Wind" }, names);
+            Assert.Equal(StringResourceLoader.GetString(23138), result.ErrorMessage);
+            Assert.Equal((1, 1, 1), (result.ImportedDocumentsCount, result.RevisionsCount, result.SkippedDocuments));
+            Assert.Equal(new[] { "Ocean Star", "Sea Wind" }, (await Search(new { })).Items.Select(v => v.VesselName));
 
-            var again = await Vessel.ImportVessels(vm, file, "Csv", VesselImportAction.Skip, null);
+            var again = (ImportResultObj)(await Page("ImportVessels", new { FilePath = file, ImportType = "Csv", ImportAction = "Skip" })).Data;
             Assert.Equal((0, 0, 3), (again.ImportedDocumentsCount, again.RevisionsCount, again.SkippedDocuments));
-            await Assert.ThrowsAsync<NotSupportedException>(() => Vessel.ImportVessels(vm, file, "xls", VesselImportAction.Skip, null));
+            await Assert.ThrowsAsync<NotSupportedException>(() => Page("ImportVessels", new { FilePath = file, ImportType = "xls", ImportAction = "Skip" }));
         }
 
         [Fact]
         public async Task Export_WritesWhatTheImportReadsBack()
         {
-            await Vessel.AddVessel(vm, new Vessel { VesselName = "Nord Ice", Imo = "9500001", Dwt = 63500.5, Built = 2016, TypeId = 2 }, null);
-            var path = await Vessel.ExportVessel(vm, new List<int> { 1 }, Path.Combine(UserProfile.Active.Folder, "export"));
-            await Vessel.RemoveVessels(vm, new List<int> { 1 });
+            await server.AuthManager.SignInAsync("broker", "secret");
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Nord Ice", Imo = "9500001", Dwt = 63500.5, Built = 2016, TypeId = 2 } });
+            var path = (string)(await Page("ExportVessel", new { ExportIds = new[] { 1 }, FolderPath = Path.Combine(UserProfile.Active.Folder, "export") })).Data;
+            await Page("RemoveVessels", new[] { 1 });
 
-            await Vessel.ImportVessels(vm, path, null, VesselImportAction.Skip, null);
+            await Page("ImportVessels", new { FilePath = path, ImportAction = "Skip" });
 
-            var vessel = await Vessel.GetVessel(vm, 2);
+            var vessel = (Vessel)(await Page("GetVessel", new { VesselId = 2 })).Data;
             Assert.Equal(("Nord Ice", "9500001", 63500.5, 2016, (int?)2), (vessel.VesselName, vessel.Imo, vessel.Dwt, vessel.Built, vessel.TypeId));
         }
 
