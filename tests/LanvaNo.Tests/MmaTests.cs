@@ -1,5 +1,8 @@
 using Jaldevo.App.Web;
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Mma;
+using MimeKit;
 using Newtonsoft.Json.Linq;
 using LanvaNo.Types.Card;
 using System;
@@ -14,15 +17,17 @@ namespace LanvaNo.Tests
     /// Mail analysis through MmaCardController.Run with the MMA page's requests, on the stand-in
     /// server. Each test signs in as a new user, so the server's analysis state starts empty.
     /// </summary>
-    public class MmaTests : IClassFixture<ServerFixture>
+    public class MmaTests : IClassFixture<ServerFixture>, IClassFixture<MailServersFixture>
     {
+        private readonly MailServersFixture mailServers;
         private static readonly DateTime MailDate = new DateTime(2026, 12, 14, 9, 0, 0);
 
         private readonly MmaManagerVM viewModel;
         private readonly MmaCardController controller = new MmaCardController();
 
-        public MmaTests(ServerFixture server)
+        public MmaTests(ServerFixture server, MailServersFixture mailServers)
         {
+            this.mailServers = mailServers;
             server.NewProfile();
             server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
             viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
@@ -46,12 +51,34 @@ namespace LanvaNo.Tests
             => viewModel.Manager.AnalyzeAsync(new MmaMail { MessageId = Guid.NewGuid().ToString("N"), AccountSid = "chartering", Subject = subject, Body = body, Sender = "owner@example.com", Date = MailDate });
 
         [Fact]
-        public async Task MailText_IsReadIntoATonnageCard_ThatMatchesTheCargoItCanCarry()
+        public async Task MailsOnTheAccountsServer_AreReadIntoATonnageCard_ThatMatchesTheCargoItCanCarry()
         {
-            var tonnage = (await Analyze("MV OCEAN STAR open Busan", "MV OCEAN STAR 58,000 DWT built 2012\nopen Busan 20-22 Dec")).Tonnage.Single();
-            var cargo = (await Analyze("Coal ex Newcastle", "55,000 mt coal, loading Newcastle, discharging Busan, laycan 19-23 Dec")).Cargo.Single();
-            await Analyze("Iron ore", "70,000 mt iron ore, loading Santos, laycan 19-23 Dec");
-            var tc = (await Analyze("TC request", "TC 57,000 dwt, delivery Singapore, redelivery Japan, 30-45 days")).Tc.Single();
+            var register = new MailAccountRegisterVM();
+            mailServers.FillIn(register.MailAccount);
+            var account = await new MailVM().AddAccountAndApplyMmaAsync(register.MailAccount);
+            var inbox = account.GetFolder(MailFolderType.Inbox).FullName;
+            foreach (var (subject, body) in new[] {
+                ("MV OCEAN STAR open Busan", "MV OCEAN STAR 58,000 DWT built 2012\nopen Busan 20-22 Dec"),
+                ("Coal ex Newcastle", "55,000 mt coal, loading Newcastle, discharging Busan, laycan 19-23 Dec"),
+                ("Iron ore", "70,000 mt iron ore, loading Santos, laycan 19-23 Dec"),
+                ("TC request", "TC 57,000 dwt, delivery Singapore, redelivery Japan, 30-45 days") })
+            {
+                var message = new MimeMessage { Subject = subject, Date = MailDate, Body = new TextPart("plain") { Text = body } };
+                message.From.Add(MailboxAddress.Parse("owner@ship.test"));
+                message.To.Add(MailboxAddress.Parse(MailServersFixture.User));
+                await MailService.Instance.AppendAsync(account.MailAccount, inbox, message);
+            }
+
+            Assert.False(await account.AppyExtensionToMmaIfLicensed(saveIfApplied: true, new List<string> { inbox }));
+            Assert.Equal((account.MailAccount.Sid, 4, 0), (viewModel.Manager.AccountSids.Single(), viewModel.IncomingMessageCount, viewModel.MessageCount));
+
+            // Behind the licence check: the analysis reads the account's mails as it takes them.
+            var results = new Dictionary<string, MmaAnalysisResult>();
+            foreach (var mail in await account.ReadMmaMailsAsync(new[] { inbox }))
+                results[mail.Subject] = await viewModel.Manager.AnalyzeAsync(mail);
+            var tonnage = results["MV OCEAN STAR open Busan"].Tonnage.Single();
+            var cargo = results["Coal ex Newcastle"].Cargo.Single();
+            var tc = results["TC request"].Tc.Single();
 
             var card = await Ok("getTonnageCard", new { CardId = tonnage.Id });
             Assert.Equal(("OCEAN STAR", 58000, "Busan"), ((string)card["VesselName"], (int)card["Dwt"], (string)card["OpenArea"][0]["Name"]));
