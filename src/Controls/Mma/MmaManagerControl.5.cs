@@ -441,11 +441,11 @@ namespace LanvaNo.Controls.Mma
                     body.TableNames.AddRange(
                         MmaService.ListSecondDatabaseNames.Where(n =>
                         n.StartsWith("MMA_MAIL_ACCOUNT") || n.StartsWith("MMA_MAIL_ROW")));
+                }
 
-                    // User area tables are added only inside the mail account branch, so they are
-                    // imported only when mail accounts are selected too.
-                    if (userArea)
-                        body.TableNames.AddRange(MmaService.ListSecondDatabaseNames.Where(n =>
+                if (userArea)
+                {
+                    body.TableNames.AddRange(MmaService.ListSecondDatabaseNames.Where(n =>
                         n.StartsWith("USER_AREA")));
                 }
 

@@ -1,4 +1,5 @@
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
 using LanvaNo.Types;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -8,7 +9,7 @@ namespace LanvaNo.Windows.Mma;
 
 public partial class MmaDwtOptionWindow : ApiWindowBase
 {
-	protected override string DwtOptionViewKey => "dwtOption";
+	protected override string WindowKey => "dwtOption";
 
 	/// <summary>
 	/// Builds the page address for the web view: the window query plus a theme parameter that
@@ -33,19 +34,19 @@ public partial class MmaDwtOptionWindow : ApiWindowBase
 
 	// ========================================-
 
-	public override Task<ApiResult> HandleRequest(ApiParams param)
+	public override Task<ApiResult> InvokeApi(ApiParams param)
 	{
 		// Only the close command is handled here; every other command goes to the shared handler.
-		return param.Command == BrMmaDwtOption.Request.Close
+		return param.Action == BrMmaDwtOption.Request.Close
 			? Task.FromResult(CloseDwtOption(param))
-			: dwtOptionHandler.HandleRequest(param);
+			: dwtOptionHandler.Run(param);
 	}
 
 	private ApiResult CloseDwtOption(ApiParams param)
 	{
 		var requestObj = JsonParse<CloseDwtOptionRequestObj>(param.Body);
 
-		UiDispatcher.Invoke(() =>
+		Dispatcher.Invoke(() =>
 		{
 			// Setting DialogResult closes a window shown as a dialog, so it is set only while the
 			// window is open; otherwise the window is closed directly.
@@ -61,7 +62,7 @@ public partial class MmaDwtOptionWindow : ApiWindowBase
 			}
 		});
 
-		return new ApiResult();
+		return ApiResult.Success();
 	}
 
 	private class CloseDwtOptionRequestObj

@@ -9,7 +9,7 @@ namespace LanvaNo.Windows.Mma;
 
 public partial class MmaTonnageHistoryWindow : ApiWindowBase
 {
-	protected override string TonnageHistoryViewKey => "tonnageHistory";
+	protected override string WindowKey => "tonnageHistory";
 
 	private string BuildPageUrl()
 	{
@@ -55,9 +55,9 @@ public partial class MmaTonnageHistoryWindow : ApiWindowBase
 
 	// ========================================-
 
-	public override Task<ApiResult> HandleRequest(ApiParams param)
+	public override Task<ApiResult> InvokeApi(ApiParams param)
 	{
 		// All requests go to the shared handler; this window has no commands of its own.
-		return mmaHandler.HandleRequest(param);
+		return mmaHandler.Run(param);
 	}
 }
