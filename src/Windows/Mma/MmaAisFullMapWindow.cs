@@ -1,9 +1,7 @@
 namespace LanvaNo.Windows.Mma
 {
-	using Jaldevo.App.Extensions.System;
 	using Jaldevo.App.Web;
 	using Jaldevo.App.Windows;
-	using LanvaNo.App.Integration;
 	using LanvaNo.Constants;
 	using LanvaNo.Web.Apps.Mma;
 	using System.Collections.Generic;
@@ -20,7 +18,7 @@ namespace LanvaNo.Windows.Mma
 		/// Only the host mode goes in the query; the filter is not in the address and is served
 		/// when the page asks for it.
 		/// </summary>
-		protected override string MapPageKey => BuildPageUrl();
+		protected override string PageUrl => BuildPageUrl();
 
 		#endregion // IMessageHost
 
@@ -65,7 +63,7 @@ namespace LanvaNo.Windows.Mma
 
 		#region IMessageHost
 
-		public override Task<ApiResult> HandleRequest(ApiParams param)
+		public override Task<ApiResult> InvokeApi(ApiParams param)
 		{
 			// Every command except the filter request goes to mmaHandler.
 			if (param.Command() != Command.LoadAisFullMapFilter)
@@ -79,7 +77,7 @@ namespace LanvaNo.Windows.Mma
 		/// </summary>
 		private ApiResult LoadAisFullMapFilter()
 		{
-			return Result.Success(filter);
+			return ApiResult.Success(filter);
 		}
 
 		#endregion

@@ -52,3 +52,66 @@ namespace LanvaNo.Windows.Mma
         }
     }
 }
+
+namespace LanvaNo.Windows.Mma
+{
+    using LanvaNo.Core;
+
+    /// <summary>Where the mail analysis' web apps lie, and the name of the host mode in their query.</summary>
+    internal class WebUrlOption
+    {
+        public static WebUrlOption Instance { get; } = new WebUrlOption();
+
+        public string BaseUrl => LanvaNo.Windows.Mma.WebViewApi.GetBaseUrl();
+
+        public static class UrlParams
+        {
+            public const string Host = "host";
+            public const string Local = "local";
+            public const string Remote = "remote";
+        }
+    }
+
+    /// <summary>The mail analysis' web apps, by the path of their pages.</summary>
+    internal static class AisNodePackages
+    {
+        public static class AisFullMap
+        {
+            public const string Host = "mma/ais-full-map";
+        }
+    }
+
+    /// <summary>Whether the program's server runs on this machine.</summary>
+    internal static class AppStateHandler
+    {
+        public static class ConnectState
+        {
+            public static bool IsLocalConnected() => Uri.TryCreate(UserProfile.Active.ServerHost, UriKind.Absolute, out var uri) && uri.IsLoopback;
+        }
+    }
+
+    internal static class PageUrlBuilder
+    {
+        /// <summary>The app's page with the window's key and the query.</summary>
+        public static string Build(WebUrlOption host, string appName, string appKey, System.Collections.Generic.Dictionary<string, string> query)
+        {
+            query["windowId"] = appKey;
+            return LanvaNo.Windows.Mma.WebViewWindowDescriptor.BuildAppUrl(host.BaseUrl, "/" + appName, null, query);
+        }
+    }
+}
+
+namespace LanvaNo.Constants
+{
+    /// <summary>The mail analysis windows' own page requests.</summary>
+    internal static class Command
+    {
+        public const string LoadAisFullMapFilter = "loadAisFullMapFilter";
+    }
+
+    internal static class MmaApiParamsExtensions
+    {
+        /// <summary>The request's action.</summary>
+        public static string Command(this Jaldevo.App.Web.ApiParams param) => param.Action;
+    }
+}
