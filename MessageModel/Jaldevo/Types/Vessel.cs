@@ -23,5 +23,14 @@ namespace Jaldevo.Types
 
         /// <summary>The user who shared it through the server; null for the user's own vessels.</summary>
         public string SharedBy { get; set; }
+
+        /// <summary>The speeds and bunker consumptions at full and eco speed, which a tonnage card of the vessel carries over.</summary>
+        public VesselDataSpeed FullSpeed { get; set; } = new VesselDataSpeed();
+
+        public VesselDataConsumptionData FullBunkerConsumption { get; set; } = new VesselDataConsumptionData();
+
+        public VesselDataSpeed EcoSpeed { get; set; } = new VesselDataSpeed();
+
+        public VesselDataConsumptionData EcoBunkerConsumption { get; set; } = new VesselDataConsumptionData();
     }
 }

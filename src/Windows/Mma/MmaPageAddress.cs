@@ -115,3 +115,21 @@ namespace LanvaNo.Constants
         public static string Command(this Jaldevo.App.Web.ApiParams param) => param.Action;
     }
 }
+
+namespace LanvaNo.Windows.Mma
+{
+    /// <summary>The tonnage-to-vessel page's own requests.</summary>
+    internal static class BrMmaTonnageToVessel
+    {
+        public static class Request
+        {
+            public const string GetInitialData = "getInitialData";
+        }
+    }
+
+    internal static class MmaApiResultExtensions
+    {
+        /// <summary>The data as the page's successful answer.</summary>
+        public static Jaldevo.App.Web.ApiResult ToApiResult(this object data) => Jaldevo.App.Web.ApiResult.Success(data);
+    }
+}

@@ -11,9 +11,11 @@ using System.Windows;
 
 namespace LanvaNo.Windows.Mma;
 
+using Vessel = Jaldevo.Types.Vessel;
+
 public partial class TonnageCardToVesselWindow : ApiWindowBase
 {
-	protected override string TonnageCardViewKey => "tonnageToVessel";
+	protected override string WindowKey => "tonnageToVessel";
 
 	private string BuildPageUrl()
 	{
@@ -43,9 +45,9 @@ public partial class TonnageCardToVesselWindow : ApiWindowBase
 		return dialogResult == true ? window.result : null;
 	}
 
-	public override Task<ApiResult> HandleRequest(ApiParams param)
+	public override Task<ApiResult> InvokeApi(ApiParams param)
 	{
-		var command = param.Command;
+		var command = param.Action;
 
 		// Any command ending in ".close.ok" is treated as the close request, whatever its prefix;
 		// an unknown command throws NotSupportedException.
@@ -86,7 +88,7 @@ public partial class TonnageCardToVesselWindow : ApiWindowBase
 			result = BuildResult(requestObj.Result);
 		}
 
-		UiDispatcher.Invoke(() =>
+		Dispatcher.Invoke(() =>
 		{
 			if (IsWindowOpen(this))
 			{
@@ -98,7 +100,7 @@ public partial class TonnageCardToVesselWindow : ApiWindowBase
 			}
 		});
 
-		return new ApiResult();
+		return ApiResult.Success();
 	}
 
 	private TonnageItem BuildResult(VesselDataObj merged)

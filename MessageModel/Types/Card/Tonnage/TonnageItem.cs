@@ -65,6 +65,9 @@ namespace LanvaNo.Types.Card.Tonnage
 
         public VesselDataConsumptionData EcoBunkerConsumption { get; set; } = new VesselDataConsumptionData();
 
+        /// <summary>A copy of the card; its speeds and consumptions are shared until replaced.</summary>
+        public object Clone() => MemberwiseClone();
+
         /// <summary>
         /// True when neither profile has a speed and no bunker consumption is listed.
         /// </summary>
