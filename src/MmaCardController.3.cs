@@ -31,5 +31,13 @@ public partial class MmaCardController
             throw new InvalidOperationException();
     }
 
-    MmaManagerVM MmaManager => ViewModelSource.GetMasterViewModel<MmaManagerVM>();
+    /// <summary>Answers the page's requests on the window's own analysis instead of the master one.</summary>
+    public MmaCardController(MmaManagerVM viewModel) : this()
+    {
+        ownViewModel = viewModel;
+    }
+
+    private readonly MmaManagerVM ownViewModel;
+
+    MmaManagerVM MmaManager => ownViewModel ?? ViewModelSource.GetMasterViewModel<MmaManagerVM>();
 }

@@ -17,6 +17,11 @@ namespace LanvaNo.ViewModel.Mma
             Manager = manager;
         }
 
+        /// <summary>An analysis view model of its own, on the same server (a window's, not the master one).</summary>
+        public MmaManagerVM() : this(new MmaManager(new MmaService()))
+        {
+        }
+
         public MmaManager Manager { get; }
 
         /// <summary>The running analysis, or null while it is stopped.</summary>

@@ -6,5 +6,7 @@ namespace LanvaNo.Types.Card
         Tonnage,
         Cargo,
         Tc,
+        /// <summary>An AIS vessel's card of the mail analysis.</summary>
+        Vessel,
     }
 }

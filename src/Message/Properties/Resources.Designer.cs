@@ -64,5 +64,17 @@ namespace LanvaNo.Message.Properties {
                 return ResourceManager.GetString("MSG_SELECT_ACCOUNT", resourceCulture);
             }
         }
+        
+        internal static string Ais_VesselCardTitle {
+            get {
+                return ResourceManager.GetString("Ais_VesselCardTitle", resourceCulture);
+            }
+        }
+        
+        internal static string Ais_ShortCardTitle {
+            get {
+                return ResourceManager.GetString("Ais_ShortCardTitle", resourceCulture);
+            }
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Windows;
 using Jaldevo.App.Web;
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel.Mma;
+using LanvaNo.Windows.Card;
 
 namespace LanvaNo.Windows.Mma
 {
@@ -10,7 +11,7 @@ namespace LanvaNo.Windows.Mma
     /// Edit dialog for a vessel or port card; card service requests go to its own MmaManagerVM, not
     /// a shared one.
     /// </summary>
-    public class MmaCardEditWindow : BaseCardEditWindow
+    public partial class MmaCardEditWindow : BaseCardEditWindow
     {
         protected override string CardSource => "mma.cardedit";
         /// <summary>
@@ -24,7 +25,7 @@ namespace LanvaNo.Windows.Mma
         {
             mmaHandler = new MmaManagerVM();
             // Any card type other than Vessel gets the port titles.
-            Title = cardType is CardType.Vessel ? Message.Resources.Ais_VesselCardTitle : Message.Resources.Ais_ShortCardTitle;
+            Title = cardType is CardType.Vessel ? Message.Properties.Resources.Ais_VesselCardTitle : Message.Properties.Resources.Ais_ShortCardTitle;
             CardTitle = cardType is CardType.Vessel ? "AIS선박카드" : "AIS항만카드";
             Owner = owner;
         }
