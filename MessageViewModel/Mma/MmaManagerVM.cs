@@ -1,3 +1,4 @@
+using System;
 using Jaldevo.App.Data;
 using Jaldevo.App.Web;
 using LanvaNo.Types;
@@ -23,6 +24,28 @@ namespace LanvaNo.ViewModel.Mma
         }
 
         public MmaManager Manager { get; }
+
+        /// <summary>The master analysis view model of the program.</summary>
+        public static MmaManagerVM Instance => ViewModelSource.GetMasterViewModel<MmaManagerVM>();
+
+        /// <summary>Raised when the bunker prices that the matching pages use changed.</summary>
+        public event Action BunkerPricesChanged;
+
+        /// <summary>Raised when the criteria that thread tonnage cards changed.</summary>
+        public event EventHandler TonnageThreadCriteriaChanged;
+
+        /// <summary>The vessel and the matched cards, with their data, for the estimator.</summary>
+        public Task<LanvaNo.Model.Mma.MamdData> LoadEstimatorMamdData(string imoNo, int shipyardKey, IEnumerable<(string, int)> cards)
+            => LoadMamdData(imoNo, shipyardKey, cards);
+
+        /// <summary>The vessel and the matched cards, with their data, for the distance program.</summary>
+        public async Task<LanvaNo.Model.Mma.MamdData> LoadMamdData(string imoNo, int shipyardKey, IEnumerable<(string, int)> cards)
+        {
+            var data = new LanvaNo.Model.Mma.MamdData { ImoNo = imoNo, ShipyardKey = shipyardKey };
+            foreach (var (cardType, cardId) in cards)
+                data.Cards.Add(new LanvaNo.Model.Mma.MamdCard { CardType = cardType, CardId = cardId, Card = await Manager.Service.GetCardAsync<Newtonsoft.Json.Linq.JObject>(cardType, cardId) });
+            return data;
+        }
 
         /// <summary>The running analysis, or null while it is stopped.</summary>
         public MmaManager MessagesAnalysisVM => Manager.IsAnalyzing ? Manager : null;

@@ -1,11 +1,10 @@
 namespace LanvaNo.Windows.Mma
 {
 	using Jaldevo.App.Data;
-	using Jaldevo.App.Extensions.System;
 	using Jaldevo.App.Web;
 	using Jaldevo.App.Windows;
-	using LanvaNo.App.Integration;
 	using LanvaNo.Constants;
+	using LanvaNo.Model.Mma;
 	using LanvaNo.ViewModel.Mma;
 	using LanvaNo.Web.Apps.Mma;
 	using System;
@@ -35,7 +34,7 @@ namespace LanvaNo.Windows.Mma
 
 		#region IMessageHost
 
-		protected override string CardPageKey => BuildPageUrl();
+		protected override string PageUrl => BuildPageUrl();
 
 		#endregion // IMessageHost
 
@@ -149,7 +148,7 @@ namespace LanvaNo.Windows.Mma
 			if (openedWindow == null)
 				return;
 
-			openedWindow.Window_Close();
+			openedWindow.Close();
 		}
 
 		/// <summary>
@@ -187,7 +186,7 @@ namespace LanvaNo.Windows.Mma
 		/// Commands this window does not handle itself go to the runner supplied when it was
 		/// opened.
 		/// </summary>
-		public override Task<ApiResult> HandleRequest(ApiParams param)
+		public override Task<ApiResult> InvokeApi(ApiParams param)
 		{
 			switch (param.Command())
 			{
@@ -217,17 +216,17 @@ namespace LanvaNo.Windows.Mma
 					CardType = cardType,
 					CardId = cardId
 				});
-			return Task.FromResult(Result.SuccessPost());
+			return Task.FromResult(ApiResult.Success());
 		}
 
 		private Task<ApiResult> ToEstimator(ApiParams param)
 		{
-			return OpenMatchedData(param, MamdProgram.Estimator, ViewModel.LoadEstimatorMamdData);
+			return OpenMatchedData(param, MamdProgram.EstimatorForMatching, ViewModel.LoadEstimatorMamdData);
 		}
 
 		private Task<ApiResult> ToDistance(ApiParams param)
 		{
-			return OpenMatchedData(param, MamdProgram.Distance, ViewModel.LoadMamdData);
+			return OpenMatchedData(param, MamdProgram.DistanceForMatching, ViewModel.LoadMamdData);
 		}
 
 		/// <summary>
@@ -239,17 +238,17 @@ namespace LanvaNo.Windows.Mma
             MamdProgram program, 
             Func<string, int, IEnumerable<(string, int)>, Task<MamdData>> loadMamdData)
 		{
-			var data = param.Data<MmaMatchedDataRequestObj>();
-			if (!program.IsAvailable(this))
-				return Result.SuccessPost();
+			var data = param.To<MmaMatchedDataRequestObj>();
+			if (!program.CheckSupported(this))
+				return ApiResult.Success();
 
-			if (!CanLoadMamdData(program, this, data.Identifies().Count))
-				return Result.SuccessPost();
+			if (!program.CheckCardCount(this, data.Identifies().Count))
+				return ApiResult.Success();
 
 			// A missing shipyard key is passed as 0.
-			program.MamdData = await loadMamdData(data.ImoNo, data.ShipyardKey ?? 0, data.Identifies().Select(card => (card.CardType, card.CardId)));
+			program.Open(await loadMamdData(data.ImoNo, data.ShipyardKey ?? 0, data.Identifies().Select(card => (card.CardType, card.CardId))));
 
-			return Result.SuccessPost();
+			return ApiResult.Success();
 		}
 		#endregion // Privates
 

@@ -69,6 +69,8 @@ namespace LanvaNo.Windows.Mma
             public const string Host = "host";
             public const string Local = "local";
             public const string Remote = "remote";
+            public const string CardType = "cardType";
+            public const string CardId = "cardId";
         }
     }
 
@@ -78,6 +80,14 @@ namespace LanvaNo.Windows.Mma
         public static class AisFullMap
         {
             public const string Host = "mma/ais-full-map";
+        }
+    }
+
+    internal static class AppPackages
+    {
+        public static class MmaManager
+        {
+            public const string Host = "mma/manager";
         }
     }
 
@@ -107,6 +117,9 @@ namespace LanvaNo.Constants
     internal static class Command
     {
         public const string LoadAisFullMapFilter = "loadAisFullMapFilter";
+        public const string MatchingCardReady = "matchingCardReady";
+        public const string ToEstimator = "toEstimator";
+        public const string ToDistance = "toDistance";
     }
 
     internal static class MmaApiParamsExtensions

@@ -66,6 +66,14 @@ namespace LanvaNo.Web.Apps.Mma
         public string CardType { get; set; }
         public int? CardId { get; set; }
         public List<MmaCardKeyObj> MatchedCards { get; set; }
+        /// <summary>The vessel's IMO number and shipyard, which the programs take with the cards.</summary>
+        public string ImoNo { get; set; }
+        public int? ShipyardKey { get; set; }
+
+        /// <summary>The card and the matched cards that the request names.</summary>
+        public List<MmaCardKeyObj> Identifies()
+            => new[] { new MmaCardKeyObj { CardType = CardType, CardId = CardId ?? 0 } }.Where(card => card.CardType != null)
+                .Concat(MatchedCards ?? new List<MmaCardKeyObj>()).ToList();
     }
 
     internal class MmaRankingMatchedDataRequestObj
