@@ -82,5 +82,17 @@ namespace LanvaNo.Message.Properties {
                 return ResourceManager.GetString("Notice", resourceCulture);
             }
         }
+        
+        internal static string Ais_VesselCardTitle {
+            get {
+                return ResourceManager.GetString("Ais_VesselCardTitle", resourceCulture);
+            }
+        }
+        
+        internal static string Ais_ShortCardTitle {
+            get {
+                return ResourceManager.GetString("Ais_ShortCardTitle", resourceCulture);
+            }
+        }
     }
 }
