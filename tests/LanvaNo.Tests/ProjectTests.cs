@@ -238,3 +238,56 @@ namespace LanvaNo.Tests
         }
     }
 }
+
+namespace LanvaNo.Tests
+{
+    using LanvaNo.Core;
+    using LanvaNo.ViewModel.Mail;
+    using MimeKit;
+
+    /// <summary>Mails of an account put into a project as the new project and copy windows do.</summary>
+    public class ProjectMailTests : IClassFixture<MailServersFixture>, IClassFixture<ServerFixture>
+    {
+        private readonly MailServersFixture servers;
+        private readonly ServerFixture server;
+
+        public ProjectMailTests(MailServersFixture servers, ServerFixture server)
+        {
+            this.servers = servers;
+            this.server = server;
+            servers.NewProfile();
+            UserProfile.Active.ServerHost = server.Host;
+        }
+
+        [Fact]
+        public async Task MailsOfAFolder_AddedToAProject_FindTheirMessagesAgain()
+        {
+            var account = new Types.Mail.MailAccount();
+            servers.FillIn(account);
+            var accountVM = await new MailVM().AddAccountAndApplyMmaAsync(account);
+            var folder = await accountVM.CreateFolderAsync("P" + Guid.NewGuid().ToString("N"));
+            foreach (var subject in new[] { "Capesize open Qingdao", "Firm offer" })
+            {
+                var mail = new MimeMessage { Subject = subject, Body = new TextPart("plain") { Text = "Open 20 Dec" } };
+                mail.From.Add(MailboxAddress.Parse("owner@ship.test"));
+                await MailService.Instance.AppendAsync(account, folder.FullName, mail, read: false);
+            }
+            var messages = await folder.GetMessagesAsync();
+            await server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret");
+            var vm = new ProjectVM();
+            await vm.LoadAsync();
+            var project = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Cape Iron Ore", null));
+
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, project, messages, false, false);
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, project, messages.Take(1), false, false);
+
+            Assert.Equal(2, project.MessageList.Count);
+            foreach (var kept in project.MessageList.Select(m => m.Model))
+            {
+                var message = messages.Single(m => m.Sid == kept.Uid.ToString());
+                Assert.Equal((account.Sid, folder.FullName, message.Subject, "owner@ship.test"), (kept.AccountId, kept.FolderName, kept.Subject, kept.Sender));
+            }
+            Assert.Equal(2, (await folder.GetMessagesAsync()).Count);
+        }
+    }
+}

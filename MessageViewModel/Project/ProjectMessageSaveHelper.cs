@@ -1,0 +1,61 @@
+using LanvaNo.Types.Project;
+using LanvaNo.ViewModel.Mail;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace LanvaNo.ViewModel.Project
+{
+    /// <summary>
+    /// Puts the mails of a project into another project (the new project window, the copy window);
+    /// moving takes them out of the project they came from.
+    /// </summary>
+    public static class ProjectMessageSaveHelper
+    {
+        public static async Task MoveOrCopyToProject(ProjectVM projectVM, ProjectItemVM target, List<ProjectMessageVM> messages, bool move, bool includeAttachments)
+        {
+            var mails = messages.Select(message => new ProjectMail
+            {
+                AccountId = message.Model.AccountId,
+                FolderName = message.Model.FolderName,
+                Uid = message.Model.Uid,
+                MessageId = message.Model.MessageId,
+                Subject = message.Model.Subject,
+                Sender = message.Model.Sender,
+                Date = message.Model.Date,
+            });
+            await projectVM.AddMailsAsync(target, mails);
+            if (move)
+            {
+                foreach (var group in messages.Where(message => message.ProjectItemVM != target).GroupBy(message => message.ProjectItemVM))
+                    await projectVM.RemoveMailsAsync(group.Key, group);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts mails of the mail tab into a project: each message becomes a <see cref="ProjectMail"/>
+    /// that finds it again in its account. The project refers to the mail where it is, so the mail
+    /// stays in its folder whether it is moved or copied.
+    /// </summary>
+    public static class MailMessageSaveHelper
+    {
+        public static ProjectMail ToProjectMail(MailMessageVM message) => new ProjectMail
+        {
+            AccountId = message.Folder.Account.MailAccount.Sid,
+            FolderName = message.Folder.FullName,
+            Uid = uint.Parse(message.Sid),
+            MessageId = message.Message?.MessageId,
+            Subject = message.Subject,
+            Sender = message.MailHeader.From?.Email,
+            Date = message.ReceivedDate ?? default,
+            Seen = message.IsRead,
+            Starred = message.Flagged,
+        };
+
+        public static async Task MoveOrCopyToProject(object owner, ProjectItemVM target, IEnumerable<MailMessageVM> messages, bool move, bool includeAttachments)
+        {
+            await target.ProjectVM.AddMailsAsync(target, messages.Select(ToProjectMail));
+        }
+    }
+}
