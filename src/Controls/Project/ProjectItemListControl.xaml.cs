@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Types.Doc;
 using LanvaNo.Types.Project;
 using System;
 using System.Collections;
@@ -44,7 +43,7 @@ namespace LanvaNo.Controls.Project {
 
         private void TvTableView_CustomCellAppearance(object sender, CustomCellAppearanceEventArgs e) {
             if (e.Property == System.Windows.Controls.TextBlock.BackgroundProperty) {
-                e.Result = TryFindResource("ttttt");
+                e.Result = TryFindResource(SystemColors.HighlightBrushKey);
 
                 // Casting to int compares against the raw enum value. When that value is 1,
                 // marking the result handled keeps the looked-up background instead of the grid's
@@ -88,8 +87,8 @@ namespace LanvaNo.Controls.Project {
                     return false;
                 }
 
-                if ((int)item.Status == 1) {
-                    return !MessageHelper.Confirm(Application.Current.MainWindow, null);
+                if (item.Status == "1") {
+                    return !MessageUtils.Confirm(Application.Current.MainWindow, null);
                 }
 
                 return false;
