@@ -380,8 +380,8 @@ namespace LanvaNo.ViewModel.Mail
         }
 
         /// <summary>
-        /// Sends the mail through the sender account's SMTP server, stores it in the Sent folder
-        /// and takes its draft out of Drafts.
+        /// Sends the mail through the sender account's SMTP server, stores it in the Sent folder,
+        /// takes its draft out of Drafts and marks its cards sent.
         /// </summary>
         public async Task SendMailAsync()
         {
@@ -398,6 +398,7 @@ namespace LanvaNo.ViewModel.Mail
                 if (DraftSid != null && drafts != null)
                     await MailService.Instance.DeleteMessagesAsync(SenderAccount.MailAccount, drafts.FullName, new[] { DraftSid });
                 DraftSid = null;
+                MarkCardsSent();
                 IsModified = false;
             }
             finally

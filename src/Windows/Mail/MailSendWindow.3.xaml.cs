@@ -7,22 +7,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DevExpress.Utils;
 using DevExpress.Xpf.Core;
-using Jaldevo.App.Models.Contacts;
-using Jaldevo.App.Util;
 using Jaldevo.App.Windows;
-using Jaldevo.Core.DataFactory;
 using LanvaNo.Controls;
 using LanvaNo.Controls.Mail;
-using LanvaNo.Model.Mail;
-using LanvaNo.Network;
 using LanvaNo.Types.Card;
-using LanvaNo.Types.Contact;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Contacts;
-using Jaldevo.Net.Security;
 
 namespace LanvaNo.Windows.Mail;
 

@@ -9,14 +9,12 @@ using DevExpress.Xpf.Editors;
 using Jaldevo.App;
 using Jaldevo.App.Windows;
 using Jaldevo.Core;
-using LanvaNo.Bindings;
 using LanvaNo.Controls.Mail;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Card;
 using LanvaNo.Windows.Project;
-using Jaldevo.Model;
 
 namespace LanvaNo.Windows.Mail
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
-using LanvaNo.Windows.Card.Vessel;
 
 namespace LanvaNo.Windows.Mail
 {

@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using DevExpress.Xpf.Editors;
 using Jaldevo.App.Windows;
-using LanvaNo.Bindings;
 using LanvaNo.Controls;
 using LanvaNo.Types;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
-using Jaldevo.Windows.Messages.Properties;
 
 namespace LanvaNo.Windows.Mail
 {

@@ -9,15 +9,10 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using LanvaNo.Business.Sync;
-using DevExpress.Mvvm.Native;
 using LanvaNo.Business.Mail;
 using LanvaNo.Converters.Project;
 using LanvaNo.Properties;
-using LanvaNo.Types.Common;
 using LanvaNo.Types.Mail;
-using LanvaNo.ViewModel.Org;
-using LanvaNo.ViewModel.Org.Calendar;
 using System.Runtime.CompilerServices;
 using LanvaNo.Types.Card;
 
