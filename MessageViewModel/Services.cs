@@ -15,10 +15,6 @@ namespace LanvaNo.ViewModel
     public class PrintService { }
     public class LogService { }
     public class ViewModelConfig { }
-    public class MailAddressListVM : LanvaNo.ViewModel.ViewModelBase
-    {
-        public MailAddressListVM(LanvaNo.ViewModel.IViewModelFactory factory) { }
-    }
     public class MessageWindowVM : LanvaNo.ViewModel.ViewModelBase
     {
         public MessageWindowVM(LanvaNo.ViewModel.IViewModelFactory factory) { }

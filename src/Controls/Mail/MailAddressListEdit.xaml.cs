@@ -13,7 +13,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Data.Filtering;
 using LanvaNo.Types.Mail;
 using DevExpress.Xpf.Editors.Internal;
-using DevExpress.Mvvm.Native;
 using Jaldevo.App.Windows;
 using DevExpress.Xpf.Grid;
 using LanvaNo.Types.Contacts;
@@ -641,7 +640,7 @@ namespace LanvaNo.Controls.Mail
 
         private void OpenContactGroupEditor(ContactGroup contactGroup)
         {
-            new EditContactGroupWindow(contactGroup, Window.GetWindow(this)).ShowDialog();
+            new ContactGroupMemberListWindow(contactGroup, Window.GetWindow(this)).ShowDialog();
         }
 
         private void ShowContactDetail(Contact contact)
@@ -700,7 +699,7 @@ namespace LanvaNo.Controls.Mail
                 return;
             }
 
-            Contact newContact = setWindow.AddressBookContact;
+            Contact newContact = setWindow.SavedContact;
             if (newContact != null)
             {
                 ShowContactDetail(newContact);
