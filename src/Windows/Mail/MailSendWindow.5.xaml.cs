@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
+using LanvaNo.Windows.Vessel;
 
 namespace LanvaNo.Windows.Mail
 {
