@@ -6,7 +6,7 @@ namespace LanvaNo.Types.Mail
     /// One condition of a mail rule: which part of a message is looked at and the text it must
     /// hold (Exclusion: must not hold).
     /// </summary>
-    public class MailFilter
+    public partial class MailFilter
     {
         public MailFilterType FilterType { get; set; }
 
@@ -29,5 +29,16 @@ namespace LanvaNo.Types.Mail
         Subject,
         Body,
         Exclusion,
+        All,
+        HasRead,
+        HasFlag,
+        HasMemo,
+        HasComment,
+        HasCards,
+        Label,
+        AfterTime,
+        BeforeTime,
+        IncludeTrashAndJunk,
+        IncludeSentItem,
     }
 }

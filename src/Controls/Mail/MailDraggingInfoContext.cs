@@ -7,6 +7,8 @@ namespace LanvaNo.Controls.Mail
         /// </summary>
         Grid,
         MailAccountTree,
-        ProjectTree
+        ProjectTree,
+        FolderGrid,
+        TreeListMoveDeletedMail
     }
 }

@@ -10,7 +10,7 @@ namespace LanvaNo.Converters.Mail
     /// <summary>
     /// Tag icon for a mail label, tinted with the label's own color.
     /// </summary>
-    public class LabelImageConverter : MarkupExtension, IValueConverter
+    public partial class LabelImageConverter : MarkupExtension, IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
