@@ -17,6 +17,18 @@ namespace DevExpress.Xpf.Grid
     {
         internal const int InvalidRowHandle = int.MinValue + 1;
 
+        /// <summary>The selected rows; setting it selects the given items instead.</summary>
+        public new IList SelectedItems
+        {
+            get => base.SelectedItems;
+            set
+            {
+                base.SelectedItems.Clear();
+                foreach (object item in value ?? Array.Empty<object>())
+                    base.SelectedItems.Add(item);
+            }
+        }
+
         public static new readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
             nameof(ItemsSource), typeof(object), typeof(DataControlBase),
             new PropertyMetadata(null, (d, e) => ((DataControlBase)d).OnItemsSourceChanged(e.OldValue, e.NewValue)));
