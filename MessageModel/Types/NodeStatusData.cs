@@ -8,5 +8,8 @@ namespace LanvaNo.Types
         public NodeStatus Status { get; set; }
 
         public string ErrorMessage { get; set; }
+
+        /// <summary>Whether the account reaches its servers.</summary>
+        public bool IsConnected => Status == NodeStatus.None;
     }
 }

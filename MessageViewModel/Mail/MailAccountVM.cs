@@ -12,7 +12,7 @@ namespace LanvaNo.ViewModel.Mail
     /// A mail account of the program: the top node of its folder tree, its connection status and
     /// the jobs on its folders and rules.
     /// </summary>
-    public class MailAccountVM : MailTreeBaseVM
+    public partial class MailAccountVM : MailTreeBaseVM
     {
         private MailAddress accountEmailAddress;
         private bool isDefault;

@@ -26,6 +26,9 @@ namespace LanvaNo.Types.Mail
 
         public string DisplayName { get; set; }
 
+        /// <summary>The file the account's data is saved to, when the user picks one.</summary>
+        public string FilePath { get; set; }
+
         public string Password { get; set; }
 
         public MailAccountType Type { get; set; } = MailAccountType.Imap;

@@ -15,6 +15,9 @@ namespace LanvaNo.Types.Mail
 
         public MailFolderType Type { get; set; }
 
+        /// <summary>Non-zero for a folder of special use, which the tree does not delete.</summary>
+        public int NoDelete => Type == MailFolderType.Normal ? 0 : 1;
+
         public int MessageCount { get; set; }
 
         public int UnreadCount { get; set; }

@@ -10,5 +10,16 @@ namespace LanvaNo.Types.Mail
         Trash,
         Junk,
         Archive,
+        // The favourites that gather one use from all accounts.
+        Starred,
+        Unread,
+        HasCards,
+        UserCreate = Normal,
+    }
+
+    public static class MailFolderTypeExtensions
+    {
+        /// <summary>Whether the folder gathers messages from all accounts rather than holding its own.</summary>
+        public static bool IsFavoriteFolder(this MailFolderType type) => type == MailFolderType.Starred || type == MailFolderType.Unread || type == MailFolderType.HasCards;
     }
 }

@@ -3,8 +3,8 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.DragDrop;
 using Microsoft.Win32;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
 using Jaldevo.Windows;
-using Jaldevo.Windows.MVVM;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -79,7 +79,7 @@ namespace LanvaNo.Controls.Mail
                 return;
             // Anything other than an explicit true, including null from a closed dialog, counts as
             // "no".
-            if (Utility.ShowQuestion(this, Utility.GetUIMessage("Delete_q"), vm.Text) != true)
+            if (Utility.ShowQuestion(this, Utility.GetUIMessage("Delete_q"), vm.Name) != true)
                 return;
 
             try
@@ -99,7 +99,7 @@ namespace LanvaNo.Controls.Mail
                 return;
             // The prompt names the folder by MailFolder.FolderName, whereas the delete prompt uses
             // Text.
-            var msg = string.Format(Utility.GetUIMessage("EmptyFolder_q_Format"), vm.MailFolder.FolderName);
+            var msg = string.Format(Utility.GetUIMessage("EmptyFolder_q_Format"), vm.MailFolder.Name);
             if (Utility.ShowQuestion(this, msg) != true)
                 return;
 

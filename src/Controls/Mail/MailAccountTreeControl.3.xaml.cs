@@ -4,8 +4,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.DragDrop;
 using DevExpress.Xpf.Grid.TreeList;
-using LanvaNo.Controls.Mail.DragDrop;
-using LanvaNo.Controls.Mail.Utils;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using System;
@@ -20,12 +18,13 @@ namespace LanvaNo.Controls.Mail
 {
     public partial class MailAccountTreeControl : UserControl
     {
-        static MailAccountTreeControl()
-        {
-            // Registered in the static constructor so the property exists before any instance sets
-            // it through SetContextMenuTargetNode.
-            ContextMenuTargetNodeProperty = DependencyProperty.Register(nameof(ContextMenuTargetNode), typeof(TreeListNode), typeof(MailAccountTreeControl));
-        }
+        // The tree is built in code (InitializeComponent below): its parts and menu items.
+        private MailAccountTreeControl ucMailAccountTree;
+        private TreeListView treeListView;
+        private TreeListControl treeListControl;
+        private MailTreeDragDropManager treeListDragDropManager;
+        private BarLinkContainerItem blciFavoriteFolder;
+        private BarCheckItem bciChangeVisibleAllInbox, bciChangeVisibleAllStarred, bciChangeVisibleAllSent, bciChangeVisibleAllUnread, bciChangeVisibleAllHasCards;
 
         public void InitializeComponent()
         {
@@ -40,6 +39,9 @@ namespace LanvaNo.Controls.Mail
             treeListView.ShowingEditor += TreeListView_ShowingEditor;
 
             treeListDragDropManager = new MailTreeDragDropManager();
+            treeListDragDropManager.StartDrag += TreeListDragDropManager_StartDrag;
+            treeListDragDropManager.DragOver += TreeListDragDropManager_DragOver;
+            treeListDragDropManager.Drop += treeListView_Drop;
 
             treeListControl = new TreeListControl { View = treeListView };
             Interaction.GetBehaviors(treeListControl).Add(treeListDragDropManager);
@@ -125,8 +127,8 @@ namespace LanvaNo.Controls.Mail
                 // Only clicks on the row that already has focus raise the handlers.
                 if (rowHandle == treeListControl.FocusedRowHandle)
                 {
-                    if (focusedRowClickHandlers != null)
-                        focusedRowClickHandlers();
+                    if (FocusedRowClick != null)
+                        FocusedRowClick();
                 }
             }
         }

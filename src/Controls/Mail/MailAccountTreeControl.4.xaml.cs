@@ -1,18 +1,9 @@
 using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using Ical.Net.DataTypes;
 using Jaldevo.Common;
-using Jaldevo.Data;
-using LanvaNo.Analyzer;
-using LanvaNo.Calendar;
-using LanvaNo.Elements;
-using LanvaNo.Html;
-using LanvaNo.Html.RenderEngines;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Controls;
 using LanvaNo.ViewModel.Mail;
-using Jaldevo.Web.Server.Contacts.Messages.Mails;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,25 +16,14 @@ using System.Windows.Input;
 using Clipboard = System.Windows.Clipboard;
 using Control = System.Windows.Controls.Control;
 using DataObject = System.Windows.DataObject;
-using MailMessage = LanvaNo.Types.Mail.MailMessage;
 using WinFormsDialogResult = System.Windows.Forms.DialogResult;
 using Cursors = System.Windows.Input.Cursors;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.Core.Serialization;
-using DevExpress.Xpf.Docking.Serializing;
 using System.Xml.Linq;
-using Jaldevo.UI;
 using DevExpress.Xpf.Editors;
-using LanvaNo.XAML.Mail;
-using LanvaNo.Telemetry;
-using LanvaNo.Constants;
-using LanvaNo.StorageManager;
-using DevExpress.Xpf.RichEdit;
 using DevExpress.XtraRichEdit;
-using DevExpress.XtraRichEdit.Services;
 using LanvaNo;
 using LanvaNo.Types;
-using Jaldevo.Messages.Contacts;
 
 namespace LanvaNo.Controls.Mail
 {
@@ -67,7 +47,7 @@ namespace LanvaNo.Controls.Mail
                 }
 
 
-                if (account.BusinessObject.SID == sid)
+                if (account.AccountId == sid)
                 {
                     return item;
                 }
@@ -84,7 +64,7 @@ namespace LanvaNo.Controls.Mail
             var target = node.Content as MailFolderVM;
             if (target != null)
             {
-                if (target.BusinessObject.SID == sid)
+                if (target.FullName == sid)
                 {
                     return node;
                 }
@@ -108,7 +88,7 @@ namespace LanvaNo.Controls.Mail
             // pick an existing one; only one file can be chosen.
             var openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.Title = StringResourceLoader.GetString(62723);
-            var account = (LanvaNo.Types.Mail.MailAccount)accountVM.BusinessObject;
+            var account = accountVM.MailAccount;
             openFileDialog.CheckFileExists = false;
             openFileDialog.Multiselect = false;
             // When the account already has a path, the dialog starts in its folder with its file

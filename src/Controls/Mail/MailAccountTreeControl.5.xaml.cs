@@ -5,13 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.TextFormatting;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Commands.Mail;
-using LanvaNo.Converters.Common;
-using LanvaNo.Interfaces.Common;
-using LanvaNo.Payloads.Mail;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
-using LanvaNo.ViewModel.Common;
 using LanvaNo.ViewModel.Mail;
 
 namespace LanvaNo.Controls.Mail
@@ -62,7 +57,7 @@ namespace LanvaNo.Controls.Mail
                 return;
             }
 
-            var folder = await vm.GetMailFolderByPath(path);
+            var folder = vm.GetMailFolderByPath(path);
             treeListControl.SelectNodeByRowHandle(folder);
         }
 

@@ -2,6 +2,7 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.DragDrop;
 using DevExpress.Xpf.Grid.TreeList;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

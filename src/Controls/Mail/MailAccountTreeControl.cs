@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using LanvaNo.Model.Mail;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Types.Mail; // MailFolderType
 using LanvaNo.Windows;
@@ -79,21 +78,21 @@ namespace LanvaNo.Controls.Mail
 
             // Each status check runs after the previous await, so a re-authorisation that leaves
             // the account disconnected is followed by a reconnect in the same click.
-            if (accountVM.Status == MailAccountStatus.AuthorizationRequired)
+            if (accountVM.IsAuthorizationRequired)
             {
                 await ReauthorizeAccount(accountVM);
             }
 
-            if (accountVM.Status == MailAccountStatus.Disconnected)
+            if (accountVM.IsConnectionFailed)
             {
                 await accountVM.ReconnectAsync();
             }
 
             // Read after any reconnect attempt, so a reconnect that ends in a login or
             // configuration error opens the account settings page straight away.
-            if (accountVM.Status == MailAccountStatus.LoginFailed || accountVM.Status == MailAccountStatus.ConfigurationError)
+            if (!accountVM.IsActive)
             {
-                await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, accountVM, Window.GetWindow(this), OptionPage.Account);
+                await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, accountVM, Window.GetWindow(this), OptionPage.MailAccount);
             }
         }
 
@@ -106,7 +105,7 @@ namespace LanvaNo.Controls.Mail
             accountVM = (node == null ? null : node.Content) as MailAccountVM;
             if (accountVM == null) return;
 
-            await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, accountVM, Window.GetWindow(this), OptionPage.Account);
+            await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, accountVM, Window.GetWindow(this), OptionPage.MailAccount);
         }
 
         private async void AddToFavorites_ItemClick(object sender, ItemClickEventArgs e)
@@ -159,7 +158,7 @@ namespace LanvaNo.Controls.Mail
             folderVM.IsBusy = true;
             try
             {
-                await MainWindowProvider.Current.MailService.EmptyFolderAsync(folderVM.Account, folderVM.Folder, null);
+                await folderVM.EmptyAsync();
             }
             finally
             {

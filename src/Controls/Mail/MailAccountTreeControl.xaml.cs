@@ -1,18 +1,12 @@
 namespace LanvaNo.Controls.Mail
 {
-	using DevExpress.Data.Async.Helpers;
 	using DevExpress.Data;
 	using DevExpress.Mvvm;
-	using DevExpress.Mvvm.Native;
-	using DevExpress.Mvvm.POCO;
 	using DevExpress.Mvvm.UI;
 	using DevExpress.Xpf.Bars;
 	using DevExpress.Xpf.Controls;
-	using DevExpress.Xpf.Data;
 	using DevExpress.Xpf.Grid;
 	using DevExpress.Xpf.Grid.DragDrop;
-	using DevExpress.Xpf.Grid.HitInfo;
-	using DevExpress.Xpf.Grid.Native;
 	using DevExpress.Xpf.Grid.TreeList;
 	using Microsoft.Web.WebView2.Core;
 	using LanvaNo.Converters.Mail;
@@ -263,10 +257,10 @@ namespace LanvaNo.Controls.Mail
 
 			// The save task is discarded, so a failed update is not reported here; a node of any
 			// other type gets no update.
-			_ = oldNode.MailEntityNode switch
+			_ = oldNode switch
 			{
-				MailEntityAccountNode accountNode => accountNode.IsOffice365 ? accountNode.UpdateAccountAsync() : accountNode.UpdateAccountAsync(),
-				MailEntityFolderNode folderNode => folderNode.UpdateFolderAsync(),
+				MailAccountVM accountNode => accountNode.IsOffice365 ? accountNode.UpdateAccountAsync() : accountNode.UpdateAccountAsync(),
+				MailFolderVM folderNode => folderNode.UpdateFolderAsync(),
 				_ => (Task)default!
 			};
 		}

@@ -7,6 +7,7 @@ namespace LanvaNo.Controls.Mail
         /// </summary>
         Grid,
         MailAccountTree,
-        ProjectTree
+        ProjectTree,
+        TreeExpanded
     }
 }

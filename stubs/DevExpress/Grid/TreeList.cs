@@ -104,6 +104,22 @@ namespace DevExpress.Xpf.Grid
 
         public int GetRowHandleByListIndex(int listIndex) => FindRow(GetItem(listIndex));
 
+        /// <summary>Selects and focuses the row of the item; completes once it is laid out.</summary>
+        public System.Threading.Tasks.Task SelectNode(object row)
+        {
+            SelectNodeByRowHandle(row);
+            return WaitAsync();
+        }
+
+        public void SelectNodeByRowHandle(object row)
+        {
+            CurrentItem = row;
+            SelectedItem = row;
+        }
+
+        /// <summary>The focused row's node.</summary>
+        public TreeListNode GetContainingTreeListNode() => NodeOf(CurrentItem);
+
         internal TreeListNode NodeOf(object content) =>
             content != null && nodesByContent.TryGetValue(content, out var node) ? node : null;
 

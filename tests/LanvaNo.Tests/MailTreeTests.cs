@@ -1,0 +1,45 @@
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>The account tree's folder jobs through the view models it calls, against the mail servers of this machine.</summary>
+    public class MailTreeTests : IClassFixture<MailServersFixture>
+    {
+        private readonly MailServersFixture servers;
+
+        public MailTreeTests(MailServersFixture servers)
+        {
+            this.servers = servers;
+            servers.NewProfile();
+        }
+
+        [Fact]
+        public async Task FolderDroppedOnAnotherMovesUnderItAndRenamesInPlace()
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            var accountVM = await new MailVM().AddAccountAndApplyMmaAsync(account);
+            var name = "Tree" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var target = await accountVM.CreateFolderAsync(name + "A");
+            var dragged = await accountVM.CreateFolderAsync(name + "B");
+            await dragged.CreateFolderAsync("Sub");
+
+            await accountVM.GetMailFolderByPath(name + "B").MoveToAsync(accountVM.GetMailFolderByPath(name + "A"));
+
+            Assert.Null(accountVM.GetMailFolderByPath(name + "B"));
+            var moved = accountVM.GetMailFolderByPath(name + "A/" + name + "B");
+            Assert.NotNull(accountVM.GetMailFolderByPath(name + "A/" + name + "B/Sub"));
+
+            // The in-place rename of a folder under another: the tree compares the folder's own name.
+            moved.SetName(name + "C");
+            Assert.NotEqual(moved.Folder.Name, moved.GetName());
+            await moved.RenameMailFolderAsync(moved.GetName());
+            Assert.Equal(name + "A/" + name + "C", moved.FullName);
+            Assert.Equal(moved.Folder.Name, moved.GetName());
+        }
+    }
+}
