@@ -67,4 +67,16 @@ namespace LanvaNo.ViewModel.Mail
                 await mail.CopyToAsync(folder);
         }
     }
+
+    /// <summary>
+    /// The account's status under the name the tree reads; declared out of the class, where the
+    /// name would hide the NodeStatus enum that the class reads.
+    /// </summary>
+    public static class MailAccountVMTreeExtensions
+    {
+        extension(MailAccountVM accountVM)
+        {
+            public NodeStatusData NodeStatus => accountVM.Status;
+        }
+    }
 }
