@@ -9,6 +9,7 @@ namespace LanvaNo.Controls.Mail
         MailAccountTree,
         ProjectTree,
         FolderGrid,
-        TreeListMoveDeletedMail
+        TreeListMoveDeletedMail,
+        TreeExpanded
     }
 }
