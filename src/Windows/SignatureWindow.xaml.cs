@@ -14,8 +14,7 @@ namespace LanvaNo.Windows {
         public SignatureWindow(WindowPosition windowPosition): base() {
             InitializeComponent();
 
-            var vm = PortalVM.Vm();
-            viewModel = new OptionVM(vm.EmailAddresses, vm.AccessToken, null);
+            viewModel = new OptionVM(MessageLauncher.ViewModelFactory.GetInstance().MailVM, null);
 
             DataContext = viewModel;
 
