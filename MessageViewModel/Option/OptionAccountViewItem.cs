@@ -8,7 +8,7 @@ namespace LanvaNo.ViewModel
     /// One account of the options window's account page: the mail layer's account with the page's
     /// own values of it (<see cref="MailAccountOption"/>).
     /// </summary>
-    public class OptionAccountViewItem : ViewModelBase
+    public partial class OptionAccountViewItem : ViewModelBase
     {
         public OptionAccountViewItem(MailAccountVM accountVM, MailAccountOption option)
         {
