@@ -13,4 +13,7 @@ public static class ImageLoader2
     {
         return ImageLoader.GetImage(Folder + name + ".svg", size);
     }
+
+    /// <summary>The image at the given path, drawn at the given size or at its own size when null.</summary>
+    public static ImageSource vwy(string path, Size? size) => ImageLoader.GetImage(path, size);
 }
