@@ -18,6 +18,8 @@ namespace LanvaNo.ViewModel.Project
 
         public ProjectFolderVM Parent => ParentVM;
 
+        public ProjectFolderVM ParentFolder => ParentVM;
+
         public ObservableCollection<ProjectTreeBaseVM> Children { get; } = new ObservableCollection<ProjectTreeBaseVM>();
     }
 }

@@ -2,8 +2,6 @@ using DevExpress.Xpf.Editors;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using LanvaNo.ViewModels.AppViewModel;
-using LanvaNo.ViewModels.AppViewModel.Utils;
 
 namespace LanvaNo.Controls.Project
 {

@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Core;
 using Jaldevo.App.Windows;
-using Jaldevo.App.Windows.Models;
-using LanvaNo.FolderSelectable;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
@@ -25,12 +23,12 @@ public partial class ProjectNewWindow : BaseWindow
     public ProjectNewWindow(ProjectVM projectVM, ProjectTreeBaseVM projectTreeBaseVM, List<MessageBaseVM> messageVMList, WindowPosition windowPosition)
     {
         InitializeComponent();
-        SetWindowPositionProperty(windowPosition, this);
+        windowPosition?.ApplyTo(this);
 
         // A null list becomes empty, so later Any() checks need no null test.
         this.messageVMList = messageVMList ?? [];
 
-        rootFolder = new ProjectFolderVM(projectVM);
+        rootFolder = projectVM.ProjectFolderVM;
         ptcFolders.ReloadTreeListByRootFolder(projectTreeBaseVM);
 
         this.projectVM = projectVM;
@@ -115,11 +113,11 @@ public partial class ProjectNewWindow : BaseWindow
     {
         if (ptcFolders.IsItemSelected())
         {
-            return ptcFolders.GetSelectedItem() as ProjectFolderVM;
+            return ptcFolders.GetSelectedItem().ParentFolder;
         }
         else if (ptcFolders.IsRootSelected())
         {
-            return (ProjectFolderVM)ptcFolders.GetSelectedItem().ParentFolder;
+            return ptcFolders.GetSelectedItem() as ProjectFolderVM;
         }
         return rootFolder;
     }

@@ -2,7 +2,6 @@ using DevExpress.Xpf.Core;
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.ViewModels;
 using System.Windows;
 
 namespace LanvaNo.Windows.Project
@@ -60,7 +59,7 @@ namespace LanvaNo.Windows.Project
 
             // Passes this window as owner so the dialog opens centred over it; the result is
             // ignored here.
-            NewProjectWindow projectWindow = new NewProjectWindow(ViewModel, folderVM, null, new WindowPosition(this, WindowStartupLocation.CenterOwner));
+            ProjectNewWindow projectWindow = new ProjectNewWindow(ViewModel, folderVM, null, this.ToWindowPosition(WindowStartupLocation.CenterOwner));
             projectWindow.ShowDialog();
         }
 

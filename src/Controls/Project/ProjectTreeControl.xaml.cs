@@ -1,0 +1,129 @@
+using Jaldevo.App.Windows;
+using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Project;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+
+namespace LanvaNo.Controls.Project
+{
+    /// <summary>
+    /// The project folders and projects of the project tree (<see cref="ProjectTreeBaseVM"/>), to
+    /// choose a folder or a project from, on a plain WPF tree view.
+    /// </summary>
+    public partial class ProjectTreeControl : UserControl
+    {
+        private ProjectVM dragDropProjectVM;
+
+        private Point dragStart;
+
+        public ProjectTreeControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>Raised when a project made by <see cref="CreateNewProject"/> is in the tree.</summary>
+        public event EventHandler<ProjectItemVM> NewProjectCreated;
+
+        public IEnumerable ItemsSource
+        {
+            get => tvProjects.ItemsSource;
+            set => tvProjects.ItemsSource = value;
+        }
+
+        public ProjectTreeBaseVM SelectedItem => tvProjects.SelectedItem as ProjectTreeBaseVM;
+
+        public ProjectTreeBaseVM GetSelectedItem() => SelectedItem;
+
+        /// <summary>A project is selected.</summary>
+        public bool IsItemSelected() => SelectedItem is ProjectItemVM;
+
+        /// <summary>A folder is selected: the root that new projects go into.</summary>
+        public bool IsRootSelected() => SelectedItem is ProjectFolderVM;
+
+        /// <summary>Shows the folder given, with all it holds, as the tree's root.</summary>
+        public void ReloadTreeListByRootFolder(ProjectTreeBaseVM root)
+        {
+            ItemsSource = root == null ? null : new[] { root };
+        }
+
+        /// <summary>Lets the user drag a folder or a project into another folder of the project's tree.</summary>
+        public void SetTreeDragDropManager(ProjectVM projectVM)
+        {
+            if (dragDropProjectVM == null)
+            {
+                tvProjects.AllowDrop = true;
+                tvProjects.PreviewMouseLeftButtonDown += (s, e) => dragStart = e.GetPosition(tvProjects);
+                tvProjects.PreviewMouseMove += TvProjects_PreviewMouseMove;
+                tvProjects.Drop += TvProjects_Drop;
+            }
+            dragDropProjectVM = projectVM;
+        }
+
+        private void TvProjects_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || SelectedItem == null || SelectedItem.ParentVM == null)
+                return;
+            Vector moved = e.GetPosition(tvProjects) - dragStart;
+            if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
+                return;
+            DragDrop.DoDragDrop(tvProjects, new DataObject(typeof(ProjectTreeBaseVM), SelectedItem), DragDropEffects.Move);
+        }
+
+        private void TvProjects_Drop(object sender, DragEventArgs e)
+        {
+            var node = e.Data.GetData(typeof(ProjectTreeBaseVM)) as ProjectTreeBaseVM;
+            var target = (e.OriginalSource as FrameworkElement)?.DataContext as ProjectTreeBaseVM;
+            var folder = target as ProjectFolderVM ?? target?.ParentVM;
+            if (node == null || folder == null || node.ParentVM == folder)
+                return;
+            try
+            {
+                dragDropProjectVM.Move(node, folder);
+            }
+            catch (InvalidOperationException ex)
+            {
+                MessageBox.Show(Window.GetWindow(this), ex.Message);
+            }
+        }
+
+        /// <summary>Opens the new project window on the selected folder; the project made is selected.</summary>
+        public void CreateNewProject()
+        {
+            var projectVM = dragDropProjectVM ?? DataContext as ProjectVM;
+            ProjectTreeBaseVM folder = SelectedItem as ProjectFolderVM ?? SelectedItem?.ParentVM ?? projectVM.ProjectFolderVM;
+            var window = new ProjectNewWindow(projectVM, folder, null, Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner));
+            if (window.ShowDialog() == true && window.ProjectItemVM != null)
+                NewProjectCreated?.Invoke(this, window.ProjectItemVM);
+        }
+
+        /// <summary>
+        /// Opens the tree along the path (the folders from the root down, then the node) and selects
+        /// the node; a folder of the path that the tree doesn't show is passed over. Gives whether
+        /// the node was found.
+        /// </summary>
+        public async Task<bool> ExpandProjectItemVMToPath(IList<ProjectTreeBaseVM> pathList)
+        {
+            ItemsControl parent = tvProjects;
+            TreeViewItem found = null;
+            foreach (var node in pathList)
+            {
+                await Dispatcher.InvokeAsync(parent.UpdateLayout, DispatcherPriority.Loaded);
+                if (parent.ItemContainerGenerator.ContainerFromItem(node) is not TreeViewItem container)
+                    continue;
+                container.IsExpanded = true;
+                parent = found = container;
+            }
+            if (found == null || found.DataContext != pathList[pathList.Count - 1])
+                return false;
+            found.IsSelected = true;
+            found.BringIntoView();
+            return true;
+        }
+    }
+}
