@@ -46,10 +46,27 @@ namespace LanvaNo.Controls.Project
         /// <summary>A folder is selected: the root that new projects go into.</summary>
         public bool IsRootSelected() => SelectedItem is ProjectFolderVM;
 
-        /// <summary>Shows the folder given, with all it holds, as the tree's root.</summary>
+        /// <summary>
+        /// Shows the folder given, with all it holds, as the tree's root, selected; the tree's own
+        /// root (which has no name) shows what it holds, with nothing selected.
+        /// </summary>
         public void ReloadTreeListByRootFolder(ProjectTreeBaseVM root)
         {
-            ItemsSource = root == null ? null : new[] { root };
+            if (root == null || root.ParentVM == null)
+            {
+                ItemsSource = root?.Children;
+                return;
+            }
+            ItemsSource = new[] { root };
+            void SelectRoot(object sender, EventArgs e)
+            {
+                if (tvProjects.ItemContainerGenerator.ContainerFromItem(root) is not TreeViewItem container)
+                    return;
+                tvProjects.ItemContainerGenerator.StatusChanged -= SelectRoot;
+                container.IsExpanded = true;
+                container.IsSelected = true;
+            }
+            tvProjects.ItemContainerGenerator.StatusChanged += SelectRoot;
         }
 
         /// <summary>Lets the user drag a folder or a project into another folder of the project's tree.</summary>

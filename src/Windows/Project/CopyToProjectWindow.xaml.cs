@@ -82,7 +82,7 @@ namespace LanvaNo.Windows.Project
             }
             else if (messageVMList.FirstOrDefault() is MailMessageVM)
             {
-                _ = App.GlobalVM.MailVM.CopyMessageToProjectFolderAsync(projectFolderVM,
+                await App.GlobalVM.MailVM.CopyMessageToProjectFolderAsync(projectFolderVM,
                     messageVMList.Cast<MailMessageVM>(), copyChildProject, copyAttachmentFile);
             }
             else if (messageVMList.FirstOrDefault() is CirculationMessageVM circulationMessageVM)
