@@ -139,7 +139,7 @@ namespace LanvaNo.ViewModel.Mail
 
         public bool IsModified { get; set; }
 
-        public bool IsSending { get => isSending; private set => SetProperty(ref isSending, value); }
+        public bool IsSending { get => isSending; set => SetProperty(ref isSending, value); }
 
         /// <summary>The draft this mail was last saved as (its IMAP id in the Drafts folder).</summary>
         public string DraftSid { get; private set; }

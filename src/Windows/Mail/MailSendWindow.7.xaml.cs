@@ -69,7 +69,7 @@ namespace LanvaNo.Windows.Mail
         {
             // New mail from cards starts with no account selected; the context comes from the
             // online account list instead.
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(onlineAccountVMList), onlineAccountVMList, null);
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, null);
             await mailSendVM.NewInitData(cardItems);
             return new MailSendWindow(mailSendVM, owner);
         }
@@ -80,7 +80,7 @@ namespace LanvaNo.Windows.Mail
         {
             // Resending decides whether the circulation message is sent again or opened as a new
             // mail from its content.
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(onlineAccountVMList), onlineAccountVMList, accountVM);
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, accountVM);
             await mailSendVM.InitData(message, parentFolderId, resending);
             return new MailSendWindow(mailSendVM, owner);
         }
@@ -91,7 +91,7 @@ namespace LanvaNo.Windows.Mail
         {
             // The sending account is the online account matched to the source message, so the
             // reply goes out from the account that received it.
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(messageVM), onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM));
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM));
             await mailSendVM.Reply(messageVM, replyAll);
             return new MailSendWindow(mailSendVM, owner);
         }
@@ -100,13 +100,10 @@ namespace LanvaNo.Windows.Mail
         /// </summary>
         public static async Task<MailSendWindow> NewCreateFromForward(List<MailAccountVM> onlineAccountVMList, MailMessageVM messageVM, Window owner)
         {
-            // The body is converted before the view model exists because the same body object is
-            // passed both to the constructor and to Forward.
-            MailMessageBody body = await Corresponds.ToMailMessageBody(messageVM, true);
             // Forwarding seeds the view model with the original mail's header and body, so the
             // account, context and quoted content come from the source message.
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(messageVM), onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM), SetData(GetMailHeader(messageVM)), body);
-            await mailSendVM.Forward(messageVM, body);
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM));
+            await mailSendVM.Forward(messageVM);
             return new MailSendWindow(mailSendVM, owner);
         }
         /// <summary>
@@ -114,7 +111,7 @@ namespace LanvaNo.Windows.Mail
         /// </summary>
         public static async Task<MailSendWindow> NewCreateFromForwardMessageBase(List<MailAccountVM> onlineAccountVMList, MessageBaseVM messageVM, Window owner)
         {
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(messageVM), onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM));
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, messageVM));
             await mailSendVM.ForwardMessageBase(messageVM);
             return new MailSendWindow(mailSendVM, owner);
         }
@@ -140,7 +137,7 @@ namespace LanvaNo.Windows.Mail
             // As with a plain forward, the converted body is built first and shared by the
             // constructor and the forward step.
             MailMessageBody body = await Corresponds.ToMailMessageBody(circulationDraftMessageVM, true);
-            MailSendVM mailSendVM = new MailSendVM(GetAppContext(circulationDraftMessageVM), onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, circulationDraftMessageVM), SetData(GetMailHeader(circulationDraftMessageVM)), body);
+            MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, GetOnlineAccountVM(onlineAccountVMList, circulationDraftMessageVM));
             await mailSendVM.CirculationContentForward(circulationDraftMessageVM, body);
             return new MailSendWindow(mailSendVM, owner);
         }

@@ -26,7 +26,7 @@ namespace LanvaNo.Windows.Mail
         /// </summary>
         public static async Task<MailSendWindow?> ShowMailSendWindowAsync(MessageBaseVM messageVM, List<MailAccountVM> onlineAccountVMList, bool replyAll, Window owner)
         {
-            MailSendVM sendVM = new MailSendVM(messageVM.TryConvert<MailMessageVM>(), onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
+            MailSendVM sendVM = new MailSendVM(onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
             await sendVM.InitializeAsync(messageVM, replyAll);
             return Display(sendVM, owner);
         }
@@ -37,7 +37,7 @@ namespace LanvaNo.Windows.Mail
         /// </summary>
         public static async Task<MailSendWindow?> ShowMailSendWindowAsync(MessageBaseVM messageVM, List<MailAccountVM> onlineAccountVMList, CardContactInfo contactInfo, Window owner)
         {
-            MailSendVM sendVM = new MailSendVM(messageVM.TryConvert<MailMessageVM>(), onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
+            MailSendVM sendVM = new MailSendVM(onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
             await sendVM.InitializeAsync(messageVM, contactInfo);
             return Display(sendVM, owner);
         }
