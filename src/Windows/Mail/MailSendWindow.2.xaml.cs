@@ -340,7 +340,7 @@ namespace LanvaNo.Windows.Mail
             else
             {
                 // 認証も含めて処理する
-                if (e.NewValue is MailFromItemVM item)
+                if (e.NewValue is MailSenderViewItem item)
                 {
                     // 認証処理
                     this.viewModel.FromEmailAddress = item.EmailAddress;

@@ -303,8 +303,8 @@ public partial class MailSendWindow : BaseWindow
         var value = !sbHighPriority.IsChecked == true;
         sbHighPriority.IsChecked = value;
         viewModel.UpdateMailPriority(value
-            ? LanvaNo.Types.Mail.MailMessagePriority.High
-            : LanvaNo.Types.Mail.MailMessagePriority.Normal);
+            ? ImportanceType.High
+            : ImportanceType.Normal);
     }
 
     private void SbHelp_Click(object sender, RoutedEventArgs e)
