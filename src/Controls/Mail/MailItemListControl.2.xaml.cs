@@ -1,9 +1,5 @@
 using DevExpress.Xpf.Bars;
-using LanvaNo.Models;
-using LanvaNo.Selectors.Mail;
 using LanvaNo.ViewModels;
-using JaldevoApp.Mapi;
-using JaldevoApp.Mapi.Message;
 using System;
 using System.Collections.Generic;
 using System.Threading;

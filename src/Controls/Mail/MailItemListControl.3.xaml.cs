@@ -1,12 +1,7 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Controls.Mail.MailControl;
-using LanvaNo.Extras;
-using LanvaNo.Extras.Table;
 using LanvaNo.Message;
-using LanvaNo.Message.Protocols.Message;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModels.Controls.Mail;
 using LanvaNo.ViewModels.Mail;
 using LanvaNo.Windows;
 using LanvaNo.Windows.Mail;

@@ -7,28 +7,13 @@ using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Controls.Contact;
-using LanvaNo.Controls.Mail.Base;
-using LanvaNo.Helpers;
-using LanvaNo.ViewModel.Leftbar;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows;
 using System.Collections.Generic;
 using LanvaNo.Converters;
-using LanvaNo.Controls.Preview;
-using LanvaNo.Services.Mail;
 using LanvaNo.Types.Option;
-using LanvaNo.ViewModel.Base;
-using LanvaNo.ViewModel.Property;
-using LanvaNo.Windows.Base;
-using LanvaNo.Windows.Popup;
 using System.ComponentModel.DataAnnotations;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Controls.Base;
-using LanvaNo.Controls.Contact.Common;
-using LanvaNo.Services.Contact;
-using LanvaNo.ViewModel.Common;
-using LanvaNo.ViewModel.Contact;
 
 namespace LanvaNo.Controls.Mail
 {
@@ -83,7 +68,7 @@ namespace LanvaNo.Controls.Mail
                 if (newValue is LayoutOption)
                 {
                     var layoutOption = (LayoutOption)newValue;
-                    currentControl.LayoutOptionControl.SelectByValue(layoutOption);
+                    currentControl.LayoutOptionControl.LayoutOption = layoutOption;
                 }
             }
         }
@@ -115,7 +100,7 @@ namespace LanvaNo.Controls.Mail
                 }
             }
 
-            var folderVM = ControlUtil.GetFolderVM(this);
+            var folderVM = this.FolderVM;
             if (folderVM != null)
             {
                 // Removing first keeps a second Loaded, as after re-parenting, from adding the
@@ -130,22 +115,14 @@ namespace LanvaNo.Controls.Mail
         //表示対象の全体の件数を取得する処理
         public int GetTotalItemCount()
         {
-            var folderVM = ControlUtil.GetFolderVM(this);
-            // Without a folder, unseen messages are treated as excluded, so the normal message
-            // count is returned.
-            bool? hasUnSeenMessage = ((folderVM != null) ? new bool?(folderVM.IncludeUnSeenMessages) : null);
-            bool flag = hasUnSeenMessage ?? false;
-            if (!flag)
-            {
-                return TotalNormalMessageCount;
-            }
-            return TotalMessageCount;
+            // The shown folder's total; without a folder, the one given to the control.
+            return this.FolderVM?.TotalMessageCount ?? TotalMessageCount;
         }
 
         //追加済みの件数を取得する処理
         public int? GetFetchedItemCount()
         {
-            var folderVM = ControlUtil.GetFolderVM(this);
+            var folderVM = this.FolderVM;
             if (folderVM == null)
             {
                 return default;
@@ -160,7 +137,7 @@ namespace LanvaNo.Controls.Mail
             // Wrapped in the loading transaction so the loading indicator covers the fetch.
             await CommonUtil.ForModerateLoadingTransaction(async delegate()
             {
-                var folderVM = ControlUtil.GetFolderVM(this);
+                var folderVM = this.FolderVM;
                 if (folderVM != null)
                 {
                     await folderVM.FetchMoreMessages(count);
@@ -171,7 +148,7 @@ namespace LanvaNo.Controls.Mail
         //表示対象を取得中かどうか
         public bool IsFetchingItems()
         {
-            var folderVM = ControlUtil.GetFolderVM(this);
+            var folderVM = this.FolderVM;
             bool? flag = ((folderVM != null) ? new bool?(folderVM.IsFetching) : null);
             // Without a folder this reports fetching in progress, which keeps the scroll handler
             // from requesting more items.
@@ -198,7 +175,7 @@ namespace LanvaNo.Controls.Mail
                     mainWindow.DateChanged -= this.MailItemListControl_DateChanged;
                 }
             }
-            var folderVM = ControlUtil.GetFolderVM(this);
+            var folderVM = this.FolderVM;
             if (folderVM != null)
             {
                 folderVM.ThreadMessageReplacing -= this.FolderVM_ThreadMessageReplacing;
@@ -213,7 +190,7 @@ namespace LanvaNo.Controls.Mail
         {
             GridRowInfo gridRowInfo = null;
             var observableCollection = this.ThreadMessages;
-            var firstOrDefault = ((observableCollection != null) ? observableCollection.FirstOrDefault((MailMessageVM x) => x.MessageId == messageId) : null);
+            var firstOrDefault = ((observableCollection != null) ? observableCollection.FirstOrDefault((MailMessageVM x) => x.Sid == messageId) : null);
             var mailMessageVM = firstOrDefault;
             if (mailMessageVM != null)
             {
@@ -255,7 +232,7 @@ namespace LanvaNo.Controls.Mail
                 return;
             }
             var option = this.MessageLayoutOption;
-            LayoutOption layoutOption = LayoutOption.layoutVertical;
+            LayoutOption layoutOption = LayoutOption.Split_Vertical;
             bool flag = option == layoutOption;
             // In the vertical layout a non-null new item is not reported here; selection there is
             // reported on mouse-up instead, and only clearing the item passes through.
@@ -278,7 +255,7 @@ namespace LanvaNo.Controls.Mail
         /// </summary>
         private void FolderVM_ThreadMessageReplacing(object sender, ValueTuple<MailMessageVM, MailMessageVM> e)
         {
-            var selectedMessages = this.SelectedMessages;
+            var selectedMessages = this.SelectedItems;
             // Membership is checked before the current item changes, because moving the current
             // item can change the grid's selection.
             bool flag = selectedMessages.Contains(e.Item1);
@@ -286,7 +263,7 @@ namespace LanvaNo.Controls.Mail
             {
                 this.GcGridControl.CurrentItem = e.Item2;
                 var option = this.MessageLayoutOption;
-                var value = LayoutOption.layoutVertical;
+                var value = LayoutOption.Split_Vertical;
                 bool flag2 = option == value;
                 if (flag2)
                 {
@@ -332,7 +309,7 @@ namespace LanvaNo.Controls.Mail
             var flag = key == Key.Delete;
 			
             // Delete raises the delete action only when at least one message is selected.
-            if ((!flag ? 0 : (this.SelectedMessages.Any()? 1 : 0)) != 0)
+            if ((!flag ? 0 : (this.SelectedItems.Any()? 1 : 0)) != 0)
             {
                 EventHandler deleteButtonItemClick = this.PlainEventHandler;
                 if (deleteButtonItemClick != null)
@@ -358,7 +335,7 @@ namespace LanvaNo.Controls.Mail
             }
 
             var option = this.MessageLayoutOption;
-            var value = LayoutOption.layoutVertical;
+            var value = LayoutOption.Split_Vertical;
             bool flag = option != value;
             // In the vertical layout the click on a message is reported and marked handled so the
             // grid does no further processing of it.
@@ -379,7 +356,7 @@ namespace LanvaNo.Controls.Mail
         }
         private void UpdateScrollBar(bool refreshGridControl = false)
         {
-            this.scrollBarHandler.UpdateGrid();
+            this.scrollBarHandler.UpdateScrollBar();
 
             if (refreshGridControl)
             {

@@ -1,30 +1,12 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Grid;
 using Microsoft.Identity.Client;
-using Jaldevo.Helpers;
-using LanvaNo.Communication.Mail;
 using LanvaNo.Converters;
-using LanvaNo.Converters.Core;
-using LanvaNo.Converters.Mail.Common;
 using LanvaNo.Converters.Project;
-using LanvaNo.Core.Business;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.ViewModel.Mail.CopyToProject;
-using LanvaNo.ViewModel.Mail.MoveToFolder;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction.CopyMailToProject;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction.CopyToProject;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction.MoveMailToFolder;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction.RemoveMailForCategory;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailAction.SendNotice;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailManager.CreateRule;
-using LanvaNo.Wpf.Source.Controls.Core.Mail.MailManager.Delegation;
-using LanvaNo.Wpf.Source.Controls.Mail.ReportDisease;
-using LanvaNo.Wpf.Source.Controls.Project.ScriptWindow;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -181,8 +163,8 @@ public partial class MailItemListControl : UserControl, IDataItemModel
     /// </summary>
     private void TvTableView_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-        double tableViewViewport = CommonHelper.GetGridViewViewportFromTableView(TvTableView);
-        if (tableViewViewport >= Resources.MailFullViewChangeModeWidht)
+        double tableViewViewport = TvTableView.ActualWidth;
+        if (tableViewViewport >= MinWideModeWidth)
         {
             // The property is set only on an actual change, so repeated resize events within the
             // same mode do not reassign IsWideMode.
@@ -205,7 +187,7 @@ public partial class MailItemListControl : UserControl, IDataItemModel
     /// </summary>
     private void BbiPrint_ItemClick(object sender, ItemClickEventArgs e)
     {
-        MailMessageVM mailInfo = ((IEnumerable<MailMessageVM>)DataItemModel).FirstOrDefault();
+        MailMessageVM mailInfo = SelectedItems.FirstOrDefault();
         if (mailInfo != null)
         {
             MailMessagePreviewHelper.OpenAsPDF(mailInfo);
@@ -214,6 +196,6 @@ public partial class MailItemListControl : UserControl, IDataItemModel
 
     private void BbiCustomizeMenu_ItemClick(object sender, ItemClickEventArgs e)
     {
-        new ScriptWindow(this.GetOwner()).Show();
+        // The custom menu editor (ScriptWindow) is no file's: the custom mail menus stay out of the build (README).
     }
 }

@@ -46,16 +46,39 @@ namespace LanvaNo.Controls.Mail
 
     #region プロパティ
 
-    public static readonly DependencyProperty MessageListProperty;
-    public static readonly DependencyProperty IsUpdatingMessagesProperty;
-    public static readonly DependencyProperty IsFetchingProperty;
-    public static readonly DependencyProperty TotalMessageCountProperty;
-    public static readonly DependencyProperty IsTotalCountLimitOverProperty;
-    public static readonly DependencyProperty TotalThreadMessageCountProperty;
-    public static readonly DependencyProperty FolderVMProperty;
-    public static readonly DependencyProperty HighlightKeywordProperty;
-    public static readonly DependencyProperty ReadOnlyProperty;
-    public static readonly DependencyProperty MessageLayoutOptionProperty;
+  public static readonly DependencyProperty MessageListProperty =
+    DependencyProperty.Register(nameof(MessageList), typeof(ObservableCollection<MailMessageVM>), typeof(MailItemListControl));
+
+  public static readonly DependencyProperty TotalMessageCountProperty =
+    DependencyProperty.Register(nameof(TotalMessageCount), typeof(int), typeof(MailItemListControl), new PropertyMetadata(TotalMessageCountChanged));
+
+  public static readonly DependencyProperty ReadOnlyProperty =
+    DependencyProperty.RegisterAttached(nameof(ReadOnly), typeof(bool), typeof(MailItemListControl));
+
+  public static readonly DependencyProperty FolderVMProperty =
+    DependencyProperty.Register(nameof(FolderVM), typeof(MailFolderVM), typeof(MailItemListControl), new FrameworkPropertyMetadata(FolderVMChanged));
+
+  /// <summary>
+  /// Shares TotalMessageCountChanged with TotalMessageCount, so a change to either count runs the
+  /// same callback.
+  /// </summary>
+  public static readonly DependencyProperty TotalThreadMessageCountProperty =
+    DependencyProperty.Register(nameof(TotalThreadMessageCount), typeof(int), typeof(MailItemListControl), new PropertyMetadata(TotalMessageCountChanged));
+
+  public static readonly DependencyProperty MessageLayoutOptionProperty =
+    DependencyProperty.Register(nameof(MessageLayoutOption), typeof(LayoutOption?), typeof(MailItemListControl), new FrameworkPropertyMetadata(MessageLayoutOptionChanged));
+
+  public static readonly DependencyProperty IsTotalCountLimitOverProperty =
+    DependencyProperty.RegisterAttached(nameof(IsTotalCountLimitOver), typeof(bool), typeof(MailItemListControl));
+
+  public static readonly DependencyProperty IsFetchingProperty =
+    DependencyProperty.RegisterAttached(nameof(IsFetching), typeof(bool), typeof(MailItemListControl));
+
+  public static readonly DependencyProperty IsUpdatingMessagesProperty =
+    DependencyProperty.RegisterAttached(nameof(IsUpdatingMessages), typeof(bool), typeof(MailItemListControl));
+
+  public static readonly DependencyProperty HighlightKeywordProperty =
+    DependencyProperty.RegisterAttached(nameof(HighlightKeyword), typeof(string), typeof(MailItemListControl));
 
     private MailVM viewModel
     {

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using DevExpress.Xpf.Bars;
+using DevExpress.Xpf.Grid;
+using LanvaNo.Converters.Mail;
+using LanvaNo.Types.Mail;
+using LanvaNo.Types.Schedule;
+using LanvaNo.ViewModel.Mail;
+
+namespace LanvaNo.Controls.Mail
+{
+    /// <summary>
+    /// The mail list's members that its pieces call and no piece holds: the shown folder's messages,
+    /// the wide layout, the current-item report and the menu's star jobs.
+    /// </summary>
+    public partial class MailItemListControl
+    {
+        // The control's properties that the list's XAML binds its cells to: how the user was addressed
+        // (TargetFolder: To, Cc or Bcc), the sender and recipients, subject, schedule, body, priority, the
+        // distribution restriction, attachments, date and read state; the command of a cell's expander and
+        // the row last focused (written by the grid).
+        public static readonly DependencyProperty TargetFolderProperty =
+            DependencyProperty.Register(nameof(TargetFolder), typeof(object), typeof(MailItemListControl));
+
+        public object TargetFolder
+        {
+            get => (object)GetValue(TargetFolderProperty);
+            set => SetValue(TargetFolderProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetFromNameProperty =
+            DependencyProperty.Register(nameof(TargetFromName), typeof(string), typeof(MailItemListControl));
+
+        public string TargetFromName
+        {
+            get => (string)GetValue(TargetFromNameProperty);
+            set => SetValue(TargetFromNameProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetToNameProperty =
+            DependencyProperty.Register(nameof(TargetToName), typeof(string), typeof(MailItemListControl));
+
+        public string TargetToName
+        {
+            get => (string)GetValue(TargetToNameProperty);
+            set => SetValue(TargetToNameProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetSubjectProperty =
+            DependencyProperty.Register(nameof(TargetSubject), typeof(string), typeof(MailItemListControl));
+
+        public string TargetSubject
+        {
+            get => (string)GetValue(TargetSubjectProperty);
+            set => SetValue(TargetSubjectProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetScheduleProperty =
+            DependencyProperty.Register(nameof(TargetSchedule), typeof(ScheduleEvent), typeof(MailItemListControl));
+
+        public ScheduleEvent TargetSchedule
+        {
+            get => (ScheduleEvent)GetValue(TargetScheduleProperty);
+            set => SetValue(TargetScheduleProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetBodyProperty =
+            DependencyProperty.Register(nameof(TargetBody), typeof(string), typeof(MailItemListControl));
+
+        public string TargetBody
+        {
+            get => (string)GetValue(TargetBodyProperty);
+            set => SetValue(TargetBodyProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetHighPriorityProperty =
+            DependencyProperty.Register(nameof(TargetHighPriority), typeof(MailHighPriorityType), typeof(MailItemListControl));
+
+        public MailHighPriorityType TargetHighPriority
+        {
+            get => (MailHighPriorityType)GetValue(TargetHighPriorityProperty);
+            set => SetValue(TargetHighPriorityProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetDcRestrictYnProperty =
+            DependencyProperty.Register(nameof(TargetDcRestrictYn), typeof(bool), typeof(MailItemListControl));
+
+        public bool TargetDcRestrictYn
+        {
+            get => (bool)GetValue(TargetDcRestrictYnProperty);
+            set => SetValue(TargetDcRestrictYnProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetDirectAttachmentsProperty =
+            DependencyProperty.Register(nameof(TargetDirectAttachments), typeof(IEnumerable<MailAttachment>), typeof(MailItemListControl));
+
+        public IEnumerable<MailAttachment> TargetDirectAttachments
+        {
+            get => (IEnumerable<MailAttachment>)GetValue(TargetDirectAttachmentsProperty);
+            set => SetValue(TargetDirectAttachmentsProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetDateProperty =
+            DependencyProperty.Register(nameof(TargetDate), typeof(DateTime?), typeof(MailItemListControl));
+
+        public DateTime? TargetDate
+        {
+            get => (DateTime?)GetValue(TargetDateProperty);
+            set => SetValue(TargetDateProperty, value);
+        }
+
+        public static readonly DependencyProperty TargetIsReadProperty =
+            DependencyProperty.Register(nameof(TargetIsRead), typeof(bool), typeof(MailItemListControl));
+
+        public bool TargetIsRead
+        {
+            get => (bool)GetValue(TargetIsReadProperty);
+            set => SetValue(TargetIsReadProperty, value);
+        }
+
+        public static readonly DependencyProperty CellExpandClickCommandProperty =
+            DependencyProperty.Register(nameof(CellExpandClickCommand), typeof(ICommand), typeof(MailItemListControl));
+
+        public ICommand CellExpandClickCommand
+        {
+            get => (ICommand)GetValue(CellExpandClickCommandProperty);
+            set => SetValue(CellExpandClickCommandProperty, value);
+        }
+
+        public static readonly DependencyProperty LastSelectedRowProperty =
+            DependencyProperty.Register(nameof(LastSelectedRow), typeof(object), typeof(MailItemListControl));
+
+        public object LastSelectedRow
+        {
+            get => (object)GetValue(LastSelectedRowProperty);
+            set => SetValue(LastSelectedRowProperty, value);
+        }
+
+        /// <summary>The shown folder's messages (the list's rows).</summary>
+        private IEnumerable<MailMessageVM> ThreadMessages => FolderVM?.ThreadMessages.OfType<MailMessageVM>();
+
+        /// <summary>Whether this list is the main window's (only that one follows the date change).</summary>
+        private bool IsCurrentControl => Window.GetWindow(this) == Application.Current?.MainWindow;
+
+        private bool IsWideMode
+        {
+            get => isWideMode;
+            set => SetWideMode(value);
+        }
+
+        /// <summary>
+        /// Switches between the compact layout (gcColumn alone, no headers) and the wide multi-column layout.
+        /// </summary>
+        private void SetWideMode(bool wideMode)
+        {
+            isWideMode = wideMode;
+            this.gcColumn.Visible = !wideMode;
+            this.gcStarred.Visible = wideMode;
+            this.gcFrom.Visible = wideMode;
+            this.gcSubject.Visible = wideMode;
+            this.gcSchedule.Visible = wideMode;
+            this.gcMemo.Visible = wideMode;
+            this.gcHighPriority.Visible = wideMode;
+            this.gcCard.Visible = wideMode;
+            this.gcDate.Visible = wideMode;
+            this.gcAttachment.Visible = wideMode;
+            this.TvTableView.ShowColumnHeaders = wideMode;
+        }
+
+        private async void DiStarred_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!ReadOnly && (sender as FrameworkElement)?.DataContext is MailMessageVM message)
+            {
+                e.Handled = true;
+                await message.SetFlaggedAsync(!message.Flagged);
+            }
+        }
+
+        private async void StarredButtonItem_ItemClick(object sender, ItemClickEventArgs e) => await SetFlaggedAsync(true);
+
+        private async void UnstarredButtonItem_ItemClick(object sender, ItemClickEventArgs e) => await SetFlaggedAsync(false);
+
+        private async Task SetFlaggedAsync(bool flagged)
+        {
+            foreach (var message in SelectedItems)
+            {
+                await message.SetFlaggedAsync(flagged);
+            }
+        }
+
+        /// <summary>Opens the focused message as a double-click does.</summary>
+        private void BbiOpenWindow_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            if (GcGridControl.CurrentItem is MailMessageVM message)
+            {
+                MailItemDoubleClickHandler?.Invoke(this, message);
+            }
+        }
+
+        /// <summary>A row's menu acts on the selected messages: with none selected, the current one is selected.</summary>
+        private void TvTableView_ShowGridMenu(object sender, GridMenuEventArgs e)
+        {
+            if (e.MenuType == GridMenuType.RowCell && !SelectedItems.Any() && GcGridControl.CurrentItem != null)
+            {
+                GcGridControl.SelectedItem = GcGridControl.CurrentItem;
+            }
+        }
+
+        /// <summary>A change of the grid's current item, reported as the selected message.</summary>
+        private class CurrentItemState
+        {
+            public MailItemListControl Owner { get; set; }
+
+            public CurrentItemChangedEventArgs EventArgs { get; set; }
+
+            /// <summary>A group row is no message: the current item goes back to the one before.</summary>
+            public void HandleGroupRow() => Owner.GcGridControl.CurrentItem = EventArgs.OldItem;
+
+            public void CompleteGroupRow() => Owner.GcGridControl.SelectedItem = EventArgs.OldItem;
+
+            public void RaiseSelectionChanged() => Owner.MailItemSelectedHandler?.Invoke(Owner, EventArgs.NewItem as MailMessageVM);
+        }
+    }
+}
