@@ -210,6 +210,20 @@ namespace LanvaNo.Controls.Mail
             }
         }
 
+        /// <summary>The selected messages, for a menu job; false when none is selected.</summary>
+        public bool ValidateGetCurrentItems(out List<MailMessageVM> items)
+        {
+            items = SelectedItems;
+            return items.Count > 0;
+        }
+
+        /// <summary>The current message, for a job on one message; false when there is none.</summary>
+        public bool ValidateGetCurrentItem(out MailMessageVM item)
+        {
+            item = GcGridControl.CurrentItem as MailMessageVM;
+            return item != null;
+        }
+
         /// <summary>A change of the grid's current item, reported as the selected message.</summary>
         private class CurrentItemState
         {
