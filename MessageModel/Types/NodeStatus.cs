@@ -14,5 +14,7 @@ namespace LanvaNo.Types
         ReceiveServerSetting = 2,
         AccountSetting = 4,
         SmtpSetting = 8,
+        LoadFailed = 16,
+        Timeout = 32,
     }
 }

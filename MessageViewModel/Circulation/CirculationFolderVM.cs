@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using LanvaNo.Types;
 using LanvaNo.Types.Circulation;
 using LanvaNo.Types.Contacts;
 using LanvaNo.Types.LiteDB;
@@ -32,7 +33,12 @@ namespace LanvaNo.ViewModel.Circulation
 
         public CirculationFolderVM ParentFolderVM { get; private set; }
 
+        public int Id => Folder.id;
+
         public int FieldKey => Folder.id;
+
+        /// <summary>Whether the folder's circulations and drafts could be read (LoadFailed when not).</summary>
+        public NodeStatusData Node { get; } = new NodeStatusData();
 
         public int ParentFieldKey => Folder.parentId ?? 0;
 

@@ -69,9 +69,11 @@ namespace LanvaNo.ViewModel.Circulation
             try
             {
                 folderVM.Reload();
+                folderVM.Node.Status = Types.NodeStatus.None;
             }
             catch (Exception ex)
             {
+                folderVM.Node.Status = Types.NodeStatus.LoadFailed;
                 CirculationLoadingError = ex;
                 IsCirculationLoadingFailed = true;
             }

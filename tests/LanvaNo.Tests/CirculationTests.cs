@@ -144,6 +144,22 @@ namespace LanvaNo.Tests
             await drafts.DraftMessageMgr.Messages[0].MoveToForeverDelete();
             Assert.Equal("Cargo wanted", new CirculationManager(folder).GetDrafts(drafts.Folder.id).Single().Subject);
         }
+
+        [Fact]
+        public async Task FolderThatCannotBeReadIsMarkedFailedAndTheRetryReadsIt()
+        {
+            var tab = OpenTab();
+            Directory.CreateDirectory(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            Assert.True(tab.IsCirculationLoadingFailed);
+            Assert.True(tab.BaseFolderVM.Node.Status.HasFlag(Types.NodeStatus.LoadFailed));
+
+            // The tree's retry button reloads the focused folder once its store can be read.
+            Directory.Delete(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.FocusedFolderVM);
+            Assert.False(tab.IsCirculationLoadingFailed);
+            Assert.Equal(Types.NodeStatus.None, tab.BaseFolderVM.Node.Status);
+        }
     }
 
     /// <summary>The circulation's send path as the factory plugs it in, against Dovecot and aiosmtpd on this machine.</summary>

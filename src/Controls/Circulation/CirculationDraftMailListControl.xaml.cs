@@ -5,6 +5,7 @@ using LanvaNo.Converters.Project;
 using LanvaNo.Types.LiteDB;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Circulation;
+using Jaldevo.App.Tools;
 using LanvaNo.Windows;
 using System;
 using System.Collections.Generic;
@@ -327,7 +328,7 @@ namespace LanvaNo.Controls.Circulation
 
             // In FIT layout, the mouse-down handler raises the selection for data rows. A null new
             // item still passes here, so listeners learn that the selection was cleared.
-            if (MessageLayoutOption == LayoutOption.FIT && e.NewItem != null)
+            if (MessageLayoutOption == LayoutOption.Single && e.NewItem != null)
                 return;
 
             // Raised through the dispatcher so that the grid finishes moving focus before
@@ -390,7 +391,7 @@ namespace LanvaNo.Controls.Circulation
 
             // In FIT layout a click on a row re-raises the selection even when the row is already
             // focused, so the draft opens again.
-            if (MessageLayoutOption == LayoutOption.FIT
+            if (MessageLayoutOption == LayoutOption.Single
                 && GcGridControl.GetFocusedRow() is CirculationDraftMessageVM vm)
             {
                 MailItemSelected?.Invoke(this, vm);

@@ -8,10 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.ViewModel.MessageModel;
 using LanvaNo.Types.Circulation;
 using LanvaNo.Controls.Mail;
-using LanvaNo.Converters.Circulation;
 using LanvaNo.ViewModel.Circulation;
 
 namespace LanvaNo.Controls.Circulation

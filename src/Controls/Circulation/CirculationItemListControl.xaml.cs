@@ -1,19 +1,9 @@
 using DevExpress.Xpf.Grid;
 using LanvaNo.Converters;
-using LanvaNo.Pages;
-using LanvaNo.Pages.Parts;
-using LanvaNo.ViewModel.Base;
 using LanvaNo.ViewModel.Circulation;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows;
 using LanvaNo.Windows.Mail;
-using JaldevoApp.Core.AppLog;
-using JaldevoApp.Core.DebugMode;
-using JaldevoApp.Core.Ext;
-using JaldevoApp.Core.Messages;
-using JaldevoApp.Core.Res;
-using JaldevoCore.Ext;
-using JaldevoMail.Core.Sers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,7 +17,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Bars;
-using LanvaNo.Settings.UserData;
 
 namespace LanvaNo.Controls.Circulation
 {
@@ -194,8 +183,8 @@ namespace LanvaNo.Controls.Circulation
                 var circulationInfo = await item.GetCirculateMessage();
                 // The composer gets all accounts and uses the message's own account as the default
                 // sender.
-                List<MailAccountVM> accounts = MailAccountVM.GetAllAccounts(window!);
-                MailAccountVM? from = MailAccountVM.GetAccount(window!, circulationInfo.AccountId.ToString());
+                List<MailAccountVM> accounts = MailAccountHelper.GetAccounts(window!);
+                MailAccountVM? from = MailAccountHelper.GetDefaultAccount(window!, circulationInfo.AccountId.ToString());
                 MailSendWindow sendWindow = await MailSendWindow.CreateSendWindow(accounts, from, window!, circulationInfo, CirculationFolderVM.Folder?.GetFolderId, resending);
                 sendWindow.Show();
             }
@@ -288,7 +277,7 @@ namespace LanvaNo.Controls.Circulation
             if (item == null)
                 return;
 
-            await item.ChangeAutoReceive();
+            await item.ModifyCirculationNoticeCHAsync();
         }
         #endregion       
     }

@@ -81,6 +81,18 @@ namespace LanvaNo.Controls.Circulation
 
         #region Public Method
 
+        /// <summary>Selects the member with that address; an empty address clears the selection, so all members show.</summary>
+        public string SellectedCirculationMemberVM
+        {
+            set
+            {
+                if (string.IsNullOrEmpty(value))
+                    gcGridControl.SelectedItem = null;
+                else
+                    SelectCirculationMember(value);
+            }
+        }
+
         public void SelectCirculationMember(string email)
         {
             // Matching uses an exact, case-sensitive string comparison; when no member matches,

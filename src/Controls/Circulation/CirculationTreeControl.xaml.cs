@@ -14,6 +14,7 @@ using LanvaNo.Types.Circulation;
 using LanvaNo.Windows.Mail;
 using DevExpress.Xpf.Grid.DragDrop;
 using LanvaNo.ViewModel.Mail;
+using Jaldevo.App.Tools;
 using TreeListView = DevExpress.Xpf.Grid.TreeListView;
 
 namespace LanvaNo.Controls.Circulation

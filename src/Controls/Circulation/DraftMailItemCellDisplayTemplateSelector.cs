@@ -18,17 +18,17 @@ public class DraftMailItemCellDisplayTemplateSelector : DataTemplateSelector
 
    public override DataTemplate? SelectTemplate(object item, DependencyObject container)
    {
-      if (CirculationDraftMailListControl?.MyProfile.Layout == LayoutOption.Horizontal)
+      if (CirculationDraftMailListControl?.MessageLayoutOption == LayoutOption.Split_Horizontal)
       {
          return (SingleLineTemplate);
       }
 
-      if (CirculationDraftMailListControl?.MyProfile.Layout == LayoutOption.Vertical)
+      if (CirculationDraftMailListControl?.MessageLayoutOption == LayoutOption.Split_Vertical)
       {
          return MultiLineTemplate;
       }
 
-      if (CirculationDraftMailListControl?.MyProfile.Layout == LayoutOption.None)
+      if (CirculationDraftMailListControl?.MessageLayoutOption == LayoutOption.Single)
       {
          return MultiLineTemplate;
       }
