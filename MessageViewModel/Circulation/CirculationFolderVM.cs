@@ -20,6 +20,7 @@ namespace LanvaNo.ViewModel.Circulation
         private string title;
         private CirculationItemVM selectedCirculation;
         private int totalCirculationCount;
+        private CirculationDraftMessageVM selectedMessageVM;
 
         public CirculationFolderVM(CirculationVM owner, CirculationFolder folder, CirculationFolderVM parent)
         {
@@ -54,6 +55,9 @@ namespace LanvaNo.ViewModel.Circulation
         public int TotalCirculationCount { get => totalCirculationCount; private set => SetProperty(ref totalCirculationCount, value); }
 
         public CirculationItemVM SelectedCirculation { get => selectedCirculation; set => SetProperty(ref selectedCirculation, value); }
+
+        /// <summary>The draft that the draft list selected, shown beside it.</summary>
+        public CirculationDraftMessageVM SelectedMessageVM { get => selectedMessageVM; set => SetProperty(ref selectedMessageVM, value); }
 
         public CirculationDraftMessageManager DraftMessageMgr { get; } = new CirculationDraftMessageManager();
 
@@ -103,6 +107,7 @@ namespace LanvaNo.ViewModel.Circulation
             CirculationList.Clear();
             DraftMessageMgr.Messages.Clear();
             SelectedCirculation = null;
+            SelectedMessageVM = null;
             LoadMore(0);
             FetchMoreMessages(PageSize);
         }

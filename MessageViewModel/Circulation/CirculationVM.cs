@@ -35,6 +35,8 @@ namespace LanvaNo.ViewModel.Circulation
 
         public CirculationFolderVM FocusedFolderVM { get => focusedFolderVM; private set => SetProperty(ref focusedFolderVM, value); }
 
+        public CirculationFolderVM SelectedFolderVM => FocusedFolderVM;
+
         public bool IsLoadingCirculation { get => isLoadingCirculation; set => SetProperty(ref isLoadingCirculation, value); }
 
         public bool IsCirculationLoadingFailed { get => isCirculationLoadingFailed; set => SetProperty(ref isCirculationLoadingFailed, value); }
@@ -83,6 +85,9 @@ namespace LanvaNo.ViewModel.Circulation
             }
             return Task.CompletedTask;
         }
+
+        /// <summary>Lists the focused folder's circulations and drafts again, as the filter's search asks.</summary>
+        public Task LoadCirculationMessages(bool keepSelection, bool reload) => SetFocusedFolderVM(FocusedFolderVM);
 
         public void ClearSelectedItems()
         {

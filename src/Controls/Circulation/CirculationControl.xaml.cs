@@ -8,7 +8,6 @@ using LanvaNo.ViewModel.Circulation;
 using LanvaNo.Windows.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.Controls;
-using LanvaNo.Windows.Circulation;
 using System.Linq;
 using Mail = LanvaNo.Controls.Mail;
 
@@ -40,14 +39,14 @@ public partial class CirculationControl : UserControl
         switch (currentLayoutOption)
         {
             case null:
-            case LayoutOption.Right:
+            case LayoutOption.Split_Vertical:
                 var columnDefinition = grid.ColumnDefinitions.FirstOrDefault();
                 // Stored lengths are keyed by the definition's name. The null check covers a grid
                 // with no definitions of that kind.
                 if (columnDefinition != null)
                     columnDefinition.LoadLength(columnDefinition.Name);
                 break;
-            case LayoutOption.Bottom:
+            case LayoutOption.Split_Horizontal:
                 var rowDefinition = grid.RowDefinitions.FirstOrDefault();
                 if (rowDefinition != null)
                     rowDefinition.LoadLength(rowDefinition.Name);
@@ -67,7 +66,7 @@ public partial class CirculationControl : UserControl
         LayoutOption? option = currentLayoutOption;
         // The back action only applies when there is no reading pane. Only then do the list and
         // the detail tabs replace each other instead of sitting side by side.
-        if (option != LayoutOption.None) return;
+        if (option != LayoutOption.Single) return;
 
         gCirculationListLayout.Visibility = Visibility.Visible;
         gTab.Visibility = Visibility.Collapsed;
@@ -82,12 +81,12 @@ public partial class CirculationControl : UserControl
             return;
 
         var window = this.GetWin();
-        var accounts = MailManager.GetValidMailAccountVMs(window);
-        var account = MailManager.GetInUseDefaultMailAccountVM(window, null);
+        var accounts = MailAccountHelper.GetAccounts(window);
+        var account = MailAccountHelper.GetDefaultAccount(window, null);
         var gcf = vm.SelectedFolderVM?.Folder;
         // folderId stays null when no folder is selected, and the send window is opened without a
         // target folder.
-        int? folderId = gcf?.Id;
+        int? folderId = gcf?.id;
 
         var result = await MailUtils.ShowSendWindow(accounts, account, window, folderId);
         // Brings the new send window to the front.
@@ -105,12 +104,12 @@ public partial class CirculationControl : UserControl
         switch (currentLayoutOption)
         {
             case null:
-            case LayoutOption.Right:
+            case LayoutOption.Split_Vertical:
                 var columnDefinition = grid.ColumnDefinitions.FirstOrDefault();
                 if (columnDefinition != null)
                     columnDefinition.SaveLength(columnDefinition.Name);
                 break;
-            case LayoutOption.Bottom:
+            case LayoutOption.Split_Horizontal:
                 var rowDefinition = grid.RowDefinitions.FirstOrDefault();
                 if (rowDefinition != null)
                     rowDefinition.SaveLength(rowDefinition.Name);

@@ -31,6 +31,13 @@ namespace LanvaNo.Controls.Circulation
             => Jaldevo.Common.Windows.JaldevoBox.ShowConfirm(Window.GetWindow(control), message);
     }
 
+    public static class MessageBoxUtils
+    {
+        /// <summary>Tells the user of an error that a job ended with.</summary>
+        public static void ShowIntegratedErrorMessageBox(DependencyObject control, Exception exception)
+            => Jaldevo.App.Dialogs.MessageDialog.Show(exception.Message, Window.GetWindow(control), Jaldevo.App.Dialogs.MessageDialogType.Error);
+    }
+
     /// <summary>The circulation tab's texts, read by key from the language table.</summary>
     public static class Strings
     {
@@ -111,6 +118,8 @@ namespace LanvaNo.Controls.Circulation
             lengths[name] = length;
             OptionStore.Save(GridLengthOptionName, lengths);
         }
+
+        public static Window GetWin(this DependencyObject control) => Window.GetWindow(control);
 
         public static bool ShowConfirm(this DependencyObject control, string message) => MessageHelper.Confirm(control, message);
 
