@@ -21,15 +21,18 @@ namespace LanvaNo
 
             new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto: true).ShowDialog();
 
-            // The server's feeds start once the user is signed in.
-            if (portalVM.SignInVM.IsSignedIn)
+            // Without a sign-in the program ends.
+            if (!portalVM.SignInVM.IsSignedIn)
             {
-                ResourceLoader2.GetInstance().Start();
-                _ = Jaldevo.App.SettingsManager.Setting.RefreshAsync();
+                Shutdown();
+                return;
             }
 
-            // The main window joins once its tabs compile; until then the program ends after sign-in.
-            Shutdown();
+            // The server's feeds start once the user is signed in.
+            ResourceLoader2.GetInstance().Start();
+            _ = Jaldevo.App.SettingsManager.Setting.RefreshAsync();
+
+            ShowMainWindow(portalVM);
         }
 
         /// <summary>

@@ -39,56 +39,7 @@ using LanvaNo.Extensions;
 
 namespace LanvaNo.Windows {
     public partial class MainWindow : BaseWindow {
-        readonly PortalVM viewModel;
-
-        DispatcherTimer dateUpdateTimer;
-
-        bool isSignOutClosing = false;
-        Task signOutWaitTask;
-
-        bool isClosed = false;
-        Action ReadyForMessagesHandler;
-        Action DateChangedHandler;
-
-        DispatcherTimer oldCardsDeleteTimer;
-
-        bool isNoticeReceived = false;
-        private DispatcherTimer statisticsTimer;
-        private NotifyIcon trayIcon;
-        private bool isTrayQuit;
-
-        internal MainWindow wndWindow;
-        internal DevExpress.Mvvm.UI.NotificationService NotificationService;
-        internal SimpleButton SbSign;
-        internal SimpleButton SbFeedback;
-        internal SimpleButton SbHelp;
-        internal LoadingDecorator ldLoading;
-        internal SimpleButton sbServerInformation;
-        internal SimpleButton sbNoticeAlarm;
-        internal SimpleButton SbUpdate;
-        internal SimpleButton SbOption;
-        internal DraggableStackPanel spTabHeaders;
-        internal System.Windows.Controls.Grid gMail;
-        internal SimpleButton SbMail;
-        internal System.Windows.Controls.Grid gMma;
-        internal SimpleButton SbMailAnalyzer;
-        internal System.Windows.Controls.Grid gSchedule;
-        internal SimpleButton SbSchedule;
-        internal System.Windows.Controls.Grid gContact;
-        internal SimpleButton SbContact;
-        internal System.Windows.Controls.Grid gCard;
-        internal SimpleButton SbCard;
-        internal System.Windows.Controls.Grid gVesselManager;
-        internal SimpleButton SbVessel;
-        internal DXTabControl TcMain;
-        internal DXTabItem TiMail;
         internal MailControl mailControl;
-        internal DXTabItem TiSchedule;
-        internal DXTabItem TiContact;
-        internal DXTabItem TiCardManager;
-        internal DXTabItem TiMailAnalyzer;
-        internal DXTabItem TiMmaPromotion;
-        internal DXTabItem TiVesselManager;
 
         /// <summary>
         /// Creates the card tab's control on first use only; once TiCardManager.Content is set,

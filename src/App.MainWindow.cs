@@ -1,0 +1,20 @@
+using LanvaNo.ViewModel;
+using LanvaNo.Windows;
+
+namespace LanvaNo
+{
+    /// <summary>The main window of a signed-in user: the program runs while it is open.</summary>
+    public partial class App
+    {
+        /// <summary>The main window that is open, or null before sign-in.</summary>
+        public static MainWindow MainWindowInstance => Current?.MainWindow as MainWindow;
+
+        private void ShowMainWindow(PortalVM portalVM)
+        {
+            var window = new MainWindow(portalVM);
+            MainWindow = window;
+            window.Closed += (sender, e) => Shutdown();
+            window.Show();
+        }
+    }
+}

@@ -1,0 +1,177 @@
+using DevExpress.Xpf.Core;
+using LanvaNo.Controls;
+using Jaldevo.App.Windows;
+using LanvaNo.Controls.Card;
+using LanvaNo.Controls.Contacts;
+using LanvaNo.Controls.Schedule;
+using LanvaNo.Controls.Vessel;
+using LanvaNo.ViewModel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace LanvaNo.Windows
+{
+    /// <summary>
+    /// The main window's own make-up: its constructor, the elements that the fields declare (built
+    /// in code, as the window has no XAML) and the tabs' controls.
+    /// </summary>
+    public partial class MainWindow : BaseWindow
+    {
+        readonly PortalVM viewModel;
+
+        DispatcherTimer dateUpdateTimer;
+
+        bool isSignOutClosing = false;
+        Task signOutWaitTask;
+
+        bool isClosed = false;
+        Action ReadyForMessagesHandler;
+        Action DateChangedHandler;
+
+        DispatcherTimer oldCardsDeleteTimer;
+
+        bool isNoticeReceived = false;
+        private DispatcherTimer statisticsTimer;
+        private System.Windows.Forms.NotifyIcon trayIcon;
+        private bool isTrayQuit;
+
+        internal MainWindow wndWindow;
+        internal DevExpress.Mvvm.UI.NotificationService NotificationService;
+        internal SimpleButton SbSign;
+        internal SimpleButton SbFeedback;
+        internal SimpleButton SbHelp;
+        internal LoadingDecorator ldLoading;
+        internal SimpleButton sbServerInformation;
+        internal SimpleButton sbNoticeAlarm;
+        internal SimpleButton SbUpdate;
+        internal SimpleButton SbOption;
+        internal DraggableStackPanel spTabHeaders;
+        internal System.Windows.Controls.Grid gMail;
+        internal SimpleButton SbMail;
+        internal System.Windows.Controls.Grid gMma;
+        internal SimpleButton SbMailAnalyzer;
+        internal System.Windows.Controls.Grid gSchedule;
+        internal SimpleButton SbSchedule;
+        internal System.Windows.Controls.Grid gContact;
+        internal SimpleButton SbContact;
+        internal System.Windows.Controls.Grid gCard;
+        internal SimpleButton SbCard;
+        internal System.Windows.Controls.Grid gVesselManager;
+        internal SimpleButton SbVessel;
+        internal DXTabControl TcMain;
+        internal DXTabItem TiMail;
+        internal DXTabItem TiSchedule;
+        internal DXTabItem TiContact;
+        internal DXTabItem TiCardManager;
+        internal DXTabItem TiMailAnalyzer;
+        internal DXTabItem TiMmaPromotion;
+        internal DXTabItem TiVesselManager;
+        internal System.Windows.Controls.Grid gProject;
+        internal SimpleButton SbProject;
+        internal DXTabItem TiProject;
+        internal System.Windows.Controls.Grid gCirculation;
+        internal SimpleButton SbCirculation;
+        internal DXTabItem TiCirculation;
+
+        public MainWindow(PortalVM viewModel)
+        {
+            this.viewModel = viewModel;
+            DataContext = viewModel;
+            InitializeComponent();
+            CreateTabControls();
+        }
+
+        /// <summary>
+        /// The tabs' controls, made once here. The mail, mail analysis, project and circulation
+        /// controls join as their areas come into the build: each adds its line in this block.
+        /// </summary>
+        private void CreateTabControls()
+        {
+            CreateBuiltTabControls();
+        }
+
+        /// <summary>The controls of the tabs whose areas are in the build: schedule, cards, contacts, vessels.</summary>
+        private void CreateBuiltTabControls()
+        {
+            TiSchedule.Content = new ScheduleManagerControl();
+            TiCardManager.Content = new CardManagerControl();
+            TiContact.Content = new AddressBookControl();
+            TiVesselManager.Content = new VesselControl();
+        }
+
+        /// <summary>Builds the elements that the fields name: toolbar, tab headers, tabs.</summary>
+        private void InitializeComponent()
+        {
+            wndWindow = this;
+            Title = "LanvaNo";
+            Width = 1280;
+            Height = 800;
+            NotificationService = new DevExpress.Mvvm.UI.NotificationService();
+
+            SbSign = ToolbarButton("Sign", null);
+            SbFeedback = ToolbarButton("Feedback", null);
+            SbHelp = ToolbarButton("Help", null);
+            sbServerInformation = ToolbarButton("Server", null);
+            sbNoticeAlarm = ToolbarButton("Notices", null);
+            SbUpdate = ToolbarButton("Update", null);
+            SbOption = ToolbarButton("Options", null);
+            var toolbar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            foreach (var button in new[] { sbNoticeAlarm, SbUpdate, sbServerInformation, SbHelp, SbFeedback, SbOption, SbSign })
+                toolbar.Children.Add(button);
+
+            spTabHeaders = new DraggableStackPanel { Orientation = Orientation.Horizontal };
+            TcMain = new DXTabControl();
+            (gMail, SbMail, TiMail) = Tab("Mail");
+            (gMma, SbMailAnalyzer, TiMailAnalyzer) = Tab("Mail analysis");
+            (gProject, SbProject, TiProject) = Tab("Projects");
+            (gCirculation, SbCirculation, TiCirculation) = Tab("Circulation");
+            (gSchedule, SbSchedule, TiSchedule) = Tab("Schedule");
+            (gContact, SbContact, TiContact) = Tab("Contacts");
+            (gCard, SbCard, TiCardManager) = Tab("Cards");
+            (gVesselManager, SbVessel, TiVesselManager) = Tab("Vessels");
+            TiMmaPromotion = new DXTabItem { Visibility = Visibility.Collapsed };
+            TcMain.Items.Add(TiMmaPromotion);
+
+            var header = new DockPanel();
+            DockPanel.SetDock(toolbar, Dock.Right);
+            header.Children.Add(toolbar);
+            header.Children.Add(spTabHeaders);
+            var root = new DockPanel();
+            DockPanel.SetDock(header, Dock.Top);
+            root.Children.Add(header);
+            root.Children.Add(TcMain);
+            ldLoading = new LoadingDecorator { Content = root };
+            Content = ldLoading;
+        }
+
+        private static SimpleButton ToolbarButton(string text, RoutedEventHandler click)
+        {
+            var button = new SimpleButton { Content = text, Margin = new Thickness(2) };
+            button.Click += click;
+            return button;
+        }
+
+        /// <summary>A tab: its header (a grid with the tab's button) and its page, whose header stays hidden.</summary>
+        private (System.Windows.Controls.Grid, SimpleButton, DXTabItem) Tab(string text)
+        {
+            var button = new SimpleButton { Content = text, ButtonKind = ButtonKind.Toggle, Margin = new Thickness(2) };
+            var grid = new System.Windows.Controls.Grid();
+            grid.Children.Add(button);
+            spTabHeaders.Children.Add(grid);
+            var tab = new DXTabItem { Header = text, Visibility = Visibility.Collapsed };
+            TcMain.Items.Add(tab);
+            return (grid, button, tab);
+        }
+
+        /// <summary>Selects a tab and checks its header's button.</summary>
+        public void ShowTab(DXTabItem tab)
+        {
+            TcMain.SelectedItem = tab;
+        }
+    }
+}
