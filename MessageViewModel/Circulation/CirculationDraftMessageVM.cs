@@ -33,6 +33,7 @@ namespace LanvaNo.ViewModel.Circulation
         {
             folderVM.Owner.Manager.DeleteDraft(Draft.Id);
             folderVM.DraftMessageMgr.Messages.Remove(this);
+            folderVM.DraftMessageMgr.TotalMessageCount--;
             return Task.CompletedTask;
         }
     }

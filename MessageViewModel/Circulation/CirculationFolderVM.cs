@@ -161,7 +161,9 @@ namespace LanvaNo.ViewModel.Circulation
         public Task FetchMoreMessages(int count)
         {
             DraftMessageMgr.IsFetchingMessages = true;
-            foreach (var draft in owner.Manager.GetDrafts(Folder.id).Skip(DraftMessageMgr.MessageCount).Take(count))
+            var drafts = owner.Manager.GetDrafts(Folder.id);
+            DraftMessageMgr.TotalMessageCount = drafts.Count;
+            foreach (var draft in drafts.Skip(DraftMessageMgr.MessageCount).Take(count))
                 DraftMessageMgr.Messages.Add(new CirculationDraftMessageVM(this, draft));
             DraftMessageMgr.IsFetchingMessages = false;
             return Task.CompletedTask;
@@ -176,6 +178,8 @@ namespace LanvaNo.ViewModel.Circulation
             var existing = DraftMessageMgr.Messages.FirstOrDefault(m => m.Draft.Id == draft.Id);
             if (existing != null)
                 DraftMessageMgr.Messages.Remove(existing);
+            else
+                DraftMessageMgr.TotalMessageCount++;
             var draftVM = new CirculationDraftMessageVM(this, draft);
             DraftMessageMgr.Messages.Insert(0, draftVM);
             return Task.FromResult(draftVM);
@@ -183,8 +187,13 @@ namespace LanvaNo.ViewModel.Circulation
     }
 
     /// <summary>The drafts of a folder that the draft list shows.</summary>
-    public class CirculationDraftMessageManager
+    public class CirculationDraftMessageManager : ViewModelBase
     {
+        private int totalMessageCount;
+
+        /// <summary>How many drafts the folder holds, listed or not; the draft list pages up to it.</summary>
+        public int TotalMessageCount { get => totalMessageCount; set => SetProperty(ref totalMessageCount, value); }
+
         public ObservableCollection<CirculationDraftMessageVM> Messages { get; } = new ObservableCollection<CirculationDraftMessageVM>();
 
         public int MessageCount => Messages.Count;

@@ -146,6 +146,23 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task DraftListPagesThroughTheFolderDrafts()
+        {
+            var tab = OpenTab();
+            for (int i = 0; i < 55; i++)
+                await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Draft " + i });
+
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var drafts = tab.FocusedFolderVM.DraftMessageMgr;
+            Assert.Equal((50, 55), (drafts.MessageCount, drafts.TotalMessageCount));
+            // The draft list fetches more as it scrolls to its end, until the total is listed.
+            await tab.FocusedFolderVM.FetchMoreMessages(10);
+            Assert.Equal(55, drafts.Messages.Select(m => m.Draft.Id).Distinct().Count());
+            await drafts.Messages[0].MoveToForeverDelete();
+            Assert.Equal((54, 54), (drafts.MessageCount, drafts.TotalMessageCount));
+        }
+
+        [Fact]
         public async Task FolderThatCannotBeReadIsMarkedFailedAndTheRetryReadsIt()
         {
             var tab = OpenTab();

@@ -188,7 +188,7 @@ namespace LanvaNo.Controls.Circulation
 
             if (DesignerProperties.GetIsInDesignMode(this) is false)
             {
-                MainWindow window = WindowManager.GetMainWindow();
+                MainWindow window = App.MainWindowInstance;
                 if (window != null)
                 {
                     // Loaded can fire more than once for the same control. Removing the handler
@@ -203,7 +203,7 @@ namespace LanvaNo.Controls.Circulation
         {
             if (DesignerProperties.GetIsInDesignMode(this) is false)
             {
-                MainWindow window = WindowManager.GetMainWindow();
+                MainWindow window = App.MainWindowInstance;
                 if (window != null)
                 {
                     // Unsubscribing here keeps the main window from holding on to this control

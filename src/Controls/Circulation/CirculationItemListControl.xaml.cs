@@ -79,7 +79,7 @@ namespace LanvaNo.Controls.Circulation
             {
                 // The handler is registered on every load and removed on unload, so the main
                 // window never holds a control that has left the tree.
-                App.MainWindow.AddDateTimeChanged(CirculationItemListControl_DateChanged);
+                App.MainWindowInstance?.AddDateTimeChanged(CirculationItemListControl_DateChanged);
             }
 
         }
@@ -97,7 +97,7 @@ namespace LanvaNo.Controls.Circulation
         {
             if (DesignerProperties.GetIsInDesignMode(this) == false)
             {
-                var mainWindow = App.MainWindow;//메인 윈도우 객체 가져오기
+                var mainWindow = App.MainWindowInstance;//메인 윈도우 객체 가져오기
 
                 if (mainWindow != null)
                     mainWindow.RemoveDateTimeChanged(CirculationItemListControl_DateChanged);//메인 윈도우의 DatetimeChanged 에서 DateTimeChanged 메소드를 해제 한다.
