@@ -11,6 +11,10 @@ namespace LanvaNo
 
         private void ShowMainWindow(PortalVM portalVM)
         {
+            // The schedule tab opens the options through the mail view model's hook.
+            ViewModel.Mail.MailVM.OptionWindowOpener = (mailVM, account, owner, page)
+                => OptionWindow.ShowDialog(mailVM, account, owner as System.Windows.Window, (OptionPage)page);
+
             var window = new MainWindow(portalVM);
             MainWindow = window;
             window.Closed += (sender, e) => Shutdown();

@@ -168,6 +168,9 @@ namespace LanvaNo.Windows
             return (grid, button, tab);
         }
 
+        /// <summary>True while an options window that this window owns is open.</summary>
+        public bool IsOptionPanelOpened => OwnedWindows.OfType<OptionWindow>().Any();
+
         /// <summary>Selects a tab and checks its header's button.</summary>
         public void ShowTab(DXTabItem tab)
         {
