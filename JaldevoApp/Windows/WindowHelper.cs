@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace Jaldevo.App.Windows
 {
-    public static class WindowHelper
+    public static partial class WindowHelper
     {
         public static void Close(Window window) => window.Close();
 

@@ -4,7 +4,7 @@ using LanvaNo.Types.LiteDB;
 namespace LanvaNo.ViewModel.Circulation
 {
     /// <summary>A draft of a circulation mail, a row of the draft list.</summary>
-    public class CirculationDraftMessageVM : ViewModelBase
+    public partial class CirculationDraftMessageVM : MessageBaseVM
     {
         private readonly CirculationFolderVM folderVM;
 

@@ -4,7 +4,7 @@ using LanvaNo.Types.Circulation;
 namespace LanvaNo.ViewModel.Circulation
 {
     /// <summary>The mail that a circulation sent to one member, with its result.</summary>
-    public class CirculationMessageVM : ViewModelBase
+    public partial class CirculationMessageVM : MessageBaseVM
     {
         public CirculationMessageVM(Types.Circulation.Circulation circulation, CirculationSendData sendData)
         {

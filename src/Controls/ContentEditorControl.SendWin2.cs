@@ -1,4 +1,6 @@
+using LanvaNo.Types.Card;
 using System.Threading.Tasks;
+using System.Windows;
 
 namespace LanvaNo.Controls
 {
@@ -19,6 +21,33 @@ namespace LanvaNo.Controls
 
         public Task SetContentFocusAsync() => FocusToEditor();
 
+        public Task ChangeFocusAsync() => FocusToEditor();
+
+        /// <summary>The editor below the signature (the part the user writes in).</summary>
+        public FrameworkElement BelowSignature => this;
+
+        public EditContent HtmlEditorControl => editContent;
+
+        /// <summary>Brings the line after the signature block into the editor.</summary>
+        public Task ScrollSignatureIntoView() => EnsureLineAfterPosition(MailEditorBlock.Signature);
+
+        /// <summary>
+        /// The lines between the caret and the signature: the caret is put right after the
+        /// signature block, so none (-1) is left to move.
+        /// </summary>
+        public async Task<int> GetDistanceBetweenCaretAndSignatureImage()
+        {
+            await FocusToEditorAfterPosition(MailEditorBlock.Signature);
+            return -1;
+        }
+
+        /// <summary>Whether the user wrote any text in the editor.</summary>
+        public async Task<bool> HasContentInTextBelowSignature() => !string.IsNullOrWhiteSpace(await GetPlainText());
+
+        /// <summary>Shows the mail's first card in the card block, over the given background.</summary>
+        public Task RefreshCardContent(ICardItem card, string bgColor)
+            => SetBlockHtmlAsync(MailEditorBlock.Card, card == null ? "" : $"<div style=\"background:{bgColor}\">{card.Type} {card.Id}</div>");
+
         /// <summary>Fills the editor with the text once its page is ready.</summary>
         public async void When(string html)
         {
@@ -32,5 +61,6 @@ namespace LanvaNo.Controls
     {
         public const int Header = 0;
         public const int Signature = 1;
+        public const int Card = 2;
     }
 }

@@ -47,6 +47,18 @@ namespace LanvaNo.Properties {
             }
         }
             
+        internal static string Recommend {
+            get {
+                return ResourceManager.GetString("Recommend", resourceCulture);
+            }
+        }
+        
+        internal static string ViewModelNullOnOpen {
+            get {
+                return ResourceManager.GetString("ViewModelNullOnOpen", resourceCulture);
+            }
+        }
+        
         internal static string BACKUPSTORAGE_PATH {
             get {
                 return ResourceManager.GetString("BACKUPSTORAGE_PATH", resourceCulture);

@@ -8,5 +8,8 @@ namespace LanvaNo.Types.Card
         Tc,
         /// <summary>An AIS vessel's card of the mail analysis.</summary>
         Vessel,
+        /// <summary>The parents of cards kept under containers and shipments (a circulation copies no project from them).</summary>
+        Containers,
+        Shipments,
     }
 }

@@ -115,7 +115,7 @@ namespace LanvaNo.Windows.Mail
             var viewModel = GetFactory(onlineAccountVMList).CreateMailSendVM(onlineAccountVMList, null);
             // Each contact becomes one address through GetMailAddress. The list keeps the input
             // order, and duplicates are not removed here.
-            viewModel.LoadAsContact(contacts.Select(c => c.GetMailAddress()).ToList());
+            viewModel.LoadAsContact(contacts.Select(c => c.ToMailAddress()).ToList());
 
             return LoadFromViewModel(viewModel, owner);
         }
@@ -131,13 +131,13 @@ namespace LanvaNo.Windows.Mail
         {
             // ビューモデルの生成
             var viewModel = GetFactory(onlineAccountVMList).CreateMailSendVM(onlineAccountVMList, null);
-            viewModel.LoadAsContact(contacts.Select(c => c.GetMailAddress()).ToList());
+            viewModel.LoadAsContact(contacts.Select(c => c.ToMailAddress()).ToList());
 
             var window = LoadFromViewModel(viewModel, owner);
             // The group is added after the window is built, because it is added to the recipient
             // control mleTo, not to the view model. Its contacts were already passed in as
             // addresses.
-            window.mleTo.AddUniqueContactGroup(contactGroup);
+            window.mleTo.AddContactGroup(contactGroup);
 
             return window;
         }
@@ -438,7 +438,7 @@ namespace LanvaNo.Windows.Mail
                 if (result)
                 {
                     // 保存完了メッセージを表示
-                    Windows.MessageBox.Show("下書き保存が完了しました。");
+                    MessageBox.Show("下書き保存が完了しました。");
                 }
             }
 

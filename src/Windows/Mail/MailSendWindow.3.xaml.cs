@@ -62,12 +62,12 @@ public partial class MailSendWindow : BaseWindow
 
     private void BaseWindow_Closing(object sender, CancelEventArgs e)
     {
-        if (DialogResult == true)
+        if (DialogResult == true || closeConfirmed)
         {
             return;
         }
-        // Closing is always cancelled unless DialogResult is true; the window closes itself again
-        // later, once the unsaved check and any draft save have finished.
+        // Closing is cancelled unless DialogResult is true or the close is confirmed; the window
+        // closes itself again later, once the unsaved check and any draft save have finished.
         e.Cancel = true;
         // A second close request while the check is still running returns here, so only one check
         // and save run at a time.
@@ -83,13 +83,13 @@ public partial class MailSendWindow : BaseWindow
             var result = await HasUnsavedContent();
             if (!result)
             {
-                Close();
+                BaseWindowCloser.Run(this);
                 return;
             }
             await SaveDraftWithProgress();
-            // This Close comes back through the Closing handler, and isCloseConfirming stays true
-            // there, so the event is cancelled again and nothing is queued twice.
-            Close();
+            // The close is confirmed, so it passes the Closing handler; a close asked for while the
+            // check runs is cancelled, as isCloseConfirming stays true.
+            BaseWindowCloser.Run(this);
         });
     }
 
@@ -213,7 +213,7 @@ public partial class MailSendWindow : BaseWindow
     {
         if (viewModel.UseRecommendMessage == false)
         {
-            await RefreshToBeSentMailContent();
+            await LoadEditorContentsAsync();
         }
         else
         {
@@ -355,7 +355,7 @@ public partial class MailSendWindow : BaseWindow
 
     private void SbAddAttachment_Click(object sender, RoutedEventArgs e)
     {
-        OpenSelectAttachmentFileDialog();
+        AddAttachment();
     }
 
     private void SbAddContactToTo_Click(object sender, RoutedEventArgs e)
@@ -375,17 +375,17 @@ public partial class MailSendWindow : BaseWindow
 
     private void AddContact(MailAddressListEdit mailAddressListEdit)
     {
-        var wnd = AddressBookListWindow.Create(OwnerWindow, true, true);
+        var wnd = new AddressBookListWindow(OwnerWindow.ToWindowPosition(WindowStartupLocation.CenterOwner), true);
         if (wnd.ShowDialog() == true)
         {
             // When a contact group is picked, only the groups are added and the individual
             // contacts are ignored.
-            if (wnd.IsContactGroupSelected)
+            if (wnd.IsSelectGroup)
             {
-                mailAddressListEdit.AddContactGroups(wnd.SelectedContactGroups);
+                mailAddressListEdit.AddContactGroup(wnd.SelectedGroup);
                 return;
             }
-            mailAddressListEdit.AddAddresses(wnd.SelectedContacts);
+            mailAddressListEdit.AddContactList(wnd.SelectedContacts);
         }
     }
 

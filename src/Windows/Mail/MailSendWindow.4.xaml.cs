@@ -15,6 +15,7 @@ using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Card;
 using LanvaNo.Windows.Project;
+using LanvaNo.Windows.Vessel;
 
 namespace LanvaNo.Windows.Mail
 {
@@ -98,10 +99,9 @@ namespace LanvaNo.Windows.Mail
             // The id is captured before the dialog opens because the dialog may edit or delete
             // that signature.
             int? selectedSignatureId = viewModel.Signature?.Id;
-            SignatureWindow signatureWindow = new SignatureWindow(viewModel.AppContext, new WindowPosition(this, WindowStartupLocation.CenterOwner));
+            SignatureWindow signatureWindow = new SignatureWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner));
             bool? result = signatureWindow.ShowDialog();
             viewModel.ClearSelection();
-            signatureWindow.Dispose();
             FillSignatureItems();
 
             // On confirmation, the dialog's selection wins. If that id is not in the list,
@@ -147,7 +147,7 @@ namespace LanvaNo.Windows.Mail
             IsCreatingSignatureUsing = true;
             try
             {
-                await viewModel.RefreshSignature();
+                viewModel.RefreshSignature();
             }
             catch (Exception exception)
             {
@@ -311,18 +311,18 @@ namespace LanvaNo.Windows.Mail
 
         private void CardItemListEdit_ImportCardButtonClicked(object sender, EventArgs e)
         {
-            CardListWindow cardListWindow = new CardListWindow(new WindowPosition(this, WindowStartupLocation.CenterOwner));
+            CardListWindow cardListWindow = new CardListWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner));
             // Selected cards are applied only when the dialog returns true. Cancel or close leaves
             // the list unchanged.
             if (cardListWindow.ShowDialog() == true)
             {
-                viewModel.UseCardRequests(cardListWindow.SelectCards);
+                viewModel.UseCardRequests(cardListWindow.SelectedCardItems);
             }
         }
 
         private void CardItemListEdit_ImportVesselButtonClicked(object sender, EventArgs e)
         {
-            WindowPosition position = new WindowPosition(this, WindowStartupLocation.CenterOwner);
+            WindowPosition position = this.ToWindowPosition(WindowStartupLocation.CenterOwner);
             VesselListWindow vesselListWindow = new VesselListWindow(position, null);
             // Vessels are imported only when the dialog returns true.
             if (vesselListWindow.ShowDialog() == true)
@@ -332,7 +332,7 @@ namespace LanvaNo.Windows.Mail
 
             void ImportVessels()
             {
-                viewModel.SelectedItems(vesselListWindow.SelectVessels);
+                CreateTonnageFromVessel(vesselListWindow);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Controls;
+using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
@@ -27,7 +28,7 @@ namespace LanvaNo.Windows.Mail
                 {
                     // A dismissed dialog returns null, which is treated as the same answer as
                     // resource 18978, so the window stays open.
-                    var result = MessageDialog.Show(this, StringResourceLoader.GetString(19072), StringResourceLoader.GetString(18995), Orientation.Horizontal)
+                    var result = MessageDialog.Show(StringResourceLoader.GetString(19072), this, MessageDialogType.Question, StringResourceLoader.GetString(18995), Orientation.Horizontal)
                         ?? StringResourceLoader.GetString(18978);
 
                     if (StringMatcher2.AreEqual(result, StringResourceLoader.GetString(18682)))

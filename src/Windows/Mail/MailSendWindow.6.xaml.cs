@@ -25,7 +25,7 @@ namespace LanvaNo.Windows.Mail
             {var isToValid = await WindowHelper.IsInputLengthValidAsync(mleTo, MessageMaxLength.MailReceiveAddress, VvertMes.MessageMailReceiveInputOver);if(!isToValid){return false;}}
             {var isCcValid = await WindowHelper.IsInputLengthValidAsync(mleCc, MessageMaxLength.MailReceiveAddress, VvertMes.MessageMailCCInputOver);if(!isCcValid){return false;}}
             {var isBccValid = await WindowHelper.IsInputLengthValidAsync(mleBcc, MessageMaxLength.MailReceiveAddress, VvertMes.MessageMailBCCInputOver);if(!isBccValid){return false;}}
-            {var isSubjectValid = await WindowHelper.IsInputLengthValidAsync(mleSubject, MessageMaxLength.MailSubject, VvertMes.MessageMailTitleInputOver);if(!isSubjectValid){return false;}}
+            {var isSubjectValid = await WindowHelper.IsInputLengthValidAsync(teSubject, MessageMaxLength.MailSubject, VvertMes.MessageMailTitleInputOver);if(!isSubjectValid){return false;}}
             return true;
         }
 
@@ -36,10 +36,10 @@ namespace LanvaNo.Windows.Mail
             if (cbeFrom.SelectedItem is MailSenderViewItem && (e.NewValue is not null || viewModel.HasExistsTemplate() == false))
             {
                 viewModel.UpdateSignature();
-                await cbeSignature.InitLoadAsync();
+                FillSignatureItems();
             }
             // Focus moves to To even if the signature was not reloaded.
-            if (mecEditorControl.IsInitialized || viewModel.MailTo.Any() == false) mleTo.FocusForce();
+            if (mecEditorControl.IsInitialized || viewModel.MailTo.Any() == false) mleTo.Focus();
         }
     }
 }

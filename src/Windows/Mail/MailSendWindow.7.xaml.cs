@@ -50,7 +50,7 @@ namespace LanvaNo.Windows.Mail
             MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, accountVM);
             // The view model must finish loading recipients before the window is built, because
             // the window binds to it on construction.
-            await mailSendVM.InitData(parentFolderId, contacts);
+            await mailSendVM.NewInitData(parentFolderId, contacts);
             return new MailSendWindow(mailSendVM, owner);
         }
         /// <summary>
@@ -59,7 +59,7 @@ namespace LanvaNo.Windows.Mail
         public static async Task<MailSendWindow> CreateFromContactGroup(List<MailAccountVM> onlineAccountVMList, MailAccountVM accountVM, int? parentFolderId, ContactGroup contactGroup, Window owner)
         {
             MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, accountVM);
-            await mailSendVM.InitData(parentFolderId, contactGroup);
+            await mailSendVM.NewInitData(parentFolderId, contactGroup);
             return new MailSendWindow(mailSendVM, owner);
         }
         /// <summary>
@@ -81,7 +81,7 @@ namespace LanvaNo.Windows.Mail
             // Resending decides whether the circulation message is sent again or opened as a new
             // mail from its content.
             MailSendVM mailSendVM = new MailSendVM(onlineAccountVMList, accountVM);
-            await mailSendVM.InitData(message, parentFolderId, resending);
+            await mailSendVM.NewInitData(message, parentFolderId, resending);
             return new MailSendWindow(mailSendVM, owner);
         }
         /// <summary>

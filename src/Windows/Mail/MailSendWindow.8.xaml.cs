@@ -6,6 +6,7 @@ using LanvaNo.ViewModel.Mail;
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -24,8 +25,9 @@ namespace LanvaNo.Windows.Mail
         /// Builds the send view model from the message and the online accounts, lets it initialize
         /// for a reply or reply-all, then shows the window over the owner.
         /// </summary>
-        public static async Task<MailSendWindow?> ShowMailSendWindowAsync(MessageBaseVM messageVM, List<MailAccountVM> onlineAccountVMList, bool replyAll, Window owner)
+        public static async Task<MailSendWindow?> OpenNewWindowAsync(Dispatcher dispatcher, MessageBaseVM messageVM, bool replyAll, Window owner)
         {
+            List<MailAccountVM> onlineAccountVMList = OnlineAccounts();
             MailSendVM sendVM = new MailSendVM(onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
             await sendVM.InitializeAsync(messageVM, replyAll);
             return Display(sendVM, owner);
@@ -35,8 +37,9 @@ namespace LanvaNo.Windows.Mail
         /// Same flow as the reply overload, but the view model is initialized with a contact card's
         /// details instead of a reply flag.
         /// </summary>
-        public static async Task<MailSendWindow?> ShowMailSendWindowAsync(MessageBaseVM messageVM, List<MailAccountVM> onlineAccountVMList, CardContactInfo contactInfo, Window owner)
+        public static async Task<MailSendWindow?> OpenNewWindowAsync(Dispatcher dispatcher, MessageBaseVM messageVM, CardContactInfo contactInfo, Window owner)
         {
+            List<MailAccountVM> onlineAccountVMList = OnlineAccounts();
             MailSendVM sendVM = new MailSendVM(onlineAccountVMList, GetDefaultAccountVM(onlineAccountVMList, messageVM));
             await sendVM.InitializeAsync(messageVM, contactInfo);
             return Display(sendVM, owner);

@@ -70,7 +70,7 @@ namespace LanvaNo.Windows.Mail
 
         private async void ButtonClose_Click(object sender, RoutedEventArgs e)
         {
-            await this.ConfirmCloseAsync();
+            await this.CloseWindowAsync();
         }
 
         private async void ButtonSave_Click(object sender, RoutedEventArgs e)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using DevExpress.Xpf.Core;
 using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Circulation;
@@ -21,9 +22,9 @@ namespace LanvaNo.Windows.Mail;
 
 public partial class MailSendWindow : BaseWindow
 {
-	private readonly DispatcherTimer autoSaveTimer;
+	private readonly DispatcherTimer autoSaveTimer = new DispatcherTimer { Interval = new TimeSpan(0, 1, 0) };
 
-	private Task autoSaveTask;
+	private Task autoSaveTask = Task.CompletedTask;
 
 	private bool isAutoSaveStarted = false;
 
@@ -166,7 +167,7 @@ public partial class MailSendWindow : BaseWindow
 		// Only starts a new save once the previous one has finished successfully. If that save is
 		// still running, or has faulted or been cancelled, the timer is re-armed instead, so the
 		// auto-save retries on the next interval rather than overlapping the earlier one.
-		if (!autoSaveTask.IsCompletedSuccessfully())
+		if (!autoSaveTask.IsCompletedSuccessfully)
 		{
 			RestartAutoSaveTimer();
 			return;
@@ -178,7 +179,7 @@ public partial class MailSendWindow : BaseWindow
 	{
 		if (viewModel == null)
 		{
-			throw new InvalidOperationException(Resources.ViewModelNullOnOpen);
+			throw new InvalidOperationException(Properties.Resources.ViewModelNullOnOpen);
 		}
 		// Waits 500 ms on a pool thread before saving, so the UI thread stays free during the
 		// delay.
@@ -263,7 +264,7 @@ public partial class MailSendWindow : BaseWindow
 	public static MailSendWindow LoadAsRecommend(List<MailAccountVM> onlineAccountVMList, Window owner)
 	{
 		MailSendVM viewModel = new MailSendVM(onlineAccountVMList, null);
-		return CreateWindow(viewModel, Resources.Recommend, null, null, isCloseModalOnExitVisible: true).Load(viewModel, owner);
+		return CreateWindow(viewModel, Properties.Resources.Recommend, null, null, isCloseModalOnExitVisible: true).Load(viewModel, owner);
 	}
 
 	/// <summary>
@@ -357,8 +358,10 @@ public partial class MailSendWindow : BaseWindow
 		return window;
 	}
 
-	public static async Task<MailSendWindow> LoadAsDraftCirculation(List<MailAccountVM> onlineAccountVMList, CirculationDraftMessageVM circulationDraftMessageVM, Window owner)
+	public static async Task<MailSendWindow> MakeCirculationSendWindowModelAsync(object windowImpl, CirculationDraftMessageVM circulationDraftMessageVM, Window owner)
 	{
+		List<MailAccountVM> onlineAccountVMList = OnlineAccounts();
+		circulationDraftMessageVM.MailAccountVM ??= onlineAccountVMList.FirstOrDefault(a => a.UserId == circulationDraftMessageVM.OwnerUserId);
 		MailSendVM viewModel = new MailSendVM(onlineAccountVMList, circulationDraftMessageVM.MailAccountVM);
 		LoadingDecorator decorator = new LoadingDecorator();
 		MailSendWindow window = CreateWindow(viewModel, null, null, null, isCloseModalOnExitVisible: true);
@@ -383,8 +386,9 @@ public partial class MailSendWindow : BaseWindow
 		return window;
 	}
 
-	public static async Task<MailSendWindow> LoadAsDraft(List<MailAccountVM> onlineAccountVMList, MailMessageVM messageVM, Window owner)
+	public static async Task<MailSendWindow> MakeMailSendWindowModelAsync(object windowImpl, MailMessageVM messageVM, Window owner)
 	{
+		List<MailAccountVM> onlineAccountVMList = OnlineAccounts();
 		// Copies the account list so the view model never shares the caller's list.
 		List<MailAccountVM> loadedOnlineAccountVMList = new List<MailAccountVM>(onlineAccountVMList);
 		MailSendVM viewModel = new MailSendVM(loadedOnlineAccountVMList, messageVM.AccountVM);

@@ -50,6 +50,9 @@ namespace DevExpress.Xpf.Core
             Template = DecoratorTemplate;
         }
 
+        /// <summary>Shows the loading indicator over the content.</summary>
+        public void ShowLoadingIndicator() => IsSplashScreenShown = true;
+
         public bool IsSplashScreenShown
         {
             get => (bool)GetValue(IsSplashScreenShownProperty);

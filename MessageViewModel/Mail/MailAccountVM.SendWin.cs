@@ -1,0 +1,7 @@
+namespace LanvaNo.ViewModel.Mail
+{
+    public partial class MailAccountVM
+    {
+        public string UserId => MailAccount.Sid;
+    }
+}
