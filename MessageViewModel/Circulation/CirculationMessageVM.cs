@@ -7,7 +7,7 @@ using MimeKit;
 namespace LanvaNo.ViewModel.Circulation
 {
     /// <summary>The mail that a circulation sent to one member, with its result.</summary>
-    public class CirculationMessageVM : MessageBaseVM
+    public partial class CirculationMessageVM : MessageBaseVM
     {
         public CirculationMessageVM(Types.Circulation.Circulation circulation, CirculationSendData sendData)
         {
