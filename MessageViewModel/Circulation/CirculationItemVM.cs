@@ -107,6 +107,15 @@ namespace LanvaNo.ViewModel.Circulation
             return LoadProjectDatasAsync();
         }
 
+        /// <summary>The circulation whose mails the information card copies into a project: this one.</summary>
+        public CirculationItemVM CurrentItem => this;
+
+        /// <summary>The mails the circulation sent, one a member a round.</summary>
+        public List<CirculationMessageVM> Messages => Circulation.History.Select(h => new CirculationMessageVM(Circulation, h)).ToList();
+
+        /// <summary>The members' replies to the circulation; none are received into it.</summary>
+        public Task<List<MessageBaseVM>> GetReplyMessagesAsync() => Task.FromResult(new List<MessageBaseVM>());
+
         public Task LoadProjectDatasAsync()
         {
             ProjectDatas.Clear();
@@ -114,6 +123,17 @@ namespace LanvaNo.ViewModel.Circulation
                 ProjectDatas.Add(new CirculationProjectData { ProjectId = Circulation.ProjectId });
             return Task.CompletedTask;
         }
+
+        /// <summary>The circulation's mail as the send window opens it again: sender, members, subject, text and files.</summary>
+        public Task<CirculationMessage> GetCirculationMessageAsync() => Task.FromResult(new CirculationMessage
+        {
+            From = Circulation.From,
+            To = Circulation.Members.Select(m => m.Email).ToList(),
+            Subject = Circulation.Subject,
+            Body = Circulation.Body,
+            Attachments = Circulation.Attachments.ToList(),
+            CirculationSubject = CirculationSubject.SEND.ToString(),
+        });
 
         /// <summary>
         /// Sends the circulation's mail to each member in order, one mail a member, through the

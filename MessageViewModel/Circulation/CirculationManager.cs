@@ -90,6 +90,14 @@ namespace LanvaNo.ViewModel.Bridge
             Save();
         }
 
+        /// <summary>Takes the project off every circulation linked to it.</summary>
+        public void UnlinkProject(int projectId)
+        {
+            foreach (var circulation in data.Circulations.Where(c => c.ProjectId == projectId))
+                circulation.ProjectId = 0;
+            Save();
+        }
+
         public void DeleteCirculations(IEnumerable<int> ids)
         {
             var set = ids.ToHashSet();

@@ -146,6 +146,29 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task CirculationListPagesDeletesAndReopensACirculationForResending()
+        {
+            var tab = OpenTab();
+            for (int i = 0; i < 52; i++)
+                await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Position " + i, "<p>MV Alpha</p>", null, Contacts("a@example.test", "b@example.test"));
+
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var folderVM = tab.FocusedFolderVM;
+            Assert.Equal((50, 52), (folderVM.CirculationList.Count, folderVM.TotalCirculationCount));
+            // Scrolled to its end, the list loads from what it holds.
+            await folderVM.LoadMore(folderVM.CirculationList.Count);
+            Assert.Equal(52, folderVM.CirculationList.Select(c => c.Circulation.Id).Distinct().Count());
+
+            // Resend opens the compose window on the circulation's mail, to its members.
+            var message = await folderVM.CirculationList.Single(c => c.Circulation.Subject == "Position 51").GetCirculationMessageAsync();
+            Assert.Equal(("me@example.test", "Position 51", "<p>MV Alpha</p>"), (message.From, message.Subject, message.Body));
+            Assert.Equal(new[] { "a@example.test", "b@example.test" }, message.To);
+
+            await folderVM.Delete(folderVM.CirculationList.Take(2).ToList());
+            Assert.Equal(50, new CirculationManager(folder).GetCirculations(folderVM.Folder.id).Count);
+        }
+
+        [Fact]
         public async Task DraftListPagesThroughTheFolderDrafts()
         {
             var tab = OpenTab();

@@ -64,6 +64,35 @@ namespace LanvaNo.Controls.Circulation
         }
     }
 
+    public static class MessageViewer
+    {
+        public static void Show(DependencyObject control, string message) => Jaldevo.App.Dialogs.MessageDialog.Show(message, Window.GetWindow(control));
+    }
+
+    /// <summary>The projects that circulations are linked to.</summary>
+    public class PortalProjectManager
+    {
+        public static PortalProjectManager Instance { get; } = new PortalProjectManager();
+
+        /// <summary>Takes a project that can't be opened off the circulations linked to it.</summary>
+        public Task RemoveConnectedProjectAsync(int projectId)
+        {
+            ViewModelFactory.GetInstance().CirculationVM.Manager.UnlinkProject(projectId);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class MailUtils
+    {
+        /// <summary>Opens the compose window for a new circulation under the folder, in front.</summary>
+        public static async Task<LanvaNo.Windows.Mail.MailSendWindow> ShowSendWindow(List<MailAccountVM> accounts, MailAccountVM account, Window owner, int? folderId)
+        {
+            var window = await LanvaNo.Windows.Mail.MailSendWindow.OpenAsync(accounts, account, owner, folderId);
+            window.Show();
+            return window;
+        }
+    }
+
     /// <summary>The layout of the list and its viewer that the user chose, told to the tabs that show one.</summary>
     public static class AppManager
     {

@@ -60,11 +60,11 @@ namespace LanvaNo.Controls.Circulation
 
             // 메일 쓰기 Window 띄움.
             var circulationMessage = await this.CirculationVM.GetCirculationMessageAsync();
-            List<MailAccountVM> accountVMs = Extension.GetMailAccountVMs(lastWindow);
+            List<MailAccountVM> accountVMs = MailAccountHelper.GetAccounts(lastWindow);
             // The compose window opens on the account whose address matches the circulation
             // sender.
-            MailAccountVM accountVM = Extension.GetMailAccountVM(lastWindow, circulationMessage.Sender.Address);
-            var sendMailWindow = await Extension.SendMailWindow(accountVMs, accountVM, lastWindow, circulationMessage, this.CirculationVM.CurrentFolder?.Id, false);
+            MailAccountVM accountVM = MailAccountHelper.GetDefaultAccount(lastWindow, circulationMessage.From);
+            var sendMailWindow = await LanvaNo.Windows.Mail.MailSendWindow.LoadAsCirculation(accountVMs, accountVM, lastWindow, circulationMessage, this.CirculationVM.CurrentFolder?.Id, false);
             sendMailWindow.Show();
         }
 

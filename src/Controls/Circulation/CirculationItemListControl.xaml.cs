@@ -180,12 +180,12 @@ namespace LanvaNo.Controls.Circulation
             if (item != null)
             {
                 Window? window = Window.GetWindow(this);
-                var circulationInfo = await item.GetCirculateMessage();
+                var circulationInfo = await item.GetCirculationMessageAsync();
                 // The composer gets all accounts and uses the message's own account as the default
                 // sender.
                 List<MailAccountVM> accounts = MailAccountHelper.GetAccounts(window!);
-                MailAccountVM? from = MailAccountHelper.GetDefaultAccount(window!, circulationInfo.AccountId.ToString());
-                MailSendWindow sendWindow = await MailSendWindow.CreateSendWindow(accounts, from, window!, circulationInfo, CirculationFolderVM.Folder?.GetFolderId, resending);
+                MailAccountVM? from = MailAccountHelper.GetDefaultAccount(window!, circulationInfo.From);
+                MailSendWindow sendWindow = await MailSendWindow.LoadAsCirculation(accounts, from, window!, circulationInfo, CirculationFolderVM.Folder?.id, resending);
                 sendWindow.Show();
             }
         }
