@@ -3,7 +3,7 @@ namespace MessageCore
     /// <summary>
     /// The user signed in to this program; Current is set when a session opens.
     /// </summary>
-    public class User
+    public partial class User
     {
         public User(string userLoginId)
         {

@@ -9,7 +9,7 @@ namespace Jaldevo.App.Web
     /// <summary>
     /// A page's request: its action and its parameters, the JSON object that the page sent.
     /// </summary>
-    public class ApiParams
+    public partial class ApiParams
     {
         public ApiParams(string action, JToken data, string id = null)
         {

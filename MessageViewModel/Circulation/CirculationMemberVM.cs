@@ -3,7 +3,7 @@ using LanvaNo.Types.Circulation;
 namespace LanvaNo.ViewModel.Circulation
 {
     /// <summary>A member of a circulation, a row of the member tabs.</summary>
-    public class CirculationMemberVM : ViewModelBase
+    public partial class CirculationMemberVM : ViewModelBase
     {
         public CirculationMemberVM(CirculationMember member)
         {

@@ -41,7 +41,7 @@ namespace LanvaNo.ViewModel.Mail
         public ObservableCollection<MailAttachment> Attachments { get; } = new ObservableCollection<MailAttachment>();
 
         /// <summary>The messages of the folder in this message's thread, oldest first.</summary>
-        public ObservableCollection<MessageBaseVM> ThreadMessageCollection { get; } = new ObservableCollection<MessageBaseVM>();
+        public SortedObservableCollection<MessageBaseVM> ThreadMessageCollection { get; } = new SortedObservableCollection<MessageBaseVM>();
 
         public bool HasThreadMessages => ThreadMessageCollection.Count > 1;
 
@@ -164,7 +164,7 @@ namespace LanvaNo.ViewModel.Mail
         }
 
         /// <summary>Reads the folder's messages in this message's thread.</summary>
-        public async Task LoadThreadMessages()
+        public override async Task LoadThreadMessages()
         {
             var headers = await MailService.Instance.GetThreadAsync(Folder.Account.MailAccount, Folder.FullName, Sid);
             ThreadMessageCollection.Clear();

@@ -10,7 +10,7 @@ namespace LanvaNo.ViewModel.Project
     /// A mail kept in a project. The mail itself stays in its account; the project keeps where it
     /// is (account, folder, UID, message id) and what the lists show.
     /// </summary>
-    public class ProjectMessageVM : MessageBaseVM
+    public partial class ProjectMessageVM : MessageBaseVM
     {
         public ProjectMessageVM(ProjectItemVM projectItemVM, ProjectMail projectMail)
         {

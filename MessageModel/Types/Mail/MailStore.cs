@@ -10,7 +10,7 @@ namespace LanvaNo.Types.Mail
     /// favourite folders, the labels, the rules and the rules that failed. The mail itself stays
     /// on the accounts' servers. Stored as JSON in the active profile's folder.
     /// </summary>
-    public class MailStore
+    public partial class MailStore
     {
         private const string FileName = "mail.json";
 

@@ -1,13 +1,7 @@
 using Jaldevo.App;
 using Jaldevo.App.Web;
-using Jaldevo.Flow.Meeting.Web;
-using Jaldevo.Flow.Types;
-using LanvaNo.Bindings;
 using LanvaNo.Controls.Card;
-using LanvaNo.Controls.Display;
-using LanvaNo.Controls.Message;
 using LanvaNo.Controls.Project;
-using LanvaNo.Converters.Commands;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
@@ -15,12 +9,7 @@ using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Card;
-using LanvaNo.ViewModel.Card.Cargo;
-using LanvaNo.ViewModel.Card.Tc;
 using LanvaNo.ViewModel.Card.Tonnage;
-using LanvaNo.ViewModel.Flow.Participant;
-using LanvaNo.ViewModel.Message;
-using LanvaNo.ViewModel.Util;
 using LanvaNo.Windows;
 using Newtonsoft.Json;
 using System;
@@ -221,8 +210,6 @@ namespace LanvaNo.Controls.Mail
             return "messageContent_" + messageVM.GetHappenNo();
         }
 
-        public event EventHandler<MessageBaseVM> DropdownMenuRequested;
 
-        public event EventHandler<MessageBaseVM> MoveToRelatedThreadRequested;
     }
 }

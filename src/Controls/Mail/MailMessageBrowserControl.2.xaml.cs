@@ -9,24 +9,13 @@ using System.Threading.Tasks;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using Jaldevo.App.Web;
+using Jaldevo.App.Controls;
 using LanvaNo.Converters;
-using LanvaNo.Enum.Message;
-using LanvaNo.Framework;
-using LanvaNo.Framework.DataLayer;
-using LanvaNo.MessageIntermediateLibrary.Model.Mail.Message;
-using LanvaNo.UserData;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Base;
 using LanvaNo.ViewModel.Circulation;
-using LanvaNo.ViewModel.User;
-using Jaldevo.Net;
 using Jaldevo.Types;
-using Jaldevo.Util;
-using JaldevoApp;
 using Newtonsoft.Json.Linq;
 using LanvaNo;
-using LanvaNo.Enum.Mail;
-using LanvaNo.Controls.Mail.SimpleCirculation;
 
 namespace LanvaNo.Controls.Mail
 {
@@ -39,11 +28,14 @@ namespace LanvaNo.Controls.Mail
         /// <summary>
         /// 右側のメッセージ一覧に表示中のメッセージデータを管理するクラス
         /// </summary>
-        public class MessageRefreshData : RefreshData
+        public partial class MessageRefreshData : RefreshData
         {
 
             public int threadMessageLoadingCount;
 
+            // Out of the build: this constructor and the three members below clash with RefreshData.cs,
+            // whose form (message, thread view, menu mode) the callers use; see README, "Mail message view".
+#if MESSAGE_MODE_REFRESH_DATA
             //
             //  ■ コンストラクタ
             //
@@ -94,6 +86,7 @@ namespace LanvaNo.Controls.Mail
             {
                 return true;
             }
+#endif
 
             /// <summary>
             /// スレッドメッセージ一覧を管理するList<MessageBaseVM>．
@@ -110,7 +103,7 @@ namespace LanvaNo.Controls.Mail
                 Interlocked.Increment(ref threadMessageLoadingCount);
                 try
                 {
-                    await WhenAll(messageVM.LoadThreadMessages());
+                    await WhenAllIfValid(messageVM.LoadThreadMessages());
                 }
                 finally
                 {
@@ -131,14 +124,14 @@ namespace LanvaNo.Controls.Mail
             /// </returns>
             public override async Task FetchMoreThreadMessages()
             {
-                await WhenAll(messageVM.FetchMoreThreadMessages());
+                await WhenAllIfValid(messageVM.FetchMoreThreadMessages());
             }
         }
 
         /// <summary>
         /// 右側のメッセージ一覧に表示中の回覧データを管理するクラス
         /// </summary>
-        public class CirculationRefreshData : RefreshData
+        public partial class CirculationRefreshData : RefreshData
         {
             public override void Dispose()
             {
@@ -167,7 +160,7 @@ namespace LanvaNo.Controls.Mail
                 var addMessageList = e.NewItems.OfType<MessageBaseVM>().ToList();
                 // The member's MessageRowId is passed as the total count, and NewStartingIndex is
                 // the insert position; it can be -1 when the raiser did not supply an index.
-                InsertThreadMessages(new ThreadMessageCollectionChangedEventArgs(addMessageList, e.NewStartingIndex, memberVM.MessageRowId));
+                RaiseThreadMessageCollectionChangedEvent(new ThreadMessageCollectionChangedEventArgs(addMessageList, e.NewStartingIndex, memberVM.MessageRowId));
             }
 
             /// <summary>
@@ -221,7 +214,7 @@ namespace LanvaNo.Controls.Mail
             public override async Task FetchMoreThreadMessages()
             {
                 // Requests a further batch of 1800 rows from the member.
-                await WhenAll(memberVM.FetchRows(1800));
+                await WhenAllIfValid(memberVM.FetchRows(1800));
             }
         }
 
@@ -287,10 +280,10 @@ namespace LanvaNo.Controls.Mail
             var latestMessage = refreshData.LastMessage;
             // The body is loaded first and awaited on its own, so members are fetched and the read
             // mark is set only after the body load completes.
-            await refreshData.WhenAll(latestMessage.LoadMailBody(true));
+            await refreshData.WhenAllIfValid(latestMessage.LoadMailBody(true));
             // Member fetching and marking as read run together, and both finish before
             // availability is checked.
-            await refreshData.WhenAll(latestMessage.FetchMembers(), latestMessage.MarkAsRead());
+            await refreshData.WhenAllIfValid(latestMessage.FetchMembers(), latestMessage.MarkAsRead());
             // Availability is checked after the awaits, so data that became unavailable during
             // loading yields a result with a null response instead of a context.
             if (!refreshData.IsAvailable)

@@ -9,6 +9,8 @@ using Jaldevo.App.Controls;
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Circulation;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.Business.Mail;
 
 #endregion
 
@@ -19,6 +21,10 @@ namespace LanvaNo.Controls.Mail
         public event EventHandler PopupMenuCloseRequested;
 
         public event EventHandler PrintDialogClosed;
+
+        public event EventHandler<MessageBaseVM> DropdownMenuRequested;
+
+        public event EventHandler<MessageBaseVM> MoveToRelatedThreadRequested;
 
         protected override string PageKey => this.BuildPageUrl();
 
@@ -103,7 +109,7 @@ namespace LanvaNo.Controls.Mail
         public void Print(MessageBaseVM messageVM)
         {
             var data = GetRefreshData(messageVM, true, RefreshDataMenuMode.MessageDetail);
-            data.IsForPrint = true;
+            data.IsPrintMode = true;
 
             this.Refresh(data);
         }
@@ -151,7 +157,7 @@ namespace LanvaNo.Controls.Mail
         {
             if (this.currentData != null)
             {
-                this.currentData.Clear();
+                this.currentData.Dispose();
             }
 
             this.currentData = null;
@@ -238,16 +244,16 @@ namespace LanvaNo.Controls.Mail
             else if (e.PropertyName == nameof(MessageBaseVM.Alarm))
             {
                 var popupReq = new MessageMemoResponseObj();
-                popupReq.MessageNo = ConvertToResponseObj(this, messageVM);
-                popupReq.AlarmText = ConvertToMessageAlarmText(messageVM);
+                popupReq.Id = ConvertToResponseObj(this, messageVM);
+                popupReq.Memo = ConvertToMessageAlarmText(messageVM);
 
                 this.ExecuteGenericScript(BrowserControlRequests.UpdateMemo, popupReq);
             }
-            else if (e.PropertyName == nameof(MessageSenderVM.Address))
+            else if (e.PropertyName == nameof(MailMessageVM.From))
             {
                 var updateReq = new MessageFromUpdateResponseObj();
-                updateReq.MessageNo = ConvertToResponseObj(this, messageVM);
-                updateReq.MailFrom = ConvertToMessageMailFrom(this, messageVM);
+                updateReq.Id = ConvertToResponseObj(this, messageVM);
+                updateReq.FromDetail = ConvertToMessageMailFrom(this, messageVM);
 
                 this.ExecuteGenericScript(BrowserControlRequests.UpdateMessageFrom, updateReq);
             }
@@ -265,10 +271,10 @@ namespace LanvaNo.Controls.Mail
                 case NotifyCollectionChangedAction.Move:
                     {
                         var updateReq = new MessageCardItemsUpdateResponseObj();
-                        updateReq.MessageNo = ConvertToResponseObj(this, messageVM);
-                        updateReq.UpdateType = nameof(NotifyCollectionChangedAction.Move);
+                        updateReq.Id = ConvertToResponseObj(this, messageVM);
+                        updateReq.Action = nameof(NotifyCollectionChangedAction.Move);
                         updateReq.Index = e.NewStartingIndex;
-                        updateReq.MessageCardItems = e.NewItems
+                        updateReq.Items = e.NewItems
                            .OfType<ICardItem>().Select(x => this.Convert(x)).ToList();
 
                         this.ExecuteGenericScript(BrowserControlRequests.UpdateMessageCardItems, updateReq);
@@ -277,10 +283,10 @@ namespace LanvaNo.Controls.Mail
                 case NotifyCollectionChangedAction.Add:
                     {
                         var updateReq = new MessageCardItemsUpdateResponseObj();
-                        updateReq.MessageNo = ConvertToResponseObj(this, messageVM);
-                        updateReq.UpdateType = nameof(NotifyCollectionChangedAction.Add);
+                        updateReq.Id = ConvertToResponseObj(this, messageVM);
+                        updateReq.Action = nameof(NotifyCollectionChangedAction.Add);
                         updateReq.Index = e.NewStartingIndex;
-                        updateReq.MessageCardItems = e.NewItems
+                        updateReq.Items = e.NewItems
                             .OfType<ICardItem>().Select(x => this.Convert(x)).ToList();
 
                         this.ExecuteGenericScript(BrowserControlRequests.UpdateMessageCardItems, updateReq);
@@ -289,8 +295,8 @@ namespace LanvaNo.Controls.Mail
                 case NotifyCollectionChangedAction.Remove:
                     {
                         var updateReq = new MessageCardItemsUpdateResponseObj();
-                        updateReq.MessageNo = ConvertToResponseObj(this, messageVM);
-                        updateReq.UpdateType = nameof(NotifyCollectionChangedAction.Remove);
+                        updateReq.Id = ConvertToResponseObj(this, messageVM);
+                        updateReq.Action = nameof(NotifyCollectionChangedAction.Remove);
                         updateReq.Index = e.OldStartingIndex;
                         updateReq.Count = e.OldItems.Count;
 

@@ -1,18 +1,12 @@
 using Ical.Net;
 using Ical.Net.CalendarComponents;
-using LanvaNo.Controls.Project.Card;
 using LanvaNo.Converters.Project;
-using LanvaNo.Enums.Project;
 using LanvaNo.Properties;
-using LanvaNo.Sessions;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Board;
 using LanvaNo.ViewModel.Calendar;
 using LanvaNo.ViewModel.Card;
-using LanvaNo.ViewModel.Card.RelatedCard;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.ViewModel.Post;
 using LanvaNo.ViewModel.Project;
 using System;
 using System.Collections.Generic;
@@ -159,17 +153,6 @@ namespace LanvaNo.Controls.Mail
 		{
 			if ( o.message is ProjectMessageVM v )
 				v.EditorSelectRange();
-		}
-        public abstract partial class RefreshData : IDisposable
-		{
-			public bool EnableThreadView { get; set; }
-			public RefreshDataMenuMode MenuMode { get; set; }
-			public bool IsPrintMode { get; set; }
-
-			public CancellationToken CancelToken => tokenSource.Token;
-			public event Action<MessageBaseVM, System.ComponentModel.PropertyChangedEventArgs> MessagePropertyChanged;
-
-			public event Action<MessageBaseVM, System.Collections.Specialized.NotifyCollectionChangedEventArgs> MessageCardItemChanged;
 		}
     }
 }

@@ -4,25 +4,14 @@ using Ical.Net.CalendarComponents;
 using Microsoft.Identity.Client;
 using Microsoft.Web.WebView2.Core;
 using Jaldevo.App;
-using Jaldevo.App.Downloaders;
-using Jaldevo.App.Exceptions;
-using Jaldevo.App.Navigations;
-using Jaldevo.App.Navigations.Multiple;
 using Jaldevo.App.Web;
-using LanvaNo.Controls.Agenda.Schedule;
+using Jaldevo.App.Controls;
 using LanvaNo.Converters.Mail;
 using LanvaNo.Dialogs;
-using LanvaNo.Mail.Modules.MessageComposerDialog.Composers;
-using LanvaNo.Mail.Modules.References;
-using LanvaNo.Operations.Private;
-using LanvaNo.Pages;
 using LanvaNo.Types.Mail;
-using LanvaNo.UIStates;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Agenda.Joins;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.Web.Mail;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,7 +81,7 @@ namespace LanvaNo.Controls.Mail
 
         private async Task ReplyScheduleAsync(MailMessageVM message, ScheduleReplyStatus status)
         {
-            MailMessageBody body = message.Body;
+            MailMessageBody body = message.MailBody;
             // A message without a loaded body yields no schedule, which the check below rejects.
             Ical.Net.Calendar schedule = body == null ? null : MailMessageAgendaReplyUtility.ParseSchedule(body);
             if (!IsScheduleOfMessage(message, schedule))
@@ -101,7 +90,7 @@ namespace LanvaNo.Controls.Mail
             }
             // A reply matching the status already recorded in the body is skipped, so repeated
             // clicks on the same choice send nothing.
-            if (MailMessageAgendaReplyUtility.GetReplyStatus(message.Body) == status)
+            if (MailMessageAgendaReplyUtility.GetReplyStatus(message.MailBody) == status)
             {
                 return;
             }

@@ -1,27 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DevExpress.Xpf.Core.ServerMode;
 using Jaldevo.App;
 using Jaldevo.App.Web;
-using LanvaNo.Attachments;
-using LanvaNo.Command;
+using Jaldevo.App.Controls;
 using LanvaNo.ViewModel;
-using Jaldevo.Shared.Xpf.Controls;
 using System.Windows.Interop;
-using Jaldevo.App.Grid.Command;
-using LanvaNo.Command.Mail;
-using LanvaNo.Engines.Mail;
-using LanvaNo.Infrastructures;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
-using LanvaNo.Types.MigrationLegacy;
 using LanvaNo.Types.Project;
-using LanvaNo.Types.Project.IceHouse;
-using Jaldevo.Mission.CounterOffers;
-using Jaldevo.Mission.Logics.Project;
-using Jaldevo.Mission.Repositories.Domain;
-using Jaldevo.Model;
 
 
 namespace LanvaNo.Controls.Mail
@@ -87,7 +74,7 @@ namespace LanvaNo.Controls.Mail
                 var messageVM = FindMessageVM(currentData, paramObj);
                 if (messageVM != null)
                 {
-                    return (messageVM, paramObj.cardArgsJson);
+                    return (messageVM, paramObj.Text);
                 }
             }
             // default here is a null tuple, so callers only need a null check; a missing message
@@ -147,7 +134,7 @@ namespace LanvaNo.Controls.Mail
                     if (!AttachmentLogicEngine.IsAllowScanAttachment(messageVM.MessageCommon, projectUseVersion, useLog))
                     {
                         var writeLog = ExceptionUtil.TryGetLogger();
-                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowScanAttachment()] false - 진행불가, ID=[{Visit.GetId(this)}] MATCH_ID=[{messageVM.MailRecord.MatchId}], SID=(SUBJ=[{messageVM.MailMessageVM.RevisionSubjectId}], SEND_NO=[{messageVM.Schedule.SendNo}])");
+                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowScanAttachment()] false - 진행불가, ID=[{Visit.GetId(this)}] SID=[{messageVM.GetHappenNo()}]");
                         return;
                     }
 
@@ -204,7 +191,7 @@ namespace LanvaNo.Controls.Mail
                     if (!AttachmentLogicEngine.IsAllowScanAttachment(messageVM.MessageCommon, projectUseVersion, useLog))
                     {
                         var writeLog = ExceptionUtil.TryGetLogger();
-                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowScanAttachment()] false - 진행불가, ID=[{Visit.GetId(this)}] MATCH_ID=[{messageVM.MailRecord.MatchId}], SID=(SUBJ=[{messageVM.MailMessageVM.RevisionSubjectId}], SEND_NO=[{messageVM.Schedule.SendNo}])");
+                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowScanAttachment()] false - 진행불가, ID=[{Visit.GetId(this)}] SID=[{messageVM.GetHappenNo()}]");
                         return;
                     }
 
@@ -264,7 +251,7 @@ namespace LanvaNo.Controls.Mail
                     if (!isValid)
                     {
                         var writeLog = ExceptionUtil.TryGetLogger();
-                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowSaveAttachmentAs()] false - 진행불가, ID=[{Visit.GetId(this)}] MATCH_ID=[{messageVM.MailRecord.MatchId}], SID=(SUBJ=[{messageVM.MailMessageVM.RevisionSubjectId}], SEND_NO=[{messageVM.Schedule.SendNo}])");
+                        writeLog?.Debug($"[{activityTitle}.AttachmentLogicEngine.IsAllowSaveAttachmentAs()] false - 진행불가, ID=[{Visit.GetId(this)}] SID=[{messageVM.GetHappenNo()}]");
                         return;
                     }
 
@@ -302,7 +289,7 @@ namespace LanvaNo.Controls.Mail
                         // ElementAtOrDefault returns null for an index outside the list, including
                         // negative ones, so a bad index from the page yields no attachment instead
                         // of an exception.
-                        var attachment = list.ElementAtOrDefault(paramObj.attachmentIndex);
+                        var attachment = list.ElementAtOrDefault(paramObj.Index);
                         if (attachment != null)
                         {
                             return (messageVM, attachment);
@@ -337,7 +324,7 @@ namespace LanvaNo.Controls.Mail
             {
                 // The html text is used only as a non-empty signal; the copy itself takes the
                 // cached message, not the page's selection.
-                if (!string.IsNullOrWhiteSpace(body.html))
+                if (!string.IsNullOrWhiteSpace(body.Text))
                 {
                     if(cachedMaliMessageVm != null)
                     {
@@ -362,7 +349,7 @@ namespace LanvaNo.Controls.Mail
                 {
                     // The number is logged by its enum name only; the rest of the request is not
                     // used.
-                    log.Debug($"[본문 이미지 열기] Click - {EnumUtil.GetName(body.number)}");
+                    log.Debug($"[본문 이미지 열기] Click - {body.Src}");
                 }
 
                 if (this.cachedMaliMessageVm != null)
@@ -380,7 +367,7 @@ namespace LanvaNo.Controls.Mail
         private ApiResult OpenLink(ApiParams param)
         {
             var body = param.Deserialize<MessageOpenLinkRequestObj>();
-            var linkUrl = body.linkUrl;
+            var linkUrl = body.Url;
             // Blank links are dropped before any user action is queued, so they never trigger the
             // migration event write.
             if (!string.IsNullOrWhiteSpace(linkUrl))
@@ -426,7 +413,7 @@ namespace LanvaNo.Controls.Mail
 
         private ApiResult PrintCompleted()
         {
-            printCompleted?.Invoke(this, EventArgs.Empty);
+            PrintDialogClosed?.Invoke(this, EventArgs.Empty);
             return ApiResult.OK;
         }
 

@@ -1,5 +1,5 @@
-using Jaldevo.CustomEventArgs;
 using LanvaNo.ViewModel;
+using Jaldevo.App.Controls;
 using Jaldevo.Types;
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,15 @@ public partial class MailMessageBrowserControl : BrowserControlBase
     {
         private readonly Dictionary<string, MessageBaseVM> messageDictionary = new();
         private readonly CancellationTokenSource tokenSource = new();
+
+        public bool EnableThreadView { get; set; }
+        public RefreshDataMenuMode MenuMode { get; set; }
+        public bool IsPrintMode { get; set; }
+
+        public CancellationToken CancelToken => tokenSource.Token;
+        public event Action<MessageBaseVM, System.ComponentModel.PropertyChangedEventArgs> MessagePropertyChanged;
+
+        public event Action<MessageBaseVM, System.Collections.Specialized.NotifyCollectionChangedEventArgs> MessageCardItemChanged;
 
         public event EventHandler<ThreadMessageCollectionChangedEventArgs> ThreadMessageCollectionChanged;
 
@@ -51,10 +60,10 @@ public partial class MailMessageBrowserControl : BrowserControlBase
         }
 
         private void MessageVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
-            => MessageVmPropertyChanged?.Invoke(sender as MessageBaseVM, e);
+            => MessagePropertyChanged?.Invoke(sender as MessageBaseVM, e);
 
         private void MessageVM_CardItemChanged(object sender, NotifyCollectionChangedEventArgs e)
-            => MessageVmCardItemChanged?.Invoke(sender as MessageBaseVM, e);
+            => MessageCardItemChanged?.Invoke(sender as MessageBaseVM, e);
 
         /// <summary>
         /// Returns null for an unknown section rather than throwing.
@@ -67,7 +76,7 @@ public partial class MailMessageBrowserControl : BrowserControlBase
         /// OperationCanceledException, and a faulted task surfaces as AggregateException.
         /// </summary>
         public async Task WhenAllIfValid(params Task[] tasks)
-            => await Task.Run(() => Task.WaitAll(tasks, Token));
+            => await Task.Run(() => Task.WaitAll(tasks, CancelToken));
 
         public virtual void Dispose()
         {
@@ -91,8 +100,8 @@ public partial class MailMessageBrowserControl : BrowserControlBase
                 // Dropping all subscribers means no event is raised to outside listeners after
                 // disposal.
                 ThreadMessageCollectionChanged = null;
-                MessageVmPropertyChanged = null;
-                MessageVmCardItemChanged = null;
+                MessagePropertyChanged = null;
+                MessageCardItemChanged = null;
             }
         }
 

@@ -10,5 +10,11 @@ namespace LanvaNo.Controls.Mail
         OnlyMemoAndCard = 1,
 
         All = 2,
+
+        /// <summary>The mail list's view of a message: its own menu, memo and cards.</summary>
+        Basic = 3,
+
+        /// <summary>A message shown on its own (its window, its print): every menu of the message.</summary>
+        MessageDetail = 4,
     }
 }
