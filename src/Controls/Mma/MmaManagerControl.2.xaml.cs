@@ -8,7 +8,10 @@ using Jaldevo.App.Web;
 using LanvaNo.Types;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
-using LanvaNo.ViewModels;
+using Jaldevo.App.Controls;
+using LanvaNo.Core;
+using LanvaNo.ViewModel.Card;
+using Newtonsoft.Json;
 using Jaldevo.Types;
 
 namespace LanvaNo.Controls.Mma
@@ -22,30 +25,20 @@ namespace LanvaNo.Controls.Mma
 
         private string BuildPageUrl()
         {
-            var siteUrl = Jaldevo.Seal.Utility.RuntimeUtil.GetSiteUrl(ProjectSettings);
-            var appId = Jaldevo.Seal.Utility.RuntimeUtil.GetAppID(ProjectSettings);
-            var url = $"card.html?lastModified={MessageApp.LastModified}&apiUrl={siteUrl}&appId={appId}";
+            var siteUrl = UserProfile.Active.ServerHost;
+            var appId = GetInitId();
+            var url = $"card.html?lastModified={System.IO.File.GetLastWriteTimeUtc(typeof(MmaManagerControl).Assembly.Location).Ticks}&apiUrl={Uri.EscapeDataString(siteUrl)}&appId={appId}";
 
-            return $"https://{_webApiDomain}/{url}";
+            return LanvaNo.Windows.Mma.WebViewApi.GetBaseUrl() + "mma/" + url;
         }
         
-        private Dictionary<string, string> GetUrlParams()
-        {
-            Dictionary<string, string> urlParams = new Dictionary<string, string>();
-            // Checked on each call, so the type is "ErrorNotification" whenever any outgoing error
-            // message is pending, and "MailRoom" otherwise.
-            urlParams.Add("type", ErrorNotificationService.Instance.OutgoingMsgs.Any() ? "ErrorNotification" : "MailRoom");
-
-            return urlParams;
-        }
-
         private void MmaManager_CardLoadingStatusChanged(object sender, LoadingStatus status)
         {
-            CrossThread.Run(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 // The status argument is not used; the posted value is read from mmaHandler when
                 // the delegate runs, so it can be newer than the status that raised the event.
-                PostWebMessage(StringResourceLoader.GetString(53249), mmaHandler.LoadingStatus);
+                PostMessage(StringResourceLoader.GetString(53249), mmaHandler.LoadingStatus);
             });
         }
 
@@ -63,10 +56,9 @@ namespace LanvaNo.Controls.Mma
 
         public void PostMessage(string messageType, object data = default)
         {
-            CrossThread.Run(() =>
+            Dispatcher.BeginInvoke(() =>
             {
-                // If App.Current is null, a null correlation key is passed on.
-                MmaManager.PostMessage(this, App.Current?.CorrelationKey, messageType, data);
+                base.PostMessage(JsonConvert.SerializeObject(new { type = messageType, data }));
             });
         }
 

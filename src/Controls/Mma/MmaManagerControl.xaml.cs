@@ -1,4 +1,5 @@
 using LanvaNo.Types;
+using Jaldevo.App.Controls;
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mma;
@@ -12,7 +13,7 @@ namespace LanvaNo.Controls.Mma
 	/// Screen for market cards taken from e-mails; raises events so the host can show, reply to,
 	/// forward, export or create cards.
 	/// </summary>
-	public class MmaManagerControl : BrowserControlBase, IMessageHost
+	public partial class MmaManagerControl : BrowserControlBase, IMessageHost
 	{
 		MmaManagerVM ViewModel => (MmaManagerVM)DataContext;
 		protected override string ViewName => TypeName;

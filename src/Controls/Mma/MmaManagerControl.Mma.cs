@@ -1,0 +1,90 @@
+using Jaldevo.App.Web;
+using LanvaNo.Types;
+using LanvaNo.ViewModel.Card;
+using LanvaNo.ViewModel.Mma;
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace LanvaNo.Controls.Mma
+{
+    /// <summary>
+    /// What the MMA tab's pieces leave to the program: its page, the way the page's requests go
+    /// (the control's own method that the action names, else the MMA page's handler), and the
+    /// card and analysis events that it follows while it is loaded.
+    /// </summary>
+    public partial class MmaManagerControl
+    {
+        /// <summary>The MMA page's handler, which answers the requests that the control has no method for.</summary>
+        private readonly MmaCardController mmaHandler = new MmaCardController();
+
+        public MmaManagerControl()
+        {
+            DataContext = MmaManagerVM.Instance;
+        }
+
+        protected override string PageUrl => BuildPageUrl();
+
+        private CardManager CardManager => MessagesExtension.GetService<CardPageVM>().CardManagerVM.CardManager;
+
+        protected override void SubscribeCardEvents()
+        {
+            base.SubscribeCardEvents();
+            CardManager.CardCreated += MmaManager_CardCreated;
+            CardManager.CardLoadingStatusChanged += MmaManager_CardLoadingStatusChanged;
+            if (ViewModel != null)
+            {
+                ViewModel.BunkerPricesChanged += ViewModel_BunkerPricesChanged;
+                ViewModel.TonnageThreadCriteriaChanged += ViewModel_TonnageThreadCriteriaChanged;
+            }
+        }
+
+        protected override void DetachCardEvents()
+        {
+            base.DetachCardEvents();
+            CardManager.CardCreated -= MmaManager_CardCreated;
+            CardManager.CardLoadingStatusChanged -= MmaManager_CardLoadingStatusChanged;
+            if (ViewModel != null)
+            {
+                ViewModel.BunkerPricesChanged -= ViewModel_BunkerPricesChanged;
+                ViewModel.TonnageThreadCriteriaChanged -= ViewModel_TonnageThreadCriteriaChanged;
+            }
+        }
+
+        public override Task<ApiResult> DispatchAsync(ApiParams param) => ExecuteApiRequest(param);
+
+        /// <summary>
+        /// Runs the control's method that the action names (in any case; it takes the request, the
+        /// request and the host, or nothing), else hands the request to the MMA page's handler.
+        /// </summary>
+        private async Task<ApiResult> PostApplicationApiAsync(ApiParams param, IMessageHost host)
+        {
+            var method = GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .FirstOrDefault(m => string.Equals(m.Name, param.Action, StringComparison.OrdinalIgnoreCase)
+                    && m.Name != nameof(ExecuteApiRequest) && m.Name != nameof(DispatchAsync) && m.Name != nameof(PostApplicationApiAsync)
+                    && (m.ReturnType == typeof(ApiResult) || typeof(Task).IsAssignableFrom(m.ReturnType))
+                    && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(
+                        new[] { typeof(ApiParams), typeof(IMessageHost) }.Take(m.GetParameters().Length)));
+            if (method == null)
+                return await mmaHandler.Run(param);
+            var arguments = new object[] { param, host }.Take(method.GetParameters().Length).ToArray();
+            object value;
+            try
+            {
+                value = method.Invoke(this, arguments);
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
+            }
+            if (value is Task task)
+            {
+                await task;
+                value = method.ReturnType.GetProperty("Result")?.GetValue(task);
+            }
+            return value as ApiResult ?? ApiResult.Success(value);
+        }
+    }
+}
