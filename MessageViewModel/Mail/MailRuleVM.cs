@@ -31,6 +31,10 @@ namespace LanvaNo.ViewModel.Mail
             var label = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.ApplyCategory);
             if (label != null)
                 selectedMailLabel = MailStore.Active.Labels.FirstOrDefault(item => item.Id == label.Value);
+            foreach (var filter in MailFilterList)
+                FilterCheckedMap[filter.FilterType] = true;
+            foreach (var action in Actions)
+                ActionCheckedMap[action.ActionType] = true;
         }
 
         public PortalVM AppContext { get; }
@@ -39,7 +43,36 @@ namespace LanvaNo.ViewModel.Mail
 
         public MailRule MailRule { get; }
 
-        public ObservableCollection<MailFilter> MailFilterList { get; }
+        public ObservableCollection<MailFilter> MailFilterList { get; set; }
+
+        /// <summary>The edit window's condition boxes: a condition whose box is unchecked is left out.</summary>
+        public Dictionary<MailFilterType, bool> FilterCheckedMap { get; set; } = new Dictionary<MailFilterType, bool>();
+
+        /// <summary>
+        /// The edit window's action boxes: an action whose box is unchecked is left out; marking
+        /// read and deleting, which need no value, stand by their box alone.
+        /// </summary>
+        public Dictionary<RuleActionType, bool> ActionCheckedMap { get; set; } = new Dictionary<RuleActionType, bool>();
+
+        /// <summary>The addresses the rule forwards messages to, one forward action each.</summary>
+        public ObservableCollection<MailAddress> FilterForwardMailAddressList
+        {
+            get => new ObservableCollection<MailAddress>(Actions.Where(action => action.ActionType == RuleActionType.ForwardMessageToMail).Select(action => new MailAddress { Email = action.Value }));
+            set
+            {
+                foreach (var action in Actions.Where(action => action.ActionType == RuleActionType.ForwardMessageToMail).ToList())
+                    Actions.Remove(action);
+                foreach (var address in value ?? new ObservableCollection<MailAddress>())
+                    Actions.Add(new RuleAction { ActionType = RuleActionType.ForwardMessageToMail, Value = address.Email });
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>The project the edit window chose; rules keep no project action, so it is not saved.</summary>
+        public Project.ProjectItemVM SelectedProjectVM { get; set; }
+
+        /// <summary>The custom mail menu the edit window chose; rules keep no menu action, so it is not saved.</summary>
+        public Types.Option.CustomMailMenu CustomMailMenu { get; set; }
 
         public IEnumerable<MailFilter> MailFilter => MailFilterList;
 
@@ -83,12 +116,15 @@ namespace LanvaNo.ViewModel.Mail
                 Actions.Add(new RuleAction { ActionType = actionType, Value = value });
         }
 
-        /// <summary>Sets the conditions that the window hands in (from a message) unless the rule has its own.</summary>
+        /// <summary>Sets the conditions that the window hands in (from a message), checked as it says, unless the rule has its own.</summary>
         public Task LoadExtraVMAsync(List<(MailFilter Filter, bool IsChecked)> filterList)
         {
             if (MailFilterList.Count == 0)
-                foreach (var (filter, _) in filterList.Where(item => !string.IsNullOrEmpty(item.Filter.Text)))
+                foreach (var (filter, isChecked) in filterList.Where(item => !string.IsNullOrEmpty(item.Filter.Text)))
+                {
                     MailFilterList.Add(filter);
+                    FilterCheckedMap[filter.FilterType] = isChecked;
+                }
             return Task.CompletedTask;
         }
 
@@ -99,12 +135,15 @@ namespace LanvaNo.ViewModel.Mail
             var inbox = MailAccountVM.GetFolder(MailFolderType.Inbox);
             if (inbox == null)
                 return;
-            var rule = new MailRule { Filters = MailFilterList.ToList() };
+            var rule = new MailRule { Filters = CheckedFilters() };
             foreach (var message in await MailRuleEngine.MatchAsync(MailAccountVM, rule, inbox, await inbox.GetMessagesAsync()))
                 MailMessageList.Add(message);
         }
 
         public void EmptyMailMessageList() => MailMessageList.Clear();
+
+        private List<MailFilter> CheckedFilters()
+            => MailFilterList.Where(filter => !string.IsNullOrEmpty(filter.Text) && FilterCheckedMap.GetValueOrDefault(filter.FilterType, true)).ToList();
 
         /// <summary>
         /// Keeps the rule in the store (a new rule goes last) and, when asked, runs it on the
@@ -112,7 +151,12 @@ namespace LanvaNo.ViewModel.Mail
         /// </summary>
         public async Task<bool> SaveAsync()
         {
-            if (!MailFilterList.Any(filter => !string.IsNullOrEmpty(filter.Text)) || Actions.Count == 0)
+            foreach (var flag in new[] { RuleActionType.MarkAsRead, RuleActionType.DeleteMessage })
+                if (ActionCheckedMap.TryGetValue(flag, out var isChecked))
+                    SetAction(flag, isChecked ? flag.ToString() : null);
+            var filters = CheckedFilters();
+            var actions = Actions.Where(action => ActionCheckedMap.GetValueOrDefault(action.ActionType, true)).ToList();
+            if (filters.Count == 0 || actions.Count == 0)
                 return false;
             var store = MailStore.Active;
             var stored = store.Rules.FirstOrDefault(rule => rule.Id == MailRule.Id);
@@ -121,8 +165,8 @@ namespace LanvaNo.ViewModel.Mail
                 stored = new MailRule { Id = MailRule.Id, AccountSid = MailRule.AccountSid, Order = store.Rules.Where(rule => rule.AccountSid == MailRule.AccountSid).Select(rule => rule.Order + 1).DefaultIfEmpty(0).Max() };
                 store.Rules.Add(stored);
             }
-            stored.Filters = MailFilterList.ToList();
-            stored.Actions = Actions.ToList();
+            stored.Filters = filters;
+            stored.Actions = actions;
             store.Save();
             if (ApplyImmediately && MailMessageList.Count > 0)
                 await MailRuleEngine.ApplyAsync(MailAccountVM, stored, MailMessageList[0].Folder, MailMessageList.ToList());

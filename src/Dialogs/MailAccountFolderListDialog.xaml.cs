@@ -1,6 +1,6 @@
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
-using LanvaNo.Dialogs.Mail;
+using LanvaNo.Windows;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using System.Collections.Generic;
@@ -43,13 +43,12 @@ public partial class MailAccountFolderListDialog : BaseWindow
     #region Events
     private void BtnOk_Click(object sender, RoutedEventArgs e)
     {
-        // Every folder in the tree is taken, not just highlighted rows; Select wraps each as a new
-        // MailFolderVM on every click.
-        SelectedFolders = EnumerateFolderItems(MailFolderActions.GetEntityFolders(accountItem)).Select(i => new MailFolderVM(i)).ToList();
+        // Every folder in the tree is taken, not just highlighted rows.
+        SelectedFolders = EnumerateFolderItems(MailFolderActions.GetEntityFolders(accountItem)).Select(i => i.FolderVM).ToList();
         // An empty tree leaves the dialog open with a warning; DialogResult stays unset.
         if (!SelectedFolders.Any())
         {
-            Util.DialogUtil.ShowWarning(this, "MessageBox_DonotSelectedFolders");
+            this.ShowMessageBox("MessageBox_DonotSelectedFolders");
             return;
         }
 

@@ -1,5 +1,3 @@
-using DevExpress.Xpf.Office;
-using DevExpress.Xpf.Office.Internal;
 using LanvaNo.Dialogs;
 using LanvaNo.ViewModel.Mail;
 using System;
@@ -54,7 +52,7 @@ namespace LanvaNo.Windows.Mail
                 await Dispatcher.Yield(DispatcherPriority.Render);
                 await accountVM.
                     AppyExtensionToMmaIfLicensed(saveIfApplied: true,
-                    dlg.Folders.Select(x => x.DisplayNameWithFullPath).ToList());
+                    dlg.SelectedFolders.Select(x => x.FullName).ToList());
             }
             finally
             {

@@ -1,10 +1,6 @@
 using DevExpress.Xpf.Editors;
-using Jaldevo.App.Memories;
 using Jaldevo.App.Windows;
 using LanvaNo.Dialogs;
-using LanvaNo.Memories;
-using LanvaNo.PopupEditSettings;
-using LanvaNo.Types.General;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
@@ -17,10 +13,8 @@ using System.Windows;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Project;
 using DevExpress.Xpf.Core.Native;
-using LanvaNo.Windows.MailMenu;
 using LanvaNo.Controls.Mail;
 using System.Security.Cryptography;
-using System.Runtime.Remoting.Channels;
 using LanvaNo.Controls.Project;
 
 namespace LanvaNo.Windows.Mail.Rule
@@ -35,6 +29,8 @@ namespace LanvaNo.Windows.Mail.Rule
         private ProjectVM projectVM;
 
         private MailMessageVM sourceMessage;
+
+        private bool hasNotSavedData;
         public MailAccountVM AccountVM => this.ViewModel.MailAccountVM;
 
         /// <summary>
@@ -67,13 +63,12 @@ namespace LanvaNo.Windows.Mail.Rule
 
             this.sourceMessage = mailMessageVM;
 
-            var pvm = ApplicationMemory.GetPortalVM();
             // First throws if no online account has the message's account address, so callers must
             // pass a list that contains it.
-            var oaVM = onlineAccountVMList.First(vm => vm.MailAccount.eMailAddress == mailMessageVM.AccountEmailAddress);
+            var oaVM = onlineAccountVMList.First(vm => vm.MailAccount.EmailAddress == mailMessageVM.Folder.Account.MailAccount.EmailAddress);
 
             //기본 초기화
-            this.Initialize(pvm.ProjectVM, oaVM, null, true);
+            this.Initialize(MessageLauncher.ViewModelFactory.GetInstance().ProjectVM, oaVM, null, true);
         }
 
         /// <summary>
@@ -85,12 +80,12 @@ namespace LanvaNo.Windows.Mail.Rule
         /// <param name="isEditMode">편집모드 여부, true이면 편집모드, false 이면 추가모드</param>
         private void Initialize(ProjectVM projectVM, MailAccountVM mailAccountVM, MailRuleVM mailRuleVM, bool isEditMode)
         {
-            this.Title = $"메일규칙 {(isEditMode ? " 편집" : "생성")}: {mailAccountVM.eMailAddress}";
+            this.Title = $"메일규칙 {(isEditMode ? " 편집" : "생성")}: {mailAccountVM.MailAccount.EmailAddress}";
 
             this.projectVM = projectVM;
             // With a null rule, a new empty MailRule bound to this account becomes the
             // DataContext. Every later ViewModel access assumes this cast holds.
-            this.DataContext = mailRuleVM ?? new MailRuleVM(mailAccountVM.PortalVM, mailAccountVM, new MailRule());
+            this.DataContext = mailRuleVM ?? new MailRuleVM(mailAccountVM.PortalVM, new MailRule(), mailAccountVM);
         }
 
         /// <summary>
@@ -107,10 +102,10 @@ namespace LanvaNo.Windows.Mail.Rule
                 // The seeded filters are only passed to LoadExtraVMAsync here; the checkboxes are
                 // not set in this class.
                 filterList.Add(
-                    (new MailFilter() { FilterType = MailFilterType.From, FilterText = this.sourceMessage.FromEmailAddress }, false));
+                    (new MailFilter() { FilterType = MailFilterType.From, FilterText = this.sourceMessage.MailHeader.From?.Email }, false));
 
                 filterList.Add(
-                    (new MailFilter() { FilterType = MailFilterType.To, FilterText = this.sourceMessage.MailHeader.To.MailAddressList.FirstOrDefault()?.Address ?? string.Empty }, false));
+                    (new MailFilter() { FilterType = MailFilterType.To, FilterText = this.sourceMessage.MailHeader.To.FirstOrDefault()?.Email ?? string.Empty }, false));
 
                 filterList.Add(
                     (new MailFilter() { FilterType = MailFilterType.Subject, FilterText = this.sourceMessage.Subject }, false));
@@ -136,7 +131,7 @@ namespace LanvaNo.Windows.Mail.Rule
             if ((isClosedFromDialog ?? false) == false) return false;
 
             // This assumes the label window always has a selected label when it returns true.
-            this.ViewModel.SelectedMailLabel = lmw.ViewModel.SelectedMailLabelVM.MailLabel;
+            this.ViewModel.SelectedMailLabel = lmw.SelectedLabelItem.Label;
 
             return true;
         }
@@ -154,7 +149,7 @@ namespace LanvaNo.Windows.Mail.Rule
             if ((isClosedFromDialog ?? false) == false) return false;
 
             // This assumes the folder window always has a selected folder when it returns true.
-            this.ViewModel.SelectedFolder = mflw.SelectedMailFolderVM.MailFolder;
+            this.ViewModel.SelectedFolder = mflw.SelectedFolderVM.MailFolder;
 
             return true;
         }
@@ -202,8 +197,8 @@ namespace LanvaNo.Windows.Mail.Rule
 
             // The height only ever grows, to the screen height minus 2, so a window the user
             // already made taller keeps its size. Each call reads the screen rectangle again.
-            if (this.Height < ApplicationMemory.GetScreenRect().Height - 2)
-                this.Height = ApplicationMemory.GetScreenRect().Height - 2;
+            if (this.Height < SystemParameters.WorkArea.Height - 2)
+                this.Height = SystemParameters.WorkArea.Height - 2;
 
             // The result list stays collapsed until the first search, so before that the window
             // takes only the height of the conditions and actions.
@@ -256,7 +251,7 @@ namespace LanvaNo.Windows.Mail.Rule
             if ((isClosedFromDialog ?? false) == false) return false;
 
             // This replaces the project only when the tree window closes with true.
-            this.ViewModel.SelectedProjectVM = ptw.SelectedProjectVM;
+            this.ViewModel.SelectedProjectVM = ptw.SelectedProjectItemVM;
 
             return true;
         }
@@ -375,7 +370,7 @@ namespace LanvaNo.Windows.Mail.Rule
         /// <param name="e"></param>
         private void SelectForwardMailAddressListButton_Click(object sender, RoutedEventArgs e)
         {
-            FilterForwardWindow.SelectFilterForwardMailAddress(this);
+            RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this);
         }
 
         /// <summary>
@@ -445,7 +440,7 @@ namespace LanvaNo.Windows.Mail.Rule
                 this.ViewModel.FilterForwardMailAddressList.Any()) return;
 
             //비고) 체크박스 체크 상태가 보여지도록 선택 창을 여는 코드를 Render 우선순위로 호출함.
-            this.Dispatcher.Invoke(() => FilterForwardWindow.SelectFilterForwardMailAddress(this), System.Windows.Threading.DispatcherPriority.Render);
+            this.Dispatcher.Invoke(() => RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this), System.Windows.Threading.DispatcherPriority.Render);
         }
 
         /// <summary>
@@ -483,14 +478,14 @@ namespace LanvaNo.Windows.Mail.Rule
         {
             // The current menu id, or null, is passed so the dialog can start from the existing
             // choice.
-            var cmmsd = new CustomMailMenuSelectDialog(this, this.ViewModel.CustomMailMenu?.CustomMailMenuId);
+            var cmmsd = new CustomMailMenuSelectDialog(this, this.ViewModel.CustomMailMenu?.Id);
 
             var isClosedFromDialog = cmmsd.ShowDialog();
 
             if ((isClosedFromDialog ?? false) == false) return false;
 
             // The menu is replaced only when the dialog closes with true.
-            this.ViewModel.CustomMailMenu = cmmsd.GetCustomMailMenu();
+            this.ViewModel.CustomMailMenu = cmmsd.SelectedMenu;
 
             return true;
         }

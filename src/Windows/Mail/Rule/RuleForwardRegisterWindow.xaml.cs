@@ -34,7 +34,7 @@ namespace LanvaNo.Windows.Mail.Rule
         {
             InitializeComponent();
 
-            windowPosition.SetWindowPosition(this);
+            SetWindowPosition(windowPosition);
             FromEmail = fromEmail;
             // A null or empty list is swapped for a new collection, so OK's count check never
             // meets null; a non-empty list is the caller's own instance and edits here change it
@@ -44,18 +44,17 @@ namespace LanvaNo.Windows.Mail.Rule
 
         private void AddByContactButton_Click(object sender, RoutedEventArgs e)
         {
-            // When the address book returns a KoreanMailAddress it takes precedence over
-            // MailAddress.
-            AddressBookListWindow window = LanvaNo.Windows.Contacts.AddressBookListWindow.ShowDialog(Window.GetWindow(this), true, false);
-            if (window != null)
+            // A chosen group takes precedence over chosen contacts.
+            AddressBookListWindow window = new AddressBookListWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner), true, false) { Owner = this };
+            if (window.ShowDialog() == true)
             {
-                if (window.KoreanMailAddress != null)
+                if (window.IsSelectGroup)
                 {
-                    mleTo.LoadRecipient(window.KoreanMailAddress);
+                    mleTo.AddContactGroup(window.SelectedGroup);
                 }
                 else
                 {
-                    mleTo.LoadRecipient(window.MailAddress);
+                    mleTo.AddContactList(window.SelectedContacts);
                 }
             }
         }
@@ -79,6 +78,20 @@ namespace LanvaNo.Windows.Mail.Rule
             DialogResult = true;
         }
 
+        /// <summary>
+        /// Lets the user choose the addresses that the edited rule forwards to; on OK they become
+        /// the rule's forward addresses.
+        /// </summary>
+        public static bool SelectFilterForwardMailAddress(RuleEditWindow owner)
+        {
+            var ruleVM = (MailRuleVM)owner.DataContext;
+            var window = new RuleForwardRegisterWindow(owner.AccountVM.MailAccount.EmailAddress, ruleVM.FilterForwardMailAddressList, owner.ToWindowPosition(WindowStartupLocation.CenterOwner)) { Owner = owner };
+            if (window.ShowDialog() != true)
+                return false;
+            ruleVM.FilterForwardMailAddressList = window.MailAddressList;
+            return true;
+        }
+
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
@@ -86,13 +99,13 @@ namespace LanvaNo.Windows.Mail.Rule
 
         private void BtnSelectFromEmail_Click(object sender, RoutedEventArgs e)
         {
-            ObservableCollection<MailAccountVM> account = ViewModelLocator.Instance.MailVM.MailAccountList;
-            // Only accounts whose OwnerType is User are offered as the sending address.
-            MailAccountSelectWindow window = new MailAccountSelectWindow(account.Where(x => x.OwnerType == AccessOwnerType.User).ToList(), Window.GetWindow(this));
+            ObservableCollection<MailAccountVM> account = MessageLauncher.ViewModelFactory.GetInstance().MailVM.MailAccounts;
+            // Only accounts that the user owns are offered as the sending address.
+            MailAccountSelectWindow window = new MailAccountSelectWindow(account.Where(x => x.MailAccount.AccountPermission == MailAccountPermission.Owner).ToList(), this.ToWindowPosition(WindowStartupLocation.CenterOwner)) { Owner = this };
             // FromEmail changes only on a confirmed selection; cancelling keeps the previous
             // value.
             if (window.ShowDialog() == true)
-                FromEmail = window.SelectedMailAccount.Account.EmailAddress;
+                FromEmail = window.SelectedMailAccountVM.MailAccount.EmailAddress;
         }
     }
 }

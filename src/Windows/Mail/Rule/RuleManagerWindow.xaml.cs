@@ -1,10 +1,9 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
-using Jaldevo.App.Facade.Main;
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
-using LanvaNo.Imap.Constructs;
-using LanvaNo.MessageS;
+using Jaldevo.App.Helpers;
+using Jaldevo.Common.Windows;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
@@ -36,7 +35,7 @@ namespace LanvaNo.Windows.Mail.Rule
             ViewModel.SelectedMailAccountVM = selectedAccountVM;
 
             // The XAML Width and Height are passed as the default size for the stored window size.
-            SettingWindowSizeFacade.SettingWindow_SizeFGet(this, new Size(Width, Height));
+            this.LoadWindowSize(new Size(Width, Height));
         }
         private readonly ProjectVM ProjectVM;
 
@@ -68,12 +67,15 @@ namespace LanvaNo.Windows.Mail.Rule
             var selectedItem = gcRules.SelectedItems;
 
 
-            if (selectedItem.Count <= 0 || MessageBoxService.ShowConfirm(this, "No Selected Rule") is false)
+            if (selectedItem.Count <= 0)
+            {
+                MessageBoxService.Warning(this, "No Selected Rule");
                 return;
+            }
 
             // Only the first selected item is type-checked. Cast below expects every selected item
             // to be a MailRuleVM.
-            if (selectedItem[0] as MailRuleVM is null)
+            if (selectedItem[0] as MailRuleVM is null || JaldevoBox.ShowConfirm(this, "Delete the selected rules?") is false)
                 return;
 
             var mailRuleList = selectedItem.Cast<MailRuleVM>().ToList();
@@ -97,12 +99,12 @@ namespace LanvaNo.Windows.Mail.Rule
             // works on a separate view model and not on the grid's row object.
             var mainRule = mailRuleVM != null ? new MailRuleVM(mailRuleVM.AppContext, mailRuleVM.MailRule, mailRuleVM.MailAccountVM) : null;
 
-            var ruleEditWindow = new RuleEditWindow(ProjectVM, ViewModel.MailAccountVMList, mainRule, isEditMode);
+            var ruleEditWindow = new RuleEditWindow(ProjectVM, ViewModel.SelectedMailAccountVM, mainRule, isEditMode);
 
             ruleEditWindow.Owner = this;
             // Subscribers of this window's OnRuleEditWindowSaved are attached to the edit window's
-            // OnShowWindow event.
-            ruleEditWindow.OnShowWindow += OnRuleEditWindowSaved;
+            // OnSaved event.
+            ruleEditWindow.OnSaved += OnRuleEditWindowSaved;
 
             var dialogResult = ruleEditWindow.ShowDialog();
 
@@ -140,7 +142,7 @@ namespace LanvaNo.Windows.Mail.Rule
         }
         private void BaseWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            SettingWindowSizeFacade.SettingWindow_SizeFSet(this);
+            this.SaveWindowSize();
         }
 
         private void FailRuleList_Click(object sender, RoutedEventArgs e)
@@ -152,8 +154,9 @@ namespace LanvaNo.Windows.Mail.Rule
 
             // The popup anchor is offset from the window's corner, for example 60 px right on a
             // 900 px wide window and 14.5 px down.
-            var popupWindow = new MailRuleFailCount(mailRuleVM, WindowPositionService.PopupWindow_Location(this, new System.Windows.Point(Left + ActualWidth / 15, Top + 14.5), WindowPositionType.Default));
-            popupWindow.Show();
+            var popupWindow = new FailureRuleListWindow(mailRuleVM, new WindowPosition { Left = Left + ActualWidth / 15, Top = Top + 14.5 });
+            popupWindow.Owner = this;
+            popupWindow.ShowDialog();
         }
     }
 }
