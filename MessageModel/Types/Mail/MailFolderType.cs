@@ -14,7 +14,17 @@ namespace LanvaNo.Types.Mail
         Starred,
         Unread,
         HasCards,
+        // The other folder classes of an Exchange mailbox, which the tree gives their own icons.
+        InOut,
+        Tasks,
+        EventsFolder,
+        AllQueryFolder,
+        InFolderFilter,
+        OutboxFolder,
+        JournalFolder,
+        NotesFolder,
         UserCreate = Normal,
+        Default = Normal,
     }
 
     public static class MailFolderTypeExtensions

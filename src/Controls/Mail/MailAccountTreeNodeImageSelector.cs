@@ -1,4 +1,5 @@
 using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using LanvaNo.Converters.Mail;
@@ -39,14 +40,14 @@ namespace LanvaNo.Controls.Mail
                 var mailAccount = account.MailAccount;
 
                 // 계정 아바타 이미지 로드
-                var check = WebLinkManager.CheckMailAccountLogoLinkAsync(mailAccount);
+                var check = AvatarImage.GetAccountAvatarAsync(mailAccount);
 
                 // 로드가 완료되었다면
                 if (check.IsCompleted)
                 {
                     // The task has already completed, so GetResult returns without blocking and
                     // rethrows any fault from the load.
-                    return MailAccountTreeNodeImageConverter.GetAccountLogo(check.GetAwaiter().GetResult());
+                    return check.GetAwaiter().GetResult().GetImageSource();
                 }
                 else
                 {
@@ -58,7 +59,7 @@ namespace LanvaNo.Controls.Mail
                         // the set until the continuation removes it.
                         RefreshWhenLoaded(sid, check, rowData.Dispatcher);
                     }
-                    return MailAccountTreeNodeImageConverter.GetAccountLogo(AvatarImage.Placeholder);
+                    return AvatarImage.Placeholder.GetImageSource();
                 }
             }
 
@@ -100,7 +101,7 @@ namespace LanvaNo.Controls.Mail
                 return ImageHelper.ImageFromSvgFileName("Rootfolder.svg");
             }
 
-            var Itype = folderVM.Folder.GetFolderType();
+            var Itype = folderVM.FolderType;
             switch (Itype)
             {
                 case MailFolderType.Default:
