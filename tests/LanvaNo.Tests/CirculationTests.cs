@@ -144,6 +144,39 @@ namespace LanvaNo.Tests
             await drafts.DraftMessageMgr.Messages[0].MoveToForeverDelete();
             Assert.Equal("Cargo wanted", new CirculationManager(folder).GetDrafts(drafts.Folder.id).Single().Subject);
         }
+
+        [Fact]
+        public async Task DraftListPagesThroughTheFolderDrafts()
+        {
+            var tab = OpenTab();
+            for (int i = 0; i < 55; i++)
+                await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Draft " + i });
+
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var drafts = tab.FocusedFolderVM.DraftMessageMgr;
+            Assert.Equal((50, 55), (drafts.MessageCount, drafts.TotalMessageCount));
+            // The draft list fetches more as it scrolls to its end, until the total is listed.
+            await tab.FocusedFolderVM.FetchMoreMessages(10);
+            Assert.Equal(55, drafts.Messages.Select(m => m.Draft.Id).Distinct().Count());
+            await drafts.Messages[0].MoveToForeverDelete();
+            Assert.Equal((54, 54), (drafts.MessageCount, drafts.TotalMessageCount));
+        }
+
+        [Fact]
+        public async Task FolderThatCannotBeReadIsMarkedFailedAndTheRetryReadsIt()
+        {
+            var tab = OpenTab();
+            Directory.CreateDirectory(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            Assert.True(tab.IsCirculationLoadingFailed);
+            Assert.True(tab.BaseFolderVM.Node.Status.HasFlag(Types.NodeStatus.LoadFailed));
+
+            // The tree's retry button reloads the focused folder once its store can be read.
+            Directory.Delete(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.FocusedFolderVM);
+            Assert.False(tab.IsCirculationLoadingFailed);
+            Assert.Equal(Types.NodeStatus.None, tab.BaseFolderVM.Node.Status);
+        }
     }
 
     /// <summary>The circulation's send path as the factory plugs it in, against Dovecot and aiosmtpd on this machine.</summary>
