@@ -3,11 +3,12 @@ namespace LanvaNo.ViewModel
     /// <summary>
     /// The main window's view model: it holds the view models of the program's parts.
     /// </summary>
-    public class PortalVM : ViewModelBase
+    public partial class PortalVM : ViewModelBase
     {
         public PortalVM(IViewModelFactory factory)
         {
             SignInVM = factory.SignInVM;
+            this.factory = factory;
         }
 
         public SignInVM SignInVM { get; }

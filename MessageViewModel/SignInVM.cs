@@ -10,7 +10,7 @@ namespace LanvaNo.ViewModel
     /// The sign-in window's view model: a personal account signs in with its ID and password, an
     /// organization through its single sign-on page, whose token comes back to SignIn.
     /// </summary>
-    public class SignInVM : ViewModelBase
+    public partial class SignInVM : ViewModelBase
     {
         private readonly IViewModelFactory factory;
         private string userId;
@@ -126,6 +126,7 @@ namespace LanvaNo.ViewModel
                 UserId = result.UserId;
                 IsSignedIn = true;
                 IsEverSignedIn = true;
+                SignedIn?.Invoke(this, EventArgs.Empty);
             }
             finally
             {

@@ -17,7 +17,13 @@ namespace LanvaNo
 
             var window = new MainWindow(portalVM);
             MainWindow = window;
-            window.Closed += (sender, e) => Shutdown();
+            // The window ends the program when it closes (WindowsStore.Shutdown), except after a
+            // sign-out: the sign-in window then opens again.
+            window.Closed += (sender, e) =>
+            {
+                if (window.IsClosingForSignOut)
+                    Dispatcher.BeginInvoke(() => SignInAndShowMainWindow(canSignInAuto: false));
+            };
             window.Show();
         }
     }

@@ -17,9 +17,15 @@ namespace LanvaNo
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            SignInAndShowMainWindow(canSignInAuto: true);
+        }
+
+        /// <summary>The user signs in, then the main window opens; without a sign-in the program ends.</summary>
+        private void SignInAndShowMainWindow(bool canSignInAuto)
+        {
             var portalVM = MessageLauncher.ViewModelFactory.GetInstance().CreatePortalVM();
 
-            new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto: true).ShowDialog();
+            new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto).ShowDialog();
 
             // Without a sign-in the program ends.
             if (!portalVM.SignInVM.IsSignedIn)

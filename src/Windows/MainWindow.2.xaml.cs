@@ -257,63 +257,6 @@ namespace LanvaNo.Windows
             }
         }
 
-        private void CloseOtherWindowsForSignOut()
-        {
-            WindowArchitect.CacheClear();
-
-            foreach (var window in GetOtherOpenedWindows())
-            {
-                // Only BaseWindow instances that are not still opening are closed through
-                // WindowsDAO.
-                if (!PortalUtility.WindowIsOpening(this, window) && window is BaseWindow baseWindow)
-                {
-                    WindowsDAO.Instance.Close(baseWindow);
-                }
-            }
-        }
-
-        private IEnumerable<Window> GetOtherOpenedWindows()
-        {
-            return windowlist.Where(x => x != this);
-        }
-
-        public async void CloseForSignOut()
-        {
-            if (isTrayQuit == true)
-            {
-                // Gives Outlook one second to handle its suspend event before the windows are torn
-                // down.
-                await Task.Delay(1000); // Let outlook handle suspend event
-            }
-
-            var window = this;
-
-            window.ProjectVM.SelfMessageVM.End();
-            // Closes other windows before the view model signs out; windows still opening are left
-            // alone.
-            window.CloseOtherWindowsForSignOut();
-
-            signOutWaitTask = TaskUtility.LongRun(
-                    () =>
-                    {
-                        window.CloseStatistics();
-
-                        if (!Set.UsesRemoteDb)
-                        {
-                            Jaldevo.Schema.SchemaMaintenanceManager.ReleaseConnection.HandleProcessExit();
-                        }
-                    }
-                );
-
-            await viewModel.SignOut();
-
-            // The flag is raised only around Close so that Window_Closing lets this close through,
-            // and it is cleared again at once.
-            isSignOutClosing = true;
-            window.Close();
-            isSignOutClosing = false;
-        }
-
         private void StopTimers()
         {
             // Prevent re-entrance in the timer callbacks which clears the database connection pool.

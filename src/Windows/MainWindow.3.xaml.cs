@@ -11,9 +11,9 @@ using DevExpress.Xpf.Core;
 using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
+#if MAILCONTROL
 using LanvaNo.Controls.BackgroundTask;
-using LanvaNo.Controls.Contact;
-using LanvaNo.Model;
+#endif
 using LanvaNo.ViewModel;
 
 namespace LanvaNo.Windows;
@@ -29,10 +29,15 @@ public partial class MainWindow : BaseWindow
         isClosed = true;
         viewModel.Dispose();
         SaveLayout();
-        // After a sign-out or a quit from the tray, the whole process is ended with exit code -1
-        // instead of a normal shutdown. The exit is queued at Render priority so that pending work
-        // at higher priority runs first.
-        if (isSignOutClosing || isTrayQuit)
+        // After a sign-out the program goes back to the sign-in window (App).
+        if (isSignOutClosing)
+        {
+            return;
+        }
+        // After a quit from the tray, the whole process is ended with exit code -1 instead of a
+        // normal shutdown. The exit is queued at Render priority so that pending work at higher
+        // priority runs first.
+        if (isTrayQuit)
         {
             Dispatcher.BeginInvoke((Action)(() => Environment.Exit(-1)), DispatcherPriority.Render);
             return;
@@ -42,7 +47,9 @@ public partial class MainWindow : BaseWindow
 
     private void SaveLayout()
     {
+#if MAILCONTROL
         mailControl.SaveLayout();
+#endif
     }
 
     private void UIOptionManager_NotificationDurationSecondsChanged(object sender, int durationSeconds)
@@ -120,7 +127,7 @@ public partial class MainWindow : BaseWindow
         // SbMailAnalyzer appears twice, so CheckTabButtonOf checks that button for both
         // TiMailAnalyzer and TiMmaPromotion. Every tab passed to CheckTabButtonOf must be in this
         // table, because First throws when nothing matches.
-        return new[] { (SbMail, TiMail), (SbSchedule, TiSchedule), (SbContact, TiContact), (SbCard, TiCardManager), (SbVessel, TiVesselManager), (SbMailAnalyzer, TiMailAnalyzer), (SbMailAnalyzer, TiMmaPromotion) };
+        return new[] { (SbMail, TiMail), (SbSchedule, TiSchedule), (SbContact, TiContact), (SbCard, TiCardManager), (SbVessel, TiVesselManager), (SbMailAnalyzer, TiMailAnalyzer), (SbMailAnalyzer, TiMmaPromotion), (SbProject, TiProject), (SbCirculation, TiCirculation) };
     }
 
     public void ShowMailTab()
@@ -158,44 +165,12 @@ public partial class MainWindow : BaseWindow
         return GetInstances().OfType<MainWindow>().FirstOrDefault();
     }
 
-    /// <summary>
-    /// Each project tab's ViewModel is found by reflection on the content's base type. Its
-    /// ProjectId is overwritten with a freshly awaited value. The first match is selected and the
-    /// method returns true. If no tab matches, it returns false.
-    /// </summary>
-    public async Task<bool> SelectProjectItem(int projectId)
-    {
-        foreach (TabItem item in TcMain.Items)
-        {
-            if (item.Content == null) continue;
-
-            var contentType = item.Content.GetType();
-            if (!contentType.Name.EndsWith("Control")) continue;
-            if (contentType.BaseType == null) continue;
-            if (!typeof(IControl).IsAssignableFrom(contentType.BaseType)) continue;
-
-            var propertyInfo = contentType.BaseType.GetProperty("ViewModel");
-            if (propertyInfo == null) continue;
-
-            if (!typeof(INotifyPropertyChanged).IsAssignableFrom(propertyInfo.PropertyType)) continue;
-
-            var obj = (INotifyPropertyChanged)propertyInfo.GetValue(item.Content);
-            if (obj is not ProjectBaseVM viewModel) continue;
-
-            viewModel.ProjectId = await viewModel.GetProjectId();
-            if (viewModel.ProjectId != projectId) continue;
-
-            TcMain.SelectedItem = item;
-            return true;
-        }
-
-        return false;
-    }
-
+#if MAILCONTROL
     public BackgroundTaskMinimizedControl GetBackgroundTaskMinimizedControl()
     {
         return mailControl.GetBackgroundTaskMinimizedControl();
     }
+#endif
 
     private void WndWindow_LocationChanged(object sender, EventArgs e)
     {
@@ -236,10 +211,10 @@ public partial class MainWindow : BaseWindow
         var window = new UserInformationWindow(viewModel.SignInVM, this.GetWindowPosition());
 
         bool? result = window.ShowDialog();
-        // A true result from the user information window closes the main window.
+        // A true result from the user information window is a sign-out.
         if (result == true)
         {
-            Close();
+            CloseForSignOut();
         }
     }
 
@@ -255,7 +230,9 @@ public partial class MainWindow : BaseWindow
 
         MessageDialog.Show(e.FirstHtmlDecode(), this, MessageDialogType.Error);
 
+#if MAILCONTROL
         mailControl.StopMailTask();
+#endif
         
         SignInAgain(userId);
     }
@@ -296,52 +273,6 @@ public partial class MainWindow : BaseWindow
         {
             ldLoading.IsSplashScreenShown = false;
         }
-    }
-
-    public async Task ProcessUrlSchemeAsync(RequestParser request)
-    {
-        // Only requests with the portal scheme and a valid secret key are handled. All others are
-        // ignored without any effect.
-        if (request.Scheme != PortalVM.UrlScheme) return;
-
-        if (await viewModel.TryCheckSecretKey(request))
-        {
-            // A ContactId that is not a number stops processing. In debug builds it also trips the
-            // assertion.
-            if (!int.TryParse(request.Parameters[nameof(ContactModel.ContactId)], out int contactId))
-            {
-                Debug.Assert(false);
-                return;
-            }
-            // A tab that already shows this contact is selected and reused, without reloading it.
-            for (int i = 0; i < TcMain.Items.Count; i++)
-            {
-                var itemChild = TabHelper.GetTabChild(TcMain.Items[i]);
-                if (itemChild.Content != null
-                    && itemChild.Content is ContactControl contactControl
-                    && contactControl.viewModel.DataManager.Filter.ContactId == contactId)
-                {
-                    TcMain.SelectedItem = TcMain.Items[i];
-                    return;
-                }
-            }
-            // Otherwise the main contact tab is filtered to the contact and its records are
-            // reloaded.
-            TcMain.SelectedItem = TiContact;
-            if (TiContact.Content is ContactControl contactTabControl)
-            {
-                contactTabControl.viewModel.DataManager.Filter.ContactId = contactId;
-                await contactTabControl.viewModel.DataManager.LoadRecords();
-            }
-        }
-    }
-
-    public async Task LinkProject(string linkCode)
-    {
-        await Dispatcher.InvokeAsync(async () =>
-        {
-            await viewModel.LinkProject(linkCode);
-        });
     }
 
     private void SbServerInformation_Click(object sender, RoutedEventArgs e)

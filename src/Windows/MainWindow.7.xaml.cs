@@ -6,19 +6,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Xpf.Core;
-using Jaldevo.App.UI;
-using Jaldevo.App.UI.Layout;
 using Jaldevo.App.Windows;
 using Jaldevo.Core.Common;
-using Jaldevo.Core.UI;
-using Jaldevo.Core.UI.Layout;
 using LanvaNo.Controls.Card;
 using LanvaNo.Controls.Contacts;
 using LanvaNo.Controls.Mail;
+#if MMAMANAGERCONTROL
 using LanvaNo.Controls.Mma;
+#endif
 using LanvaNo.Controls.Schedule;
 using LanvaNo.ViewModel.Card.Tonnage;
-using Jaldevo.Seal;
 using DF = System.Windows.Forms;
 
 namespace LanvaNo.Windows
@@ -30,6 +27,7 @@ namespace LanvaNo.Windows
     {
         #region [Method]
 
+#if MAILCONTROL
         /// <summary>
         /// 게시판 -> 메일 리스트 Control
         /// </summary>
@@ -63,6 +61,7 @@ namespace LanvaNo.Windows
             TiContact.Content = addressBookControl;
         }
 
+#endif
         /// <summary>
         /// 화면 크기 기준으로 크기 계산
         /// </summary>
@@ -157,11 +156,14 @@ namespace LanvaNo.Windows
         /// 게시판 트리에서 전역으로 처리해야하기 때문에 큰틀에서 먼저 작업해놓고 넣어줌
         /// </summary>
         /// <returns></returns>
+#if MAILCONTROL
         private Task InitializeMailControlAsync()
         {
             return this.mailControl.SecondaryMailControlLoad();
         }
+#endif
 
+#if MMAMANAGERCONTROL
         /// <summary>
         /// 발송지키미 열기
         /// 각 Control 담당 ViewModel의 Open 커맨드 실행
@@ -178,11 +180,14 @@ namespace LanvaNo.Windows
             mmaManagerControl.ExecuteCommand(ControlViewModel.OpenModeRefresh, null);
         }
 
+#endif
         /// <summary>
         /// 발송지키미 -> 메일 리스트 Control
         /// </summary>
         private void OpenMailAnalyzer()
         {
+            TcMain.SelectedItem = TiMailAnalyzer;
+#if MMAMANAGERCONTROL
             var mmaControl = new MmaManagerControl { DataContext = mailControl.DataContext };
 
             // 이벤트 추가
@@ -197,17 +202,20 @@ namespace LanvaNo.Windows
 
             // 화면에 삽입
             TiMailAnalyzer.Content = mmaControl;
+#endif
         }
 
         /// <summary>
         /// 스케쥴 페이지
         /// </summary>
+#if MAILCONTROL
         private void OpenSchedule()
         {
             var scheduleControl = new ScheduleManagerControl { DataContext = mailControl.DataContext };
 
             TiSchedule.Content = scheduleControl;
         }
+#endif
 
         #endregion
 
@@ -237,20 +245,6 @@ namespace LanvaNo.Windows
                                 .Windows
                                 .OfType<System.Windows.Window>()
                                 .FirstOrDefault(window => window.IsActive);
-        }
-
-        /// <summary>
-        /// 트레이 메뉴 항목 생성
-        /// </summary>
-        /// <param name="text"></param>
-        /// <param name="clickEventHandler"></param>
-        /// <returns></returns>
-        internal static DF.MenuItem CreateMenuItem(string text, EventHandler clickEventHandler)
-        {
-            var menuItem = new DF.MenuItem();
-            menuItem.Text = text;
-            menuItem.Click += clickEventHandler;
-            return menuItem;
         }
 
         /// <summary>

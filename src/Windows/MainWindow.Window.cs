@@ -84,6 +84,27 @@ namespace LanvaNo.Windows
             DataContext = viewModel;
             InitializeComponent();
             CreateTabControls();
+            Loaded += MainWindow_Loaded;
+            Closed += Window_Closed;
+            Closed += MainWindow_Closed;
+            PreviewKeyDown += Window_PreviewKeyDown;
+            LocationChanged += WndWindow_LocationChanged;
+            SignInVM.SignedIn += SignInVM_SignedIn;
+            SignInVM.SignedOutWithSessionError += SignInVM_SignedOutWithSessionError;
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            ApplyNotificationDuration();
+            ActivateDefaultTab();
+        }
+
+        /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
+        private void MainWindow_Closed(object sender, EventArgs e)
+        {
+            SignInVM.SignedIn -= SignInVM_SignedIn;
+            SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
+            App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
         }
 
         /// <summary>
@@ -113,13 +134,13 @@ namespace LanvaNo.Windows
             Height = 800;
             NotificationService = new DevExpress.Mvvm.UI.NotificationService();
 
-            SbSign = ToolbarButton("Sign", null);
+            SbSign = ToolbarButton("Sign", SbSign_Click);
             SbFeedback = ToolbarButton("Feedback", null);
-            SbHelp = ToolbarButton("Help", null);
-            sbServerInformation = ToolbarButton("Server", null);
+            SbHelp = ToolbarButton("Help", SbHelp_Click);
+            sbServerInformation = ToolbarButton("Server", SbServerInformation_Click);
             sbNoticeAlarm = ToolbarButton("Notices", null);
             SbUpdate = ToolbarButton("Update", null);
-            SbOption = ToolbarButton("Options", null);
+            SbOption = ToolbarButton("Options", SbOption_Click);
             var toolbar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             foreach (var button in new[] { sbNoticeAlarm, SbUpdate, sbServerInformation, SbHelp, SbFeedback, SbOption, SbSign })
                 toolbar.Children.Add(button);
@@ -136,6 +157,7 @@ namespace LanvaNo.Windows
             (gVesselManager, SbVessel, TiVesselManager) = Tab("Vessels");
             TiMmaPromotion = new DXTabItem { Visibility = Visibility.Collapsed };
             TcMain.Items.Add(TiMmaPromotion);
+            TcMain.SelectionChanged += TcMain_SelectionChanged;
 
             var header = new DockPanel();
             DockPanel.SetDock(toolbar, Dock.Right);
@@ -160,6 +182,7 @@ namespace LanvaNo.Windows
         private (System.Windows.Controls.Grid, SimpleButton, DXTabItem) Tab(string text)
         {
             var button = new SimpleButton { Content = text, ButtonKind = ButtonKind.Toggle, Margin = new Thickness(2) };
+            button.Click += SbButton_Click;
             var grid = new System.Windows.Controls.Grid();
             grid.Children.Add(button);
             spTabHeaders.Children.Add(grid);
@@ -174,7 +197,24 @@ namespace LanvaNo.Windows
         /// <summary>Selects a tab and checks its header's button.</summary>
         public void ShowTab(DXTabItem tab)
         {
+            CheckTabButtonOf(tab);
             TcMain.SelectedItem = tab;
         }
+
+        /// <summary>The signed-in user's sign-in.</summary>
+        private SignInVM SignInfo => SignInVM;
+
+        private void OpenVesselManager() => TcMain.SelectedItem = TiVesselManager;
+
+        /// <summary>The mail tab shown again: the accounts' folders are read again.</summary>
+        private void RefreshMailView() => _ = viewModel.MailVM.LoadAsync();
+    }
+
+    /// <summary>Where Windows keeps the programs that start at sign-in, and this program's entry there.</summary>
+    internal static class ConstantValue
+    {
+        public const string strKeyRunEntryRegistry = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+        public const string strKeyRunAsLogin = "LanvaNo";
+        public static string strValueRunAsLogin => Environment.ProcessPath;
     }
 }

@@ -1,6 +1,7 @@
 using DevExpress.Xpf.Core;
 using Jaldevo.App.Data;
 using Jaldevo.App.Dialogs;
+using Jaldevo.App.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +47,10 @@ namespace LanvaNo.Windows
         #endregion
 
         #region 메시지 창 표시 메서드
+
+        /// <summary>The window's place and size, to open another window over it.</summary>
+        public static WindowPosition GetWindowPosition(this Window window, WindowStartupLocation location = WindowStartupLocation.CenterOwner)
+            => window.ToWindowPosition(location);
 
         /// <summary>
         /// 메시지 창을 표시합니다.

@@ -8,7 +8,7 @@ namespace LanvaNo.Types.Option
     /// The options of each page, kept as JSON files in the "Options" folder of the active profile
     /// (the app's data folder). A page that was never saved reads as its defaults.
     /// </summary>
-    public static class OptionStore
+    public static partial class OptionStore
     {
         private const string FolderName = "Options";
 
@@ -25,6 +25,7 @@ namespace LanvaNo.Types.Option
         {
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(Folder, name + ".json"), JsonConvert.SerializeObject(option, Formatting.Indented));
+            Saved?.Invoke(name, option);
         }
 
         /// <summary>Drops every saved page, so each reads as its defaults again.</summary>

@@ -1,0 +1,35 @@
+using System;
+using System.Threading.Tasks;
+
+namespace LanvaNo.ViewModel
+{
+    /// <summary>What the main window asks of its view model: the tabs' view models and the session.</summary>
+    public partial class PortalVM : IDisposable
+    {
+        private readonly IViewModelFactory factory;
+
+        public Mail.MailVM MailVM => factory.MailVM;
+
+        public Project.ProjectVM ProjectVM => factory.ProjectVM;
+
+        /// <summary>Ends the signed-in session: the window is gone.</summary>
+        public void Dispose() => SignInVM.SignOut();
+
+        /// <summary>Signs the user out.</summary>
+        public Task SignOut()
+        {
+            SignInVM.SignOut();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Drops the session and the password, so that the user signs in again by hand.</summary>
+        public void ClearLastLoginInformation()
+        {
+            SignInVM.SignOut();
+            SignInVM.Password = null;
+        }
+
+        /// <summary>After a new sign-in, the mail accounts' folders are read again.</summary>
+        public void RefreshAfterSignIn() => _ = MailVM?.LoadAsync();
+    }
+}
