@@ -118,6 +118,7 @@ namespace MessageLauncher
             cardPageVM = new Lazy<LanvaNo.ViewModel.Card.CardPageVM>(() => new LanvaNo.ViewModel.Card.CardPageVM(
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
                     System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards"))) { Vessels = VesselManagerVM }), dispatcher));
+            cardPageVM = ListenForCardMail(cardPageVM);
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
             // Mail analysis: one view model, which the analysis page's handler finds as the master.
             LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(

@@ -98,7 +98,9 @@ public partial class MailSendWindow : BaseWindow
         var bottomChanged = false;
         if (viewModel.UseRecommendMessage == true)
         {
-            bottomChanged = await MecEditorControl.HasContentInTextBelowSignature();
+            // In recommend mode the text below the signature is the cards' own text: their changes
+            // are told by IsCardContentChanged below.
+            bottomChanged = false;
         }
         else
         {
