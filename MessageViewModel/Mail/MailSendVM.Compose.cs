@@ -137,6 +137,14 @@ namespace LanvaNo.ViewModel.Mail
             return Task.CompletedTask;
         }
 
+        /// <summary>The editor's whole text as the mail's body: it already holds the signature and the quoted original.</summary>
+        public void TakeEditorHtml(string html)
+        {
+            HtmlContent = html;
+            signature = null;
+            ReferenceHtml = null;
+        }
+
         public void AddAttachments(IEnumerable<MailAttachment> attachments) => AddAttachments(attachments.Select(a => a.LocalPath));
 
         public void RemoveAttachment(MailAttachment attachment) => RemoveAttachment(attachment.LocalPath);

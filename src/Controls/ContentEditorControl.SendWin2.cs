@@ -10,16 +10,37 @@ namespace LanvaNo.Controls
     /// </summary>
     public partial class ContentEditorControl
     {
+        private Task contentSet = Task.CompletedTask;
+
         public bool IsEditorReady => IsEditorLoaded;
 
+        /// <summary>Waits for the editor page and for the text that When puts in, so blocks are set after it.</summary>
+        private async Task ReadyAsync()
+        {
+            await WaitAsync();
+            await contentSet;
+        }
+
         /// <summary>Sets the HTML of one block of the editor page (its position; see MailEditorBlock).</summary>
-        public Task SetBlockHtmlAsync(int block, string html) => SetHtmlToPosition(block, html ?? "");
+        public async Task SetBlockHtmlAsync(int block, string html)
+        {
+            await ReadyAsync();
+            await SetHtmlToPosition(block, html ?? "");
+        }
 
-        public Task SetEditorContentAsync(int block, string html) => SetHtmlToPosition(block, html ?? "");
+        public Task SetEditorContentAsync(int block, string html) => SetBlockHtmlAsync(block, html);
 
-        public Task SetCursorPositionAsync(int position) => editContent.SetFocusAfterPosition(position);
+        public async Task SetCursorPositionAsync(int position)
+        {
+            await ReadyAsync();
+            await editContent.SetFocusAfterPosition(position);
+        }
 
-        public Task SetContentFocusAsync() => FocusToEditor();
+        public async Task SetContentFocusAsync()
+        {
+            await ReadyAsync();
+            await FocusToEditor();
+        }
 
         public Task ChangeFocusAsync() => FocusToEditor();
 
@@ -42,14 +63,16 @@ namespace LanvaNo.Controls
         }
 
         /// <summary>Whether the user wrote any text in the editor.</summary>
-        public async Task<bool> HasContentInTextBelowSignature() => !string.IsNullOrWhiteSpace(await GetPlainText());
+        public async Task<bool> HasContentInTextBelowSignature() => IsEditorLoaded && !string.IsNullOrWhiteSpace(await GetPlainText());
 
         /// <summary>Shows the mail's first card in the card block, over the given background.</summary>
         public Task RefreshCardContent(ICardItem card, string bgColor)
             => SetBlockHtmlAsync(MailEditorBlock.Card, card == null ? "" : $"<div style=\"background:{bgColor}\">{card.Type} {card.Id}</div>");
 
         /// <summary>Fills the editor with the text once its page is ready.</summary>
-        public async void When(string html)
+        public void When(string html) => contentSet = SetWhenLoadedAsync(html);
+
+        private async Task SetWhenLoadedAsync(string html)
         {
             await WaitAsync();
             await SetHtmlContent(html);

@@ -1,3 +1,4 @@
+using LanvaNo.Types.Circulation;
 using LanvaNo.Types.Contacts;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Circulation;
@@ -89,6 +90,28 @@ namespace LanvaNo.Tests
 
             Assert.Equal(new[] { "owner@ship.test", "agent@port.test" }, compose.MailTo.Select(a => a.Email));
             Assert.Equal(MailServersFixture.User, compose.CirculationObject.CirculationMessage.From);
+        }
+
+        [Fact]
+        public async Task CirculationDraftReopensWithItsRecipientsTextAndFiles()
+        {
+            var file = System.IO.Path.GetTempFileName();
+            var draft = new CirculationDraftMessageVM(null, new LanvaNo.Types.LiteDB.CirculationDraftMessage
+            {
+                Id = 7, From = MailServersFixture.User, To = { "owner@ship.test", "agent@port.test" },
+                Subject = "Circulation", Body = "<p>Open tonnage list</p>", Attachments = { file },
+            });
+            var compose = new MailSendVM(new List<MailAccountVM>(), null);
+
+            // MakeCirculationSendWindowModelAsync for the user's own draft.
+            await compose.CirculationObject.LoadFromMessage(draft.CirculationMessage, null, draft.CirculationMessage.CirculationSubject.AsCirculationSubject(), true, false, false, false, null);
+            await compose.CirculationObject.UpdateMessageFromCirculation(compose.MessageVM, null, true, true);
+
+            Assert.Equal(new[] { "owner@ship.test", "agent@port.test" }, compose.MailTo.Select(a => a.Email));
+            Assert.Equal("Circulation", compose.Subject);
+            Assert.Equal("<p>Open tonnage list</p>", compose.HtmlContent);
+            Assert.Equal(file, Assert.Single(compose.Attachments));
+            Assert.Equal(LanvaNo.Types.Circulation.CirculationSubject.DRAFT, compose.CirculationObject.Subject);
         }
 
         [Fact]

@@ -131,10 +131,10 @@ namespace LanvaNo.Windows.Mail
             }
             finally
             {
-                // Runs in finally, so the dialog closes with a positive result even if the
-                // post-send confirmation or follow-up action throws. The mail is already sent at
-                // this point.
-                this.DialogResult = true;
+                // Runs in finally, so the window closes (a dialog with a positive result) even if
+                // the post-send confirmation or follow-up action throws. The mail is already sent
+                // at this point.
+                this.CloseAfterSend();
             }
         }
 

@@ -31,6 +31,8 @@ namespace LanvaNo.Windows.Mail
 
         private bool closeConfirmed;
 
+        private bool shownAsDialog;
+
         private bool IsCreatingSignatureUsing { get; set; }
 
         private Size PreviousSize { get; set; }
@@ -169,7 +171,8 @@ namespace LanvaNo.Windows.Mail
             ResumeAutoSave();
         }
 
-        private Task<string> GetHtml() => mecEditorControl.GetHtmlContent();
+        /// <summary>The editor's text; the view model's own while the editor page is not loaded.</summary>
+        private Task<string> GetHtml() => mecEditorControl.IsEditorReady ? mecEditorControl.GetHtmlContent() : Task.FromResult(viewModel.HtmlContent);
 
         #endregion
 
@@ -217,7 +220,7 @@ namespace LanvaNo.Windows.Mail
         {
             IsEnabled = false;
             if (mecEditorControl.IsEditorReady)
-                viewModel.HtmlContent = await GetHtml();
+                viewModel.TakeEditorHtml(await GetHtml());
         }
 
         private void RestoreEditorState() => IsEnabled = true;
@@ -245,6 +248,22 @@ namespace LanvaNo.Windows.Mail
         #endregion
 
         #region Closing
+
+        /// <summary>Shows the window as a dialog; once its mail is sent it answers true.</summary>
+        public new bool? ShowDialog()
+        {
+            shownAsDialog = true;
+            return base.ShowDialog();
+        }
+
+        /// <summary>A sent mail closes the window: a dialog answers true (a window shown on its own has no answer to give).</summary>
+        private void CloseAfterSend()
+        {
+            if (shownAsDialog)
+                DialogResult = true;
+            else
+                CloseConfirmed();
+        }
 
         /// <summary>Closes the window past the unsaved-content check (the check has run).</summary>
         private void CloseConfirmed()
