@@ -137,6 +137,14 @@ namespace LanvaNo.ViewModel.Mail
             return Task.CompletedTask;
         }
 
+        /// <summary>The editor's whole text as the mail's body: it already holds the signature and the quoted original.</summary>
+        public void TakeEditorHtml(string html)
+        {
+            HtmlContent = html;
+            signature = null;
+            ReferenceHtml = null;
+        }
+
         public void AddAttachments(IEnumerable<MailAttachment> attachments) => AddAttachments(attachments.Select(a => a.LocalPath));
 
         public void RemoveAttachment(MailAttachment attachment) => RemoveAttachment(attachment.LocalPath);
@@ -164,7 +172,7 @@ namespace LanvaNo.ViewModel.Mail
         {
             AddAddresses(MailTo, body.From);
             Subject = Prefixed("RE: ", body.Subject);
-            ReferenceHtml = "<blockquote>" + body.Html + "</blockquote>";
+            ReferenceHtml = "<blockquote>" + body.Content + "</blockquote>";
             IsModified = false;
             return Task.CompletedTask;
         }
@@ -173,7 +181,7 @@ namespace LanvaNo.ViewModel.Mail
         public Task CirculationContentForward(CirculationDraftMessageVM draft, MailMessageBody body)
         {
             Subject = Prefixed("FW: ", body.Subject);
-            ReferenceHtml = "<blockquote>" + body.Html + "</blockquote>";
+            ReferenceHtml = "<blockquote>" + body.Content + "</blockquote>";
             AddAttachments(body.Attachments);
             IsModified = false;
             return Task.CompletedTask;
@@ -238,15 +246,6 @@ namespace LanvaNo.ViewModel.Mail
         public List<string> Attachments { get; set; } = new List<string>();
     }
 
-    /// <summary>The text of a message to quote in a reply or forward.</summary>
-    public class MailMessageBody
-    {
-        public string From { get; set; }
-        public string Subject { get; set; }
-        public string Html { get; set; }
-        public List<string> Attachments { get; set; } = new List<string>();
-    }
-
     /// <summary>A circulation draft's mail as the text to quote.</summary>
     public static class Corresponds
     {
@@ -255,8 +254,9 @@ namespace LanvaNo.ViewModel.Mail
             {
                 From = draft.Draft.From,
                 Subject = draft.Draft.Subject,
-                Html = draft.Draft.Body,
-                Attachments = withAttachments ? draft.Draft.Attachments.ToList() : new List<string>(),
+                Content = draft.Draft.Body,
+                IsHtml = true,
+                Attachments = withAttachments ? draft.Draft.Attachments.Select(f => new MailAttachment { Name = System.IO.Path.GetFileName(f), LocalPath = f }).ToList() : new List<MailAttachment>(),
             });
     }
 
