@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 namespace LanvaNo.Windows
 {
@@ -14,5 +15,12 @@ namespace LanvaNo.Windows
         public void AddDateTimeChanged(Action handler) => DateChanged += handler;
 
         public void RemoveDateTimeChanged(Action handler) => DateChanged -= handler;
+
+        /// <summary>Opens the projects tab, where a circulation's linked project is shown.</summary>
+        public Task<bool> OpenProjectAsync(int projectId)
+        {
+            TcMain.SelectedItem = TiProject;
+            return Task.FromResult(true);
+        }
     }
 }

@@ -95,7 +95,7 @@ namespace LanvaNo.Windows.Mail
                     this.mecEditorControl.Focus();
 
                     await this.ApplyEditorContentsAsync();
-                    await this.viewModel.SendMailAsync();
+                    await this.SendMailOrCirculationAsync();
 
                     this.OnMailSent();
                 }
