@@ -4,7 +4,7 @@ namespace LanvaNo.Types.Option
     /// The mail display page: threads, how the mail and project lists share the screen with the
     /// viewer, and how long a notification stays (1 to 300 seconds).
     /// </summary>
-    public class UIOption
+    public partial class UIOption
     {
         public bool ShowMessageAsThread { get; set; } = true;
 

@@ -61,6 +61,12 @@ namespace LanvaNo.Controls.Mail
 
         protected override string PageUrl => PageKey;
 
+        /// <summary>Opens the page again (its data stays: the page asks for it anew).</summary>
+        public void ReloadDocument() => WebView?.Reload();
+
+        /// <summary>Follows the link that has the focus on the page (Enter).</summary>
+        public void InvokeFocusHyperlink() => ExecuteGenericScript(BrowserControlRequests.InvokeFocusHyperlink);
+
         /// <summary>The message that the view shows first, for the requests that take no message.</summary>
         private MessageBaseVM cachedMaliMessageVm => currentData?.GetDefaultMessage();
 

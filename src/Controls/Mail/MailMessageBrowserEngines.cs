@@ -247,6 +247,7 @@ namespace LanvaNo.Controls.Mail
         public const string UpdateMessageFrom = "updateMessageFrom";
         public const string UpdateMessageCardItems = "updateMessageCardItems";
         public const string ReceiveData = "receiveData";
+        public const string InvokeFocusHyperlink = "invokeFocusHyperlink";
     }
 
     /// <summary>The zoom of the mail tab's right panel, as the layout keeps it (a percentage).</summary>

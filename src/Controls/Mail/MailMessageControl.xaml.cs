@@ -12,10 +12,6 @@ using System.Windows.Threading;
 using DevExpress.Xpf.Bars;
 using System.Timers;
 using Jaldevo.Common;
-using Jaldevo.Common.Extensions;
-using LanvaNo.Browser;
-using LanvaNo.Common.Controls;
-using LanvaNo.Common.Utils;
 using LanvaNo.Converters.Mail;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
@@ -24,14 +20,13 @@ using LanvaNo.ViewModel.Circulation;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Windows;
-using LanvaNo.Windows.Circulation;
 using LanvaNo.Windows.Mail;
+using LanvaNo.Windows.Project;
+using Jaldevo.App.Windows;
 using Jaldevo.Windows;
 using Application = System.Windows.Application;
 using DevExpress.Xpf.Editors;
 using System.ComponentModel;
-using LanvaNo.ViewModel.MessageLog;
-using Jaldevo.BatchProcessing;
 using System.Text;
 
 namespace LanvaNo.Controls.Mail;
@@ -89,7 +84,7 @@ public partial class MailMessageControl : UserControl
 
     private void SetUIOptionEventListener(bool attach)
     {
-        var uiOption = LanvaNo.Setting.UIOption.Instance;
+        var uiOption = LanvaNo.Types.Option.UIOption.Instance;
 
         // Detaching before attaching keeps exactly one subscription even if this is called twice
         // with true, and lets the same method unsubscribe on close.
@@ -109,9 +104,9 @@ public partial class MailMessageControl : UserControl
         // rebuilt if that event fires again.
         messageBrowser.BrowserInitialized += (s, e) => BuildEncodingMenu();
 
-        messageBrowser.ClickMoveToRelatedThreadButton += (s, messageVM) => ClickMoveToRelatedThreadButton?.Invoke(this, messageVM);
+        messageBrowser.MoveToRelatedThreadRequested += (s, messageVM) => ClickMoveToRelatedThreadButton?.Invoke(this, messageVM);
 
-        messageBrowser.ClosedPrintDialog += (s, e) => ClosedPrintDialog?.Invoke();
+        messageBrowser.PrintDialogClosed += (s, e) => ClosedPrintDialog?.Invoke();
 
         messageBrowser.ZoomFactorChanged += MessageBrowser_ZoomFactorChanged;
     }
@@ -127,7 +122,7 @@ public partial class MailMessageControl : UserControl
 
     internal async Task OpenMemoDialog(MessageBaseVM message)
     {
-        await messageBrowser.ShowMemoAsync(message);
+        if (message is MailMessageVM mail) await messageBrowser.OpenMemoDialog(mail);
     }
 
     public void Reload()
@@ -211,7 +206,7 @@ public partial class MailMessageControl : UserControl
         await messageVM.LoadMailBodyAsync(encodingInfo?.Name);
 
         // 새로운 본문을 브라우저에 입력
-        messageBrowser.ReloadContent(messageVM);
+        messageBrowser.RefreshBody(messageVM);
     }
 
     internal static void BuildLabelMenu(BarSubItem parent, List<MailLabel> labels, Func<BarButtonItem, Task> subItemClickEvent)
@@ -239,7 +234,7 @@ public partial class MailMessageControl : UserControl
     {
         // Clearing first keeps the menu from collecting duplicate entries when BuildEncodingMenu
         // runs more than once.
-        if (bsiEncoding.Items.Any())
+        if (bsiEncoding.Items.OfType<object>().Any())
         {
             bsiEncoding.Items.Clear();
         }
@@ -368,13 +363,13 @@ public partial class MailMessageControl : UserControl
 
         var project = MainWindow.Project;
 
-        var folder = project.MainFolder;
+        var folder = project.ProjectFolderVM;
 
         var messages = new List<MessageBaseVM>();
 
         messages.Add(messageVM);
 
-        var wnd = new SetNewProjectWindow(project, folder, messages)
+        var wnd = new ProjectNewWindow(project, folder, messages, Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner))
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner,
             Owner = Window.GetWindow(this)
@@ -553,13 +548,13 @@ public partial class MailMessageControl : UserControl
             // Writing MessageZoom here presumably raises MessageZoomChanged again, which comes
             // back into ChangeBrowserZoom through UIOption_MessageZoomChanged; whether that loops
             // depends on the setter suppressing unchanged values.
-            LanvaNo.Setting.UIOption.Instance.MessageZoom = zoom;
+            LanvaNo.Types.Option.UIOption.Instance.MessageZoom = zoom;
         }
     }
 
     private void SetZoomFactor(double zoom)
     {
-        messageBrowser.SetZoom(zoom);
+        messageBrowser.SetZoomFactor(zoom);
 
         // 관련창 닫기하고 MainWindow 창을 통해 처리하면 UIOption.Instance.MessageZoom 멤버변수 값이 세팅되지 않아서 다음과 같이 처리
         ZoomChanged?.Invoke(this, zoom);

@@ -54,7 +54,7 @@ namespace LanvaNo.Windows.Mail
         {
             // Printing starts only after the window has drawn its content, so the message view is
             // rendered before printing.
-            mivcView.StartPrint(message);
+            mivcView.Print(message);
         }
     }
 }
