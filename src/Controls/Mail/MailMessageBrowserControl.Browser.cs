@@ -76,8 +76,8 @@ namespace LanvaNo.Controls.Mail
         private MailMessageBrowserControl ApiBridge => this;
 
         /// <summary>
-        /// The page's requests, each to its handler on the UI thread (the thread of the
-        /// control's windows and the shown data); an action no handler takes is refused.
+        /// The page's requests, each to its handler by its name, on the UI thread once it is idle
+        /// (the thread of the control's windows and the shown data).
         /// </summary>
         public override Task<ApiResult> DispatchAsync(ApiParams param)
         {
@@ -115,9 +115,61 @@ namespace LanvaNo.Controls.Mail
                         return PrintReady();
                     case nameof(PrintCompleted):
                         return PrintCompleted();
+                    case nameof(ExpandMessage):
+                        return await ExpandMessage(param);
+                    case nameof(LoadMoreThreadMessages):
+                        return await LoadMoreThreadMessages();
+                    case nameof(EditMemo):
+                        return EditMemo(param);
+                    case "DropdownMenu":
+                        return RaiseMessageEvent(DropdownMenuRequested, param);
+                    case "MoveToRelatedThread":
+                        return RaiseMessageEvent(MoveToRelatedThreadRequested, param);
+                    case "ClosePopupMenu":
+                        PopupMenuCloseRequested?.Invoke(this, EventArgs.Empty);
+                        return ApiResult.OK;
                 }
-                throw new NotSupportedException($"The message view does not handle '{param.Action}'.");
+                // As the page's own dispatch (.12's RaiseEvent): an action no handler takes gets no data, not a failure.
+                return null;
             }, DispatcherPriority.ApplicationIdle);
+        }
+
+        /// <summary>A message of the thread that the page opens: read, marked read, and shown with its headers.</summary>
+        private async Task<ApiResult> ExpandMessage(ApiParams param)
+        {
+            var refreshData = currentData;
+            var messageVM = FindMessageVM(param);
+            if (refreshData == null || messageVM == null)
+                return ApiResult.OK;
+            await refreshData.WhenAllIfValid(messageVM.LoadMailBody(true));
+            await refreshData.WhenAllIfValid(messageVM.FetchMembers(), messageVM.MarkAsRead());
+            if (!refreshData.IsAvailable)
+                return ApiResult.OK;
+            return new ApiResult(BuildContextResponseData(GetSectionId(messageVM), messageVM, true, refreshData.MenuMode));
+        }
+
+        /// <summary>The rest of the thread, which reaches the page through the thread's collection.</summary>
+        private async Task<ApiResult> LoadMoreThreadMessages()
+        {
+            if (currentData != null)
+                await currentData.FetchMoreThreadMessages();
+            return ApiResult.OK;
+        }
+
+        private ApiResult EditMemo(ApiParams param)
+        {
+            if (FindMessageVM(param) is MailMessageVM message)
+                RunUserAction(() => OpenMemoDialog(message));
+            return ApiResult.OK;
+        }
+
+        /// <summary>Tells the view's host about the page's message (its menu, its related thread).</summary>
+        private ApiResult RaiseMessageEvent(EventHandler<MessageBaseVM> handler, ApiParams param)
+        {
+            var messageVM = FindMessageVM(param);
+            if (messageVM != null)
+                handler?.Invoke(this, messageVM);
+            return ApiResult.OK;
         }
 
         private void RunUIAction(Action action) => Dispatcher.BeginInvoke(action);
