@@ -15,10 +15,12 @@ namespace LanvaNo.ViewModel.Mail
 
         public override MailMessageBody MailBody => Message == null ? null : new MailMessageBody
         {
-            Content = Body,
+            Html = Body,
+            From = From,
+            Subject = Subject,
             IsHtml = IsHtmlBody,
             Charset = Message.BodyParts.OfType<TextPart>().FirstOrDefault(text => !text.IsAttachment)?.ContentType.Charset,
-            Attachments = Attachments,
+            Attachments = Attachments.ToList(),
             CalendarText = Message.BodyParts.OfType<TextPart>().FirstOrDefault(part => part.ContentType.IsMimeType("text", "calendar"))?.Text,
             ReplyStatus = MailStore.Active.ScheduleReplies.TryGetValue(GetHappenNo(), out var reply) ? reply : null,
         };

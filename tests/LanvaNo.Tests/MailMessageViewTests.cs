@@ -63,7 +63,7 @@ namespace LanvaNo.Tests
             var body = await message.LoadBodyAsync();
 
             Assert.True(body.IsHtml);
-            Assert.Contains("<b>open</b>", body.Content);
+            Assert.Contains("<b>open</b>", body.Html);
             Assert.Equal("position.txt", Assert.Single(body.Attachments).Name);
             Assert.Contains("Fixture call", body.CalendarText);
             await folder.LoadMessagesAsync();

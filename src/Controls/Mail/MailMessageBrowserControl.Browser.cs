@@ -273,7 +273,7 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>The body that the page shows again once it was read anew (another encoding).</summary>
-        private static string UpdateBodyContent(RefreshData data, MessageBaseVM messageVM) => messageVM.GetMailMessageBody()?.Content;
+        private static string UpdateBodyContent(RefreshData data, MessageBaseVM messageVM) => messageVM.GetMailMessageBody()?.Html;
 
         private static string ConvertToResponseObj(MailMessageBrowserControl control, MessageBaseVM messageVM) => GetSectionId(messageVM);
 

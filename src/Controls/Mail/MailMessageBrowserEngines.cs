@@ -135,8 +135,8 @@ namespace LanvaNo.Controls.Mail
             public static void CopyEx(FrameworkElement owner, MailMessageVM message)
             {
                 var body = message?.GetMailMessageBody();
-                if (body?.Content != null)
-                    Clipboard.SetText(body.IsHtml ? HtmlText(body.Content) : body.Content);
+                if (body?.Html != null)
+                    Clipboard.SetText(body.IsHtml ? HtmlText(body.Html) : body.Html);
             }
 
             /// <summary>Images of a message in safe mode are shown once the user trusts the message.</summary>
@@ -173,7 +173,7 @@ namespace LanvaNo.Controls.Mail
             var mail = message as MailMessageVM;
             var body = message.GetMailMessageBody();
             var text = string.Join(Environment.NewLine, new[] { mail?.Subject, mail?.From, mail?.To, mail?.ReceivedDate?.ToString(), "",
-                body == null ? "" : body.IsHtml ? System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(body.Content ?? "", "<[^>]+>", " ")) : body.Content });
+                body == null ? "" : body.IsHtml ? System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(body.Html ?? "", "<[^>]+>", " ")) : body.Html });
             var dialog = new System.Windows.Controls.PrintDialog();
             if (landscape) dialog.PrintTicket.PageOrientation = System.Printing.PageOrientation.Landscape;
             if (dialog.ShowDialog() != true) return;
