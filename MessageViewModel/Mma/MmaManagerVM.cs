@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace LanvaNo.ViewModel.Mma
 {
     /// <summary>The mail analysis tab's view model: the analysis and its counts.</summary>
-    public class MmaManagerVM : ViewModelBase
+    public partial class MmaManagerVM : ViewModelBase
     {
         public MmaManagerVM(MmaManager manager)
         {

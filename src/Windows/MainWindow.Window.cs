@@ -93,6 +93,7 @@ namespace LanvaNo.Windows
         private void CreateTabControls()
         {
             CreateBuiltTabControls();
+            TiMailAnalyzer.Content = new LanvaNo.Controls.Mma.MmaManagerControl();
         }
 
         /// <summary>The controls of the tabs whose areas are in the build: schedule, cards, contacts, vessels.</summary>

@@ -181,6 +181,16 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task TheTabsAnalyze_IsRefusedWithoutAnAppliedAccount_ThenByTheLicenceServer()
+        {
+            await Assert.ThrowsAsync<MmaManagerVM.NoAnalyzableAccountsException>(() => viewModel.MmaCardAnalyze(true));
+
+            viewModel.Manager.AccountSids.Add("chartering");
+            Assert.False(await viewModel.MmaCardAnalyze(true));
+            Assert.Null(viewModel.MessagesAnalysisVM);
+        }
+
+        [Fact]
         public async Task TonnageHistory_ListsAVesselsOpenings_NewestFirst_AndUnknownRequestsAreRefused()
         {
             await Analyze("MV BETA", "MV BETA 63,500 DWT open Qingdao 2026-12-18");

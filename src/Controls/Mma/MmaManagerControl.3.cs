@@ -4,45 +4,21 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Ical.Net;
+using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
-using Jaldevo.Core;
-using LanvaNo.Core.Common;
-using LanvaNo.Model.Mma.LocalModel;
+using LanvaNo.Windows.Mma;
+using Jaldevo.App.Windows;
+using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.Types;
 using LanvaNo.Types.Mma;
 using LanvaNo.ViewModel.Mma;
 using Newtonsoft.Json;
-using DevExpress.Mvvm;
-using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Mvvm.UI.ViewInjection;
-using System.Net.Http;
 using LanvaNo.Core;
-using LanvaNo.Web.Apps.Mail;
 using LanvaNo.Web.Apps.Mma;
-using LanvaNo.Model.Common;
 using LanvaNo.ViewModel;
 using LanvaNo.Model.Mma;
-using LanvaNo.Data.Types;
-using Jaldevo.Seal.Web.Specification.Work;
-using LanvaNo.Core.XtraGridExtensions;
-using System.Web;
-using LanvaNo.Web.Email;
 using System.Windows.Controls;
-using Jaldevo.Seal.Core;
-using static LanvaNo.Core.Common.XtraGridUtils;
-using DevExpress.Data.Filtering;
 using LanvaNo.Web;
-using DevExpress.Xpf.Grid;
-using static LanvaNo.ViewModel.Mma.MmaVM;
-using MarkerStyle = LanvaNo.ViewModel.AlarmGridViewVM.MarkerStyle;
-using LanvaNo.Controls.Mma.Filters;
-using MarkerRoundness = LanvaNo.ViewModel.AlarmGridViewVM.MarkerRoundness;
-using DevExpress.Xpf.Core;
-using LanvaNo.Model.Security.LocalModel;
-using LanvaNo.Core.Extensions;
-using LanvaNo.Core.Models;
-using LanvaNo.Utils;
 
 namespace LanvaNo.Controls.Mma
 {    
@@ -53,22 +29,20 @@ namespace LanvaNo.Controls.Mma
         {
             return await ApiResults.RunAsync(async r =>
             {
-                var body = param.body.Get<SaveAddressBookRequestObj>();
+                var body = param.To<SaveAddressBookRequestObj>();
                 // overwriteContact picks between overwriting and keeping an existing contact; the
                 // remaining optional arguments are left empty or null.
                 await MmaViewModel.SaveExtractContactDataToAddressBook(
                     body.addressBookName,
                     body.emails,
-                    MmaVM.INFO_EMAIL_CAPTION,
+                    MmaManagerVM.INFO_EMAIL_CAPTION,
                     "",
                     body.overwriteContact ? true : false,
                     null,
                     null,
                     "",
                     "",
-                    host,
-                    xpoSessionProvider.GetNestedSession(),
-                    bizSecurity);
+                    MessageLauncher.ViewModelFactory.GetInstance().AddressBookVM);
             });
         }
         
@@ -76,21 +50,21 @@ namespace LanvaNo.Controls.Mma
         {
             return await ApiResults.RunAsync(async r =>
             {
-                var body = param.body.Get<OpenAisVesselRequestObj>();
-                MmaVM.OpenAisVessel(host, body.mmsi, body.vesselName, body.lastArea, body.lastPosition, body.lastPositionTime);
+                var body = param.To<OpenAisVesselRequestObj>();
+                MmaAisVesselWindow.OpenAsDialog(WindowPosition.CenterParent, new TonnageItem { VesselName = body.vesselName });
             });
         }
 
 
         private ApiResult OpenAisFilterFullMap(ApiParams param)
         {
-            var body = param.body.Get<AisFullMapRequestObj>();
+            var body = param.To<AisFullMapRequestObj>();
 
             // Both values are assigned together on the UI thread; the page gets OK before they are
             // applied.
             DispatcherHelper.BeginInvoke(() => {
-                MmaVM.MmaManager.AisArrFilterFullMap = body.aisFullMapFilterData;
-                MmaVM.MmaManager.SelectedAisPeriodIndex = body.SelectedAisPeriodIndex;
+                MmaManagerVM.Instance.AisArrFilterFullMap = body.Filter;
+                MmaManagerVM.Instance.SelectedAisPeriodIndex = body.SelectedAisPeriodIndex;
             }); 
 
             return ApiResults.OK();
@@ -101,34 +75,34 @@ namespace LanvaNo.Controls.Mma
         {
             return await ApiResults.RunAsync(async r =>
             {
-                var body = param.body.Get<OpenTonnageHistoryRequestObj>();
-                MmaVM.OpenTonnageHistory(host, body.mmsi, body.vesselName); 
+                var body = param.To<OpenTonnageHistoryRequestObj>();
+                MmaTonnageHistoryWindow.OpenAsDialog(WindowPosition.CenterParent, new TonnageItem { VesselName = body.vesselName });
             });
         }
         
 
         private Task<MmaManagerVM.MmaCardData> LoadRequestedCard(ApiParams param) {
-            var body = param.body.Get<CardRequestObj>();
+            var body = param.To<CardRequestObj>();
 
             // id is read with .Value, so a request without an id throws InvalidOperationException.
-            return MmaViewModel.LoadCard(body.GetCardType(), body.id.Value);
+            return MmaViewModel.LoadCard(body.CardType, body.CardId.Value);
         }
 
         
         private async Task<List<MmaManagerVM.MmaCardData>> LoadRequestedCards(ApiParams param)
         {
-            var body = param.body.Get<CardsRequestObj>();
-            var data = await MmaViewModel.LoadCards(body.cardType, body.ids);
+            var body = param.To<CardsRequestObj>();
+            var data = await MmaViewModel.LoadCards(body.CardType, body.CardIds);
 
             return data;
         }
 
         private ApiResult CopyText(ApiParams param)
         {
-            var body = param.body.Get<CopyTextRequestObj>();
+            var body = param.To<CopyTextRequestObj>();
 
             DispatcherHelper.BeginInvoke(() => {
-                XtraGridUtils.CopyToClipboard(body);
+                Clipboard.SetText(body.Text);
             });
 
             return ApiResults.OK();
@@ -136,12 +110,12 @@ namespace LanvaNo.Controls.Mma
 
         private ApiResult OpenLink(ApiParams param)
         {
-            var body = param.body.Get<OpenLinkRequestObj>();
+            var body = param.To<OpenLinkRequestObj>();
 
             Uri uri;
             // Only absolute http and https links are opened; any other scheme or a malformed URL
             // is silently dropped, yet the page still gets OK.
-            if (Uri.TryCreate(body.linkUrl, UriKind.Absolute, out uri)
+            if (Uri.TryCreate(body.Url, UriKind.Absolute, out uri)
                 && ((Uri.UriSchemeHttp == uri.Scheme) || (Uri.UriSchemeHttps == uri.Scheme)))
             {
                 // Opening the browser is marshalled to the UI thread and any exception it throws
@@ -150,7 +124,7 @@ namespace LanvaNo.Controls.Mma
                 {
                     try
                     {
-                        WpfUtil.OpenBrowser(body.linkUrl);
+                        WpfUtil.OpenBrowser(body.Url);
                     }
                     catch (Exception ex)
                     {
@@ -164,12 +138,12 @@ namespace LanvaNo.Controls.Mma
 
 
         /// <summary>
-        /// Null when the floating control's view model is not an MmaVM; callers below dereference
+        /// Null when the floating control's view model is not an MmaManagerVM; callers below dereference
         /// it without a check.
         /// </summary>
-        static MmaVM MmaViewModel
+        static MmaManagerVM MmaViewModel
         {
-            get { return FloatingControl.ControlViewModel as MmaVM; }
+            get { return MmaManagerVM.Instance; }
         }
 
         /// <summary>
@@ -211,7 +185,7 @@ namespace LanvaNo.Controls.Mma
         {
             // Only one pending filter is held; a second selection before the page consumes it
             // replaces the first.
-            pendingFilter = new MmaFilterSelectionObj() { filterType = filterType.ToString(), treeId = treeId };
+            pendingFilter = new MmaFilterSelectionObj() { FilterType = filterType.ToString(), FilterId = treeId };
             // The event carries no data: the page is expected to call back and fetch the selection
             // through ConsumePendingFilter.
             EmitAsync(Events.FilterSelected, null);
@@ -240,11 +214,11 @@ namespace LanvaNo.Controls.Mma
 
         private ApiResult PauseAnalysis(ApiParams param)
         {
-            var body = param.body.Get<PauseAnalysisRequestObj>();
+            var body = param.To<PauseAnalysisRequestObj>();
             DispatcherHelper.BeginInvoke(async () => {
                 // A null pauseTime is passed on as null; otherwise the span is truncated to whole
                 // minutes, so 90 seconds becomes 1 and 59 seconds becomes 0.
-                await MmaViewModel.PauseAnalysisSelectedTrees(body.pauseTime is null ? (int?)null : (int)body.pauseTime.Value.TotalMinutes);
+                await MmaViewModel.PauseAnalysisSelectedTrees(body.Minutes);
             });
 
             return ApiResults.OK();
@@ -264,7 +238,7 @@ namespace LanvaNo.Controls.Mma
         private ApiResult OpenTonnageOpenHistory(ApiParams param)
         {
             DispatcherHelper.BeginInvoke(() => {
-                TonnageHistoryWindow.ShowWindow();
+                MmaTonnageHistoryWindow.OpenAsDialog(WindowPosition.CenterParent);
             });
             return ApiResults.OK();
         }
@@ -279,7 +253,7 @@ namespace LanvaNo.Controls.Mma
         private ApiResult OpenMmaHelp(ApiParams param)
         {
             DispatcherHelper.BeginInvoke(() => {
-                WpfUtil.OpenBrowser(SealUserConfig.Instance.ConfigObj.HelpUrl_MMA);
+                WpfUtil.OpenBrowser(Jaldevo.App.Business.AppSettings.Help);
             });
             return ApiResults.OK();
         }
@@ -287,20 +261,20 @@ namespace LanvaNo.Controls.Mma
         private ApiResult OpenRankingHelp(ApiParams param)
         {
             DispatcherHelper.BeginInvoke(() => {
-                WpfUtil.OpenBrowser(SealUserConfig.Instance.ConfigObj.HelpUrl_RankingSystem);
+                WpfUtil.OpenBrowser(Jaldevo.App.Business.AppSettings.Help);
             });
             return ApiResults.OK();
         }
 
         private ApiResult ImportMma(ApiParams param)
         {
-            var body = param.body.Get<ImportMmaRequestObj>();
+            var body = param.To<ImportMmaRequestObj>();
             DispatcherHelper.BeginInvoke(async () =>
             {
                 // The order of these choices fixes the meaning of ResultSet indexes 0 to 3 below;
                 // reordering one list without the other swaps what gets imported.
                 string[] choices = new[] { "MmaMailAccount", "MmaCardFilter", "MmaAisFilter", "MmaUserArea" };
-                var messageResult = await choices.SelectFiles(this, body.fileName, null);
+                var messageResult = await choices.SelectFiles(this, body.FileName, null);
 
                 // A cancelled or failed selection ends the import without touching any data.
                 if (messageResult.NotOk())
@@ -337,7 +311,7 @@ namespace LanvaNo.Controls.Mma
             MmaManagerCommon.ShowImportModal(this); 
         }
 
-        private void ShowImportMmaDialog()
+        internal void ShowImportMmaDialog()
         {
             pendingShowImportMma = true;
             EmitAsync(Events.ShowImportMmaDialog, null);
@@ -356,7 +330,7 @@ namespace LanvaNo.Controls.Mma
 
         private async Task ShowMmaSettingWindow()
         {
-            await MmaSettingWindow.ShowDialogWindow(host: this);
+            await OpenAccountOptionsAsync();
         }
 
 
@@ -364,10 +338,6 @@ namespace LanvaNo.Controls.Mma
         {
             // The wait runs before BatchMma is cleared and before the import starts, so the import
             // follows the delay.
-            await MmaManagerCommon.WaitSecond(SealOt.MmaSecond, "MMA 데이터 업로드 중입니다. \n잠시만 기다려주세요."); 
-            
-            SealOt.BatchMma = false; 
-
             await MmaViewModel.ImportMmaData(mmaDbBackupFile: null, mailAccount, cardFilter, aisFilter, userArea);
         }
 

@@ -1,62 +1,22 @@
-using DevExpress.Utils;
-using DevExpress.Xpf.Grid;
-using Ical.Net;
-using Ical.Net.DataTypes;
-using Ical.Net.Serialization;
-using Microsoft.Web.WebView2.Core;
+using Jaldevo.App.Controls;
 using Jaldevo.App.Web;
-using Jaldevo.Location;
-using LanvaNo;
-using LanvaNo.Android;
-using LanvaNo.Controls;
-using LanvaNo.Controls.Mma;
-using LanvaNo.Data.Mad;
 using LanvaNo.Types;
-using LanvaNo.Types.Area;
-using LanvaNo.Types.AreaManager;
-using LanvaNo.Types.Card;
-using LanvaNo.Types.Card.Cargo;
-using LanvaNo.Types.Card.Mr;
-using LanvaNo.Types.Card.Os;
-using LanvaNo.Types.Card.T4;
-using LanvaNo.Types.Card.Tc;
-using LanvaNo.Types.Card.Va;
-using LanvaNo.Types.File;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Mma;
-using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Card;
-using LanvaNo.ViewModel.Card.Mr;
-using LanvaNo.ViewModel.Card.Va;
-using LanvaNo.ViewModel.Contact;
-using LanvaNo.ViewModel.File;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Mma;
-using LanvaNo.ViewModel.Message;
-using LanvaNo.ViewModel.Vessel;
-using LanvaNo.Web;
-using LanvaNo.Web.Apps;
 using LanvaNo.Web.Apps.Mma;
-using LanvaNo.Web.Apps.User;
-using LanvaNo.Web.Message;
 using LanvaNo.Windows;
 using LanvaNo.Windows.Mma;
-using LanvaNo.Windows.Mma.FullMap;
-using Jaldevo.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using System.Web;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using static LanvaNo.ViewModel.Mma.MmaManagerVM;
 
 namespace LanvaNo.Controls.Mma
 {
-    public class MmaManagerControl : BrowserControlBase, IMessageHost
+    public partial class MmaManagerControl : BrowserControlBase, IMessageHost
     {
         private async Task AnalyzeMailAccountsAsync()
         {
@@ -65,9 +25,9 @@ namespace LanvaNo.Controls.Mma
                 // Passing true starts the analysis. If no mailbox qualifies, the call throws
                 // NoAnalyzableAccountsException instead of returning, and the catch below handles
                 // that.
-                await Api.MmaCardAnalyze(true);
+                await ViewModel.MmaCardAnalyze(true);
             }
-            catch (MmaVM.NoAnalyzableAccountsException)
+            catch (MmaManagerVM.NoAnalyzableAccountsException)
             {
                 // No account qualifies, so the account options open on the Mma page. This gives
                 // the user a place to set up a mailbox for analysis instead of seeing a failure.
@@ -86,14 +46,13 @@ namespace LanvaNo.Controls.Mma
         {
             // Only an account with a real type that this node owns is offered. The first match in
             // MailAccounts order wins.
-            var account = MainVM.Instance.Mail.MailAccounts.FirstOrDefault(a =>
-                a.Account.Type != MailAccountType.None && a.Node.Status.HasFlag(NodeStatus.Owner));
+            var account = MessageLauncher.ViewModelFactory.GetInstance().MailVM.MailAccounts.FirstOrDefault();
             // With no owned, typed account there is nothing to configure, so the method returns
             // quietly and no options window opens.
             if (account == null)
                 return;
 
-            await MainVM.Instance.Mail.OpenAccountOptionsAsync(account, Window.GetWindow(this), OptionPage.Mma);
+            await MessageLauncher.ViewModelFactory.GetInstance().MailVM.OpenAccountOptionsAsync(account, Window.GetWindow(this), OptionPage.Mma);
         }
 
         private class CardRequestObj
@@ -124,6 +83,8 @@ namespace LanvaNo.Controls.Mma
             /// </summary>
             public int? FilterId { get; set; }
             public MmaAisFilterObj? Filter { get; set; }
+
+            public int SelectedAisPeriodIndex { get; set; }
         }
 
         private class UnanalyzedMailsRequestObj
@@ -156,6 +117,8 @@ namespace LanvaNo.Controls.Mma
             public bool CardFilter { get; set; }
             public bool AisFilter { get; set; }
             public bool UserArea { get; set; }
+
+            public string? FileName { get; set; }
         }
     }
 }

@@ -1,8 +1,11 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types;
+using LanvaNo.Web.Apps.Mma;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Mma;
 using System;
+using System.Collections.Generic;
+using System.Windows;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -14,7 +17,7 @@ namespace LanvaNo.Controls.Mma
     /// (the control's own method that the action names, else the MMA page's handler), and the
     /// card and analysis events that it follows while it is loaded.
     /// </summary>
-    public partial class MmaManagerControl
+    public partial class MmaManagerControl : IMmaPageHost
     {
         /// <summary>The MMA page's handler, which answers the requests that the control has no method for.</summary>
         private readonly MmaCardController mmaHandler = new MmaCardController();

@@ -18,6 +18,10 @@ namespace LanvaNo.Windows.Mma
             this.areaSelectionMode = areaSelectionMode;
             Owner = owner;
         }
+
+        /// <summary>Shows the area manager over the host's window.</summary>
+        public static void ShowWindow(bool areaSelectionMode, IMessageHost host)
+            => new AreaManagerWindow(areaSelectionMode, host?.HostWindow).ShowDialog();
     }
 
     /// <summary>The names in the area page's address.</summary>

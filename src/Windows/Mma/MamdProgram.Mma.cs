@@ -29,6 +29,9 @@ namespace LanvaNo.Windows.Mma
 
         public int BuildNumber { get; private set; }
 
+        /// <summary>The installed version, as its build number.</summary>
+        public string ProgramVersion => BuildNumber.ToString();
+
         public static ProgramInfo DistanceModule => Find("DistanceModule");
 
         public string GetExePath() => ExePath;

@@ -22,20 +22,18 @@ namespace LanvaNo.Windows.Mma
     {
         private MmaManagerVM ViewModel => (MmaManagerVM)DataContext;
 
-        protected override string PageKey => "mma.aisvessel";
+        protected override string WindowKey => "mma.aisvessel";
 
         private string BuildPageUrl()
         {
-            var hostInfo = WebController.GetHostInfo();
-            var appAddress = Routing.Net.RouteTable.AppAddress;
             var defaultData = tonnageItem.ToDictionary();
             // The page is told where it was opened from: "area" while the channel is connected,
             // otherwise "list".
-            defaultData.AddEntry("from", ViewModel.ChannelInfo.IsConnected ? "area" : "list");
-            var url = hostInfo.AppUrl(appAddress, PageName, defaultData);
+            defaultData.Add("from", ViewModel.ChannelInfo.IsConnected ? "area" : "list");
+            var url = WebViewWindowDescriptor.BuildAppUrl(WebViewApi.GetBaseUrl(), PageName, WindowUrl, defaultData);
             // The app URL goes after the fragment marker, so the host page sees it as a
             // client-side route rather than a server path.
-            return UrlExtensions.Join("/Message#", url);
+            return WebViewWindowDescriptor.BuildPageUrl(WebViewWindowDescriptor.WindowTemplateUrl, url);
         }
 
         internal static void OpenAsDialog(WindowPosition windowPosition, TonnageItem tonnageItem)
@@ -50,9 +48,9 @@ namespace LanvaNo.Windows.Mma
             Center();
         }
 
-        public override Task<ApiResult> HandleRequestAsync(ApiParams param)
+        public override Task<ApiResult> InvokeApi(ApiParams param)
         {
-            var action = param.Action();
+            var action = param.Action;
 
             if (action == "MmaAisVesselWindow.LoadAisVesselCard")
             {
@@ -80,7 +78,7 @@ namespace LanvaNo.Windows.Mma
             }
 
             // Actions not handled above go to the shared handler.
-            return mmaHandler.BindMethods(param);
+            return mmaHandler.Run(param);
         }
 
         private ApiResult LoadAisVesselCard()
@@ -89,9 +87,9 @@ namespace LanvaNo.Windows.Mma
             cardObj.VesselName = tonnageItem.VesselName;
             // Tonnage is formatted with group separators and three decimals in the current
             // culture, e.g. 58432.5 becomes "58,432.500".
-            cardObj.Dwt = tonnageItem.DwTon.ToString("n3");
-            cardObj.Built = tonnageItem.BuildYearMonth;
-            cardObj.OpenDate = tonnageItem.OpenDate;
+            cardObj.Dwt = tonnageItem.Dwt.ToString("n3");
+            cardObj.Built = tonnageItem.Built?.ToString();
+            cardObj.OpenDate = tonnageItem.OpenDateStart?.ToString("yyyy-MM-dd");
             cardObj.OpenArea = tonnageItem.OpenArea.Select(AreaItemObj.From).ToList();
 
             return cardObj.ToResult();
@@ -107,17 +105,17 @@ namespace LanvaNo.Windows.Mma
 
         private Task<ApiResult> SearchAisVesselsByName(ApiParams param)
         {
-            var request = param.Deserialize<AisVesselSearchRequestObj>();
+            var request = param.To<AisVesselSearchRequestObj>();
             return mmaHandler.SearchTonnageVessels(request.VesselName).ToCardResult(list =>
             {
                 foreach (var searched in list)
                 {
                     // TryAdd keeps the first entry seen for an id, so repeating a search never
                     // replaces a vessel already cached; the open actions look vessels up here.
-                    searchedVessels.TryAdd(searched.VesselId, searched);
+                    searchedVessels.TryAdd(searched.Id, searched);
                 }
 
-                return list.Select(x => MmaAisVesselObj.From(x));
+                return list.Select(x => MmaAisVesselObj.From(x, false, null));
             });
         }
 
@@ -160,7 +158,7 @@ namespace LanvaNo.Windows.Mma
 
         private AisVessel FindRequestedVessel(ApiParams param)
         {
-            var request = param.Deserialize<AisVesselRequestObj>();
+            var request = param.To<AisVesselRequestObj>();
             // FindRequestedVessel only resolves ids gathered by earlier name searches in this
             // window; an id never returned by a search, or a missing id (read as 0), yields the
             // default value, null.
