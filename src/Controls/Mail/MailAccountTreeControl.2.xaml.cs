@@ -3,6 +3,7 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.DragDrop;
 using Microsoft.Win32;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows;
 using LanvaNo.Windows.Mail;
 using Jaldevo.Windows;
 using System;
@@ -161,13 +162,7 @@ namespace LanvaNo.Controls.Mail
             var vm = treeListView.FocusedNode?.Content as MailAccountVM;
             if (vm == null)
                 return;
-            var dlg = new MailAccountWindow
-            {
-                Owner = this.FindOuterParent<Window>()
-            }.SetVM(vm);
-            var b = dlg.ShowDialog();
-            if (!b.IsTrue())
-                return;
+            await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, vm, this.FindOuterParent<Window>(), OptionPage.MailAccount);
         }
 
         private void BarFolderManager_ItemClick(object sender, ItemClickEventArgs e)

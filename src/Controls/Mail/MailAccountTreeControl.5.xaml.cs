@@ -8,6 +8,7 @@ using DevExpress.Xpf.Grid;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows;
 
 namespace LanvaNo.Controls.Mail
 {
@@ -125,8 +126,7 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>
-        /// Opens the account editor only for a connected account and applies the result only when
-        /// the dialog returns an account.
+        /// Opens the account's options page only for a connected account.
         /// </summary>
         private async Task EditMailAccount(MailAccountVM vm)
         {
@@ -146,15 +146,8 @@ namespace LanvaNo.Controls.Mail
                 return;
             }
 
-            MailAccount account = MailAccountEditWindow.ShowDialog(Window.GetWindow(this), vm.AccountId);
-            // A null result means the dialog produced no account, so the stored account is left as
-            // it was.
-            if (account == null)
-            {
-                return;
-            }
-
-            await vm.UpdateAccount(account);
+            // The options screen's account page edits and keeps the account.
+            await AccountOptionsService.ShowAccountOptionsAsync(MailViewModel, vm, Window.GetWindow(this), OptionPage.MailAccount);
         }
     }
 }

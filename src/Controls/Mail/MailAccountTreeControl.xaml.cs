@@ -286,7 +286,7 @@ namespace LanvaNo.Controls.Mail
 					return;
 				}
 
-				sourceManager.ShowDraggableRowAdorner(Key.LeftCtrl, e.DraggingRows.Count, MailDraggingInfoContext.TreeExpanded);
+				sourceManager.SetDraggingInfo(Keyboard.IsKeyDown(Key.LeftCtrl), e.DraggingRows.Count, MailDraggingInfoContext.TreeExpanded);
 			}
 		}
 		#endregion
