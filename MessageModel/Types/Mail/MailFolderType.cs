@@ -14,6 +14,8 @@ namespace LanvaNo.Types.Mail
         Starred,
         Unread,
         HasCards,
+        // Gmail's folder of the mails it rates important.
+        Important,
         UserCreate = Normal,
     }
 

@@ -12,5 +12,8 @@ namespace LanvaNo.Types.Mail
         public string Name { get; set; }
 
         public Color Color { get; set; }
+
+        /// <summary>The task state that giving a mail this label sets (8: done; 0: none).</summary>
+        public int AutoCompleteAsTaskStatus { get; set; }
     }
 }

@@ -1,11 +1,8 @@
 using DevExpress.Mvvm;
 using Microsoft.Identity.Client;
-using LanvaNo.BaseModel.DataViewer.Mail;
-using LanvaNo.Caches.MetadataViewer;
 using LanvaNo.Controls.Mail;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.ViewModel.MessageDataViewer;
 using Jaldevo.Public.Forms;
 using System;
 using System.Collections.Generic;
@@ -13,10 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using LanvaNo.ViewModel;
-using Jaldevo.Metadata.ViewModel;
-using Jaldevo.Metadata.ViewModel.Mail;
-using Jaldevo.Metadata.Windows;
-using Jaldevo.Metadata.Windows.Message;
 using LanvaNo.Types;
 
 namespace LanvaNo.Windows.Mail
@@ -29,21 +22,21 @@ namespace LanvaNo.Windows.Mail
     /// </summary>
     public static partial class MailWindowExtensions
     {
-        public static async Task MoveToFolder(this Window window, MailVM mailVM, List<MailMessageVM> messages, bool withThreadMails = true)
+        public static async Task MoveToFolderAsync(this Window window, MailVM mailVM, List<MailMessageVM> messages, bool withThreadMails = true)
         {
             var parentAccountVM = window.ShowMailFolderListWindow(mailVM, messages);
             if (parentAccountVM == null)
                 return;
 
             // showStatusMessage is off for moves started from a window dialog.
-            parentAccountVM.MoveToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, showStatusMessage: false, withThreadMails);
+            await parentAccountVM.MoveToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, showStatusMessage: false, withThreadMails);
         }
 
-        public static async Task MoveToFolder(this Window window, MailVM mailVM, MailMessageVM message, bool withThreadMails = true)
+        public static async Task MoveToFolderAsync(this Window window, MailVM mailVM, MailMessageVM message, bool withThreadMails = true)
         {
             // Wraps the single message in a list so it goes through the same owner and dialog
             // checks as a multi-selection.
-            await window.MoveToFolder(mailVM, new List<MailMessageVM>() { message }, withThreadMails);
+            await window.MoveToFolderAsync(mailVM, new List<MailMessageVM>() { message }, withThreadMails);
         }
 
         public static async Task MoveSpamMails(this Window window, MailVM mailVM, List<MailMessageVM> messages, bool withThreadMails = true)
@@ -56,7 +49,7 @@ namespace LanvaNo.Windows.Mail
                 return;
 
             // Unlike the folder-dialog path, this call does not pass showStatusMessage.
-            spamFolder.MoveToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, withThreadMails);
+            await spamFolder.MoveToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, withThreadMails);
         }
 
         public static async Task MoveSpamMail(this Window window, MailVM mailVM, MailMessageVM message, bool withThreadMails = true)
@@ -64,17 +57,17 @@ namespace LanvaNo.Windows.Mail
             await window.MoveSpamMails(mailVM, new List<MailMessageVM>() { message }, withThreadMails);
         }
 
-        public static async Task CopyToFolder(this Window window, MailVM mailVM, List<MailMessageVM> messages, bool withThreadMails = true)
+        public static async Task CopyToFolderAsync(this Window window, MailVM mailVM, List<MailMessageVM> messages, bool withThreadMails = true)
         {
             MailFolderVM folder = window.ShowMailFolderListWindow(mailVM, messages);
             if (folder == null)
                 return;
-            folder.CopyToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, showStatusMessage: false, withThreadMails);
+            await folder.CopyToFolder(MessageDataViewerFactory.CreateWithMail(mailVM), messages, showStatusMessage: false, withThreadMails);
         }
 
-        public static async Task CopyToFolder(this Window window, MailVM mailVM, MailMessageVM message, bool withThreadMails = true)
+        public static async Task CopyToFolderAsync(this Window window, MailVM mailVM, MailMessageVM message, bool withThreadMails = true)
         {
-            await window.CopyToFolder(mailVM, new List<MailMessageVM>() { message }, withThreadMails);
+            await window.CopyToFolderAsync(mailVM, new List<MailMessageVM>() { message }, withThreadMails);
         }
 
         public static async Task ApplyNewLabel<T>(this Window window, List<T> targetMessages) where T : MessageBaseVM
@@ -170,7 +163,7 @@ namespace LanvaNo.Windows.Mail
             if (folderListWindow.ShowDialog() != true)
                 return null;
 
-            return folderListWindow.SelectedFolder;
+            return folderListWindow.SelectedFolderVM;
         }
 
         /// <summary>
@@ -202,7 +195,7 @@ namespace LanvaNo.Windows.Mail
             // Skips the sent and trash lookup when threads aren't wanted, or when it's a single
             // message with no labels outside an Important folder. In that case the caller's own
             // list comes back, not a copy.
-            if (!withThreadMails || (messages.Count == 1 && messages.SelectMany(x => x.AllLabels).Count() == 0 && messages.FirstOrDefault().Folder.GetConnectedServiceFolderType() != FolderType.Important))
+            if (!withThreadMails || (messages.Count == 1 && messages.SelectMany(x => x.AllLabels).Count() == 0 && messages.FirstOrDefault().Folder.GetConnectedServiceFolderType() != MailFolderType.Important))
             {
                 return messages;
             }
@@ -221,7 +214,7 @@ namespace LanvaNo.Windows.Mail
                 {
                     // Related mail is looked for by subject and by this message's address as
                     // recipient. Only the first Sent folder of the owner account is searched.
-                    var folder = message.GetOwnerAccountVM().GetAllMailFolders().FirstOrDefault(mf => mf.FolderFilter.NativeType == (int)NativeMailFolderType.Sent);
+                    var folder = message.GetOwnerAccountVM().GetAllMailFolders().FirstOrDefault(mf => mf.FolderType == MailFolderType.Sent);
                     if (folder == null)
                         continue;
                     MailMessageFilter filter = new MailMessageFilter();
@@ -241,7 +234,7 @@ namespace LanvaNo.Windows.Mail
 
                     // If the account has no Trash folder, the loop moves to the next message. Sent
                     // results already gathered for this message are kept.
-                    folder = message.GetOwnerAccountVM().GetAllMailFolders().FirstOrDefault(mf => mf.FolderFilter.NativeType == (int)NativeMailFolderType.Trash);
+                    folder = message.GetOwnerAccountVM().GetAllMailFolders().FirstOrDefault(mf => mf.FolderType == MailFolderType.Trash);
                     if (folder == null)
                         continue;
                     filter = new MailMessageFilter();
@@ -262,9 +255,9 @@ namespace LanvaNo.Windows.Mail
             return allMails;
         }
 
-        private static async Task<LabelEditForm> ShowLabelFormAsync(Window window, IEnumerable<MessageBaseVM> messages)
+        private static async Task<MailLabelEditWindow> ShowLabelFormAsync(Window window, IEnumerable<MessageBaseVM> messages)
         {
-            var window2 = new LabelEditForm(null, MessageDataViewerFactory.CreateWithMail(MailVM), new List<MessageBaseVM>(messages));
+            var window2 = new MailLabelEditWindow(null, MessageDataViewerFactory.CreateWithMail(MailVM), new List<MessageBaseVM>(messages));
             window.Adapt(window2);
             _ = window2.ShowDialog();
             // A cancelled form gives null, so the caller does not read a label from it.
