@@ -169,6 +169,22 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task CirculationsDroppedOnAFolderMoveThere()
+        {
+            var tab = OpenTab();
+            var target = await tab.BaseFolderVM.CreateChildFolder("Owners");
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "Spot cargo", "", null, Contacts("a@example.test"));
+
+            await tab.MoveCirculationItems(target, new List<CirculationItemVM> { item });
+            Assert.Empty(tab.FocusedFolderVM.CirculationList);
+            var reopened = OpenTab();
+            var owners = reopened.TreeViewItemsSource.Single(f => f.Title == "Owners");
+            await reopened.SetFocusedFolderVM(owners);
+            Assert.Equal("Spot cargo", owners.CirculationList.Single().Circulation.Subject);
+        }
+
+        [Fact]
         public async Task DraftListPagesThroughTheFolderDrafts()
         {
             var tab = OpenTab();

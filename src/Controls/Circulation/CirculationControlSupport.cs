@@ -82,6 +82,18 @@ namespace LanvaNo.Controls.Circulation
         }
     }
 
+    /// <summary>Runs a command of the circulation tab over the control, with a "please wait" window.</summary>
+    public static class CirculationCommandRunner
+    {
+        /// <summary>Reload reads the focused folder's circulations and drafts again.</summary>
+        public static Task RunAsync(FrameworkElement control, CirculationCommandKind kind, string message)
+        {
+            if (kind != CirculationCommandKind.Reload || control.DataContext is not LanvaNo.ViewModel.Circulation.CirculationVM circulationVM)
+                return Task.CompletedTask;
+            return LoadingHelper.RunAsync(control, () => circulationVM.SetFocusedFolderVM(circulationVM.FocusedFolderVM), message);
+        }
+    }
+
     public static class MailUtils
     {
         /// <summary>Opens the compose window for a new circulation under the folder, in front.</summary>
