@@ -2,6 +2,7 @@ using Jaldevo.App.Web;
 using LanvaNo.Types.Project;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -64,6 +65,15 @@ namespace LanvaNo.ViewModel.Project
             ProjectVM.Store.Save();
             RaisePropertyChanged(nameof(Tag));
             return PublishAsync();
+        }
+
+        /// <summary>The folders from the tree's root down to the project, then the project.</summary>
+        public List<ProjectTreeBaseVM> GetPathList()
+        {
+            var path = new List<ProjectTreeBaseVM> { this };
+            for (var folder = ParentVM; folder != null; folder = folder.ParentVM)
+                path.Insert(0, folder);
+            return path;
         }
 
         /// <summary>Reads the project's comments from the server and threads them.</summary>

@@ -149,7 +149,8 @@ namespace LanvaNo.ViewModel.Project
 
         /// <summary>
         /// Keeps the mails in the project, as the mail tab hands them on; a mail the project holds
-        /// already (the same message id, or the same account, folder and UID) is left out. Gives
+        /// already (the same message id, or the same account, folder and UID) is left out;
+        /// a mail in no account (a circulation's) is told apart by its message id alone. Gives
         /// the project mails added.
         /// </summary>
         public async Task<List<ProjectMessageVM>> AddMailsAsync(ProjectItemVM projectItemVM, IEnumerable<ProjectMail> mails)
@@ -158,7 +159,7 @@ namespace LanvaNo.ViewModel.Project
             foreach (var mail in mails)
             {
                 if (projectItemVM.Item.Mails.Any(m => (mail.MessageId != null && m.MessageId == mail.MessageId)
-                    || (m.AccountId == mail.AccountId && m.FolderName == mail.FolderName && m.Uid == mail.Uid)))
+                    || (mail.AccountId != null && m.AccountId == mail.AccountId && m.FolderName == mail.FolderName && m.Uid == mail.Uid)))
                     continue;
                 mail.DateSent = DateTime.Now;
                 projectItemVM.Item.Mails.Add(mail);
@@ -170,6 +171,26 @@ namespace LanvaNo.ViewModel.Project
             await projectItemVM.PublishAsync();
             return added;
         }
+
+        /// <summary>
+        /// The copy window's move of project mails into another project: with copy the mails stay
+        /// in the projects they came from too.
+        /// </summary>
+        public Task MoveMessagesToFolderAsync(ProjectItemVM target, List<ProjectMessageVM> messages, bool copy, bool includeAttachments) =>
+            ProjectMessageSaveHelper.MoveOrCopyToProject(this, target, messages, !copy, includeAttachments);
+
+        /// <summary>
+        /// Keeps circulation mails in the project: they are in no mail account, so the project
+        /// keeps the circulation's subject, sender and sending date, one mail per member and round.
+        /// </summary>
+        public Task<List<ProjectMessageVM>> AddCirculationMessagesAsync(ProjectItemVM target, IEnumerable<Circulation.CirculationMessageVM> messages, bool includeAttachments) =>
+            AddMailsAsync(target, messages.Select(message => new ProjectMail
+            {
+                MessageId = $"circulation/{message.Circulation.Id}/{message.SendData.Round}/{message.To}",
+                Subject = message.Subject,
+                Sender = message.From,
+                Date = message.SentAt,
+            }));
 
         /// <summary>Takes mails out of the project.</summary>
         public async Task RemoveMailsAsync(ProjectItemVM projectItemVM, IEnumerable<ProjectMessageVM> messages)

@@ -236,6 +236,25 @@ namespace LanvaNo.Tests
             await partnerVM.LoadSharedAsync();
             Assert.Single(partnerVM.ProjectItemVMs);
         }
+
+        /// <summary>The copy window: project mails copied (they stay where they were too) or moved, a circulation's mails kept one per member.</summary>
+        [Fact]
+        public async Task CopyToProject_CopiesOrMovesMailsAndKeepsCirculationMails()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var source = await NewProject(vm, "Cape Iron Ore");
+            var target = await NewProject(vm, "Grain");
+            await vm.AddMailsAsync(source, new[] { Mail(1, "Capesize open Qingdao"), Mail(2, "Firm offer") });
+
+            await vm.MoveMessagesToFolderAsync(target, source.MessageList.Take(1).ToList(), true, false);
+            await vm.MoveMessagesToFolderAsync(target, source.MessageList.Skip(1).ToList(), false, false);
+            var circulation = new Types.Circulation.Circulation { Id = 7, From = "broker@example", Subject = "Open tonnage" };
+            await vm.AddCirculationMessagesAsync(target, new[] { "a@owners.example", "b@owners.example" }
+                .Select(to => new ViewModel.Circulation.CirculationMessageVM(circulation, new Types.Circulation.CirculationSendData { Email = to, Round = 1 })), false);
+
+            Assert.Equal(new[] { "Capesize open Qingdao" }, source.MessageList.Select(m => m.Title));
+            Assert.Equal(new[] { "Capesize open Qingdao", "Firm offer", "Open tonnage", "Open tonnage" }, target.MessageList.Select(m => m.Title));
+        }
     }
 }
 

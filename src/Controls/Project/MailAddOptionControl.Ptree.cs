@@ -19,6 +19,19 @@ namespace LanvaNo.Controls.Project
             panel.Children.Add(cbMove);
             panel.Children.Add(cbIncludeAttachments);
             Content = panel;
+            cbMove.IsChecked = savedMove;
+            cbIncludeAttachments.IsChecked = savedIncludeAttachments;
+        }
+
+        private static bool savedMove;
+
+        private static bool savedIncludeAttachments;
+
+        /// <summary>Keeps the two choices: the next option control opens with them.</summary>
+        public void SaveSettings()
+        {
+            savedMove = IsMoveChecked;
+            savedIncludeAttachments = IsIncludeAttachmentsChecked;
         }
 
         public bool IsMoveChecked => cbMove.IsChecked == true;

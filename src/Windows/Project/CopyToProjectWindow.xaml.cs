@@ -20,7 +20,7 @@ namespace LanvaNo.Windows.Project
         private bool isAddingMails;
 
         public CopyToProjectWindow(ProjectVM projectVM, List<ViewModel.MessageBaseVM> messageVMList,
-            App.Windows.WindowPosition windowPosition)
+            Jaldevo.App.Windows.WindowPosition windowPosition)
         {
             this.projectVM = projectVM ?? throw new ArgumentNullException(nameof(projectVM));
             this.messageVMList = messageVMList;
@@ -29,7 +29,7 @@ namespace LanvaNo.Windows.Project
             // Set after InitializeComponent, since ptcFolders exists only from then on.
             ptcFolders.DataContext = projectVM;
             ptcFolders.ItemsSource = projectVM.ProjectItemVMs;
-            windowPosition.Apply(this);
+            windowPosition.ApplyTo(this);
         }
 
         private async void SbOK_Click(object sender, RoutedEventArgs e)
@@ -69,8 +69,8 @@ namespace LanvaNo.Windows.Project
                 throw new InvalidOperationException("선택된 항목이 없습니다.");
             }
 
-            bool copyChildProject = pmaocAddOption.IsCopyChildProject;
-            bool copyAttachmentFile = pmaocAddOption.IsCopyAttachmentFile;
+            bool copyChildProject = !pmaocAddOption.IsMoveChecked;
+            bool copyAttachmentFile = pmaocAddOption.IsIncludeAttachmentsChecked;
 
             // The message kind is decided by the first element only, so the list must hold one
             // kind; a mixed list makes Cast throw. An empty list falls through to false.
@@ -85,11 +85,11 @@ namespace LanvaNo.Windows.Project
                 await App.GlobalVM.MailVM.CopyMessageToProjectFolderAsync(projectFolderVM,
                     messageVMList.Cast<MailMessageVM>(), copyChildProject, copyAttachmentFile);
             }
-            else if (messageVMList.FirstOrDefault() is CirculationMessageVM circulationMessageVM)
+            else if ((object)messageVMList.FirstOrDefault() is CirculationMessageVM)
             {
-                // Circulation messages go through the ProjectVM of the first message, not this
-                // window's projectVM, and the subproject option is not passed.
-                await circulationMessageVM.ProjectVM.AddMailMessagesToFolderAsync(projectFolderVM,
+                // Circulation messages are kept from the circulation's own data (they are in no
+                // mail account), and the subproject option is not passed.
+                await projectVM.AddCirculationMessagesAsync(projectFolderVM,
                     messageVMList.Cast<CirculationMessageVM>().ToList(), copyAttachmentFile);
             }
             else

@@ -1,0 +1,17 @@
+using LanvaNo.ViewModel.Project;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace LanvaNo.ViewModel.Mail
+{
+    /// <summary>What the project windows ask of the mail view model.</summary>
+    public partial class MailVM
+    {
+        /// <summary>
+        /// Keeps the mails in the project (the copy window); the project refers to each mail in
+        /// its folder, so copied or not, the mail stays there.
+        /// </summary>
+        public Task CopyMessageToProjectFolderAsync(ProjectItemVM target, IEnumerable<MailMessageVM> messages, bool copy, bool includeAttachments) =>
+            MailMessageSaveHelper.MoveOrCopyToProject(null, target, messages, !copy, includeAttachments);
+    }
+}
