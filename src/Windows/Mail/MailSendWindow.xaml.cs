@@ -164,10 +164,10 @@ public partial class MailSendWindow : BaseWindow
 		{
 			return;
 		}
-		// Only starts a new save once the previous one has finished successfully. If that save is
-		// still running, or has faulted or been cancelled, the timer is re-armed instead, so the
-		// auto-save retries on the next interval rather than overlapping the earlier one.
-		if (!autoSaveTask.IsCompletedSuccessfully)
+		// Only starts a new save once the previous one has finished. While that save is still
+		// running, the timer is re-armed instead, so the auto-save comes on the next interval
+		// rather than overlapping the earlier one; a save that failed is tried again.
+		if (!autoSaveTask.IsCompleted)
 		{
 			RestartAutoSaveTimer();
 			return;
