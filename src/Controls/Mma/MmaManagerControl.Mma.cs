@@ -29,6 +29,16 @@ namespace LanvaNo.Controls.Mma
 
         protected override string PageUrl => BuildPageUrl();
 
+        /// <summary>Runs the main window's command on the tab: OpenModeRefresh shows the cards afresh.</summary>
+        public void ExecuteCommand(string command, object parameter)
+        {
+            if (command == ControlViewModel.OpenModeRefresh)
+                RefreshCards();
+        }
+
+        /// <summary>Tells the page of a notice (the main window's notices of the analysis).</summary>
+        public void Notify(string messageType, object data) => PostMessage(messageType, data);
+
         private CardManager CardManager => MessagesExtension.GetService<CardPageVM>().CardManagerVM.CardManager;
 
         protected override void SubscribeCardEvents()
@@ -89,5 +99,14 @@ namespace LanvaNo.Controls.Mma
             }
             return value as ApiResult ?? ApiResult.Success(value);
         }
+    }
+}
+
+namespace LanvaNo.Controls.Mma
+{
+    /// <summary>The commands that the main window runs on a tab's control.</summary>
+    public static class ControlViewModel
+    {
+        public const string OpenModeRefresh = "OpenModeRefresh";
     }
 }
