@@ -191,6 +191,20 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task ACardsAddresses_AreSavedAsContacts_KnownOnesRenamedOnlyWhenOverwriting()
+        {
+            var book = new LanvaNo.ViewModel.Contacts.AddressBookVM();
+            await book.CreateContact(new LanvaNo.Types.Contacts.Contact { Pid = "ops@owner.example", Name = "Ops" }, null);
+
+            await viewModel.SaveExtractContactDataToAddressBook("Owner Ltd", new List<string> { "ops@owner.example", "chart@owner.example" }, MmaManagerVM.INFO_EMAIL_CAPTION, "", false, null, null, "", "", book);
+            Assert.Equal(new[] { ("chart@owner.example", "Owner Ltd"), ("ops@owner.example", "Ops") },
+                (await book.GetContacts(null)).Select(c => (c.Pid, c.Name)).OrderBy(c => c.Pid));
+
+            await viewModel.SaveExtractContactDataToAddressBook("Owner Ltd", new List<string> { "ops@owner.example" }, MmaManagerVM.INFO_EMAIL_CAPTION, "", true, null, null, "", "", book);
+            Assert.Equal("Owner Ltd", (await book.GetContacts(null)).Single(c => c.Pid == "ops@owner.example").Name);
+        }
+
+        [Fact]
         public async Task TonnageHistory_ListsAVesselsOpenings_NewestFirst_AndUnknownRequestsAreRefused()
         {
             await Analyze("MV BETA", "MV BETA 63,500 DWT open Qingdao 2026-12-18");
