@@ -185,6 +185,21 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task InformationCardKeepsTheReplySwitchAndHandsEachMemberMailToTheProjectCopy()
+        {
+            var tab = OpenTab();
+            var item = await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Open tonnage", "", null, Contacts("a@example.test", "b@example.test"));
+
+            await item.ModifyCirculationNoticeCHAsync();
+            Assert.True(item.IsAutoReceiveMail);
+            Assert.True(new CirculationManager(folder).GetCirculations(item.Circulation.FolderId).Single().IsAutoReceiveMail);
+
+            var mails = item.CurrentItem.Messages;
+            Assert.Equal(new[] { "a@example.test", "b@example.test" }, mails.Select(m => m.To));
+            Assert.All(mails, m => Assert.Equal(Types.Enums.MessageDirectionEnum.Outbound, m.Direction));
+        }
+
+        [Fact]
         public async Task DraftListPagesThroughTheFolderDrafts()
         {
             var tab = OpenTab();

@@ -96,7 +96,7 @@ namespace LanvaNo.Controls.Circulation
                     messageVMs.AddRange(replyMessageVMs);
                 }
 
-                Window projectCopyWindow = new ProjectMessageCopyWindow(ViewModelLocator.Instance.PortalProject, messageVMs) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
+                Window projectCopyWindow = new LanvaNo.Windows.Project.CopyToProjectWindow(ViewModelLocator.Instance.PortalProject, messageVMs, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
                 // Shown modally, unlike the history and compose windows, which are modeless.
                 projectCopyWindow.ShowDialog();
             }
