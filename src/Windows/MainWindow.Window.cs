@@ -115,6 +115,7 @@ namespace LanvaNo.Windows
         {
             CreateBuiltTabControls();
             TiMailAnalyzer.Content = new LanvaNo.Controls.Mma.MmaManagerControl();
+            TiCirculation.Content = CreateCirculationTab();
         }
 
         /// <summary>The controls of the tabs whose areas are in the build: schedule, cards, contacts, vessels.</summary>
