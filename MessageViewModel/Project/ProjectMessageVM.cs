@@ -1,7 +1,11 @@
 using Jaldevo.App.Web;
+using LanvaNo.Types.Mail;
 using LanvaNo.Types.Project;
+using LanvaNo.ViewModel.Mail;
+using MimeKit;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Project
@@ -32,6 +36,35 @@ namespace LanvaNo.ViewModel.Project
         public bool Seen => Model.Seen;
 
         public bool Starred => Model.Starred;
+
+        private MailMessageBody mailBody;
+
+        /// <summary>The mail as its account holds it, once read (LoadMailBody).</summary>
+        public override MailMessageBody MailBody => mailBody;
+
+        /// <summary>
+        /// Reads the mail from its folder in its account; a mail in no account of the program (a
+        /// circulation's, or its account removed) has what the project keeps of it.
+        /// </summary>
+        public override async Task LoadMailBodyAsync(string charsetName = null)
+        {
+            var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
+            if (account == null)
+            {
+                mailBody = new MailMessageBody { From = Model.Sender, Subject = Model.Subject, Content = "" };
+                return;
+            }
+            var message = await MailService.Instance.GetMessageAsync(account, Model.FolderName, Model.Uid.ToString());
+            var part = message.BodyParts.OfType<TextPart>().Where(text => !text.IsAttachment).OrderBy(text => text.IsHtml ? 0 : 1).FirstOrDefault();
+            mailBody = new MailMessageBody
+            {
+                From = message.From.ToString(),
+                Subject = message.Subject,
+                Content = part?.Text ?? "",
+                IsHtml = part?.IsHtml ?? false,
+                Charset = part?.ContentType.Charset,
+            };
+        }
 
         /// <summary>Marks the mail read or unread; the users of a shared project see it in its activity.</summary>
         public async Task SetSeenAsync(bool seen)

@@ -307,6 +307,9 @@ namespace LanvaNo.Tests
                 Assert.Equal((account.Sid, folder.FullName, message.Subject, "owner@ship.test"), (kept.AccountId, kept.FolderName, kept.Subject, kept.Sender));
             }
             Assert.Equal(2, (await folder.GetMessagesAsync()).Count);
+            var projectMail = project.MessageList.First();
+            await projectMail.LoadMailBody(false);
+            Assert.Equal((projectMail.Model.Subject, "Open 20 Dec"), (projectMail.MailBody.Subject, projectMail.MailBody.Content.Trim()));
         }
     }
 }

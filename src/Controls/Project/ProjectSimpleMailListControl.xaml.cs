@@ -191,16 +191,16 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            // The body is loaded only once per mail. Later hovers reuse the cached MessageBody and
+            // The body is loaded only once per mail. Later hovers reuse the cached MailBody and
             // skip the fetch.
-            if (mail.MessageBody == null)
+            if (mail.MailBody == null)
             {
-                await mail.GetMessageBodyAsync(false);
+                await mail.LoadMailBody(false);
             }
 
-            // Assigning the decoded text replaces the empty placeholder tooltip, so later hovers
-            // over this cell show the text without decoding again.
-            dockPanel.ToolTip = mail.MessageBody.Subject?.GetBASE64Decode() ?? string.Empty;
+            // Assigning the subject (read decoded) replaces the empty placeholder tooltip, so later
+            // hovers over this cell show it without reading the mail again.
+            dockPanel.ToolTip = mail.MailBody.Subject ?? string.Empty;
         }
 
         #endregion
