@@ -16,7 +16,7 @@ namespace LanvaNo.Dialogs
             {
                 // Read live from the option control; only meaningful after Yes, since BtnYes_Click
                 // commits the control's choice first.
-                return this.pmaocOption.StartWithThreads;
+                return this.pmaocOption.WithThreadMails;
             }
         }
 
@@ -41,7 +41,7 @@ namespace LanvaNo.Dialogs
         {
             // Commit the option control's settings before closing, so WithThreads and
             // AutoReceiveThreadMails reflect the confirmed choice.
-            this.pmaocOption.ConfirmSetting();
+            this.pmaocOption.SaveSettings();
             this.DialogResult = true;
         }
 
