@@ -51,7 +51,7 @@ namespace LanvaNo.ViewModel.Project
             var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
             if (account == null)
             {
-                mailBody = new MailMessageBody { From = Model.Sender, Subject = Model.Subject, Content = "" };
+                mailBody = new MailMessageBody { From = Model.Sender, Subject = Model.Subject, Html = "", IsHtml = false };
                 return;
             }
             var message = await MailService.Instance.GetMessageAsync(account, Model.FolderName, Model.Uid.ToString());
@@ -60,7 +60,7 @@ namespace LanvaNo.ViewModel.Project
             {
                 From = message.From.ToString(),
                 Subject = message.Subject,
-                Content = part?.Text ?? "",
+                Html = part?.Text ?? "",
                 IsHtml = part?.IsHtml ?? false,
                 Charset = part?.ContentType.Charset,
             };

@@ -309,7 +309,7 @@ namespace LanvaNo.Tests
             Assert.Equal(2, (await folder.GetMessagesAsync()).Count);
             var projectMail = project.MessageList.First();
             await projectMail.LoadMailBody(false);
-            Assert.Equal((projectMail.Model.Subject, "Open 20 Dec"), (projectMail.MailBody.Subject, projectMail.MailBody.Content.Trim()));
+            Assert.Equal((projectMail.Model.Subject, "Open 20 Dec"), (projectMail.MailBody.Subject, projectMail.MailBody.Html.Trim()));
         }
     }
 }
