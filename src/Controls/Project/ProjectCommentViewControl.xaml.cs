@@ -107,8 +107,8 @@ namespace LanvaNo.Controls.Project
         {
             InitializeComponent();
 
-            // The browser's CommentChanged is passed on as DeleteButtonClick.
-            commentBrowser.CommentChanged += (s, commentVM) => OnDeleteButtonClick(s, commentVM);
+            // The browser's DeleteButtonClick is passed on as DeleteButtonClick.
+            commentBrowser.DeleteButtonClick += (s, commentVM) => OnDeleteButtonClick(s, commentVM);
             commentBrowser.CommentSaved += (s, comment) => OnCommentSaved(s, comment);
 
             // Applies the collapsed height before any comment is set.
@@ -302,7 +302,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            var addRelatedMessageList = win.SelectedMailList
+            var addRelatedMessageList = win.SelectedItems
                 .Select(x => x.Message.CreateProjectCommentMessageRelation())
                 .ToList();
 

@@ -227,7 +227,7 @@ public partial class ProjectInfoControl
     /// </summary>
     private void UpdateProgress()
     {
-        ppcProgress.UpdateProgress();
+        ppcProgress.Refresh();
     }
 
     /// <summary>
