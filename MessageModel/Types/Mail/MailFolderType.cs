@@ -23,6 +23,8 @@ namespace LanvaNo.Types.Mail
         OutboxFolder,
         JournalFolder,
         NotesFolder,
+        // Gmail's folder of the mails it rates important.
+        Important,
         UserCreate = Normal,
         Default = Normal,
     }
