@@ -29,6 +29,11 @@ namespace LanvaNo.ViewModel
             SignInVM.Password = null;
         }
 
+        /// <summary>Shows an error and sends its report; the program sets how (the crash report dialog).</summary>
+        public static Action<Exception> ErrorReporter { get; set; }
+
+        public void ShowErrorMessageAndLogSend(Exception exception) => ErrorReporter?.Invoke(exception);
+
         /// <summary>After a new sign-in, the mail accounts' folders are read again.</summary>
         public void RefreshAfterSignIn() => _ = MailVM?.LoadAsync();
     }

@@ -9,11 +9,16 @@ namespace LanvaNo
         /// <summary>The main window that is open, or null before sign-in.</summary>
         public static MainWindow MainWindowInstance => Current?.MainWindow as MainWindow;
 
+        /// <summary>What the command line names, until the main window opens it.</summary>
+        private StartArgument startArgument;
+
         private void ShowMainWindow(PortalVM portalVM)
         {
             // The schedule tab opens the options through the mail view model's hook.
             ViewModel.Mail.MailVM.OptionWindowOpener = (mailVM, account, owner, page)
                 => OptionWindow.ShowDialog(mailVM, account, owner as System.Windows.Window, (OptionPage)page);
+
+            PortalVM.ErrorReporter = exception => new Dialogs.MessageCrashReportDialog().ShowReport(exception);
 
             var window = new MainWindow(portalVM);
             MainWindow = window;
@@ -25,6 +30,12 @@ namespace LanvaNo
                     Dispatcher.BeginInvoke(() => SignInAndShowMainWindow(canSignInAuto: false));
             };
             window.Show();
+
+            // What the command line names opens once, in the first main window.
+            var argument = startArgument;
+            startArgument = null;
+            if (argument != null)
+                _ = window.OpenStartArgumentAsync(argument);
         }
     }
 }

@@ -17,6 +17,7 @@ namespace LanvaNo
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            startArgument = StartArgument.Parse(e.Args);
             SignInAndShowMainWindow(canSignInAuto: true);
         }
 

@@ -120,8 +120,8 @@ namespace LanvaNo.Windows
         private void CreateBuiltTabControls()
         {
             TiSchedule.Content = new ScheduleManagerControl();
-            TiCardManager.Content = new CardManagerControl();
-            TiContact.Content = new AddressBookControl();
+            GetCardControl();
+            GetAddressBookControl();
             TiVesselManager.Content = new VesselControl();
         }
 
@@ -199,6 +199,24 @@ namespace LanvaNo.Windows
         {
             CheckTabButtonOf(tab);
             TcMain.SelectedItem = tab;
+        }
+
+        /// <summary>
+        /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
+        /// schedule, which then fetches it. Mail files and mailto: links open through the mail
+        /// pieces (.4) when they join.
+        /// </summary>
+        public async Task OpenStartArgumentAsync(StartArgument argument)
+        {
+            switch (argument.Kind)
+            {
+                case StartArgumentKind.Webcal:
+                    ShowScheduleTab();
+                    var schedule = MessageLauncher.ViewModelFactory.GetInstance().ScheduleManagerVM;
+                    await schedule.SaveSubscriptionAsync(argument.Value, System.Drawing.Color.SteelBlue, new Uri(argument.Value).Host);
+                    await schedule.ScheduleSubscribeSynchronize();
+                    break;
+            }
         }
 
         /// <summary>The signed-in user's sign-in.</summary>

@@ -1,6 +1,5 @@
 using DevExpress.XtraScheduler;
 using LanvaNo.Controls;
-using Jaldevo.App.Message;
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
 using LanvaNo.Controls.Card;
@@ -9,23 +8,15 @@ using LanvaNo.Controls.Contacts;
 using LanvaNo.Controls.Vessel;
 using LanvaNo.Types;
 using System;
-using System.Windows.Forms;
-using Jaldevo.App.Extensions;
 using LanvaNo;
-using LanvaNo.Controls.Global;
-using Jaldevo.MessageCore.Sockets;
-using Jaldevo.MessageCore.Sockets.Messages;
-using LanvaNo.Settings;
 using LanvaNo.Controls.Mail;
 using LanvaNo.Types.Card;
-using LanvaNo.Controls.Card.Mail;
 using System.Windows.Controls;
 using LanvaNo.Types.Contacts;
 using System.Collections.Generic;
 using DevExpress.Mvvm;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.ViewModel.Promotion;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.Types.Vessel;
 using LanvaNo.Types.Mma;
@@ -39,7 +30,9 @@ using LanvaNo.Extensions;
 
 namespace LanvaNo.Windows {
     public partial class MainWindow : BaseWindow {
+#if MAILCONTROL
         internal MailControl mailControl;
+#endif
 
         /// <summary>
         /// Creates the card tab's control on first use only; once TiCardManager.Content is set,
@@ -55,7 +48,9 @@ namespace LanvaNo.Windows {
 
                     // The mail control is handed over before the control is placed in the tab, so
                     // its handlers can already reach it.
+#if MAILCONTROL
                     instance.SetMailControl(mailControl);
+#endif
 
                     instance.SendButtonClicked += CardManagerControl_SendButtonClicked;
                     instance.OnShowMail += CardManagerControl_OnShowMail;
@@ -74,11 +69,15 @@ namespace LanvaNo.Windows {
         async void CardManagerControl_OnShowMail(object sender, (CardMailInfo CardMailInfo, ICardItem CardItemVM) cardMailInfo) {
             // A card mail entry with no MailId has nothing to open, so the handler leaves the
             // current tab unchanged.
+#if MAILCONTROL
             if (cardMailInfo.CardMailInfo.MailId.HasValue == false) {
                 return;
             }
+#endif
 
+#if MAILCONTROL
             mailControl.OpenMail(cardMailInfo.CardMailInfo.Folder, cardMailInfo.CardMailInfo.MailId.Value);
+#endif
             ShowTab(TiMail);
         }
 
@@ -89,7 +88,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if MAILSENDWINDOW
             GoToSendMailControl(this, selectedCardItemList);
+#endif
         }
 
         async void CardManagerControl_CirculationButtonClicked(object sender, List<ICardItem> selectedCardItemList) {
@@ -98,7 +99,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, selectedCardItemList);
+#endif
         }
 
         async void CardManagerControl_OnShowSentCardMail(object sender, CardMailItem cardMailItem) {
@@ -106,57 +109,29 @@ namespace LanvaNo.Windows {
             // loaded.
             ShowTab(TiMail);
 
+#if MAILCONTROL
             await viewModel.MailVM.ControlCentral.ShowMailItemVMAsync(cardMailItem.ToDatabaseItem().ToMailItemVM(viewModel.MailVM));
+#endif
         }
 
         async void CardManagerControl_NewVesselButtonClicked(object sender, TonnageItemVM cardItemVM) {
-            await CreateCardRelatedVessel(cardItemVM);
+            await CreateCardRelatedVessel(this.GetWindowPosition(), cardItemVM);
         }
 
         /// <summary>
-        /// Opens the vessel editor filled from the tonnage card and, after the dialog is accepted,
-        /// sends a create request to the server. A cancelled dialog returns without any network
-        /// call.
+        /// Opens the vessel editor filled from the tonnage card; the editor (VesselEditWindow) stores
+        /// the new vessel in the vessel list when the user saves it. A cancelled dialog stores
+        /// nothing.
         /// </summary>
-        public async Task CreateCardRelatedVessel(WindowPosition windowPosition, BaseTonnageItemVM baseCardItemVM) {
+        public async Task CreateCardRelatedVessel(WindowPosition windowPosition, TonnageItemVM baseCardItemVM) {
             try {
-                var item = new VesselItem();
+                var item = new Jaldevo.Types.Vessel();
 
                 item.UpdateByCardItem(baseCardItemVM);
 
-                var win = new VesselEditorWindow();
+                Vessel.VesselEditWindow.OpenAsDialog(item, this);
 
-                win.Init(item, windowPosition);
-
-                // ShowDialog returns bool?, so only an explicit false stops here; a null result
-                // goes on to the request.
-                if (win.ShowDialog() == false) {
-                    return;
-                }
-
-                // Waits for the typed create response on the current connection's socket; a lost
-                // connection or a bad reply lands in the catch below.
-                var responseMessage = await RawMessage.WriteSerializableAndReceiveSerializable<VesselCreateResponseMessage>(Authenticator.CurrentConnection.SocketProgram, item.MakeRequestMessage(MmaMessageType.VesselCreateRequest));
-
-                switch (responseMessage.TotalResult) {
-                    case ResultType.Success:
-                        // On success the new VesselId is sent back in a sheet check request. This
-                        // line assumes a successful response always carries a VesselId, since
-                        // .Value throws when it is null.
-                        VesselItem.WriteToNetworkStream(Authenticator.CurrentConnection.SocketProgram.NetworkStream, new VesselSheetCheckVMRequestMessage(responseMessage.VesselId.Value));
-
-                        this.ShowMessageSuccessIfMessageExist(responseMessage);
-
-                        break;
-
-                    // DatabaseError and every other result share the error path, so a new result
-                    // type shows as an error unless it gets its own case.
-                    case ResultType.DatabaseError:
-                    default:
-                        this.ShowMessageErrorIfMessageExist(responseMessage);
-
-                        break;
-                }
+                await Task.CompletedTask;
             } catch (Exception exception) {
                 // Any exception in the dialog, the request or the reply gives the same "no
                 // response" message, then the exception is passed on to be shown and logged.
@@ -195,7 +170,9 @@ namespace LanvaNo.Windows {
                 Dispatcher.Invoke(() => {
                     var instance = new AddressBookControl();
 
+#if MAILCONTROL
                     instance.SetMailControl(mailControl);
+#endif
 
                     instance.NewCirculationWithContactsClicked += AddressBookControl_NewCirculationWithContactsClicked;
                     instance.NewCirculationWithGroupClicked += AddressBookControl_NewCirculationWithGroupClicked;
@@ -214,7 +191,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if MAILSENDWINDOW
             GoToSendMailControl(this, contactList);
+#endif
         }
 
         /// <summary>
@@ -236,7 +215,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if MAILSENDWINDOW
             GoToSendMailControl(this, group, contactList);
+#endif
         }
 
         async void AddressBookControl_NewCirculationWithContactsClicked(List<Contact> contactList) {
@@ -250,7 +231,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, contactList);
+#endif
         }
 
         async void AddressBookControl_NewCirculationWithGroupClicked(ContactGroup group, List<Contact> contactList) {
@@ -262,7 +245,9 @@ namespace LanvaNo.Windows {
                 return;
             }
 
+#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, group, contactList);
+#endif
         }
     }
 }

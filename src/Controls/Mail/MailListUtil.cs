@@ -30,7 +30,7 @@ namespace LanvaNo.Controls.Mail
         event Action DateChanged;
     }
 
-    internal static class MailUtil
+    internal static partial class MailUtil
     {
         /// <summary>The height of a row of the mail list, by which the scroll bar counts rows.</summary>
         public const double ItemHeight = 22;

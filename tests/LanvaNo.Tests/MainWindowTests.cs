@@ -1,0 +1,64 @@
+using Jaldevo.App.Web;
+using LanvaNo.ViewModel;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    public class MainWindowTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture server;
+
+        public MainWindowTests(ServerFixture server)
+        {
+            this.server = server;
+            server.NewProfile();
+        }
+
+        [Theory]
+        [InlineData("mailto:owner@example.com?subject=Fixture", StartArgumentKind.MailTo, "mailto:owner@example.com?subject=Fixture")]
+        [InlineData("webcal://calendar.example.com/holidays.ics", StartArgumentKind.Webcal, "https://calendar.example.com/holidays.ics")]
+        [InlineData("WEBCAL:calendar.example.com/a.ics", StartArgumentKind.Webcal, "https://calendar.example.com/a.ics")]
+        [InlineData("\"offer.EML\"", StartArgumentKind.MailFile, "offer.EML")]
+        [InlineData("project.neml", StartArgumentKind.ProjectMailFile, "project.neml")]
+        [InlineData("notes.txt", StartArgumentKind.None, null)]
+        public void CommandLine_IsReadIntoWhatItOpens(string arg, StartArgumentKind kind, string value)
+        {
+            var argument = StartArgument.Parse(new[] { "", arg });
+
+            Assert.Equal(kind, argument.Kind);
+            var expected = kind == StartArgumentKind.MailFile || kind == StartArgumentKind.ProjectMailFile ? Path.GetFullPath(value) : value;
+            Assert.Equal(expected, argument.Value);
+        }
+
+        [Fact]
+        public async Task SignOut_EndsTheSessionAndTheNextSignInIsTold()
+        {
+            var portal = new PortalVM(new PortalFactory());
+            var signIn = portal.SignInVM;
+            var signedIn = 0;
+            signIn.SignedIn += (sender, e) => signedIn++;
+            signIn.UserId = "broker";
+            signIn.Password = "secret";
+            await signIn.SignIn();
+
+            await portal.SignOut();
+
+            Assert.False(signIn.IsSignedIn);
+            Assert.Null(WebClient.GetInstance().SessionToken);
+            await signIn.SignIn();
+            Assert.Equal(2, signedIn);
+        }
+
+        /// <summary>The composition root as the portal takes it: the sign-in on the server's sign-in.</summary>
+        private class PortalFactory : IViewModelFactory
+        {
+            public PortalFactory() => SignInVM = new SignInVM(this);
+
+            public AuthManager AuthManager { get; } = new AuthManager();
+
+            public SignInVM SignInVM { get; }
+        }
+    }
+}
