@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using LanvaNo.Types;
 using LanvaNo.Types.Circulation;
 using LanvaNo.Types.Contacts;
 using LanvaNo.Types.LiteDB;
@@ -19,6 +20,7 @@ namespace LanvaNo.ViewModel.Circulation
         private string title;
         private CirculationItemVM selectedCirculation;
         private int totalCirculationCount;
+        private CirculationDraftMessageVM selectedMessageVM;
 
         public CirculationFolderVM(CirculationVM owner, CirculationFolder folder, CirculationFolderVM parent)
         {
@@ -32,7 +34,12 @@ namespace LanvaNo.ViewModel.Circulation
 
         public CirculationFolderVM ParentFolderVM { get; private set; }
 
+        public int Id => Folder.id;
+
         public int FieldKey => Folder.id;
+
+        /// <summary>Whether the folder's circulations and drafts could be read (LoadFailed when not).</summary>
+        public NodeStatusData Node { get; } = new NodeStatusData();
 
         public int ParentFieldKey => Folder.parentId ?? 0;
 
@@ -48,6 +55,9 @@ namespace LanvaNo.ViewModel.Circulation
         public int TotalCirculationCount { get => totalCirculationCount; private set => SetProperty(ref totalCirculationCount, value); }
 
         public CirculationItemVM SelectedCirculation { get => selectedCirculation; set => SetProperty(ref selectedCirculation, value); }
+
+        /// <summary>The draft that the draft list selected, shown beside it.</summary>
+        public CirculationDraftMessageVM SelectedMessageVM { get => selectedMessageVM; set => SetProperty(ref selectedMessageVM, value); }
 
         public CirculationDraftMessageManager DraftMessageMgr { get; } = new CirculationDraftMessageManager();
 
@@ -97,6 +107,7 @@ namespace LanvaNo.ViewModel.Circulation
             CirculationList.Clear();
             DraftMessageMgr.Messages.Clear();
             SelectedCirculation = null;
+            SelectedMessageVM = null;
             LoadMore(0);
             FetchMoreMessages(PageSize);
         }
@@ -150,7 +161,9 @@ namespace LanvaNo.ViewModel.Circulation
         public Task FetchMoreMessages(int count)
         {
             DraftMessageMgr.IsFetchingMessages = true;
-            foreach (var draft in owner.Manager.GetDrafts(Folder.id).Skip(DraftMessageMgr.MessageCount).Take(count))
+            var drafts = owner.Manager.GetDrafts(Folder.id);
+            DraftMessageMgr.TotalMessageCount = drafts.Count;
+            foreach (var draft in drafts.Skip(DraftMessageMgr.MessageCount).Take(count))
                 DraftMessageMgr.Messages.Add(new CirculationDraftMessageVM(this, draft));
             DraftMessageMgr.IsFetchingMessages = false;
             return Task.CompletedTask;
@@ -165,6 +178,8 @@ namespace LanvaNo.ViewModel.Circulation
             var existing = DraftMessageMgr.Messages.FirstOrDefault(m => m.Draft.Id == draft.Id);
             if (existing != null)
                 DraftMessageMgr.Messages.Remove(existing);
+            else
+                DraftMessageMgr.TotalMessageCount++;
             var draftVM = new CirculationDraftMessageVM(this, draft);
             DraftMessageMgr.Messages.Insert(0, draftVM);
             return Task.FromResult(draftVM);
@@ -172,8 +187,13 @@ namespace LanvaNo.ViewModel.Circulation
     }
 
     /// <summary>The drafts of a folder that the draft list shows.</summary>
-    public class CirculationDraftMessageManager
+    public class CirculationDraftMessageManager : ViewModelBase
     {
+        private int totalMessageCount;
+
+        /// <summary>How many drafts the folder holds, listed or not; the draft list pages up to it.</summary>
+        public int TotalMessageCount { get => totalMessageCount; set => SetProperty(ref totalMessageCount, value); }
+
         public ObservableCollection<CirculationDraftMessageVM> Messages { get; } = new ObservableCollection<CirculationDraftMessageVM>();
 
         public int MessageCount => Messages.Count;
