@@ -96,12 +96,14 @@ namespace LanvaNo.Windows
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             ApplyNotificationDuration();
+            StartDateUpdateTimer();
             ActivateDefaultTab();
         }
 
         /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
         private void MainWindow_Closed(object sender, EventArgs e)
         {
+            StopDateUpdateTimer();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
