@@ -1,16 +1,10 @@
-using DevExpress.Mvvm.POCO;
-using MessageViewModel.BackgroundTask;
-using JaldevoApp.Model;
 using LanvaNo.Model.Login;
-using LanvaNo.Types.Message;
+using LanvaNo.Dialogs.Alert;
 using LanvaNo.ViewModel.BackgroundTask;
+using LanvaNo.Windows.BackgroundTask;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Mail.MailTask;
-using LanvaNo.ViewModel.MailFolder;
-using LanvaNo.ViewModel.Message;
-using LanvaNo.ViewModel.Notice;
 using LanvaNo.ViewModel.Project;
-using JaldevoCore.Model.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,11 +13,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shell;
+#if PROJECTCONTROL
 using LanvaNo.ViewModel.Project.ProjectTask;
+#endif
+#if PROJECTCONTROL
 using LanvaNo.Model.Project;
-using LanvaNo.TaskV2;
+#endif
 using LanvaNo.Types.Mail;
-using LanvaNo.ViewModel.BackgroundTask.Tasks;
 
 namespace LanvaNo.Controls.BackgroundTask
 {
@@ -94,7 +90,7 @@ namespace LanvaNo.Controls.BackgroundTask
                 MessageAlert.Show(this, "Sending the mail was canceled.");
                 return false;
             }
-            else if (mailSendTaskVM.Status == BackgroundTaskStatus.Failed)
+            else if (mailSendTaskVM.Status == BackgroundTaskStatus.Fail)
             {
                 MessageAlert.Show(this, "Sending the mail failed.");
             }
@@ -102,13 +98,16 @@ namespace LanvaNo.Controls.BackgroundTask
             return false;
         }
 
+#if MAILCONTROL
         public async Task RunDeleteMail(MailAccountVM accountVM, MailFolder mailFolder, List<MailFilter> mailFilterList = null)
         {
             MailDeleteTaskVM mailDeleteTaskVM = accountVM.GetDeleteTaskVM(mailFolder, mailFilterList);
 
             await this.RunTask(mailDeleteTaskVM);
         }
+#endif
 
+#if PROJECTCONTROL
         public async Task RunAddMailToProject(ProjectItemVM projectItemVM, IEnumerable<MailMessageVM> mails, bool withThreads, bool? autoReceiveThreadingMail)
         {
             ProjectAddMailTaskVM projectAddMailTaskVM = projectItemVM.Root.GetProjectAddMailToTaskVM(projectItemVM, mails, withThreads, autoReceiveThreadingMail);
@@ -183,6 +182,7 @@ namespace LanvaNo.Controls.BackgroundTask
 
             await this.RunTask(backgroundTasks.ToArray());
         }
+#endif
 
         /// <summary>
         /// Shared runner for every public Run* method. The taskbar indicator stays busy while any
@@ -290,7 +290,7 @@ namespace LanvaNo.Controls.BackgroundTask
 
         private void ShowBackgroundTaskManagerWindow()
         {
-            Window.GetWindow(this).Show();
+            BackgroundTaskManagerWindow.ShowWindow(Window.GetWindow(this));
         }
         #endregion
     }

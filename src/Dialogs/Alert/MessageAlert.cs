@@ -6,7 +6,7 @@ namespace LanvaNo.Dialogs.Alert
     /// <summary>
     /// Tells the user something over a window of the program.
     /// </summary>
-    public static class MessageAlert
+    public static partial class MessageAlert
     {
         public static void ShowMessage(string message, Window owner, MessageDialogType type)
         {
