@@ -1,5 +1,8 @@
 using Jaldevo.App.Web;
 using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.BackgroundTask;
+using LanvaNo.ViewModel.Mail;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Xunit;
@@ -59,6 +62,47 @@ namespace LanvaNo.Tests
             public AuthManager AuthManager { get; } = new AuthManager();
 
             public SignInVM SignInVM { get; }
+        }
+    }
+}
+
+namespace LanvaNo.Tests
+{
+    public class BackgroundSendTests : IClassFixture<MailServersFixture>
+    {
+        private readonly MailServersFixture servers;
+
+        public BackgroundSendTests(MailServersFixture servers)
+        {
+            this.servers = servers;
+            servers.NewProfile();
+        }
+
+        [Fact]
+        public async Task MailSentAsABackgroundTask_TellsHowItEnded()
+        {
+            var register = new MailAccountRegisterVM();
+            servers.FillIn(register.MailAccount);
+            await register.InitSubmitTask("");
+            Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
+            var account = await new MailVM().AddAccountAndApplyMmaAsync(register.MailAccount, detectProtocol: true);
+            var manager = new BackgroundTaskManagerVM(null);
+
+            var sent = new MailSendVM(new List<MailAccountVM> { account }, account) { Subject = "Open tonnage" };
+            MailSendVM.AddAddresses(sent.MailTo, MailServersFixture.User);
+            var sendTask = sent.GetBackgroundTask();
+            await manager.Run(new List<IBackgroundTaskVM> { sendTask });
+
+            var refused = new MailSendVM(new List<MailAccountVM> { account }, account) { Subject = "Refused" };
+            MailSendVM.AddAddresses(refused.MailTo, "broker at lanvano");
+            var refusedTask = refused.GetBackgroundTask();
+            await manager.Run(new List<IBackgroundTaskVM> { refusedTask });
+
+            Assert.True(sent.IsSuccessful);
+            Assert.Equal(BackgroundTaskStatus.Success, sendTask.Status);
+            Assert.False(refused.IsSuccessful);
+            Assert.Equal(BackgroundTaskStatus.Fail, refusedTask.Status);
+            Assert.False(manager.IsAllCompleted);
         }
     }
 }
