@@ -15,12 +15,12 @@ namespace LanvaNo.ViewModel.Mail
 
         public override MailMessageBody MailBody => Message == null ? null : new MailMessageBody
         {
-            Html = Body,
+            Content = Body,
             From = From,
             Subject = Subject,
             IsHtml = IsHtmlBody,
             Charset = Message.BodyParts.OfType<TextPart>().FirstOrDefault(text => !text.IsAttachment)?.ContentType.Charset,
-            Attachments = Attachments.ToList(),
+            Attachments = Attachments,
             CalendarText = Message.BodyParts.OfType<TextPart>().FirstOrDefault(part => part.ContentType.IsMimeType("text", "calendar"))?.Text,
             ReplyStatus = MailStore.Active.ScheduleReplies.TryGetValue(GetHappenNo(), out var reply) ? reply : null,
         };

@@ -164,7 +164,7 @@ namespace LanvaNo.ViewModel.Mail
         {
             AddAddresses(MailTo, body.From);
             Subject = Prefixed("RE: ", body.Subject);
-            ReferenceHtml = "<blockquote>" + body.Html + "</blockquote>";
+            ReferenceHtml = "<blockquote>" + body.Content + "</blockquote>";
             IsModified = false;
             return Task.CompletedTask;
         }
@@ -173,7 +173,7 @@ namespace LanvaNo.ViewModel.Mail
         public Task CirculationContentForward(CirculationDraftMessageVM draft, MailMessageBody body)
         {
             Subject = Prefixed("FW: ", body.Subject);
-            ReferenceHtml = "<blockquote>" + body.Html + "</blockquote>";
+            ReferenceHtml = "<blockquote>" + body.Content + "</blockquote>";
             AddAttachments(body.Attachments);
             IsModified = false;
             return Task.CompletedTask;
@@ -238,31 +238,6 @@ namespace LanvaNo.ViewModel.Mail
         public List<string> Attachments { get; set; } = new List<string>();
     }
 
-    /// <summary>
-    /// A message's body: the text to quote in a reply or forward, and as the message view reads it
-    /// (HTML where the message has it, else text; its charset, its invitation and its attachments).
-    /// </summary>
-    public class MailMessageBody
-    {
-        public string From { get; set; }
-        public string Subject { get; set; }
-        public string Html { get; set; }
-
-        public bool IsHtml { get; set; } = true;
-
-        public string Charset { get; set; }
-
-        /// <summary>The invitation the message carries (its text/calendar part), null without one.</summary>
-        public string CalendarText { get; set; }
-
-        /// <summary>How the user answered the invitation, null before any answer.</summary>
-        public string ReplyStatus { get; set; }
-
-        /// <summary>Kept out of the page's answer: the page asks for an attachment by its index.</summary>
-        [Newtonsoft.Json.JsonIgnore]
-        public List<MailAttachment> Attachments { get; set; } = new List<MailAttachment>();
-    }
-
     /// <summary>A circulation draft's mail as the text to quote.</summary>
     public static class Corresponds
     {
@@ -271,8 +246,9 @@ namespace LanvaNo.ViewModel.Mail
             {
                 From = draft.Draft.From,
                 Subject = draft.Draft.Subject,
-                Html = draft.Draft.Body,
-                Attachments = withAttachments ? draft.Draft.Attachments.Select(path => new MailAttachment { Name = System.IO.Path.GetFileName(path), LocalPath = path }).ToList() : new List<MailAttachment>(),
+                Content = draft.Draft.Body,
+                IsHtml = true,
+                Attachments = withAttachments ? draft.Draft.Attachments.Select(f => new MailAttachment { Name = System.IO.Path.GetFileName(f), LocalPath = f }).ToList() : new List<MailAttachment>(),
             });
     }
 
