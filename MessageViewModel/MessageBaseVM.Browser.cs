@@ -67,6 +67,11 @@ namespace LanvaNo.ViewModel
 
         public virtual Task MarkAsRead() => Task.CompletedTask;
 
+        /// <summary>The message's star: an account's message's \Flagged, a project mail's star.</summary>
+        public virtual bool Flagged => false;
+
+        public virtual Task SetFlaggedAsync(bool flagged) => Task.CompletedTask;
+
         /// <summary>The message's place in the program: unique for its account, folder and server id.</summary>
         public virtual string GetHappenNo() => GetHashCode().ToString();
 

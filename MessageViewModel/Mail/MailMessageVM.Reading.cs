@@ -24,7 +24,7 @@ namespace LanvaNo.ViewModel.Mail
 
         public bool IsRead => MailHeader.Read;
 
-        public bool Flagged => MailHeader.Flagged;
+        public override bool Flagged => MailHeader.Flagged;
 
         public DateTime? ReceivedDate => MailHeader.ReceivedDate;
 
@@ -107,7 +107,7 @@ namespace LanvaNo.ViewModel.Mail
         }
 
         /// <summary>Stars the message (the IMAP flag \Flagged) or takes the star away.</summary>
-        public async Task SetFlaggedAsync(bool flagged)
+        public override async Task SetFlaggedAsync(bool flagged)
         {
             await MailService.Instance.SetFlagsAsync(Folder.Account.MailAccount, Folder.FullName, new[] { Sid }, flagged, MailKit.MessageFlags.Flagged);
             MailHeader.Flagged = flagged;

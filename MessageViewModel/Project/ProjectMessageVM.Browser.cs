@@ -8,5 +8,9 @@ namespace LanvaNo.ViewModel.Project
         public string ProjectId => ProjectItemVM.Item.ProjectFolderId;
 
         public string ItemId => ProjectItemVM.Item.ProjectItemId;
+
+        public override bool Flagged => Starred;
+
+        public override System.Threading.Tasks.Task SetFlaggedAsync(bool flagged) => SetStarredAsync(flagged);
     }
 }

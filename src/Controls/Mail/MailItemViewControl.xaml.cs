@@ -124,7 +124,7 @@ namespace LanvaNo.Controls.Mail
             this.bdTop.Visibility = Visibility.Visible;
             try
             {
-                this.viewContentControl.ShowMessage(this.ViewModel, this.EnableThreadView, this.RefreshDataMenuMode_Handler(messageVM));
+                this.viewContentControl.Refresh(this.ViewModel, this.EnableThreadView, this.RefreshDataMenuMode_Handler(messageVM));
             }
             catch (Exception e)
             {
@@ -155,7 +155,7 @@ namespace LanvaNo.Controls.Mail
             EmlFileVM emlFileVM = (messageVM as EmlFileVM);
             if ((emlFileVM == null))
             {
-                return RefreshDataMenuMode.NoRefreshData;
+                return RefreshDataMenuMode.None;
             }
             bool visibleBackwardButton = this.VisibleBackwardButton;
             if ((visibleBackwardButton == true))
@@ -167,14 +167,14 @@ namespace LanvaNo.Controls.Mail
         private void ShowLogo()
         {
             this.bdTop.Visibility = Visibility.Collapsed;
-            this.viewContentControl.ShowLogo();
+            this.viewContentControl.ShowLogoPage();
         }
         private void ShowError(string errorMessage)
         {
             this.bdTop.Visibility = Visibility.Collapsed;
             // The retry callback re-reads the current DataContext rather than capturing the failed
             // message, so retry always shows whatever is bound at click time.
-            this.viewContentControl.ShowError(errorMessage, delegate
+            this.viewContentControl.ShowErrorPage(errorMessage, delegate
             {
                 MessageBaseVM messageVM = this.ViewModel;
                 if ((messageVM != null))
@@ -185,7 +185,7 @@ namespace LanvaNo.Controls.Mail
         }
         public async Task ChangeContentEncoding(EncodingInfo encodingInfo)
         {
-            await this.viewContentControl.ChangeContentEncoding(this.ViewModel, encodingInfo);
+            await this.viewContentControl.ChangeEncoding(this.ViewModel, encodingInfo);
         }
         private async void CeStarred_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

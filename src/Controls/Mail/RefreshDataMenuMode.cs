@@ -16,5 +16,8 @@ namespace LanvaNo.Controls.Mail
 
         /// <summary>A message shown on its own (its window, its print): every menu of the message.</summary>
         MessageDetail = 4,
+
+        /// <summary>A message opened from a file: only the file shown can be read again.</summary>
+        RefreshCurrentData = 5,
     }
 }
