@@ -1,4 +1,5 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Mail;
 using MimeKit;
 using System.IO;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace LanvaNo.ViewModel.EmlFile
             {
                 From = message.From.ToString(),
                 Subject = message.Subject,
-                Content = part == null ? "" : charsetName == null ? part.Text : part.GetText(System.Text.Encoding.GetEncoding(charsetName)),
+                Html = part == null ? "" : charsetName == null ? part.Text : part.GetText(System.Text.Encoding.GetEncoding(charsetName)),
                 IsHtml = part?.IsHtml ?? false,
                 Charset = charsetName ?? part?.ContentType.Charset,
                 CalendarText = message.BodyParts.OfType<TextPart>().FirstOrDefault(text => text.ContentType.IsMimeType("text", "calendar"))?.Text,
