@@ -6,7 +6,7 @@ namespace LanvaNo.Types.Project
     /// A mail kept in a project: what the project needs of it to list, find and open it again in
     /// its account (account, folder, UID and message id) and what it shows (subject, sender, date).
     /// </summary>
-    public class ProjectMail
+    public partial class ProjectMail
     {
         public string ProjectMessageId { get; set; } = Guid.NewGuid().ToString("N");
 
