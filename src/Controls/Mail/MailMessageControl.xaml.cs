@@ -390,7 +390,7 @@ public partial class MailMessageControl : UserControl
 
         messages.Add(messageVM);
 
-        var wnd = new SelectFolderWindow(project, messages)
+        var wnd = new CopyToProjectWindow(project, messages, Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner))
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner,
             Owner = Window.GetWindow(this)
@@ -432,7 +432,7 @@ public partial class MailMessageControl : UserControl
 
         if (messageVM == null) return;
 
-        await MailWindowExtensions.MoveToSpamMailFolder(Window.GetWindow(this), MainWindow.MailVM, messageVM, true);
+        await MailWindowExtensions.MoveSpamMail(Window.GetWindow(this), MainWindow.MailVM, messageVM, true);
     }
 
     private async void ViewSource_ItemClick(object sender, ItemClickEventArgs args)

@@ -1,0 +1,43 @@
+using Jaldevo.App.Windows;
+using LanvaNo.Controls.Mail;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.ViewModel.Project;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace LanvaNo.Windows.Mail
+{
+    /// <summary>The message menu's jobs that the message view (MailMessageControl) calls and no piece holds.</summary>
+    public static partial class MailWindowExtensions
+    {
+        /// <summary>Marks the message read or unread: on its server, or in its project.</summary>
+        public static Task MarkAsReadAsync(MessageBaseVM messageVM, bool read) => messageVM switch
+        {
+            MailMessageVM mail => mail.SetReadAsync(read),
+            ProjectMessageVM project => project.SetSeenAsync(read),
+            _ => Task.CompletedTask,
+        };
+
+        /// <summary>Deletes an account's message: to its Trash, and from Trash for good.</summary>
+        public static Task DeleteMessage(Window window, MessageBaseVM messageVM)
+            => messageVM is MailMessageVM mail ? mail.DeleteAsync() : Task.CompletedTask;
+
+        /// <summary>Shows the message as its server keeps it.</summary>
+        public static async Task ViewSource(Window window, MessageBaseVM messageVM)
+        {
+            if (messageVM is MailMessageVM mail)
+                new MailViewSourceWindow(await mail.GetSourceAsync(), messageVM, window).ShowDialog();
+        }
+
+        /// <summary>Shows the message in a window of its own, with all of its menus.</summary>
+        public static Task OpenNewWindow(Window window, MessageBaseVM messageVM)
+        {
+            var view = new MailMessageControl();
+            var messageWindow = new BaseWindow { Owner = window, Width = 900, Height = 700, Content = view, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            messageWindow.Loaded += (s, e) => view.Refresh(messageVM, true, RefreshDataMenuMode.MessageDetail);
+            messageWindow.Show();
+            return Task.CompletedTask;
+        }
+    }
+}
