@@ -370,7 +370,7 @@ namespace LanvaNo.Windows.Mail.Rule
         /// <param name="e"></param>
         private void SelectForwardMailAddressListButton_Click(object sender, RoutedEventArgs e)
         {
-            RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this);
+            RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this, this.ViewModel);
         }
 
         /// <summary>
@@ -440,7 +440,7 @@ namespace LanvaNo.Windows.Mail.Rule
                 this.ViewModel.FilterForwardMailAddressList.Any()) return;
 
             //비고) 체크박스 체크 상태가 보여지도록 선택 창을 여는 코드를 Render 우선순위로 호출함.
-            this.Dispatcher.Invoke(() => RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this), System.Windows.Threading.DispatcherPriority.Render);
+            this.Dispatcher.Invoke(() => RuleForwardRegisterWindow.SelectFilterForwardMailAddress(this, this.ViewModel), System.Windows.Threading.DispatcherPriority.Render);
         }
 
         /// <summary>

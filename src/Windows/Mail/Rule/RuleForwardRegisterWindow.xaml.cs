@@ -82,10 +82,9 @@ namespace LanvaNo.Windows.Mail.Rule
         /// Lets the user choose the addresses that the edited rule forwards to; on OK they become
         /// the rule's forward addresses.
         /// </summary>
-        public static bool SelectFilterForwardMailAddress(RuleEditWindow owner)
+        public static bool SelectFilterForwardMailAddress(Window owner, MailRuleVM ruleVM)
         {
-            var ruleVM = (MailRuleVM)owner.DataContext;
-            var window = new RuleForwardRegisterWindow(owner.AccountVM.MailAccount.EmailAddress, ruleVM.FilterForwardMailAddressList, owner.ToWindowPosition(WindowStartupLocation.CenterOwner)) { Owner = owner };
+            var window = new RuleForwardRegisterWindow(ruleVM.MailAccountVM.MailAccount.EmailAddress, ruleVM.FilterForwardMailAddressList, owner.ToWindowPosition(WindowStartupLocation.CenterOwner)) { Owner = owner };
             if (window.ShowDialog() != true)
                 return false;
             ruleVM.FilterForwardMailAddressList = window.MailAddressList;
