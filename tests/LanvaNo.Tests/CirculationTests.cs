@@ -114,6 +114,9 @@ namespace LanvaNo.Tests
             await item.SetMemberOrderNoAsync(2, 0);
             await item.SetCurrentCirculationMemberAsync(item.Members[1]);
             Assert.Equal("a@example.test", item.SelectedCirculationMessageVM.To);
+            // The mail view's "related thread" button goes to the member whom the mail went to.
+            Assert.Equal(new[] { "a@example.test" }, item.SelectedCirculationMessageVM.MailHeader.To.Addresses.Select(a => a.Address)
+                .Concat(item.SelectedCirculationMessageVM.MailHeader.Cc.Addresses.Select(a => a.Address)).Intersect(item.Members.Select(m => m.UserMail)));
             item.RemoveMembers(new[] { item.Members[2] });
             await item.LinkProjectAsync(42);
 
