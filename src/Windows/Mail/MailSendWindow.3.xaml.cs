@@ -173,6 +173,7 @@ public partial class MailSendWindow : BaseWindow
         // draft just below.
         var mailDraft = await viewModel.GetMailDraft(canPatchAttachmentUid: false);
         var savedDraft = await MailSendManager.SaveDraft(mailDraft);
+        await KeepCirculationDraftAsync();
         if (savedDraft.isSuccess)
         {
             var data = savedDraft.data;

@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using LanvaNo.Types.Contacts;
+using LanvaNo.Types.LiteDB;
+using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Circulation;
 
 namespace LanvaNo.Windows.Mail
 {
@@ -15,16 +18,43 @@ namespace LanvaNo.Windows.Mail
         private async Task SendMailOrCirculationAsync()
         {
             var circulation = viewModel.CirculationObject;
-            if (circulation.ParentFolderId is not int folderId || circulation.IsDraft)
+            if (circulation.ParentFolderId is not int folderId)
             {
                 await viewModel.SendMailAsync();
                 return;
             }
-            var folderVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM.TreeViewItemsSource.FirstOrDefault(f => f.Id == folderId)
-                ?? throw new InvalidOperationException("The circulation folder is gone.");
-            var recipients = viewModel.MailTo.Concat(viewModel.MailCc).Concat(viewModel.BccList).Select(a => new Contact { Pid = a.Email, Name = a.DisplayName });
+            var folderVM = CirculationFolder(folderId);
+            var recipients = Recipients().Select(a => new Contact { Pid = a.Email, Name = a.DisplayName });
             await folderVM.SendNewCirculationAsync(viewModel.SenderAccount.MailAccount.EmailAddress, viewModel.Subject, viewModel.BuildMessage().HtmlBody, viewModel.Attachments.ToList(), recipients);
+            // The circulation's draft went out with it.
+            var sentDraft = folderVM.DraftMessageMgr.Messages.FirstOrDefault(d => d.Draft.Id == circulationDraft?.Id);
+            if (sentDraft != null)
+                await sentDraft.MoveToForeverDelete();
+            else if (circulationDraft != null)
+                MessageLauncher.ViewModelFactory.GetInstance().CirculationVM.Manager.DeleteDraft(circulationDraft.Id);
             viewModel.IsModified = false;
         }
+
+        private CirculationDraftMessage circulationDraft;
+
+        /// <summary>A mail written under a circulation folder is kept as that folder's draft too, in its draft list.</summary>
+        private async Task KeepCirculationDraftAsync()
+        {
+            if (viewModel.CirculationObject.ParentFolderId is not int folderId)
+                return;
+            circulationDraft ??= new CirculationDraftMessage();
+            circulationDraft.From = viewModel.SenderAccount?.MailAccount.EmailAddress;
+            circulationDraft.To = Recipients().Select(a => a.Email).ToList();
+            circulationDraft.Subject = viewModel.Subject;
+            circulationDraft.Body = viewModel.BuildMessage().HtmlBody;
+            circulationDraft.Attachments = viewModel.Attachments.ToList();
+            await CirculationFolder(folderId).KeepDraftAsync(circulationDraft);
+        }
+
+        private System.Collections.Generic.IEnumerable<MailAddress> Recipients() => viewModel.MailTo.Concat(viewModel.MailCc).Concat(viewModel.BccList);
+
+        private static CirculationFolderVM CirculationFolder(int folderId)
+            => MessageLauncher.ViewModelFactory.GetInstance().CirculationVM.TreeViewItemsSource.FirstOrDefault(f => f.Id == folderId)
+                ?? throw new InvalidOperationException("The circulation folder is gone.");
     }
 }
