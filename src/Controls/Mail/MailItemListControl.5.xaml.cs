@@ -91,7 +91,7 @@ public partial class MailItemListControl : UserControl, IDataItemModel
 
     private void BbiCreateRule_ItemClick(object sender, ItemClickEventArgs e)
     {
-        ItemClickHandlerSeventeen?.Invoke(this, e);
+        CreateRuleButtonItemClick?.Invoke(this, e);
     }
 
     /// <summary>
@@ -106,22 +106,22 @@ public partial class MailItemListControl : UserControl, IDataItemModel
 
     private void BbiNewLabel_ItemClick(object sender, ItemClickEventArgs e)
     {
-        ItemClickHandlerFourteen?.Invoke(this, e);
+        NewLabelButtonItemClick?.Invoke(this, e);
     }
 
     private void BbiRemoveFromAllLabels_ItemClick(object sender, ItemClickEventArgs e)
     {
-        ItemClickHandlerThirteen?.Invoke(this, e);
+        RemoveFromAllLabelsButtonItemClick?.Invoke(this, e);
     }
 
     private void BbiCopyToNewProject_ItemClick(object sender, ItemClickEventArgs e)
     {
-        ItemClickHandlerFifteen?.Invoke(this, e);
+        CopyToNewProjectButtonItemClick?.Invoke(this, e);
     }
 
     private void BbiCopyToProject_ItemClick(object sender, ItemClickEventArgs e)
     {
-        ItemClickHandlerSixteen?.Invoke(this, e);
+        CopyToProjectButtonItemClick?.Invoke(this, e);
     }
 
     /// <summary>
