@@ -28,5 +28,7 @@ namespace Jaldevo.App.Classes
     public enum Message_Code
     {
         EditName_Empty,
+        PopDeleteMsg,
+        PopProcessFailed,
     }
 }

@@ -25,6 +25,13 @@ namespace LanvaNo.ViewModel.Mail
 
         public MailFolderType GetConnectedServiceFolderType() => FolderType;
 
+        /// <summary>Marks the listed message with this UID read, as it is being shown.</summary>
+        public Task SetSeenMessageInProcess(string messageUID)
+        {
+            var message = ThreadMessages.OfType<MailMessageVM>().FirstOrDefault(m => m.Sid == messageUID);
+            return message == null || message.IsRead ? Task.CompletedTask : message.SetReadAsync(true);
+        }
+
         /// <summary>The folder's messages that the filter lets through.</summary>
         public async Task<List<MailMessageVM>> GetBasicMailMessagesAsync(MailMessageFilter filter) =>
             (await GetMessagesAsync()).Where(filter.Matches).ToList();

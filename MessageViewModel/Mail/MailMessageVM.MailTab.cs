@@ -1,5 +1,6 @@
 using LanvaNo.Types.Mail;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Mail
 {
@@ -15,5 +16,27 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>The task state that a label completes (8: done).</summary>
         public int AutoCompleteAsTaskStatus { get; set; }
+
+        public MailMessageHeader MailMessageHeader => MailHeader;
+
+        public Task AddMessageBody() => LoadMailBodyAsync();
+
+        /// <summary>The read state as the list shows it, once the server has it (MailMessageDA.SetMessageRead).</summary>
+        public bool HasRead
+        {
+            get => IsRead;
+            set
+            {
+                if (MailHeader.Read != value)
+                    Folder.UnreadCount = System.Math.Max(0, Folder.UnreadCount + (value ? -1 : 1));
+                MailHeader.Read = value;
+                RaisePropertyChanged(nameof(IsRead));
+            }
+        }
+    }
+
+    public static class MailMessageHeaderExtensions
+    {
+        public static string GetMessageUID(this MailMessageHeader header) => header.Sid;
     }
 }

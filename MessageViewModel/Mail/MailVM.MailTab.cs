@@ -8,6 +8,9 @@ namespace LanvaNo.ViewModel.Mail
         public ObservableCollection<MailAccountVM> Accounts => MailAccounts;
 
         public MailAutoCompleteOptions AutoCompleteOptions { get; } = new MailAutoCompleteOptions();
+
+        /// <summary>The account whose folder the mail tab shows.</summary>
+        public MailAccountVM MailAccountVM => SelectedAccount;
     }
 
     /// <summary>Whether a label that completes a mail's task asks first.</summary>

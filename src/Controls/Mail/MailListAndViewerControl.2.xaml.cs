@@ -4,16 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Jaldevo.Support.UI;
 using LanvaNo.ViewModel.Mail;
-using LanvaNo.Class.Mail;
-using LanvaNo.DataAccess.Mail;
 using LanvaNo.ViewModel.Mail;
-using JaldevoCommon.Support.Win.UI;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Option;
-using JaldevoApp.Desktop.Message.Controls;
-using Jaldevo.Support.Win.UI;
+using LanvaNo.ViewModel;
+using LanvaNo.Windows;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Bars;
 
@@ -28,7 +24,7 @@ namespace LanvaNo.Controls.Mail
 
             // In the viewer-only layout the list and the viewer take turns: a message hides the
             // list and shows the viewer, and a null selection brings the list back.
-            if (layoutOption != null && layoutOption == LayoutOption.OnlyViewer)
+            if (layoutOption != null && layoutOption == LayoutOption.Single)
             {
                 bMailList.Visibility = messageVM is null ? Visibility.Visible : Visibility.Collapsed;
                 bMailViewer.Visibility = messageVM is null ? Visibility.Collapsed : Visibility.Visible;
@@ -60,7 +56,7 @@ namespace LanvaNo.Controls.Mail
         {
             // Loads the body before opening a separate view. If loading fails, the error dialog is
             // shown and the view is still opened with whatever the message holds.
-            if (messageVM.MailMessageHeader.HasMessageBody == false)
+            if (messageVM.Message == null)
             {
                 try
                 {
@@ -114,7 +110,7 @@ namespace LanvaNo.Controls.Mail
             {
                 // Each item is passed as MessageVM; an item that is not one becomes a null entry
                 // in the list.
-                MailMessageDA.SetMessageRead(items: items?.Select(m => m as MessageVM)?.ToList(), hasRead: hasRead, account: account);
+                MailMessageDA.SetMessageRead(items: items?.Select(m => m as MessageBaseVM)?.ToList(), hasRead: hasRead, account: account);
 
                 items?.ForEach(item => item.HasRead = hasRead);
 
@@ -189,14 +185,14 @@ namespace LanvaNo.Controls.Mail
             {
                 // A missing MailVM turns this into a no-op. The reply address and the original To
                 // list are taken from the selected item's address header.
-                await (this.MailVM?.CreateReplyMail(item.MailAddressHeader.GetReply(), item.MailMessageWrapper?.Value, item.MailMessageHeader, item.MessageBytes, item.MailAddressHeader.To) ?? Task.CompletedTask).ConfigureAwait(true);
+                await (this.MailVM?.CreateReplyMail(item) ?? Task.CompletedTask).ConfigureAwait(true);
             }
         }
         private async void MilcList_ReplyAllButtonItemClick(object sender, ItemClickEventArgs e)
         {
             if (this.MilcList.ValidateGetCurrentItem(out var item))
             {
-                await (this.MailVM?.CreateReplyAllMail(item.MailAddressHeader.GetReply(), item.MailMessageWrapper?.Value, item.MailMessageHeader, item.MessageBytes, item.MailAddressHeader.To) ?? Task.CompletedTask).ConfigureAwait(true);
+                await (this.MailVM?.CreateReplyAllMail(item) ?? Task.CompletedTask).ConfigureAwait(true);
             }
         }
         private async void MilcList_ViewSourceButtonItemClick(object sender, ItemClickEventArgs e)

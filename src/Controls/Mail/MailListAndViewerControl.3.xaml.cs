@@ -1,13 +1,7 @@
-using DevExpress.Mvvm.POCO;
-using DevExpress.Mvvm.UI.ModuleInjection;
-using Jaldevo.App.Module;
-using Jaldevo.App.Tab;
-using Jaldevo.Core.Configuration;
-using Jaldevo.Core.Information;
 using LanvaNo.Converters.Project;
-using LanvaNo.Types.Module;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using static LanvaNo.PlatformSpecifics.WPF.Tabs.MailTab;
 
 namespace LanvaNo.Controls.Mail
 {
@@ -25,11 +18,6 @@ namespace LanvaNo.Controls.Mail
     /// </summary>
     public partial class MailListAndViewerControl
     {
-        /// <summary>
-        /// Null until a layout is applied; while null, back handling and size saving do nothing.
-        /// </summary>
-        LayoutOption? currentLayoutOption = null;
-
         private async void MilcList_DeleteGroupButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
             var messageVMList = milcList.GetItems();
@@ -84,7 +72,7 @@ namespace LanvaNo.Controls.Mail
         private void MilcList_CopyToNewProjectButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
             // Reads the handler once so the null check and the call use the same delegate.
-            var handler = copyToNewProjectClickHandler;
+            var handler = CopyToNewProjectButtonItemClick;
 
             if (handler == null) return;
 
@@ -96,9 +84,9 @@ namespace LanvaNo.Controls.Mail
             var messageVMList = milcList.GetItems();
 
             // Skips when nothing is selected or the list is null, and when no handler is attached.
-            if (messageVMList?.Any() != true || copyToProjectClickHandler == null) return;
+            if (messageVMList?.Any() != true || CopyToProjectButtonItemClick == null) return;
 
-            copyToProjectClickHandler(this, messageVMList);
+            CopyToProjectButtonItemClick(this, messageVMList);
         }
 
         private void MivcViewer_BackwardButtonClick(object sender, EventArgs e) => HandleBackButton();
@@ -117,7 +105,7 @@ namespace LanvaNo.Controls.Mail
         {
             // Going back only matters in panel layout, where the list and the reader share one
             // slot and only one is shown; in other layouts nothing changes.
-            if(currentLayoutOption == LayoutOption.Panel)
+            if(currentLayoutOption == LayoutOption.Single)
             {
                 // List
                 bMailList.Visibility = Visibility.Visible;
@@ -138,7 +126,7 @@ namespace LanvaNo.Controls.Mail
         {
             var layout = currentLayoutOption;
 
-            if(layout == LayoutOption.Panel)
+            if(layout == LayoutOption.Split_Vertical)
             {
                 var width = grid.ColumnDefinitions.FirstOrDefault();
                 if (width is not null)
@@ -147,9 +135,10 @@ namespace LanvaNo.Controls.Mail
                     // a proportional width becomes absolute; a 1000px control split 0.4* becomes a
                     // 400px first column.
                     width.Width = new GridLength(width.ActualWidth);
+                    savedListLength = width.Width;
                 }
             }
-            else if(layout == LayoutOption.List)
+            else if(layout == LayoutOption.Split_Horizontal)
             {
                 var height = grid.RowDefinitions.FirstOrDefault();
                 if(height is not null)
@@ -157,13 +146,14 @@ namespace LanvaNo.Controls.Mail
                     // Same for the first row in list layout: its rendered height becomes a fixed
                     // pixel height.
                     height.Height = new GridLength(height.ActualHeight);
+                    savedListLength = height.Height;
                 }
             }
         }
 
         private void MilcList_MessageLayoutOptionSelected(object sender, LayoutOption option)
         {
-            ((MainWindow)JaldevoApp.Core.MainWindow).MenuControl.UpdateMessageLayoutOption(option);
+            ((MainWindow)Application.Current.MainWindow).MenuControl.UpdateMessageLayoutOption(option);
         }
 
         private void MilcList_CreateRuleButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
@@ -172,7 +162,7 @@ namespace LanvaNo.Controls.Mail
             // receives null.
             var messageVM = milcList.GetItems()?.FirstOrDefault();
 
-            createRuleClickHandler?.Invoke(this, messageVM);
+            CreateRuleButtonItemClick?.Invoke(this, messageVM);
         }
 
         public void RefreshSelectedMessage()
@@ -203,6 +193,8 @@ namespace LanvaNo.Controls.Mail
 
             if (confirm)
             {
+                foreach (var messageVM in messageVMList)
+                    await messageVM.DeleteAsync();
                 Refresh();
             }
         }

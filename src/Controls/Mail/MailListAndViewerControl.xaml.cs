@@ -65,7 +65,7 @@ public partial class MailListAndViewerControl : UserControl
         // Column settings are loaded for the new layout before its grid is built.
         milcList.LoadColumnCountToSettings(option);
 
-        if (option == LayoutOption.OnlyMailList)
+        if (option == LayoutOption.OFF)
         {
             bMailList.Visibility = Visibility.Visible;
             mivcViewer.Visibility = Visibility.Collapsed;
@@ -74,7 +74,7 @@ public partial class MailListAndViewerControl : UserControl
 
             bMailList.Margin = new Thickness(21, 21, 21, 21);
         }
-        else if (option == LayoutOption.ListAndVerticalViewer)
+        else if (option == LayoutOption.Split_Vertical)
         {
             // Layout is list column, then splitter column, then viewer column. The list column
             // starts at 26 px and cannot go below 14 px. The viewer column is star-sized and takes
@@ -104,7 +104,7 @@ public partial class MailListAndViewerControl : UserControl
 
             bMailList.Margin = new Thickness(21, 21, 21, 21);
         }
-        else if (option == LayoutOption.ListAndHorizontalViewer)
+        else if (option == LayoutOption.Split_Horizontal)
         {
             // This mirrors the vertical layout with rows instead of columns. The list row starts
             // at 26 px with a 14 px minimum.
@@ -143,17 +143,17 @@ public partial class MailListAndViewerControl : UserControl
     void LoadGridLength()
     {
         var optionValue = currentLayoutOption;
-        if (optionValue == LayoutOption.ListAndVerticalViewer)
+        if (optionValue == LayoutOption.Split_Vertical)
         {
             var cd = grid.ColumnDefinitions.FirstOrDefault();
-            if (cd != null)
-                cd.Width = cd.Width;
+            if (cd != null && savedListLength is GridLength length)
+                cd.Width = length;
         }
-        else if (optionValue == LayoutOption.ListAndHorizontalViewer)
+        else if (optionValue == LayoutOption.Split_Horizontal)
         {
             var rd = grid.RowDefinitions.FirstOrDefault();
-            if (rd != null)
-                rd.Height = rd.Height;
+            if (rd != null && savedListLength is GridLength length)
+                rd.Height = length;
         }
     }
 
@@ -173,6 +173,6 @@ public partial class MailListAndViewerControl : UserControl
 
     async Task Search()
     {
-        await mfleFilter.Search();
+        await (milcList.FolderVM?.SearchAsync(mfleFilter.SearchText, mfleFilter.SearchSince) ?? Task.CompletedTask);
     }
 }

@@ -1,6 +1,10 @@
 using MessageLauncher;
+using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 
@@ -14,6 +18,18 @@ namespace LanvaNo.Windows.Mail
 
         /// <summary>Opens the child window over this one.</summary>
         static void Adapt(this Window owner, Window child) => child.Owner = owner;
+
+        /// <summary>Passes the message on: the compose window with it forwarded; false when there is none to pass on.</summary>
+        public static async Task<bool> CirculateMail(Window window, MessageBaseVM messageVM)
+        {
+            var mailWindow = await MailSendWindow.LoadAsForward(MailVM.MailAccounts.ToList(), messageVM, window);
+            mailWindow?.Show();
+            return mailWindow != null;
+        }
+
+        /// <summary>Copies the messages of the account into a folder chosen in the folder window.</summary>
+        public static Task CopyMessagesToFolder(this Window window, object account, List<MailMessageVM> messages, bool withThreadMails) =>
+            messages.Count == 0 ? Task.CompletedTask : window.CopyToFolderAsync(MailVM, messages, withThreadMails);
 
         extension(MailMessageVM message)
         {
