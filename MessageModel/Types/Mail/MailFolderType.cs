@@ -14,9 +14,19 @@ namespace LanvaNo.Types.Mail
         Starred,
         Unread,
         HasCards,
+        // The other folder classes of an Exchange mailbox, which the tree gives their own icons.
+        InOut,
+        Tasks,
+        EventsFolder,
+        AllQueryFolder,
+        InFolderFilter,
+        OutboxFolder,
+        JournalFolder,
+        NotesFolder,
         // Gmail's folder of the mails it rates important.
         Important,
         UserCreate = Normal,
+        Default = Normal,
     }
 
     public static class MailFolderTypeExtensions
