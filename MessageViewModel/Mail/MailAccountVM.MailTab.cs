@@ -15,6 +15,8 @@ namespace LanvaNo.ViewModel.Mail
 
         public MailFolderVM GetSpamFolderVM() => GetSpamFolder();
 
+        public string Sid => MailAccount.Sid;
+
         /// <summary>The account's default folder, its inbox.</summary>
         public MailFolderVM GetDefaultFolderVM() => GetFolder(MailFolderType.Inbox);
 

@@ -21,6 +21,10 @@ namespace LanvaNo.ViewModel.Mail
 
         public Task AddMessageBody() => LoadMailBodyAsync();
 
+        public MailController Controller { get; } = new MailController();
+
+        public Task<MailAddress> GetSenderAddressAsync() => Task.FromResult(MailHeader.From);
+
         /// <summary>The read state as the list shows it, once the server has it (MailMessageDA.SetMessageRead).</summary>
         public bool HasRead
         {
@@ -38,5 +42,7 @@ namespace LanvaNo.ViewModel.Mail
     public static class MailMessageHeaderExtensions
     {
         public static string GetMessageUID(this MailMessageHeader header) => header.Sid;
+
+        public static string GetEmailAddress(this MailAddress address) => address?.Email;
     }
 }

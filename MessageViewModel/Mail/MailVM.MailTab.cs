@@ -11,6 +11,8 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>The account whose folder the mail tab shows.</summary>
         public MailAccountVM MailAccountVM => SelectedAccount;
+
+        public MailController Controller { get; } = new MailController();
     }
 
     /// <summary>Whether a label that completes a mail's task asks first.</summary>

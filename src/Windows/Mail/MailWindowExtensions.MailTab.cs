@@ -31,6 +31,25 @@ namespace LanvaNo.Windows.Mail
         public static Task CopyMessagesToFolder(this Window window, object account, List<MailMessageVM> messages, bool withThreadMails) =>
             messages.Count == 0 ? Task.CompletedTask : window.CopyToFolderAsync(MailVM, messages, withThreadMails);
 
+        /// <summary>The messages, all of one account, with their thread mails; null when there are none.</summary>
+        static async Task<List<MailMessageVM>> CheckAndGetMessageVMAsync(this Window window, List<MailMessageVM> messages, bool withThreadMails)
+        {
+            if (messages == null || messages.Count == 0)
+                return null;
+            CheckAndGetOwnerAccountVM(MailVM, messages);
+            return await window.GetMessagesWithThreadList(messages, withThreadMails);
+        }
+
+        /// <summary>The job's state that MailLoadContext.MoveThreadMailsAsync works on.</summary>
+        internal sealed partial class MailLoadContext
+        {
+            public Window window;
+            public List<MailMessageVM> messages;
+            public bool withThreadMails;
+            public MailVM mailVM;
+            public MailFolderVM selectedFolderVM;
+        }
+
         extension(MailMessageVM message)
         {
             /// <summary>The program's mail view model, which holds the message's account.</summary>

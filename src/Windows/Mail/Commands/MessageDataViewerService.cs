@@ -37,11 +37,7 @@ namespace LanvaNo.Windows.Mail.Commands
         {
             if (message is MailMessageVM mail)
                 return mail.SetLabelAsync(label, add);
-            var shown = message.Labels.FirstOrDefault(item => item.Id == label.Id);
-            if (add && shown == null)
-                message.Labels.Add(label);
-            else if (!add && shown != null)
-                message.Labels.Remove(shown);
+            MessageLabels.Set(message, label, add);
             return Task.CompletedTask;
         }
     }
