@@ -1,9 +1,7 @@
 namespace LanvaNo.Controls
 {
-    using DevExpress.Mvvm.Native;
     using DevExpress.Xpf.Bars;
     using DevExpress.Xpf.Grid;
-    using LanvaNo.Bindings;
     using LanvaNo.Types.Option;
     using LanvaNo.ViewModel;
     using System;

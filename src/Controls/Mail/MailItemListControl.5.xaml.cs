@@ -196,6 +196,7 @@ public partial class MailItemListControl : UserControl, IDataItemModel
 
     private void BbiCustomizeMenu_ItemClick(object sender, ItemClickEventArgs e)
     {
-        // The custom menu editor (ScriptWindow) is no file's: the custom mail menus stay out of the build (README).
+        // The custom mail menus' list, where they are added, edited and ordered.
+        new LanvaNo.Dialogs.CustomMailMenuListDialog(Window.GetWindow(this)).ShowDialog();
     }
 }

@@ -208,6 +208,8 @@ namespace LanvaNo.Controls.Mail
             {
                 GcGridControl.SelectedItem = GcGridControl.CurrentItem;
             }
+            // The user's custom mail menus go after their separator, for the selected messages.
+            TvTableView.UpdateCustomMailMenuItems(e, customMailMenuSeparator, bbiCustomizeMenu);
         }
 
         /// <summary>The selected messages, for a menu job; false when none is selected.</summary>
