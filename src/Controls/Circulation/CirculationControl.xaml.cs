@@ -121,7 +121,7 @@ public partial class CirculationControl : UserControl
 
     private async void CdmlcDraftMailList_MailItemDoubleClick(object sender, CirculationDraftMessageVM messageVM)
     {
-        (await MailSendWindow.MakeCirculationSendWindowModelAsync(null, messageVM, this.GetWin())).Show();
+        (await MailSendWindow.MakeCirculationSendWindowModelAsync(null, messageVM, this.GetWin())).ForCirculationDraft(messageVM.Draft).Show();
     }
 
     private void MivcDraftView_BackwardButtonClick(object sender, EventArgs e) => HandleBackButton();

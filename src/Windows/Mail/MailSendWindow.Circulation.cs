@@ -37,6 +37,14 @@ namespace LanvaNo.Windows.Mail
 
         private CirculationDraftMessage circulationDraft;
 
+        /// <summary>The window writes the circulation draft of that folder: it is kept there again and sent as its circulation.</summary>
+        public MailSendWindow ForCirculationDraft(CirculationDraftMessage draft)
+        {
+            viewModel.CirculationObject.ParentFolderId = draft.FolderId;
+            circulationDraft = draft;
+            return this;
+        }
+
         /// <summary>A mail written under a circulation folder is kept as that folder's draft too, in its draft list.</summary>
         private async Task KeepCirculationDraftAsync()
         {
