@@ -17,7 +17,8 @@ namespace LanvaNo.ViewModel
         /// <summary>The current sign-in: its UserId is the signed-in user's.</summary>
         public SignInVM CurrentSignInModel => this;
 
-        public string GetLoggedInUserId() => IsSignedIn ? UserId : null;
+        /// <summary>The ID of the user who signed in last (kept after a sign-out).</summary>
+        public string GetLoggedInUserId() => IsEverSignedIn ? UserId : null;
 
         /// <summary>Ends the session: the server's token is dropped and the user is signed out.</summary>
         public void SignOut()

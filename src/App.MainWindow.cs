@@ -12,6 +12,8 @@ namespace LanvaNo
         /// <summary>What the command line names, until the main window opens it.</summary>
         private StartArgument startArgument;
 
+        private System.Action<string> sessionRefused;
+
         private void ShowMainWindow(PortalVM portalVM)
         {
             // The schedule tab opens the options through the mail view model's hook.
@@ -19,6 +21,15 @@ namespace LanvaNo
                 => OptionWindow.ShowDialog(mailVM, account, owner as System.Windows.Window, (OptionPage)page);
 
             PortalVM.ErrorReporter = exception => new Dialogs.MessageCrashReportDialog().ShowReport(exception);
+
+            // A session that the server refuses ends the sign-in; the window asks for a new one.
+            Jaldevo.App.Web.WebClient.SessionRefused -= sessionRefused;
+            sessionRefused = message => Dispatcher.BeginInvoke(() =>
+            {
+                if (portalVM.SignInVM.IsSignedIn)
+                    portalVM.SignInVM.EndWithSessionError(message);
+            });
+            Jaldevo.App.Web.WebClient.SessionRefused += sessionRefused;
 
             var window = new MainWindow(portalVM);
             MainWindow = window;

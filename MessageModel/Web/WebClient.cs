@@ -14,7 +14,7 @@ namespace Jaldevo.App.Web
     /// The back-end server's client. Requests go to the server host of the active profile as JSON;
     /// an answer that is not a success carries the server's error text.
     /// </summary>
-    public class WebClient
+    public partial class WebClient
     {
         private static readonly WebClient instance = new WebClient();
         private static readonly HttpClient http = new HttpClient();
@@ -50,6 +50,8 @@ namespace Jaldevo.App.Web
                 {
                     string error = null;
                     try { error = JObject.Parse(text).Value<string>("error"); } catch (JsonException) { }
+                    if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && request.Headers.Contains("X-Session-Token"))
+                        SessionRefused?.Invoke(error ?? response.ReasonPhrase);
                     throw new WebClientException(error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
                 }
                 return JsonConvert.DeserializeObject<T>(text);

@@ -54,6 +54,34 @@ namespace LanvaNo.Tests
             Assert.Equal(2, signedIn);
         }
 
+        [Fact]
+        public async Task SessionThatTheServerRefuses_SignsTheUserOutAndSaysWhy()
+        {
+            var signIn = new PortalVM(new PortalFactory()).SignInVM;
+            signIn.UserId = "broker";
+            signIn.Password = "secret";
+            await signIn.SignIn();
+            string refusal = null;
+            SignedOutWithSessionErrorEventArgs signedOut = null;
+            System.Action<string> refused = message => refusal = message;
+            WebClient.SessionRefused += refused;
+            signIn.SignedOutWithSessionError += (sender, e) => signedOut = e;
+            try
+            {
+                WebClient.GetInstance().SessionToken = "ended";
+                await Assert.ThrowsAsync<WebClientException>(() => WebClient.GetInstance().GetAsync<object>("api/contacts"));
+            }
+            finally
+            {
+                WebClient.SessionRefused -= refused;
+            }
+            signIn.EndWithSessionError(refusal);
+
+            Assert.Equal("Sign in first.", signedOut.FirstHtmlDecode());
+            Assert.False(signIn.IsSignedIn);
+            Assert.Equal("broker", signIn.GetLoggedInUserId());
+        }
+
         /// <summary>The composition root as the portal takes it: the sign-in on the server's sign-in.</summary>
         private class PortalFactory : IViewModelFactory
         {
