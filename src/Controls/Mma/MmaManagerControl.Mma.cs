@@ -1,8 +1,11 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types;
+using LanvaNo.Web.Apps.Mma;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Mma;
 using System;
+using System.Collections.Generic;
+using System.Windows;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -14,7 +17,7 @@ namespace LanvaNo.Controls.Mma
     /// (the control's own method that the action names, else the MMA page's handler), and the
     /// card and analysis events that it follows while it is loaded.
     /// </summary>
-    public partial class MmaManagerControl
+    public partial class MmaManagerControl : IMmaPageHost
     {
         /// <summary>The MMA page's handler, which answers the requests that the control has no method for.</summary>
         private readonly MmaCardController mmaHandler = new MmaCardController();
@@ -25,6 +28,16 @@ namespace LanvaNo.Controls.Mma
         }
 
         protected override string PageUrl => BuildPageUrl();
+
+        /// <summary>Runs the main window's command on the tab: OpenModeRefresh shows the cards afresh.</summary>
+        public void ExecuteCommand(string command, object parameter)
+        {
+            if (command == ControlViewModel.OpenModeRefresh)
+                RefreshCards();
+        }
+
+        /// <summary>Tells the page of a notice (the main window's notices of the analysis).</summary>
+        public void Notify(string messageType, object data) => PostMessage(messageType, data);
 
         private CardManager CardManager => MessagesExtension.GetService<CardPageVM>().CardManagerVM.CardManager;
 
@@ -86,5 +99,14 @@ namespace LanvaNo.Controls.Mma
             }
             return value as ApiResult ?? ApiResult.Success(value);
         }
+    }
+}
+
+namespace LanvaNo.Controls.Mma
+{
+    /// <summary>The commands that the main window runs on a tab's control.</summary>
+    public static class ControlViewModel
+    {
+        public const string OpenModeRefresh = "OpenModeRefresh";
     }
 }
