@@ -34,6 +34,13 @@ namespace LanvaNo.ViewModel
 
         public void ShowErrorMessageAndLogSend(Exception exception) => ErrorReporter?.Invoke(exception);
 
+        /// <summary>Reads the mail accounts' folders; then the mail counts as loaded (the options window waits for it).</summary>
+        public async Task LoadMailAsync()
+        {
+            await MailVM.LoadAsync();
+            MailVM.IsLoaded = true;
+        }
+
         /// <summary>After a new sign-in, the mail accounts' folders are read again.</summary>
         public void RefreshAfterSignIn() => _ = MailVM?.LoadAsync();
     }

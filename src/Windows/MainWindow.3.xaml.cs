@@ -78,6 +78,8 @@ public partial class MainWindow : BaseWindow
         {
             return;
         }
+
+        await OptionWindow.ShowDialog(viewModel.MailVM, viewModel.MailVM.ActiveAccount, this);
     }
 
     private void SbButton_Click(object sender, RoutedEventArgs e)

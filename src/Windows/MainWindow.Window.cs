@@ -93,11 +93,12 @@ namespace LanvaNo.Windows
             SignInVM.SignedOutWithSessionError += SignInVM_SignedOutWithSessionError;
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             ApplyNotificationDuration();
             StartDateUpdateTimer();
             ActivateDefaultTab();
+            await viewModel.LoadMailAsync();
         }
 
         /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
@@ -138,11 +139,12 @@ namespace LanvaNo.Windows
             NotificationService = new DevExpress.Mvvm.UI.NotificationService();
 
             SbSign = ToolbarButton("Sign", SbSign_Click);
-            SbFeedback = ToolbarButton("Feedback", null);
+            SbFeedback = ToolbarButton("Feedback", FeedbackButton_Click);
             SbHelp = ToolbarButton("Help", SbHelp_Click);
             sbServerInformation = ToolbarButton("Server", SbServerInformation_Click);
             sbNoticeAlarm = ToolbarButton("Notices", null);
-            SbUpdate = ToolbarButton("Update", null);
+            sbNoticeAlarm.Visibility = Visibility.Hidden;
+            SbUpdate = ToolbarButton("Update", UpdateButton_Click);
             SbOption = ToolbarButton("Options", SbOption_Click);
             var toolbar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             foreach (var button in new[] { sbNoticeAlarm, SbUpdate, sbServerInformation, SbHelp, SbFeedback, SbOption, SbSign })
@@ -221,6 +223,12 @@ namespace LanvaNo.Windows
                     break;
             }
         }
+
+        /// <summary>The feedback window: what the user writes goes to the server.</summary>
+        private void FeedbackButton_Click(object sender, RoutedEventArgs e) => new FeedbackWindow(this).ShowDialog();
+
+        /// <summary>The newest setup that the server's update service offers is installed, or the user is told the program is up to date.</summary>
+        private async void UpdateButton_Click(object sender, RoutedEventArgs e) => await this.UpdateSetup(null);
 
         /// <summary>The signed-in user's sign-in.</summary>
         private SignInVM SignInfo => SignInVM;

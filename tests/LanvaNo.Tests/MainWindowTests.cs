@@ -82,6 +82,17 @@ namespace LanvaNo.Tests
             Assert.Equal("broker", signIn.GetLoggedInUserId());
         }
 
+        [Fact]
+        public async Task MailLoadedAtTheStart_IsWhatTheOptionsWindowWaitsFor()
+        {
+            var portal = new PortalVM(new PortalFactory());
+            Assert.False(portal.MailVM.IsLoaded);
+
+            await portal.LoadMailAsync();
+
+            Assert.True(portal.MailVM.IsLoaded);
+        }
+
         /// <summary>The composition root as the portal takes it: the sign-in on the server's sign-in.</summary>
         private class PortalFactory : IViewModelFactory
         {
@@ -90,6 +101,8 @@ namespace LanvaNo.Tests
             public AuthManager AuthManager { get; } = new AuthManager();
 
             public SignInVM SignInVM { get; }
+
+            public MailVM MailVM { get; } = new MailVM();
         }
     }
 }
