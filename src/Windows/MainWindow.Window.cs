@@ -1,13 +1,10 @@
 using DevExpress.Xpf.Core;
 using LanvaNo.Controls;
 using Jaldevo.App.Windows;
-using LanvaNo.Controls.Card;
-using LanvaNo.Controls.Contacts;
 using LanvaNo.Controls.Schedule;
 using LanvaNo.Controls.Vessel;
 using LanvaNo.ViewModel;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Threading.Tasks;
