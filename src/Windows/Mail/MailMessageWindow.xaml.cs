@@ -1,5 +1,7 @@
 using DevExpress.Xpf.Bars;
+using Jaldevo.App.Aspects;
 using Jaldevo.App.Windows;
+using LanvaNo.Bindings;
 using LanvaNo.Controls;
 using LanvaNo.Controls.Mail;
 using LanvaNo.Converters.Mail;
@@ -9,6 +11,9 @@ using LanvaNo.ViewModel.Circulation;
 using LanvaNo.ViewModel.EmlFile;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.ViewModel.Services;
+using LanvaNo.Windows.Apps;
+using LanvaNo.Windows.Projects;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
