@@ -37,9 +37,22 @@ namespace LanvaNo.Controls.Mail
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Loaded += (s, e) =>
             {
-                var menu = (Owner as FrameworkElement)?.FindName("PmOption") as ContextMenu;
+                var menu = FindView(Owner)?.PmOption;
                 Content = new ListBox { ItemsSource = menu?.Items.OfType<HeaderedItemsControl>().Select(item => item.Header).ToList() };
             };
+        }
+
+        /// <summary>The message view in the owner window, whose menu is shown.</summary>
+        private static MailMessageControl FindView(DependencyObject parent)
+        {
+            if (parent == null) return null;
+            if (parent is MailMessageControl view) return view;
+            for (var i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var found = FindView(System.Windows.Media.VisualTreeHelper.GetChild(parent, i));
+                if (found != null) return found;
+            }
+            return null;
         }
     }
 }
