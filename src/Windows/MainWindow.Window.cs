@@ -96,12 +96,14 @@ namespace LanvaNo.Windows
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             ApplyNotificationDuration();
+            StartDateUpdateTimer();
             ActivateDefaultTab();
         }
 
         /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
         private void MainWindow_Closed(object sender, EventArgs e)
         {
+            StopDateUpdateTimer();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
@@ -121,8 +123,8 @@ namespace LanvaNo.Windows
         private void CreateBuiltTabControls()
         {
             TiSchedule.Content = new ScheduleManagerControl();
-            TiCardManager.Content = new CardManagerControl();
-            TiContact.Content = new AddressBookControl();
+            GetCardControl();
+            GetAddressBookControl();
             TiVesselManager.Content = new VesselControl();
         }
 
@@ -200,6 +202,24 @@ namespace LanvaNo.Windows
         {
             CheckTabButtonOf(tab);
             TcMain.SelectedItem = tab;
+        }
+
+        /// <summary>
+        /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
+        /// schedule, which then fetches it. Mail files and mailto: links open through the mail
+        /// pieces (.4) when they join.
+        /// </summary>
+        public async Task OpenStartArgumentAsync(StartArgument argument)
+        {
+            switch (argument.Kind)
+            {
+                case StartArgumentKind.Webcal:
+                    ShowScheduleTab();
+                    var schedule = MessageLauncher.ViewModelFactory.GetInstance().ScheduleManagerVM;
+                    await schedule.SaveSubscriptionAsync(argument.Value, System.Drawing.Color.SteelBlue, new Uri(argument.Value).Host);
+                    await schedule.ScheduleSubscribeSynchronize();
+                    break;
+            }
         }
 
         /// <summary>The signed-in user's sign-in.</summary>

@@ -169,6 +169,37 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task CirculationsDroppedOnAFolderMoveThere()
+        {
+            var tab = OpenTab();
+            var target = await tab.BaseFolderVM.CreateChildFolder("Owners");
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "Spot cargo", "", null, Contacts("a@example.test"));
+
+            await tab.MoveCirculationItems(target, new List<CirculationItemVM> { item });
+            Assert.Empty(tab.FocusedFolderVM.CirculationList);
+            var reopened = OpenTab();
+            var owners = reopened.TreeViewItemsSource.Single(f => f.Title == "Owners");
+            await reopened.SetFocusedFolderVM(owners);
+            Assert.Equal("Spot cargo", owners.CirculationList.Single().Circulation.Subject);
+        }
+
+        [Fact]
+        public async Task InformationCardKeepsTheReplySwitchAndHandsEachMemberMailToTheProjectCopy()
+        {
+            var tab = OpenTab();
+            var item = await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Open tonnage", "", null, Contacts("a@example.test", "b@example.test"));
+
+            await item.ModifyCirculationNoticeCHAsync();
+            Assert.True(item.IsAutoReceiveMail);
+            Assert.True(new CirculationManager(folder).GetCirculations(item.Circulation.FolderId).Single().IsAutoReceiveMail);
+
+            var mails = item.CurrentItem.Messages;
+            Assert.Equal(new[] { "a@example.test", "b@example.test" }, mails.Select(m => m.To));
+            Assert.All(mails, m => Assert.Equal(Types.Enums.MessageDirectionEnum.Outbound, m.Direction));
+        }
+
+        [Fact]
         public async Task DraftListPagesThroughTheFolderDrafts()
         {
             var tab = OpenTab();
