@@ -67,6 +67,19 @@ namespace LanvaNo.ViewModel
 
         public virtual Task MarkAsRead() => Task.CompletedTask;
 
+        /// <summary>The message's subject, whichever kind of message it is.</summary>
+        public string Subject => this switch
+        {
+            MailMessageVM mail => mail.Subject,
+            Project.ProjectMessageVM project => project.Title,
+            Circulation.CirculationMessageVM circulation => circulation.Subject,
+            EmlFile.EmlFileVM file => file.Subject,
+            _ => null,
+        };
+
+        /// <summary>True for a message on which the user may keep a memo (an account's message).</summary>
+        public bool IsApproved => MailMessageVM?.CanEditMemo == true;
+
         /// <summary>The message's star: an account's message's \Flagged, a project mail's star.</summary>
         public virtual bool Flagged => false;
 

@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Bars;
-using Jaldevo.App.Aspects;
 using Jaldevo.App.Windows;
-using LanvaNo.Bindings;
 using LanvaNo.Controls;
 using LanvaNo.Controls.Mail;
 using LanvaNo.Converters.Mail;
@@ -11,9 +9,7 @@ using LanvaNo.ViewModel.Circulation;
 using LanvaNo.ViewModel.EmlFile;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.ViewModel.Services;
-using LanvaNo.Windows.Apps;
-using LanvaNo.Windows.Projects;
+using LanvaNo.Windows.Project;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,7 +31,7 @@ namespace LanvaNo.Windows.Mail
 
         public MailMessageWindow(MessageBaseVM messageVM, WindowPosition windowPosition)
         {
-            var mainWindow = MainWindow.Instance;
+            var mainWindow = App.MainWindowInstance;
             bool isMailMessage, isEmlMessage, isCirculationMessage;
 
             InitializeComponent();
@@ -45,12 +41,12 @@ namespace LanvaNo.Windows.Mail
             this.messageVM = messageVM;
             this.DataContext = messageVM;
 
-            mailVM = ServiceProvider.The.MailVM;
+            mailVM = MainWindow.MailVM;
 
             isEmlMessage = messageVM is EmlFileVM;
             isCirculationMessage = messageVM is CirculationMessageVM;
 
-            projectVM = ServiceProvider.The.ProjectVM;
+            projectVM = MainWindow.Project;
 
             this.Owner = Window.GetWindow(mainWindow);
 
@@ -84,7 +80,7 @@ namespace LanvaNo.Windows.Mail
             // close notice is sent from Closed.
             MessageSenderByInstance.Instance.SendMessageBaseOpenCommand(messageVM);
             this.Activate();
-            mivcView.LoadMessageView(this.messageVM);
+            mivcView.Show(this.messageVM);
         }
 
         private void BaseWindow_Closed(object sender, EventArgs e)
@@ -182,12 +178,12 @@ namespace LanvaNo.Windows.Mail
 
         private async void ViewSource_ItemClick(object sender, ItemClickEventArgs e)
         {
-            await this.OpenMessageInBrowser(messageVM);
+            await MailWindowExtensions.ViewSource(this, messageVM);
         }
 
         private void BbiCustomizeMenu_ItemClick(object sender, ItemClickEventArgs e)
         {
-            WindowHelper.ShowModalDialog(new MailCustomizeMenuWindow(this));
+            WindowHelper.ShowModalDialog(new PopupMenuPreviewWindow { Owner = this });
         }
 
         private async void BbiRemoveFromAllLabels_ItemClick(object sender, ItemClickEventArgs e)
@@ -208,17 +204,17 @@ namespace LanvaNo.Windows.Mail
 
         private void BaseWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            SaveWindowSize();
+            this.SetWindowFormSize();
         }
 
         private Window GetParentWindow()
         {
-            return this.Owner ?? MainWindow.Instance;
+            return this.Owner ?? App.MainWindowInstance;
         }
 
         private void PrintButton_Click(object sender, RoutedEventArgs e)
         {
-            messageVM.Print();
+            PrintHelper.PrintMessage(messageVM);
         }
 
         private async void BbiCopyToFolder_ItemClick(object sender, ItemClickEventArgs e)
@@ -256,11 +252,11 @@ namespace LanvaNo.Windows.Mail
             var parentProject = this.projectVM;
             // The currently selected project folder is passed as the starting point for the new
             // project.
-            var parentProjectFolder = this.projectVM.SelectedProjectFolder;
+            var parentProjectFolder = this.projectVM.ProjectFolderVM;
             var messages = new List<MessageBaseVM>();
             messages.Add(this.messageVM);
 
-            WindowHelper.ShowModalDialog(new ProjectFolderSelectWindow(parentProject, parentProjectFolder, messages, new WindowPosition(this, WindowStartupLocation.CenterOwner)));
+            WindowHelper.ShowModalDialog(new ProjectNewWindow(parentProject, parentProjectFolder, messages, this.ToWindowPosition(WindowStartupLocation.CenterOwner)));
         }
 
         private void BbiCopyToProject_ItemClick(object sender, ItemClickEventArgs e)
@@ -269,7 +265,7 @@ namespace LanvaNo.Windows.Mail
             var messages = new List<MessageBaseVM>();
             messages.Add(this.messageVM);
 
-            WindowHelper.ShowModalDialog(new ProjectSelectWindow(parentProject, messages, new WindowPosition(this, WindowStartupLocation.CenterOwner)));
+            WindowHelper.ShowModalDialog(new CopyToProjectWindow(parentProject, messages, this.ToWindowPosition(WindowStartupLocation.CenterOwner)));
         }
 
         private async void BbiMarkAsRead_ItemClick(object sender, ItemClickEventArgs e)
@@ -369,7 +365,7 @@ namespace LanvaNo.Windows.Mail
                     // The converter is called directly with a null parameter and culture to build
                     // each label's glyph.
                     item.Glyph = (System.Windows.Media.ImageSource)b.Convert(label, typeof(System.Windows.Media.ImageSource), null, null);
-                    item.Content = label.LabelName;
+                    item.Content = label.Name;
                     item.Tag = label;
                     item.ItemClick += SubItem_ItemClick;
                     parent.Items.Add(item);
@@ -411,7 +407,7 @@ namespace LanvaNo.Windows.Mail
             var coll = bsiEncoding.Items;
             coll.Clear();
 
-            var mbo = messageVM.MessageBody;
+            var mbo = messageVM.MailBody;
             var mbd = mbo;
 
             // With no message body the Encoding submenu is left empty.
@@ -423,7 +419,7 @@ namespace LanvaNo.Windows.Mail
                 biSameAsMail.Tag = null;
                 // The "Same as Mail Body" item is checked when the body carries no encoding
                 // override (null or empty ENCODING).
-                biSameAsMail.IsChecked = string.IsNullOrEmpty(mbd.ENCODING);
+                biSameAsMail.IsChecked = string.IsNullOrEmpty(mbd.Charset);
 
                 biSameAsMail.ItemClick += BbiEncoding_ItemClick;
 
@@ -442,7 +438,7 @@ namespace LanvaNo.Windows.Mail
                     item.Tag = encoding;
                     // Matching is by EncodingInfo.Name, so ENCODING must hold a name such as
                     // "utf-8", not a code page number or display name.
-                    item.IsChecked = mbd.ENCODING == encoding.Name;
+                    item.IsChecked = mbd.Charset == encoding.Name;
 
                     item.ItemClick += BbiEncoding_ItemClick;
 
@@ -462,7 +458,7 @@ namespace LanvaNo.Windows.Mail
             // falls back to the body's own encoding.
             EncodingInfo? encoding = item.Tag as EncodingInfo;
 
-            var task = mivcView.ChangeEncodingAsync(encoding);
+            var task = mivcView.ChangeContentEncoding(encoding);
             await task;
 
             // Check marks are reset only after the view has switched, so if ChangeEncodingAsync

@@ -1,5 +1,4 @@
 using Jaldevo.App.Windows;
-using LanvaNo.Controls.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
@@ -30,13 +29,10 @@ namespace LanvaNo.Windows.Mail
                 new MailViewSourceWindow(await mail.GetSourceAsync(), messageVM, window).ShowDialog();
         }
 
-        /// <summary>Shows the message in a window of its own, with all of its menus.</summary>
+        /// <summary>Shows the message in its own window (MailMessageWindow).</summary>
         public static Task OpenNewWindow(Window window, MessageBaseVM messageVM)
         {
-            var view = new MailMessageControl();
-            var messageWindow = new BaseWindow { Owner = window, Width = 900, Height = 700, Content = view, WindowStartupLocation = WindowStartupLocation.CenterOwner };
-            messageWindow.Loaded += (s, e) => view.Refresh(messageVM, true, RefreshDataMenuMode.MessageDetail);
-            messageWindow.Show();
+            new MailMessageWindow(messageVM, window.ToWindowPosition(WindowStartupLocation.CenterOwner)).Show();
             return Task.CompletedTask;
         }
     }
