@@ -69,6 +69,19 @@ namespace LanvaNo.Tests
             Assert.Equal(new[] { "Position list" }, source.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject));
         }
 
+        /// <summary>The thread list's lookup (GetMessagesWithThreadList): the mails with the subject sent to the sender.</summary>
+        [Fact]
+        public async Task BasicMessagesAreNarrowedBySubjectAndRecipient()
+        {
+            var (_, source, _) = await FoldersAsync();
+
+            var found = await source.GetBasicMailMessagesAsync(new MailMessageFilter { SubjectIncludes = "fixture", ToIncludes = MailServersFixture.User.ToUpperInvariant() });
+            var none = await source.GetBasicMailMessagesAsync(new MailMessageFilter { SubjectIncludes = "Fixture", ToIncludes = "owner@ship.test" });
+
+            Assert.Equal(new[] { "Fixture", "Re: Fixture" }, found.Select(m => m.Subject).OrderBy(s => s));
+            Assert.Empty(none);
+        }
+
         [Fact]
         public async Task CopyToFolderWithoutThreadMailsCopiesOnlyTheSelection()
         {
