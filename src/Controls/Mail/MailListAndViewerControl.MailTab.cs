@@ -37,7 +37,7 @@ namespace LanvaNo.Controls.Mail
             DockPanel.SetDock(mfleFilter, Dock.Top);
 
             milcList = new MailItemListControl();
-            milcList.SetBinding(MailItemListControl.FolderVMProperty, new System.Windows.Data.Binding("MailAccountVM.SelectedFolder"));
+            milcList.SetBinding(MailItemListControl.FolderVMProperty, new System.Windows.Data.Binding("SelectedAccount.SelectedFolder"));
             milcList.MailItemSelected += MilcList_MailItemSelected;
             milcList.CurrentMailItemReplaced += MilcList_CurrentMailItemReplaced;
             milcList.MailItemDoubleClick += MilcList_MailItemDoubleClick;
