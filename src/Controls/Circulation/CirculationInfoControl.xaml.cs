@@ -60,11 +60,11 @@ namespace LanvaNo.Controls.Circulation
 
             // 메일 쓰기 Window 띄움.
             var circulationMessage = await this.CirculationVM.GetCirculationMessageAsync();
-            List<MailAccountVM> accountVMs = Extension.GetMailAccountVMs(lastWindow);
+            List<MailAccountVM> accountVMs = MailAccountHelper.GetAccounts(lastWindow);
             // The compose window opens on the account whose address matches the circulation
             // sender.
-            MailAccountVM accountVM = Extension.GetMailAccountVM(lastWindow, circulationMessage.Sender.Address);
-            var sendMailWindow = await Extension.SendMailWindow(accountVMs, accountVM, lastWindow, circulationMessage, this.CirculationVM.CurrentFolder?.Id, false);
+            MailAccountVM accountVM = MailAccountHelper.GetDefaultAccount(lastWindow, circulationMessage.From);
+            var sendMailWindow = await LanvaNo.Windows.Mail.MailSendWindow.LoadAsCirculation(accountVMs, accountVM, lastWindow, circulationMessage, this.CirculationVM.CurrentFolder?.Id, false);
             sendMailWindow.Show();
         }
 
@@ -96,7 +96,7 @@ namespace LanvaNo.Controls.Circulation
                     messageVMs.AddRange(replyMessageVMs);
                 }
 
-                Window projectCopyWindow = new ProjectMessageCopyWindow(ViewModelLocator.Instance.PortalProject, messageVMs) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
+                Window projectCopyWindow = new LanvaNo.Windows.Project.CopyToProjectWindow(ViewModelLocator.Instance.PortalProject, messageVMs, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
                 // Shown modally, unlike the history and compose windows, which are modeless.
                 projectCopyWindow.ShowDialog();
             }
@@ -126,7 +126,7 @@ namespace LanvaNo.Controls.Circulation
 
                 // When the project opens, nothing else happens; the cleanup below runs only when
                 // opening fails.
-                if (await MainWindowVM.Instance.OpenProjectAsync(circulationProjectData.ProjectId))
+                if (await App.MainWindowInstance.OpenProjectAsync(circulationProjectData.ProjectId))
                 {
                     return;
                 }
