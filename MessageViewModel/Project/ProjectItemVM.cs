@@ -45,6 +45,15 @@ namespace LanvaNo.ViewModel.Project
         /// <summary>The project's mails.</summary>
         public ObservableCollection<ProjectMessageVM> MessageList { get; } = new ObservableCollection<ProjectMessageVM>();
 
+        /// <summary>The mail list shows every mail of the project, not threads.</summary>
+        public bool IsAll => true;
+
+        /// <summary>A project's mails are all in its store: the list never waits for more.</summary>
+        public bool IsFetching => false;
+
+        /// <summary>Nothing more to fetch: the project's mails are all in <see cref="MessageList"/>.</summary>
+        public Task FetchAsync(int count) => Task.CompletedTask;
+
         /// <summary>The project's comments as threads: each with its replies.</summary>
         public ObservableCollection<ProjectCommentVM> CommentList { get; } = new ObservableCollection<ProjectCommentVM>();
 

@@ -1,14 +1,10 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Options;
-using LanvaNo.Resources;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.Types.Project;
-using LanvaNo.Types.Text;
 using LanvaNo.ViewModel;
-using LanvaNo.ViewModel.Message;
 using LanvaNo.ViewModel.Project;
 using System;
 using System.Collections.Generic;

@@ -8,13 +8,8 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Bars;
 
 using Jaldevo.App;
-using Jaldevo.App.Extensions;
-using Jaldevo.App.Utilities;
-using Jaldevo.App.ViewModel;
-using LanvaNo.Client;
 using LanvaNo.Converters;
 using LanvaNo.Types.Option;
-using LanvaNo.Util;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Project;
 

@@ -7,31 +7,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LanvaNo.Constants;
-using LanvaNo.Manager.Filter;
 using LanvaNo.Windows.Project;
-using LanvaNo.ViewModel.Filter;
-using LanvaNo.Messages.Project;
-using LanvaNo.Manager.Registry;
-using LanvaNo.Helpers.Theme;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Types.Option;
-using LanvaNo.Manager.Option;
 using LanvaNo.Types.Project;
-using Jaldevo.Extensions;
-using Jaldevo.App.Manager.Registry;
-using Jaldevo.App.Types.Registry;
-using Jaldevo.App.Manager.Hyperlink;
 using DevExpress.Xpf.Core;
 
 namespace LanvaNo.Controls.Project
 {
     public partial class ProjectItemControl : UserControl
     {
-        public static readonly DependencyProperty ProjectItemVMProperty;
-        public static readonly DependencyProperty SearchVMProperty;
-        public static readonly DependencyProperty SignInVMProperty;
-        public static readonly DependencyProperty RegistrySuffixProperty;
-
         bool isSearchingCommentWithMail = false;
         int? mentionProjectId = null;
         SimpleButton lastSelectedTab = null;
@@ -39,11 +24,6 @@ namespace LanvaNo.Controls.Project
         private EventHandler<ProjectItem> projectItemChangedHandler;
         private EventHandler<ProjectItem> projectItemSelectedHandler;
         private LayoutOption? currentMessageLayoutOption;
-
-        public ProjectItemControl()
-        {
-            InitializeComponent();
-        }
 
         private async Task SearchComments()
         {

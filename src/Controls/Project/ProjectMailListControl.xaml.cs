@@ -9,35 +9,23 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using LanvaNo.Bindings;
 using LanvaNo.Converters.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.Utils;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Controls.Mail;
+using LanvaNo.Windows.Mail;
 using LanvaNo.Windows;
 using LanvaNo.Windows.Project;
-using Jaldevo.Utils.UI.Extensions;
-using Jaldevo.Utils.UI.MessageBox;
 using DevExpress.Mvvm.UI;
 using LanvaNo.Converters.Project;
 using LanvaNo.Properties;
-using LanvaNo.Services;
-using LanvaNo.Util;
-using LanvaNo.Types.Shared;
 using LanvaNo.ViewModel.Label;
-using LanvaNo.ViewModel.Show;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using LanvaNo.Types.RestApi;
-using LanvaNo.Types.WebDAV;
-using LanvaNo.Util.WebDAV;
-using LanvaNo.ViewModel.WebDAV;
 using System.Net.Http;
-using DevExpress.Data.Linq;
-using DevExpress.Mvvm.Native;
-using LanvaNo.ViewModel.Show.Item;
 
 namespace LanvaNo.Controls.Project
 {
@@ -249,16 +237,16 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            target.LayoutOptionControl.SetLayoutOption((LayoutOption)e.NewValue);
+            target.LayoutOptionControl.LayoutOption = (LayoutOption)e.NewValue;
         }
 
         public ProjectMailListControl()
         {
             this.InitializeComponent();
-            scrollBarHandler = ScrollBarGridControlHandler.New(
+            scrollBarHandler = new ScrollBarGridControlHandler(
                 ScrollBar, 
                 GcGridControl,
-                ProjectTablePageCount,
+                MailUtil.ItemHeight,
                 wiLoading,
                 this
             );
@@ -271,7 +259,7 @@ namespace LanvaNo.Controls.Project
             {
                 // The handler is added on every load and removed on unload, so each time the
                 // control is loaded again it subscribes once more without stacking handlers.
-                MainWindow.wnd.DateChanged += ProjectMailListControl_DateChanged;
+                MainWindow.GetCurrentWindow().DateChanged += ProjectMailListControl_DateChanged;
             }
         }
         
@@ -295,7 +283,7 @@ namespace LanvaNo.Controls.Project
 
             // The count comes from the project item's own ProjectVM list, not from the MessageList
             // property.
-            return itemVM.ProjectVM.MessageList.Count;
+            return itemVM.MessageList.Count;
         }
 
         public async Task FetchMoreItems(int count)
@@ -326,7 +314,7 @@ namespace LanvaNo.Controls.Project
         {
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                var mainWindow = MainWindow.wnd;
+                var mainWindow = MainWindow.GetCurrentWindow();
                 if (mainWindow != null)
                 {
                     mainWindow.DateChanged -= ProjectMailListControl_DateChanged;
@@ -360,7 +348,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
             
-            c.TvTableView.RefreshGroupRowData();
+            c.GcGridControl.RefreshData();
         }
 
         private static void ProjectItemVMChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -436,7 +424,7 @@ namespace LanvaNo.Controls.Project
             // With the reading pane off, a message opens on mouse-up in
             // TvTableView_PreviewMouseLeftButtonUp instead, so a plain focus change raises nothing
             // here. A null new item still passes through.
-            if (MessageLayoutOption == LayoutOption.Off && e.NewItem != null)
+            if (MessageLayoutOption == LayoutOption.OFF && e.NewItem != null)
             {
                 return;
             }
@@ -460,7 +448,7 @@ namespace LanvaNo.Controls.Project
             {
                 return true;
             }
-            return messageVM.ProjectMail == ProjectItemVM.ShadowingBillboard.SelectedMessage;
+            return ProjectItemVM.MessageList.Contains(messageVM);
         }
 
         private void TvTableView_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -475,11 +463,11 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            // A null layout is treated as Right, which, like every value other than Off, does
+            // A null layout is treated as the vertical split, which, like every value but OFF, does
             // nothing on mouse-up.
-            switch (MessageLayoutOption ?? LayoutOption.Right)
+            switch (MessageLayoutOption ?? LayoutOption.Split_Vertical)
             {
-                case LayoutOption.Off:
+                case LayoutOption.OFF:
                     if (!(GcGridControl.CurrentItem is ProjectMessageVM message))
                     {
                         return;
@@ -502,7 +490,7 @@ namespace LanvaNo.Controls.Project
         /// </summary>
         private void UpdateScrollBar(bool refreshGridControl = false)
         {
-            scrollBarHandler?.Update();
+            scrollBarHandler?.UpdateScrollBar();
             if (refreshGridControl)
             {
                 GcGridControl.RefreshData();
@@ -640,7 +628,7 @@ namespace LanvaNo.Controls.Project
                 var item = new BarButtonItem
                 {
                     Glyph = (ImageSource)converter.Convert(label, typeof(ImageSource), null, null),
-                    Content = label.DisplayName,
+                    Content = label.Name,
                     Tag = label,
                 };
                 // The handler is read inside the lambda, so a null handler simply makes the click
@@ -728,7 +716,7 @@ namespace LanvaNo.Controls.Project
         {
             // Only the messages already loaded into MessageList are searched, so a message not
             // fetched yet returns false.
-            var findMessageVM = MessageList?.FirstOrDefault(m => m.ProjectMail.ProjectMailId == projectMailId);
+            var findMessageVM = MessageList?.FirstOrDefault(m => m.ProjectMail.ProjectMessageId == projectMailId.ToString());
             if (findMessageVM == null)
             {
                 return false;
@@ -783,7 +771,7 @@ namespace LanvaNo.Controls.Project
             {
                 return;
             }
-            message.Print();
+            PrintHelper.PrintMessage(message);
         }
 
         private async void BbiOpenWindow_ItemClick(object sender, ItemClickEventArgs e)
@@ -793,12 +781,12 @@ namespace LanvaNo.Controls.Project
             {
                 return;
             }
-            await ShowHelper.OpenNewWindow(Window.GetWindow(this), message);
+            await MailWindowExtensions.OpenNewWindow(Window.GetWindow(this), message);
         }
 
         private void BbiCustomizeMenu_ItemClick(object sender, ItemClickEventArgs e)
         {
-            MainWindow.wnd.ShowCustomizationForm();
+            MainWindow.GetCurrentWindow().ShowCustomizationForm();
         }
     }
 }

@@ -1,14 +1,8 @@
 using DevExpress.Xpf.Bars;
 using Microsoft.Identity.Client;
 using Microsoft.Web.WebView2.Wpf;
-using MsgBox;
-using Jaldevo.Helpers;
-using Jaldevo.Logic.Http;
-using LanvaNo.MainClient;
 using LanvaNo.Types.Option;
-using LanvaNo.ViewModel.Common;
 using LanvaNo.ViewModel.Project;
-using Jaldevo.Web.Api.Auth.MicrosoftAzure;
 using System;
 using System.Linq;
 using System.Windows;
@@ -283,7 +277,7 @@ namespace LanvaNo.Controls.Project
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="comment"></param>
-        private void PcpcCommentPreview_CommentSaved(object sender, Message.Types.Project.ProjectComment comment)
+        private void PcpcCommentPreview_CommentSaved(object sender, Types.Project.ProjectComment comment)
         {
             this.ShowToaster(new MessageBoxResult(true, null, FindResource("StrMessageSent")?.ToString()));
         }

@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Jaldevo.App.TodoSync;
-using LanvaNo.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Windows.Project;
@@ -13,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using LanvaNo.Types.Option;
-using LanvaNo.Mail.TONE;
 
 namespace LanvaNo.Controls.Project
 {
