@@ -71,6 +71,22 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task MessageSavedAsEmlFileIsReadFromTheFile()
+        {
+            var (_, _, message) = await InvitationAsync();
+            await message.LoadMailBody(false);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".eml");
+            await message.Message.WriteToAsync(path);
+            var file = new LanvaNo.ViewModel.EmlFile.EmlFileVM(path);
+
+            var body = await file.LoadBodyAsync();
+
+            Assert.Equal("Fixture call", file.Subject);
+            Assert.Contains("<b>open</b>", body.Html);
+            Assert.Equal(new byte[] { 7, 8 }, Assert.Single(body.Attachments).Data);
+        }
+
+        [Fact]
         public async Task CardMadeFromTheMailIsStoredLinkedToIt()
         {
             var (_, _, message) = await InvitationAsync();
