@@ -205,8 +205,8 @@ namespace LanvaNo.Windows
 
         /// <summary>
         /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
-        /// schedule, which then fetches it. Mail files and mailto: links open through the mail
-        /// pieces (.4) when they join.
+        /// schedule, which then fetches it; a mailto: link opens the compose window with it. Mail
+        /// files open through the mail pieces (.4) when they join.
         /// </summary>
         public async Task OpenStartArgumentAsync(StartArgument argument)
         {
@@ -217,6 +217,9 @@ namespace LanvaNo.Windows
                     var schedule = MessageLauncher.ViewModelFactory.GetInstance().ScheduleManagerVM;
                     await schedule.SaveSubscriptionAsync(argument.Value, System.Drawing.Color.SteelBlue, new Uri(argument.Value).Host);
                     await schedule.ScheduleSubscribeSynchronize();
+                    break;
+                case StartArgumentKind.MailTo:
+                    OpenMailToLink(argument.Value);
                     break;
             }
         }

@@ -88,9 +88,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if MAILSENDWINDOW
             GoToSendMailControl(this, selectedCardItemList);
-#endif
         }
 
         async void CardManagerControl_CirculationButtonClicked(object sender, List<ICardItem> selectedCardItemList) {
@@ -191,9 +189,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if MAILSENDWINDOW
             GoToSendMailControl(this, contactList);
-#endif
         }
 
         /// <summary>
@@ -215,9 +211,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if MAILSENDWINDOW
             GoToSendMailControl(this, group, contactList);
-#endif
         }
 
         async void AddressBookControl_NewCirculationWithContactsClicked(List<Contact> contactList) {

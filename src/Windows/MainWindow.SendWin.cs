@@ -1,0 +1,29 @@
+using LanvaNo.Types.Card;
+using LanvaNo.Types.Contacts;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace LanvaNo.Windows
+{
+    /// <summary>The compose window, opened from the cards' and the address book's send buttons and from a mailto: link.</summary>
+    public partial class MainWindow
+    {
+        /// <summary>The active accounts of the mail layer, which a mail can be sent from.</summary>
+        private static List<MailAccountVM> OnlineMailAccountVMs() => MailVM.MailAccounts.Where(a => a.IsActive).ToList();
+
+        private static void GoToSendMailControl(Window owner, List<ICardItem> cardItems)
+            => MailSendWindow.LoadWithCards(OnlineMailAccountVMs(), cardItems, owner).Show();
+
+        private static void GoToSendMailControl(Window owner, List<Contact> contacts)
+            => MailSendWindow.LoadWithContacts(OnlineMailAccountVMs(), contacts, owner).Show();
+
+        private static void GoToSendMailControl(Window owner, ContactGroup group, List<Contact> contacts)
+            => MailSendWindow.LoadWithContactGroup(OnlineMailAccountVMs(), group, contacts, owner).Show();
+
+        private void OpenMailToLink(string link)
+            => MailSendWindow.LoadAsMailToLink(OnlineMailAccountVMs(), link, this).Show();
+    }
+}
