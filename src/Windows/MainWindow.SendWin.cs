@@ -4,11 +4,12 @@ using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Mail;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace LanvaNo.Windows
 {
-    /// <summary>The compose window, opened from the cards' and the address book's send buttons and from a mailto: link.</summary>
+    /// <summary>The compose window, opened from the cards' and the address book's send and circulation buttons and from a mailto: link.</summary>
     public partial class MainWindow
     {
         /// <summary>The active accounts of the mail layer, which a mail can be sent from.</summary>
@@ -22,6 +23,23 @@ namespace LanvaNo.Windows
 
         private static void GoToSendMailControl(Window owner, ContactGroup group, List<Contact> contacts)
             => MailSendWindow.LoadWithContactGroup(OnlineMailAccountVMs(), group, contacts, owner).Show();
+
+        private static async void GoToCirculationMailControl(Window owner, List<Contact> contacts) => await OpenCirculationAsync(owner, contacts, null);
+
+        private static async void GoToCirculationMailControl(Window owner, ContactGroup group, List<Contact> contacts) => await OpenCirculationAsync(owner, contacts, group);
+
+        /// <summary>
+        /// The compose window as a new circulation under the circulation tab's focused folder (else
+        /// its base folder), with the contacts, or the group's contacts, as its members.
+        /// </summary>
+        private static async Task OpenCirculationAsync(Window owner, List<Contact> contacts, ContactGroup group)
+        {
+            var accounts = OnlineMailAccountVMs();
+            var circulationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM;
+            var folder = circulationVM.FocusedFolderVM ?? circulationVM.BaseFolderVM;
+            var window = await MailSendWindow.OpenAsync(accounts, MailVM.ActiveAccount ?? accounts.FirstOrDefault(), owner, folder?.Id, contacts, group);
+            window.Show();
+        }
 
         private void OpenMailToLink(string link)
             => MailSendWindow.LoadAsMailToLink(OnlineMailAccountVMs(), link, this).Show();

@@ -225,9 +225,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, contactList);
-#endif
         }
 
         async void AddressBookControl_NewCirculationWithGroupClicked(ContactGroup group, List<Contact> contactList) {
@@ -239,9 +237,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, group, contactList);
-#endif
         }
     }
 }
