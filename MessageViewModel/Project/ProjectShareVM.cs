@@ -35,6 +35,21 @@ namespace LanvaNo.ViewModel.Project
         /// <summary>The share list, the owner first.</summary>
         public ObservableCollection<ProjectSharedUser> SharedUsers { get; } = new ObservableCollection<ProjectSharedUser>();
 
+        /// <summary>The signed-in user's id, as the share lists name him.</summary>
+        public string CurrentUserId => ProjectVM.CurrentUserId;
+
+        /// <summary>
+        /// The users whom the signed-in user shares his other projects with, and whom this project's
+        /// share list does not hold yet: those he may invite.
+        /// </summary>
+        public List<ProjectSharedUser> CoworkedUsers => projectVM.ProjectItemVMs
+            .Where(vm => vm != projectItemVM)
+            .SelectMany(vm => vm.Item.SharedUsers ?? new List<ProjectSharedUser>())
+            .Where(user => user.Id != CurrentUserId && SharedUsers.All(shared => shared.Id != user.Id))
+            .GroupBy(user => user.Id)
+            .Select(group => new ProjectSharedUser { Id = group.Key, Name = group.First().Name })
+            .ToList();
+
         public void Initialize(ProjectItemVM projectItemVM)
         {
             this.projectItemVM = projectItemVM;
@@ -50,6 +65,7 @@ namespace LanvaNo.ViewModel.Project
             SharedUsers.Clear();
             foreach (var user in users)
                 SharedUsers.Add(user);
+            RaisePropertyChanged(nameof(CoworkedUsers));
         }
 
         public async Task ShareStart()
@@ -75,6 +91,20 @@ namespace LanvaNo.ViewModel.Project
             var answer = await Post<JObject>("link");
             Item.ShareData = new ProjectShareData { ShareUrl = (string)answer["shareUrl"] };
             projectVM.Store.Save();
+        }
+
+        /// <summary>
+        /// Hands the shared project over to an active user of its share list: he owns it from now
+        /// on (his <see cref="ProjectVM.LoadSharedAsync"/> keeps it as his own), and the signed-in
+        /// user sees it as one shared with him.
+        /// </summary>
+        public async Task ChangeSharedUserState(ProjectSharedUser user)
+        {
+            await Post<JObject>("owner", new { projectId = Item.ProjectItemId, user = user.Id });
+            projectVM.Store.Projects.Remove(Item);
+            projectVM.Store.Save();
+            Drop();
+            await projectVM.LoadSharedAsync();
         }
 
         /// <summary>Offers the shared project to the users; a user let go before is offered it again.</summary>

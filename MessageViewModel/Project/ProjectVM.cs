@@ -64,6 +64,18 @@ namespace LanvaNo.ViewModel.Project
             foreach (var share in offered)
             {
                 var project = share["project"].ToObject<ProjectItem>();
+                if ((string)share["state"] == "Owner")
+                {
+                    // A project handed over to the user: kept as his own from now on.
+                    if (Store.Projects.All(p => p.ProjectItemId != project.ProjectItemId))
+                    {
+                        project.Sharing = SharingStatus.Sender;
+                        Store.Projects.Add(project);
+                        Store.Save();
+                        AddNode(ProjectFolderVM, new ProjectItemVM(this, project));
+                    }
+                    continue;
+                }
                 project.OwnerId = (string)share["ownerId"];
                 project.Sharing = (string)share["state"] == "Active" ? SharingStatus.Receiver : SharingStatus.Invited;
                 AddNode(ProjectFolderVM, new ProjectItemVM(this, project));

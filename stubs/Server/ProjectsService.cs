@@ -18,6 +18,8 @@ namespace LanvaNo.StubServer
         {
             public string Owner;
             public bool Shared;
+            /// <summary>The owner took the project over from its first owner.</summary>
+            public bool Transferred;
             public string ShareUrl;
             public JObject Project;
             public readonly Dictionary<string, (string State, bool Message)> Members = new Dictionary<string, (string, bool)>();
@@ -46,9 +48,12 @@ namespace LanvaNo.StubServer
 
             if (action == "shared")
             {
-                // The shared projects that the user is invited to or takes part in.
+                // The shared projects that the user is invited to or takes part in,
                 var offered = projects.Values.Where(p => p.Shared && p.Members.TryGetValue(user, out var m) && (m.State == "Wait" || m.State == "Active"))
                     .Select(p => new { project = p.Project, ownerId = p.Owner, state = p.Members[user].State }).ToList();
+                // And those handed over to him, which he keeps as his own.
+                offered.AddRange(projects.Values.Where(p => p.Shared && p.Transferred && p.Owner == user)
+                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = "Owner" }));
                 Reply(context, 200, offered);
                 return;
             }
@@ -81,6 +86,7 @@ namespace LanvaNo.StubServer
                     case "link":
                     case "invite":
                     case "unshare":
+                    case "owner":
                         if (!isOwner)
                         {
                             Reply(context, 403, new { error = "Only the project's owner can do that." });
@@ -193,6 +199,19 @@ namespace LanvaNo.StubServer
                 case "invite":
                     foreach (var invited in body["users"].Values<string>().Where(u => u != project.Owner))
                         project.Members[invited] = ("Wait", false);
+                    break;
+                case "owner":
+                    // The owner hands the project to an active user of its share list and stays in it.
+                    var heir = (string)body["user"];
+                    if (!project.Members.TryGetValue(heir, out var heirState) || heirState.State != "Active")
+                    {
+                        Reply(context, 400, new { error = "Only an active user of the share can own the project." });
+                        return;
+                    }
+                    project.Members.Remove(heir);
+                    project.Members[project.Owner] = ("Active", false);
+                    project.Owner = heir;
+                    project.Transferred = true;
                     break;
                 case "unshare":
                     foreach (var released in body["users"].Values<string>().Where(project.Members.ContainsKey))

@@ -186,6 +186,37 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task SharedProject_HandedOverToAnActiveUser_IsHisOwn()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Coal Richards Bay");
+            var share = vm.ProjectShareVM;
+            share.Initialize(project);
+            await share.ShareStart();
+            var (partner, partnerVM) = await SignInAsNewUser();
+            await SignInAs(owner);
+            await share.Invite(new() { partner });
+            await share.Refresh();
+            await Assert.ThrowsAsync<WebClientException>(() => share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner)));
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            await partnerVM.ShareAgent.AcceptShare(Assert.Single(partnerVM.ProjectItemVMs));
+
+            await SignInAs(owner);
+            await share.Refresh();
+            await share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner));
+            var received = Assert.Single(vm.ProjectItemVMs);
+            Assert.Equal((partner, SharingStatus.Receiver), (received.Item.OwnerId, received.Item.Sharing));
+            Assert.Empty(vm.Store.Projects);
+
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            var own = Assert.Single(partnerVM.ProjectItemVMs);
+            Assert.True(own.CanEdit);
+            Assert.Equal("Coal Richards Bay", Assert.Single(partnerVM.Store.Projects).Name);
+        }
+
+        [Fact]
         public async Task Search_FindsProjectsByNameMailAndComment()
         {
             var (_, vm) = await SignInAsNewUser();

@@ -213,7 +213,7 @@ namespace LanvaNo.Controls.Project
             if (viewer != null && viewer.Visibility == System.Windows.Visibility.Visible)
                 viewer.OpenOutlookAsReadingMode();
             else
-                viewer.OpenHtml();
+                viewer?.OpenHtml();
         }
 
         private async void Comment_DeleteButtonClick(object sender, ProjectCommentVM commentVM)

@@ -7,14 +7,13 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Jaldevo.App.Message;
 using Jaldevo.App.Windows;
-using LanvaNo.Resources;
 using LanvaNo.Utility;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
 using Jaldevo.Types;
+using LanvaNo.ViewModel;
 
 namespace LanvaNo.Windows.Project
 {

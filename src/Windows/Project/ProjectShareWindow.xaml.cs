@@ -1,9 +1,9 @@
 using DevExpress.Xpf.Grid;
-using Jaldevo.App.Test;
 using Jaldevo.App.Windows;
 using LanvaNo.Converters.Project;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,8 +36,8 @@ namespace LanvaNo.Windows.Project
             // and SharedUsers resolve against the view model at once.
             this.DataContext = projectItemVM.ProjectVM.ProjectShareVM;
             InitializeComponent();
-            windowPosition.Apply(this);
-            ViewModel.Initialize(projectItemVM, ViewModelLocator.Instance.LoginVM);
+            windowPosition.ApplyTo(this);
+            ViewModel.Initialize(projectItemVM);
             ((System.ComponentModel.INotifyPropertyChanged)projectItemVM).PropertyChanged += this.ProjectOwner_PropertyChanged;
             ObserveProjectOwner();
         }
@@ -103,7 +103,7 @@ namespace LanvaNo.Windows.Project
             // The old value is read before Initialize so the list is reloaded only when sharing
             // actually turned on or off, not on every status change.
             bool hasShareProject = ViewModel.HasShareProject;
-            ViewModel.Initialize(projectItemVM, ViewModel.LoginVM);
+            ViewModel.Initialize(projectItemVM);
             if (hasShareProject != ViewModel.HasShareProject)
             {
                 await loadingDecorator.SetBusyWithAction(() => ViewModel.Refresh());
@@ -118,7 +118,7 @@ namespace LanvaNo.Windows.Project
             {
                 // Only the owner loads the user lists on open; other statuses only see the share
                 // message.
-                if (ViewModel.ProjectItemVM.Item.SharingStatus == SharingStatus.Owner)
+                if (ViewModel.ProjectItemVM.Item.Sharing == SharingStatus.Owner)
                 {
                     await loadingDecorator.SetBusyWithAction(() => ViewModel.Refresh());
                 }
@@ -144,7 +144,7 @@ namespace LanvaNo.Windows.Project
 
             UpdateShareMessage();
             // The sync is posted only after ShareStart completes, so it sees the new share state.
-            ProjectTask.PostSyncAdd(LanvaNo.ViewModel.Project.ProjectSyncTask.Factory.Takt(), ViewModel.ProjectItemVM, ProjectTask.ProjectSyncType.Share);
+            _ = ProjectTask.PostSyncAdd(ViewModel.ProjectItemVM, ProjectTask.ProjectSyncType.Share);
         }
 
         private void SbEmailToShare_Click(object sender, RoutedEventArgs e)
@@ -157,7 +157,7 @@ namespace LanvaNo.Windows.Project
             // The mail body is sent as HTML, so line breaks from the format string become <br/>.
             string htmlString = tempString.Replace("\n", "<br/>");
 
-            EmailTest.SendEmail(EmailTest.CreateEmail(Owner, StringResources.Project_Agent_ShareProject_Send_Email_Subject.Format(ViewModel.ProjectItemVM.Item.Name), htmlString, this));
+            MailSendWindow.LoadAsMailToLink(App.GlobalVM.MailVM.MailAccounts.ToList(), "mailto:?subject=" + Uri.EscapeDataString(StringResources.Project_Agent_ShareProject_Send_Email_Subject.Format(ViewModel.ProjectItemVM.Item.Name)) + "&body=" + Uri.EscapeDataString(htmlString), this).Show();
         }
 
         private void SbCopyToClipboard_Click(object sender, RoutedEventArgs e)
@@ -174,7 +174,7 @@ namespace LanvaNo.Windows.Project
 
         private async void SbStopSharing_Click(object sender, RoutedEventArgs e)
         {
-            if (Messages.MessageHelper.ShowQuestion(this, StringResources.ProjectShareWindow_Stop_Sharing_Ask) != true)
+            if (MessageUtils.Confirm(this, StringResources.ProjectShareWindow_Stop_Sharing_Ask) != true)
             {
                 return;
             }
@@ -202,7 +202,7 @@ namespace LanvaNo.Windows.Project
                 throw new InvalidOperationException(StringResources.ProjectShareWindow_No_Selected_Unshare);
             }
 
-            ProjectUnshareAskWindow askWindow = new ProjectUnshareAskWindow(new WindowPosition(this, WindowStartupLocation.CenterOwner));
+            ProjectUnshareAskWindow askWindow = new ProjectUnshareAskWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner));
 
             //Unshare ask window 에서 Cancel 를 누르면 Task 종료
             if (askWindow.ShowDialog() != true)
@@ -211,12 +211,12 @@ namespace LanvaNo.Windows.Project
             }
 
             //Unshare ask window 에서 OK 를 누른 상황
-            await loadingDecorator.SetBusyWithAction(() => ViewModel.UnshareRange(selectedItems.Select(x => x.User.FAddress).ToList(), askWindow.ShareEndMessage));
+            await loadingDecorator.SetBusyWithAction(() => ViewModel.UnshareRange(selectedItems.Select(x => x.Id).ToList(), askWindow.ShareEndMessage));
         }
 
         private async void SbLeave_Click(object sender, RoutedEventArgs e)
         {
-            if (Messages.MessageHelper.ShowQuestion(this, StringResources.ProjectShareWindow_Leave_Project_ShareViewer) != true)
+            if (MessageUtils.Confirm(this, StringResources.ProjectShareWindow_Leave_Project_ShareViewer) != true)
             {
                 return;
             }
@@ -259,7 +259,7 @@ namespace LanvaNo.Windows.Project
                 }
 
                 //로그인한 사용자 본인은 선택을 취소시킨다.
-                if (selectedUser.User.FAddress == ViewModel.LoginVM.GetLoginUser().FAddress)
+                if (selectedUser.Id == ViewModel.CurrentUserId)
                 {
                     //선택 해제
                     gcGridControl.SelectedItems.Remove(selectedUser);
@@ -299,7 +299,7 @@ namespace LanvaNo.Windows.Project
                 throw new InvalidOperationException(StringResources.ProjectShareWindow_No_Selected_Is_Single);
             }
 
-            await loadingDecorator.SetBusyWithAction(() => ViewModel.Invite(selectedItems.Select(x => x.User.FAddress).ToList()));
+            await loadingDecorator.SetBusyWithAction(() => ViewModel.Invite(selectedItems.Select(x => x.Id).ToList()));
         }
 
         private void GcCoworkedGridControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -357,17 +357,17 @@ namespace LanvaNo.Windows.Project
                 }
                 else if (sharedUser.UserState == LanvaNo.Types.Project.ProjectSharedUser.State.Active)
                 {
-                    ProjectUnshareAskWindow askWindow = new ProjectUnshareAskWindow(new WindowPosition(this, WindowStartupLocation.CenterOwner));
+                    ProjectUnshareAskWindow askWindow = new ProjectUnshareAskWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner));
                     if (askWindow.ShowDialog() != true)
                     {
                         return;
                     }
 
-                    await loadingDecorator.SetBusyWithAction(() => ViewModel.UnshareRange(new List<string> { sharedUser.User.FAddress }, askWindow.ShareEndMessage));
+                    await loadingDecorator.SetBusyWithAction(() => ViewModel.UnshareRange(new List<string> { sharedUser.Id }, askWindow.ShareEndMessage));
                 }
                 else if (sharedUser.UserState == LanvaNo.Types.Project.ProjectSharedUser.State.Cancel || sharedUser.UserState == LanvaNo.Types.Project.ProjectSharedUser.State.Reject)
                 {
-                    await loadingDecorator.SetBusyWithAction(() => ViewModel.Invite(new List<string> { sharedUser.User.FAddress }));
+                    await loadingDecorator.SetBusyWithAction(() => ViewModel.Invite(new List<string> { sharedUser.Id }));
                 }
             }
         }
@@ -400,7 +400,7 @@ namespace LanvaNo.Windows.Project
             await loadingDecorator.SetBusyWithAction(() => ViewModel.Refresh());
 
             // The project sync follows acceptance so the shared project's content is brought in.
-            ProjectTask.PostSyncAdd(LanvaNo.ViewModel.Project.ProjectSyncTask.Factory.Takt(), ViewModel.ProjectItemVM, ProjectTask.ProjectSyncType.Project);
+            _ = ProjectTask.PostSyncAdd(ViewModel.ProjectItemVM, ProjectTask.ProjectSyncType.Project);
         }
 
         private async void RejectButton_Click(object sender, RoutedEventArgs e)
@@ -411,10 +411,10 @@ namespace LanvaNo.Windows.Project
         private void BackupButton_Click(object sender, RoutedEventArgs e)
         {
             var window = new ProjectBackupProgressWindow(ViewModel.ProjectItemVM);
-            window.SetParentMe(this);
+            window.Owner = this;
             window.ShowDialog();
             // If the backup left the project Personal, sharing has ended and the dialog closes.
-            if (ViewModel.ProjectItemVM.Item.SharingStatus == SharingStatus.Personal)
+            if (ViewModel.ProjectItemVM.Item.Sharing == SharingStatus.Personal)
             {
                 this.DialogResult = true;
             }

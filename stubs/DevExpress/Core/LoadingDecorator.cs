@@ -53,6 +53,20 @@ namespace DevExpress.Xpf.Core
         /// <summary>Shows the loading indicator over the content.</summary>
         public void ShowLoadingIndicator() => IsSplashScreenShown = true;
 
+        /// <summary>Shows the loading indicator while the action runs.</summary>
+        public async System.Threading.Tasks.Task SetBusyWithAction(System.Func<System.Threading.Tasks.Task> action)
+        {
+            IsSplashScreenShown = true;
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                IsSplashScreenShown = false;
+            }
+        }
+
         public bool IsSplashScreenShown
         {
             get => (bool)GetValue(IsSplashScreenShownProperty);
