@@ -8,6 +8,11 @@ namespace LanvaNo.ViewModel.Mail
         public ObservableCollection<MailAccountVM> Accounts => MailAccounts;
 
         public MailAutoCompleteOptions AutoCompleteOptions { get; } = new MailAutoCompleteOptions();
+
+        /// <summary>The account whose folder the mail tab shows.</summary>
+        public MailAccountVM MailAccountVM => SelectedAccount;
+
+        public MailController Controller { get; } = new MailController();
     }
 
     /// <summary>Whether a label that completes a mail's task asks first.</summary>
