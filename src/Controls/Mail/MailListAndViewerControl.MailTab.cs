@@ -131,10 +131,7 @@ namespace LanvaNo.Controls.Mail
 
     public static class MailListAndViewerWindowExtensions
     {
-        public static Task OpenMessage(this Window owner, MessageBaseVM messageVM)
-        {
-            new MailMessageWindow(messageVM, null) { Owner = owner }.Show();
-            return Task.CompletedTask;
-        }
+        /// <summary>Shows the message in its own window.</summary>
+        public static Task OpenMessage(this Window owner, MessageBaseVM messageVM) => MailWindowExtensions.OpenNewWindow(owner, messageVM);
     }
 }
