@@ -144,6 +144,62 @@ namespace LanvaNo.Tests
             await drafts.DraftMessageMgr.Messages[0].MoveToForeverDelete();
             Assert.Equal("Cargo wanted", new CirculationManager(folder).GetDrafts(drafts.Folder.id).Single().Subject);
         }
+
+        [Fact]
+        public async Task CirculationListPagesDeletesAndReopensACirculationForResending()
+        {
+            var tab = OpenTab();
+            for (int i = 0; i < 52; i++)
+                await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Position " + i, "<p>MV Alpha</p>", null, Contacts("a@example.test", "b@example.test"));
+
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var folderVM = tab.FocusedFolderVM;
+            Assert.Equal((50, 52), (folderVM.CirculationList.Count, folderVM.TotalCirculationCount));
+            // Scrolled to its end, the list loads from what it holds.
+            await folderVM.LoadMore(folderVM.CirculationList.Count);
+            Assert.Equal(52, folderVM.CirculationList.Select(c => c.Circulation.Id).Distinct().Count());
+
+            // Resend opens the compose window on the circulation's mail, to its members.
+            var message = await folderVM.CirculationList.Single(c => c.Circulation.Subject == "Position 51").GetCirculationMessageAsync();
+            Assert.Equal(("me@example.test", "Position 51", "<p>MV Alpha</p>"), (message.From, message.Subject, message.Body));
+            Assert.Equal(new[] { "a@example.test", "b@example.test" }, message.To);
+
+            await folderVM.Delete(folderVM.CirculationList.Take(2).ToList());
+            Assert.Equal(50, new CirculationManager(folder).GetCirculations(folderVM.Folder.id).Count);
+        }
+
+        [Fact]
+        public async Task DraftListPagesThroughTheFolderDrafts()
+        {
+            var tab = OpenTab();
+            for (int i = 0; i < 55; i++)
+                await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Draft " + i });
+
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var drafts = tab.FocusedFolderVM.DraftMessageMgr;
+            Assert.Equal((50, 55), (drafts.MessageCount, drafts.TotalMessageCount));
+            // The draft list fetches more as it scrolls to its end, until the total is listed.
+            await tab.FocusedFolderVM.FetchMoreMessages(10);
+            Assert.Equal(55, drafts.Messages.Select(m => m.Draft.Id).Distinct().Count());
+            await drafts.Messages[0].MoveToForeverDelete();
+            Assert.Equal((54, 54), (drafts.MessageCount, drafts.TotalMessageCount));
+        }
+
+        [Fact]
+        public async Task FolderThatCannotBeReadIsMarkedFailedAndTheRetryReadsIt()
+        {
+            var tab = OpenTab();
+            Directory.CreateDirectory(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            Assert.True(tab.IsCirculationLoadingFailed);
+            Assert.True(tab.BaseFolderVM.Node.Status.HasFlag(Types.NodeStatus.LoadFailed));
+
+            // The tree's retry button reloads the focused folder once its store can be read.
+            Directory.Delete(Path.Combine(folder, "circulation-drafts.db"));
+            await tab.SetFocusedFolderVM(tab.FocusedFolderVM);
+            Assert.False(tab.IsCirculationLoadingFailed);
+            Assert.Equal(Types.NodeStatus.None, tab.BaseFolderVM.Node.Status);
+        }
     }
 
     /// <summary>The circulation's send path as the factory plugs it in, against Dovecot and aiosmtpd on this machine.</summary>
