@@ -29,6 +29,18 @@ namespace LanvaNo.ViewModel
             SignInVM.Password = null;
         }
 
+        /// <summary>Shows an error and sends its report; the program sets how (the crash report dialog).</summary>
+        public static Action<Exception> ErrorReporter { get; set; }
+
+        public void ShowErrorMessageAndLogSend(Exception exception) => ErrorReporter?.Invoke(exception);
+
+        /// <summary>Reads the mail accounts' folders; then the mail counts as loaded (the options window waits for it).</summary>
+        public async Task LoadMailAsync()
+        {
+            await MailVM.LoadAsync();
+            MailVM.IsLoaded = true;
+        }
+
         /// <summary>After a new sign-in, the mail accounts' folders are read again.</summary>
         public void RefreshAfterSignIn() => _ = MailVM?.LoadAsync();
     }

@@ -1,8 +1,12 @@
 using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using LanvaNo.Controls.Circulation;
 
 namespace LanvaNo.Windows
 {
-    /// <summary>The day change that the circulation lists redraw their date texts on.</summary>
+    /// <summary>The circulation tab, and the day change that its lists redraw their date texts on.</summary>
     public partial class MainWindow
     {
         public event Action DateChanged
@@ -14,5 +18,28 @@ namespace LanvaNo.Windows
         public void AddDateTimeChanged(Action handler) => DateChanged += handler;
 
         public void RemoveDateTimeChanged(Action handler) => DateChanged -= handler;
+
+        /// <summary>Opens the projects tab, where a circulation's linked project is shown.</summary>
+        public Task<bool> OpenProjectAsync(int projectId)
+        {
+            TcMain.SelectedItem = TiProject;
+            return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// The circulation tab, on the factory's CirculationVM: the folder tree beside the tab's
+        /// control (the focused folder's circulations and drafts, the circulation's card and members).
+        /// </summary>
+        private Grid CreateCirculationTab()
+        {
+            var tab = new Grid { DataContext = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM };
+            tab.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(220) });
+            tab.ColumnDefinitions.Add(new ColumnDefinition());
+            var control = new CirculationControl();
+            Grid.SetColumn(control, 1);
+            tab.Children.Add(new CirculationTreeControl());
+            tab.Children.Add(control);
+            return tab;
+        }
     }
 }

@@ -1,13 +1,10 @@
 using DevExpress.Xpf.Core;
 using LanvaNo.Controls;
 using Jaldevo.App.Windows;
-using LanvaNo.Controls.Card;
-using LanvaNo.Controls.Contacts;
 using LanvaNo.Controls.Schedule;
 using LanvaNo.Controls.Vessel;
 using LanvaNo.ViewModel;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Threading.Tasks;
@@ -93,15 +90,18 @@ namespace LanvaNo.Windows
             SignInVM.SignedOutWithSessionError += SignInVM_SignedOutWithSessionError;
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             ApplyNotificationDuration();
+            StartDateUpdateTimer();
             ActivateDefaultTab();
+            await viewModel.LoadMailAsync();
         }
 
         /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
         private void MainWindow_Closed(object sender, EventArgs e)
         {
+            StopDateUpdateTimer();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
@@ -115,14 +115,15 @@ namespace LanvaNo.Windows
         {
             CreateBuiltTabControls();
             TiMailAnalyzer.Content = new LanvaNo.Controls.Mma.MmaManagerControl();
+            TiCirculation.Content = CreateCirculationTab();
         }
 
         /// <summary>The controls of the tabs whose areas are in the build: schedule, cards, contacts, vessels.</summary>
         private void CreateBuiltTabControls()
         {
             TiSchedule.Content = new ScheduleManagerControl();
-            TiCardManager.Content = new CardManagerControl();
-            TiContact.Content = new AddressBookControl();
+            GetCardControl();
+            GetAddressBookControl();
             TiVesselManager.Content = new VesselControl();
         }
 
@@ -136,11 +137,12 @@ namespace LanvaNo.Windows
             NotificationService = new DevExpress.Mvvm.UI.NotificationService();
 
             SbSign = ToolbarButton("Sign", SbSign_Click);
-            SbFeedback = ToolbarButton("Feedback", null);
+            SbFeedback = ToolbarButton("Feedback", FeedbackButton_Click);
             SbHelp = ToolbarButton("Help", SbHelp_Click);
             sbServerInformation = ToolbarButton("Server", SbServerInformation_Click);
             sbNoticeAlarm = ToolbarButton("Notices", null);
-            SbUpdate = ToolbarButton("Update", null);
+            sbNoticeAlarm.Visibility = Visibility.Hidden;
+            SbUpdate = ToolbarButton("Update", UpdateButton_Click);
             SbOption = ToolbarButton("Options", SbOption_Click);
             var toolbar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             foreach (var button in new[] { sbNoticeAlarm, SbUpdate, sbServerInformation, SbHelp, SbFeedback, SbOption, SbSign })
@@ -201,6 +203,33 @@ namespace LanvaNo.Windows
             CheckTabButtonOf(tab);
             TcMain.SelectedItem = tab;
         }
+
+        /// <summary>
+        /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
+        /// schedule, which then fetches it; a mailto: link opens the compose window with it. Mail
+        /// files open through the mail pieces (.4) when they join.
+        /// </summary>
+        public async Task OpenStartArgumentAsync(StartArgument argument)
+        {
+            switch (argument.Kind)
+            {
+                case StartArgumentKind.Webcal:
+                    ShowScheduleTab();
+                    var schedule = MessageLauncher.ViewModelFactory.GetInstance().ScheduleManagerVM;
+                    await schedule.SaveSubscriptionAsync(argument.Value, System.Drawing.Color.SteelBlue, new Uri(argument.Value).Host);
+                    await schedule.ScheduleSubscribeSynchronize();
+                    break;
+                case StartArgumentKind.MailTo:
+                    OpenMailToLink(argument.Value);
+                    break;
+            }
+        }
+
+        /// <summary>The feedback window: what the user writes goes to the server.</summary>
+        private void FeedbackButton_Click(object sender, RoutedEventArgs e) => new FeedbackWindow(this).ShowDialog();
+
+        /// <summary>The newest setup that the server's update service offers is installed, or the user is told the program is up to date.</summary>
+        private async void UpdateButton_Click(object sender, RoutedEventArgs e) => await this.UpdateSetup(null);
 
         /// <summary>The signed-in user's sign-in.</summary>
         private SignInVM SignInfo => SignInVM;

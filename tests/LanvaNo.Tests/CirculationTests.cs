@@ -114,6 +114,9 @@ namespace LanvaNo.Tests
             await item.SetMemberOrderNoAsync(2, 0);
             await item.SetCurrentCirculationMemberAsync(item.Members[1]);
             Assert.Equal("a@example.test", item.SelectedCirculationMessageVM.To);
+            // The mail view's "related thread" button goes to the member whom the mail went to.
+            Assert.Equal(new[] { "a@example.test" }, item.SelectedCirculationMessageVM.MailHeader.To.Addresses.Select(a => a.Address)
+                .Concat(item.SelectedCirculationMessageVM.MailHeader.Cc.Addresses.Select(a => a.Address)).Intersect(item.Members.Select(m => m.UserMail)));
             item.RemoveMembers(new[] { item.Members[2] });
             await item.LinkProjectAsync(42);
 
@@ -166,6 +169,37 @@ namespace LanvaNo.Tests
 
             await folderVM.Delete(folderVM.CirculationList.Take(2).ToList());
             Assert.Equal(50, new CirculationManager(folder).GetCirculations(folderVM.Folder.id).Count);
+        }
+
+        [Fact]
+        public async Task CirculationsDroppedOnAFolderMoveThere()
+        {
+            var tab = OpenTab();
+            var target = await tab.BaseFolderVM.CreateChildFolder("Owners");
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            var item = await tab.FocusedFolderVM.SendNewCirculationAsync("me@example.test", "Spot cargo", "", null, Contacts("a@example.test"));
+
+            await tab.MoveCirculationItems(target, new List<CirculationItemVM> { item });
+            Assert.Empty(tab.FocusedFolderVM.CirculationList);
+            var reopened = OpenTab();
+            var owners = reopened.TreeViewItemsSource.Single(f => f.Title == "Owners");
+            await reopened.SetFocusedFolderVM(owners);
+            Assert.Equal("Spot cargo", owners.CirculationList.Single().Circulation.Subject);
+        }
+
+        [Fact]
+        public async Task InformationCardKeepsTheReplySwitchAndHandsEachMemberMailToTheProjectCopy()
+        {
+            var tab = OpenTab();
+            var item = await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Open tonnage", "", null, Contacts("a@example.test", "b@example.test"));
+
+            await item.ModifyCirculationNoticeCHAsync();
+            Assert.True(item.IsAutoReceiveMail);
+            Assert.True(new CirculationManager(folder).GetCirculations(item.Circulation.FolderId).Single().IsAutoReceiveMail);
+
+            var mails = item.CurrentItem.Messages;
+            Assert.Equal(new[] { "a@example.test", "b@example.test" }, mails.Select(m => m.To));
+            Assert.All(mails, m => Assert.Equal(Types.Enums.MessageDirectionEnum.Outbound, m.Direction));
         }
 
         [Fact]

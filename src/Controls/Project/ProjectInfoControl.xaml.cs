@@ -2,23 +2,15 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DevExpress.Mvvm.UI.ModuleInjection;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using Jaldevo.App.Data;
 using Jaldevo.App.Windows;
 using LanvaNo.Converters.Project;
-using LanvaNo.Services;
 using LanvaNo.Types.Project;
-using LanvaNo.ViewModel.Models.Project;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.ViewModel.Project.ProjectTask;
 using LanvaNo.Windows;
-using Jaldevo.Seal.Utils;
-using Jaldevo.Seal.Windows;
-using Jaldevo.Share.ExtensionMethods;
-using Jaldevo.Share.Types.Exceptions;
 using Jaldevo.Types;
 
 namespace LanvaNo.Controls.Project;
@@ -227,7 +219,7 @@ public partial class ProjectInfoControl
     /// </summary>
     private void UpdateProgress()
     {
-        ppcProgress.UpdateProgress();
+        ppcProgress.Refresh();
     }
 
     /// <summary>
