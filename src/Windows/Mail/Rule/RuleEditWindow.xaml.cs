@@ -226,7 +226,7 @@ namespace LanvaNo.Windows.Mail.Rule
         /// <param name="e"></param>
         private async void MilcMailList_MailItemDoubleClick(object sender, MailMessageVM mailMessageVM)
         {
-            await MessageBrowser.ShowMessageBrowserAsync(this, mailMessageVM);
+            await MailWindowExtensions.OpenNewWindow(this, mailMessageVM);
         }
 
         /// <summary>
