@@ -21,8 +21,9 @@ namespace LanvaNo.ViewModel.Mail
         {
             AppContext = appContext;
             MailAccountVM = mailAccountVM;
-            // The windows edit a copy; the store's rule changes only on saving.
-            MailRule = new MailRule { Id = mailRule.Id, AccountSid = mailRule.AccountSid ?? mailAccountVM.MailAccount.Sid, Order = mailRule.Order };
+            // The windows edit copies of the conditions and actions; the store's rule changes only
+            // on saving. MailRule keeps the rule as it was, so a window can open it again.
+            MailRule = new MailRule { Id = mailRule.Id, AccountSid = mailRule.AccountSid ?? mailAccountVM.MailAccount.Sid, Order = mailRule.Order, Filters = mailRule.Filters, Actions = mailRule.Actions };
             MailFilterList = new ObservableCollection<MailFilter>(mailRule.Filters.Select(filter => new MailFilter { FilterType = filter.FilterType, Text = filter.Text }));
             Actions = new ObservableCollection<RuleAction>(mailRule.Actions.Select(action => new RuleAction { ActionType = action.ActionType, Value = action.Value }));
             var move = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.MoveMessageToFolder);

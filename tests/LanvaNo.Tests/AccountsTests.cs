@@ -106,6 +106,9 @@ namespace LanvaNo.Tests
             await manager.MailRuleMoveDown();
             Assert.Equal(new[] { "Second", "First", "Third" }, Order());
             Assert.Equal("First", manager.SelectedMailRuleVM.MailFilterList[0].Text);
+            // Edit opens a new view model on the row's rule, as the manager window makes it.
+            var edited = manager.SelectedMailRuleVM;
+            Assert.Equal("First", Assert.Single(new MailRuleVM(edited.AppContext, edited.MailRule, edited.MailAccountVM).MailFilterList).Text);
 
             var third = manager.MailRuleVMList[2];
             MailStore.Active.FailureRules.Add(new MailFailureRule { RuleId = third.MailRule.Id, AccountSid = account.MailAccount.Sid });
