@@ -302,14 +302,17 @@ namespace LanvaNo.Controls.Circulation
             // folder view model.
             await selectedFolder.ParentFolderVM.DeleteFolder(selectedFolder);
         }
-        async void NewCirculationButton_ItemClick(object sender, ItemClickEventArgs e)
+        async void NewCirculationButton_ItemClick(object sender, ItemClickEventArgs e) => await NewCirculation(this);
+
+        /// <summary>Opens the compose window for a new circulation in the focused folder, owned by the source's window.</summary>
+        public async System.Threading.Tasks.Task NewCirculation(FrameworkElement source)
         {
             this.ViewModel.CommitPendingChanges();
 
             CirculationFolderVM circulationFolder = treeListView.FocusedNode?.Content as CirculationFolderVM;
             if (circulationFolder == null) return;
 
-            Window ownerWindow = Window.GetWindow(this);
+            Window ownerWindow = Window.GetWindow(source);
             List<MailAccountVM> accountList = MailAccountHelper.GetAccounts(ownerWindow);
             MailAccountVM account = MailAccountHelper.GetDefaultAccount(ownerWindow, null);
             CirculationFolder folder = circulationFolder.Folder;

@@ -1,18 +1,13 @@
 using LanvaNo.Converters;
+using LanvaNo.Extensions;
 using LanvaNo.Controls.BackgroundTask;
 using LanvaNo.Controls.Circulation;
-using LanvaNo.Controls.Message;
 using LanvaNo.Controls.Project;
-using LanvaNo.Controls.Project.ProjectBasic;
-using LanvaNo.Model.Mail.Rule;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Circulation;
-using LanvaNo.ViewModel.Common;
-using LanvaNo.ViewModel.Eai;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
 using LanvaNo.ViewModel.Project;
-using LanvaNo.ViewModel.Project.ProjectTask;
-using LanvaNo.ViewModel.Widget;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -93,7 +88,9 @@ namespace LanvaNo.Controls.Mail
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
                 this.InitializeMailAccountSynchronizeTimer();
+                #if PROJECTCONTROL
                 this.InitializeProjectRelatedDataSynchronizeTimer();
+#endif
                 this.LoadGridLength();
             }
         }
@@ -118,7 +115,7 @@ namespace LanvaNo.Controls.Mail
 
         private void MailVM_FolderFocusRequested(object sender, MailFolderVM folderVM)
         {
-            this.mailAccountTreeControl.FocusToFolder(folderVM);
+            this.mailAccountTreeControl.FocusAccountFolder(folderVM);
         }
 
         /// <summary>
@@ -136,7 +133,7 @@ namespace LanvaNo.Controls.Mail
                     // do not affect this selection.
                     messageId = ((MailFolderVM)sender).SelectMessageIdAfterLoadMessages;
 
-                    await RetrySelect(() => this.mvcMailListAndViewerControl.SelectMessageById(messageId), () => mvcMailListAndViewerControl.IsManipulated);
+                    await RetrySelect(() => this.mvcMailListAndViewerControl.milcList.SelectMessage(messageId), () => mvcMailListAndViewerControl.milcList.IsFetchingItems());
                     break;
                 default:
                     break;
@@ -183,9 +180,11 @@ namespace LanvaNo.Controls.Mail
 
         public bool HasAnyFocusedItem()
         {
-            return this.mailAccountTreeControl.HasFocusedItem() ||
+            return this.mailAccountTreeControl.HasAnyFocusedItem() ||
+#if PROJECTCONTROL
                 this.projectTreeControl.HasFocusedItem() ||
-                this.circulationTreeControl.HasFocusedItem();
+#endif
+                this.circulationTreeControl.HasAnyFocusedItem();
         }
 
         public bool FocusToFirstAccountInbox()
@@ -204,6 +203,7 @@ namespace LanvaNo.Controls.Mail
         /// </summary>
         public void ResetFocusedAndSharedItem()
         {
+#if PROJECTCONTROL
             if (this.projectTreeControl.HasFocusedItem())
             {
                 // A focused project folder takes priority: refresh the project view and stop,
@@ -225,7 +225,9 @@ namespace LanvaNo.Controls.Mail
                     this.projectTreeControl.FocusToNode(this.ProjectVM.SelectedProject);
                 }
             }
-            else if (this.circulationTreeControl.HasFocusedItem())
+            else
+#endif
+            if (this.circulationTreeControl.HasAnyFocusedItem())
             {
                 this.circulationTreeControl.DispatchForceRefresh();
                 this.EmptyControl();
@@ -234,7 +236,7 @@ namespace LanvaNo.Controls.Mail
 
         public Task OpenMailAccountRegisterWindow(Window owner)
         {
-            return MailAccountTreeControl.OpenMailAccountRegisterWindow(owner, this.viewModel);
+            return this.RegisterMailAccount(owner);
         }
 
         public async Task SelectFolderMessage(MailFolderVM folderVM, string messageId)
@@ -249,7 +251,7 @@ namespace LanvaNo.Controls.Mail
 
             // When a circulation is focused, focus moves to the first account inbox before
             // composing, so the new mail starts from a mail folder context.
-            if (this.circulationTreeControl.HasFocusedItem())
+            if (this.circulationTreeControl.HasAnyFocusedItem())
             {
                 this.FocusToFirstAccountInbox();
             }
@@ -265,6 +267,7 @@ namespace LanvaNo.Controls.Mail
         #endregion
 
         #region [PROJECT Functions]
+#if PROJECTCONTROL
         private async void NewProjectButton_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -281,9 +284,10 @@ namespace LanvaNo.Controls.Mail
                 // PASS
             }
         }
+#endif
         #endregion
 
-
+#if PROJECTCONTROL
         private void SbSync_Click(object sender, RoutedEventArgs e)
         {
             // No sync is started while the application is in a fatal-error state, but the
@@ -310,13 +314,17 @@ namespace LanvaNo.Controls.Mail
             this.mtmcBackgroundTask.DoSync(this.ProjectVM.SelectedProject.GetSyncTaskManager(), ProjectSyncType.ALL);
         }
 
+#endif
+
         private void ReceivePopupMenu_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
         }
 
+#if RULEMANAGERWINDOW
         private void RuleManager_Click(object sender, RoutedEventArgs e)
         {
             this.OpenRuleManagerWindow();
         }
+#endif
     }
 }

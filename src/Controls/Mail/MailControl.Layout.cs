@@ -1,0 +1,124 @@
+using LanvaNo.Controls.BackgroundTask;
+using LanvaNo.Controls.Circulation;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Threading;
+
+namespace LanvaNo.Controls.Mail
+{
+    /// <summary>
+    /// The mail tab's elements (the control has no XAML): on the left the toolbar (compose, new
+    /// circulation, the background tasks), the account tree and the circulation tree in the rows
+    /// that LoadGridLength sizes; on the right the mail list with the message view. The project
+    /// tree's row stays empty while ProjectControl is out of the build.
+    /// </summary>
+    public partial class MailControl
+    {
+        internal MailControl ucControl;
+        internal ColumnDefinition MailColumnDefinition0;
+        internal RowDefinition FirstTreeRowDefinition;
+        internal RowDefinition SecondTreeRowDefinition;
+        internal RowDefinition ThirdTreeRowDefinition;
+        internal BackgroundTaskMinimizedControl mtmcBackgroundTask;
+        internal MailAccountTreeControl mailAccountTreeControl;
+        internal CirculationTreeControl circulationTreeControl;
+        internal MailListAndViewerControl mvcMailListAndViewerControl;
+
+        private void InitializeComponent()
+        {
+            ucControl = this;
+            mtmcBackgroundTask = new BackgroundTaskMinimizedControl();
+            var compose = new Button { Content = "Compose", Margin = new Thickness(4) };
+            compose.Click += ComposeButton_Click;
+            var newCirculation = new Button { Content = "New circulation", Margin = new Thickness(4) };
+            newCirculation.Click += NewCirculationButton_Click;
+            var toolBar = new StackPanel { Orientation = Orientation.Horizontal };
+            toolBar.Children.Add(compose);
+            toolBar.Children.Add(newCirculation);
+            toolBar.Children.Add(mtmcBackgroundTask);
+
+            mailAccountTreeControl = new MailAccountTreeControl();
+            circulationTreeControl = new CirculationTreeControl();
+            circulationTreeControl.SetBinding(DataContextProperty, new Binding { Source = this, Path = new PropertyPath(CirculationVMProperty) });
+
+            FirstTreeRowDefinition = new RowDefinition();
+            SecondTreeRowDefinition = new RowDefinition { Height = new GridLength(0) };
+            ThirdTreeRowDefinition = new RowDefinition();
+            var trees = new Grid();
+            trees.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            trees.RowDefinitions.Add(FirstTreeRowDefinition);
+            trees.RowDefinitions.Add(SecondTreeRowDefinition);
+            trees.RowDefinitions.Add(ThirdTreeRowDefinition);
+            Grid.SetRow(mailAccountTreeControl, 1);
+            Grid.SetRow(circulationTreeControl, 3);
+            trees.Children.Add(toolBar);
+            trees.Children.Add(mailAccountTreeControl);
+            trees.Children.Add(circulationTreeControl);
+
+            mvcMailListAndViewerControl = new MailListAndViewerControl();
+            Grid.SetColumn(mvcMailListAndViewerControl, 1);
+
+            MailColumnDefinition0 = new ColumnDefinition { Width = new GridLength(260) };
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(MailColumnDefinition0);
+            grid.ColumnDefinitions.Add(new ColumnDefinition());
+            grid.Children.Add(trees);
+            grid.Children.Add(mvcMailListAndViewerControl);
+            Content = grid;
+
+            DataContextChanged += UcControl_DataContextChanged;
+        }
+
+        /// <summary>Opens the compose window from the default account (the message, when given, is not used by any caller yet).</summary>
+        internal async void CommandCreateMail(Window owner, MessageBaseVM messageVM)
+        {
+            var accounts = viewModel.MailAccounts.ToList();
+            var window = await MailSendWindow.OpenAsync(accounts, accounts.FirstOrDefault(x => x.IsDefault) ?? accounts.FirstOrDefault(), owner);
+            window.Show();
+        }
+
+        /// <summary>Registers a new account through the register window, as the options' account page does.</summary>
+        private async Task RegisterMailAccount(Window owner)
+        {
+            var registerWindow = new MailAccountRegisterWindow { Owner = owner };
+            if (registerWindow.ShowDialog() == true && registerWindow.MailAccount != null)
+                await viewModel.AddAccountAndApplyMmaAsync(registerWindow.MailAccount, detectProtocol: true);
+        }
+
+        /// <summary>Empties the message view.</summary>
+        private void EmptyControl() => mvcMailListAndViewerControl.mivcViewer.MailMessageVM = null;
+
+        /// <summary>Receives the accounts' mail through the background tasks, 10 s after start, then every five minutes.</summary>
+        private void InitializeMailAccountSynchronizeTimer()
+        {
+            mailAccountSynchronizeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
+            mailAccountSynchronizeTimer.Tick += MailAccountSynchronizeTimer_Tick;
+            mailAccountSynchronizeTimer.Start();
+        }
+
+        private async void MailAccountSynchronizeTimer_Tick(object sender, EventArgs e)
+        {
+            mailAccountSynchronizeTimer.Interval = TimeSpan.FromMinutes(5);
+            if (viewModel is not null && viewModel.MailAccounts.Count > 0)
+                await mtmcBackgroundTask.RunReceiveMail(viewModel.MailAccounts.ToList());
+        }
+    }
+
+    public static class TreeViewUtil
+    {
+        /// <summary>Selects the folder in the tree, then has the mail tab select the message once the folder's list holds it.</summary>
+        public static async Task SelectFolderAndMessage(MailControl control, MailAccountTreeControl tree, MailFolderVM folderVM, string messageId)
+        {
+            folderVM.SelectMessageIdAfterLoadMessages = messageId;
+            await tree.SelectAccountFolder(folderVM);
+            ((MailVM)control.DataContext).RaiseFolderSelectStep(folderVM, FolderSelectStep.SelectMessage);
+        }
+    }
+}
