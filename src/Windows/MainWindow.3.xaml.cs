@@ -11,9 +11,7 @@ using DevExpress.Xpf.Core;
 using Jaldevo.App.Dialogs;
 using Jaldevo.App.Windows;
 using LanvaNo.Controls;
-#if MAILCONTROL
 using LanvaNo.Controls.BackgroundTask;
-#endif
 using LanvaNo.ViewModel;
 
 namespace LanvaNo.Windows;
@@ -47,9 +45,7 @@ public partial class MainWindow : BaseWindow
 
     private void SaveLayout()
     {
-#if MAILCONTROL
         mailControl.SaveLayout();
-#endif
     }
 
     private void UIOptionManager_NotificationDurationSecondsChanged(object sender, int durationSeconds)
@@ -167,12 +163,10 @@ public partial class MainWindow : BaseWindow
         return GetInstances().OfType<MainWindow>().FirstOrDefault();
     }
 
-#if MAILCONTROL
     public BackgroundTaskMinimizedControl GetBackgroundTaskMinimizedControl()
     {
         return mailControl.GetBackgroundTaskMinimizedControl();
     }
-#endif
 
     private void WndWindow_LocationChanged(object sender, EventArgs e)
     {
@@ -232,9 +226,7 @@ public partial class MainWindow : BaseWindow
 
         MessageDialog.Show(e.FirstHtmlDecode(), this, MessageDialogType.Error);
 
-#if MAILCONTROL
         mailControl.StopMailTask();
-#endif
         
         SignInAgain(userId);
     }

@@ -27,7 +27,6 @@ namespace LanvaNo.Windows
     {
         #region [Method]
 
-#if MAILCONTROL
         /// <summary>
         /// 게시판 -> 메일 리스트 Control
         /// </summary>
@@ -61,7 +60,6 @@ namespace LanvaNo.Windows
             TiContact.Content = addressBookControl;
         }
 
-#endif
         /// <summary>
         /// 화면 크기 기준으로 크기 계산
         /// </summary>
@@ -156,12 +154,10 @@ namespace LanvaNo.Windows
         /// 게시판 트리에서 전역으로 처리해야하기 때문에 큰틀에서 먼저 작업해놓고 넣어줌
         /// </summary>
         /// <returns></returns>
-#if MAILCONTROL
         private Task InitializeMailControlAsync()
         {
             return this.mailControl.SecondaryMailControlLoad();
         }
-#endif
 
 #if MMAMANAGERCONTROL
         /// <summary>
@@ -208,14 +204,12 @@ namespace LanvaNo.Windows
         /// <summary>
         /// 스케쥴 페이지
         /// </summary>
-#if MAILCONTROL
         private void OpenSchedule()
         {
             var scheduleControl = new ScheduleManagerControl { DataContext = mailControl.DataContext };
 
             TiSchedule.Content = scheduleControl;
         }
-#endif
 
         #endregion
 

@@ -113,6 +113,7 @@ namespace LanvaNo.Windows
         /// </summary>
         private void CreateTabControls()
         {
+            TiMail.Content = mailControl = new LanvaNo.Controls.Mail.MailControl { DataContext = viewModel.MailVM, CirculationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM };
             CreateBuiltTabControls();
             TiMailAnalyzer.Content = new LanvaNo.Controls.Mma.MmaManagerControl();
             TiCirculation.Content = CreateCirculationTab();

@@ -30,9 +30,7 @@ using LanvaNo.Extensions;
 
 namespace LanvaNo.Windows {
     public partial class MainWindow : BaseWindow {
-#if MAILCONTROL
         internal MailControl mailControl;
-#endif
 
         /// <summary>
         /// Creates the card tab's control on first use only; once TiCardManager.Content is set,
@@ -48,9 +46,7 @@ namespace LanvaNo.Windows {
 
                     // The mail control is handed over before the control is placed in the tab, so
                     // its handlers can already reach it.
-#if MAILCONTROL
                     instance.SetMailControl(mailControl);
-#endif
 
                     instance.SendButtonClicked += CardManagerControl_SendButtonClicked;
                     instance.OnShowMail += CardManagerControl_OnShowMail;
@@ -69,15 +65,11 @@ namespace LanvaNo.Windows {
         async void CardManagerControl_OnShowMail(object sender, (CardMailInfo CardMailInfo, ICardItem CardItemVM) cardMailInfo) {
             // A card mail entry with no MailId has nothing to open, so the handler leaves the
             // current tab unchanged.
-#if MAILCONTROL
-            if (cardMailInfo.CardMailInfo.MailId.HasValue == false) {
+            if (string.IsNullOrEmpty(cardMailInfo.CardMailInfo.MessageId)) {
                 return;
             }
-#endif
 
-#if MAILCONTROL
-            mailControl.OpenMail(cardMailInfo.CardMailInfo.Folder, cardMailInfo.CardMailInfo.MailId.Value);
-#endif
+            mailControl.OpenMail(cardMailInfo.CardMailInfo.AccountSid, cardMailInfo.CardMailInfo.MessageId);
             ShowTab(TiMail);
         }
 
@@ -107,9 +99,7 @@ namespace LanvaNo.Windows {
             // loaded.
             ShowTab(TiMail);
 
-#if MAILCONTROL
-            await viewModel.MailVM.ControlCentral.ShowMailItemVMAsync(cardMailItem.ToDatabaseItem().ToMailItemVM(viewModel.MailVM));
-#endif
+            mailControl.OpenMail(cardMailItem.AccountSid, cardMailItem.MessageId, LanvaNo.Types.Mail.MailFolderType.Sent);
         }
 
         async void CardManagerControl_NewVesselButtonClicked(object sender, TonnageItemVM cardItemVM) {
@@ -168,9 +158,7 @@ namespace LanvaNo.Windows {
                 Dispatcher.Invoke(() => {
                     var instance = new AddressBookControl();
 
-#if MAILCONTROL
                     instance.SetMailControl(mailControl);
-#endif
 
                     instance.NewCirculationWithContactsClicked += AddressBookControl_NewCirculationWithContactsClicked;
                     instance.NewCirculationWithGroupClicked += AddressBookControl_NewCirculationWithGroupClicked;

@@ -98,14 +98,12 @@ namespace LanvaNo.Controls.BackgroundTask
             return false;
         }
 
-#if MAILCONTROL
         public async Task RunDeleteMail(MailAccountVM accountVM, MailFolder mailFolder, List<MailFilter> mailFilterList = null)
         {
             MailDeleteTaskVM mailDeleteTaskVM = accountVM.GetDeleteTaskVM(mailFolder, mailFilterList);
 
             await this.RunTask(mailDeleteTaskVM);
         }
-#endif
 
 #if PROJECTCONTROL
         public async Task RunAddMailToProject(ProjectItemVM projectItemVM, IEnumerable<MailMessageVM> mails, bool withThreads, bool? autoReceiveThreadingMail)

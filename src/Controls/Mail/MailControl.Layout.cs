@@ -1,5 +1,7 @@
 using LanvaNo.Controls.BackgroundTask;
 using LanvaNo.Controls.Circulation;
+using LanvaNo.Extensions;
+using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Mail;
@@ -90,6 +92,35 @@ namespace LanvaNo.Controls.Mail
             var registerWindow = new MailAccountRegisterWindow { Owner = owner };
             if (registerWindow.ShowDialog() == true && registerWindow.MailAccount != null)
                 await viewModel.AddAccountAndApplyMmaAsync(registerWindow.MailAccount, detectProtocol: true);
+        }
+
+        public BackgroundTaskMinimizedControl GetBackgroundTaskMinimizedControl() => mtmcBackgroundTask;
+
+        /// <summary>Stops the periodic receiving (on sign-out).</summary>
+        public void StopMailTask() => mailAccountSynchronizeTimer?.Stop();
+
+        /// <summary>Keeps the grid lengths that LoadGridLength reads (on closing).</summary>
+        public void SaveLayout()
+        {
+            this.FirstTreeRowDefinition.SaveGridLength(StringResourceLoader.GetString(61635));
+            this.MailColumnDefinition0.SaveGridLength(StringResourceLoader.GetString(61626));
+            this.SecondTreeRowDefinition.SaveGridLength(StringResourceLoader.GetString(61584));
+            this.ThirdTreeRowDefinition.SaveGridLength(StringResourceLoader.GetString(61516));
+        }
+
+        /// <summary>The main window's second step of loading the mail tab: the first account's Inbox is focused.</summary>
+        public Task SecondaryMailControlLoad()
+        {
+            FocusToFirstAccountInbox();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Shows the account's message (a card's mail) in the list of its folder, the Inbox unless given.</summary>
+        public async void OpenMail(string accountSid, string messageId, MailFolderType folderType = MailFolderType.Inbox)
+        {
+            var folderVM = viewModel.MailAccounts.FirstOrDefault(x => x.Sid == accountSid)?.GetFolder(folderType);
+            if (folderVM != null)
+                await SelectFolderMessage(folderVM, messageId);
         }
 
         /// <summary>Empties the message view.</summary>
