@@ -323,13 +323,6 @@ namespace LanvaNo.Controls.Mail
             #endregion
         }
         #endregion
-        #region "ControlKey 와 F 클릭 시 검색창에 포커스"
-        private void UcControl_PreviewKeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.F && Keyboard.Modifiers == ModifierKeys.Control)
-                SearchBox.Focus();
-        }
-        #endregion
         #region "ucViewerControl 의 상태 갱신"
         /// <summary>
         /// Refreshes the viewer for the visible mode synchronously and always returns a completed

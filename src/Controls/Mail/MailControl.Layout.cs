@@ -32,6 +32,7 @@ namespace LanvaNo.Controls.Mail
         internal MailAccountTreeControl mailAccountTreeControl;
         internal CirculationTreeControl circulationTreeControl;
         internal MailListAndViewerControl mvcMailListAndViewerControl;
+        internal MailFilterListEdit SearchBox;
 
         private void InitializeComponent()
         {
@@ -66,6 +67,7 @@ namespace LanvaNo.Controls.Mail
 
             mvcMailListAndViewerControl = new MailListAndViewerControl();
             Grid.SetColumn(mvcMailListAndViewerControl, 1);
+            SearchBox = mvcMailListAndViewerControl.mfleFilter;
 
             MailColumnDefinition0 = new ColumnDefinition { Width = new GridLength(260) };
             var grid = new Grid();
@@ -76,6 +78,7 @@ namespace LanvaNo.Controls.Mail
             Content = grid;
 
             DataContextChanged += UcControl_DataContextChanged;
+            PreviewKeyDown += UcControl_PreviewKeyDown;
         }
 
         /// <summary>Opens the compose window from the default account (the message, when given, is not used by any caller yet).</summary>

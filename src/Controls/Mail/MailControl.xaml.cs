@@ -15,6 +15,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Threading;
 
 namespace LanvaNo.Controls.Mail
@@ -315,6 +316,14 @@ namespace LanvaNo.Controls.Mail
         }
 
 #endif
+
+        #region "ControlKey 와 F 클릭 시 검색창에 포커스"
+        private void UcControl_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.F && Keyboard.Modifiers == ModifierKeys.Control)
+                SearchBox.Focus();
+        }
+        #endregion
 
         private void ReceivePopupMenu_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
