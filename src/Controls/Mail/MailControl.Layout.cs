@@ -42,9 +42,12 @@ namespace LanvaNo.Controls.Mail
             compose.Click += ComposeButton_Click;
             var newCirculation = new Button { Content = "New circulation", Margin = new Thickness(4) };
             newCirculation.Click += NewCirculationButton_Click;
+            var rules = new Button { Content = "Rules", Margin = new Thickness(4) };
+            rules.Click += RuleManager_Click;
             var toolBar = new StackPanel { Orientation = Orientation.Horizontal };
             toolBar.Children.Add(compose);
             toolBar.Children.Add(newCirculation);
+            toolBar.Children.Add(rules);
             toolBar.Children.Add(mtmcBackgroundTask);
 
             mailAccountTreeControl = new MailAccountTreeControl();

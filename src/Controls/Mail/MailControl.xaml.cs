@@ -10,6 +10,7 @@ using LanvaNo.Windows.Mail;
 using LanvaNo.ViewModel.Project;
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
@@ -329,11 +330,21 @@ namespace LanvaNo.Controls.Mail
         {
         }
 
-#if RULEMANAGERWINDOW
         private void RuleManager_Click(object sender, RoutedEventArgs e)
         {
             this.OpenRuleManagerWindow();
         }
-#endif
+
+        /// <summary>
+        /// The rules manager on the accounts, the one selected in the tree chosen (MailControl.2's
+        /// ShowRuleManager, which stays out, on this program's names).
+        /// </summary>
+        private void OpenRuleManagerWindow()
+        {
+            var factory = App.GlobalVM;
+            var window = new LanvaNo.Windows.Mail.Rule.RuleManagerWindow(factory, factory.ProjectVM, viewModel.MailAccounts.ToList(), viewModel.SelectedAccount);
+            window.Owner = Window.GetWindow(this);
+            window.Show();
+        }
     }
 }
