@@ -96,8 +96,6 @@ namespace DevExpress.Xpf.Grid
 
         public object GetCellValue(int rowHandle, ColumnBase column) => FieldValue.Get(GetRow(rowHandle), column?.FieldName);
 
-        public object GetCellValue(int rowHandle, string fieldName) => FieldValue.Get(GetRow(rowHandle), fieldName);
-
         public void SelectItem(int rowHandle)
         {
             object row = GetRow(rowHandle);

@@ -138,7 +138,6 @@ namespace DevExpress.Xpf.Grid
 
         public DataViewBase Source { get; }
         public TableViewHitInfo HitInfo { get; }
-        public bool Handled { get; set; }
     }
 
     public delegate void RowDoubleClickEventHandler(object sender, RowDoubleClickEventArgs e);
@@ -181,8 +180,6 @@ namespace DevExpress.Xpf.Grid
         public bool Handled { get; set; }
 
         public void ApplyBackgound(Brush brush) => Apply(brush, true);
-
-        public void ApplyForegound(Brush brush) => Apply(brush, false);
 
         /// <summary>With contrast, white text for a coloured background.</summary>
         public void ApplyForegound(bool contrast) => Apply(contrast ? Brushes.White : null, false);
