@@ -47,6 +47,30 @@ namespace LanvaNo.Properties {
             }
         }
             
+        internal static string WINDOW_TITLE_MESSAGE {
+            get {
+                return ResourceManager.GetString("WINDOW_TITLE_MESSAGE", resourceCulture);
+            }
+        }
+        
+        internal static string MENU_SHOW {
+            get {
+                return ResourceManager.GetString("MENU_SHOW", resourceCulture);
+            }
+        }
+        
+        internal static string TASKBAR_QUIT {
+            get {
+                return ResourceManager.GetString("TASKBAR_QUIT", resourceCulture);
+            }
+        }
+        
+        internal static string TRAYICON_CONTACTUS {
+            get {
+                return ResourceManager.GetString("TRAYICON_CONTACTUS", resourceCulture);
+            }
+        }
+        
         internal static string Recommend {
             get {
                 return ResourceManager.GetString("Recommend", resourceCulture);

@@ -137,29 +137,6 @@ namespace LanvaNo.Windows
             await MmaVM.OpenNewMessageAsync(true, url);
         }
 
-        /// <summary>Processes the eml file.</summary>
-        /// <param name="emlFilePath">The eml file path.</param>
-        public async Task ProcessEmlFileAsync(string emlFilePath)
-        {
-            if (IsMmaTabSelected)
-            {
-                // When no mailbox is selected the conditional call yields a null task, and
-                // awaiting it throws a NullReferenceException rather than skipping.
-                var message = await MailVM.SelectedMailbox?.OpenFileAsync(emlFilePath);
-                if (message != null)
-                {
-                    await MmaVM.OpenPopupWindowAsync(message);
-                }
-            }
-            else
-            {
-                // Outside the MMA tab the file becomes a new quick card holding the file path
-                // instead of a popup message.
-                const TemplateType templateType = TemplateType.MailMessage;
-                await OpenNewQuickCardAsync(templateType, null, new[] { emlFilePath }, true);
-            }
-        }
-
         /// <summary>Searches the project comment with mail.</summary>
         /// <param name="projectId">The project id.</param>
         /// <param name="mailGuid">The mail guid.</param>

@@ -162,59 +162,6 @@ namespace LanvaNo.Windows
         #endregion
 
 
-        #region trayicon
-
-        private void InitializeTrayIcon()
-        {
-            void ShowEventHandler(object sender, EventArgs args) { this.ShowWhenHidden(); };
-            trayIcon = new NotifyIcon()
-            {
-                Text = Properties.Resources.WINDOW_TITLE_MESSAGE,
-                Icon = new Icon(System.Windows.Application.GetResourceStream(new Uri("Resource/favicon.ico", UriKind.Relative)).Stream),
-                ContextMenuStrip = new ContextMenuStrip(),
-                Visible = true,
-            };
-
-            trayIcon.DoubleClick += new EventHandler(ShowEventHandler);
-            trayIcon.ContextMenuStrip.Items.Add(
-                new ToolStripMenuItem(Properties.Resources.MENU_SHOW, null, new EventHandler(ShowEventHandler)));
-
-            trayIcon.ContextMenuStrip.Items.Add(
-                new ToolStripMenuItem(Properties.Resources.TASKBAR_QUIT, null, new EventHandler(QuitEventHandler)));
-
-            trayIcon.ContextMenuStrip.Items.Add(
-                new ToolStripMenuItem(Properties.Resources.TRAYICON_CONTACTUS, null,
-                    async (sender, args) =>
-                    {
-                        string message = string.Empty;
-                        await this.ShowConfirmMessagePopup(Properties.Resources.POPUP_TITLE_CONTACT_US, message)
-                    .ConfigureAwait(false);
-                    }));
-
-            void QuitEventHandler(object sender, EventArgs args)
-            {
-                // The flag is set before Close so that the closing logic can tell a quit from the
-                // tray apart from a normal window close.
-                this.isTrayQuit = true;
-                this.Close();
-            }
-        }
-
-        private void FinalizeTrayIcon()
-        {
-            if (trayIcon == null)
-            {
-                return;
-            }
-
-            // The icon is hidden before it is disposed, so it does not stay in the notification
-            // area. Setting the field to null makes a second call do nothing.
-            trayIcon.Visible = false;
-            trayIcon.Dispose();
-            trayIcon = null;
-        }
-        #endregion
-
         #region update
         private void InitUpdater()
         {

@@ -94,6 +94,7 @@ namespace LanvaNo.Windows
         {
             ApplyNotificationDuration();
             StartDateUpdateTimer();
+            InitializeTrayIcon();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
         }
@@ -102,6 +103,7 @@ namespace LanvaNo.Windows
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             StopDateUpdateTimer();
+            FinalizeTrayIcon();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
@@ -206,8 +208,8 @@ namespace LanvaNo.Windows
 
         /// <summary>
         /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
-        /// schedule, which then fetches it; a mailto: link opens the compose window with it. Mail
-        /// files open through the mail pieces (.4) when they join.
+        /// schedule, which then fetches it; a mailto: link opens the compose window with it; a mail
+        /// file (.eml) opens in the message window.
         /// </summary>
         public async Task OpenStartArgumentAsync(StartArgument argument)
         {
@@ -221,6 +223,9 @@ namespace LanvaNo.Windows
                     break;
                 case StartArgumentKind.MailTo:
                     OpenMailToLink(argument.Value);
+                    break;
+                case StartArgumentKind.MailFile:
+                    await ProcessEmlFileAsync(argument.Value);
                     break;
             }
         }
