@@ -89,26 +89,6 @@ namespace LanvaNo.Windows
         }
 
         /// <summary>
-        /// 로그인이 필요한 경우 로그인 화면을 표시
-        /// </summary>
-        private async void CheckConnection()
-        {
-            // This is async void, so an exception not caught here would not reach any caller;
-            // failures are logged instead.
-            try
-            {
-                if (await IsLoginRequiredAsync())
-                {
-                    ShowLoginDialog();
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.Error(StringResourceLoader.GetString(27169), ex, StringResourceLoader.GetString(27581), StringResourceLoader.GetString(27453));
-            }
-        }
-
-        /// <summary>
         /// 메일 화면 및 메일 계정 로드
         /// </summary>
         private async void LoadMailAccounts()

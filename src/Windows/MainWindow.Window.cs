@@ -95,6 +95,7 @@ namespace LanvaNo.Windows
             ApplyNotificationDuration();
             StartDateUpdateTimer();
             InitializeTrayIcon();
+            CheckConnection();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
         }
