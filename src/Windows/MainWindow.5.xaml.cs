@@ -277,50 +277,5 @@ namespace LanvaNo.Windows
 
         #endregion
 
-        #region Notice management
-
-        private NoticeService NoticeManager => NoticeService.Instance;
-
-        private void SbNoticeAlarm_Click(object sender, RoutedEventArgs e) => ShowNoticeDialog(this);
-        public void ShowNoticeDialog(Window owner = null)
-        {
-            NoticeManager.ShowNoticeDialogIfNeeded(owner);
-            // The alarm visibility is recomputed after the dialog, since showing notices can
-            // change whether notification is still needed.
-            ActivateNoticeAlarm();
-        }
-        private void ActivateNoticeAlarm()
-        {
-            if (NoticeManager.ShouldBeNotified())
-            {
-                sbNoticeAlarm.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                // Hidden rather than Collapsed keeps the button's layout space reserved.
-                sbNoticeAlarm.Visibility = Visibility.Hidden;
-            }
-        }
-
-        private void InitializeNoticeManager()
-        {
-            NoticeManager.NewNoticeReceived += NoticeReceived;
-            // The returned task is not awaited, so initialization does not wait for notices to
-            // load, and failures are not observed here.
-            NoticeManager.UpdateNoticeAsync();
-        }
-        private void FinalizeNoticeManager()
-        {
-            // This detaches from the singleton service, which would otherwise keep this window
-            // reachable and keep calling NoticeReceived.
-            NoticeManager.NewNoticeReceived -= NoticeReceived;
-        }
-
-        private void UpdateNotice()
-        {
-            NoticeManager.UpdateNoticeAsync();
-        }
-
-        #endregion
     }
 }

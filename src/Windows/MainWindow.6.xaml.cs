@@ -39,26 +39,6 @@ namespace LanvaNo.Windows
     /// </summary>
     public partial class MainWindow : BaseWindow
     {
-        private void NoticeReceived(object sender, EventArgs e)
-        {
-            //중복 호출 방지
-            if ((isNoticeReceived == true) || this.IsClosing())
-            {
-                return;
-            }
-            isNoticeReceived = true;
-
-            Window setWindow = null;
-
-            //main window
-            if (this.IsClosing() == false)
-            {
-                setWindow = this;
-            }
-
-            isNoticeReceived = false;
-        }
-
         private ScheduleManagerControl GetScheduleControl(bool ensureInstance = true)
         {
             // The control is created once, on first request. Calling with ensureInstance false can

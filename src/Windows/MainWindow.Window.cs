@@ -96,6 +96,7 @@ namespace LanvaNo.Windows
             StartDateUpdateTimer();
             InitializeTrayIcon();
             CheckConnection();
+            InitializeNoticeManager();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
         }
@@ -105,6 +106,7 @@ namespace LanvaNo.Windows
         {
             StopDateUpdateTimer();
             FinalizeTrayIcon();
+            FinalizeNoticeManager();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
@@ -143,7 +145,7 @@ namespace LanvaNo.Windows
             SbFeedback = ToolbarButton("Feedback", FeedbackButton_Click);
             SbHelp = ToolbarButton("Help", SbHelp_Click);
             sbServerInformation = ToolbarButton("Server", SbServerInformation_Click);
-            sbNoticeAlarm = ToolbarButton("Notices", null);
+            sbNoticeAlarm = ToolbarButton("Notices", SbNoticeAlarm_Click);
             sbNoticeAlarm.Visibility = Visibility.Hidden;
             SbUpdate = ToolbarButton("Update", UpdateButton_Click);
             SbOption = ToolbarButton("Options", SbOption_Click);

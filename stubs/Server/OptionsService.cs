@@ -1,5 +1,6 @@
 // Stand-in for the back-end server's user services of the options area: it keeps the feedback
-// that users send, gives the signed-in user's account page, and feeds the program's settings.
+// that users send, gives the signed-in user's account page, feeds the program's settings and the
+// notices published to it (none at start).
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -10,8 +11,14 @@ namespace LanvaNo.StubServer
     /// <summary>A feedback as the server received it.</summary>
     public sealed record FeedbackEntry(string UserId, string EmailAddress, string Content, DateTime Received);
 
+    /// <summary>A notice that the server gives every user.</summary>
+    public sealed record NoticeEntry(int Id, string Title, string Content);
+
     public sealed partial class StubServer
     {
+        /// <summary>The notices that the server gives the program, oldest first.</summary>
+        public ConcurrentQueue<NoticeEntry> Notices { get; } = new ConcurrentQueue<NoticeEntry>();
+
         /// <summary>The settings that the server gives the program (its settings feed).</summary>
         public ConcurrentDictionary<string, string> ClientSettings { get; } = new ConcurrentDictionary<string, string>();
 
@@ -30,6 +37,9 @@ namespace LanvaNo.StubServer
                         Feedbacks.Enqueue(new FeedbackEntry(SessionUser(context) ?? (string)body["userId"], (string)body["emailAddress"], (string)body["content"], DateTime.Now));
                         Reply(context, 200, new { received = true });
                     }
+                    break;
+                case "GET /api/notices":
+                    Reply(context, 200, Notices.ToArray());
                     break;
                 case "GET /api/settings":
                     Reply(context, 200, new { values = ClientSettings });

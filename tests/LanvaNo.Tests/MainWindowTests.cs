@@ -36,6 +36,25 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task Notices_FromTheServer_AreToldUntilShown()
+        {
+            var notices = new NoticeService();
+            var told = 0;
+            notices.NewNoticeReceived += (sender, e) => told++;
+            server.Server.Notices.Enqueue(new StubServer.NoticeEntry(server.Server.Notices.Count + 1, "Maintenance", "The server stops at noon."));
+
+            await notices.UpdateNoticeAsync();
+            Assert.Equal(1, told);
+            Assert.True(notices.ShouldBeNotified());
+
+            var shown = notices.TakeUnread();
+            Assert.Contains(shown, n => n.Title == "Maintenance" && n.Content == "The server stops at noon.");
+            Assert.False(notices.ShouldBeNotified());
+            await notices.UpdateNoticeAsync();
+            Assert.Equal(1, told);
+        }
+
+        [Fact]
         public async Task SignOut_EndsTheSessionAndTheNextSignInIsTold()
         {
             var portal = new PortalVM(new PortalFactory());
