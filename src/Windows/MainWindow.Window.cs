@@ -94,6 +94,9 @@ namespace LanvaNo.Windows
         {
             ApplyNotificationDuration();
             StartDateUpdateTimer();
+            InitializeTrayIcon();
+            CheckConnection();
+            InitializeNoticeManager();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
         }
@@ -102,6 +105,8 @@ namespace LanvaNo.Windows
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             StopDateUpdateTimer();
+            FinalizeTrayIcon();
+            FinalizeNoticeManager();
             SignInVM.SignedIn -= SignInVM_SignedIn;
             SignInVM.SignedOutWithSessionError -= SignInVM_SignedOutWithSessionError;
             App.UIOptionManager.NotificationDurationSecondsChanged -= UIOptionManager_NotificationDurationSecondsChanged;
@@ -141,7 +146,7 @@ namespace LanvaNo.Windows
             SbFeedback = ToolbarButton("Feedback", FeedbackButton_Click);
             SbHelp = ToolbarButton("Help", SbHelp_Click);
             sbServerInformation = ToolbarButton("Server", SbServerInformation_Click);
-            sbNoticeAlarm = ToolbarButton("Notices", null);
+            sbNoticeAlarm = ToolbarButton("Notices", SbNoticeAlarm_Click);
             sbNoticeAlarm.Visibility = Visibility.Hidden;
             SbUpdate = ToolbarButton("Update", UpdateButton_Click);
             SbOption = ToolbarButton("Options", SbOption_Click);
@@ -207,8 +212,8 @@ namespace LanvaNo.Windows
 
         /// <summary>
         /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
-        /// schedule, which then fetches it; a mailto: link opens the compose window with it. Mail
-        /// files open through the mail pieces (.4) when they join.
+        /// schedule, which then fetches it; a mailto: link opens the compose window with it; a mail
+        /// file (.eml) opens in the message window.
         /// </summary>
         public async Task OpenStartArgumentAsync(StartArgument argument)
         {
@@ -222,6 +227,9 @@ namespace LanvaNo.Windows
                     break;
                 case StartArgumentKind.MailTo:
                     OpenMailToLink(argument.Value);
+                    break;
+                case StartArgumentKind.MailFile:
+                    await ProcessEmlFileAsync(argument.Value);
                     break;
             }
         }
