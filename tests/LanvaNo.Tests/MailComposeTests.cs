@@ -25,14 +25,7 @@ namespace LanvaNo.Tests
             servers.NewProfile();
         }
 
-        private async Task<MailAccountVM> RegisterAsync()
-        {
-            var register = new MailAccountRegisterVM();
-            servers.FillIn(register.MailAccount);
-            await register.InitSubmitTask("");
-            Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
-            return await new MailVM().AddAccountAndApplyMmaAsync(register.MailAccount, detectProtocol: true);
-        }
+        private Task<MailAccountVM> RegisterAsync() => servers.RegisterAsync();
 
         private static async Task<MailMessageVM> WaitForAsync(MailFolderVM folder, string subject)
         {

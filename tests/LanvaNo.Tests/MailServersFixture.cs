@@ -40,6 +40,16 @@ namespace LanvaNo.Tests
             UserProfile.Active = new UserProfile(Path.Combine(Path.GetTempPath(), "lanvano-mail-tests-" + Guid.NewGuid().ToString("N")));
         }
 
+        /// <summary>The fixture's user registered as the register window's manual page does it, then added to the mail.</summary>
+        public async System.Threading.Tasks.Task<LanvaNo.ViewModel.Mail.MailAccountVM> RegisterAsync()
+        {
+            var register = new LanvaNo.ViewModel.Mail.MailAccountRegisterVM();
+            FillIn(register.MailAccount);
+            await register.InitSubmitTask("");
+            Xunit.Assert.True(await register.AccountRegisterSubmitManual(), register.ErrorMessage);
+            return await new LanvaNo.ViewModel.Mail.MailVM().AddAccountAndApplyMmaAsync(register.MailAccount, detectProtocol: true);
+        }
+
         /// <summary>The account of the fixture's user as the register window's manual page fills it in.</summary>
         public void FillIn(MailAccount account, string password = Password)
         {
