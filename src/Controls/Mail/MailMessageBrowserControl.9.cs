@@ -4,7 +4,6 @@ using System.Windows;
 using System.Web;
 using System.Net.Mail;
 using System.IO;
-using DevExpress.Mvvm.Native;
 using System.Windows.Controls;
 using Jaldevo.Core;
 using LanvaNo.Types.Mail;
@@ -12,154 +11,18 @@ using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Schedule;
 using LanvaNo.Windows;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Controls.Mail;
 public partial class MailMessageBrowserControl
 {
-    private async Task AddScheduleItemToCalendar()
-    {
-        try
-        {
-            var toVm = ScheduleEventVM.FromMailMessage(message.MailMessage);
-            toVm.UpdateDialogParameters(schedule);
-            await EditScheduleDialog.ShowDialogToAdd(toVm);
-        }
-        catch (Exception ex)
-        {
-            Commons.ErrorMessage(ex, "AddScheduleItemToCalendar", "MailMessageBrowserControl");
-        }
-    }
-
-    private async Task<bool> RespondToMeetingInvitation(bool tentative)
-    {
-        var sendVM = EmailSendVM.NewSendingScheduleMessage(message.MailMessage, onlineAccounts, ownerAccount);
-        // The owner account is answered from the view model's current value, so no account prompt
-        // is raised.
-        sendVM.OwnerAccountCallback = () => Task.FromResult(sendVM.OwnerAccountEmail);
-        await MailMessageVM.ReplyScheduleAcceptTentative(sendVM, message, schedule, tentative);
-        return await SendMessageSelectAccountControl.ShowDialog(MainWindow.Instance.DialogContainer, sendVM);
-    }
-
     private async Task ForwardMessage(MessageBaseVM messageVM)
     {
-        await MailMessageVM.ForwardMessage(this, messageVM);
+        await Window.GetWindow(this).ForwardAsync(messageVM);
     }
 
     private void ReplyMessage(MessageBaseVM messageVM)
     {
-        MailMessageVM.Reply(this, messageVM);
-    }
-
-    private void ReplyMessage()
-    {
-        // A missing forward/reply count becomes 0 here, while ReplyAllMessage passes the nullable
-        // value through.
-        ReplyMessage(messageVM, TopMessageHelper.GetForwardReplyCount(body).GetValueOrDefault());
-    }
-
-    private void ReplyAllMessage()
-    {
-        ReplyAllMessage(messageVM, TopMessageHelper.GetForwardReplyCount(body));
-    }
-
-    private Task OpenAttachmentItem((string, MailAttachment)? set)
-    {
-        return OpenAttachmentAsync(set.Value.Item1, set.Value.Item2);
-    }
-
-    private Task SaveAttachmentItem((string, MailAttachment)? set)
-    {
-        return SaveAttachmentAsync(set.Value.Item1, set.Value.Item2);
-    }
-
-    private Task PreviewAttachmentItem((string, MailAttachment)? set)
-    {
-        return PreviewAttachmentAsync(set.Value.Item1, set.Value.Item2);
-    }
-
-    private async Task DeleteMessage(MessageBaseVM messageVM, EmailStatus status)
-    {
-        await MailMessageActions.DeleteMessage(this, messageVM, status);
-    }
-
-    private async Task OpenAttachment((string, MailAttachment)? attachmentSet)
-    {
-        // A null path means no file could be produced for the attachment, so nothing is opened;
-        // attachmentSet must be non-null, since .Value throws otherwise.
-        var filePath = await attachmentSet.Value.Item2.OpenFilePath();
-        if (filePath == null)
-        {
-            return;
-        }
-        // The lower-cased extension is compared, so the match ignores case; matching files open
-        // inside the main window, all others go to an external process.
-        if (Path.GetExtension(filePath).ToLower() == "EXTENSION_PLACEHOLDER")
-        {
-            var mainWindow = MainWindow.Instance;
-            // Without a main window instance there is nowhere to show the file, so the open is
-            // silently dropped.
-            if (mainWindow == null)
-            {
-                return;
-            }
-            await mainWindow.OpenAttachmentFile(filePath);
-        }
-        else
-        {
-            CommandActions.ExecuteProcess(filePath, "", true);
-        }
-    }
-
-    private async Task ShowAttachmentInFolder((string, MailAttachment)? attachmentSet)
-    {
-        var filePath = await attachmentSet.Value.Item2.OpenFilePath();
-        if (filePath != null)
-        {
-            CommandActions.ExecuteProcess("PROGRAM_PLACEHOLDER", string.Format("ARGUMENTS_PLACEHOLDER{0}", filePath), false);
-        }
-    }
-
-    private void SaveAttachment((string, MailAttachment)? attachmentSet)
-    {
-        var attachment = attachmentSet.Value.Item2;
-        var fileName = attachment.GetFileName();
-        using (var dlg = new System.Windows.Forms.SaveFileDialog
-        {
-            Title = attachment.FileName,
-            FileName = fileName,
-            Filter = attachment.AttachmentFilter(),
-            FilterIndex = Path.HasExtension(fileName) ? 1 : 2
-        })
-        {
-            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-                attachment.SaveInFile(dlg.FileName);
-            }
-        }
-    }
-
-    private void SaveAttachmentFile(MailAttachment attachment, string filePath)
-    {
-        // The target folder is created first, because SaveInFile would fail on a missing
-        // directory; CreateDirectory does nothing if it already exists.
-        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-        attachment.SaveInFile(filePath);
-    }
-
-    private void PrintPreview()
-    {
-        PrintHelper.PrintPreview(body.OpenHtmlString());
-    }
-
-    private void PrintBrowser()
-    {
-        PrintHelper.PrintBrowser(body.ToHtmlString());
-    }
-
-    private async Task OpenEmailLink(string linkUrl)
-    {
-        // The launch is started without awaiting, so a slow or failing handler never blocks the UI
-        // thread and its exceptions are not observed here.
-        _ = Task.Run(() => CommandActions.RunExecuteApplication(linkUrl));
+        RunUserAction(() => MailMessageWindowJobs.OpenReplyAsync(Window.GetWindow(this), messageVM, false));
     }
 }

@@ -121,6 +121,10 @@ namespace LanvaNo.Controls.Mail
                         return await LoadMoreThreadMessages();
                     case nameof(EditMemo):
                         return EditMemo(param);
+                    case "Reply":
+                    case "ReplyAll":
+                    case "Forward":
+                        return ReplyOrForward(param);
                     case "DropdownMenu":
                         return RaiseMessageEvent(DropdownMenuRequested, param);
                     case "MoveToRelatedThread":
@@ -160,6 +164,24 @@ namespace LanvaNo.Controls.Mail
         {
             if (FindMessageVM(param) is MailMessageVM message)
                 RunUserAction(() => OpenMemoDialog(message));
+            return ApiResult.OK;
+        }
+
+        /// <summary>
+        /// As .12's Reply, ReplyAll and Forward: the compose window opens on the page's message
+        /// (.9's ReplyMessage and ForwardMessage); the page has its answer at once.
+        /// </summary>
+        private ApiResult ReplyOrForward(ApiParams param)
+        {
+            var messageVM = FindMessageVM(param);
+            if (messageVM == null)
+                return ApiResult.OK;
+            if (param.Action == "Forward")
+                RunUserAction(() => ForwardMessage(messageVM));
+            else if (param.Action == "ReplyAll")
+                RunUserAction(() => LanvaNo.Windows.Mail.MailMessageWindowJobs.OpenReplyAsync(Window.GetWindow(this), messageVM, true));
+            else
+                ReplyMessage(messageVM);
             return ApiResult.OK;
         }
 

@@ -25,7 +25,7 @@ namespace LanvaNo.Windows.Mail
 
         public static Task<bool> ReplyAllAsync(this MailVM mailVM, Window window, MailMessageVM message) => OpenReplyAsync(window, message, true);
 
-        private static async Task<bool> OpenReplyAsync(Window window, MessageBaseVM message, bool replyAll)
+        internal static async Task<bool> OpenReplyAsync(Window window, MessageBaseVM message, bool replyAll)
         {
             var sendWindow = await MailSendWindow.OpenNewWindowAsync(window.Dispatcher, message, replyAll, window);
             sendWindow?.Show();
