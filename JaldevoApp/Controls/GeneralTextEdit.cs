@@ -8,6 +8,16 @@ namespace Jaldevo.App.Controls
     /// </summary>
     public class GeneralTextEdit : TextEdit
     {
+        public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(nameof(NullText), typeof(string), typeof(GeneralTextEdit),
+            new PropertyMetadata(null, (d, e) => ((GeneralTextEdit)d).ToolTip = e.NewValue));
+
+        /// <summary>The hint shown for an empty editor (as its tooltip).</summary>
+        public string NullText
+        {
+            get => (string)GetValue(NullTextProperty);
+            set => SetValue(NullTextProperty, value);
+        }
+
         public string GetText() => Text;
 
         public void SetText(string text) => Text = text ?? string.Empty;

@@ -76,6 +76,16 @@ namespace LanvaNo.ViewModel.Project
             return PublishAsync();
         }
 
+        /// <summary>Reads a shared project's share list (<see cref="ProjectItem.SharedUsers"/>), whose names the information shows.</summary>
+        public Task ProjectShareVMPreLoad()
+        {
+            if (ProjectItem.Sharing == SharingStatus.None)
+                return Task.CompletedTask;
+            var share = new ProjectShareVM(ProjectVM);
+            share.Initialize(this);
+            return share.Refresh();
+        }
+
         /// <summary>The folders from the tree's root down to the project, then the project.</summary>
         public List<ProjectTreeBaseVM> GetPathList()
         {

@@ -94,18 +94,23 @@ namespace LanvaNo.ViewModel.Project
         }
 
         /// <summary>
-        /// Hands the shared project over to an active user of its share list: he owns it from now
-        /// on (his <see cref="ProjectVM.LoadSharedAsync"/> keeps it as his own), and the signed-in
-        /// user sees it as one shared with him.
+        /// Offers the shared project to an active user of its share list; once he accepts
+        /// (<see cref="AutoAcceptChangingProjectOwner"/>) he owns it, and the signed-in user sees it
+        /// as one shared with him (<see cref="ProjectVM.LoadSharedAsync"/>).
         /// </summary>
-        public async Task ChangeSharedUserState(ProjectSharedUser user)
+        public Task ChangeSharedUserState(ProjectSharedUser user) =>
+            Post<JObject>("owner", new { projectId = Item.ProjectItemId, user = user.Id });
+
+        /// <summary>The user it was offered to takes the project over: his store keeps it as his own.</summary>
+        public async Task AutoAcceptChangingProjectOwner()
         {
-            await Post<JObject>("owner", new { projectId = Item.ProjectItemId, user = user.Id });
-            projectVM.Store.Projects.Remove(Item);
-            projectVM.Store.Save();
-            Drop();
+            await Post<JObject>("owner/accept");
             await projectVM.LoadSharedAsync();
         }
+
+        public Task AutoRejectChangingProjectOwner() => Post<JObject>("owner/reject");
+
+        public Task AutoReject() => RejectShare();
 
         /// <summary>Offers the shared project to the users; a user let go before is offered it again.</summary>
         public async Task Invite(List<string> userIds)

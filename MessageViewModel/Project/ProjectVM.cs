@@ -76,6 +76,14 @@ namespace LanvaNo.ViewModel.Project
                     }
                     continue;
                 }
+                var handedOver = Store.Projects.FirstOrDefault(p => p.ProjectItemId == project.ProjectItemId);
+                if (handedOver != null)
+                {
+                    // The user's own project, whose owner he has made another user: shared with him now.
+                    Store.Projects.Remove(handedOver);
+                    Store.Save();
+                    RemoveNode(ProjectItemVMs.First(vm => vm.Item == handedOver));
+                }
                 project.OwnerId = (string)share["ownerId"];
                 project.Sharing = (string)share["state"] == "Active" ? SharingStatus.Receiver : SharingStatus.Invited;
                 AddNode(ProjectFolderVM, new ProjectItemVM(this, project));

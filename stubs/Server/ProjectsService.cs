@@ -20,6 +20,8 @@ namespace LanvaNo.StubServer
             public bool Shared;
             /// <summary>The owner took the project over from its first owner.</summary>
             public bool Transferred;
+            /// <summary>The active user whom the owner offered the project to, till he accepts or refuses.</summary>
+            public string OwnerOffer;
             public string ShareUrl;
             public JObject Project;
             public readonly Dictionary<string, (string State, bool Message)> Members = new Dictionary<string, (string, bool)>();
@@ -100,6 +102,22 @@ namespace LanvaNo.StubServer
                         return;
                     case "reject":
                         project.Members[user] = ("Reject", false);
+                        break;
+                    case "owner/accept":
+                    case "owner/reject":
+                        if (project.OwnerOffer != user)
+                        {
+                            Reply(context, 400, new { error = "The project was not offered to you." });
+                            return;
+                        }
+                        project.OwnerOffer = null;
+                        if (action == "owner/reject")
+                            break;
+                        // The heir owns the project; its first owner stays in its share.
+                        project.Members.Remove(user);
+                        project.Members[project.Owner] = ("Active", false);
+                        project.Owner = user;
+                        project.Transferred = true;
                         break;
                     case "leave":
                         project.Members[user] = ("Cancel", false);
@@ -201,17 +219,14 @@ namespace LanvaNo.StubServer
                         project.Members[invited] = ("Wait", false);
                     break;
                 case "owner":
-                    // The owner hands the project to an active user of its share list and stays in it.
+                    // The owner offers the project to an active user of its share list, who accepts or refuses it.
                     var heir = (string)body["user"];
                     if (!project.Members.TryGetValue(heir, out var heirState) || heirState.State != "Active")
                     {
                         Reply(context, 400, new { error = "Only an active user of the share can own the project." });
                         return;
                     }
-                    project.Members.Remove(heir);
-                    project.Members[project.Owner] = ("Active", false);
-                    project.Owner = heir;
-                    project.Transferred = true;
+                    project.OwnerOffer = heir;
                     break;
                 case "unshare":
                     foreach (var released in body["users"].Values<string>().Where(project.Members.ContainsKey))

@@ -205,15 +205,27 @@ namespace LanvaNo.Tests
             await SignInAs(owner);
             await share.Refresh();
             await share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner));
-            var received = Assert.Single(vm.ProjectItemVMs);
-            Assert.Equal((partner, SharingStatus.Receiver), (received.Item.OwnerId, received.Item.Sharing));
-            Assert.Empty(vm.Store.Projects);
+            Assert.Single(vm.Store.Projects);
 
+            // The owner's offer: the heir refuses it once (it is then gone), then accepts a new one.
             await SignInAs(partner);
-            await partnerVM.LoadSharedAsync();
+            var heirShare = partnerVM.ShareAgent;
+            heirShare.Initialize(Assert.Single(partnerVM.ProjectItemVMs));
+            await heirShare.AutoRejectChangingProjectOwner();
+            await Assert.ThrowsAsync<WebClientException>(() => heirShare.AutoAcceptChangingProjectOwner());
+            await SignInAs(owner);
+            await share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner));
+            await SignInAs(partner);
+            await heirShare.AutoAcceptChangingProjectOwner();
             var own = Assert.Single(partnerVM.ProjectItemVMs);
             Assert.True(own.CanEdit);
             Assert.Equal("Coal Richards Bay", Assert.Single(partnerVM.Store.Projects).Name);
+
+            await SignInAs(owner);
+            await vm.LoadSharedAsync();
+            var received = Assert.Single(vm.ProjectItemVMs);
+            Assert.Equal((partner, SharingStatus.Receiver), (received.Item.OwnerId, received.Item.Sharing));
+            Assert.Empty(vm.Store.Projects);
         }
 
         [Fact]

@@ -11,6 +11,7 @@ using LanvaNo.Converters.Project;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Windows;
+using LanvaNo.Windows.Project;
 using Jaldevo.Types;
 
 namespace LanvaNo.Controls.Project;
@@ -121,7 +122,7 @@ public partial class ProjectInfoControl
     private void LoadSharedMemberNameList()
     {
         if (IsLoaded && ProjectItemVM != null) {
-            ProjectItemVM.ProjectShareVMPreLoad();
+            _ = ProjectItemVM.ProjectShareVMPreLoad();
         }
     }
 
@@ -146,7 +147,7 @@ public partial class ProjectInfoControl
     private void InitializeNullText()
     {
         if (IsLoaded && IsProjectOwner) {
-            gteRemark.NullText = ResourcesTool.GetString("Common.Ask.InputForUseRemark");
+            gteRemark.NullText = "Common.Ask.InputForUseRemark".T();
             return;
         }
 
@@ -170,9 +171,7 @@ public partial class ProjectInfoControl
         // The values are boxed, so != compares references. Two boxes holding equal dates still
         // count as changed and cause a save.
         if (e.OldValue != e.NewValue) {
-            // This is a non-nullable cast, so a cleared start date (null) throws here. The goal
-            // and complete handlers cast to DateTime? and accept null.
-            currentProjectItem.StartTime = (DateTime)e.NewValue;
+            currentProjectItem.RealStartDateTime = (DateTime?)e.NewValue;
             await projectItemVM.OwnerUpdateAsync(currentProjectItem);
         }
 
@@ -189,7 +188,7 @@ public partial class ProjectInfoControl
             return;
 
         if (e.OldValue != e.NewValue) {
-            currentProjectItem.GoalTime = (DateTime?)e.NewValue;
+            currentProjectItem.PlanEndDateTime = (DateTime?)e.NewValue;
             await projectItemVM.OwnerUpdateAsync(currentProjectItem);
         }
 
@@ -206,7 +205,7 @@ public partial class ProjectInfoControl
             return;
 
         if (e.OldValue != e.NewValue) {
-            currentProjectItem.CompleteTime = (DateTime?)e.NewValue;
+            currentProjectItem.RealEndDateTime = (DateTime?)e.NewValue;
             await projectItemVM.OwnerUpdateAsync(currentProjectItem);
         }
 
@@ -243,6 +242,26 @@ public partial class ProjectInfoControl
             EditRemark = project.Remark;
             EditRemarkMode = true;
         }
+    }
+
+    /// <summary>The owner's remark is saved when the editor loses focus, if it changed.</summary>
+    private async void GteRemark_LostFocus(object sender, RoutedEventArgs e)
+    {
+        var projectItemVM = ProjectItemVM;
+        var project = projectItemVM?.ProjectItem;
+        var isChanged = EditRemarkMode && project != null && AllowEdit && project.Remark != gteRemark.Text;
+        EditRemarkMode = false;
+        if (!isChanged)
+            return;
+
+        project.Remark = gteRemark.Text;
+        await projectItemVM.OwnerUpdateAsync(project);
+        RemarkChanged?.Invoke(this, project);
+    }
+
+    private void Expand_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+    {
+        IsExpanded = !IsExpanded;
     }
 
     /// <summary>
@@ -322,7 +341,7 @@ public partial class ProjectInfoControl
     private void GteEditProjectName_PreviewKeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Enter || e.Key == Key.Return) {
-            gteEditProjectName.MoveFocusTo(gteDummy, null);
+            gteDummy.Focus();
         }
     }
 
@@ -331,8 +350,8 @@ public partial class ProjectInfoControl
     /// </summary>
     private void SbShareManager_Click(object sender, RoutedEventArgs e)
     {
-        if (Platforms.IsOnline(Startup.TryGetDefault(), null))
-            ProjectShareWindow.ShowSharedMember(ProjectItemVM, new TransparentWindow(Window.GetWindow(this), WindowStartupLocation.CenterOwner)).ShowDialog();
+        if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+            new ProjectShareWindow(ProjectItemVM, Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner)).ShowDialog();
     }
 
     /// <summary>
@@ -341,9 +360,9 @@ public partial class ProjectInfoControl
     /// </summary>
     private async void AcceptButton_Click(object sender, RoutedEventArgs e)
     {
-        await ProjectItemVM.Owner.ShareService.AcceptAsync(ProjectItemVM);
+        await ProjectItemVM.ProjectVM.ProjectShareVM.AcceptShare(ProjectItemVM);
 
-        ProjectTaskHelper.RequestSync(Startup.TryGetDefault().Services, ProjectItemVM, ProjectSyncType.Full);
+        await ProjectTask.PostSyncAdd(ProjectItemVM, ProjectTask.ProjectSyncType.Project);
 
         UpdateProgress();
     }
@@ -355,36 +374,35 @@ public partial class ProjectInfoControl
     /// </summary>
     private async void RejectButton_Click(object sender, RoutedEventArgs e)
     {
-        var share = ProjectItemVM.Owner.ProjectShareVM;
-        share.Initialize(ProjectItemVM, UserOption.Current.UserId);
+        var share = ProjectItemVM.ProjectVM.ProjectShareVM;
+        share.Initialize(ProjectItemVM);
 
         await share.AutoReject();
     }
 
     /// <summary>
-    /// Backup works on the ProjectVM DataContext, not on ProjectItemVM. This throws if the
-    /// DataContext is not a ProjectVM.
+    /// Backs up the shown project.
     /// </summary>
     private void BackupButton_Click(object sender, RoutedEventArgs e)
     {
         // 백업
-        var apw = ProjectBackupProgressWindow.Create(ViewModel.Container);
+        var apw = new ProjectBackupProgressWindow(ProjectItemVM);
         apw.Owner = Window.GetWindow(this);
         apw.ShowDialog();
     }
 
     private async void AcceptChangingProjectOwnerButton_Click(object sender, RoutedEventArgs e)
     {
-        var share = ProjectItemVM.Owner.ProjectShareVM;
-        share.Initialize(ProjectItemVM, UserOption.Current.UserId);
+        var share = ProjectItemVM.ProjectVM.ProjectShareVM;
+        share.Initialize(ProjectItemVM);
 
         await share.AutoAcceptChangingProjectOwner();
     }
 
     private async void RejectChangingProjectOwnerButton_Click(object sender, RoutedEventArgs e)
     {
-        var share = ProjectItemVM.Owner.ProjectShareVM;
-        share.Initialize(ProjectItemVM, UserOption.Current.UserId);
+        var share = ProjectItemVM.ProjectVM.ProjectShareVM;
+        share.Initialize(ProjectItemVM);
 
         await share.AutoRejectChangingProjectOwner();
     }
