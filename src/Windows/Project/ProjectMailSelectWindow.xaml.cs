@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Jaldevo.App.Windows;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Windows.Project
 {
@@ -20,17 +21,12 @@ namespace LanvaNo.Windows.Project
         {
             InitializeComponent();
 
-            SizeWindowPosition(windowPosition);
+            SetWindowPosition(windowPosition);
 
-            // The list binds to the project's shared message list, so pages loaded by scrolling
-            // appear here and stay in the project view model after the window closes.
-            pilcMailList.MessagesSource = projectItemVM.ProjectMessageList;
+            // The list binds to the project's own message list, which holds all its mails.
+            pilcMailList.MessageList = projectItemVM.MessageList;
 
             this.projectItemVM = projectItemVM;
-
-            pilcMailList.ProjectSource = projectItemVM.ProjectMailSource;
-
-            SetWindowSize(new Size(DefaultWidth, DefaultHeight));
         }
 
         private void SbSelect_Click(object sender, RoutedEventArgs e)
@@ -48,25 +44,21 @@ namespace LanvaNo.Windows.Project
 
         private async void PilcMailList_MailItemDoubleClick(object sender, ProjectMessageVM projectMessageVM)
         {
-            await this.OpenProjectMessage(projectMessageVM);
+            await MailWindowExtensions.OpenNewWindow(this, projectMessageVM);
         }
 
         private async void PilcMailList_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            //데이터가 새로 로드 가능 상태일때에만 로드함
-            int? page = e.GetVerticalOffsetCurrentStartPage(projectItemVM.ProjectMessageList.DefaultPageSize, pilcMailList.AdjustOffsetHeight);
-            
-            // A null page means the scroll did not reach a page that is due to be loaded, so
-            // nothing is requested and scrolling is otherwise ignored.
-            if (!page.HasValue)
+            // A project's mails are all in its list (IsAll): scrolling has nothing more to load.
+            if (projectItemVM.IsAll)
                 return;
 
-            await projectItemVM.GetMoreProjectMessageList(page.Value);
+            await projectItemVM.FetchAsync(pilcMailList.MessageList.Count);
         }
 
         private void BaseWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            SetWindowPosition();
+            WhenWindowSizeChanged();
         }
     }
 }

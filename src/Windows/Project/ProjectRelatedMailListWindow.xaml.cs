@@ -1,5 +1,6 @@
 using Jaldevo.App.Windows;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -27,19 +28,19 @@ namespace LanvaNo.Windows.Project
         {
             InitializeComponent();
 
-            this.Size = new Size(this.ActualWidth, this.ActualHeight);
-            this.pilcMailList.AddItems(messageList);
-            this.pilcMailList.AllowRemove = allowRemove;
+            this.DefaultSize = this.ActualSize;
+            this.pilcMailList.MessageList = messageList;
+            this.pilcMailList.AllowRemoveBarButton = allowRemove;
 
             // Positioning runs after the list is filled and the size is set.
-            this.WindowPosition(windowPosition);
+            this.SetWindowPosition(windowPosition);
         }
 
         private async void PilcMailList_MailItemDoubleClick(object sender, ProjectMessageVM projectMessageVM)
         {
-            // Because this is async void, an exception from TheMailsSelect is not caught here and
+            // Because this is async void, an exception from opening the mail is not caught here and
             // goes up to the dispatcher.
-            await Helper.TheMailsSelect(this, projectMessageVM);
+            await MailWindowExtensions.OpenNewWindow(this, projectMessageVM);
         }
 
         private void PilcMailList_RemoveBarButtonClick(object sender, ProjectMessageVM projectMessageVM)
@@ -54,7 +55,7 @@ namespace LanvaNo.Windows.Project
 
         private void BaseWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.ReDimWindowSize();
+            this.WhenWindowSizeChanged();
         }
 
         private void SbClose_Click(object sender, RoutedEventArgs e)
