@@ -306,7 +306,7 @@ namespace LanvaNo.Controls.Project
                 .Select(x => x.Message.CreateProjectCommentMessageRelation())
                 .ToList();
 
-            await SaveRelatedMails(commentVM, addRelatedMessageList, new List<Message.Types.Project.ProjectCommentMessageRelation>());
+            await SaveRelatedMails(commentVM, addRelatedMessageList, new List<ProjectCommentMessageRelation>());
         }
 
         private void PilcMailList_MailItemDoubleClick(object sender, ProjectMessageVM projectMessageVM)
@@ -355,13 +355,13 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            var removeRelatedMessageList = new List<Message.Types.Project.ProjectCommentMessageRelation>();
+            var removeRelatedMessageList = new List<ProjectCommentMessageRelation>();
             removeRelatedMessageList.Add(projectMessageVM.Message.CreateProjectCommentMessageRelation());
 
-            await SaveRelatedMails(commentVM, new List<Message.Types.Project.ProjectCommentMessageRelation>(), removeRelatedMessageList);
+            await SaveRelatedMails(commentVM, new List<ProjectCommentMessageRelation>(), removeRelatedMessageList);
         }
 
-        private async Task SaveRelatedMails(ProjectCommentVM commentVM, List<Message.Types.Project.ProjectCommentMessageRelation> addRelatedMessageList, List<Message.Types.Project.ProjectCommentMessageRelation> removeRelatedMessageList)
+        private async Task SaveRelatedMails(ProjectCommentVM commentVM, List<ProjectCommentMessageRelation> addRelatedMessageList, List<ProjectCommentMessageRelation> removeRelatedMessageList)
         {
             var projectItemVM = commentVM.ItemVM;
             // Changes are made on a clone so the shown comment is not altered before the save; the
