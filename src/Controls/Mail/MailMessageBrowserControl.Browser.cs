@@ -129,6 +129,9 @@ namespace LanvaNo.Controls.Mail
                         return RaiseMessageEvent(DropdownMenuRequested, param);
                     case "MoveToRelatedThread":
                         return RaiseMessageEvent(MoveToRelatedThreadRequested, param);
+                    case "ShowCard":
+                    case "GoToCardManager":
+                        return ShowCardOrManager(param);
                     case "ClosePopupMenu":
                         PopupMenuCloseRequested?.Invoke(this, EventArgs.Empty);
                         return ApiResult.OK;
@@ -184,6 +187,26 @@ namespace LanvaNo.Controls.Mail
                 ReplyMessage(messageVM);
             return ApiResult.OK;
         }
+
+        /// <summary>
+        /// A card made from the page's message in its own window (.2's ShowCardWindow), or the card
+        /// tab on the message's cards (.2's GoToCardManager); the page has its answer at once.
+        /// </summary>
+        private ApiResult ShowCardOrManager(ApiParams param)
+        {
+            var messageVM = FindMessageVM(param);
+            var index = param.Deserialize<MessageCardRequestObj>()?.Index;
+            if (messageVM == null)
+                return ApiResult.OK;
+            if (param.Action == "ShowCard")
+                RunUIAction(() => ShowCardWindow(messageVM, index ?? -1));
+            else
+                RunUIAction(() => GoToCardManager(messageVM, index));
+            return ApiResult.OK;
+        }
+
+        /// <summary>As the cards made from a message: only a message that names its mail (CardMailInfo.IsValid).</summary>
+        private static bool CanCreateCard(MessageBaseVM messageVM) => messageVM.CreateCardMailInfo()?.IsValid() == true;
 
         /// <summary>Tells the view's host about the page's message (its menu, its related thread).</summary>
         private ApiResult RaiseMessageEvent(EventHandler<MessageBaseVM> handler, ApiParams param)

@@ -14,7 +14,7 @@ using LanvaNo.ViewModel.Schedule;
 using LanvaNo.Windows;
 
 namespace LanvaNo.Controls.Mail;
-/// <summary>Members moved out of .9 that nothing calls, on types no file holds; out of the build.</summary>
+/// <summary>Members moved out of .9 and .2 that nothing calls, on types no file holds; out of the build.</summary>
 public partial class MailMessageBrowserControl
 {
     private async Task AddScheduleItemToCalendar()
@@ -152,5 +152,106 @@ public partial class MailMessageBrowserControl
         // The launch is started without awaiting, so a slow or failing handler never blocks the UI
         // thread and its exceptions are not observed here.
         _ = Task.Run(() => CommandActions.RunExecuteApplication(linkUrl));
+    }
+
+    // Moved out of .2: nothing calls them, and they read a card summary and card terms that no card record holds.
+    private async Task<ApiResult> GetMessageContext()
+    {
+        var messageVM = GetCurrentMessageVM();
+        var card = messageVM.CreateCard(recentFirst: false);
+
+        var json = JsonConvert.SerializeObject(new MessageContextResult
+        {
+            CanCreateCard = GetCardMailInfo(messageVM) != null,
+            Mail = BuildFromResponse(messageVM),
+            CardSummary = BuildCardResponse(card),
+        });
+
+        return ApiResult.Success(json);
+    }
+
+    private MessageFromResponseObj BuildFromResponse(MessageBaseVM messageVM)
+    {
+        var result = new MessageFromResponseObj();
+        result.Subject = messageVM.SimpleGetSubject();
+        result.Name = messageVM.MailHeader.From.Name;
+        result.Address = messageVM.MailHeader.From.Address;
+
+        return result;
+    }
+
+    private MessageCardResponseObj BuildCardResponse(MailCard card)
+    {
+        var result = new MessageCardResponseObj();
+        result.CardSummary = card.Summary;
+        result.CardDetails = ((IEnumerable<ICardItem>)card.CardItems).Select(x => BuildCardItemResponse(x)).ToList();
+
+        return result;
+    }
+
+    private MessageCardItemResponseObj BuildCardItemResponse(ICardItem cardItem)
+    {
+        if (cardItem is TonnageItem tonnageItem)
+        {
+            var result = new MessageCardItemResponseObj();
+            result.kind = "tonnage";
+            result.own = tonnageItem.GetOwn();
+            result.ownRatio = tonnageItem.GetOwnRatio();
+            result.outSec = tonnageItem.GetOutSec();
+            result.inSec = tonnageItem.GetInSec();
+            result.loadingCondition = tonnageItem.GetLoadingCondition();
+            result.procedureRate = tonnageItem.GetProcedureRate();
+
+            return result;
+        }
+        else if (cardItem is CargoItem cargoItem)
+        {
+            var result = new MessageCardItemResponseObj();
+            result.kind = "cargo";
+            result.loadingPriod = cargoItem.GetLoadingPriod();
+            result.noticePeriod = cargoItem.GetNoticePeriod();
+            result.free = cargoItem.GetFree();
+            result.oversize = cargoItem.GetOversize();
+            result.laytime = cargoItem.GetLaytime();
+            result.commission = cargoItem.GetCommission();
+            result.procedureRate = cargoItem.GetProcedureRate();
+
+            return result;
+        }
+        else if (cardItem is TcItem tcItem)
+        {
+            var result = new MessageCardItemResponseObj();
+            result.kind = "tc";
+            result.startPeriod = tcItem.GetStartPeriod();
+            result.noticePeriod = tcItem.GetNoticePeriod();
+            result.free = tcItem.GetFree();
+            result.tcPeriod = tcItem.GetTcPeriod();
+            result.brokerRate = tcItem.GetBrokerRate();
+            result.commission = tcItem.GetCommission();
+            result.userRate = tcItem.GetUserRate();
+            result.etcRate = tcItem.GetEtcRate();
+            result.procedureRate = tcItem.GetProcedureRate();
+
+            return result;
+        }
+
+        return null;
+    }
+
+    private MessageContentResponseObj BuildContentResponse(string sectionId, MessageBaseVM messageVM)
+    {
+        var result = new MessageContentResponseObj();
+        result.sectionId = sectionId;
+        result.Content = messageVM.GetContent();
+
+        return result;
+    }
+
+    private string RegisterSection(RefreshData data, MessageBaseVM messageVM)
+    {
+        var sectionId = GetSectionId(messageVM);
+        data.AddSection(sectionId, messageVM);
+
+        return sectionId;
     }
 }
