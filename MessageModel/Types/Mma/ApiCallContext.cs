@@ -29,10 +29,20 @@ namespace Jaldevo.App.Web
                     || (m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(ApiParams)))
                 ?? throw new ApiParamsException($"Unknown action '{Request.Action}'.");
 
+            return await InvokeAsync(method, Controller, method.GetParameters().Length == 0 ? null : new object[] { Request });
+        }
+
+        /// <summary>
+        /// Runs a handler's method and gives its answer: an ApiResult as it is, any other value (a
+        /// task's result once it has run) as a successful answer; the method's own exception is
+        /// thrown as it was.
+        /// </summary>
+        public static async Task<ApiResult> InvokeAsync(MethodInfo method, object target, object[] arguments)
+        {
             object value;
             try
             {
-                value = method.Invoke(Controller, method.GetParameters().Length == 0 ? null : new object[] { Request });
+                value = method.Invoke(target, arguments);
             }
             catch (TargetInvocationException ex) when (ex.InnerException != null)
             {

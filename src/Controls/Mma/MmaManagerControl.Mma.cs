@@ -82,22 +82,7 @@ namespace LanvaNo.Controls.Mma
             if (method == null)
                 return await mmaHandler.Run(param);
             var arguments = new object[] { param, host }.Take(method.GetParameters().Length).ToArray();
-            object value;
-            try
-            {
-                value = method.Invoke(this, arguments);
-            }
-            catch (TargetInvocationException ex) when (ex.InnerException != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
-                throw;
-            }
-            if (value is Task task)
-            {
-                await task;
-                value = method.ReturnType.GetProperty("Result")?.GetValue(task);
-            }
-            return value as ApiResult ?? ApiResult.Success(value);
+            return await ApiCallContext.InvokeAsync(method, this, arguments);
         }
     }
 }
