@@ -28,17 +28,7 @@ namespace LanvaNo.Tests
             return await new MailVM().AddAccountAndApplyMmaAsync(account);
         }
 
-        private static async Task<MailMessageVM> WaitForAsync(MailFolderVM inbox, string subject)
-        {
-            for (var i = 0; i < 50; i++)
-            {
-                var found = (await inbox.GetMessagesAsync()).FirstOrDefault(m => m.Subject == subject);
-                if (found != null)
-                    return found;
-                await Task.Delay(100);
-            }
-            throw new TimeoutException(subject);
-        }
+        private static Task<MailMessageVM> WaitForAsync(MailFolderVM inbox, string subject) => MailServersFixture.WaitForAsync(inbox, subject);
 
         private static async Task<MailMessageVM> SendAsync(MailAccountVM account, string subject)
         {

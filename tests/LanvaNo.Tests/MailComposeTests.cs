@@ -27,17 +27,7 @@ namespace LanvaNo.Tests
 
         private Task<MailAccountVM> RegisterAsync() => servers.RegisterAsync();
 
-        private static async Task<MailMessageVM> WaitForAsync(MailFolderVM folder, string subject)
-        {
-            for (var i = 0; i < 50; i++)
-            {
-                var found = (await folder.GetMessagesAsync()).FirstOrDefault(m => m.Subject == subject);
-                if (found != null)
-                    return found;
-                await Task.Delay(100);
-            }
-            throw new TimeoutException(subject);
-        }
+        private static Task<MailMessageVM> WaitForAsync(MailFolderVM folder, string subject) => MailServersFixture.WaitForAsync(folder, subject);
 
         private static async Task<MimeMessage> ReadAsync(MailFolderVM folder, string subject)
         {

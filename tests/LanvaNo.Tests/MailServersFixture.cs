@@ -40,6 +40,19 @@ namespace LanvaNo.Tests
             UserProfile.Active = new UserProfile(Path.Combine(Path.GetTempPath(), "lanvano-mail-tests-" + Guid.NewGuid().ToString("N")));
         }
 
+        /// <summary>The folder's message of that subject, once the server has it (five seconds at most).</summary>
+        public static async System.Threading.Tasks.Task<LanvaNo.ViewModel.Mail.MailMessageVM> WaitForAsync(LanvaNo.ViewModel.Mail.MailFolderVM folder, string subject)
+        {
+            for (var i = 0; i < 50; i++)
+            {
+                var found = (await folder.GetMessagesAsync()).FirstOrDefault(m => m.Subject == subject);
+                if (found != null)
+                    return found;
+                await System.Threading.Tasks.Task.Delay(100);
+            }
+            throw new TimeoutException(subject);
+        }
+
         /// <summary>The fixture's user registered as the register window's manual page does it, then added to the mail.</summary>
         public async System.Threading.Tasks.Task<LanvaNo.ViewModel.Mail.MailAccountVM> RegisterAsync()
         {
