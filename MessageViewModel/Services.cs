@@ -89,5 +89,5 @@ namespace LanvaNo.ViewModule
 
 namespace LanvaNo.ViewModule.Option
 {
-    public class OptionService { }
+    public partial class OptionService { }
 }

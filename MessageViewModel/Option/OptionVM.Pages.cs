@@ -17,6 +17,7 @@ namespace LanvaNo.ViewModel
     /// </summary>
     public partial class OptionVM
     {
+        internal const string StorageOptionName = "Storage";
         private readonly MailAccountVM accountVM;
         private bool isBusy;
         private GeneralOption generalOption;
@@ -86,8 +87,8 @@ namespace LanvaNo.ViewModel
         public async Task LoadGeneralDisplayOption() => GeneralOption = await Read<GeneralOption>("General");
         public Task SaveGeneralDisplayOption() => Write("General", GeneralOption);
 
-        public async Task LoadGeneralStorageOption() => StorageOption = await Read("Storage", DefaultStorageOption);
-        public Task SaveGeneralStorageOption() => Write("Storage", StorageOption);
+        public async Task LoadGeneralStorageOption() => StorageOption = await Read(StorageOptionName, DefaultStorageOption);
+        public Task SaveGeneralStorageOption() => Write(StorageOptionName, StorageOption);
 
         public async Task LoadGeneralNetworkOption() => NetworkOption = await Read<NetworkOption>("Network");
         public Task SaveGeneralNetworkOption() => Write("Network", NetworkOption);
@@ -155,17 +156,7 @@ namespace LanvaNo.ViewModel
         public Task SaveMmaMatchingOption() => Write("MmaMatching", MatchingOption);
 
         /// <summary>The file of a local database as the storage page places it.</summary>
-        public string GetDatabasePath(NdbType kind) => kind switch
-        {
-            NdbType.Project => StorageOption.ProjectDbFilePath,
-            NdbType.Circulation => StorageOption.CirculationDbFilePath,
-            NdbType.AddressBook => StorageOption.ContactDbFilePath,
-            NdbType.Card => StorageOption.CardDbFilePath,
-            NdbType.Vessel => StorageOption.VesselDbFilePath,
-            NdbType.Mma => StorageOption.MmaDbFilePath,
-            NdbType.Schedule => StorageOption.ScheduleDbFilePath,
-            _ => throw new ArgumentOutOfRangeException(nameof(kind))
-        };
+        public string GetDatabasePath(NdbType kind) => StorageOption[kind];
 
         /// <summary>Copies a database's file to the given path.</summary>
         public Task BackupDatabaseAsync(NdbType kind, string backupPath)
@@ -187,7 +178,7 @@ namespace LanvaNo.ViewModel
         private static Task Write<T>(string name, T option) => Task.Run(() => OptionStore.Save(name, option));
 
         /// <summary>The mail folder and the databases in the app's data folder.</summary>
-        private static StorageOption DefaultStorageOption()
+        internal static StorageOption DefaultStorageOption()
         {
             var folder = UserProfile.Active.Folder;
             return new StorageOption

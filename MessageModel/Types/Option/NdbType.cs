@@ -3,7 +3,8 @@ namespace LanvaNo.Types.Option
     /// <summary>The local databases whose files the storage page places.</summary>
     public enum NdbType
     {
-        Project,
+        /// <summary>From 1: no kind is 0 (the storage dialogs refuse the default).</summary>
+        Project = 1,
         Circulation,
         AddressBook,
         Card,

@@ -1,13 +1,13 @@
 using DevExpress.Xpf.Editors;
 using Microsoft.Win32;
-using Jaldevo.App.Extensions;
 using Jaldevo.Common.Extensions;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModule;
-using LanvaNo.ViewModule.Request;
+using LanvaNo.ViewModule.Option;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Controls;
+using DatabaseKind = LanvaNo.Types.Option.NdbType;
 using Path = System.IO.Path;
 
 namespace LanvaNo.Controls.Option {
