@@ -299,7 +299,7 @@ namespace LanvaNo.ViewModel.Card
 
         private static int NextId(List<CardRecord> list) => list.Count == 0 ? 1 : list.Max(x => x.Id) + 1;
 
-        private static ICardItem ToCardItem(CardRecord record)
+        public static ICardItem ToCardItem(CardRecord record)
         {
             switch (record)
             {

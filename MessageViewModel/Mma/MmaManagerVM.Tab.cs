@@ -1,3 +1,12 @@
+using LanvaNo.Card.Records;
+using LanvaNo.Card.Records.Cargo;
+using LanvaNo.Card.Records.Tc;
+using LanvaNo.Card.Records.Tonnage;
+using LanvaNo.Mma.Records.Cargo;
+using LanvaNo.Mma.Records.Tc;
+using LanvaNo.Mma.Records.Tonnage;
+using LanvaNo.Types.Card;
+using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.Types.Contacts;
 using Newtonsoft.Json;
@@ -83,6 +92,28 @@ namespace LanvaNo.ViewModel.Mma
             foreach (var cardId in cardIds ?? new List<int>())
                 cards.Add(await LoadCard(cardType, cardId));
             return cards;
+        }
+
+        /// <summary>The analysis' card (Tonnage, Cargo or Tc) as a stored card, with the mail it was read from and its sender; null for another kind.</summary>
+        public async Task<CardRecord> LoadCardRecord(string cardType, int cardId) => cardType switch
+        {
+            "Tonnage" => await Manager.Service.GetCardAsync<MmaTonnageRecordWithMail>(cardType, cardId),
+            "Cargo" => await Manager.Service.GetCardAsync<MmaCargoRecordWithMail>(cardType, cardId),
+            "Tc" => await Manager.Service.GetCardAsync<MmaTcRecordWithMail>(cardType, cardId),
+            _ => null,
+        };
+
+        /// <summary>Saves the analysis' card as a new card of the card manager, linked to the mail it was read from.</summary>
+        public async Task<ICardItem> SaveToCardManager(string cardType, int cardId, CardManager cardManager)
+        {
+            var record = await LoadCardRecord(cardType, cardId) ?? throw new InvalidOperationException("The card no longer exists.");
+            var mailInfo = record.GetCardMailInfo();
+            return record switch
+            {
+                TonnageRecord tonnage => await cardManager.SaveTonnage(tonnage.ToCardItem(), null, mailInfo),
+                CargoRecord cargo => await cardManager.SaveCargo(cargo.ToCardItem(), null, mailInfo),
+                _ => await cardManager.SaveTc(((TcRecord)record).ToCardItem(), null, mailInfo),
+            };
         }
 
         /// <summary>An account applied twice to the analysis is kept once.</summary>

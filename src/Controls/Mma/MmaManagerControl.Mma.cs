@@ -1,5 +1,8 @@
 using Jaldevo.App.Web;
+using LanvaNo.Model.Mma;
 using LanvaNo.Types;
+using LanvaNo.Types.Card;
+using LanvaNo.Windows.Mma;
 using LanvaNo.Web.Apps.Mma;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Mma;
@@ -63,6 +66,25 @@ namespace LanvaNo.Controls.Mma
                 ViewModel.BunkerPricesChanged -= ViewModel_BunkerPricesChanged;
                 ViewModel.TonnageThreadCriteriaChanged -= ViewModel_TonnageThreadCriteriaChanged;
             }
+        }
+
+        /// <summary>Raises the tab's event for the card that the key names with the mail it was read from; false without such a card or mail.</summary>
+        private async Task<ApiResult> RaiseCardMailEvent(MmaCardKeyObj cardKey, EventHandler<(CardMailInfo info, ICardItem item)> handler)
+        {
+            var record = await ViewModel.LoadCardRecord(cardKey.CardType, cardKey.CardId);
+            if (record == null || !record.GetCardMailInfo().IsValid())
+                return false;
+            handler?.Invoke(this, (record.GetCardMailInfo(), LanvaNo.ViewModel.Card.CardManager.ToCardItem(record)));
+            return true;
+        }
+
+        /// <summary>Hands the cards to the program when it is installed in a version that takes them and takes that many.</summary>
+        private ApiResult OpenInProgram(MamdProgram program, MamdData mamdData)
+        {
+            if (!program.CheckSupported(HostWindow) || !program.CheckCardCount(HostWindow, mamdData.Cards.Count))
+                return false;
+            program.Open(mamdData);
+            return true;
         }
 
         public override Task<ApiResult> DispatchAsync(ApiParams param) => ExecuteApiRequest(param);
