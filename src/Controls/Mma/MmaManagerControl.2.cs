@@ -40,12 +40,12 @@ namespace LanvaNo.Controls.Mma
         }
         async Task<ApiResult> ShowMail(ApiParams param)
         {
-            MmaCardKeyObj cardKey = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKey = param.To<CardRequestObj>();
             return await RaiseCardMailEvent(cardKey, OnShowMail);
         }
         async Task<ApiResult> ReplyCardMail(ApiParams param)
         {
-            MmaCardKeyObj cardKey = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKey = param.To<CardRequestObj>();
             if (cardKey is null) {
                 return false;
             }
@@ -55,7 +55,7 @@ namespace LanvaNo.Controls.Mma
         }
         async Task<ApiResult> ForwardCardMail(ApiParams param)
         {
-            MmaCardKeyObj cardKey = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKey = param.To<CardRequestObj>();
             if (cardKey is null) {
                 return false;
             }
@@ -64,12 +64,12 @@ namespace LanvaNo.Controls.Mma
         }
         async Task<ApiResult> ExportToCsv(ApiParams param)
         {
-            MmaCardKeyObj cardKey = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKey = param.To<CardRequestObj>();
             if (cardKey is null) {
                 return false;
             }
             // Export needs no mail; the main window writes the card to the chosen file.
-            var record = await ViewModel.LoadCardRecord(cardKey.CardType, cardKey.CardId);
+            var record = await LoadRequestedRecord(cardKey);
             if (record is null) {
                 return false;
             }
@@ -78,43 +78,43 @@ namespace LanvaNo.Controls.Mma
         }
         async Task<ApiResult> SaveToCardManager(ApiParams param)
         {
-            MmaCardKeyObj cardKeyObj = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKeyObj = param.To<CardRequestObj>();
 
             // A null card key is not rejected here, unlike the other handlers; the request fails.
             // The card joins the card manager as a new card, linked to the mail it was read from.
-            await ViewModel.SaveToCardManager(cardKeyObj.CardType, cardKeyObj.CardId, CardManager);
+            await ViewModel.SaveToCardManager(cardKeyObj.CardType, cardKeyObj.CardId.Value, CardManager);
             return true;
         }
         async Task<ApiResult> SaveToVesselManager(ApiParams param)
         {
-            MmaCardKeyObj cardKeys = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKeys = param.To<SaveToVesselRequestObj>();
             if(cardKeys is null) {
                 return false;
             }
-            // Only a tonnage card names a vessel; the main window opens the new vessel from it.
-            if (await ViewModel.LoadCardRecord(cardKeys.CardType, cardKeys.CardId) is not TonnageRecord tonnage) {
+            // Only a tonnage card names a vessel; the main window opens the new vessel from it when asked.
+            if (await LoadRequestedRecord(cardKeys) is not TonnageRecord tonnage) {
                 return false;
             }
-            NewVesselButtonClicked?.Invoke(this, (tonnage.ToCardItem(), true));
+            NewVesselButtonClicked?.Invoke(this, (tonnage.ToCardItem(), cardKeys.CreateNew));
             return true;
         }
         ApiResult EditCard(ApiParams param, IMessageHost host)
         {
-            var bi = param.GetValue<MmaCardKeyObj>("CardKey");
-            // CardKey is used without a null check, so a request without it fails at this line.
+            var bi = param.To<CardRequestObj>();
+            // The card is used without a null check, so a request without it fails at this line.
             var cardType = Enum.Parse<CardType>(bi.CardType);
-            return MmaCardEditWindow.OpenAsDialog(cardType, bi.CardId, host.HostWindow);
+            return MmaCardEditWindow.OpenAsDialog(cardType, bi.CardId.Value, host.HostWindow);
         }
 
         async Task<ApiResult> ReplyToCardContact(ApiParams param)
         {
-            MmaCardKeyObj cardKeyObj = param.GetValue<MmaCardKeyObj>("CardKey");
+            var cardKeyObj = param.To<CardRequestObj>();
             if (cardKeyObj is null) {
                 return false;
             }
 
             // The reply goes to the sender of the card's mail (its contact as the analysis read it).
-            var record = await ViewModel.LoadCardRecord(cardKeyObj.CardType, cardKeyObj.CardId);
+            var record = await LoadRequestedRecord(cardKeyObj);
             if (record?.GetCardContactInfo() is not CardContactInfo contact) {
                 return false;
             }

@@ -68,10 +68,14 @@ namespace LanvaNo.Controls.Mma
             }
         }
 
-        /// <summary>Raises the tab's event for the card that the key names with the mail it was read from; false without such a card or mail.</summary>
-        private async Task<ApiResult> RaiseCardMailEvent(MmaCardKeyObj cardKey, EventHandler<(CardMailInfo info, ICardItem item)> handler)
+        /// <summary>The analysis' card that the request names, with its mail and sender; null without one.</summary>
+        private async Task<LanvaNo.Card.Records.CardRecord> LoadRequestedRecord(CardRequestObj card)
+            => card?.CardId is int id ? await ViewModel.LoadCardRecord(card.CardType, id) : null;
+
+        /// <summary>Raises the tab's event for the card that the request names with the mail it was read from; false without such a card or mail.</summary>
+        private async Task<ApiResult> RaiseCardMailEvent(CardRequestObj cardKey, EventHandler<(CardMailInfo info, ICardItem item)> handler)
         {
-            var record = await ViewModel.LoadCardRecord(cardKey.CardType, cardKey.CardId);
+            var record = await LoadRequestedRecord(cardKey);
             if (record == null || !record.GetCardMailInfo().IsValid())
                 return false;
             handler?.Invoke(this, (record.GetCardMailInfo(), LanvaNo.ViewModel.Card.CardManager.ToCardItem(record)));
@@ -86,6 +90,10 @@ namespace LanvaNo.Controls.Mma
             program.Open(mamdData);
             return true;
         }
+
+        /// <summary>The selected cards with their data, for the estimator (no vessel named).</summary>
+        private Task<MamdData> LoadSelectedMamdData(List<MmaCardKeyObj> cards)
+            => ViewModel.LoadEstimatorMamdData(null, 0, cards.Select(card => (card.CardType, card.CardId)));
 
         public override Task<ApiResult> DispatchAsync(ApiParams param) => ExecuteApiRequest(param);
 

@@ -112,4 +112,122 @@ namespace LanvaNo.Controls.Mma
             invoke?.Invoke();
         }
     }
+
+    /// <summary>
+    /// Moved out of .cs: its page dispatch (Run, a second one beside MmaManagerControl.Mma.cs), whose
+    /// other actions (buoys, codes, limits, markets, tickets, estimations, TC hire…) and area-handler
+    /// first refusal belong to a voyage estimator and ticketing program that no file holds, and the
+    /// vessel selection on its seal window; out of the build.
+    /// </summary>
+    public partial class MmaManagerControl
+    {
+        /// <summary>
+        /// Dispatches one request from the hosted page. The area handler gets first refusal, so a
+        /// method name it claims never reaches the switch below. Names missing from the switch fall
+        /// through to the general handler.
+        /// </summary>
+        public async Task<ApiResult> Run(ApiParams param, IMessageHost host)
+        {
+            if (this.areaHandler.CanHandle(param))
+            {
+                return await this.areaHandler.Handle(param);
+            }
+
+            switch (param.Method)
+            {
+                case "Action Buoy":
+                    return ApiParams.OkResult(this.ActionBuoy(param, host));
+                case "Action Code":
+                    return ApiParams.OkResult(this.ActionCode(param, host));
+                case "Action MsgBox":
+                    return ApiParams.OkResult(this.ActionMsgBox(host));
+                case "Action Rect":
+                    return ApiParams.OkResult(this.ActionRect(param, host));
+                case "AR initialize":
+                    return ApiParams.OkResult(this.ArInitialize(param, host));
+                case "Close Area Menu":
+                    return this.CloseAreaMenu(param);
+                case "Open Option":
+                    return OpenDwtOption(param, host);
+                case "Select Area":
+                    return SelectArea(param, host);
+                case "Select Vessel":
+                    return SelectVessel(host);
+                case "Consume Area":
+                    return ConsumePendingArea(param);
+                case "Match Cards":
+                    return await MatchCards(param);
+                case "Select Card":
+                    return SelectCard(param);
+                case "Close Matching Window":
+                    return CloseMatchingWindow(param);
+                case "Action Area Case":
+                    return ApiParams.OkResult(this.ActionAreaCase(param, host));
+                case "Action Tool":
+                    return ApiParams.OkResult(this.ActionTool(param, host));
+                case "Init Time Limit":
+                    return ApiParams.OkResult(this.InitTimeLimit(param));
+                case "Action Limit":
+                    return ApiParams.OkResult(this.ActionLimit(param, host));
+                case "Action Port Limit":
+                    return ApiParams.OkResult(this.ActionPortLimit(param, host));
+                case "Action Open Page":
+                    return ApiParams.OkResult(this.ActionOpenPage(param));
+                case "Init Tc":
+                    return this.InitTc(param);
+                case "Action Tc":
+                    return this.ActionTc(param, host);
+                case "Loading Listing":
+                    return ApiParams.OkResult(this.LoadingListing(param));
+                case "Action Market":
+                    return this.ActionMarket(param);
+                case "Action Operation":
+                    return ApiParams.OkResult(this.ActionOperation(param));
+                case "Action Filter":
+                    return ApiParams.OkResult(this.ActionFilter(param));
+                case "Action File":
+                    return ApiParams.OkResult(this.ActionFile(param, host));
+                case "Action Widget Filter":
+                    return ApiParams.OkResult(this.ActionWidgetFilter(param));
+                case "Action Ship":
+                    return ApiParams.OkResult(this.ActionShip(param));
+                case "Action Directory":
+                    return ApiParams.OkResult(this.ActionDirectory(param, host));
+                case "Action Combo Box":
+                    return ApiParams.OkResult(this.ActionComboBox(param, host));
+                case "Action Estimation":
+                    return ApiParams.OkResult(this.ActionEstimation(param, host));
+                case "Action Ticket Window":
+                    return ApiParams.OkResult(this.ActionTicketWindow(param, host));
+                case "Action TC_Hire":
+                    return this.ActionTcHire(param);
+                case "Filter_To_Estimator_Estimation":
+                    return this.FilterToEstimatorEstimation(param);
+                case "Action @tonnage-ranking":
+                    return await TonnageRankingFilterToEstimator(param);
+                case "Action @tonnage@":
+                    return await TonnageFilterToEstimator(param);
+                case "Action @cargo@":
+                    return await CargoFilterToEstimator(param);
+                case "Action @tc":
+                    return await TcFilterToEstimator(param);
+                default:
+                    return await this.mmaHandler.Handle(param);
+            }
+        }
+
+        private ApiResult SelectVessel(IMessageHost host)
+        {
+            // Unlike the other dialogs, this one runs synchronously through SealWindow.Dispatch.
+            // The request returns the dialog's own Result, whatever that is after ShowDialog
+            // closes.
+            return SealWindow.Dispatch<ApiResult>(delegate
+            {
+                var w = new VesselSelectionDialog(host);
+
+                w.ShowDialog();
+                return w.Result;
+            });
+        }
+    }
 }

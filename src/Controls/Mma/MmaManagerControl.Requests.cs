@@ -13,6 +13,9 @@ namespace LanvaNo.Controls.Mma
         /// <summary>The filter chosen outside the page, until the page fetches it (ConsumePendingFilter).</summary>
         private MmaFilterSelectionObj pendingFilter;
 
+        /// <summary>The area chosen in the area manager, until the page fetches it (ConsumePendingArea).</summary>
+        private LanvaNo.Types.Area.AreaItem pendingArea;
+
         /// <summary>Whether the page is to offer the import, until it asks (ConsumeShowImportMma).</summary>
         private bool pendingShowImportMma;
 
