@@ -1,5 +1,8 @@
 using Jaldevo.App.Web;
+using LanvaNo.Model.Mma;
 using LanvaNo.Types;
+using LanvaNo.Types.Card;
+using LanvaNo.Windows.Mma;
 using LanvaNo.Web.Apps.Mma;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Mma;
@@ -64,6 +67,33 @@ namespace LanvaNo.Controls.Mma
                 ViewModel.TonnageThreadCriteriaChanged -= ViewModel_TonnageThreadCriteriaChanged;
             }
         }
+
+        /// <summary>The analysis' card that the request names, with its mail and sender; null without one.</summary>
+        private async Task<LanvaNo.Card.Records.CardRecord> LoadRequestedRecord(CardRequestObj card)
+            => card?.CardId is int id ? await ViewModel.LoadCardRecord(card.CardType, id) : null;
+
+        /// <summary>Raises the tab's event for the card that the request names with the mail it was read from; false without such a card or mail.</summary>
+        private async Task<ApiResult> RaiseCardMailEvent(CardRequestObj cardKey, EventHandler<(CardMailInfo info, ICardItem item)> handler)
+        {
+            var record = await LoadRequestedRecord(cardKey);
+            if (record == null || !record.GetCardMailInfo().IsValid())
+                return false;
+            handler?.Invoke(this, (record.GetCardMailInfo(), LanvaNo.ViewModel.Card.CardManager.ToCardItem(record)));
+            return true;
+        }
+
+        /// <summary>Hands the cards to the program when it is installed in a version that takes them and takes that many.</summary>
+        private ApiResult OpenInProgram(MamdProgram program, MamdData mamdData)
+        {
+            if (!program.CheckSupported(HostWindow) || !program.CheckCardCount(HostWindow, mamdData.Cards.Count))
+                return false;
+            program.Open(mamdData);
+            return true;
+        }
+
+        /// <summary>The selected cards with their data, for the estimator (no vessel named).</summary>
+        private Task<MamdData> LoadSelectedMamdData(List<MmaCardKeyObj> cards)
+            => ViewModel.LoadEstimatorMamdData(null, 0, cards.Select(card => (card.CardType, card.CardId)));
 
         public override Task<ApiResult> DispatchAsync(ApiParams param) => ExecuteApiRequest(param);
 
