@@ -46,7 +46,7 @@ namespace LanvaNo.ViewModel.Project
         public static async Task UpdateProjectCommentAsync(ProjectItemVM projectItemVM, ProjectComment comment, List<ProjectCommentMessageRelation> addRelatedMessages, List<ProjectCommentMessageRelation> removeRelatedMessages)
         {
             var saved = await SaveAsync(projectItemVM, comment, addRelatedMessages, removeRelatedMessages);
-            Find(projectItemVM.CommentList, saved.ID)?.Updated(saved);
+            Find(projectItemVM.CommentList, saved.ID)?.SetComment(saved);
         }
 
         public static Task UpdateProjectCommentAsync(ProjectMessageVM projectMessageVM, ProjectComment comment, List<ProjectCommentMessageRelation> addRelatedMessages, List<ProjectCommentMessageRelation> removeRelatedMessages) =>

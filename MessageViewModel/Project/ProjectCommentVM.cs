@@ -16,9 +16,29 @@ namespace LanvaNo.ViewModel.Project
             ItemVM = itemVM;
             Comment = comment;
             comment.ProjectItemId ??= itemVM.Item.ProjectItemId;
-            foreach (var message in itemVM.MessageList.Where(m => comment.RelatedMessageIds.Contains(m.Model.ProjectMessageId)))
-                RelatedMessageList.Add(message);
+            LoadAsync();
+            Replies.CollectionChanged += (s, e) => Updated?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>The comment, its replies or its files changed: its page shows it again.</summary>
+        public event EventHandler Updated;
+
+        /// <summary>The related mails are listed (LoadAsync).</summary>
+        public bool IsLoaded { get; private set; }
+
+        /// <summary>Lists the project mails that the comment names, as its project holds them (all of them: nothing is paged).</summary>
+        public Task LoadAsync()
+        {
+            RelatedMessageList.Clear();
+            foreach (var message in ItemVM.MessageList.Where(m => Comment.RelatedMessageIds.Contains(m.Model.ProjectMessageId)))
+                RelatedMessageList.Add(message);
+            IsLoaded = true;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>This comment or one of its replies (at any depth) by id; null when none.</summary>
+        public ProjectCommentVM FindMemberOrNull(long id) =>
+            Id == id ? this : Replies.Select(r => r.FindMemberOrNull(id)).FirstOrDefault(r => r != null);
 
         public ProjectItemVM ItemVM { get; }
 
@@ -68,10 +88,12 @@ namespace LanvaNo.ViewModel.Project
         /// <summary>The project mails that the comment names.</summary>
         public ObservableCollection<ProjectMessageVM> RelatedMessageList { get; } = new ObservableCollection<ProjectMessageVM>();
 
-        internal void Updated(ProjectComment comment)
+        internal void SetComment(ProjectComment comment)
         {
             Comment = comment;
+            LoadAsync();
             RaisePropertyChanged(null);
+            Updated?.Invoke(this, EventArgs.Empty);
         }
     }
 }

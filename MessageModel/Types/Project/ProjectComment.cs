@@ -1,5 +1,7 @@
 using System;
+using LanvaNo.Types.Mail;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -8,7 +10,7 @@ namespace LanvaNo.Types.Project
     /// <summary>
     /// A comment on a project, or on one of its mails; a reply names the comment it answers.
     /// </summary>
-    public class ProjectComment
+    public class ProjectComment : ICloneable
     {
         public long ID { get; set; }
 
@@ -44,6 +46,9 @@ namespace LanvaNo.Types.Project
 
         public List<MentionMember> Mentions { get; set; } = new List<MentionMember>();
 
+        /// <summary>The files attached to the comment, kept with it as a mail's attachments are.</summary>
+        public ObservableCollection<MailAttachment> Attachments { get; set; } = new ObservableCollection<MailAttachment>();
+
         public string PlainText => System.Net.WebUtility.HtmlDecode(Regex.Replace(CommentText ?? string.Empty, "<[^>]*>", string.Empty));
 
         /// <summary>The members the comment mentions ("@name"), among those that can be mentioned.</summary>
@@ -52,6 +57,9 @@ namespace LanvaNo.Types.Project
             var text = PlainText;
             return members.Where(m => Regex.IsMatch(text, "@" + Regex.Escape(m.Name) + @"(?!\w)")).ToList();
         }
+
+        /// <summary>A copy to edit: its lists and attachments are its own.</summary>
+        public object Clone() => Newtonsoft.Json.JsonConvert.DeserializeObject<ProjectComment>(Newtonsoft.Json.JsonConvert.SerializeObject(this));
     }
 
     /// <summary>A user that a comment can mention.</summary>
@@ -68,6 +76,10 @@ namespace LanvaNo.Types.Project
     /// <summary>A comment's link to a project mail.</summary>
     public class ProjectCommentMessageRelation
     {
+        public ProjectCommentMessageRelation() { }
+
+        public ProjectCommentMessageRelation(ProjectMail mail) => ProjectMessageId = mail.ProjectMessageId;
+
         public string ProjectMessageId { get; set; }
     }
 

@@ -1,6 +1,10 @@
 using Jaldevo.App.Controls;
 using Jaldevo.App.Data;
 using Jaldevo.App.Web;
+using Jaldevo.App.Windows;
+using LanvaNo.Controls.Mail;
+using LanvaNo.Core;
+using LanvaNo.Types.Option;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
@@ -30,7 +34,7 @@ namespace LanvaNo.Controls.Project
         public event EventHandler<ProjectCommentVM> DeleteButtonClick;
         public event EventHandler<ProjectComment> CommentSaved;
 
-        protected override string PageName => BuildPageUrl();
+        protected override string PageUrl => BuildPageUrl();
 
         #region ZoomFactor
 
@@ -87,7 +91,7 @@ namespace LanvaNo.Controls.Project
         {
             var urlParams = new Dictionary<string, string>();
 
-            urlParams.Add(StringResourceLoader.GetString(59152), CurrentUserProvider.Current.Preferences.IsBlueTheme ? StringResourceLoader.GetString(58623) : StringResourceLoader.GetString(59146));
+            urlParams.Add(StringResourceLoader.GetString(59152), CurrentUserProvider.Current.IsLightTheme ? StringResourceLoader.GetString(58623) : StringResourceLoader.GetString(59146));
 
             return urlParams;
         }
@@ -104,24 +108,22 @@ namespace LanvaNo.Controls.Project
 
         public void SetZoomFactor(double factor)
         {
-            BrowserControl.ZoomFactor = factor;
+            BrowserControl.SetZoomFactor(factor);
         }
 
         protected override void InitializeBrowser()
         {
             base.InitializeBrowser();
-            BrowserControl.ZoomFactor = LayoutOptionSourceProvider.Current.Comment.ZoomFactor;
+            BrowserControl.SetZoomFactor(UIOption.Instance.CommentZoom);
             BrowserControl.NavigationStarting += BrowserControl_NavigationStarting;
         }
 
         /// <summary>
-        /// The base registration is kept but this control's own NavigationStarting handler is
-        /// detached here; this relies on the order in which the base class calls InitializeBrowser
-        /// and RegisterNavigationHandler.
+        /// Once the control goes away, this control's own NavigationStarting handler is detached.
         /// </summary>
-        protected override void RegisterNavigationHandler()
+        protected override void ConfigureBrowserEvents()
         {
-            base.RegisterNavigationHandler();
+            base.ConfigureBrowserEvents();
             BrowserControl.NavigationStarting -= BrowserControl_NavigationStarting;
         }
 
@@ -131,22 +133,22 @@ namespace LanvaNo.Controls.Project
         /// </summary>
         private void BrowserControl_NavigationStarting(object sender, NavigationStartingEventArgs e)
         {
-            if (e.Uri.IsFile) return;
+            if (new Uri(e.Uri).IsFile) return;
 
             e.Cancel = true;
 
-            UriLauncher.Open(e.Uri.ToString());
+            ProcessManager.OpenURL(e.Uri);
         }
 
-        public override Task<ApiResult> InvokeApi(ApiParams param)
+        public override Task<ApiResult> InvokeApiAsync(ApiParams param)
         {
             // All API calls are marshalled onto the UI dispatcher because they touch the view
             // model, dialogs and the browser; async handlers return their Task from inside, so
             // awaiting continues on the UI thread. Unknown names throw rather than silently
             // succeed.
-            return DispatcherInvoker.Invoke<Task<ApiResult>>(() =>
+            return DispatcherInvoker.Invoke(() =>
             {
-                string apiName = param.Query.GetValue(StringResourceLoader.GetString(49884));
+                string apiName = param.GetValue<string>(StringResourceLoader.GetString(49884));
 
                 if (apiName == StringResourceLoader.GetString(49862)) return Task.FromResult(GetCommentContext());
                 if (apiName == StringResourceLoader.GetString(49848)) return Task.FromResult(SaveScrollTop(param));
@@ -177,8 +179,7 @@ namespace LanvaNo.Controls.Project
             {
                 var contextObj = BuildCommentContext(commentVM);
                 // A comment never scrolled before starts at the top.
-                contextObj.ScrollTop = scrollTopDic.TryGetValue(commentVM.Id, out double scrollTop) ? scrollTop : 0.0;
-                contextObj.ProjectUtcDiff = viewModel.ProjectUtcDiff;
+                contextObj.ScrollTop = scrollTopDic.TryGetValue((int)commentVM.Id, out double scrollTop) ? scrollTop : 0.0;
                 return ApiResult.Success(contextObj);
             }
 
@@ -189,15 +190,15 @@ namespace LanvaNo.Controls.Project
         {
             return new CommentContextResponseObj
             {
-                Id = data.Id,
-                ParentId = data.ParentId,
-                WriterId = data.Comment.WriterId,
-                WriterName = data.Comment.WriterName,
-                DateText = FormatCreatedDate(),
-                Content = data.Content,
-                IsMine = data.IsMine,
+                Id = (int)data.Id,
+                Owner = data.Comment.WriterId,
+                Author = data.Comment.WriterName,
+                Date = FormatCreatedDate(),
+                Body = data.Content,
+                CanEdit = data.IsMine,
+                CanDelete = data.IsMine,
                 Attachments = BuildAttachmentList(),
-                Replies = data.Replies.Select(x => BuildCommentContext(x)).ToList()
+                SubComments = data.Replies.Select(x => BuildCommentContext(x)).ToList()
             };
 
             List<CommentAttachmentResponseObj> BuildAttachmentList()
@@ -220,7 +221,7 @@ namespace LanvaNo.Controls.Project
         }
 
         private static List<CommentAttachmentResponseObj> BuildAttachmentResponses(IEnumerable<MailAttachment> attachments) =>
-            attachments.Select(x => new CommentAttachmentResponseObj { FileName = x.FileName, FileSize = x.FileSize }).ToList();
+            attachments.Select(x => new CommentAttachmentResponseObj { Name = x.FileName, Size = x.Size }).ToList();
 
         private ApiResult SaveScrollTop(ApiParams param)
         {
@@ -252,9 +253,9 @@ namespace LanvaNo.Controls.Project
         {
             // A failed draft still returns its Data, which may be non-null, after alerting the
             // user; the page only learns of failure through a null draft.
-            if (!result.IsSuccess) ExecuteAlert(result.Message);
+            if (!result.IsSuccess) ExecuteAlert(result.Error);
 
-            var draft = result.Data;
+            var draft = result.Value;
             return ApiResult.Success(draft != null ? BuildDraftResponse(draft) : null);
         }
 
@@ -267,7 +268,7 @@ namespace LanvaNo.Controls.Project
 
         private string BuildEditorUrl(bool useMention)
         {
-            string color = CurrentUserProvider.Current.Preferences.IsBlueTheme ? StringResourceLoader.GetString(64656) : StringResourceLoader.GetString(63065);
+            string color = CurrentUserProvider.Current.IsLightTheme ? StringResourceLoader.GetString(64656) : StringResourceLoader.GetString(63065);
             string commentId = HttpUtility.UrlEncode(viewModel.CommentID);
             // Ids are URL-encoded because they go straight into the editor query string built by
             // concatenation below.
@@ -295,7 +296,7 @@ namespace LanvaNo.Controls.Project
                 }
                 catch (Exception e)
                 {
-                    ExceptionLogger.Log(ApplicationSource.Current, e);
+                    ErrorLog.Logger.Error(e, "");
                 }
             }
             return ApiResult.Success(BuildAttachmentResponses(draft.Attachments));
@@ -306,7 +307,7 @@ namespace LanvaNo.Controls.Project
             var reqObj = RequestBinder.Bind<DraftAttachmentRequestObj>(param.Data);
             var draft = viewModel.Draft;
             if (draft == null) return ApiResult.Success(new List<CommentAttachmentResponseObj>());
-            viewModel.RemoveAttachment(draft, reqObj.GetUids());
+            viewModel.RemoveAttachment(draft, reqObj.Index);
             return ApiResult.Success(BuildAttachmentResponses(draft.Attachments));
         }
 
@@ -324,33 +325,29 @@ namespace LanvaNo.Controls.Project
         private async Task<ApiResult> CreateReply(ApiParams param)
         {
             var reqObj = RequestBinder.Bind<CommentDraftRequestObj>(param.Data);
-            // Captured before saving, because saving may change or clear the current comment; it
-            // is then used to signal the owning item.
-            var itemVM = CommentVM?.ItemVM;
-            var result = viewModel.CreateReply(reqObj.DraftID, reqObj.MentionTree, reqObj.Content);
+            var result = viewModel.CreateReply(reqObj.Id, reqObj.Html);
             if (!result.IsSuccess)
             {
-                ExecuteAlert(result.Message);
+                ExecuteAlert(result.Error);
                 return ApiResult.Success(false);
             }
 
-            var comment = result.Data;
+            var comment = result.Value;
             if (comment == null) return ApiResult.Success(false);
 
             // A failed save leaves the draft in place so the user's text is not lost; the draft is
             // cleared only after the save succeeds.
             try
             {
-                await viewModel.SaveReplyAsync(reqObj.DraftID, comment);
+                await viewModel.SaveReplyAsync(reqObj.Id, comment);
             }
             catch (Exception e)
             {
-                ExceptionLogger.Log(ApplicationSource.Current, e);
+                ErrorLog.Logger.Error(e, "");
                 return ApiResult.Success(false);
             }
 
-            itemVM?.OnUpdated();
-            viewModel.ClearDraft(reqObj.DraftID);
+            viewModel.ClearDraft(reqObj.Id);
 
             return ApiResult.Success(true);
         }
@@ -358,15 +355,14 @@ namespace LanvaNo.Controls.Project
         private async Task<ApiResult> SaveComment(ApiParams param)
         {
             var reqObj = RequestBinder.Bind<CommentDraftRequestObj>(param.Data);
-            var itemVM = CommentVM?.ItemVM;
-            var result = viewModel.CreateEditedComment(reqObj.DraftID, reqObj.MentionTree, reqObj.Content);
+            var result = viewModel.CreateEditedComment(reqObj.Id, reqObj.Html);
             if (!result.IsSuccess)
             {
-                ExecuteAlert(result.Message);
+                ExecuteAlert(result.Error);
                 return ApiResult.Success(false);
             }
 
-            var comment = result.Data;
+            var comment = result.Value;
             if (comment == null) return ApiResult.Success(false);
 
             try
@@ -375,12 +371,11 @@ namespace LanvaNo.Controls.Project
             }
             catch (Exception e)
             {
-                ExceptionLogger.Log(ApplicationSource.Current, e);
+                ErrorLog.Logger.Error(e, "");
                 return ApiResult.Success(false);
             }
 
-            itemVM?.OnUpdated();
-            viewModel.ClearDraft(reqObj.DraftID);
+            viewModel.ClearDraft(reqObj.Id);
 
             // Raised only after a successful update and after the draft is cleared, so listeners
             // see the stored comment.
@@ -398,7 +393,7 @@ namespace LanvaNo.Controls.Project
 
             if (!result.IsSuccess)
             {
-                ExecuteAlert(result.Message);
+                ExecuteAlert(result.Error);
                 return ApiResult.NoResult;
             }
 
@@ -475,7 +470,7 @@ namespace LanvaNo.Controls.Project
                     {
                         if (sfd.ShowDialog() == WinForms.DialogResult.OK)
                         {
-                            attachment.SaveAs(sfd.FileName);
+                            PlatformTools.WriteFile(attachment, sfd.FileName);
                         }
                     }
                     finally
@@ -514,7 +509,7 @@ namespace LanvaNo.Controls.Project
             ProjectCommentVM matchedComment = commentVM == null ? null : commentVM.FindMemberOrNull(attachmentObj.Id);
             if (matchedComment == null) return null;
             // The index comes from the page; out of range yields null instead of throwing.
-            var matchedAttachment = matchedComment.Comment.Attachments.ElementAtOrDefault(attachmentObj.AttachmentIndex);
+            var matchedAttachment = matchedComment.Comment.Attachments.ElementAtOrDefault(attachmentObj.Index);
             if (matchedAttachment == null) return null;
             return (matchedComment, matchedAttachment);
         }
@@ -525,7 +520,7 @@ namespace LanvaNo.Controls.Project
             // the same file name, or the same one opened twice, never overwrite a file another
             // program may still hold.
             var folderPath = Path.GetFullPath(Path.Combine(
-                AppDataLocator.GetTempFolder(),
+                PlatformTools.GetTempDir(),
                 StringResourceLoader.GetString(4646),
                 StringResourceLoader.GetString(4611),
                 commentVM.ProjectId.ToString(),
@@ -548,7 +543,7 @@ namespace LanvaNo.Controls.Project
             await Task.Run(() =>
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                attachment.SaveAs(filePath);
+                PlatformTools.WriteFile(attachment, filePath);
             });
 
             return filePath;
@@ -557,14 +552,14 @@ namespace LanvaNo.Controls.Project
         private ApiResult CopyText(ApiParams param)
         {
             var body = RequestBinder.Bind<CopyTextRequestObj>(param.Data);
-            RunUserAction(() => Clipboard.SetText(body.TextContent));
+            RunUserAction(() => Clipboard.SetText(body.Text));
             return ApiResult.NoResult;
         }
 
         private ApiResult SaveImageAs(ApiParams param)
         {
             var body = RequestBinder.Bind<SaveImageRequestObj>(param.Data);
-            RunUserAction(() => ImageSaveHelper.SaveAs(body.Source));
+            RunUserAction(() => ImageSaveHelper.SaveAs(body.Src));
             return ApiResult.NoResult;
         }
 
@@ -577,7 +572,7 @@ namespace LanvaNo.Controls.Project
             {
                 if (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps)
                 {
-                    RunUserAction(() => UriLauncher.Open(body.Url));
+                    RunUserAction(() => ProcessManager.OpenURL(body.Url));
                 }
             }
             return ApiResult.NoResult;

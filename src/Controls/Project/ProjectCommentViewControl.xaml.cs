@@ -8,9 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Core;
 using Jaldevo.App.Windows;
+using LanvaNo.Types.Option;
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Windows;
+using LanvaNo.Windows.Mail;
 using LanvaNo.Windows.Project;
 
 namespace LanvaNo.Controls.Project
@@ -89,7 +91,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            control.commentBrowser.Stop();
+            control.commentBrowser.ClearComment();
 
             var commentVM = e.NewValue as ProjectCommentVM;
             if (commentVM is null)
@@ -138,11 +140,11 @@ namespace LanvaNo.Controls.Project
         {
             // Removing before adding keeps at most one subscription even if this runs more than
             // once.
-            UIOption.CommentZoomChanged -= UIOption_CommentZoomChanged;
+            UIOption.Instance.CommentZoomChanged -= UIOption_CommentZoomChanged;
 
             if (attach)
             {
-                UIOption.CommentZoomChanged += UIOption_CommentZoomChanged;
+                UIOption.Instance.CommentZoomChanged += UIOption_CommentZoomChanged;
             }
         }
 
@@ -171,7 +173,7 @@ namespace LanvaNo.Controls.Project
             UpdateRelatedMailEditable(commentVM);
             InitTab(commentVM);
 
-            commentBrowser.Update(commentVM);
+            commentBrowser.ShowComment(commentVM);
         }
 
         private void UpdateRelatedMailEditable(ProjectCommentVM commentVM)
@@ -190,7 +192,7 @@ namespace LanvaNo.Controls.Project
 
             var isEditable = IsEditable();
             sbAddRelatedMail.Visibility = isEditable ? Visibility.Visible : Visibility.Collapsed;
-            pilcMailList.IsEditable = isEditable;
+            pilcMailList.AllowRemoveBarButton = isEditable;
         }
 
         /// <summary>
@@ -206,7 +208,7 @@ namespace LanvaNo.Controls.Project
             }
 
             // The tab opens expanded only when the comment already has related mails.
-            expandedBottomTab = projectCommentVM.Comment.HasRelatedMessage;
+            expandedBottomTab = projectCommentVM.Comment.HasRelatedMessages;
 
             UpdateBottomTabVisible();
         }
@@ -294,7 +296,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            var win = new ProjectMailSelectWindow(Window.GetWindow(this), commentVM.ItemVM);
+            var win = new ProjectMailSelectWindow(Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner), commentVM.ItemVM);
             var result = win.ShowDialog();
             // The dialog returns null or false on cancel; only an explicit OK saves.
             if (result != true)
@@ -303,42 +305,16 @@ namespace LanvaNo.Controls.Project
             }
 
             var addRelatedMessageList = win.SelectedItems
-                .Select(x => x.Message.CreateProjectCommentMessageRelation())
+                .Select(x => new ProjectCommentMessageRelation(x.Model))
                 .ToList();
 
             await SaveRelatedMails(commentVM, addRelatedMessageList, new List<ProjectCommentMessageRelation>());
         }
 
-        private void PilcMailList_MailItemDoubleClick(object sender, ProjectMessageVM projectMessageVM)
+        private async void PilcMailList_MailItemDoubleClick(object sender, ProjectMessageVM projectMessageVM)
         {
             var win = Window.GetWindow(this);
-            // The bottom-left corner of the mail area, in screen coordinates, anchors the window
-            // opened by the double click.
-            var position = gbRelatedMail.PointToScreen(new System.Windows.Point(0, gbRelatedMail.ActualHeight));
-
-            var pos = WindowPosition.GetWindowPosition(win, position, WindowPositionType.LeftBottom);
-
-            projectMessageVM.DoubleClick(pos);
-        }
-
-        private async void PilcMailList_ScrollChanged(object sender, ScrollChangedEventArgs e)
-        {
-            var commentVM = CommentVM;
-            // Scrolling can happen before the mail list is loaded; nothing is fetched then.
-            if (commentVM?.MessageList is null)
-            {
-                return;
-            }
-
-            // Returns no page when the scroll position needs nothing more, e.g. all
-            // TotalMessageCount mails are already in MessageList.
-            var newPageRange = e.GetNewPageRange(RelatedMailPageSize, commentVM.MessageList.Count, commentVM.TotalMessageCount);
-            if (newPageRange is not { } pageIndex)
-            {
-                return;
-            }
-
-            await commentVM.FetchPage(pageIndex);
+            await MailWindowExtensions.OpenNewWindow(win, projectMessageVM);
         }
 
         private async void PilcMailList_RemoveBarButtonClick(object sender, ProjectMessageVM projectMessageVM)
@@ -350,13 +326,13 @@ namespace LanvaNo.Controls.Project
             }
 
             // Removal needs the user's confirmation; declining leaves the list as is.
-            if (!MessageBoxHelper.ShowQuestion(this, "Do you want to remove the related mail?"))
+            if (!MessageUtils.Confirm(Window.GetWindow(this), "Do you want to remove the related mail?"))
             {
                 return;
             }
 
             var removeRelatedMessageList = new List<ProjectCommentMessageRelation>();
-            removeRelatedMessageList.Add(projectMessageVM.Message.CreateProjectCommentMessageRelation());
+            removeRelatedMessageList.Add(new ProjectCommentMessageRelation(projectMessageVM.Model));
 
             await SaveRelatedMails(commentVM, new List<ProjectCommentMessageRelation>(), removeRelatedMessageList);
         }
@@ -367,8 +343,7 @@ namespace LanvaNo.Controls.Project
             // Changes are made on a clone so the shown comment is not altered before the save; the
             // clone is what CommentSaved reports.
             var comment = (ProjectComment)commentVM.Comment.Clone();
-            await projectItemVM.ChangeRelatedMails(comment, addRelatedMessageList, removeRelatedMessageList);
-            projectItemVM.CommitChanges();
+            await ProjectAPIHelper.UpdateProjectCommentAsync(projectItemVM, comment, addRelatedMessageList, removeRelatedMessageList);
 
             // Raises the event directly with the clone saved here.
             CommentSaved?.Invoke(this, comment);
@@ -378,7 +353,7 @@ namespace LanvaNo.Controls.Project
         {
             if (e.Key == Key.F5)
             {
-                commentBrowser.RefreshPage();
+                commentBrowser.Refresh();
             }
         }
 
@@ -409,7 +384,7 @@ namespace LanvaNo.Controls.Project
 
         private void ChangeBrowserZoom(double zoom)
         {
-            commentBrowser.ChangeBrowserZoom(zoom);
+            commentBrowser.SetZoomFactor(zoom);
 
             // Stop then Start restarts the one-second countdown, so the zoom label stays visible
             // until one second after the last change.
@@ -429,7 +404,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            UIOption.CommentZoom = zoom;
+            UIOption.Instance.CommentZoom = zoom;
         }
 
         private void ZoomDisplayTimer_Elapsed(object sender, ElapsedEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,6 +15,7 @@ using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Project;
 using Jaldevo.Types;
 using LanvaNo.ViewModel;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Windows.Project
 {
@@ -40,9 +42,9 @@ namespace LanvaNo.Windows.Project
             set { SetValue(CommentProperty, value); }
         }
 
-        public SortedObservableCollection<ProjectMessageVM> RelatedMessageList
+        public ObservableCollection<ProjectMessageVM> RelatedMessageList
         {
-            get { return (SortedObservableCollection<ProjectMessageVM>)GetValue(RelatedMessageListProperty); }
+            get { return (ObservableCollection<ProjectMessageVM>)GetValue(RelatedMessageListProperty); }
             set { SetValue(RelatedMessageListProperty, value); }
         }
 
@@ -59,7 +61,7 @@ namespace LanvaNo.Windows.Project
             DependencyProperty.Register(nameof(Comment), typeof(ProjectComment), typeof(ProjectCommentEditWindow));
 
         public static readonly DependencyProperty RelatedMessageListProperty =
-            DependencyProperty.Register(nameof(RelatedMessageList), typeof(SortedObservableCollection<ProjectMessageVM>), typeof(ProjectCommentEditWindow));
+            DependencyProperty.Register(nameof(RelatedMessageList), typeof(ObservableCollection<ProjectMessageVM>), typeof(ProjectCommentEditWindow));
 
         public static readonly DependencyProperty IsReadOnlyProperty =
             DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(ProjectCommentEditWindow), new PropertyMetadata(false));
@@ -79,9 +81,9 @@ namespace LanvaNo.Windows.Project
             if (relatedMessages.Any())
             {
                 comment.HasRelatedMessages = true;
-                // Only the first related mail's title goes into the starting text as an anchor
+                // Only the first related mail's title goes into the starting text (HTML-encoded)
                 // followed by " - ". All of the mails are still linked below.
-                comment.CommentText = $@"{CommonHelper.GetProjectItemReferenceAnchor(relatedMessages.First().Title)} - ";
+                comment.CommentText = $@"{System.Net.WebUtility.HtmlEncode(relatedMessages.First().Title)} - ";
             }
 
             var vm = new ProjectCommentVM(projectItemVM.ProjectVM, projectItemVM, comment);
@@ -144,7 +146,7 @@ namespace LanvaNo.Windows.Project
 
         private async void PrmlcRelatedMail_MailItemOpen(object sender, ProjectMessageVM projectMessageVM)
         {
-            await ProjectWindowHelper.OpenProjectMail(this, projectMessageVM);
+            await MailWindowExtensions.OpenNewWindow(this, projectMessageVM);
         }
 
         /// <summary>
@@ -154,17 +156,15 @@ namespace LanvaNo.Windows.Project
         /// </summary>
         private async void SbSave_Click(object sender, RoutedEventArgs e)
         {
-            Comment.CommentText = await cecComment.GetHtmlAsync();
-            Comment.PlainText = await cecComment.GetPlainTextAsync();
-            Comment.Mentions = Comment.GetMentions();
+            Comment.CommentText = await cecComment.GetHtmlContent();
 
             manualLoadingDecorator.IsSplashScreenShown = true;
             try
             {
                 // A comment must have either plain text or at least one attachment. HTML with no
                 // visible text counts as empty.
-                if (!CommentVM.HasAttachments && string.IsNullOrEmpty(Comment.PlainText))
-                    throw new Exception(Resource.Message.Project.Msg_Project_Comment_No_Text);
+                if (!Comment.Attachments.Any() && string.IsNullOrEmpty(Comment.PlainText))
+                    throw new Exception(Resource.Msg_Project_Comment_No_Text);
 
                 // With a target message the comment is saved against that message, otherwise
                 // against the project item. The add and remove lists are sent as the change set of
@@ -174,7 +174,6 @@ namespace LanvaNo.Windows.Project
                 else
                     await SaveItemRelationsAsync();
 
-                projectItemVM.Refresh();
                 DialogResult = true;
             }
             finally
@@ -221,7 +220,7 @@ namespace LanvaNo.Windows.Project
             {
                 // ForceClose is queued at Background priority so it runs after this Closing call
                 // has returned, not re-entrantly inside it.
-                if (XtraMsgBox.Confirm(this, "Changes have not been saved. Close anyway?"))
+                if (MessageUtils.Confirm(this, "Changes have not been saved. Close anyway?"))
                     Dispatcher.BeginInvoke(new Action(() => ForceClose()), DispatcherPriority.Background);
             }
             else
@@ -232,10 +231,10 @@ namespace LanvaNo.Windows.Project
 
         private void PrmlcRelatedMail_AddButtonClick(object sender, EventArgs e)
         {
-            var projectMessageSelectWindow = ProjectMailSelectWindow.Load(new WindowPosition(this, WindowStartupLocation.CenterOwner), projectItemVM);
+            var projectMessageSelectWindow = new ProjectMailSelectWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner), projectItemVM);
 
             if (projectMessageSelectWindow.ShowDialog() == true)
-                AppendNewRelatedMails(projectMessageSelectWindow.SelectedMessageItemVMs.ToList());
+                AppendNewRelatedMails(projectMessageSelectWindow.SelectedItems.ToList());
         }
 
         /// <summary>
@@ -294,9 +293,8 @@ namespace LanvaNo.Windows.Project
 
         private void PrmlcRelatedMail_MoreButtonClick(object sender, EventArgs e)
         {
-            var sw = ProjectRelatedMailListWindow.Load(new WindowPosition(this, WindowStartupLocation.CenterOwner), RelatedMessageList, !IsReadOnly);
+            var sw = new ProjectRelatedMailListWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner), RelatedMessageList, !IsReadOnly);
             sw.RemoveButtonClick += RelatedMailListWindow_RemoveButtonClick;
-            sw.ScrollChanged += RelatedMailListWindow_ScrollChanged;
             sw.ShowDialog();
         }
 
@@ -305,23 +303,9 @@ namespace LanvaNo.Windows.Project
             RemoveRelatedMail(projectMessageVM);
         }
 
-        /// <summary>
-        /// GetNextOffset returns null when no further page is needed or all mails are already
-        /// loaded.
-        /// </summary>
-        private async void RelatedMailListWindow_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
-        {
-            if (CommentVM?.RelatedMessageList == null) return;
-
-            var offset = LanvaNo.Converters.ScrollChangedToProjectMailCallbackConverter.GetNextOffset(e, LanvaNo.Converters.ScrollChangedToProjectMailCallbackConverter.PAGE_SIZE, CommentVM.RelatedMessageList.Count, CommentVM.RelatedMessageTotalCount);
-            if (!offset.HasValue) return;
-
-            await ProjectAPIHelper.GetProjectCommentMailListAsync(CommentVM, offset.Value);
-        }
-
         private void BwComment_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            RecalcMaximizedPosition();
+            WhenWindowSizeChanged();
         }
 
         bool isLoaded = false;
@@ -351,12 +335,12 @@ namespace LanvaNo.Windows.Project
         /// </summary>
         private async void CecComment_EditorLoaded(object sender, EventArgs e)
         {
-            await cecComment.InitializeEditorAsync();
-            await cecComment.SetHtmlAsync(Comment?.CommentHtml ?? string.Empty);
+            await cecComment.WaitAsync();
+            await cecComment.SetHtmlContent(Comment?.CommentText ?? string.Empty);
 
             if (IsReadOnly)
             {
-                await cecComment.SetReadOnlyAsync();
+                await cecComment.SetDisable();
                 return;
             }
 
@@ -365,8 +349,8 @@ namespace LanvaNo.Windows.Project
             // editor is no longer touched.
             if (!IsLoaded) return;
 
-            await cecComment.SetMentionMembersAsync(mentionMembers);
-            await cecComment.FocusEditorAsync();
+            await cecComment.SetMentionMembers(mentionMembers);
+            await cecComment.FocusToEditor();
         }
 
         private void ApplyReadOnlyState()
@@ -400,7 +384,7 @@ namespace LanvaNo.Windows.Project
         {
             var original = CommentVM.Model;
             var originalText = original.CommentText;
-            var currentText = await cecComment.GetHtmlAsync();
+            var currentText = await cecComment.GetHtmlContent();
 
             return originalText != currentText
                 || addRelatedMessageList.Any()
