@@ -21,6 +21,9 @@ namespace LanvaNo.ViewModel.Project
             this.projectVM = projectVM;
         }
 
+        /// <summary>The projects searched.</summary>
+        public ProjectVM ProjectVM => projectVM;
+
         public bool IsSearch { get => isSearch; private set => SetProperty(ref isSearch, value); }
 
         public ObservableCollection<ProjectItemVM> SearchResultList { get; } = new ObservableCollection<ProjectItemVM>();

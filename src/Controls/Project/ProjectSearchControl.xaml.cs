@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Mail;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Controls.Project
 {
@@ -100,10 +102,9 @@ namespace LanvaNo.Controls.Project
         {
             InitializeComponent();
 
-            // Layout changes made while the view is alive are applied immediately through
-            // OptionChanged; the initial layout is applied on Loaded instead.
-            var option = OptionControl.GetOptionValues(UserSession.Default);
-            option.OptionChanged += (s, e) => this.ApplyMessageLayoutOption(e);
+            // Layout changes made while the view is alive are applied immediately through the
+            // layout option's subscription; the initial layout is applied on Loaded instead.
+            MessageData.LayoutOption.Subscribe((s, e) => this.ApplyMessageLayoutOption(e));
         }
         #endregion
 
@@ -112,8 +113,7 @@ namespace LanvaNo.Controls.Project
         {
             if (this.currentLayoutOption == null)
             {
-                var option = OptionControl.GetOptionValues(UserSession.Default);
-                this.ApplyMessageLayoutOption(option.LayoutOption);
+                this.ApplyMessageLayoutOption(MessageData.LayoutOption.Value);
             }
         }
 
@@ -124,35 +124,30 @@ namespace LanvaNo.Controls.Project
             if (this.currentLayoutOption == option)
                 return;
 
-            this.pmlcList.ApplyRightClickSelectionMode(option);
-
             // In this layout the list and viewer share one page: both are made visible here, and
             // PmlcList_MailItemSelected later shows only one of them depending on the selection.
-            if (option == LayoutOption.LayoutWithListAndView)
+            if (option == LayoutOption.Single)
             {
                 this.pmlcList.Visibility = System.Windows.Visibility.Visible;
-                this.mivcViewer.IsHoldSelectedItem = true;
-                this.mivcViewer.SetValueColumn(this.gMailSinglePage);
+                this.SetValueColumn(this.gMailSinglePage);
                 this.mivcViewer.Visibility = System.Windows.Visibility.Visible;
             }
-            else if (option == LayoutOption.LayoutWithListAndViewDividedVertically)
+            else if (option == LayoutOption.Split_Horizontal)
             {
                 this.pmlcList.Visibility = System.Windows.Visibility.Visible;
-                this.mivcViewer.IsHoldSelectedItem = false;
                 this.mivcViewer.Visibility = System.Windows.Visibility.Visible;
-                this.mivcViewer.SetValueColumn(this.gMailHorizontalSplit);
+                this.SetValueColumn(this.gMailHorizontalSplit);
             }
-            else if (option == LayoutOption.LayoutWithViewOnly)
+            else if (option == LayoutOption.Split_Vertical)
             {
                 this.pmlcList.Visibility = System.Windows.Visibility.Visible;
                 this.mivcViewer.Visibility = System.Windows.Visibility.Visible;
-                this.mivcViewer.SetValueColumn(this.gMailVerticalSplit);
-                this.mivcViewer.IsHoldSelectedItem = false;
+                this.SetValueColumn(this.gMailVerticalSplit);
             }
 
             // Recorded before the column refresh so the selection handler sees the new layout.
             this.currentLayoutOption = option;
-            this.pmlcList.UpdateMessageColumnsLayout();
+            this.pmlcList.MessageLayoutOption = option;
         }
 
         /// <summary>
@@ -161,7 +156,7 @@ namespace LanvaNo.Controls.Project
         private void UcProjectSearch_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton == MouseButton.XButton1)
-                this.GoBack();
+                this.HandleBackButton();
         }
 
         private void PclcCommentList_RowDoubleClick(object sender, ProjectCommentVM commentVM)
@@ -169,11 +164,13 @@ namespace LanvaNo.Controls.Project
 
         private void ShowCommentEditWindow(ProjectCommentVM commentVM)
         {
+#if PROJECTCOMMENTEDIT
             // The dialog is centred on the window that hosts this control.
             var ucResult = new ProjectCommentEditWindow(Window.GetWindow(this).WindowStartupLocation(WindowStartupLocation.CenterOwner), commentVM, null);
             var dialogResult = ucResult.ShowDialog();
             if (dialogResult == true)
                 this.ReplaceSearchedCommentVM(ucResult.Instance);
+#endif
         }
 
         private void ReplaceSearchedCommentVM(Types.Project.ProjectComment comment)
@@ -182,18 +179,18 @@ namespace LanvaNo.Controls.Project
             // otherwise there is no searched list to update.
             if (this.SearchVM.IsSearch)
             {
-                var commentList = this.ProjectVM.SearchCommentList;
+                var commentList = this.SearchVM.SearchCommentList;
 
-                var commentVM = commentList.FirstOrDefault(i => i.ID == comment.ID);
+                var commentVM = commentList.FirstOrDefault(i => i.Id == comment.ID);
                 if (commentVM != null)
-                    commentList[commentList.IndexOf(commentVM)] = new ProjectCommentVM(commentVM.AppContext, commentVM.Project, comment);
+                    commentList[commentList.IndexOf(commentVM)] = new ProjectCommentVM(this.ProjectVM, commentVM.ItemVM, comment);
             }
         }
 
         private void PmlcList_MailItemSelected(object sender, ProjectMessageVM messageVM)
         {
             var option = this.currentLayoutOption;
-            if (option == LayoutOption.LayoutWithListAndView)
+            if (option == LayoutOption.Single)
             {
                 // With a selection the viewer replaces the list; clearing the selection (null)
                 // brings the list back. E.g. select a mail -> list Hidden, viewer Visible.
@@ -204,16 +201,17 @@ namespace LanvaNo.Controls.Project
             }
 
             // Null is passed through as well, leaving the viewer with no message.
-            this.mivcViewer.DataContext = messageVM;
+            this.mivcViewer.Show(messageVM);
         }
 
         private async void PmlcList_MailItemDoubleClick(object sender, ProjectMessageVM messageVM)
         {
             var viewer = this.mivcViewer;
+            // The double-clicked message is opened, not the viewer's, which may show none yet.
             if (viewer != null && viewer.Visibility == System.Windows.Visibility.Visible)
-                viewer.OpenOutlookAsReadingMode();
+                await MailWindowExtensions.OpenNewWindow(Window.GetWindow(this), messageVM);
             else
-                viewer?.OpenHtml();
+                this.PmlcList_MailItemSelected(sender, messageVM);
         }
 
         private async void Comment_DeleteButtonClick(object sender, ProjectCommentVM commentVM)
@@ -221,30 +219,27 @@ namespace LanvaNo.Controls.Project
             // SearchVM is captured before the await so the success callback updates the view model
             // that was active when deletion started.
             var searchVM = this.SearchVM;
-            // Nothing is deleted unless the user explicitly answers yes; a closed dialog returns
-            // null.
-            bool? dialogResult = CommonWindow.DialogYesNo(UIText.Confirm, UIText.WarnMessageDelete);
+            // Nothing is deleted unless the user explicitly answers yes; a closed dialog answers
+            // no.
+            bool? dialogResult = MessageUtils.Confirm(Window.GetWindow(this), "UIText.WarnMessageDelete".T());
             if (dialogResult == true)
             {
-                await ProjectOperations.DeleteProjectComment(this, new[] { commentVM.Comment },
-                    onSuccess: () =>
+                await ProjectAPIHelper.DeleteProjectCommentAsync(commentVM.ItemVM, commentVM);
                     {
                         if (searchVM != null)
                         {
                             // The removal and the change notification run only after the delete
                             // succeeded.
-                            searchVM.SearchCommentList.Remove(searchVM.SearchCommentList.FirstOrDefault(i => i.ID == commentVM.ID));
+                            searchVM.SearchCommentList.Remove(searchVM.SearchCommentList.FirstOrDefault(i => i.Id == commentVM.Id));
                             searchVM.RaiseSearchCommentsChanged();
                         }
-                    });
+                    }
             }
 
             // The viewer's web content is reloaded whether or not the comment was deleted.
             if (this.mivcViewer != null)
             {
-                var frame = this.mivcViewer.WebViewerControl.WebView;
-                if (frame != null)
-                    frame.Reload();
+                this.mivcViewer.Reload();
             }
         }
         #endregion
@@ -254,17 +249,7 @@ namespace LanvaNo.Controls.Project
         {
             // Filters are replaced, not merged, so each search uses only the filters currently in
             // the editor.
-            this.pmlcList.SearchFilters.Clear();
-            this.pmlcList.SearchFilters.AddRange(this.mfleMailFilter.Filters);
-
-            var progressOption = new ProgressOption(UIText.msgSearchMail);
-            // The search runs synchronously inside the delegate; the progress runner only supplies
-            // the cancellation and progress arguments.
-            await ProgressHandler.Run((c, p) =>
-            {
-                this.pmlcList.Search(c, p);
-                return Task.CompletedTask;
-            }, progressOption);
+            await this.SearchVM.SearchAsync(this.mfleMailFilter.Filters);
 
             // After a mail search, if another tab was last selected, the selection is cleared and
             // the search tab is activated so the results become visible.
