@@ -12,7 +12,7 @@ namespace LanvaNo.ViewModel.Project
     /// <summary>
     /// A project as the project screens show it: its information, its mails and its comments.
     /// </summary>
-    public class ProjectItemVM : ProjectTreeBaseVM
+    public partial class ProjectItemVM : ProjectTreeBaseVM
     {
         /// <summary>The tag of a project whose work has ended.</summary>
         public const string CompletedTag = "Completed";

@@ -156,10 +156,9 @@ namespace LanvaNo.Controls.Project {
         #region Methods
 
         private void UpdateFilter() {
-            // With no search, or a search that has no mail filters, the filter list gets an empty
-            // collection, so its items source is never null.
-            mfleMailFilter.ItemsSource = SearchVM?.mail?.filter
-                ?? new System.Collections.ObjectModel.ObservableCollection<MailFilter>();
+            // The project search holds no mail filters (it named a SearchVM.mail.filter that no
+            // file holds), so the filter list gets an empty collection, never null.
+            mfleMailFilter.Filters = new System.Collections.ObjectModel.ObservableCollection<MailFilter>();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,10 +9,13 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Bars;
 
 using Jaldevo.App;
-using LanvaNo.Converters;
+using Jaldevo.App.Windows;
+using LanvaNo.Types.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
+using LanvaNo.Windows.Project;
 
 namespace LanvaNo.Controls.Project
 {
@@ -35,19 +39,16 @@ namespace LanvaNo.Controls.Project
 
         private void PmlcList_LayoutOptionSelected(object? sender, LayoutOption option)
         {
-            // The null-forgiving operator assumes this control is always hosted inside a window
-            // when a layout is picked.
-            ProjectLayoutOptionConverter.LoadLayout(Window.GetWindow(this)!, option);
+            ProjectOption.Instance.SetLayout(option);
         }
 
         /// <summary>
-        /// Copying goes through three gates in order: the edit permission check (a warning on
-        /// failure), the project picker dialogs, and then the copy itself. Nothing is copied unless
-        /// all three pass.
+        /// Copying goes through two gates in order: the edit permission check (a warning on
+        /// failure), then the project picker, which copies the selected mails.
         /// </summary>
         private async void PmlcList_CopyToProjectButtonItemClick(object sender, ItemClickEventArgs e)
         {
-            if ((await IsEditPossible(false, new List<PmlcVM>())) == false)
+            if ((await IsEditPossible(false, pmlcList.SelectedItems)) == false)
             {
                 var ownerWindow = Window.GetWindow(this);
                 MessageBoxHelper.ShowDialog(ownerWindow, "프로젝트 복사", "메일에 질의를 게시하는 권한이 필요합니다.", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -57,40 +58,18 @@ namespace LanvaNo.Controls.Project
 
             var ownerWindow2 = Window.GetWindow(this);
 
-            var ret1 = MessageBoxHelper.ShowDialog(ownerWindow2, "프로젝트 선택", "프로젝트를 선택해주세요.", AlertDialogType.SearchProjectList, MessageBoxImage.Question);
-            var ret2 = MessageBoxHelper.ShowDialog(ownerWindow2, "프로젝트 선택", "프로젝트를 선택해주세요.", AlertDialogType.SearchProjectTree, MessageBoxImage.Question);
-
-            // The picker's choices are read from the owner window's AlertDialogWindowVM, so these
-            // reads have to come after the dialogs have closed.
-            var targetSearchTermModel = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.SearchProjectTermModel;
-            var isMailAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsMailAdd;
-            var isCommentAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsCommentAdd;
-            var isMailAttachmentFileAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsMailAttachmentFileAdd;
-            var isCommentAttachmentFileAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsCommentAttachmentFileAdd;
-
-            // The copy is abandoned only when both dialogs returned false. If either one was
-            // accepted, the method goes on.
-            if (ret1 == false && ret2 == false)
-            {
-                return;
-            }
-
-            // A copy needs a chosen target and at least one of mails or comments. The attachment
-            // flags on their own never start a copy.
-            if (targetSearchTermModel is not null && (isMailAdd || isCommentAdd))
-            {
-                await MailRepository.Instance.CopyProjectsTo(targetSearchTermModel, isMailAdd, isCommentAdd, isMailAttachmentFileAdd, isCommentAttachmentFileAdd);
-            }
-
+            // One picker (it opened a list and a tree picker, one after the other): the project
+            // window copies or moves the selected mails into the project chosen there.
+            WindowHelper.ShowModalDialog(new CopyToProjectWindow(ProjectVM, pmlcList.SelectedItems.Cast<MessageBaseVM>().ToList(), ownerWindow2.ToWindowPosition(WindowStartupLocation.CenterOwner)));
         }
 
         /// <summary>
-        /// This follows the same gate order as the copy into an existing project, with a project
-        /// title check added after the dialog.
+        /// This follows the same gate order as the copy into an existing project; the new project
+        /// window asks for the project's name and puts it beside the shown project.
         /// </summary>
         private async void PmlcList_CopyToNewProjectButtonItemClick(object sender, ItemClickEventArgs e)
         {
-            if ((await IsEditPossible(false, new List<PmlcVM>())) == false)
+            if ((await IsEditPossible(false, pmlcList.SelectedItems)) == false)
             {
                 var ownerWindow = Window.GetWindow(this);
                 MessageBoxHelper.ShowDialog(ownerWindow, "프로젝트 복사", "메일에 질의를 게시하는 권한이 필요합니다.", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -99,70 +78,30 @@ namespace LanvaNo.Controls.Project
 
 
             var ownerWindow2 = Window.GetWindow(this);
-            var ret = MessageBoxHelper.ShowDialog(ownerWindow2, "새 프로젝트 만들기", "새 프로젝트를 만들겠습니다.", AlertDialogType.NewProject, MessageBoxImage.Question);
-            if (ret == false)
-            {
-                return;
-            }
-
-            string? tiString = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.TiString;
-
-            var colorIndex = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.ColorIndex;
-            // A title that is empty or only whitespace stops the method before any other choice is
-            // read, and the user is told to enter one.
-            if (string.IsNullOrWhiteSpace(tiString))
-            {
-                ret = MessageBoxHelper.ShowDialog(this.ToOwnerWindow(), "새 프로젝트 만들기", "프로젝트 제목을 입력해주세요.", MessageBoxImage.Information);
-                return;
-            }
-
-            var projectName = tiString;
-            var targetSearchTermModel = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.SearchProjectTermModel;
-            var isMailAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsMailAdd;
-            var isCommentAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsCommentAdd;
-            var isMailAttachmentFileAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsMailAttachmentFileAdd;
-            var isCommentAttachmentFileAdd = ownerWindow2.ToDataContext<AlertDialogWindowVM>().AlertDialogModel.IsCommentAttachmentFileAdd;
-
-            if (string.IsNullOrWhiteSpace(projectName))
-            {
-                return;
-            }
-
-            // Here only a chosen target is required, and the four include flags are passed on as
-            // they are.
-            if (targetSearchTermModel is not null)
-            {
-                await MailRepository.Instance.CopyToNewProject(projectName, colorIndex, targetSearchTermModel, isMailAdd, isCommentAdd, isMailAttachmentFileAdd, isCommentAttachmentFileAdd);
-            }
+            WindowHelper.ShowModalDialog(new ProjectNewWindow(ProjectVM, ProjectItemVM?.ParentVM, pmlcList.SelectedItems.Cast<MessageBaseVM>().ToList(), ownerWindow2.ToWindowPosition(WindowStartupLocation.CenterOwner)));
         }
 
         private async void PmlcList_RemoveFromAllLabelsButtonItemClick(object sender, ItemClickEventArgs e)
         {
             if (ProjectItemVM is not null)
             {
-                // The chosen action is stored on ItemListVM, and DispatcherRefresh runs after it.
-                // With no ProjectItemVM, nothing is set and nothing is refreshed.
-                ProjectItemVM.ItemListVM.ActionType = ActionType.ProjectNameDelete;
+                // The selected mails lose all their labels. With no ProjectItemVM, nothing is done.
+                await Window.GetWindow(this).RemoveFromAllLabels(pmlcList.SelectedItems);
             }
-
-            ProjectItemVM?.DispatcherRefresh();
         }
 
         private async void PmlcList_NewLabelButtonItemClick(object sender, ItemClickEventArgs e)
         {
             if (ProjectItemVM is not null)
             {
-                ProjectItemVM.ItemListVM.ActionType = ActionType.ProjectNameAdd;
+                await Window.GetWindow(this).ApplyNewLabel(pmlcList.SelectedItems);
             }
-
-            ProjectItemVM?.DispatcherRefresh();
-
         }
 
         /// <summary>
         /// Three checks run in order. A failed general edit check returns silently, a missing label
-        /// permission shows a warning, and a false IsLabelEditPossible on the data context returns
-        /// silently.
+        /// permission on the selected mails shows a warning, and a project the user may not change
+        /// returns silently.
         /// </summary>
         private async void PmlcList_ApplyLabelButtonItemClick(object sender, ItemClickEventArgs e)
         {
@@ -171,23 +110,19 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            if ((await IsLabelEditPossible(new List<PmlcVM>())) == false)
+            if ((await IsLabelEditPossible(pmlcList.SelectedItems)) == false)
             {
                 var ownerWindow = Window.GetWindow(this);
                 MessageBoxHelper.ShowDialog(ownerWindow, "레이블 강조표시 적용", "레이블을 강조 표시하는 권한이 필요합니다.", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            if (this.ToDataContext<ProjectItemVM>().IsLabelEditPossible == false)
+            if (this.ProjectItemVM.CanEdit == false)
             {
                 return;
             }
-            if (ProjectItemVM is not null)
-            {
-                ProjectItemVM.ItemListVM.ActionType = ActionType.Highlight;
-            }
-
-            ProjectItemVM?.DispatcherRefresh();
+            // The clicked label (its menu item's Tag) goes on the selected mails.
+            await Window.GetWindow(this).ApplyLabel(pmlcList.SelectedItems, e.Item.Tag as MailLabel);
         }
 
         private async void PmlcList_RemoveFromLabelButtonItemClick(object sender, ItemClickEventArgs e)
@@ -197,19 +132,20 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            if ((await IsLabelEditPossible(new List<PmlcVM>())) == false)
+            if ((await IsLabelEditPossible(pmlcList.SelectedItems)) == false)
             {
                 var ownerWindow = Window.GetWindow(this);
                 MessageBoxHelper.ShowDialog(ownerWindow, "레이블 강조표시 해제", "레이블을 강조 표시를 해제하는 권한이 필요합니다.", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            if (this.ToDataContext<ProjectItemVM>().IsLabelEditPossible == false)
+            if (this.ProjectItemVM.CanEdit == false)
             {
                 return;
             }
 
-            ProjectItemVM?.DispatcherRefresh();
+            // The clicked label comes off the selected mails (it set no action at all).
+            await Window.GetWindow(this).RemoveFromLabel(e.Item.Tag as MailLabel, pmlcList.SelectedItems);
         }
         private void MivcViewer_BackwardButtonClick(object? sender, EventArgs e)
         {

@@ -12,13 +12,16 @@ using LanvaNo.ViewModel.Project;
 using LanvaNo.Types.Option;
 using LanvaNo.Types.Project;
 using DevExpress.Xpf.Core;
+using LanvaNo.Controls.Circulation;
+using LanvaNo.ViewModel;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Controls.Project
 {
     public partial class ProjectItemControl : UserControl
     {
         bool isSearchingCommentWithMail = false;
-        int? mentionProjectId = null;
+        string mentionProjectId = null;
         SimpleButton lastSelectedTab = null;
 
         private EventHandler<ProjectItem> projectItemChangedHandler;
@@ -27,7 +30,7 @@ namespace LanvaNo.Controls.Project
 
         private async Task SearchComments()
         {
-            await this.ucProjectItem.SearchComments();
+            await this.ProjectItemVM.SearchComments();
         }
 
         private async void GteSearchComment_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -37,15 +40,17 @@ namespace LanvaNo.Controls.Project
             // reaching the text box.
             if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
             {
-                await this.ucProjectItem.SearchComments();
+                await this.ProjectItemVM.SearchComments();
                 e.Handled = true;
             }
         }
 
         private void SbNewComment_Click(object sender, RoutedEventArgs e)
         {
+#if PROJECTCOMMENTEDIT
             // Yeni yorum penceresi gösterilir.
             new ProjectCommentEditWindow(WindowHelper.GetWindow(this), this.ProjectItemVM).ShowAttendedDialog();
+#endif
         }
 
         private async void SbSimpleComment_Click(object sender, RoutedEventArgs e)
@@ -62,10 +67,10 @@ namespace LanvaNo.Controls.Project
                 // session.
                 await this.ProjectItemVM.StartProjectCommentEdit();
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                this.ucProjectItem.ProjectWorkCommentVM.SimpleContent = null;
-                ex.AttendedCatch();
+                this.ProjectItemVM.ProjectWorkCommentVM.SimpleContent = null;
+                ex.MsgBox();
             }
         }
 
@@ -84,19 +89,21 @@ namespace LanvaNo.Controls.Project
         {
             try
             {
-                if (await this.ucProjectItem.CreateSimpleComment())
+                if (await this.ProjectItemVM.CreateSimpleComment())
                 {
                     // The task prompt appears only when the post reported success and the user
                     // option asks for it, so a failed post never opens it.
+#if PROJECTMAILTIMETASK
                     if (ApplicationOptionManager.Instance.CurrentOption.IsAutomaticTaskComment)
                     {
                         await this.ShowProjectMailTimeAddTask();
                     }
+#endif
                 }
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                ex.AttendedCatch();
+                ex.MsgBox();
             }
         }
 
@@ -105,7 +112,7 @@ namespace LanvaNo.Controls.Project
             // Picked members are returned only while the mention list was built for the project
             // now shown. After a project switch an empty list is returned, so stale picks from
             // another project are never sent.
-            return (this.mentionProjectId != null) && (this.mentionProjectId == ProjectItemVM.Project.Id) ? this.cmpSimpleComment.GetPickedMembers() : new List<MentionMember>();
+            return (this.mentionProjectId != null) && (this.mentionProjectId == ProjectItemVM.Item.ProjectItemId) ? this.cmpSimpleComment.PickedMembers : new List<MentionMember>();
         }
 
         private void PclcCommentList_RowDoubleClick(object sender, ProjectCommentVM commentVM)
@@ -115,6 +122,7 @@ namespace LanvaNo.Controls.Project
 
         private void ShowCommentEditWindow(ProjectCommentVM commentVM)
         {
+#if PROJECTCOMMENTEDIT
             // Düzenle penceresi gösterilir.
             ProjectCommentEditWindow commentEditWindow = new ProjectCommentEditWindow(WindowHelper.GetWindow(this), commentVM);
 
@@ -125,6 +133,7 @@ namespace LanvaNo.Controls.Project
                 // Değişim hedefe gönderilir. 
                 this.ReplaceSearchedCommentVM(commentEditWindow.ReplaceToCommentVM);
             }
+#endif
         }
 
         private void ReplaceSearchedCommentVM(ProjectComment comment)
@@ -143,7 +152,7 @@ namespace LanvaNo.Controls.Project
                     // The slot is overwritten with a new view model instead of updating the old
                     // one. The ObservableCollection then raises a Replace, so the search results
                     // redraw in place and keep their order.
-                    searchedCommentVMs[searchedCommentVMs.IndexOf(mergeCommentVM)] = new ProjectCommentVM(this.ProjectItemVM.SignInVM, this.ProjectItemVM, comment);
+                    searchedCommentVMs[searchedCommentVMs.IndexOf(mergeCommentVM)] = new ProjectCommentVM(this.ProjectItemVM.ProjectVM, this.ProjectItemVM, comment);
                 }
             }
         }
@@ -152,11 +161,11 @@ namespace LanvaNo.Controls.Project
         {
             try
             {
-                await this.ucProjectItem.DeleteComment(commentVM);
+                await this.ProjectItemVM.DeleteComment(commentVM);
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                ex.AttendedCatch();
+                ex.MsgBox();
             }
         }
 
@@ -171,11 +180,11 @@ namespace LanvaNo.Controls.Project
             {
                 // Offsets are passed raw so the inner control can decide when the list is scrolled
                 // close enough to the top to page in older comments.
-                await this.ucProjectItem.LoadOldComments(e.VerticalOffset, e.ViewportHeight, e.ExtentHeight);
+                await this.ProjectItemVM.LoadOldComments(e.VerticalOffset, e.ViewportHeight, e.ExtentHeight);
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                ex.AttendedCatch();
+                ex.MsgBox();
             }
         }
 
@@ -190,11 +199,8 @@ namespace LanvaNo.Controls.Project
             if (this.ProjectItemListColumnDefinition != null)
             {
                 // Yorum grid uzunlugu okunur.
-                double gridLength = AppRegistryManager.Instance.GetNumberValue(RegistryTable.CurrentUserApp, this.RegistryPath + AppRegistryConstants.ProjectItemControlCommentGridLength, RegistryConstants.DefaultGridLength);
-
-                // When the registry holds no value, DefaultGridLength is used, so the column
-                // always gets a width.
-                this.ProjectItemListColumnDefinition.Width = new GridLength(gridLength);
+                // When no width is kept, the column keeps the width it has.
+                this.ProjectItemListColumnDefinition.LoadLength(this.RegistryPath + CommentGridLength);
             }
         }
 
@@ -203,7 +209,7 @@ namespace LanvaNo.Controls.Project
             if (this.ProjectItemListColumnDefinition != null)
             {
                 // Yorum grid uzunlugu kayit edilir.
-                AppRegistryManager.Instance.SaveNumberValue(RegistryTable.CurrentUserApp, this.RegistryPath + AppRegistryConstants.ProjectItemControlCommentGridLength, this.ProjectItemListColumnDefinition.Width.Value);
+                this.ProjectItemListColumnDefinition.SaveLength(this.RegistryPath + CommentGridLength);
             }
         }
 
@@ -224,16 +230,16 @@ namespace LanvaNo.Controls.Project
 
                 // A mail search started while the quick editor is shown switches the view to the
                 // search editor first, so the results become visible.
-                if ((this.sbMail.Tag as ProjectItemCommentViewVM) == ProjectItemCommentViewVM.SimpleEditor)
+                if ((this.sbMail.Tag as ProjectItemCommentViewVM?) == ProjectItemCommentViewVM.SimpleEditor)
                 {
                     this.ReviewProjectMailCommentView(ProjectItemCommentViewVM.SearchEditor);
                 }
 
                 await this.ProjectItemVM.SearchComments();
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                ex.AttendedCatch();
+                ex.MsgBox();
             }
         }
 
@@ -246,9 +252,9 @@ namespace LanvaNo.Controls.Project
 
                 await this.ProjectItemVM.SearchComments();
             }
-            catch (AttendedCatchException ex)
+            catch (InputInvalidException ex)
             {
-                ex.AttendedCatch();
+                ex.MsgBox();
 
                 // If the search fails, the view returns to the quick comment editor. The null
                 // check covers the case where the button was never created.

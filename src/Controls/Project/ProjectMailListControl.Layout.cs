@@ -119,6 +119,10 @@ namespace LanvaNo.Controls.Project
             gcDate.Visible = wideMode;
         }
 
+        /// <summary>Shows the columns for the given width, or for the list's own width when it is 0.</summary>
+        public void BindingColumns(double actualWidth) =>
+            SetWideMode((actualWidth > 0 ? actualWidth : TvTableView.ActualWidth) >= (ShowOwner ? MinWideModeWidthWithOwner : MinWideModeWidth));
+
         /// <summary>The labels that the project's mails carry, each to put on the selected mails.</summary>
         private void UpdateApplyLabelMenu()
         {
