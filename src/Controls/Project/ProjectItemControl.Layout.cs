@@ -49,10 +49,10 @@ namespace LanvaNo.Controls.Project
             picProjectInfo.NameChanged += PicProjectInfo_NameChanged;
             picProjectInfo.RemarkChanged += PicProjectInfo_RemarkChanged;
 
-            sbMail = Toggle("Mails", SimpleButton_Click);
+            sbMail = Button("Mails", SimpleButton_Click);
             sbMail.Checked += SbMail_Checked;
             sbMail.Tag = ProjectItemCommentViewVM.SimpleEditor;
-            sbComment = Toggle("Comments", SimpleButton_Click);
+            sbComment = Button("Comments", SimpleButton_Click);
             sbComment.Checked += SbComment_Checked;
             var tabs = new StackPanel { Orientation = Orientation.Horizontal };
             tabs.Children.Add(sbMail);
@@ -90,9 +90,9 @@ namespace LanvaNo.Controls.Project
             gteSimpleComment.PreviewKeyDown += GteSimpleComment_PreviewKeyDown;
             cmpSimpleComment = new CommentMentionPopup();
             cmpSimpleComment.Attach(gteSimpleComment);
-            sbSimpleComment = Toggle("Comment", SbSimpleComment_Click);
+            sbSimpleComment = Button("Comment", SbSimpleComment_Click);
             sbSimpleComment.Checked += (s, e) => ReviewProjectMailCommentView(ProjectItemCommentViewVM.SimpleEditor);
-            sbNewComment = Toggle("New comment", SbNewComment_Click);
+            sbNewComment = Button("New comment", SbNewComment_Click);
             var simpleComment = new DockPanel();
             DockPanel.SetDock(sbNewComment, Dock.Right);
             DockPanel.SetDock(sbSimpleComment, Dock.Right);
@@ -112,7 +112,7 @@ namespace LanvaNo.Controls.Project
             Bind(gteSearchComment, TextBox.TextProperty, "ProjectItemVM.ProjectWorkCommentVM.SearchKeyword");
             gteSearchComment.GotKeyboardFocus += (s, e) => ReviewProjectMailCommentView(ProjectItemCommentViewVM.SearchEditor);
             gteSearchComment.PreviewKeyDown += GteSearchComment_PreviewKeyDown;
-            sbSearch = Toggle("Search", SbSearch_Click);
+            sbSearch = Button("Search", SbSearch_Click);
             var search = new StackPanel();
             search.Children.Add(mfleMailFilter);
             search.Children.Add(gteSearchComment);
@@ -153,9 +153,10 @@ namespace LanvaNo.Controls.Project
         private void Bind(FrameworkElement element, DependencyProperty property, string path) =>
             element.SetBinding(property, new Binding(path) { Source = this, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
 
-        private static SimpleButton Toggle(string content, RoutedEventHandler click)
+        /// <summary>A button that its handlers check and uncheck: a click alone doesn't toggle it.</summary>
+        private static SimpleButton Button(string content, RoutedEventHandler click)
         {
-            var button = new SimpleButton { Content = content, ButtonKind = ButtonKind.Toggle, Margin = new Thickness(2) };
+            var button = new SimpleButton { Content = content, Margin = new Thickness(2) };
             button.Click += click;
             return button;
         }
