@@ -136,11 +136,6 @@ namespace LanvaNo.Controls.Mail
         Question,
     }
 
-    internal static class MessageBoxHelper
-    {
-        public static bool ResultInformation(MessageBoxButton button, ResultBoxIconType icon, string message) =>
-            MessageBox.Show(message, Jaldevo.App.LanvaNo.CommonCaption, button, icon == ResultBoxIconType.Question ? MessageBoxImage.Question : MessageBoxImage.Information) is MessageBoxResult.OK or MessageBoxResult.Yes;
-    }
 
     internal static class Log
     {

@@ -6,12 +6,6 @@ using System.Windows;
 
 namespace LanvaNo.Controls.Option
 {
-    /// <summary>The storage page's confirmations.</summary>
-    internal static class MessageBoxHelper
-    {
-        public static bool ShowConfirmation(Window owner, string message) => JaldevoBox.ShowConfirm(owner, message);
-    }
-
     /// <summary>The storage page's choice of a database file, which need not exist yet.</summary>
     internal static class PathSelectDialog
     {

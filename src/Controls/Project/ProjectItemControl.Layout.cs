@@ -258,9 +258,4 @@ namespace LanvaNo.Controls.Project
         }
     }
 
-    internal static partial class MessageBoxHelper
-    {
-        public static MessageBoxResult ShowDialog(Window owner, string title, string message, MessageBoxButton button, MessageBoxImage image) =>
-            MessageBox.Show(owner, message, title, button, image);
-    }
 }
