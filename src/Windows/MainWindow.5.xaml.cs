@@ -32,119 +32,6 @@ namespace LanvaNo.Windows
     {
         #region MMA related
 
-        private MmaManagerControl GetMmaControl()
-        {
-            // The control is built lazily on first request. QueueAction may run it later, so the
-            // Content read on the return line can still be null on the first call. Callers must
-            // handle a null result.
-            if (TiMailAnalyzer.Content == null)
-            {
-                // Creation is deferred through QueueAction, and the null check sits outside the
-                // queued work. Two calls made before the queued work runs can each queue a
-                // control, and the later one replaces the first as Content.
-                this.QueueAction(() =>
-                {
-                    var mmaControl = new MmaManagerControl
-                    {
-                        BindingContext = mailControl,
-                    };
-
-                    mmaControl.ReplyButtonClicked += MmaControl_ReplyButtonClicked;
-                    mmaControl.NewVesselButtonClicked += MmaManagerControl_NewVesselButtonClicked;
-                    mmaControl.ExportToCsvButtonClicked += MmaControl_ExportToCsvButtonClicked;
-                    mmaControl.SaveToAddressBookButtonClicked += MmaControl_SaveToAddressBookButtonClicked;
-                    mmaControl.ForwardButtonClicked += MmaControl_ForwardButtonClicked;
-                    mmaControl.NewCardButtonClicked += MmaControl_NewCardButtonClicked;
-                    mmaControl.OnShowMail += MmaControl_OnShowMail;
-                    TiMailAnalyzer.Content = mmaControl;
-                    mmaControl.ReplyToCardContactClicked += MmaControl_ReplyToCardContactClicked;
-                });
-            }
-
-            return TiMailAnalyzer.Content as MmaManagerControl;
-        }
-
-        private async void MmaControl_OnShowMail(object sender, (CardMailInfo Mail, ICardItem Card) e)
-        {
-            await RunAndRefreshCardsIfMailMissing(async () => { await ShowMailAsync(e.Mail); })
-                .ConfigureAwait(false);
-        }
-
-        private async Task RunAndRefreshCardsIfMailMissing(Func<Task> action)
-        {
-            await action().ConfigureAwait(false);
-        }
-
-        private async void MmaControl_ReplyButtonClicked(object sender, (CardMailInfo Mail, ICardItem Card) e)
-        {
-            await RunAndRefreshCardsIfMailMissing(async () =>
-            {
-                // Managed card mails carry their card directly. Otherwise the card is looked up in
-                // the current folder by mail Id, and a null mail Id matches the first record. With
-                // no current folder, card stays null and the mail is composed without a card.
-                var card = e.Mail is MyManagedCardMailInfo myCard
-                    ? myCard.Card
-                    : mailControl.GetCurrentFolder()
-                        ?.SelectFirstMailRecord(p => p is CardMailInfo c && c.Id == e.Mail.Id || e.Mail.Id == null);
-
-                // Sealed or signed cards must not be replied to. The message box is marshalled
-                // through BeginExecute because this code may resume off the UI thread after
-                // ConfigureAwait(false).
-                if (card is ISealableCard sealableCard && sealableCard.SealFlag == SealFlag.Sealed)
-                {
-                    BeginExecute(() =>
-                    {
-                        ClientMessageArea.ShowFormInMsgBox("씰링 되, 또는 서명된 카드는 회신할 수 없습니다.", errorOccured: true, button: MessageBoxButton.OK);
-                    });
-                    return;
-                }
-                await mailControl.ComposeMailForReplyAsync(e.Mail, card, false).ConfigureAwait(false);
-            }).ConfigureAwait(false);
-        }
-
-        private async void MmaControl_ForwardButtonClicked(object sender, (CardMailInfo Mail, ICardItem Card) e)
-        {
-            await RunAndRefreshCardsIfMailMissing(async () =>
-            {
-                var card = e.Mail is MyManagedCardMailInfo myCard
-                    ? myCard.Card
-                    : mailControl.GetCurrentFolder()
-                        ?.SelectFirstMailRecord(p => p is CardMailInfo c && c.Id == e.Mail.Id || e.Mail.Id == null);
-
-                // Forwarding follows the same seal rule as replying, and a sealed card stops
-                // before any compose window opens.
-                if (card is ISealableCard sealableCard && sealableCard.SealFlag == SealFlag.Sealed)
-                {
-                    BeginExecute(() =>
-                    {
-                        ClientMessageArea.ShowFormInMsgBox("씰링 되, 또는 서명된 카드는 전달할 수 없습니다.", errorOccured: true,
-                            button: MessageBoxButton.OK);
-                    });
-                    return;
-                }
-                await mailControl.ComposeMailForForwardAsync(e.Mail, card, false).ConfigureAwait(false); 
-            }).ConfigureAwait(false);
-        }
-
-        private async void MmaManagerControl_NewVesselButtonClicked(object sender,
-            (TonnageItem Card, bool CreateNew) e)
-        {
-            await SaveCardToVesselManager(sender, e.Card, e.CreateNew).ConfigureAwait(false);
-        }
-
-        private async Task SaveCardToVesselManager(object sender,
-            TonnageItem tonnageCard, bool createNew)
-        {
-            // A vessel is created only when CreateNew is set and the sender is a UserControl. The
-            // window is positioned relative to the window hosting that control.
-            if (createNew && sender is UserControl userControl)
-            {
-                Window mmaWindow = Window.GetWindow(userControl);
-                await CreateVesselFromCard(WindowPosition.FromWindow(mmaWindow, true), tonnageCard)
-                    .ConfigureAwait(false);
-            }
-        }
-
         public async Task CreateVesselFromCard(WindowPosition windowPosition, TonnageItem cardItem)
         {
             var manager = JaldevoTonnageManagementWindow.GetInstance();
@@ -165,33 +52,6 @@ namespace LanvaNo.Windows
                 await Task.Delay(100);
             }
             manager.AddNewVesselFromCard(cardItem);
-        }
-
-        private void MmaControl_ExportToCsvButtonClicked(object sender, List<ICardItem> cardItemList)
-        {
-            var dialog = new System.Windows.Forms.SaveFileDialog
-            {
-                Title = "Export to CSV",
-                Filter = "CSV File (*.csv)|*.csv",
-            };
-            dialog.ShowDialog();
-            // A cancelled dialog leaves FileName empty, and nothing is written in that case.
-            if (!string.IsNullOrEmpty(dialog.FileName))
-            {
-                try
-                {
-                    File.WriteAllLines(dialog.FileName, CardCsvConverter.ToCsv(viewModel.MmaVM,
-                        cardItemList));
-                    // After a successful write, the folder holding the CSV is opened. Only
-                    // IOException is caught here, so other exceptions from writing or from opening
-                    // the folder propagate.
-                    Process.Start(Path.GetDirectoryName(dialog.FileName));
-                }
-                catch (IOException ex)
-                {
-                    ClientMessageArea.ShowFormInMsgBox(this, ex.Message);
-                }
-            }
         }
 
         private void MmaControl_NewCardButtonClicked(object sender,
@@ -239,11 +99,6 @@ namespace LanvaNo.Windows
             card.View(window);
         }
 
-
-        private void MmaControl_ReplyToCardContactClicked(object sender,
-            (CardMailInfo Mail, CardContactInfo ContactInfo, ICardItem Card) e)
-        {
-        }
 
         #endregion MMA related
 

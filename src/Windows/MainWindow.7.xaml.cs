@@ -11,9 +11,7 @@ using Jaldevo.Core.Common;
 using LanvaNo.Controls.Card;
 using LanvaNo.Controls.Contacts;
 using LanvaNo.Controls.Mail;
-#if MMAMANAGERCONTROL
 using LanvaNo.Controls.Mma;
-#endif
 using LanvaNo.Controls.Schedule;
 using LanvaNo.ViewModel.Card.Tonnage;
 using DF = System.Windows.Forms;
@@ -159,7 +157,6 @@ namespace LanvaNo.Windows
             return this.mailControl.SecondaryMailControlLoad();
         }
 
-#if MMAMANAGERCONTROL
         /// <summary>
         /// 발송지키미 열기
         /// 각 Control 담당 ViewModel의 Open 커맨드 실행
@@ -176,7 +173,6 @@ namespace LanvaNo.Windows
             mmaManagerControl.ExecuteCommand(ControlViewModel.OpenModeRefresh, null);
         }
 
-#endif
         /// <summary>
         /// 발송지키미 -> 메일 리스트 Control
         /// </summary>
