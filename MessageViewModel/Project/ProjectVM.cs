@@ -13,7 +13,7 @@ namespace LanvaNo.ViewModel.Project
     /// The project tab: the tree of folders and projects (the user's own from the project store,
     /// those shared with him from the server), their mails, sharing and search.
     /// </summary>
-    public class ProjectVM : ViewModelBase
+    public partial class ProjectVM : ViewModelBase
     {
         public ProjectVM()
         {

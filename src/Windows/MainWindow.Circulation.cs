@@ -19,13 +19,6 @@ namespace LanvaNo.Windows
 
         public void RemoveDateTimeChanged(Action handler) => DateChanged -= handler;
 
-        /// <summary>Opens the projects tab, where a circulation's linked project is shown.</summary>
-        public Task<bool> OpenProjectAsync(int projectId)
-        {
-            TcMain.SelectedItem = TiProject;
-            return Task.FromResult(true);
-        }
-
         /// <summary>
         /// The circulation tab, on the factory's CirculationVM: the folder tree beside the tab's
         /// control (the focused folder's circulations and drafts, the circulation's card and members).

@@ -121,6 +121,7 @@ namespace LanvaNo.Windows
             TiMail.Content = mailControl = new LanvaNo.Controls.Mail.MailControl { DataContext = viewModel.MailVM, CirculationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM };
             CreateBuiltTabControls();
             TiMailAnalyzer.Content = new LanvaNo.Controls.Mma.MmaManagerControl();
+            TiProject.Content = CreateProjectTab();
             TiCirculation.Content = CreateCirculationTab();
         }
 

@@ -27,9 +27,9 @@ public partial class ProjectControl : UserControl
 			// selection is used, including when DataContext is not yet set.
 			if (ViewModel?.SelectedMenu is not null)
 			{
-				return pscSearch.SelectedMessages;
+				return pscSearch.SelectedItems;
 			}
-			return picItem.SelectedMessages;
+			return picItem.SelectedItems;
 		}
 	}
 	
@@ -48,7 +48,6 @@ public partial class ProjectControl : UserControl
 
 	public void ResetTab()
 	{
-		pscSearch.ResetTab();
 		picItem.ResetTab();
 	}
 	
@@ -61,7 +60,6 @@ public partial class ProjectControl : UserControl
 	public void CancelEditMode()
 	{
 		picItem.CancelEditMode();
-		pscSearch.CancelEditMode();
 	}
 
 	private void PscSearch_NewProjectCreated(object sender, ProjectItemVM projectItemVM)
@@ -77,11 +75,8 @@ public partial class ProjectControl : UserControl
 	
 	public async Task SearchProjectCommentWithMail(string mailGuid, string mailSubject)
 	{
-		if (ViewModel?.SelectedMenu is not null)
-		{
-			await pscSearch.SearchProjectCommentWithMail(mailGuid, mailSubject);
-		}
-		else if (ViewModel?.ProjectItemVM is not null)
+		// The search view finds no comments by their mail: only a shown project does.
+		if (ViewModel?.SelectedMenu is null && ViewModel?.ProjectItemVM is not null)
 		{
 			await picItem.SearchProjectCommentWithMail(mailGuid, mailSubject);
 		}

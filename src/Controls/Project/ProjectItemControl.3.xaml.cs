@@ -154,6 +154,9 @@ namespace LanvaNo.Controls.Project
             mivcViewer.Visibility = Visibility.Collapsed;
         }
 
+        /// <summary>The back button closes the open mail, as the viewer's own back button does.</summary>
+        public void HandleBackButton() => MivcViewer_BackwardButtonClick(this, EventArgs.Empty);
+
         private void GsMail_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             // Columns are rebound once, when the splitter drag ends, rather than on every move

@@ -15,6 +15,7 @@ using DevExpress.Xpf.Core;
 using LanvaNo.Controls.Circulation;
 using LanvaNo.ViewModel;
 using LanvaNo.Windows.Mail;
+using Jaldevo.App.Windows;
 
 namespace LanvaNo.Controls.Project
 {
@@ -47,10 +48,8 @@ namespace LanvaNo.Controls.Project
 
         private void SbNewComment_Click(object sender, RoutedEventArgs e)
         {
-#if PROJECTCOMMENTEDIT
             // Yeni yorum penceresi gösterilir.
-            new ProjectCommentEditWindow(WindowHelper.GetWindow(this), this.ProjectItemVM).ShowAttendedDialog();
-#endif
+            ProjectCommentEditWindow.LoadNewComment(Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner), this.ProjectItemVM).ShowDialog();
         }
 
         private async void SbSimpleComment_Click(object sender, RoutedEventArgs e)
@@ -122,18 +121,16 @@ namespace LanvaNo.Controls.Project
 
         private void ShowCommentEditWindow(ProjectCommentVM commentVM)
         {
-#if PROJECTCOMMENTEDIT
             // Düzenle penceresi gösterilir.
-            ProjectCommentEditWindow commentEditWindow = new ProjectCommentEditWindow(WindowHelper.GetWindow(this), commentVM);
+            ProjectCommentEditWindow commentEditWindow = ProjectCommentEditWindow.Load(Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner), commentVM);
 
             // Search results are only refreshed when the dialog returns true. A cancelled or
             // closed dialog leaves them as they were.
-            if (commentEditWindow.ShowAttendedDialog() == true)
+            if (commentEditWindow.ShowDialog() == true)
             {
                 // Değişim hedefe gönderilir. 
-                this.ReplaceSearchedCommentVM(commentEditWindow.ReplaceToCommentVM);
+                this.ReplaceSearchedCommentVM(commentEditWindow.Comment);
             }
-#endif
         }
 
         private void ReplaceSearchedCommentVM(ProjectComment comment)

@@ -154,7 +154,6 @@ namespace LanvaNo.Controls.Project
             }
         }
 
-#if PROJECTCOMMENTEDIT
         /// <summary>
         /// Comment를 저장하면 발생
         /// </summary>
@@ -162,9 +161,7 @@ namespace LanvaNo.Controls.Project
         /// <param name="comment"></param>
         private void PcpcCommentPreview_CommentSaved(object sender, Types.Project.ProjectComment comment)
         {
-            this.ShowToaster(new MessageBoxResult(true, null, FindResource("StrMessageSent")?.ToString()));
         }
-#endif
 
         private async void PfleProjectFilter_Search(object sender, EventArgs e)
         {

@@ -13,6 +13,7 @@ using System.Windows.Input;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Mail;
+using Jaldevo.App.Windows;
 
 namespace LanvaNo.Controls.Project
 {
@@ -164,13 +165,11 @@ namespace LanvaNo.Controls.Project
 
         private void ShowCommentEditWindow(ProjectCommentVM commentVM)
         {
-#if PROJECTCOMMENTEDIT
             // The dialog is centred on the window that hosts this control.
-            var ucResult = new ProjectCommentEditWindow(Window.GetWindow(this).WindowStartupLocation(WindowStartupLocation.CenterOwner), commentVM, null);
+            var ucResult = new ProjectCommentEditWindow(Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner), commentVM, null);
             var dialogResult = ucResult.ShowDialog();
             if (dialogResult == true)
-                this.ReplaceSearchedCommentVM(ucResult.Instance);
-#endif
+                this.ReplaceSearchedCommentVM(ucResult.Comment);
         }
 
         private void ReplaceSearchedCommentVM(Types.Project.ProjectComment comment)

@@ -197,7 +197,14 @@ namespace LanvaNo.Controls.Project
 
         private void LueFilter_EditValueChanged(object sender, EditValueChangedEventArgs e)
         {
-            UpdateFilter();
+            // The picked filters (one, or a list of them) are what the search reads: they go into
+            // Filters, whose change shows them in the editor again.
+            var picked = (e.NewValue as System.Collections.IEnumerable ?? new[] { e.NewValue }).OfType<ProjectFilter>().ToList();
+            if (Filters != null && !picked.SequenceEqual(Filters))
+            {
+                Filters.Clear();
+                picked.ForEach(Filters.Add);
+            }
         }
         
         private void UpdateFilter()
