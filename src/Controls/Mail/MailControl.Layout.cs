@@ -19,7 +19,7 @@ namespace LanvaNo.Controls.Mail
     /// The mail tab's elements (the control has no XAML): on the left the toolbar (compose, new
     /// circulation, the background tasks), the account tree and the circulation tree in the rows
     /// that LoadGridLength sizes; on the right the mail list with the message view. The project
-    /// tree's row stays empty while ProjectControl is out of the build.
+    /// tree's row stays empty: the project tree is in the projects tab.
     /// </summary>
     public partial class MailControl
     {
