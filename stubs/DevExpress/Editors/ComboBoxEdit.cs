@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF: a drop-down list editor. The popup lists ItemsSource (or Items);
-// the picked item is SelectedItem and EditValue, shown by its DisplayMember; typed text selects
+// the picked item is SelectedItem and EditValue, shown by its DisplayMember (a list of tokens item by item); typed text selects
 // the item with that display text.
 using System;
 using System.Collections;
@@ -117,6 +117,8 @@ namespace DevExpress.Xpf.Editors
 
         private protected override string FormatDisplayText(object editValue)
         {
+            if (editValue is IList tokens)
+                return string.Join(", ", tokens.Cast<object>().Select(FormatDisplayText));
             if (editValue is ContentControl item)
                 return item.Content?.ToString() ?? string.Empty;
             if (editValue != null && !string.IsNullOrEmpty(DisplayMember))

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF: a lookup editor, a ComboBoxEdit whose popup may hold a grid (from
-// PopupContentTemplate); a row clicked in that grid becomes the selected item.
+// PopupContentTemplate); a row clicked in that grid becomes the selected item. Its own text box
+// is where a new token is typed: an implicit ButtonEdit style in its resources applies to it.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,6 +15,13 @@ namespace DevExpress.Xpf.Grid.LookUp
         public LookUpEdit()
         {
             PopupOpened += (s, e) => AttachGrid();
+        }
+
+        protected override void OnInitialized(System.EventArgs e)
+        {
+            base.OnInitialized(e);
+            if (Style == null && Resources[typeof(ButtonEdit)] is Style tokenEditorStyle)
+                Style = tokenEditorStyle;
         }
 
         /// <summary>The text in the edit box.</summary>
