@@ -24,14 +24,6 @@ public partial class MmaCardController {
 	/// Each handler deserializes the request, awaits the card manager, then returns the plain
 	/// success result, so any exception from the manager propagates instead of a failure result.
 	/// </summary>
-	public async Task<ApiResult> CargoCardStarredUpdate(ApiParams apiParams) {
-		var param					= apiParams.ToObject<MmaCardStarredRequestObj>();
-		// UserProjectId is nullable; .Value throws InvalidOperationException when the request
-		// omits it, before any manager call runs.
-		await _mmaManagerVM.CargoCardStarredUpdate(param.UserProjectId.Value, param.IsStarred);
-		return GetApiResult();
-	}
-
 	public async Task<ApiResult> CargoCardDelete(ApiParams apiParams) {
 		var param					= apiParams.ToObject<MmaCardsDeletedRequestObj>();
 		// Delete passes UserProjectId through GetUserModelFromData rather than reading .Value, so

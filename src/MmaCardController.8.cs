@@ -79,21 +79,6 @@ public partial class MmaCardController
         return thread.Select(t => (t.FilterId, t.IsExclude, t.Criteria)).ToList();
     }
 
-    private async Task<ApiResult> SetTonnageCardRead(ApiParams p)
-    {
-        return await _controller.SetTonnageCardRead(p);
-    }
-
-    private async Task<ApiResult> SetTonnageCardStarred(ApiParams p)
-    {
-        return await _controller.SetTonnageCardStarred(p);
-    }
-
-    private async Task<ApiResult> SetTonnageCardMemo(ApiParams p)
-    {
-        return await _controller.SetTonnageCardMemo(p);
-    }
-
     private async Task<ApiResult> SetTonnageCardsDeleted(ApiParams p)
     {
         int[] cardIds = p.GetParams<int[]>();

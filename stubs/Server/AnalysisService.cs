@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 namespace LanvaNo.StubServer
@@ -339,7 +340,9 @@ namespace LanvaNo.StubServer
                     var admitted = Filter(p["UID_FLT"]);
                     return new { Res = tc.RemoveAll(c => AdmitsTc(admitted, c)) };
                 default:
-                    throw new ArgumentException("Unknown procedure: " + name);
+                    // The other parts' procedures (AnalysisService.<Part>.cs): a method named as the procedure.
+                    var proc = (name ?? string.Empty).StartsWith("Call") ? typeof(StubServer).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(AnalysisState), typeof(JObject) }) : null;
+                    return proc?.Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { state, p }, null) ?? throw new ArgumentException("Unknown procedure: " + name);
             }
         }
 

@@ -77,7 +77,7 @@ internal class TcCardDetailsObj
 /// back-end's analysis made, read and saved through its service and handed to the page as its
 /// objects.
 /// </summary>
-internal class MmaMainCore
+internal partial class MmaMainCore
 {
     private const string TonnageKey = "Tonnage";
     private const string CargoKey = "Cargo";

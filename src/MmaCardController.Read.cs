@@ -1,0 +1,39 @@
+using System.Threading.Tasks;
+using Jaldevo.App.Web;
+using LanvaNo.ViewModel.Mma;
+using LanvaNo.Web.Apps.Mma;
+
+// A tonnage or cargo card read and starred, and a tonnage card's memo: the handlers moved here
+// from MmaCardController.8 and .20 (which stay out of the build, written against other models).
+public partial class MmaCardController
+{
+    private async Task<ApiResult> SetTonnageCardRead(ApiParams p)
+    {
+        return await _controller.SetTonnageCardRead(p);
+    }
+
+    private async Task<ApiResult> SetTonnageCardStarred(ApiParams p)
+    {
+        return await _controller.SetTonnageCardStarred(p);
+    }
+
+    private async Task<ApiResult> SetTonnageCardMemo(ApiParams p)
+    {
+        return await _controller.SetTonnageCardMemo(p);
+    }
+
+	public async Task<ApiResult> CargoCardStarredUpdate(ApiParams apiParams) {
+		var param					= apiParams.ToBody<MmaCardStarredRequestObj>();
+		// CardId is nullable; .Value throws InvalidOperationException when the request
+		// omits it, before any manager call runs.
+		await _mmaManagerVM.CargoCardStarredUpdate(param.CardId.Value, param.Starred);
+		return GetApiResult();
+	}
+
+    /// <summary>What the tonnage card handlers hand their requests to: the analysis that the page works on.</summary>
+    private MmaMainCore _controller => mmaMainCore ?? throw new System.InvalidOperationException("The mail analysis has not started.");
+
+    private MmaManagerVM _mmaManagerVM => MmaManager;
+
+    private static ApiResult GetApiResult() => NewApiResult();
+}

@@ -1,0 +1,39 @@
+// Stand-in for the card database's procedures that mark a tonnage or cargo card (read, starred,
+// memo), on the mail analysis stand-in's state (AnalysisService.cs), as its TC card procedures do.
+using Newtonsoft.Json.Linq;
+using System;
+using System.Linq;
+
+namespace LanvaNo.StubServer
+{
+    public sealed partial class StubServer
+    {
+        private static JObject CardOf(AnalysisState state, string type, JToken uid)
+            => CardsOf(state, type).FirstOrDefault(c => (int)c["Id"] == (int?)uid) ?? throw new ArgumentException("No such card.");
+
+        private static object CallSetTonnageCardRead(AnalysisState state, JObject p)
+        {
+            CardOf(state, "Tonnage", p["UID_TNC"])["Read"] = true;
+            return new { };
+        }
+
+        private static object CallSetTonnageCardStarred(AnalysisState state, JObject p)
+        {
+            var card = CardOf(state, "Tonnage", p["UID_TNC"]);
+            card["Starred"] = !((bool?)card["Starred"] ?? false);
+            return new { };
+        }
+
+        private static object CallSetTonnageCardMemo(AnalysisState state, JObject p)
+        {
+            CardOf(state, "Tonnage", p["UID_TNC"])["Memo"] = (string)p["MEMO"];
+            return new { };
+        }
+
+        private static object CallSetCargoCardStarred(AnalysisState state, JObject p)
+        {
+            CardOf(state, "Cargo", p["UID_CGC"])["Starred"] = (bool?)p["FG_STARRED"] ?? false;
+            return new { };
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using Jaldevo.App.Web;
+using LanvaNo.ViewModel.Mma;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LanvaNo.Tests
+{
+    /// <summary>A card's marks through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
+    public class ReadTests : IClassFixture<ServerFixture>
+    {
+        private readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
+        private readonly MmaCardController controller = new MmaCardController();
+
+        public ReadTests(ServerFixture server)
+        {
+            server.NewProfile();
+            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
+            ViewModelSource.SetMasterViewModel(viewModel);
+        }
+
+        private async Task<JToken> Ok(string action, object data)
+        {
+            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = JToken.FromObject(data) };
+            var answer = JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
+            Assert.True((bool)answer["result"], (string)answer["message"]);
+            return answer["data"];
+        }
+
+        [Fact]
+        public async Task TonnageCard_IsMarkedReadStarredAndGivenAMemo_AndReadBackSo()
+        {
+            var mail = new MmaMail { MessageId = "<open-2@ship.test>", AccountSid = "chartering", Subject = "MV SEA LARK", Body = "MV SEA LARK 61,000 DWT open Busan 20 Dec", Date = new DateTime(2026, 12, 14) };
+            var tonnage = (await viewModel.Manager.AnalyzeAsync(mail)).Tonnage[0];
+            var card = new { tonnage = new { tonnage.Id } };
+
+            await Ok("setTonnageCardRead", card);
+            await Ok("setTonnageCardStarred", card);
+            await Ok("setTonnageCardMemo", new { tonnage = new { tonnage.Id }, memo = "Owners firm till noon" });
+
+            var read = await Ok("getTonnageCard", new { CardId = tonnage.Id });
+            Assert.Equal((true, true, true), ((bool)read["Read"], (bool)read["Starred"], (bool)read["HasMemo"]));
+            await Ok("setTonnageCardStarred", card);
+            Assert.False((bool)(await Ok("getTonnageCard", new { CardId = tonnage.Id }))["Starred"]);
+        }
+
+        [Fact]
+        public async Task CargoCard_IsStarredAsThePageSays()
+        {
+            var mail = new MmaMail { MessageId = "<coal-2@ship.test>", AccountSid = "chartering", Subject = "Coal", Body = "55,000 mt coal, loading Newcastle, laycan 19-23 Dec", Date = new DateTime(2026, 12, 14) };
+            var cargo = (await viewModel.Manager.AnalyzeAsync(mail)).Cargo[0];
+
+            await Ok("cargoCardStarredUpdate", new { CardId = cargo.Id, Starred = true });
+            await Ok("cargoCardStarredUpdate", new { CardId = cargo.Id, Starred = true });
+
+            Assert.True((bool)(await Ok("getCargoCard", new { CardId = cargo.Id }))["Starred"]);
+        }
+    }
+}
