@@ -53,24 +53,6 @@ public partial class MmaCardController
     }
 
     /// <summary>
-    /// 메일 미분석 뷰 내용
-    /// </summary>
-    public async Task<Jaldevo.App.Web.ApiResult> MmaUnanalyzedMail(Jaldevo.App.Web.ApiParams _params)
-    {
-        MmaUnanalyzedMailRequestObj a = _params.GetParams<MmaUnanalyzedMailRequestObj>();
-
-        string result;
-
-        result = await MmaManager.GetUnanalyzedMailContent(a.ZipCode, a.MailId);
-
-        MmaUnanalyzedMailContentObj obj = new MmaUnanalyzedMailContentObj();
-
-        obj.Set_UnanalyzedMailContent(result);
-
-        return ApiResult.Ok(obj);
-    }
-
-    /// <summary>
     /// AIS 필터 APP
     /// </summary>
     public async Task<Jaldevo.App.Web.ApiResult> MmaAisFilter(Jaldevo.App.Web.ApiParams _params)

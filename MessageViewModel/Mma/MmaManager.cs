@@ -10,7 +10,7 @@ namespace LanvaNo.ViewModel.Mma
     /// the analysis runs, read by the server into cards. Starting the analysis asks the licence
     /// server first; without a licence it stays stopped and the mails wait.
     /// </summary>
-    public class MmaManager
+    public partial class MmaManager
     {
         private readonly Queue<MmaMail> pending = new Queue<MmaMail>();
 

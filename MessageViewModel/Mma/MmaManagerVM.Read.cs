@@ -9,5 +9,9 @@ namespace LanvaNo.ViewModel.Mma
         /// <summary>Sets the cargo card starred or not (the card database's procedure).</summary>
         public Task CargoCardStarredUpdate(int cardId, bool starred)
             => JaldevoDb.ExecProcAsync(new CallSetCargoCardStarredProcObj { UID_CGC = cardId, FG_STARRED = starred });
+
+        /// <summary>The text of a mail that waits for the analysis (not yet read into cards); null when none waits under the id.</summary>
+        public Task<string> GetUnanalyzedMailContent(string accountSid, string mailSid)
+            => Task.FromResult(Manager.FindPendingMail(accountSid, mailSid)?.Body);
     }
 }

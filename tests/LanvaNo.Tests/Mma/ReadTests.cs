@@ -56,5 +56,15 @@ namespace LanvaNo.Tests
 
             Assert.True((bool)(await Ok("getCargoCard", new { CardId = cargo.Id }))["Starred"]);
         }
+
+        [Fact]
+        public async Task AMailThatWaitsForTheAnalysis_IsShownByItsAccountAndId()
+        {
+            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "<wait-1@ship.test>", AccountSid = "chartering", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan" });
+
+            var mail = await Ok("mmaUnanalyzedMail", new { AccountSid = "chartering", MailSid = "<wait-1@ship.test>" });
+            Assert.Equal("MV ALPHA 40,000 DWT open Ulsan 1 Jan", (string)mail["Details"]);
+            Assert.Null((string)(await Ok("mmaUnanalyzedMail", new { AccountSid = "operations", MailSid = "<wait-1@ship.test>" }))["Details"]);
+        }
     }
 }
