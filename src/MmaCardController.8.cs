@@ -66,11 +66,6 @@ public partial class MmaCardController
         return await _controller.GetTonnageCardContent(p);
     }
 
-    private async Task<ApiResult> GetTonnageCardDetails(ApiParams p)
-    {
-        return await _controller.GetTonnageCardDetails(p);
-    }
-
     private List<(int ConditionId, bool IsExcude, TonnageThreadCriteria? Criteria)> BuildThreadCriteria(
         List<MmaCardRefObj> thread)
     {

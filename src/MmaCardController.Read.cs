@@ -8,6 +8,11 @@ using LanvaNo.Web.Apps.Mma;
 // build, written against other models).
 public partial class MmaCardController
 {
+    private async Task<ApiResult> GetTonnageCardDetails(ApiParams p)
+    {
+        return await _controller.GetTonnageCardDetails(p);
+    }
+
     private async Task<ApiResult> SetTonnageCardRead(ApiParams p)
     {
         return await _controller.SetTonnageCardRead(p);

@@ -41,6 +41,7 @@ namespace LanvaNo.Tests
 
             var read = await Ok("getTonnageCard", new { CardId = tonnage.Id });
             Assert.Equal((true, true, true), ((bool)read["Read"], (bool)read["Starred"], (bool)read["HasMemo"]));
+            Assert.Equal("Owners firm till noon", (string)(await Ok("getTonnageCardDetails", card))["tonnage"]["Memo"]);
             await Ok("setTonnageCardStarred", card);
             Assert.False((bool)(await Ok("getTonnageCard", new { CardId = tonnage.Id }))["Starred"]);
         }

@@ -1,17 +1,26 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Jaldevo.App.Web;
+using LanvaNo.Mma.Records.Tonnage;
 using LanvaNo.Types;
 using LanvaNo.Types.Mma;
 
 namespace LanvaNo.Web.Apps.Mma;
 
 /// <summary>
-/// A tonnage card read, starred and given a memo, as the TC cards are (MmaCardController.6, .7):
-/// through the card database's procedures.
+/// A tonnage card's details, and the card read, starred and given a memo, as the TC cards are
+/// (MmaCardController.6, .7): the marks through the card database's procedures.
 /// </summary>
 internal partial class MmaMainCore
 {
+    /// <summary>The tonnage card with the mail text it was read from and its memo.</summary>
+    public async Task<ApiResult> GetTonnageCardDetails(ApiParams p)
+    {
+        var tonnageObj = p.GetParam<MmaTonnageCardObj>("tonnage", null);
+        var record = await Service.GetCardAsync<MmaTonnageRecordWithMail>(TonnageKey, tonnageObj?.Id ?? 0) ?? throw new System.InvalidOperationException("The card no longer exists.");
+        return ApiResult.Success(new Dictionary<string, object>()).SetData("tonnage", new { Card = MmaTonnageCardObj.From(record), record.Details, record.Memo });
+    }
+
     /// <summary>Sets the tonnage card read.</summary>
     public async Task<ApiResult> SetTonnageCardRead(ApiParams p)
     {
