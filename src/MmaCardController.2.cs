@@ -4,6 +4,8 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Jaldevo.App.Web;
 using LanvaNo;
+using LanvaNo.Mma.Records.Cargo;
+using LanvaNo.Types;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Web.Apps.Mma;
 using LanvaNo.ViewModel;
@@ -24,30 +26,20 @@ public partial class MmaCardController
     {
         // The null-forgiving operator only silences the compiler; a null request is not checked
         // here.
-        var req = ApiValueHelper.GetConvertedParam<MmaCargoSearchRequestObj>(x)!;
-        var option = await Model.Project.Mma.LoadCargoOptionAsync();
+        var req = x.GetValueToObject<MmaCargoSearchRequestObj>()!;
+        var option = req.Filter?.ToCargoFilter();
         return await SearchCargoCards(option, req);
     }
 
     /// <summary>
     /// Shared by the API handler and by internal callers that pass their own filter instead of the
-    /// loaded cargo option.
+    /// request's.
     /// </summary>
     internal async Task<ApiResult> SearchCargoCards(CargoFilter filter, MmaSearchRequestObj req)
     {
         var option = CreateOption(filter, req);
-        // A Model of 0 searches cargo cards; every other value searches packing-list cards and
-        // returns packing card items, so a new model value falls into the packing branch.
-        if(req.Model == 0)
-        {
-            var result = await Model.Project.Mma.SearchCargoCardsAsync(option);
-            return ApiResultHelper.Success(ToSearchResult(result, i => i.AsMmaCargoCardItemObj(LoadFilterHint)))!;
-        }
-        else
-        {
-            var result = await Model.Project.Mma.SearchCargoCardsAsync(option, MmaPackingListModel.Packing);
-            return ApiResultHelper.Success(ToSearchResult(result, i => i.AsMmaPackingCardItemObj()))!;
-        }
+        var result = await JaldevoDb.ExecProcsync<MmaSearchResultObj<MmaCargoRecordWithMail>>(new CallSearchCargoProcObj() { OPTION = option });
+        return ApiResult.Success(ToSearchResult(result, MmaCargoCardObj.From))!;
     }
     #endregion
     #region combine
@@ -55,151 +47,110 @@ public partial class MmaCardController
     /// Only the items are converted; the total, page count and page number are copied unchanged
     /// from the source page.
     /// </summary>
-    MmaSearchResultObj<MmaCardSelectionItemObj<T>> ToSearchResult<T0, T>(MmaManagerVM.CardSelectionPage<T0> x, Func<T0, T> y)
+    MmaSearchResultObj<T> ToSearchResult<T0, T>(MmaSearchResultObj<T0> x, Func<T0, T> y)
         => new()
         {
-            Items = x.Items.Select(x => new MmaCardSelectionItemObj<T>
-            {
-                Item = y(x.card),
-                Title = x.title,
-            }).ToList(),
+            Items = x.Items.Select(y).ToList(),
             TotalCount = x.TotalCount,
             PageCount = x.PageCount,
             PageNumber = x.PageNumber,
         };
     #endregion
     #region create option
-    CargoSearchOption CreateOption(CargoFilter filter, MmaSearchRequestObj x)
-    {
-        var obj = Model.Project.Mma.CargoSearchOption.Create();
-        // Paging is set before the filter so the page size and number come from the request, not
-        // the filter.
-        obj.SetPage(x.PageNumber, x.Size);
-        obj.SetSearchText(x.SearchText);
-        obj.SetTags(x.SearchAllTags, x.TagIndexes);
-        obj.SetAreas(x.SearchAllAreas, x.PackingListAreas, x.MmaSearchAreaType, x.MmaStatus);
-        obj.SetClasses(x.SearchAllClasses, x.ClassIndexes);
-        obj.SetProperties(x.SearchAllProperties, x.Properties);
-        obj.SetSort(x.Sort);
-        obj.SetFilter(filter);
-        return obj;
-    }
+    /// <summary>The search as the card database's procedure takes it (JSON): the filter, the words, the flags and the page.</summary>
+    string CreateOption(CargoFilter filter, MmaSearchRequestObj x)
+        => Newtonsoft.Json.JsonConvert.SerializeObject(new { Filter = filter, x.Keyword, x.Starred, x.HasMemo, x.PageNumber, x.FetchCount });
     #endregion
     #endregion
     #region load
     async Task<ApiResult> LoadCargoFilter(ApiParams x)
     {
-        var index = ApiValueHelper.GetConvertedParam<int>(x)!;
+        var index = x.GetValueToObject<int>()!;
         var result = await LoadCargoFilterAsync(index);
-        return ApiResultHelper.Success(result);
+        return ApiResult.Success(result);
     }
 
     async Task<ApiResult> LoadCargoFilters(ApiParams x)
     {
         var nodes = await LoadFilterNodesAsync();
-        return ApiResultHelper.Success(nodes);
+        return ApiResult.Success(nodes);
     }
     #endregion
     #region edit
     async Task<ApiResult> CreateCargoFilter(ApiParams x)
     {
-        var parentIndex = ApiValueHelper.GetConvertedParam<int>(x)!;
+        var parentIndex = x.GetValueToObject<int>()!;
         var new_id = await CreateCargoFilterAsync(parentIndex);
-        return ApiResultHelper.Success(new_id);
+        return ApiResult.Success(new_id);
     }
 
     async Task<ApiResult> SaveCargoFilter(ApiParams x)
     {
-        var obj = ApiValueHelper.GetConvertedParam<MmaCargoFilterSaveRequestObj>(x)!;
-        // Comparing with true makes an unset usage flag count as off.
-        var useAlarm = Model.Project.Usage.UseAlarm == true;
-        var useLimit = Model.Project.Usage.UseLimit == true;
-        var option = Model.Project.Mma.CargoSearchOption.Create();
-        option.SetFilter(useAlarm, false);
-        option.SetMultiClassSearchMode(true, true);
-        option.SetMultiValueSearchMode(false, false, false, false);
-        var filter = new CargoFilter(null, useAlarm, useLimit);
-        // The option is configured and the first cargo page loaded before BeginEdit, which
-        // receives this same option.
-        await Model.Project.Mma.LoadCargoCardsFirstPageAsync(option, MmaPackingListModel.Cargo);
-        var editor = filter.BeginEdit(true, option);
-        editor.SetTagsSearchAll(obj.TagsSearchAll == true);
-        editor.SetTags(obj.TagIndexes!);
-        editor.SetAreas(obj.AreaType ?? MmaSearchAreaType.None);
-        editor.SetUserAreas(obj.Areas!);
-        editor.SetClassesSearchAll(obj.ClassesSearchAll == true);
-        editor.SetClasses(obj.ClassIndexes!);
-        // Null properties become an empty list, while tag, area and class lists are passed on as
-        // received.
-        editor.SetPropertyDetails(obj.Properties ?? new List<PropertyHistoryItem.PropertyDetail>());
-        editor.Apply();
-        // New filters always go under LastParentIndex; the index returned here is what the caller
-        // gets back.
-        var index = filter.Save(CargoFilter.LastParentIndex);
-        await SaveCargoFiltersAsync();
-        return ApiResultHelper.Success(index);
+        var obj = x.GetValueToObject<MmaSaveCargoFilterRequestObj>()!;
+        var filter = obj.Filter?.ToCargoFilter() ?? new CargoFilter();
+        filter.Name = obj.Name ?? filter.Name;
+        // A filter without an id is a new one (at the root); the id returned here is what the
+        // caller gets back.
+        var index = await SaveCargoFilterAsync(filter);
+        return ApiResult.Success(index);
     }
 
     async Task<ApiResult> RenameCargoFilter(ApiParams x)
     {
-        var arg = ApiValueHelper.GetConvertedParam<MmaCargoFilterRenameRequestObj>(x)!;
-        var index = arg.Index;
+        var arg = x.GetValueToObject<MmaFilterNameRequestObj>()!;
+        var index = arg.FilterId;
         var name = arg.Name!;
         await RenameCargoFilterAsync(index, name);
-        return ApiResultHelper.Success(true);
+        return ApiResult.Success(true);
     }
 
     async Task<ApiResult> DeleteCargoFilter(ApiParams x)
     {
-        var index = ApiValueHelper.GetConvertedParam<int>(x)!;
-        DeleteCargoFilter(index);
-        await SaveCargoFiltersAsync();
-        return ApiResultHelper.Success(true);
+        var index = x.GetValueToObject<int>()!;
+        await DeleteCargoFilterAsync(index);
+        return ApiResult.Success(true);
     }
 
     async Task<ApiResult> MoveCargoFilter(ApiParams x)
     {
-        var obj = ApiValueHelper.GetConvertedParam<MmaCargoFilterMoveRequestObj>(x)!;
-        // The row handle is looked up from the same target parent index passed alongside it.
-        MoveCargoFilter(obj.SourceIndex, obj.TargetParentIndex, TryGetRowHandle(obj.TargetParentIndex), obj.TargetInsertIndex, true);
-        await SaveCargoFiltersAsync();
-        return ApiResultHelper.Success(true);
+        var obj = x.GetValueToObject<MmaMoveFilterRequestObj>()!;
+        // The target is the filter's new parent (none: the root); the tree keeps no order among a
+        // parent's filters, so InsertBefore has nothing to place.
+        await MoveCargoFilterAsync(obj.FilterId, obj.TargetFilterId);
+        return ApiResult.Success(true);
     }
     #endregion
     #endregion
     #region control
     async Task<ApiResult> SetCargoFilterUseAlarm(ApiParams x)
     {
-        var obj = ApiValueHelper.GetConvertedParam<MmaCargoFilterAlarmRequestObj>(x)!;
-        // A missing Index switches the alarm on the LastParentIndex node.
-        var index = obj.Index ?? CargoFilter.LastParentIndex;
+        var obj = x.GetValueToObject<MmaFilterAlarmRequestObj>()!;
+        var index = obj.FilterId;
         var useAlarm = obj.UseAlarm is true;
-        SetCargoFilterNodeUseAlarm(index, useAlarm);
-        // This persists through Save rather than SaveCargoFiltersAsync, unlike the other filter
-        // edits.
-        await Save();
-        return ApiResultHelper.Success();
+        await SetCargoFilterNodeUseAlarm(index, useAlarm);
+        return ApiResult.Success();
     }
     #endregion
     #region data
     async Task<ApiResult> GetCargoCardItem(ApiParams x)
     {
-        var index = ApiValueHelper.GetConvertedParam<int>(x)!;
-        var card = await Model.Project.Mma.TryGetCargoCardAsync(index);
+        var index = x.GetValueToObject<int>()!;
+        var card = await MmaManager.Manager.Service.GetCardAsync<MmaCargoRecordWithMail>(CargoKey, index);
         // A missing card is still a success whose value is false, so the client must check the
         // value's type, not the success flag.
         if (card == null)
-            return ApiResultHelper.Success(false);
-        var result = card.AsMmaCargoCardItemObj(LoadFilterHint);
-        return ApiResultHelper.Success(result);
+            return ApiResult.Success(false);
+        var result = MmaCargoCardObj.From(card);
+        return ApiResult.Success(result);
     }
 
     async Task<ApiResult> ClearCargoNewCard(ApiParams x)
     {
-        // The index is nullable and a null is passed through unchanged to ClearCargoNewCardAsync.
-        var index = ApiValueHelper.GetConvertedParam<int?>(x);
+        // The index is nullable and a null (all cargo cards) is passed through unchanged to
+        // ClearCargoNewCardAsync.
+        var index = x.GetValueToObject<int?>();
         await ClearCargoNewCardAsync(index);
-        return ApiResultHelper.Success();
+        return ApiResult.Success();
     }
     #endregion
     #endregion

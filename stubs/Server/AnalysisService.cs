@@ -22,10 +22,10 @@ namespace LanvaNo.StubServer
             {
                 ["Tonnage"] = new List<JObject>(), ["Cargo"] = new List<JObject>(), ["Tc"] = new List<JObject>(),
             };
-            /// <summary>The filter trees by kind ("Tc", "Tonnage", "TonnageRanking"); a filter's ParentId names its parent.</summary>
+            /// <summary>The filter trees by kind ("Tc", "Tonnage", "TonnageRanking", "Cargo"); a filter's ParentId names its parent.</summary>
             public readonly Dictionary<string, List<JObject>> Filters = new Dictionary<string, List<JObject>>
             {
-                ["Tc"] = new List<JObject>(), ["Tonnage"] = new List<JObject>(), ["TonnageRanking"] = new List<JObject>(),
+                ["Tc"] = new List<JObject>(), ["Tonnage"] = new List<JObject>(), ["TonnageRanking"] = new List<JObject>(), ["Cargo"] = new List<JObject>(),
             };
             public readonly List<JObject> AisVessels = new List<JObject>();
         }
@@ -247,12 +247,12 @@ namespace LanvaNo.StubServer
         #region the card database's procedures
 
         /// <summary>The tables of the filter trees, as the procedures name them.</summary>
-        private static readonly Dictionary<string, string> FilterTables = new Dictionary<string, string> { ["MST_FLT"] = "Tc", ["MST_TON_FLT"] = "Tonnage" };
+        private static readonly Dictionary<string, string> FilterTables = new Dictionary<string, string> { ["MST_FLT"] = "Tc", ["MST_TON_FLT"] = "Tonnage", ["MST_CRG_FLT"] = "Cargo" };
 
         private static object RunProcedure(AnalysisState state, string name, JObject p)
         {
-            // The filter procedures are the same for each kind of filter: Call{Tc|Tonnage|TonnageRanking}{step}.
-            var kind = Regex.Match(name ?? string.Empty, "^Call(Tc|TonnageRanking|Tonnage)(?=InsertFilter|UpdateFilter|DeleteFilter|MoveFilter|ClearIntakeNewCard|GetFilter)").Groups[1].Value;
+            // The filter procedures are the same for each kind of filter: Call{Tc|Tonnage|TonnageRanking|Cargo}{step}.
+            var kind = Regex.Match(name ?? string.Empty, "^Call(Tc|TonnageRanking|Tonnage|Cargo)(?=InsertFilter|UpdateFilter|DeleteFilter|MoveFilter|ClearIntakeNewCard|GetFilter)").Groups[1].Value;
             var step = kind.Length > 0 ? "Call" + name.Substring(4 + kind.Length) : name;
             var filters = kind.Length > 0 ? state.Filters[kind] : null;
             var tc = state.Cards["Tc"];
@@ -339,7 +339,9 @@ namespace LanvaNo.StubServer
                     var admitted = Filter(p["UID_FLT"]);
                     return new { Res = tc.RemoveAll(c => AdmitsTc(admitted, c)) };
                 default:
-                    throw new ArgumentException("Unknown procedure: " + name);
+                    object answer = null;
+                    RunCargoProcedure(state, name, p, ref answer);
+                    return answer ?? throw new ArgumentException("Unknown procedure: " + name);
             }
         }
 
