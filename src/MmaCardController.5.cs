@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using LanvaNo;
+using LanvaNo.Mma.Records.Cargo;
 using LanvaNo.Mma.Records.Tonnage;
+using LanvaNo.Types.Mma.Ranking;
+using LanvaNo.ViewModel.Area;
+using LanvaNo.ViewModel.Mma;
 using LanvaNo.Web.Apps.Mma;
-using Jaldevo.App;
 using Jaldevo.App.Web;
 
 public partial class MmaCardController
@@ -15,63 +17,46 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            // The cast fails with an exception if the incoming parameters are not a matched search
-            // request.
-            MmaSearchRequestObj req = BuildSearchRequest((MmaMatchedSearchRequestObj)apiParams);
-            MmaMatchedSearchResultObj res = new MmaMatchedSearchResultObj();
+            MmaMatchedSearchRequestObj req = apiParams.ParseFirstParameter<MmaMatchedSearchRequestObj>();
 
-            var rows = MmaMatchedTcOrderCards.Search(req);
+            var rows = await MatchedTonnage(req);
             var cards = BuildTonnageCardsById(rows);
 
-            res.TonnageCards = cards;
-
-            return Wrap(res);
+            return Wrap(cards.Values.ToList());
         });
     }
 
-    /// <summary>
-    /// Copies only the fields the search uses; list fields such as SearchStrings and DateRanges are
-    /// shared with the incoming filter, not cloned.
-    /// </summary>
-    private MmaSearchRequestObj BuildSearchRequest(MmaMatchedSearchRequestObj filter)
-    {
-        MmaSearchRequestObj items = new MmaSearchRequestObj();
+    /// <summary>The tonnage cards that fit the request's cargo card within its DWT and date ranges.</summary>
+    private Task<List<MmaTonnageRecordWithMail>> MatchedTonnage(MmaMatchedSearchRequestObj filter)
+        => MmaManager.Manager.Service.MatchAsync<MmaTonnageRecordWithMail>(CargoKey, filter.CardId.Value, TonnageKey, filter.DwtOrQuantityRange, filter.DateRange);
 
-        items.CpID = filter.CpID; 
-        items.State = filter.State;
-        items.Target = filter.Target;
-        items.SearchStrings = filter.SearchStrings;
-        items.DateRanges = filter.DateRanges;
-        items.Conditions = filter.Conditions;
+    /// <summary>The voyage of the request's cargo card.</summary>
+    private async Task<MmaManagerVM.RankingVoyage> CargoVoyage(MmaMatchedSearchRequestObj filter)
+        => MmaManagerVM.RankingVoyage.From(await MmaManager.Manager.Service.GetCardAsync<MmaCargoRecordWithMail>(CargoKey, filter.CardId.Value));
 
-        return items;
-    }
+    /// <summary>The ports whose positions the ranking measures between.</summary>
+    private static AreaManagerVM Areas => ViewModelLocator.Instance.AreaManagerVM;
 
-    // 데이터는 의미가 없으나 상태만 체크하는 용도
-    private MmaSearchResultObj<T> CreateEmptySearchResult<T>()
-    {
-        // Page number and page count of zero mark the result as a status-only reply with no data.
-        return new MmaSearchResultObj<T>() { PageNumber = 0, PageCount = 0 };
-    }
+    private static ApiResult Wrap(object data) => Result(data);
 
     private ApiResult GetRankingRouteOptions (ApiParams apiParams)
     {
-        // Route options are kept per Cp preference, so reading and saving always go through the
-        // same CpPref(mmaState) entry.
-        MmaSaveRankingRouteOptionsRequestObj res = MmaTonnageRankingRoute.CpPref(mmaState).RouteOptionsObj;
+        // Route options are kept on the analysis, so reading and saving always go through the
+        // same entry.
+        MmaSaveRankingRouteOptionsRequestObj res = new MmaSaveRankingRouteOptionsRequestObj { RouteOptions = MmaManager.RankingRouteOptions };
 
         return Wrap(res);
     }
 
     private ApiResult SaveRankingRouteOptions (ApiParams apiParams)
     {
-        MmaSaveRankingRouteOptionsRequestObj param = (MmaSaveRankingRouteOptionsRequestObj)apiParams;
+        MmaSaveRankingRouteOptionsRequestObj param = apiParams.ParseFirstParameter<MmaSaveRankingRouteOptionsRequestObj>();
 
-        // The request object itself is stored as the saved options and is handed back unchanged by
+        // The request's options are stored as they are and are handed back unchanged by
         // GetRankingRouteOptions.
-        MmaTonnageRankingRoute.CpPref(mmaState).RouteOptionsObj = param;
+        MmaManager.RankingRouteOptions = param.RouteOptions;
 
-        return Result();
+        return Result(null);
     }
 
     /// <summary>
@@ -83,11 +68,10 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            var param = (MmaRequestWithMessage)apiParams;
+            var param = apiParams.ParseFirstParameter<MmaRankingRequestObj>();
 
-            // The check always answers with the empty status result; the message in the parameters
-            // is not read.
-            MmaSearchResultObj<object> result = CreateEmptySearchResult<object>();
+            // The check answers why the cargo card's voyage ranks no tonnage, or no reason.
+            MmaRankingBlockCheckObj result = new MmaRankingBlockCheckObj { BlockReason = MmaManager.GetRankingBlockReason(await CargoVoyage(param), Areas) };
 
             return Wrap(result);
         });
@@ -102,25 +86,21 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaRankingRequestObj param = apiParams.ParseFirstParameter<MmaRankingRequestObj>();
 
-            MmaTonnageRankingResultObj res = new MmaTonnageRankingResultObj();
+            MmaRankingResultObj res = new MmaRankingResultObj();
+            var voyage = await CargoVoyage(param);
 
-
-            // When the target is the ranking itself and no log connection string is set, an empty
-            // result is returned with no cards and no error, so the caller cannot tell this case
-            // from a ranking that found nothing.
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
+            // When the voyage can't rank (its block reason, which the check answers), an empty
+            // result is returned with no cards.
+            if (MmaManager.GetRankingBlockReason(voyage, Areas) != null)
             {
                 return Wrap(res);
             }
 
-            // WithTcID and TcID are passed through unchanged; which single card they add or keep
-            // is decided inside MakeTonnageCardsFull.
-            res.TonnageCards = MakeTonnageCardsFull(param.WithTcID, param.TcID).TonnageCards;
-            // The error is read from the static ranking state after the cards are built, so it
-            // reflects this run only if no other ranking runs in between.
-            res.Error = MmaTonnageRanking.Error;
+            // The matched tonnage cards are ranked against the cargo card's voyage.
+            var rows = await MatchedTonnage(param);
+            res = MmaRankingResultObj.From(MmaManager.RankTonnage(voyage, rows, Areas), BuildTonnageCardsById(rows), new List<string>());
 
             return Wrap(res);
         });
@@ -136,9 +116,9 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            var param = (MmaRequestWithMessage)apiParams;
+            var param = apiParams.ParseFirstParameter<MmaTonnageRankingFilterRequestObj>();
 
-            MmaSearchResultObj<object> result = CreateEmptySearchResult<object>();
+            MmaRankingBlockCheckObj result = new MmaRankingBlockCheckObj { BlockReason = MmaManager.GetRankingBlockReason(MmaManagerVM.RankingVoyage.From(param.Filter.ToRankingFilter()), Areas) };
 
             return Wrap(result);
         });
@@ -153,21 +133,21 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaTonnageRankingFilterRunRequestObj param = apiParams.ParseFirstParameter<MmaTonnageRankingFilterRunRequestObj>();
 
-            MmaTonnageRankingFilterResultObj res = new MmaTonnageRankingFilterResultObj();
+            MmaRankingResultObj res = new MmaRankingResultObj();
+            var filter = param.Filter.ToRankingFilter();
+            var voyage = MmaManagerVM.RankingVoyage.From(filter);
 
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
+            if (MmaManager.GetRankingBlockReason(voyage, Areas) != null)
             {
                 return Wrap(res);
             }
 
-            res.TonnageCards = MakeTonnageCardsFull(param.WithTcID, param.TcID).TonnageCards;
-            // The filter is built from the same request after the cards, so both parts of the
-            // result come from one parameter set.
-            res.Filter = MakeTonnageFilterFull(param);
-
-            res.Error = MmaTonnageRankingFilter.Error;
+            // The cards are the ones the filter admits, ranked against the filter's own voyage, so
+            // both parts of the result come from one parameter set.
+            var rows = await MmaManager.GetRankingFilterTonnageCards(filter, param.Starred, param.HasMemo);
+            res = MmaRankingResultObj.From(MmaManager.RankTonnage(voyage, rows, Areas), BuildTonnageCardsById(rows), new List<string>());
 
             return Wrap(res);
         });
@@ -182,33 +162,11 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaRankingCardRequestObj param = apiParams.ParseFirstParameter<MmaRankingCardRequestObj>();
 
-            MmaTonnageRankingSingleCardResultObj res = new MmaTonnageRankingSingleCardResultObj();
-
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
-            {
-                return Wrap(res);
-            }
-
-            MmaTonnageRankingError err;
-
-            // On success the card is written straight into the result field through the out
-            // argument, and the result goes back with IsRealError left false.
-            if (MmaTonnageRanking.RecalculateCard(out res.TonnageCard, out err, param.TcID))
-            {
-                return Wrap(res);
-            }
-
-            // Only RealError sets the flag; every other error kind still returns an empty card,
-            // with the flag false, so the caller can treat those as soft failures.
-            res.IsRealError = err == MmaTonnageRankingError.RealError;
-
-            // Every failure is logged with its error kind before returning, including the ones
-            // that are not real errors.
-            CpMmaLogger.WriteCpLog((CpMma)this.mmaState.CpVar, $"[MAKE TONNAGE RANKING CARD] Failed / {err}");
-
-            return Wrap(res);
+            // The card is ranked again among the request's ranked cards, against the cargo card's
+            // voyage; a card that can't be ranked comes back as unavailable, with its reasons.
+            return await RankCard(await CargoVoyage(param), param.RankPositions, param.TonnageCardId);
         });
     }
 
@@ -221,29 +179,11 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaTonnageRankingFilterCardRequestObj param = apiParams.ParseFirstParameter<MmaTonnageRankingFilterCardRequestObj>();
 
-            MmaTonnageRankingFilterSingleCardResultObj res = new MmaTonnageRankingFilterSingleCardResultObj();
-
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
-            {
-                return Wrap(res);
-            }
-
-            MmaTonnageRankingError err;
-
-            // Unlike the plain ranking, the filter recalculation needs the current Cp object, its
-            // name and the request filter, because the filter ranking does not keep them itself.
-            if (MmaTonnageRankingFilter.RecalculateCard(out res.TonnageCard, out err, (CpMma)mmaState.CpVar, mmaState.CpVarName, param.TcID, param.Filter))
-            {
-                return Wrap(res);
-            }
-
-            res.IsRealError = err == MmaTonnageRankingError.RealError;
-
-            CpMmaLogger.WriteCpLog((CpMma)this.mmaState.CpVar, $"[MAKE TONNAGE RANKING CARD] Failed / {err}");
-
-            return Wrap(res);
+            // Unlike the plain ranking, the filter recalculation needs the request filter, because
+            // the filter ranking does not keep it itself.
+            return await RankCard(MmaManagerVM.RankingVoyage.From(param.Filter.ToRankingFilter()), param.RankPositions, param.TonnageCardId);
         });
     }
 
@@ -251,27 +191,9 @@ public partial class MmaCardController
     { 
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaRankingCardRequestObj param = apiParams.ParseFirstParameter<MmaRankingCardRequestObj>();
 
-            MmaTonnageRankingSingleCardResultObj res = new MmaTonnageRankingSingleCardResultObj();
-
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
-            {
-                return Wrap(res);
-            }
-
-            MmaTonnageRankingError err;
-
-            if (MmaTonnageRanking.GetCard(out res.TonnageCard, out err, param.TcID))
-            {
-                return Wrap(res);
-            }
-
-            res.IsRealError = err == MmaTonnageRankingError.RealError;
-
-            CpMmaLogger.WriteCpLog((CpMma)this.mmaState.CpVar, $"[MAKE TONNAGE RANKING CARD] Failed / {err}");
-
-            return Wrap(res);
+            return await RankCard(await CargoVoyage(param), param.RankPositions, param.TonnageCardId);
         });
     }
 
@@ -279,29 +201,9 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageRankingRequestObj param = (MmaTonnageRankingRequestObj)apiParams;
+            MmaTonnageRankingFilterCardRequestObj param = apiParams.ParseFirstParameter<MmaTonnageRankingFilterCardRequestObj>();
 
-            MmaTonnageRankingFilterSingleCardResultObj res = new MmaTonnageRankingFilterSingleCardResultObj();
-
-            if (param.Target == MmaSearchTarget.TonnageRanking && string.IsNullOrWhiteSpace(this.mmaState.CpLogCON))
-            {
-                return Wrap(res);
-            }
-
-            MmaTonnageRankingError err;
-
-            // The request filter is cast to the log-filter variant, so a filter of any other
-            // concrete type throws here and fails the whole call.
-            if (MmaTonnageRankingFilter.GetCard(out res.TonnageCard, (CpMma)this.mmaState.CpVar, mmaState.CpVarName, out err, (MmaTonnageRankingFilterWithLogFilters)param.Filter, param.TcID))
-            {
-                return Wrap(res);
-            }
-
-            res.IsRealError = err == MmaTonnageRankingError.RealError;
-
-            CpMmaLogger.WriteCpLog((CpMma)this.mmaState.CpVar, $"[MAKE TONNAGE RANKING CARD] Failed / {err}");
-
-            return Wrap(res);
+            return await RankCard(MmaManagerVM.RankingVoyage.From(param.Filter.ToRankingFilter()), param.RankPositions, param.TonnageCardId);
         });
 
 
@@ -318,23 +220,29 @@ public partial class MmaCardController
 
     private Dictionary<int, MmaTonnageCardObj> BuildTonnageCardsById(List<MmaTonnageRecordWithMail> rows)
     {
-        // ToDictionary throws on a repeated TcID, so the search rows must hold each vessel card at
+        // ToDictionary throws on a repeated Id, so the search rows must hold each vessel card at
         // most once; an empty row list gives an empty dictionary.
-        return rows.ToDictionary(x => x.TcID, MmaTonnageCardObj.From);
+        return rows.ToDictionary(x => x.Id, MmaTonnageCardObj.From);
+    }
+
+    /// <summary>The card ranked among the ranked cards (its own place, or why it can't be ranked) against the voyage.</summary>
+    private async Task<ApiResult> RankCard(MmaManagerVM.RankingVoyage voyage, List<RankPosition> positions, int? cardId)
+    {
+        var rows = new List<MmaTonnageRecordWithMail>();
+        foreach (var id in (positions ?? new List<RankPosition>()).Select(p => p.CardId).Append(cardId.Value).Distinct())
+            rows.Add(await MmaManager.Manager.Service.GetCardAsync<MmaTonnageRecordWithMail>(TonnageKey, id) ?? throw new InvalidOperationException("The card no longer exists."));
+        var recalculation = MmaManager.RecalculateRankingCard(voyage, rows, cardId.Value, Areas);
+        return Wrap(MmaRankingCardRecalculationObj.From(recalculation, BuildTonnageCardsById(rows)[cardId.Value], new List<string>()));
     }
 
     private async Task<ApiResult> LoadTcFilter(ApiParams apiParams)
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageFilterSingleCardRequestObj param = (MmaTonnageFilterSingleCardRequestObj)apiParams;
+            MmaFilterRequestObj param = apiParams.ParseFirstParameter<MmaFilterRequestObj>();
 
-            MmaTonnageFilterSingleCardResultObj res = new MmaTonnageFilterSingleCardResultObj();
-
-            // The filter is looked up by TcID alone, without the card's own settings.
-            res.Filter = MmaTonnageCardFilter.SearchWithOutCardSettingTonnageFilter((CpMma)this.mmaState.CpVar, param.TcID).Filter;
-
-            return Wrap(res);
+            // The filter is looked up by its id alone.
+            return NewApiResult().SetData("filter", MmaTonnageFilterObj.From(await MmaManager.GetMmaTonnageFilter(param.FilterId.Value)));
         });
     }
 
@@ -342,11 +250,7 @@ public partial class MmaCardController
     {
         return await RunAsyncOperation(async () =>
         {
-            MmaTonnageFilterMultipleCardResultObj res = new MmaTonnageFilterMultipleCardResultObj();
-
-            res.Filters = MmaTonnageCardFilter.LoadTonnageFilters((CpMma)this.mmaState.CpVar).Filters;
-
-            return Wrap(res);
+            return NewApiResult().SetData("filters", (await MmaManager.GetAllMmaTonnageFilter()).Select(MmaTonnageFilterObj.From).ToList());
         });
     }
 }

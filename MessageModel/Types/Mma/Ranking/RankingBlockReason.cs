@@ -2,7 +2,8 @@ namespace LanvaNo.Types.Mma.Ranking
 {
     /// <summary>
     /// Why a tonnage card cannot be ranked against a cargo voyage: a value the ranking needs is
-    /// missing, or the vessel cannot make the voyage.
+    /// missing, or the vessel cannot make the voyage; or why the voyage ranks no card (its
+    /// loading port's position or its laycan missing).
     /// </summary>
     public enum RankingBlockReason
     {
@@ -12,5 +13,7 @@ namespace LanvaNo.Types.Mma.Ranking
         NoSpeedAndConsumption,
         InsufficientDwt,
         CannotMeetLaycan,
+        NoLoadingPort,
+        NoLaycan,
     }
 }
