@@ -69,16 +69,4 @@ public partial class MmaCardController
 		return cards.ToApiResult();
 	}
 
-	private async Task<ApiResult> CheckRankingBlock(ApiParams parameters)
-	{
-		MmaMatchedSearchRequestObj request = parameters.Convert<MmaMatchedSearchRequestObj>();
-		MmaManagerVM manager = Manager;
-		// The reason is nullable and is passed to the client unchanged, so a null result also
-		// reaches the client as an empty block reason.
-		RankingBlockReason? reason = await manager.CanRankMatched(request.SearchText, request.CardId.Value, request.VesselSize, request.VesselType, request.Capabilities, request.CardType, request.Sorting);
-		return new MmaRankingBlockCheckObj
-		{
-			blockReason = reason
-		}.ToApiResult();
-	}
 }

@@ -16,16 +16,6 @@ using System.Threading.Tasks;
 
 public partial class MmaCardController
 {
-    public async Task<ApiResult> SaveTonnageRankingFilter(ApiParams apiParams)
-    {
-        var request = apiParams.GetRequest<MmaSaveTonnageRankingFilterRequestObj>();
-
-        // The request filter is converted before saving; a request without Filter fails here.
-        await ManagerVM.SaveTonnageRankingFilter(request.Filter.ToFilter());
-
-        return ApiResult.CreateSuccessResult();
-    }
-
     /// <summary>
     /// Builds the search option from both the filter and the request, then maps each cargo record
     /// to a card object; SearchText is echoed back from the page result.

@@ -5,6 +5,8 @@ using LanvaNo.Types.Area;
 using LanvaNo.Types.Mma;
 using LanvaNo.Types.Mma.Ranking;
 using LanvaNo.ViewModel.Area;
+using LanvaNo.Types;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,6 +118,58 @@ namespace LanvaNo.ViewModel.Mma
                 && (string.IsNullOrEmpty(filter.MailAccountSid) || c.MailAccountSid == filter.MailAccountSid)
                 && (filter.SentWithin == null || c.Sent >= DateTime.Now.AddDays(-filter.SentWithin.Value))
                 && (!starred || c.Starred) && (!hasMemo || !string.IsNullOrEmpty(c.Memo))).ToList();
+
+        /// <summary>The tonnage cards of a ranking's page, in rank order (the cards that can't be ranked after them).</summary>
+        public class RankingTonnagePage
+        {
+            public List<MmaTonnageRecordWithMail> Table { get; set; } = new List<MmaTonnageRecordWithMail>();
+        }
+
+        /// <summary>Where the last ranking page stands: its number, the pages and the cards.</summary>
+        public class RankingPageParam
+        {
+            public int PageNumber { get; set; }
+            public int PageCount { get; set; }
+            public int TotalCount { get; set; }
+        }
+
+        /// <summary>The paging of the last ranking page loaded.</summary>
+        public RankingPageParam PageParam { get; private set; } = new RankingPageParam();
+
+        /// <summary>The saved ranking filter's cards ranked against its voyage, and a page of them (pages count from 1; no page size: all).</summary>
+        public async Task<(RankingResult, RankingTonnagePage)> LoadSearchByRankingCardViewMail(int filterId, int pageNumber, int fetchCount, AreaManagerVM areas)
+            => await LoadRankingPage(await GetMmaTonnageRankingFilter(filterId), pageNumber, fetchCount, areas);
+
+        /// <summary>As LoadSearchByRankingCardViewMail, for a ranking filter that the page sends (its JSON) and that isn't saved.</summary>
+        public Task<(RankingResult, RankingTonnagePage)> LoadSearchByTonnageRankingCardViewMail(string filterData, int pageNumber, int fetchCount, AreaManagerVM areas)
+            => LoadRankingPage(JsonConvert.DeserializeObject<MmaTonnageRankingFilter>(filterData), pageNumber, fetchCount, areas);
+
+        private async Task<(RankingResult, RankingTonnagePage)> LoadRankingPage(MmaTonnageRankingFilter filter, int pageNumber, int fetchCount, AreaManagerVM areas)
+        {
+            var cards = await GetRankingFilterTonnageCards(filter, false, false);
+            var ranking = RankTonnage(RankingVoyage.From(filter), cards, areas);
+            var order = ranking.Ranked.Select(r => r.CardId).Concat(ranking.Unavailable.Select(u => u.CardId)).ToList();
+            var size = fetchCount > 0 ? fetchCount : Math.Max(order.Count, 1);
+            PageParam = new RankingPageParam { PageNumber = Math.Max(pageNumber, 1), PageCount = (order.Count + size - 1) / size, TotalCount = order.Count };
+            var page = order.Skip((PageParam.PageNumber - 1) * size).Take(size).Select(id => cards.First(c => c.Id == id)).ToList();
+            return (ranking, new RankingTonnagePage { Table = page });
+        }
+
+        /// <summary>The ranking's places of the page's cards, by rank (highest first when descending), and why the others can't be ranked.</summary>
+        public Task<RankingResult> RecalculateMoveFilterCardSorting(string orderDirection, RankingResult ranking, RankingTonnagePage page)
+        {
+            var ids = page.Table.Select(c => c.Id).ToList();
+            var ranked = ranking.Ranked.Where(r => ids.Contains(r.CardId)).OrderBy(r => r.Rank).ToList();
+            if (string.Equals(orderDirection, "Descending", StringComparison.OrdinalIgnoreCase))
+                ranked.Reverse();
+            return Task.FromResult(new RankingResult { AppliedRoutePorts = ranking.AppliedRoutePorts, Ranked = ranked, Unavailable = ranking.Unavailable.Where(u => ids.Contains(u.CardId)).ToList() });
+        }
+
+        /// <summary>Saves the ranking filter: a new one without an id, else the one of that id (the card database's procedures).</summary>
+        public async Task<MmaTonnageRankingFilter> SaveTonnageRankingFilter(MmaTonnageRankingFilter filter)
+            => (await JaldevoDb.ExecProcsync<CallFilterObj<MmaTonnageRankingFilter>>(filter.Id == null
+                ? new CallTonnageRankingInsertFilterProcObj { UID_PERSON = MessageCore.User.Current?.UserLoginID, FILTER = JsonConvert.SerializeObject(filter) }
+                : new CallTonnageRankingUpdateFilterProcObj { UID_FLT = filter.Id, FILTER = JsonConvert.SerializeObject(filter) })).Res;
 
         /// <summary>A port's position: by its id among the areas' ports, else by its name.</summary>
         private static GeoPoint PositionOf(AreaItem area, AreaManagerVM areas)

@@ -69,5 +69,22 @@ namespace LanvaNo.Tests
             Assert.Equal(RankingBlockReason.NoLaycan, check["BlockReason"].ToObject<RankingBlockReason>());
             Assert.Empty((JArray)(await Ok("runTonnageRankingFilter", new { Filter = filter }))["Ranked"]);
         }
+
+        [Fact]
+        public async Task ASavedRankingFilter_ListsItsRankedCards_APageAtATime()
+        {
+            var jebelAli = await Vessel("MV GOLDEN BAY 61,000 DWT open Jebel Ali 2026-12-18", 12);
+            await Vessel("MV OCEAN STAR 58,000 DWT open Hong Kong 2026-12-20", 12);
+            var saved = await Ok("saveTonnageRankingFilter", new { Filter = new
+            {
+                Name = "Singapore coal", LayDay = new DateTime(2026, 12, 24), CancelDay = new DateTime(2026, 12, 31),
+                LoadingPort = new[] { new { Type = "Port", Id = 10, Name = "Singapore" } },
+            } });
+
+            var page = await Ok("getRankingCardListUsingFilter", new { FilterType = "TonnageRanking", FilterId = (int)saved["Id"], PageNumber = 2, FetchCount = 1 });
+
+            Assert.Equal(jebelAli, (int)page["table"].Single()["Id"]);
+            Assert.Equal((2, 2), ((int)page["rankingCardRecalculateResult"]["Ranked"].Single()["Rank"], (int)page["pageParam"]["PageCount"]));
+        }
     }
 }
