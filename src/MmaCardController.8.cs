@@ -66,32 +66,12 @@ public partial class MmaCardController
         return await _controller.GetTonnageCardContent(p);
     }
 
-    private async Task<ApiResult> GetTonnageCardDetails(ApiParams p)
-    {
-        return await _controller.GetTonnageCardDetails(p);
-    }
-
     private List<(int ConditionId, bool IsExcude, TonnageThreadCriteria? Criteria)> BuildThreadCriteria(
         List<MmaCardRefObj> thread)
     {
         // Keeps the thread's order, one tuple per card reference; an empty thread gives an empty
         // list.
         return thread.Select(t => (t.FilterId, t.IsExclude, t.Criteria)).ToList();
-    }
-
-    private async Task<ApiResult> SetTonnageCardRead(ApiParams p)
-    {
-        return await _controller.SetTonnageCardRead(p);
-    }
-
-    private async Task<ApiResult> SetTonnageCardStarred(ApiParams p)
-    {
-        return await _controller.SetTonnageCardStarred(p);
-    }
-
-    private async Task<ApiResult> SetTonnageCardMemo(ApiParams p)
-    {
-        return await _controller.SetTonnageCardMemo(p);
     }
 
     private async Task<ApiResult> SetTonnageCardsDeleted(ApiParams p)

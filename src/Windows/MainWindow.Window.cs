@@ -113,14 +113,15 @@ namespace LanvaNo.Windows
         }
 
         /// <summary>
-        /// The tabs' controls, made once here. The mail, mail analysis, project and circulation
-        /// controls join as their areas come into the build: each adds its line in this block.
+        /// The tabs' controls, made once here: the mail, mail analysis, project and circulation
+        /// controls, and those of CreateBuiltTabControls.
         /// </summary>
         private void CreateTabControls()
         {
             TiMail.Content = mailControl = new LanvaNo.Controls.Mail.MailControl { DataContext = viewModel.MailVM, CirculationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM };
             CreateBuiltTabControls();
             GetMmaControl();
+            TiProject.Content = CreateProjectTab();
             TiCirculation.Content = CreateCirculationTab();
         }
 
