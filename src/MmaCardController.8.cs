@@ -127,15 +127,5 @@ public partial class MmaCardController
         return await _controller.DeleteTonnageCardsFromFilter(p);
     }
 
-    private async Task<ApiResult> LoadTonnageRankingFilter(ApiParams p)
-    {
-        return await _controller.LoadTonnageRankingFilter(p);
-    }
-
-    private async Task<ApiResult> LoadTonnageRankingFilters(ApiParams p)
-    {
-        return await _controller.LoadTonnageRankingFilters(p);
-    }
-
     #endregion
 }

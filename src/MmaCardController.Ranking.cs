@@ -6,8 +6,8 @@ using LanvaNo.Web.Apps.Mma;
 using Newtonsoft.Json;
 
 // The ranking's pages (a saved or sent ranking filter's ranked cards, a page of them), the ranking
-// filter saved, and the cargo card's block check: the handlers moved here from
-// MmaCardController.16, .18 and .11 (which stay out of the build, written against other models).
+// filters saved and loaded, and the cargo card's block check: the handlers moved here from
+// MmaCardController.16, .18, .8 and .11 (which stay out of the build, written against other models).
 public partial class MmaCardController
 {
     public async Task<ApiResult> GetRankingCardListUsingFilter(ApiParams request)
@@ -73,5 +73,15 @@ public partial class MmaCardController
         {
             BlockReason = reason
         });
+    }
+
+    private async Task<ApiResult> LoadTonnageRankingFilter(ApiParams p)
+    {
+        return await _controller.LoadTonnageRankingFilter(p);
+    }
+
+    private async Task<ApiResult> LoadTonnageRankingFilters(ApiParams p)
+    {
+        return await _controller.LoadTonnageRankingFilters(p);
     }
 }

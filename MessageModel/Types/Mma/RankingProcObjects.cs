@@ -13,4 +13,8 @@ namespace LanvaNo.Types.Mma
         public int? UID_FLT { get; set; }
         public string FILTER { get; set; }
     }
+
+    public class CallTonnageRankingGetFiltersProcObj
+    {
+    }
 }

@@ -80,6 +80,7 @@ namespace LanvaNo.Tests
                 Name = "Singapore coal", LayDay = new DateTime(2026, 12, 24), CancelDay = new DateTime(2026, 12, 31),
                 LoadingPort = new[] { new { Type = "Port", Id = 10, Name = "Singapore" } },
             } });
+            Assert.Equal("Singapore coal", (string)((JArray)(await Ok("loadTonnageRankingFilters", new { }))["filters"]).Single()["Name"]);
 
             var page = await Ok("getRankingCardListUsingFilter", new { FilterType = "TonnageRanking", FilterId = (int)saved["Id"], PageNumber = 2, FetchCount = 1 });
 
