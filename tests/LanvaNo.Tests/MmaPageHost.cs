@@ -43,3 +43,42 @@ namespace LanvaNo.Tests
         public LanvaNo.ViewModel.SignInVM SignInVM => null;
     }
 }
+
+namespace LanvaNo.Tests
+{
+    using Jaldevo.App.Web;
+    using LanvaNo.ViewModel.Mma;
+    using Newtonsoft.Json.Linq;
+    using System.Threading.Tasks;
+    using Xunit;
+
+    /// <summary>
+    /// A signed-in user with a fresh analysis (the master view model that the MMA page's handler
+    /// finds), and the page's requests sent to MmaCardController.Run as the page sends them.
+    /// </summary>
+    public abstract class MmaPageTests : IClassFixture<ServerFixture>
+    {
+        protected readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
+        protected readonly MmaCardController controller = new MmaCardController();
+
+        protected MmaPageTests(ServerFixture server)
+        {
+            server.NewProfile();
+            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
+            ViewModelSource.SetMasterViewModel(viewModel);
+        }
+
+        protected async Task<JObject> Send(string action, object data)
+        {
+            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = data == null ? null : JToken.FromObject(data) };
+            return JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
+        }
+
+        protected async Task<JToken> Ok(string action, object data = null)
+        {
+            var answer = await Send(action, data);
+            Assert.True((bool)answer["result"], (string)answer["message"]);
+            return answer["data"];
+        }
+    }
+}

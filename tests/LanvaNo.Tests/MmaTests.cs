@@ -17,34 +17,14 @@ namespace LanvaNo.Tests
     /// Mail analysis through MmaCardController.Run with the MMA page's requests, on the stand-in
     /// server. Each test signs in as a new user, so the server's analysis state starts empty.
     /// </summary>
-    public class MmaTests : IClassFixture<ServerFixture>, IClassFixture<MailServersFixture>
+    public class MmaTests : MmaPageTests, IClassFixture<MailServersFixture>
     {
         private readonly MailServersFixture mailServers;
         private static readonly DateTime MailDate = new DateTime(2026, 12, 14, 9, 0, 0);
 
-        private readonly MmaManagerVM viewModel;
-        private readonly MmaCardController controller = new MmaCardController();
-
-        public MmaTests(ServerFixture server, MailServersFixture mailServers)
+        public MmaTests(ServerFixture server, MailServersFixture mailServers) : base(server)
         {
             this.mailServers = mailServers;
-            server.NewProfile();
-            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
-            viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-            ViewModelSource.SetMasterViewModel(viewModel);
-        }
-
-        private async Task<JObject> Send(string action, object data)
-        {
-            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = data == null ? null : JToken.FromObject(data) };
-            return JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
-        }
-
-        private async Task<JToken> Ok(string action, object data = null)
-        {
-            var answer = await Send(action, data);
-            Assert.True((bool)answer["result"], (string)answer["message"]);
-            return answer["data"];
         }
 
         private Task<MmaAnalysisResult> Analyze(string subject, string body)

@@ -15,24 +15,10 @@ namespace DevExpress.Xpf.Grid { }
 namespace LanvaNo.Tests
 {
     /// <summary>The cargo filters (MmaCardController.2) through Run with the MMA page's requests, on the stand-in server.</summary>
-    public class CargoTests : IClassFixture<ServerFixture>
+    public class CargoTests : MmaPageTests
     {
-        private readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-        private readonly MmaCardController controller = new MmaCardController();
-
-        public CargoTests(ServerFixture server)
+        public CargoTests(ServerFixture server) : base(server)
         {
-            server.NewProfile();
-            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
-            ViewModelSource.SetMasterViewModel(viewModel);
-        }
-
-        private async Task<JToken> Ok(string action, object data = null)
-        {
-            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = data == null ? null : JToken.FromObject(data) };
-            var answer = JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
-            Assert.True((bool)answer["result"], (string)answer["message"]);
-            return answer["data"];
         }
 
         private async Task<int> Analyze(string body)

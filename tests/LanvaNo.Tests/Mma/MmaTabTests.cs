@@ -11,14 +11,10 @@ using Xunit;
 namespace LanvaNo.Tests
 {
     /// <summary>The MMA tab's card commands (MmaManagerControl.2) on the analysis, on the stand-in server.</summary>
-    public class MmaTabTests : IClassFixture<ServerFixture>
+    public class MmaTabTests : MmaPageTests
     {
-        private readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-
-        public MmaTabTests(ServerFixture server)
+        public MmaTabTests(ServerFixture server) : base(server)
         {
-            server.NewProfile();
-            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
         }
 
         [Fact]

@@ -11,25 +11,11 @@ using Xunit;
 namespace LanvaNo.Tests
 {
     /// <summary>The tonnage ranking through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
-    public class RankingTests : IClassFixture<ServerFixture>
+    public class RankingTests : MmaPageTests
     {
-        private readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-        private readonly MmaCardController controller = new MmaCardController();
-
-        public RankingTests(ServerFixture server)
+        public RankingTests(ServerFixture server) : base(server)
         {
-            server.NewProfile();
-            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
-            ViewModelSource.SetMasterViewModel(viewModel);
             ViewModelLocator.Instance.AreaManagerVM ??= new AreaManagerVM();
-        }
-
-        private async Task<JToken> Ok(string action, object data)
-        {
-            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = JToken.FromObject(data) };
-            var answer = JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
-            Assert.True((bool)answer["result"], (string)answer["message"]);
-            return answer["data"];
         }
 
         /// <summary>A tonnage card read from a mail, given the ballast speed that a linked vessel brings (none: 0).</summary>

@@ -8,24 +8,10 @@ using Xunit;
 namespace LanvaNo.Tests
 {
     /// <summary>A card's marks through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
-    public class ReadTests : IClassFixture<ServerFixture>
+    public class ReadTests : MmaPageTests
     {
-        private readonly MmaManagerVM viewModel = new MmaManagerVM(new MmaManager(new MmaService()));
-        private readonly MmaCardController controller = new MmaCardController();
-
-        public ReadTests(ServerFixture server)
+        public ReadTests(ServerFixture server) : base(server)
         {
-            server.NewProfile();
-            server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret").GetAwaiter().GetResult();
-            ViewModelSource.SetMasterViewModel(viewModel);
-        }
-
-        private async Task<JToken> Ok(string action, object data)
-        {
-            var request = new JObject { ["id"] = "1", ["action"] = action, ["data"] = JToken.FromObject(data) };
-            var answer = JObject.Parse(await ApiRequestDispatcher.DispatchAsync(request.ToString(), controller.Run));
-            Assert.True((bool)answer["result"], (string)answer["message"]);
-            return answer["data"];
         }
 
         [Fact]
