@@ -102,32 +102,6 @@ namespace LanvaNo.Controls.Mail
         }
         #endregion ShowRuleManager
 
-        private void MvcMailListAndViewerControl_CopyToNewProjectButtonItemClick(object sender, List<MailMessageVM> list)
-        {
-            var window = new NewProjectWindow(MessageApp, MessageApp.CurrentUser, UnitSimpleIdCollection.From(list), new WindowStartupOption(Window.GetWindow(this), WindowStartupLocation.CenterOwner));
-
-            window.ShowDialog();
-        }
-
-        private void MvcMailListAndViewerControl_CopyToProjectButtonItemClick(object sender, List<MailMessageVM> list)
-        {
-            var window = new AddProjectSelectWindow(MessageApp, UnitSimpleIdCollection.From(list), new WindowStartupOption(Window.GetWindow(this), WindowStartupLocation.CenterOwner));
-
-            window.ShowDialog();
-        }
-
-        private void MvcMailListAndViewerControl_CreateRuleButtonItemClick(object sender, MailMessageVM messageVM)
-        {
-            var owner = Window.GetWindow(this);
-
-            // The edit window is given the owner's current width.
-            var window = new RuleEditWindow(messageVM, owner.ActualWidth);
-
-            window.SetAppOwner(owner);
-            window.Saved += RuleEditWindow_OnSaved;
-            window.ShowDialog();
-        }
-
         #region Splitter Resized
 
         private void MailAccountTreeControl_FocusedRowChanging()

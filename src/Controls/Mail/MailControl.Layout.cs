@@ -71,6 +71,9 @@ namespace LanvaNo.Controls.Mail
             mvcMailListAndViewerControl = new MailListAndViewerControl();
             Grid.SetColumn(mvcMailListAndViewerControl, 1);
             SearchBox = mvcMailListAndViewerControl.mfleFilter;
+            mvcMailListAndViewerControl.CopyToNewProjectButtonItemClick += MvcMailListAndViewerControl_CopyToNewProjectButtonItemClick;
+            mvcMailListAndViewerControl.CopyToProjectButtonItemClick += MvcMailListAndViewerControl_CopyToProjectButtonItemClick;
+            mvcMailListAndViewerControl.CreateRuleButtonItemClick += MvcMailListAndViewerControl_CreateRuleButtonItemClick;
 
             MailColumnDefinition0 = new ColumnDefinition { Width = new GridLength(260) };
             var grid = new Grid();

@@ -1,3 +1,4 @@
+using Jaldevo.App.Windows;
 using LanvaNo.Converters;
 using LanvaNo.Extensions;
 using LanvaNo.Controls.BackgroundTask;
@@ -9,6 +10,7 @@ using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Mail;
 using LanvaNo.ViewModel.Project;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -345,6 +347,31 @@ namespace LanvaNo.Controls.Mail
             var window = new LanvaNo.Windows.Mail.Rule.RuleManagerWindow(factory, factory.ProjectVM, viewModel.MailAccounts.ToList(), viewModel.SelectedAccount);
             window.Owner = Window.GetWindow(this);
             window.Show();
+        }
+
+        // The list's menu: the selected mails into a new project or a project, and a rule made from
+        // a mail (MailControl.2's handlers, on this program's windows).
+        private void MvcMailListAndViewerControl_CopyToNewProjectButtonItemClick(object sender, List<MailMessageVM> list)
+        {
+            var project = App.GlobalVM.ProjectVM;
+            var window = new LanvaNo.Windows.Project.ProjectNewWindow(project, project.ProjectFolderVM, new List<MessageBaseVM>(list), Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner));
+
+            window.ShowDialog();
+        }
+
+        private void MvcMailListAndViewerControl_CopyToProjectButtonItemClick(object sender, List<MailMessageVM> list)
+        {
+            var window = new LanvaNo.Windows.Project.CopyToProjectWindow(App.GlobalVM.ProjectVM, new List<MessageBaseVM>(list), Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner));
+
+            window.ShowDialog();
+        }
+
+        private void MvcMailListAndViewerControl_CreateRuleButtonItemClick(object sender, MailMessageVM messageVM)
+        {
+            var window = new LanvaNo.Windows.Mail.Rule.RuleEditWindow(messageVM, viewModel.MailAccounts.ToList());
+
+            window.Owner = Window.GetWindow(this);
+            window.ShowDialog();
         }
     }
 }
