@@ -5,7 +5,8 @@ using System.IO;
 
 /// <summary>
 /// The program's strings by numeric id, read from its string table (StringTable.json beside the
-/// program: {"id": "text", ...}). This source holds no table, so an absent id gives "".
+/// program: {"id": "text", ...}). This source holds no table, so an absent id reads as its number's text,
+/// as an absent language key reads as the key: a name registered under a hidden id stays unique.
 /// </summary>
 public static class StringResourceLoader
 {
@@ -17,5 +18,5 @@ public static class StringResourceLoader
             : new Dictionary<int, string>();
     });
 
-    public static string GetString(int id) => table.Value.TryGetValue(id, out var text) ? text : string.Empty;
+    public static string GetString(int id) => table.Value.TryGetValue(id, out var text) ? text : id.ToString();
 }

@@ -18,7 +18,7 @@ namespace Jaldevo.App.Classes
         public static void ShowWarningDialog(this Window owner, string message) => MessageDialog.Show(message, owner, MessageDialogType.Error);
     }
 
-    /// <summary>The program's messages by code, from its string table (an absent one gives "").</summary>
+    /// <summary>The program's messages by code, from its string table (an absent one reads as its number).</summary>
     public static class ST
     {
         public static string Get(Message_Code code) => StringResourceLoader.GetString((int)code);

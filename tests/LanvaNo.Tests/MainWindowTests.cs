@@ -36,6 +36,16 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public void HiddenIds_WithoutTheStringTable_StillNameTheMailTabsProperties()
+        {
+            // MailControl registers CirculationVM and SignInVM under these ids: WPF refuses an empty or repeated name.
+            var names = new[] { StringResourceLoader.GetString(61601), StringResourceLoader.GetString(61571) };
+
+            Assert.All(names, name => Assert.False(string.IsNullOrEmpty(name)));
+            Assert.NotEqual(names[0], names[1]);
+        }
+
+        [Fact]
         public async Task Notices_FromTheServer_AreToldUntilShown()
         {
             var notices = new NoticeService();

@@ -38,7 +38,7 @@ namespace LanvaNo.Controls.Mail
         public static bool ShowQuestion(Window owner, string text) => MsgBox.Custom("", text, 400.0, MessageBoxIcon.Question, MessageBoxButtons.YesNo, owner);
     }
 
-    /// <summary>The message box titles, from the program's string table (an absent one gives "").</summary>
+    /// <summary>The message box titles, from the program's string table (an absent one reads as its number).</summary>
     public static class Code
     {
         public static class Header
