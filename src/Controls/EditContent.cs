@@ -139,8 +139,9 @@ namespace LanvaNo.Controls
 			var usePageCollection = control.EnablePageCollection ? "true" : "false";
 			var useGlobalExplorer = control.EnableGlobalExplorer ? "true" : "false";
 
-			await NavigateAsync(AppDomain.CurrentDomain.BaseDirectory
-				+ "Editor/index.html?theme=" + theme
+			// WebView2 navigates to an absolute URI only, so the page's path goes as a file URI.
+			await NavigateAsync(new Uri(AppDomain.CurrentDomain.BaseDirectory + "Editor/index.html").AbsoluteUri
+				+ "?theme=" + theme
 				+ "&mid=" + machineId
 				+ "&uid=" + userId
 				+ "&host=" + host
