@@ -5,11 +5,12 @@ using System.Linq;
 
 namespace LanvaNo.ViewModel
 {
-    public enum StartArgumentKind { None, MailFile, ProjectMailFile, MailTo, Webcal }
+    public enum StartArgumentKind { None, MailFile, ProjectMailFile, MailTo, Webcal, SignInToken }
 
     /// <summary>
     /// What the program's command line names for the main window to open: a mail file (.eml), a
-    /// project mail file (.neml), a mailto: link or a webcal: calendar feed.
+    /// project mail file (.neml), a mailto: link or a webcal: calendar feed; or, for the sign-in
+    /// window, a single sign-on's token (sso:TOKEN).
     /// </summary>
     public class StartArgument
     {
@@ -29,6 +30,8 @@ namespace LanvaNo.ViewModel
         {
             foreach (var arg in (args ?? Enumerable.Empty<string>()).Select(a => a?.Trim().Trim('"')).Where(a => !string.IsNullOrEmpty(a)))
             {
+                if (arg.StartsWith("sso:", StringComparison.OrdinalIgnoreCase))
+                    return new StartArgument(StartArgumentKind.SignInToken, arg.Substring("sso:".Length));
                 if (arg.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase))
                     return new StartArgument(StartArgumentKind.MailTo, arg);
                 if (arg.StartsWith("webcal://", StringComparison.OrdinalIgnoreCase))

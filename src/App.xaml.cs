@@ -26,7 +26,12 @@ namespace LanvaNo
         {
             var portalVM = MessageLauncher.ViewModelFactory.GetInstance().CreatePortalVM();
 
-            new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto).ShowDialog();
+            // A single sign-on's token on the command line signs in once the window shows.
+            var token = startArgument?.Kind == StartArgumentKind.SignInToken ? startArgument.Value : null;
+            var signInWindow = new SignInWindow(portalVM.SignInVM, null, null, canSignInAuto && token == null);
+            if (token != null)
+                signInWindow.ContentRendered += async (sender, e) => await signInWindow.SignInByToken(token);
+            signInWindow.ShowDialog();
 
             // Without a sign-in the program ends.
             if (!portalVM.SignInVM.IsSignedIn)

@@ -71,7 +71,7 @@ namespace LanvaNo.Windows
 
         private void BtnSignUp_Click(object sender, RoutedEventArgs e)
         {   // 통합 계정 회원 가입 페이지 Open.
-            System.Diagnostics.Process.Start(JaldevoApp.LanvaNo.SignUpUrl);
+            Process.Start(new ProcessStartInfo(JaldevoApp.LanvaNo.SignUpUrl) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -147,7 +147,7 @@ namespace LanvaNo.Windows
 
         private void HyperLink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 

@@ -82,7 +82,7 @@ namespace LanvaNo.StubServer
                     case "GET /sso":
                         var token = Guid.NewGuid().ToString("N");
                         singleSignOnTokens[token] = "user@" + request.QueryString["domain"];
-                        ReplyText(context, 200, "text/html", "<html><body><p>Sign-in token for the program:</p><pre>" + token + "</pre></body></html>");
+                        ReplyText(context, 200, "text/html", "<html><body><p>Start the program with this argument to sign in:</p><pre>sso:" + token + "</pre></body></html>");
                         break;
                     case "GET /api/update":
                         Reply(context, 200, new { version = LatestVersion, setupUrl = LatestSetupUrl });
