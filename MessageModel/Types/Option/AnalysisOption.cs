@@ -9,7 +9,7 @@ namespace LanvaNo.Types.Option
     {
         public int CardSavingPeriod { get; set; } = 12;
         public int TonnageHistorySavingPeriod { get; set; } = 12;
-        public int TonnageThreadCriteria { get; set; }
+        public Mma.TonnageThreadCriteria TonnageThreadCriteria { get; set; }
         public int MinPerformance { get; set; }
         public int MaxPerformance { get; set; } = 100;
         public int CpuPerformance { get; set; } = 50;

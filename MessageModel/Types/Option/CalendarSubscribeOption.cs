@@ -3,6 +3,6 @@ namespace LanvaNo.Types.Option
     /// <summary>The calendar subscription page: how often subscribed calendars are fetched, in minutes.</summary>
     public class CalendarSubscribeOption
     {
-        public int SubscribeIntervalMinutes { get; set; } = 60;
+        public Schedule.ScheduleSubscribeInterval SubscribeIntervalMinutes { get; set; } = Schedule.ScheduleSubscribeInterval.Minutes60;
     }
 }

@@ -6,7 +6,7 @@ namespace LanvaNo.Types.Option
     /// </summary>
     public class MailAccountOption
     {
-        public int PollingIntervalMinutes { get; set; } = 5;
+        public uint PollingIntervalMinutes { get; set; } = 5;
 
         public bool AutoSaveContact { get; set; }
 

@@ -9,11 +9,12 @@ namespace LanvaNo.Controls.Option
     public partial class AnalysisOperationOptionControl : UserControl
     {
         /// <summary>
-        /// Holds only the three combo boxes; this class adds no logic of its own.
+        /// Holds only the three combo boxes; the saving periods are picked in months.
         /// </summary>
         public AnalysisOperationOptionControl()
         {
             InitializeComponent();
+            cbeCardSavingPeriod.ItemsSource = cbeCardHistorySavingPeriod.ItemsSource = new[] { 3, 6, 12, 24, 36 };
         }
     }
 }

@@ -2,8 +2,10 @@ using DevExpress.Xpf.Editors;
 using LanvaNo.Types.Option;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace LanvaNo.Controls.Option;
 
@@ -12,7 +14,7 @@ namespace LanvaNo.Controls.Option;
 /// </summary>
 public partial class CalendarViewOptionControl : UserControl
 {
-    private const string WorkingTimeFormat = "hh:mm tt";
+    internal const string WorkingTimeFormat = "hh:mm tt";
 
     CalendarViewOption? CalendarViewOption => DataContext as CalendarViewOption;
 
@@ -87,5 +89,18 @@ public partial class CalendarViewOptionControl : UserControl
         items.Add ( Tuple.Create ( "3 minutes", TimeSpan.FromMinutes ( 3 ) ) );
         return items;
     }
+}
 
+/// <summary>
+/// A time of the option shown as the combo's (text, time) item, as the lists build it (the time
+/// scale's list with the parameter "Scale", else a working time); a picked item gives its time.
+/// </summary>
+public class CalendarTimeItemConverter : IValueConverter
+{
+    public object? Convert ( object value, Type targetType, object parameter, CultureInfo culture ) => value is not TimeSpan time ? null
+        : parameter as string == "Scale" ? CalendarViewOptionControl.BuildCalendarTimeScaleItemsSource ().FirstOrDefault ( item => item.Item2 == time )
+        : Tuple.Create ( ( DateTime.Now.Date + time ).ToString ( CalendarViewOptionControl.WorkingTimeFormat ), time );
+
+    public object ConvertBack ( object value, Type targetType, object parameter, CultureInfo culture ) =>
+        value is Tuple<string, TimeSpan> item ? item.Item2 : Binding.DoNothing;
 }

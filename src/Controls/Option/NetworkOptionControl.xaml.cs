@@ -16,6 +16,9 @@ namespace LanvaNo.Controls.Option
         public NetworkOptionControl()
         {
             InitializeComponent();
+            // The option keeps the scheme and the type by name.
+            cbeAuthScheme.ItemsSource = Enum.GetNames(typeof(ProxyAuthSchemes));
+            cbeFirewall.ItemsSource = Enum.GetNames(typeof(FirewallTypes));
         }
 
         private void CeProxyAutoDetect_EditValueChanged(object sender, EditValueChangedEventArgs e)
