@@ -1,6 +1,8 @@
+using LanvaNo.Business.Mail;
 using LanvaNo.Types.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Mail;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -36,6 +38,29 @@ namespace LanvaNo.ViewModel
         {
             await Write(AccountsOptionName, Accounts.ToDictionary(item => item.Sid, item => item.Option));
             await Task.Run(MailStore.Active.Save);
+        }
+
+        /// <summary>
+        /// Runs on a worker thread so the window stays responsive. A new MailExtender is created
+        /// and disposed for each test. Exceptions come back as their description text instead of
+        /// being thrown, so the caller always gets a string to display.
+        /// </summary>
+        public static async Task<string> TestConnectionAsync(MailAccount account, string param)
+        {
+            return await Task.Run(() =>
+            {
+                try
+                {
+                    using (var _bll = new MailExtender(account, CurrentUser.Instance))
+                    {
+                        return _bll.ExecuteImapCommand(param);
+                    }
+                }
+                catch (Exception exc)
+                {
+                    return exc.Describe();
+                }
+            });
         }
 
         /// <summary>A polling interval is a whole number of minutes, at least one.</summary>

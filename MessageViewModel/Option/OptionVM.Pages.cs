@@ -93,8 +93,18 @@ namespace LanvaNo.ViewModel
         public async Task LoadGeneralNetworkOption() => NetworkOption = await Read<NetworkOption>("Network");
         public Task SaveGeneralNetworkOption() => Write("Network", NetworkOption);
 
-        /// <summary>The account page's Test: its settings are saved before the connection is reported.</summary>
-        public Task SaveMailSetting() => SaveMailAccountOption();
+        /// <summary>
+        /// The window's Test: the account page's settings are saved, then the selected account is
+        /// tried on its IMAP server by the account page's connection test; what the server answered.
+        /// </summary>
+        public async Task<string> TestMailSetting()
+        {
+            await SaveMailAccountOption();
+            if (SelectedAccount == null)
+                return "No mail account is selected.";
+            var answer = await TestConnectionAsync(SelectedAccount, "NOOP");
+            return answer.Contains("A2 OK") ? Jaldevo.Globalization.LocalizationString.MsgSuccessfullyConnected : answer;
+        }
 
         public async Task LoadMailComposeOption()
         {
@@ -154,23 +164,6 @@ namespace LanvaNo.ViewModel
 
         public async Task LoadMmaMatchingOption() => MatchingOption = await Read<MatchingOption>("MmaMatching");
         public Task SaveMmaMatchingOption() => Write("MmaMatching", MatchingOption);
-
-        /// <summary>The file of a local database as the storage page places it.</summary>
-        public string GetDatabasePath(NdbType kind) => StorageOption[kind];
-
-        /// <summary>Copies a database's file to the given path.</summary>
-        public Task BackupDatabaseAsync(NdbType kind, string backupPath)
-            => Task.Run(() => File.Copy(GetDatabasePath(kind), backupPath, true));
-
-        /// <summary>
-        /// Empties a database: its file is kept beside it as "*.bak" and the database starts anew.
-        /// </summary>
-        public Task ResetDatabaseAsync(NdbType kind) => Task.Run(() =>
-        {
-            var path = GetDatabasePath(kind);
-            if (File.Exists(path))
-                File.Move(path, path + ".bak", true);
-        });
 
         private static Task<T> Read<T>(string name, Func<T> defaults = null) where T : new()
             => Task.Run(() => OptionStore.Load(name, defaults));

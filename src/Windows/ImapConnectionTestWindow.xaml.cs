@@ -39,7 +39,7 @@ namespace LanvaNo.Windows
             {
                 // The typed command is trimmed before sending, so stray spaces around it never
                 // reach the server.
-                var result = await TestConnectionAsync(account, gteParam.Text.Trim());
+                var result = await LanvaNo.ViewModel.OptionVM.TestConnectionAsync(account, gteParam.Text.Trim());
                 // An empty or null reply shows "No", so the result box never looks as if nothing
                 // happened.
                 gteResult.Text = string.IsNullOrEmpty(result) ? "No" : result;
@@ -84,29 +84,6 @@ namespace LanvaNo.Windows
         private void SetCommandFromToolbarToElement(object sender, RoutedEventArgs e)
         {
             gteParam.Focus();
-        }
-
-        /// <summary>
-        /// Runs on a worker thread so the window stays responsive. A new MailExtender is created
-        /// and disposed for each test. Exceptions come back as their description text instead of
-        /// being thrown, so the caller always gets a string to display.
-        /// </summary>
-        internal static async Task<string> TestConnectionAsync(MailAccount account, string param)
-        {
-            return await Task.Run(() =>
-            {
-                try
-                {
-                    using (var _bll = new MailExtender(account, CurrentUser.Instance))
-                    {
-                        return _bll.ExecuteImapCommand(param);
-                    }
-                }
-                catch (Exception exc)
-                {
-                    return exc.Describe();
-                }
-            });
         }
     }
 }

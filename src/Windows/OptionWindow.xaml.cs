@@ -286,14 +286,14 @@ namespace LanvaNo.Windows
         private async void TestButton_Click(object sender, RoutedEventArgs e)
         {
             // The mail settings are saved before the connection result is reported.
-            await viewModel.SaveMailSetting();
+            var answer = await viewModel.TestMailSetting();
 
             // The window may have been closed during the await; the message is shown only while it
             // is still loaded.
             if (!IsLoaded)
                 return;
 
-            MessageDialog.Show(LocalizationString.MsgSuccessfullyConnected, this, MessageDialogType.Information, "", Orientation.Horizontal);
+            MessageDialog.Show(answer, this, MessageDialogType.Information, "", Orientation.Horizontal);
         }
     }
 }

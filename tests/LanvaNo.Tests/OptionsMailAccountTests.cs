@@ -42,5 +42,19 @@ namespace LanvaNo.Tests
             Assert.Equal("kept", Assert.Single(await folder.GetMessagesAsync()).Subject);
             await folder.DeleteAsync();
         }
+
+        [Fact]
+        public async Task TestButton_ShowsWhatTheSelectedAccountsServerAnswered()
+        {
+            var account = new LanvaNo.Types.Mail.MailAccount { IsNew = false };
+            servers.FillIn(account);
+            LanvaNo.Types.Mail.MailStore.Active.Accounts.Add(account);
+            var options = new LanvaNo.ViewModel.OptionVM(new MailVM(), null);
+            await options.Load();
+
+            Assert.Equal(Jaldevo.Globalization.LocalizationString.MsgSuccessfullyConnected, await options.TestMailSetting());
+            account.Password = "wrong";
+            Assert.Contains("Authentication failed", await options.TestMailSetting());
+        }
     }
 }

@@ -94,29 +94,6 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task StorageReset_KeepsTheDatabaseAsBackupAndStartsItAnew()
-        {
-            var options = await OpenOptionsAsync();
-            options.StorageOption.CardDbFilePath = Path.Combine(UserProfile.Active.Folder, "cards", "my.ndb");
-            await options.SaveGeneralStorageOption();
-            Restart();
-            options = await OpenOptionsAsync();
-            var path = options.GetDatabasePath(NdbType.Card);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, "cards");
-            var copy = Path.Combine(UserProfile.Active.Folder, "copy.ndb");
-
-            await options.BackupDatabaseAsync(NdbType.Card, copy);
-            await options.ResetDatabaseAsync(NdbType.Card);
-
-            Assert.Equal(Path.Combine(UserProfile.Active.Folder, "cards", "my.ndb"), path);
-            Assert.False(File.Exists(path));
-            Assert.Equal("cards", File.ReadAllText(path + ".bak"));
-            Assert.Equal("cards", File.ReadAllText(copy));
-            Assert.Equal(Path.Combine(UserProfile.Active.Folder, "Project.ndb"), options.GetDatabasePath(NdbType.Project));
-        }
-
-        [Fact]
         public async Task Feedback_SentFromTheWindow_IsKeptByTheServerWithTheSignedInUser()
         {
             await server.AuthManager.SignInAsync("broker", "secret");
