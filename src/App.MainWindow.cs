@@ -7,7 +7,7 @@ namespace LanvaNo
     public partial class App
     {
         /// <summary>The main window that is open, or null before sign-in.</summary>
-        public static MainWindow MainWindowInstance => Current?.MainWindow as MainWindow;
+        public static MainWindow MainWindowInstance => global::LanvaNo.Windows.MainWindow.GetCurrentWindow();
 
         /// <summary>What the command line names, until the main window opens it.</summary>
         private StartArgument startArgument;

@@ -244,6 +244,9 @@ namespace LanvaNo.ViewModel.Mail
         public string Subject { get; set; }
         public string Html { get; set; }
         public List<string> Attachments { get; set; } = new List<string>();
+
+        /// <summary>Reads a .neml file: these fields as JSON.</summary>
+        public static NemlData Load(string path) => Newtonsoft.Json.JsonConvert.DeserializeObject<NemlData>(System.IO.File.ReadAllText(path));
     }
 
     /// <summary>

@@ -10,8 +10,8 @@ namespace LanvaNo.ViewModel.Mail
         public MailAccountVM ActiveAccount => SelectedAccount;
 
         /// <summary>
-        /// Opens the options window (mail view model, account, owner window, page); the options
-        /// screen sets it once it is in the build, until then nothing opens.
+        /// Opens the options window (mail view model, account, owner window, page); the program
+        /// sets it when the main window opens.
         /// </summary>
         public static Func<MailVM, MailAccountVM, object, Enum, Task> OptionWindowOpener { get; set; }
 

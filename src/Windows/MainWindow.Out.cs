@@ -14,7 +14,8 @@ namespace LanvaNo.Windows;
 /// <summary>
 /// Out of the build: members of the main window that nothing calls and that stand on what no file
 /// holds (a contact control with a record filter, a project control base, the portal's URL scheme
-/// with secret keys and project links) or on what .NET no longer has (Windows Forms' MenuItem).
+/// with secret keys and project links) or on what .NET no longer has (Windows Forms' MenuItem);
+/// and .5's UpdateNotice, which nothing calls (the notices are read once, on load).
 /// </summary>
 public partial class MainWindow : BaseWindow
 {
@@ -111,4 +112,8 @@ public partial class MainWindow : BaseWindow
         return menuItem;
     }
 
+    private void UpdateNotice()
+    {
+        NoticeManager.UpdateNoticeAsync();
+    }
 }

@@ -27,6 +27,7 @@ namespace LanvaNo.Windows
         Task signOutWaitTask;
 
         bool isClosed = false;
+        bool isMailLoaded;
         Action ReadyForMessagesHandler;
         Action DateChangedHandler;
 
@@ -99,6 +100,7 @@ namespace LanvaNo.Windows
             InitializeNoticeManager();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
+            isMailLoaded = true;
         }
 
         /// <summary>What the window started is stopped, and the shared view models let go of it.</summary>
@@ -232,6 +234,10 @@ namespace LanvaNo.Windows
                 case StartArgumentKind.MailFile:
                     await ProcessEmlFileAsync(argument.Value);
                     break;
+                // A project mail file (.neml) opens in the compose window.
+                case StartArgumentKind.ProjectMailFile:
+                    LanvaNo.Windows.Mail.MailSendWindow.LoadAsNeml(OnlineMailAccountVMs(), LanvaNo.ViewModel.Mail.NemlData.Load(argument.Value), this).Show();
+                    break;
             }
         }
 
@@ -246,8 +252,12 @@ namespace LanvaNo.Windows
 
         private void OpenVesselManager() => TcMain.SelectedItem = TiVesselManager;
 
-        /// <summary>The mail tab shown again: the accounts' folders are read again.</summary>
-        private void RefreshMailView() => _ = viewModel.MailVM.LoadAsync();
+        /// <summary>The mail tab shown again: the accounts' folders are read again (the load handler reads them first).</summary>
+        private void RefreshMailView()
+        {
+            if (isMailLoaded)
+                _ = viewModel.MailVM.LoadAsync();
+        }
     }
 
     /// <summary>Where Windows keeps the programs that start at sign-in, and this program's entry there.</summary>

@@ -10,13 +10,7 @@ namespace LanvaNo.Windows
     /// </summary>
     public static class OptionWindowCallers
     {
-        public static Task ShowAccountOptionsAsync(this MailVM mailVM, MailAccountVM accountVM, Window owner, OptionPage page)
-            => OptionWindow.ShowDialog(mailVM, accountVM, owner, page);
-
         public static Task OpenAccountOptionsAsync(this MailVM mailVM, MailAccountVM accountVM, Window owner, OptionPage page)
-            => OptionWindow.ShowDialog(mailVM, accountVM, owner, page);
-
-        public static Task OpenOptionWindow(this MailVM mailVM, MailAccountVM accountVM, Window owner, OptionPage page)
             => OptionWindow.ShowDialog(mailVM, accountVM, owner, page);
     }
 

@@ -17,7 +17,7 @@ namespace Jaldevo.App.Windows
         /// </summary>
         public static async Task UpdateSetup(this Window owner, UpdateInfo update)
         {
-            update ??= await new UpdateService().GetUpdateAsync(Assembly.GetEntryAssembly().GetName().Version);
+            update ??= await MessageLauncher.ViewModelFactory.GetUpdateService().GetUpdateAsync(Assembly.GetEntryAssembly().GetName().Version);
             if (update == null)
             {
                 MessageDialog.Show("The program is up to date.", owner);

@@ -12,22 +12,13 @@ namespace LanvaNo.Controls.Mail
     /// <summary>The mail list's helpers that its code calls.</summary>
     internal static class CommonUtil
     {
-        /// <summary>
-        /// The main window, which tells of a change of day (its <c>DateChanged</c>, in MainWindow.2); null until a
-        /// main window that declares <see cref="IDateChangeSource"/> is shown.
-        /// </summary>
-        public static IDateChangeSource MainWindow => Application.Current?.MainWindow as IDateChangeSource;
+        /// <summary>The main window, which tells of a change of day (its <c>DateChanged</c>); null before sign-in.</summary>
+        public static global::LanvaNo.Windows.MainWindow MainWindow => global::LanvaNo.Windows.MainWindow.GetCurrentWindow();
 
         public static Task ForModerateLoadingTransaction(Func<Task> job) => job();
 
         /// <summary>Whether a row handle is not a message row (a group row).</summary>
         public static bool IsNotAllSelect(GridControl grid, int rowHandle) => grid.IsGroupRowHandle(rowHandle);
-    }
-
-    /// <summary>A window that tells when the day changes.</summary>
-    public interface IDateChangeSource
-    {
-        event Action DateChanged;
     }
 
     internal static partial class MailUtil
