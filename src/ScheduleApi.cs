@@ -90,6 +90,11 @@ public class ScheduleApi {
         // Item1 and Item2 are the ready and loading flags from the view model's live status.
         data.IsReady = status.Item1;
         data.IsLoading = status.Item2;
+        // A subscription handed to the tab waits for the page's subscription form.
+        if (SchedVM.SubscriptionRequestLink != null) {
+            data.Status = SubscriptionRequested;
+            data.Message = SchedVM.SubscriptionRequestLink;
+        }
         return data;
     }
 

@@ -3,8 +3,6 @@ using Ical.Net.CalendarComponents;
 using Ical.Net.DataTypes;
 using Ical.Net.Serialization;
 using LanvaNo.Types.Mail;
-using LanvaNo.Types.Schedule;
-using LanvaNo.ViewModel.Calendar;
 using MimeKit;
 using System;
 using System.Linq;
@@ -72,22 +70,10 @@ namespace LanvaNo.ViewModel.Mail
             return true;
         }
 
-        /// <summary>Puts the accepted event in the user's default calendar.</summary>
+        /// <summary>Puts the accepted event in the default calendar of the schedule that the tab shows.</summary>
         public static Task CommitToScheduleAsync(Ical.Net.Calendar schedule)
         {
-            var invitation = schedule.Events.First();
-            var manager = new ScheduleManager();
-            var data = manager.Current;
-            data.Events.Add(new ScheduleEvent
-            {
-                Id = manager.NewId(),
-                CalendarId = (data.Calendars.FirstOrDefault(c => c.IsDefaultCalendar) ?? data.Calendars.First()).Id,
-                Title = invitation.Summary,
-                Content = invitation.Description,
-                Start = invitation.DtStart.Value,
-                End = (invitation.DtEnd ?? invitation.DtStart).Value,
-            });
-            manager.Save();
+            VMLocator.ScheduleManager.AddInvitation(schedule.Events.First());
             return Task.CompletedTask;
         }
     }

@@ -195,7 +195,7 @@ namespace LanvaNo.ViewModel
         }
 
         /// <summary>A Monday-to-Friday week from 9:00 to 18:00 in half hours.</summary>
-        private static CalendarViewOption DefaultCalendarViewOption() => new CalendarViewOption
+        internal static CalendarViewOption DefaultCalendarViewOption() => new CalendarViewOption
         {
             FirstDayOfTheWeek = DayOfWeek.Monday,
             WorkingStartTime = TimeSpan.FromHours(9),

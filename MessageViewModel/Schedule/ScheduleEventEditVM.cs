@@ -141,6 +141,9 @@ namespace LanvaNo.ViewModel.Schedule
             }
             else
                 e = IsOneOccurrence ? manager.DetachOccurrence(editing) : editing.Event;
+            // A series whose rule or first day changes counts its occurrences anew.
+            if (!IsOneOccurrence && (IsRecurrenceChanged(changed) || (e.RecurrenceRule != null && changed.Start.Date != data.Start.Date)))
+                manager.ResetOccurrences(e);
             e.Title = changed.Title;
             e.Content = changed.Content;
             e.Start = changed.Start;

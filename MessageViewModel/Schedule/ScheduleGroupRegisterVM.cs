@@ -1,10 +1,9 @@
 // Connects a cloud calendar account (Google, Outlook, iCloud) as a schedule group. The providers'
 // sign-in and calendar services can't be reached from here, so this part is a plain stand-in (see
-// README.md): an Outlook or iCloud account is registered as a group under its address without
-// contacting the provider, and Google's sign-in, which needs the provider's page, is cancelled.
+// README.md): as the mail providers' sign-in stand-in, it refuses every account; Google's sign-in,
+// which needs the provider's page, is cancelled.
 using LanvaNo.Types.Schedule;
 using System;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -12,31 +11,15 @@ namespace LanvaNo.ViewModel.Schedule
 {
     public class ScheduleGroupRegisterVM : ViewModelBase
     {
-        private ScheduleGroupType type;
-        private string email;
-
-        /// <summary>Takes the account to connect; an address (and for iCloud an app password) is required.</summary>
+        /// <summary>Signs the account in at its provider; always refused here.</summary>
         public Task TreyNewLoginHostAccount(ScheduleGroupType type, string email, string password, CancellationToken cancellationToken = default)
         {
             if (type == ScheduleGroupType.Gmail)
                 throw new OperationCanceledException("Google sign-in is not available here.");
-            if (string.IsNullOrWhiteSpace(email) || !email.Contains('@'))
-                throw new ArgumentException("Enter the account's mail address.");
-            if (type == ScheduleGroupType.ICloud && string.IsNullOrEmpty(password))
-                throw new ArgumentException("Enter the account's app password.");
-            this.type = type;
-            this.email = email.Trim();
-            return Task.CompletedTask;
+            throw new InvalidOperationException($"The {type} sign-in service can't be reached from this machine.");
         }
 
-        /// <summary>Adds the account's group; false when none was taken or it is connected already.</summary>
-        public Task<bool> NewLoginHostAccountSave()
-        {
-            var manager = VMLocator.ScheduleManager;
-            if (email == null || manager.LoadTreeObjects().Any(t => t.Item1.Type == type && t.Item1.CloudEmail == email))
-                return Task.FromResult(false);
-            manager.AddCloudGroup(type, email);
-            return Task.FromResult(true);
-        }
+        /// <summary>Adds the signed-in account's group; false, as no account signs in here.</summary>
+        public Task<bool> NewLoginHostAccountSave() => Task.FromResult(false);
     }
 }

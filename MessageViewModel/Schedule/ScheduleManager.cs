@@ -10,7 +10,7 @@ using System.Linq;
 namespace LanvaNo.ViewModel.Calendar
 {
     /// <summary>
-    /// The schedule's store: groups, calendars, events, labels and view settings, kept as one JSON
+    /// The schedule's store: groups, calendars, events, labels and the split view, kept as one JSON
     /// file in the app's data folder and written after each change.
     /// </summary>
     public class ScheduleManager
@@ -24,6 +24,11 @@ namespace LanvaNo.ViewModel.Calendar
         public ScheduleManager(string folder)
         {
             this.folder = folder;
+            OptionStore.Saved += (name, option) =>
+            {
+                if (option is CalendarSubscribeOption)
+                    SubscribeIntervalChanged?.Invoke(this, SelectedSubscribeInterval);
+            };
         }
 
         public class Data
@@ -35,7 +40,6 @@ namespace LanvaNo.ViewModel.Calendar
             /// <summary>Subscribed calendars' feed addresses by calendar id.</summary>
             public Dictionary<int, string> SubscriptionUrls { get; set; } = new Dictionary<int, string>();
             public List<string> HolidayCountryCodes { get; set; } = new List<string>();
-            public CalendarViewOption ViewOption { get; set; } = new CalendarViewOption();
             public bool SplitView { get; set; }
         }
 
@@ -62,7 +66,7 @@ namespace LanvaNo.ViewModel.Calendar
         public ScheduleSubscribeInterval SelectedSubscribeInterval
             => (ScheduleSubscribeInterval)OptionStore.Load<CalendarSubscribeOption>("CalendarSubscribe").SubscribeIntervalMinutes;
 
-        /// <summary>Raised when the subscription interval is changed.</summary>
+        /// <summary>Raised when the options window saves the calendar subscription option.</summary>
         public event System.EventHandler<ScheduleSubscribeInterval> SubscribeIntervalChanged;
 
         public int NewId() => (data ?? Current).NextId++;

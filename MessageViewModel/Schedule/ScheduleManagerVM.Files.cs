@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Schedule
@@ -48,7 +49,8 @@ namespace LanvaNo.ViewModel.Schedule
 
         /// <summary>
         /// Puts each subscribed calendar's feed in place of its events; a feed that can't be
-        /// fetched keeps the events it had.
+        /// fetched or read (a wrong address, a page that is no calendar, a timeout) keeps the
+        /// events it had.
         /// </summary>
         public async Task ScheduleSubscribeSynchronize()
         {
@@ -57,17 +59,19 @@ namespace LanvaNo.ViewModel.Schedule
             {
                 foreach (var subscription in Data.SubscriptionUrls.ToList())
                 {
-                    string text;
+                    List<ScheduleEvent> events;
                     try
                     {
-                        text = await Http.GetStringAsync(subscription.Value);
+                        // A webcal: address is its feed's http: address.
+                        var address = Regex.Replace(subscription.Value, "^webcal:", "http:", RegexOptions.IgnoreCase);
+                        events = ReadEvents(await Http.GetStringAsync(address), subscription.Key).ToList();
                     }
-                    catch (HttpRequestException)
+                    catch (Exception)
                     {
                         continue;
                     }
                     Data.Events.RemoveAll(e => e.CalendarId == subscription.Key);
-                    foreach (var e in ReadEvents(text, subscription.Key))
+                    foreach (var e in events)
                         Add(e);
                 }
             }
@@ -79,26 +83,35 @@ namespace LanvaNo.ViewModel.Schedule
         }
 
         private static IEnumerable<ScheduleEvent> ReadEvents(string text, int calendarId)
+            => Ical.Net.Calendar.Load(text).Events.Select(ev => ToEvent(ev, calendarId));
+
+        /// <summary>
+        /// A calendar file's event with its times as this machine's wall time (the store's), as
+        /// are its rule's end and its deleted occurrences; a day or a floating time stays as written.
+        /// </summary>
+        internal static ScheduleEvent ToEvent(CalendarEvent ev, int calendarId)
         {
-            foreach (var ev in Ical.Net.Calendar.Load(text).Events)
+            static DateTime Local(CalDateTime time)
+                => time.IsFloating ? time.Value : DateTime.SpecifyKind(time.AsUtc.ToLocalTime(), DateTimeKind.Unspecified);
+            var start = Local(ev.DtStart);
+            var rule = ev.RecurrenceRule == null ? null : new RecurrencePattern(ev.RecurrenceRule.ToString());
+            if (rule?.Until?.IsFloating == false)
+                rule.Until = new CalDateTime(Local(rule.Until));
+            var e = new ScheduleEvent
             {
-                var start = ev.DtStart.Value;
-                var e = new ScheduleEvent
-                {
-                    CalendarId = calendarId, Title = ev.Summary, Content = ev.Description, Start = start,
-                    End = ev.DtEnd?.Value ?? (ev.DtStart.HasTime ? start : start.AddDays(1)),
-                    IsAllDay = !ev.DtStart.HasTime, RecurrenceRule = ev.RecurrenceRule?.ToString(),
-                };
-                if (e.RecurrenceRule != null)
-                {
-                    e.EventType = ScheduleEventType.Recurring;
-                    var excluded = ev.ExceptionDates.GetAllDates().Select(d => d.Value).ToHashSet();
-                    if (excluded.Any())
-                        e.ExcludedIndexes = ScheduleRecurrence.Occurrences(e, excluded.Max().AddSeconds(1))
-                            .Where(o => excluded.Contains(o.Start)).Select(o => o.Index).ToList();
-                }
-                yield return e;
+                CalendarId = calendarId, Title = ev.Summary, Content = ev.Description, Start = start,
+                End = ev.DtEnd == null ? (ev.DtStart.HasTime ? start : start.AddDays(1)) : Local(ev.DtEnd),
+                IsAllDay = !ev.DtStart.HasTime, RecurrenceRule = rule?.ToString(),
+            };
+            if (e.RecurrenceRule != null)
+            {
+                e.EventType = ScheduleEventType.Recurring;
+                var excluded = ev.ExceptionDates.GetAllDates().Select(Local).ToHashSet();
+                if (excluded.Any())
+                    e.ExcludedIndexes = ScheduleRecurrence.Occurrences(e, excluded.Max().AddSeconds(1))
+                        .Where(o => excluded.Contains(o.Start)).Select(o => o.Index).ToList();
             }
+            return e;
         }
 
         private static void WriteEvents(IEnumerable<ScheduleEvent> events, string fileName)

@@ -1,4 +1,5 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
 using LanvaNo.Types.Schedule;
 using System;
 using System.Collections.Generic;
@@ -16,12 +17,20 @@ namespace LanvaNo.ViewModel.Schedule
     /// </summary>
     public partial class ScheduleManagerVM
     {
+        /// <summary>The options window's calendar view page, which holds the schedule's view settings.</summary>
+        private const string CalendarViewPage = "CalendarView";
+
         private readonly Calendar.ScheduleManager store;
 
         public ScheduleManagerVM(Calendar.ScheduleManager store)
         {
             this.store = store;
             RefreshTree();
+            OptionStore.Saved += (name, option) =>
+            {
+                if (name == CalendarViewPage)
+                    ViewOptions.Changed();
+            };
         }
 
         private Calendar.ScheduleManager.Data Data => store.Current;
@@ -35,10 +44,10 @@ namespace LanvaNo.ViewModel.Schedule
 
         public bool IsSelected { get; set; }
 
-        public ViewSettings Options => new ViewSettings { Option = Data.ViewOption, SplitView = Data.SplitView };
+        public ViewSettings Options => new ViewSettings { Option = OptionStore.Load(CalendarViewPage, OptionVM.DefaultCalendarViewOption), SplitView = Data.SplitView };
 
-        /// <summary>Whether the store is ready and whether a load runs.</summary>
-        public Tuple<bool, bool> GetLiveGatewayStatus() => Tuple.Create(Data.Groups.Any(), IsLoading);
+        /// <summary>Whether the store is ready (always: it is read on first use) and whether a load runs.</summary>
+        public Tuple<bool, bool> GetLiveGatewayStatus() => Tuple.Create(true, IsLoading);
 
         public List<Tuple<ScheduleGroup, List<ScheduleCalendar>>> LoadTreeObjects()
             => Data.Groups.Select(g => Tuple.Create(g, Data.Calendars.Where(c => c.GroupId == g.Id).ToList())).ToList();
@@ -66,12 +75,6 @@ namespace LanvaNo.ViewModel.Schedule
             Data.Groups.Add(group);
             Save();
             return Task.FromResult(group);
-        }
-
-        internal void AddCloudGroup(ScheduleGroupType type, string email)
-        {
-            Data.Groups.Add(new ScheduleGroup { Id = store.NewId(), Name = email, Type = type, CloudEmail = email });
-            Save();
         }
 
         public Task RenameGroupAsync(int groupId, string name)
@@ -159,6 +162,7 @@ namespace LanvaNo.ViewModel.Schedule
             var calendar = new ScheduleCalendar { Id = store.NewId(), Name = name, Color = color, IsVisible = true, IsReadOnly = true, GroupId = group.Id };
             Data.Calendars.Add(calendar);
             Data.SubscriptionUrls[calendar.Id] = url;
+            SubscriptionRequestLink = null;
             Save();
             return Task.CompletedTask;
         }
@@ -181,16 +185,17 @@ namespace LanvaNo.ViewModel.Schedule
             return Task.CompletedTask;
         }
 
-        /// <summary>Sets the view settings that are given; null ones stay.</summary>
+        /// <summary>Sets the view settings that are given; null ones stay. Saving the option tells ViewOptions.</summary>
         public void SetView(string viewMode, int? dayCount, double? timeScaleMinutes, bool? splitView)
         {
-            Data.ViewOption.ViewMode = viewMode ?? Data.ViewOption.ViewMode;
-            Data.ViewOption.DayCount = dayCount ?? Data.ViewOption.DayCount;
+            var option = Options.Option;
+            option.ViewMode = viewMode ?? option.ViewMode;
+            option.DayCount = dayCount ?? option.DayCount;
             if (timeScaleMinutes.HasValue)
-                Data.ViewOption.TimeScale = TimeSpan.FromMinutes(timeScaleMinutes.Value);
+                option.TimeScale = TimeSpan.FromMinutes(timeScaleMinutes.Value);
             Data.SplitView = splitView ?? Data.SplitView;
             Save();
-            ViewOptions.Changed();
+            OptionStore.Save(CalendarViewPage, option);
         }
 
         /// <summary>
@@ -273,8 +278,11 @@ namespace LanvaNo.ViewModel.Schedule
         {
             var occurrence = await GetEventOccurrenceAsync(target);
             var e = IsOneOccurrence(occurrence.Event, target, allSeries) ? DetachOccurrence(occurrence) : occurrence.Event;
+            var from = e.Start;
             e.Start += start - occurrence.Start;
             e.End = e.Start + (end - start);
+            if (e.RecurrenceRule != null)
+                e.RecurrenceRule = ScheduleRecurrence.Shift(e.RecurrenceRule, from, e.Start);
             Save(true);
         }
 
@@ -320,6 +328,8 @@ namespace LanvaNo.ViewModel.Schedule
             var shift = (start ?? copy.Start) - copy.Start;
             copy.Start += shift;
             copy.End = end ?? copy.End + shift;
+            if (copy.RecurrenceRule != null)
+                copy.RecurrenceRule = ScheduleRecurrence.Shift(copy.RecurrenceRule, occurrence.Event.Start, copy.Start);
             Data.Events.Add(copy);
             Save(true);
             return copy;
@@ -332,6 +342,20 @@ namespace LanvaNo.ViewModel.Schedule
         }
 
         internal void SaveEvents() => Save(true);
+
+        /// <summary>A series counted anew (its rule or first day changed): its deleted and separately edited occurrences go.</summary>
+        internal void ResetOccurrences(ScheduleEvent series)
+        {
+            series.ExcludedIndexes.Clear();
+            Data.Events.RemoveAll(x => x.PatternId == series.Id);
+        }
+
+        /// <summary>An accepted invitation's event, put in the default calendar.</summary>
+        internal void AddInvitation(Ical.Net.CalendarComponents.CalendarEvent invitation)
+        {
+            Add(ToEvent(invitation, (Data.Calendars.FirstOrDefault(c => c.IsDefaultCalendar) ?? Data.Calendars.First()).Id));
+            Save(true);
+        }
 
         /// <summary>A new label, kept with the mail labels.</summary>
         internal MailLabel AddLabel(string name, Color color) => LabelList.AddAsync(color, name).Result.Label;

@@ -14,8 +14,8 @@ namespace LanvaNo.ViewModel.Schedule
 {
     /// <summary>
     /// What the schedule tab follows and calls: the tree of groups and calendars, the labels (the
-    /// mail labels, one store for mail and schedule), the view options, the loading status, the
-    /// chosen event and the tab's own jobs.
+    /// mail labels, one store for mail and schedule), the view options, the loading status and the
+    /// tab's own jobs.
     /// </summary>
     public partial class ScheduleManagerVM
     {
@@ -39,12 +39,10 @@ namespace LanvaNo.ViewModel.Schedule
         /// <summary>Tells of a change of the view settings.</summary>
         public ViewOptionsVM ViewOptions { get; } = new ViewOptionsVM();
 
-        /// <summary>The event that the user chose last, and whether its whole series is meant.</summary>
-        public EventTarget SelectedEvent { get; private set; }
-
-        public bool SelectedAllSeries { get; private set; }
-
-        /// <summary>A subscription's address handed to the tab (a link in a mail), for the page's subscription form.</summary>
+        /// <summary>
+        /// A subscription's address handed to the tab (a webcal: start argument), for the page's
+        /// subscription form until a subscription is saved.
+        /// </summary>
         public string SubscriptionRequestLink { get; private set; }
 
         /// <summary>The store, with the subscription interval.</summary>
@@ -72,12 +70,8 @@ namespace LanvaNo.ViewModel.Schedule
 
         public void OpenSubscriptionRequestWindow(string link) => SubscriptionRequestLink = link;
 
-        public Task SelectEventOccurrence(EventTarget target, bool allSeries)
-        {
-            SelectedEvent = target;
-            SelectedAllSeries = allSeries;
-            return Task.CompletedTask;
-        }
+        /// <summary>Nothing here follows the chosen event: the page marks it.</summary>
+        public Task SelectEventOccurrence(EventTarget target, bool allSeries) => Task.CompletedTask;
 
         /// <summary>Makes a label and gives it to the event.</summary>
         public Task NewScheduleEventLabel(EventTarget target, Color color, string name)

@@ -70,6 +70,24 @@ namespace LanvaNo.ViewModel.Schedule
         }
 
         /// <summary>
+        /// The rule of a series whose start moves to another day: its weekdays move by as many
+        /// days; a weekday's place in the month, a month day and a month follow the new start.
+        /// </summary>
+        public static string Shift(string text, DateTime from, DateTime to)
+        {
+            var days = (to.Date - from.Date).Days;
+            if (days == 0)
+                return text;
+            var pattern = new RecurrencePattern(text);
+            var fromLast = -((DateTime.DaysInMonth(to.Year, to.Month) - to.Day) / 7 + 1);
+            pattern.ByDay = pattern.ByDay.Select(d => new WeekDay((DayOfWeek)(((int)d.DayOfWeek + days % 7 + 7) % 7))
+                { Offset = d.Offset == null ? null : d.Offset < 0 ? fromLast : (to.Day - 1) / 7 + 1 }).ToList();
+            pattern.ByMonthDay = pattern.ByMonthDay.Select(d => d == from.Day ? to.Day : d).ToList();
+            pattern.ByMonth = pattern.ByMonth.Select(m => m == from.Month ? to.Month : m).ToList();
+            return pattern.ToString();
+        }
+
+        /// <summary>
         /// The starts of a recurring event's occurrences that begin before the given time (null: no
         /// bound), with their index in the series (deleted and moved ones included).
         /// </summary>

@@ -212,9 +212,9 @@ namespace LanvaNo.Windows
         }
 
         /// <summary>
-        /// Opens what the command line names: a webcal: feed is subscribed as a calendar of the
-        /// schedule, which then fetches it; a mailto: link opens the compose window with it; a mail
-        /// file (.eml) opens in the message window.
+        /// Opens what the command line names: a webcal: feed goes to the schedule tab's subscription
+        /// request; a mailto: link opens the compose window with it; a mail file (.eml) opens in the
+        /// message window.
         /// </summary>
         public async Task OpenStartArgumentAsync(StartArgument argument)
         {
@@ -222,9 +222,7 @@ namespace LanvaNo.Windows
             {
                 case StartArgumentKind.Webcal:
                     ShowScheduleTab();
-                    var schedule = MessageLauncher.ViewModelFactory.GetInstance().ScheduleManagerVM;
-                    await schedule.SaveSubscriptionAsync(argument.Value, System.Drawing.Color.SteelBlue, new Uri(argument.Value).Host);
-                    await schedule.ScheduleSubscribeSynchronize();
+                    ((ScheduleManagerControl)TiSchedule.Content).RequestSubscription(argument.Value);
                     break;
                 case StartArgumentKind.MailTo:
                     OpenMailToLink(argument.Value);

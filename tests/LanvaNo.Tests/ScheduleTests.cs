@@ -15,18 +15,21 @@ using Xunit;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>The schedule page's jobs, through ScheduleApi and the event editor's handler, on a store in a temporary folder.</summary>
+    /// <summary>The schedule page's jobs, through ScheduleApi and the event editor's handler, on a profile in a temporary folder.</summary>
     public class ScheduleTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-schedule-" + Guid.NewGuid().ToString("N"));
+        private readonly LanvaNo.Core.UserProfile profile = LanvaNo.Core.UserProfile.Active;
 
         public ScheduleTests()
         {
+            LanvaNo.Core.UserProfile.Active = new LanvaNo.Core.UserProfile(folder);
             VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
         }
 
         public void Dispose()
         {
+            LanvaNo.Core.UserProfile.Active = profile;
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
         }
@@ -38,10 +41,11 @@ namespace LanvaNo.Tests
             return result.Data == null ? null : JToken.FromObject(result.Data);
         }
 
-        private static async Task<bool> SaveInEditor(object form)
+        /// <summary>The editor opened on a new event, or on the given request, saves the form.</summary>
+        private static async Task<bool> SaveInEditor(object form, ScheduleOpenEventObj open = null)
         {
             var handler = new ScheduleEventEditHandler(new ScheduleEventEditVM(VMLocator.ScheduleManager),
-                new ScheduleOpenEventObj { Mode = "create", Start = "2026-01-05T09:00:00", End = "2026-01-05T10:00:00" });
+                open ?? new ScheduleOpenEventObj { Mode = "create", Start = "2026-01-05T09:00:00", End = "2026-01-05T10:00:00" });
             var initial = (ScheduleEventEditInitialObj)(await handler.Run(new ApiParams("SCHEDULE_EVENT_EDIT_GET_INITIAL_DATA", null))).Data;
             // The page sends the form back with the calendar that the initial data chose.
             var data = JObject.FromObject(form);
@@ -170,26 +174,17 @@ namespace LanvaNo.Tests
         [Fact]
         public async Task LabelMadeForAnEvent_IsAMailLabel_AndFiltersTheEvent()
         {
-            var profile = LanvaNo.Core.UserProfile.Active;
-            LanvaNo.Core.UserProfile.Active = new LanvaNo.Core.UserProfile(folder);
-            try
-            {
-                Assert.True(await SaveInEditor(new { Title = "Survey", Start = "2026-03-02T09:00:00", End = "2026-03-02T10:00:00" }));
-                var id = (int)(await List("2026-03-01T00:00:00", "2026-04-01T00:00:00")).Single()["Id"];
+            Assert.True(await SaveInEditor(new { Title = "Survey", Start = "2026-03-02T09:00:00", End = "2026-03-02T10:00:00" }));
+            var id = (int)(await List("2026-03-01T00:00:00", "2026-04-01T00:00:00")).Single()["Id"];
 
-                // As the schedule tab makes a label for an event.
-                await VMLocator.ScheduleManager.NewScheduleEventLabel(new ScheduleManagerVM.EventTarget { Id = id }, System.Drawing.Color.Red, "Urgent");
+            // As the schedule tab makes a label for an event.
+            await VMLocator.ScheduleManager.NewScheduleEventLabel(new ScheduleManagerVM.EventTarget { Id = id }, System.Drawing.Color.Red, "Urgent");
 
-                var label = (await Call("getoptionlabels")).Single();
-                Assert.Equal("Urgent", (string)label["Name"]);
-                Assert.Equal((string)label["Id"], new LanvaNo.ViewModel.Label.LabelVM().Labels.Single().Id);
-                var filtered = await Call("loadoccurrence3", new { Start = "2026-03-01T00:00:00", End = "2026-04-01T00:00:00", LabelFilter = new { LabelIds = new[] { (string)label["Id"] }, IncludeNoLabel = false } });
-                Assert.Equal(id, (int)filtered.Single()["Id"]);
-            }
-            finally
-            {
-                LanvaNo.Core.UserProfile.Active = profile;
-            }
+            var label = (await Call("getoptionlabels")).Single();
+            Assert.Equal("Urgent", (string)label["Name"]);
+            Assert.Equal((string)label["Id"], new LanvaNo.ViewModel.Label.LabelVM().Labels.Single().Id);
+            var filtered = await Call("loadoccurrence3", new { Start = "2026-03-01T00:00:00", End = "2026-04-01T00:00:00", LabelFilter = new { LabelIds = new[] { (string)label["Id"] }, IncludeNoLabel = false } });
+            Assert.Equal(id, (int)filtered.Single()["Id"]);
         }
 
         [Fact]
@@ -269,7 +264,7 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task SubscribedFeed_IsFetched_AndItsEventsListed()
+        public async Task SubscribedFeed_IsFetched_AndItsEventsListed_PastFeedsThatCantBeRead()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -280,18 +275,122 @@ namespace LanvaNo.Tests
             feed.Start();
             var serve = Task.Run(async () =>
             {
-                var context = await feed.GetContextAsync();
-                var body = System.Text.Encoding.UTF8.GetBytes("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nBEGIN:VEVENT\r\nUID:1\r\nSUMMARY:Port holiday\r\nDTSTART;VALUE=DATE:20260501\r\nDTEND;VALUE=DATE:20260502\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = await feed.GetContextAsync();
+                    var body = System.Text.Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath == "/page.html" ? "<html><body>Not found</body></html>"
+                        : "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nBEGIN:VEVENT\r\nUID:1\r\nSUMMARY:Port holiday\r\nDTSTART;VALUE=DATE:20260501\r\nDTEND;VALUE=DATE:20260502\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+                    await context.Response.OutputStream.WriteAsync(body);
+                    context.Response.Close();
+                }
             });
-            await Call("sendsubscriptionrequest", new { Name = "Port", Color = "#AA0000", Url = $"http://127.0.0.1:{port}/port.ics" });
+            // A mistyped address and a page that is no calendar come first; a webcal: address is fetched over http.
+            await Call("sendsubscriptionrequest", new { Name = "Typo", Color = "#AA0000", Url = "port.ics" });
+            await Call("sendsubscriptionrequest", new { Name = "Page", Color = "#AA0000", Url = $"http://127.0.0.1:{port}/page.html" });
+            await Call("sendsubscriptionrequest", new { Name = "Port", Color = "#AA0000", Url = $"webcal://127.0.0.1:{port}/port.ics" });
 
             await VMLocator.ScheduleManager.ScheduleSubscribeSynchronize();
             await serve;
 
             var occurrence = (await List("2026-05-01T00:00:00", "2026-05-02T00:00:00")).Single();
             Assert.Equal(("Port holiday", true, "2026-05-01T00:00:00"), ((string)occurrence["Title"], (bool)occurrence["IsAllDay"], (string)occurrence["Start"]));
+        }
+
+        [Fact]
+        public async Task CalendarViewOption_SavedByTheOptionsWindow_IsWhatThePageLoads_AndThePageIsTold()
+        {
+            var page = await Call("loadoptions");
+            Assert.Equal((30.0, "1,2,3,4,5"), ((double)page["TimeScaleMinutes"], string.Join(",", page["WorkDays"])));
+            var told = 0;
+            VMLocator.ScheduleManager.ViewOptions.PropertyChanged += (s, e) => told++;
+
+            // As the options window's calendar view page and its Save.
+            var options = new OptionVM(new LanvaNo.ViewModel.Mail.MailVM(), null);
+            await options.LoadCalendarViewOption();
+            options.CalendarViewOption.TimeScale = TimeSpan.FromMinutes(15);
+            options.CalendarViewOption.ShowSaturdayInWorkWeek = true;
+            await options.SaveCalendarViewOption();
+
+            Assert.Equal(1, told);
+            page = await Call("loadoptions");
+            Assert.Equal((15.0, "1,2,3,4,5,6"), ((double)page["TimeScaleMinutes"], string.Join(",", page["WorkDays"])));
+        }
+
+        [Fact]
+        public async Task SeriesRuleChanged_CountsItsOccurrencesAnew()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Survey", Start = "2026-06-01T09:00:00", End = "2026-06-01T10:00:00",
+                Recurrence = new { Type = "Weekly", Periodicity = 2, WeekDays = 2 | 16, WeekOfMonth = "None", Range = "NoEndDate" },
+            }));
+            var id = (int)(await List("2026-06-01T00:00:00", "2026-06-02T00:00:00")).Single()["Id"];
+            await Call("moveevent", new { Target = new { Id = id, CalendarId = 0, OccurrenceIndex = 2 }, Start = "2026-06-16T09:00:00", End = "2026-06-16T10:00:00" });
+            await Call("deleteevent", new { Target = new { Id = id, CalendarId = 0, OccurrenceIndex = 3 } });
+
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Survey", Start = "2026-06-01T09:00:00", End = "2026-06-01T10:00:00",
+                Recurrence = new { Type = "Daily", Periodicity = 1, WeekOfMonth = "None", Range = "OccurrenceCount", OccurrenceCount = 4 },
+            }, new ScheduleOpenEventObj { Mode = "edit", AllSeries = true, Target = new ScheduleEventTargetObj { Id = id, CalendarId = 0 } }));
+
+            var occurrences = await List("2026-06-01T00:00:00", "2026-07-01T00:00:00");
+            Assert.Equal(new[] { "2026-06-01T09:00:00", "2026-06-02T09:00:00", "2026-06-03T09:00:00", "2026-06-04T09:00:00" }, occurrences.Select(o => (string)o["Start"]));
+        }
+
+        [Fact]
+        public async Task WholeSeries_MovedOrCopiedToAnotherDay_TakesItsWeekdayAlong()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "Weekly call", Start = "2026-06-01T09:00:00", End = "2026-06-01T10:00:00",
+                Recurrence = new { Type = "Weekly", Periodicity = 1, WeekDays = 2, WeekOfMonth = "None", Range = "OccurrenceCount", OccurrenceCount = 4 },
+            }));
+            var id = (int)(await List("2026-06-01T00:00:00", "2026-06-02T00:00:00")).Single()["Id"];
+
+            await Call("moveevent", new { Target = new { Id = id, CalendarId = 0, OccurrenceIndex = 1 }, AllSeries = true, Start = "2026-06-09T09:00:00", End = "2026-06-09T10:00:00" });
+            await Call("copyevent", new { Target = new { Id = id, CalendarId = 0 }, AllSeries = true, Start = "2026-07-02T09:00:00", End = "2026-07-02T10:00:00" });
+
+            Assert.Equal(new[] { "2026-06-02T09:00:00", "2026-06-09T09:00:00", "2026-06-16T09:00:00", "2026-06-23T09:00:00" },
+                (await List("2026-06-01T00:00:00", "2026-07-01T00:00:00")).Select(o => (string)o["Start"]));
+            Assert.Equal(new[] { "2026-07-02T09:00:00", "2026-07-09T09:00:00", "2026-07-16T09:00:00", "2026-07-23T09:00:00" },
+                (await List("2026-07-01T00:00:00", "2026-08-01T00:00:00")).Select(o => (string)o["Start"]));
+        }
+
+        /// <summary>A time in UTC as this machine's wall time, in the page's format.</summary>
+        private static string Local(int day, int hour)
+            => new DateTime(2026, 6, day, hour, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss");
+
+        [Fact]
+        public async Task ImportedZonedSeries_ListsAtLocalTime_WithItsLastOccurrenceAndDeletedOne()
+        {
+            var file = Path.Combine(folder, "tokyo.ics");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nBEGIN:VEVENT\r\nUID:1\r\nSUMMARY:Survey\r\n"
+                + "DTSTART;TZID=Asia/Tokyo:20260602T090000\r\nDTEND;TZID=Asia/Tokyo:20260602T100000\r\n"
+                + "RRULE:FREQ=DAILY;UNTIL=20260605T000000Z\r\nEXDATE;TZID=Asia/Tokyo:20260603T090000\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            var calendar = (int)(await Call("loadtree"))[0]["Calendars"][0]["Id"];
+
+            await VMLocator.ScheduleManager.ScheduleImport(calendar, file);
+
+            // 09:00 in Tokyo is 00:00 UTC; the rule ends at 00:00 UTC on June 5.
+            var occurrences = await List("2026-05-31T00:00:00", "2026-06-08T00:00:00");
+            Assert.Equal(new[] { Local(2, 0), Local(4, 0), Local(5, 0) }, occurrences.Select(o => (string)o["Start"]));
+        }
+
+        [Fact]
+        public async Task AcceptedInvitation_StandsInTheTabsSchedule_AndOutlivesItsNextSave()
+        {
+            var invitation = Ical.Net.Calendar.Load("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nMETHOD:REQUEST\r\nBEGIN:VEVENT\r\nUID:inv-1\r\n"
+                + "SUMMARY:Fixture call\r\nORGANIZER:mailto:owner@127.0.0.1\r\nDTSTART:20260610T060000Z\r\nDTEND:20260610T070000Z\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+
+            // As the message view's accept does after the answer went out.
+            await LanvaNo.ViewModel.Mail.MailMessageAgendaReplyUtility.CommitToScheduleAsync(invitation);
+            await Call("creategroup", new { Name = "Ops" });
+
+            VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
+            var occurrence = (await List("2026-06-09T00:00:00", "2026-06-12T00:00:00")).Single();
+            Assert.Equal(("Fixture call", Local(10, 6)), ((string)occurrence["Title"], (string)occurrence["Start"]));
         }
 
         [Fact]

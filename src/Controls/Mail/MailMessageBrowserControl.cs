@@ -5,6 +5,7 @@ using Jaldevo.App;
 using Jaldevo.App.Web;
 using Jaldevo.App.Controls;
 using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Mail;
 using System.Windows.Interop;
 using LanvaNo.Types;
 using LanvaNo.Types.Mail;
@@ -91,7 +92,13 @@ namespace LanvaNo.Controls.Mail
             // The reply targets the message named in the request, not the cached one, so a stale
             // page request finds nothing and does nothing.
             var replyMessageVM = currentData != null ? FindMessageVM(currentData, request) : null;
-            if (replyMessageVM != null)
+            // An answer (accepted, tentative, declined) goes to the organizer through .7's
+            // ReplyScheduleAsync; any other request asks for another time.
+            if (replyMessageVM is MailMessageVM mail && Enum.TryParse(request.Status, true, out ScheduleReplyStatus status) && status != ScheduleReplyStatus.None)
+            {
+                RunUserAction(() => ReplyScheduleAsync(mail, status));
+            }
+            else if (replyMessageVM != null)
             {
                 RunUserAction(async () =>
                 {
