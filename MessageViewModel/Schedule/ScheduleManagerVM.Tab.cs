@@ -70,7 +70,7 @@ namespace LanvaNo.ViewModel.Schedule
 
         public void OpenSubscriptionRequestWindow(string link) => SubscriptionRequestLink = link;
 
-        /// <summary>Nothing here follows the chosen event: the page marks it.</summary>
+        /// <summary>The page marks the chosen occurrence; nothing here keeps it.</summary>
         public Task SelectEventOccurrence(EventTarget target, bool allSeries) => Task.CompletedTask;
 
         /// <summary>Makes a label and gives it to the event.</summary>
