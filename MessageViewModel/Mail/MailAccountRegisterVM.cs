@@ -50,8 +50,9 @@ namespace LanvaNo.ViewModel.Mail
                 EmailAddress = account.EmailAddress,
                 DisplayName = account.DisplayName,
                 Type = account.Type,
-                IncomingServer = account.IncomingServer,
-                OutgoingServer = account.OutgoingServer,
+                // Copies: the form's edits reach the account only when the window is confirmed.
+                IncomingServer = account.IncomingServer.Clone(),
+                OutgoingServer = account.OutgoingServer.Clone(),
                 UseSmtpAuthentication = account.UseSmtpAuthentication,
                 UseCustomOption = account.UseCustomOption,
                 IsNew = account.IsNew,

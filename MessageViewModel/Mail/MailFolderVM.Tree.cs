@@ -45,7 +45,8 @@ namespace LanvaNo.ViewModel.Mail
         /// <summary>Moves the folder, with the folders under it, under another folder of its account or to its top; the account's tree is read again.</summary>
         public async Task MoveToAsync(MailTreeBaseVM target)
         {
-            await MailService.Instance.MoveFolderAsync(Account.MailAccount, FullName, (target as MailFolderVM)?.FullName);
+            var moved = await MailService.Instance.MoveFolderAsync(Account.MailAccount, FullName, (target as MailFolderVM)?.FullName);
+            KeepStoredNames(moved.FullName);
             await Account.LoadFoldersAsync();
         }
     }

@@ -54,17 +54,34 @@ namespace LanvaNo.ViewModel.Mail
         {
             var oldFullName = FullName;
             var renamed = await MailService.Instance.RenameFolderAsync(Account.MailAccount, FullName, newName);
-            // Favourites are kept by full name: those of this folder and the ones under it move along.
-            var favorites = new[] { this }.Concat(Descendants()).Where(folder => folder.IsFavorite).ToList();
-            foreach (var folder in favorites)
-                Account.SetFavorite(folder, false);
+            KeepStoredNames(renamed.FullName);
             foreach (var folder in Descendants())
                 folder.Folder.FullName = renamed.FullName + folder.FullName.Substring(oldFullName.Length);
             Folder = renamed;
             Name = renamed.Name;
-            foreach (var folder in favorites)
-                Account.SetFavorite(folder, true);
             RaisePropertyChanged(nameof(FullName));
+        }
+
+        /// <summary>
+        /// Favourites and rules keep folders by full name: those of this folder and the ones under
+        /// it follow it to its new full name.
+        /// </summary>
+        internal void KeepStoredNames(string newFullName)
+        {
+            var store = MailStore.Active;
+            var sid = Account.MailAccount.Sid;
+            var actions = store.Rules.Where(rule => rule.AccountSid == sid).SelectMany(rule => rule.Actions)
+                .Where(action => action.ActionType is RuleActionType.MoveMessageToFolder or RuleActionType.CopyMessageToFolder).ToList();
+            foreach (var folder in new[] { this }.Concat(Descendants()))
+            {
+                var newName = newFullName + folder.FullName.Substring(FullName.Length);
+                var favorite = store.Favorites.IndexOf(sid + "/" + folder.FullName);
+                if (favorite >= 0)
+                    store.Favorites[favorite] = sid + "/" + newName;
+                foreach (var action in actions.Where(action => action.Value == folder.FullName))
+                    action.Value = newName;
+            }
+            store.Save();
         }
 
         public Task DeleteAsync() => Parent.DeleteFolderAsync(this);

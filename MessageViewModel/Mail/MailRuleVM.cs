@@ -126,6 +126,9 @@ namespace LanvaNo.ViewModel.Mail
                     MailFilterList.Add(filter);
                     FilterCheckedMap[filter.FilterType] = isChecked;
                 }
+            // The window's boxes and texts are bound to the list and the map, not to their items.
+            RaisePropertyChanged(nameof(MailFilterList));
+            RaisePropertyChanged(nameof(FilterCheckedMap));
             return Task.CompletedTask;
         }
 

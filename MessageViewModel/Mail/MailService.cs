@@ -175,6 +175,8 @@ namespace LanvaNo.ViewModel.Mail
                     await client.Inbox.StatusAsync(StatusItems.Count | StatusItems.Unread);
                     folders.Insert(0, client.Inbox);
                 }
+                // The Inbox comes first, whatever order the server lists the folders in.
+                folders = folders.OrderBy(folder => folder.FullName != client.Inbox.FullName).ToList();
                 var result = new List<MailFolder>();
                 foreach (var folder in folders)
                     await AddWithSubfoldersAsync(client, folder, result);

@@ -32,6 +32,10 @@ namespace LanvaNo.ViewModel.Mail
         public async Task<MailFolderVM> CreateFolderAsync(string folderName)
         {
             var folder = await MailService.Instance.CreateFolderAsync(Account.MailAccount, FolderPath, folderName);
+            // A name that the server has already (it answers ALREADYEXISTS) is the folder the tree shows.
+            var existing = SubFolders.FirstOrDefault(subFolder => subFolder.FullName == folder.FullName);
+            if (existing != null)
+                return existing;
             var folderVM = new MailFolderVM(folder, this);
             SubFolders.Add(folderVM);
             return folderVM;

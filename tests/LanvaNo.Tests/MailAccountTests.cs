@@ -95,6 +95,21 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public void ReauthenticateFormLeavesTheAccountAsItWasUntilConfirmed()
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            var register = new MailAccountRegisterVM();
+            register.SetReconnectAccount(account);      // the window opened on the account
+
+            register.MailAccount.IncomingServer.Host = "imap.elsewhere.test";
+            register.MailAccount.OutgoingServer.Port = 2525;
+
+            Assert.Equal("127.0.0.1", account.IncomingServer.Host);
+            Assert.Equal(servers.SmtpPort, account.OutgoingServer.Port);
+        }
+
+        [Fact]
         public void ConnectionTestSendsTheTypedCommandAndShowsTheReply()
         {
             var account = new MailAccount();

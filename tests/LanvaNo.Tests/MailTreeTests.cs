@@ -41,5 +41,41 @@ namespace LanvaNo.Tests
             Assert.Equal(name + "A/" + name + "C", moved.FullName);
             Assert.Equal(moved.Folder.Name, moved.GetName());
         }
+
+        [Fact]
+        public async Task FavouritesAndRulesFollowAFolderThatIsMovedOrRenamed()
+        {
+            var account = await servers.RegisterAsync();
+            var name = "Keys" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var target = await account.CreateFolderAsync(name + "A");
+            var dragged = await account.CreateFolderAsync(name + "B");
+            await dragged.AddToFavoritesAsync();
+            var rule = new MailRuleVM(null, new MailRule(), account);
+            rule.MailFilterList.Add(new MailFilter { FilterType = MailFilterType.Subject, Text = "fixture" });
+            rule.SelectedFolder = dragged.Folder;
+            Assert.True(await rule.SaveAsync());
+
+            await dragged.MoveToAsync(target);
+
+            var moved = account.GetMailFolderByPath(name + "A/" + name + "B");
+            Assert.True(moved.IsFavorite);
+            Assert.Equal(moved.FullName, Assert.Single(Assert.Single(account.Rules).Actions).Value);
+
+            await moved.RenameFolderAsync(name + "C");
+            Assert.Equal(name + "A/" + name + "C", Assert.Single(Assert.Single(account.Rules).Actions).Value);
+        }
+
+        [Fact]
+        public async Task InboxIsListedFirstAndAnExistingNameGivesNoSecondFolder()
+        {
+            var account = await servers.RegisterAsync();
+
+            Assert.Equal(MailFolderType.Inbox, account.SubFolders[0].FolderType);
+
+            var name = "Twice" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var first = await account.CreateFolderAsync(name);
+            Assert.Same(first, await account.CreateFolderAsync(name));
+            Assert.Single(account.SubFolders, folder => folder.FullName == name);
+        }
     }
 }

@@ -13,15 +13,6 @@ namespace LanvaNo.Types.Mail
         Pop,
     }
 
-    /// <summary>The known mail services whose server settings the register window fills in.</summary>
-    public enum MailServerType
-    {
-        Imap,
-        Exchange,
-        Outlook,
-        Gmail,
-    }
-
     /// <summary>What the user may do with a shared account.</summary>
     public enum MailAccountPermission
     {

@@ -16,9 +16,6 @@ namespace LanvaNo.Types.Mail
         public MailFilterType Type { get => FilterType; set => FilterType = value; }
 
         [JsonIgnore]
-        public string KeyWord { get => Text; set => Text = value; }
-
-        [JsonIgnore]
         public string FilterText { get => Text; set => Text = value; }
     }
 

@@ -32,5 +32,7 @@ namespace LanvaNo.Types.Mail
 
         /// <summary>A <see cref="MailAuthenticationMethods"/>; used when the account uses custom options.</summary>
         public int AuthenticationMethods { get; set; }
+
+        public MailServer Clone() => (MailServer)MemberwiseClone();
     }
 }

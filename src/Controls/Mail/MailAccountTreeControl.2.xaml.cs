@@ -42,7 +42,7 @@ namespace LanvaNo.Controls.Mail
 
         private async void BarNewFolder_ItemClick(object sender, ItemClickEventArgs e)
         {
-            var vm = treeListView.FocusedNode?.Content as MailFolderVM;
+            var vm = treeListView.FocusedNode?.Content as MailTreeBaseVM;
             if (vm == null)
                 return;
 
@@ -61,12 +61,11 @@ namespace LanvaNo.Controls.Mail
                 return;
             try
             {
-                await vm.CreateSubfolderAsync(dlg.EditText);
+                await vm.CreateFolderAsync(dlg.EditText);
             }
-            catch (MailException ex)
+            catch (Exception ex)
             {
-                // Only MailException is shown to the user. Other exceptions escape this async void
-                // handler.
+                // The server's refusal (or an empty name) is shown to the user.
                 Utility.ShowError(ex);
             }
         }
@@ -152,7 +151,9 @@ namespace LanvaNo.Controls.Mail
             if (vm == null)
                 return;
             // The focused node is focused again before ShowEditor, so the in-place editor opens on
-            // that row.
+            // that row; editing is let through for this one rename.
+            renamingFolder = true;
+            treeListView.ShowInplaceEditor = true;
             treeListView.FocusNode(treeListView.FocusedNode);
             treeListView.ShowEditor();
         }

@@ -31,11 +31,12 @@ namespace LanvaNo.Controls.Mail
             ucMailAccountTree = this;
             PreviewMouseDown += UserControl_PreviewMouseDown;
 
-            treeListView = new TreeListView();
+            treeListView = new TreeListView { ChildNodesPath = nameof(MailTreeBaseVM.SubFolders), AutoExpandAllNodes = true, ShowColumnHeaders = false };
             treeListView.CustomNodeFilter += TreeListView_CustomNodeFilter;
             treeListView.FocusedRowHandleChanged += TreeListView_FocusedRowHandleChanged;
             treeListView.PreviewMouseRightButtonDown += TreeListView_PreviewMouseRightButtonDown;
             treeListView.HiddenEditor += TreeListView_HiddenEditor;
+            treeListView.HiddenEditor += TreeListControlView_CellValueChanging;
             treeListView.ShowingEditor += TreeListView_ShowingEditor;
 
             treeListDragDropManager = new MailTreeDragDropManager();
@@ -43,16 +44,19 @@ namespace LanvaNo.Controls.Mail
             treeListDragDropManager.DragOver += TreeListDragDropManager_DragOver;
             treeListDragDropManager.Drop += treeListView_Drop;
 
+            // The accounts, each with its folders under it, by their names.
             treeListControl = new TreeListControl { View = treeListView };
+            treeListControl.Columns.Add(new TreeListColumn { FieldName = nameof(MailTreeBaseVM.Name) });
+            treeListControl.SetBinding(DataControlBase.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(MailVM.MailAccounts)));
             Interaction.GetBehaviors(treeListControl).Add(treeListDragDropManager);
 
-            bciChangeVisibleAllInbox = CreateFavoriteFolderItem();
-            bciChangeVisibleAllStarred = CreateFavoriteFolderItem();
-            bciChangeVisibleAllSent = CreateFavoriteFolderItem();
-            bciChangeVisibleAllUnread = CreateFavoriteFolderItem();
-            bciChangeVisibleAllHasCards = CreateFavoriteFolderItem();
+            bciChangeVisibleAllInbox = CreateFavoriteFolderItem("Inbox");
+            bciChangeVisibleAllStarred = CreateFavoriteFolderItem("Starred");
+            bciChangeVisibleAllSent = CreateFavoriteFolderItem("Sent");
+            bciChangeVisibleAllUnread = CreateFavoriteFolderItem("Unread");
+            bciChangeVisibleAllHasCards = CreateFavoriteFolderItem("With cards");
 
-            blciFavoriteFolder = new BarLinkContainerItem();
+            blciFavoriteFolder = new BarLinkContainerItem { Content = "Favourite folders" };
             blciFavoriteFolder.Items.Add(bciChangeVisibleAllInbox);
             blciFavoriteFolder.Items.Add(bciChangeVisibleAllStarred);
             blciFavoriteFolder.Items.Add(bciChangeVisibleAllSent);
@@ -61,23 +65,23 @@ namespace LanvaNo.Controls.Mail
 
             var accountMenu = new PopupMenu();
             accountMenu.Items.Add(blciFavoriteFolder);
-            accountMenu.Items.Add(CreateButtonItem(BarMoveUpAccount_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarMoveDownAccount_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarRemoveAccount_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarFolderManager_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarAccountSettings_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarReconnect_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarMigrateToGraph_ItemClick));
-            accountMenu.Items.Add(CreateButtonItem(BarNewFolder_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Move up", BarMoveUpAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Move down", BarMoveDownAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Remove account", BarRemoveAccount_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Folders", BarFolderManager_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Account settings", BarAccountSettings_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("Reconnect", BarReconnect_ItemClick));
+            accountMenu.Items.Add(CreateButtonItem("New folder", BarNewFolder_ItemClick));
 
             var folderMenu = new PopupMenu();
-            folderMenu.Items.Add(CreateButtonItem(BarRename_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(BarDeleteFolder_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(BarEmptyFolder_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(BarNewFolder_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(BarAddToFavorites_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(MarkAsReadButtonItem_ItemClick));
-            folderMenu.Items.Add(CreateButtonItem(BarRemoveFromFavorites_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Rename", BarRename_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Delete", BarDeleteFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Empty", BarEmptyFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("New folder", BarNewFolder_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Add to favourites", BarAddToFavorites_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Mark all as read", MarkAsReadButtonItem_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Remove from favourites", BarRemoveFromFavorites_ItemClick));
+            folderMenu.Items.Add(CreateButtonItem("Apply rules", ApplyFolderAction_ItemClick));
 
             var accountLoadingErrorButtonStyle = new Style(typeof(SimpleButton));
             accountLoadingErrorButtonStyle.Setters.Add(new EventSetter(ButtonBase.ClickEvent, new RoutedEventHandler(AccountLoadingErrorButton_Click)));
@@ -89,16 +93,16 @@ namespace LanvaNo.Controls.Mail
             Content = treeListControl;
         }
 
-        private BarCheckItem CreateFavoriteFolderItem()
+        private BarCheckItem CreateFavoriteFolderItem(string caption)
         {
-            var item = new BarCheckItem();
+            var item = new BarCheckItem { Content = caption };
             item.ItemClick += BciChangeVisibleFavoriteFolder_ItemClick;
             return item;
         }
 
-        private static BarButtonItem CreateButtonItem(ItemClickEventHandler handler)
+        private static BarButtonItem CreateButtonItem(string caption, ItemClickEventHandler handler)
         {
-            var item = new BarButtonItem();
+            var item = new BarButtonItem { Content = caption };
             item.ItemClick += handler;
             return item;
         }
@@ -136,9 +140,16 @@ namespace LanvaNo.Controls.Mail
         private void TreeListView_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Records the node under the pointer before the context menu opens, so menu commands
-            // know their target.
+            // know their target; the node is focused (the folder menu's commands act on the
+            // focused node) and gets the menu of its kind, with the node as its items' context.
             var rowHandle = treeListView.CalcHitInfo(e.OriginalSource as DependencyObject).RowHandle;
-            SetContextMenuTargetNode(this, treeListView.GetNodeByRowHandle(rowHandle));
+            var node = treeListView.GetNodeByRowHandle(rowHandle);
+            SetContextMenuTargetNode(this, node);
+            treeListView.FocusNode(node);
+            var menu = (PopupMenu)(node?.Content is MailAccountVM ? Resources["AccountContextMenu"] : node?.Content is MailFolderVM ? Resources["FolderContextMenu"] : null);
+            if (menu != null)
+                menu.DataContext = node.Content;
+            treeListControl.ContextMenu = menu;
         }
 
         private async void MarkAsReadButtonItem_ItemClick(object sender, ItemClickEventArgs e)

@@ -35,6 +35,7 @@ namespace LanvaNo.Controls.Mail
 
 		#region Variables
 		private object selectedRow = default!;
+		private bool renamingFolder;
 		#endregion
 
 		#region Events
@@ -183,7 +184,7 @@ namespace LanvaNo.Controls.Mail
 			{
 				return;
 			}
-			await SelectRow(treeListView.GetRow(e.NewRowHandle));
+			await TreeListControlView_FocusedNodeChangedAsync(treeListView.GetRow(e.NewRowHandle));
 		}
 
 		private Task SelectRow(object row)
@@ -216,15 +217,16 @@ namespace LanvaNo.Controls.Mail
 		#region TreeListView_ShowingEditor
 		private void TreeListView_ShowingEditor(object sender, TreeListShowingEditorEventArgs e)
 		{
-			// Folder rows are never edited in place; every other row type turns the in-place
-			// editor back on, because the flag is shared by the whole view.
-			if (e.Row is MailFolderVM)
+			// Folder rows are edited in place only from the Rename menu item; every other row type
+			// turns the in-place editor back on, because the flag is shared by the whole view.
+			if (e.Row is MailFolderVM && !renamingFolder)
 			{
 				treeListView.ShowInplaceEditor = false;
 				e.AllowEditing = false;
 				return;
 			}
 
+			renamingFolder = false;
 			treeListView.ShowInplaceEditor = true;
 			e.AllowEditing = true;
 		}

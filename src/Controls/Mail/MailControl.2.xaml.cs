@@ -212,14 +212,6 @@ namespace LanvaNo.Controls.Mail
 
         #endregion Splitter Resized
 
-        private void Labels_Click(object sender, RoutedEventArgs e)
-        {
-            var window = new LabelManagerWindow(true);
-
-            window.SetAppOwner(Window.GetWindow(this));
-            window.ShowDialog();
-        }
-
         #region Message Read From BackgroundTask
         /// <summary>
         /// Returns true when a different project was asked for, even if Selecting did not return

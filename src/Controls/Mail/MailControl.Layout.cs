@@ -44,10 +44,13 @@ namespace LanvaNo.Controls.Mail
             newCirculation.Click += NewCirculationButton_Click;
             var rules = new Button { Content = "Rules", Margin = new Thickness(4) };
             rules.Click += RuleManager_Click;
+            var labels = new Button { Content = "Labels", Margin = new Thickness(4) };
+            labels.Click += Labels_Click;
             var toolBar = new StackPanel { Orientation = Orientation.Horizontal };
             toolBar.Children.Add(compose);
             toolBar.Children.Add(newCirculation);
             toolBar.Children.Add(rules);
+            toolBar.Children.Add(labels);
             toolBar.Children.Add(mtmcBackgroundTask);
 
             mailAccountTreeControl = new MailAccountTreeControl();
@@ -93,14 +96,6 @@ namespace LanvaNo.Controls.Mail
             var accounts = viewModel.MailAccounts.ToList();
             var window = await MailSendWindow.OpenAsync(accounts, accounts.FirstOrDefault(x => x.IsDefault) ?? accounts.FirstOrDefault(), owner);
             window.Show();
-        }
-
-        /// <summary>Registers a new account through the register window, as the options' account page does.</summary>
-        private async Task RegisterMailAccount(Window owner)
-        {
-            var registerWindow = new MailAccountRegisterWindow { Owner = owner };
-            if (registerWindow.ShowDialog() == true && registerWindow.MailAccount != null)
-                await viewModel.AddAccountAndApplyMmaAsync(registerWindow.MailAccount, detectProtocol: true);
         }
 
         public BackgroundTaskMinimizedControl GetBackgroundTaskMinimizedControl() => mtmcBackgroundTask;

@@ -238,11 +238,6 @@ namespace LanvaNo.Controls.Mail
             }
         }
 
-        public Task OpenMailAccountRegisterWindow(Window owner)
-        {
-            return this.RegisterMailAccount(owner);
-        }
-
         public async Task SelectFolderMessage(MailFolderVM folderVM, string messageId)
         {
             await TreeViewUtil.SelectFolderAndMessage(this, this.mailAccountTreeControl, folderVM, messageId);
@@ -332,19 +327,27 @@ namespace LanvaNo.Controls.Mail
         {
         }
 
+        private void Labels_Click(object sender, RoutedEventArgs e)
+        {
+            var window = new LabelManagerWindow(true);
+
+            window.Owner = Window.GetWindow(this);
+            window.ShowDialog();
+        }
+
         private void RuleManager_Click(object sender, RoutedEventArgs e)
         {
             this.OpenRuleManagerWindow();
         }
 
         /// <summary>
-        /// The rules manager on the accounts, the one selected in the tree chosen (MailControl.2's
-        /// ShowRuleManager, which stays out, on this program's names).
+        /// The rules manager on the accounts, the one selected in the tree chosen, else the first
+        /// (MailControl.2's ShowRuleManager, which stays out, on this program's names).
         /// </summary>
         private void OpenRuleManagerWindow()
         {
             var factory = App.GlobalVM;
-            var window = new LanvaNo.Windows.Mail.Rule.RuleManagerWindow(factory, factory.ProjectVM, viewModel.MailAccounts.ToList(), viewModel.SelectedAccount);
+            var window = new LanvaNo.Windows.Mail.Rule.RuleManagerWindow(factory, factory.ProjectVM, viewModel.MailAccounts.ToList(), viewModel.SelectedAccount ?? viewModel.MailAccounts.FirstOrDefault());
             window.Owner = Window.GetWindow(this);
             window.Show();
         }

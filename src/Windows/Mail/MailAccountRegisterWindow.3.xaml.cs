@@ -23,16 +23,6 @@ namespace LanvaNo.Windows.Mail
         {
         #region Event
 
-        private async void CbeMailServerType_EditValueChanged(object sender, EditValueChangedEventArgs e)
-            {
-            // The edit value arrives boxed as a long and is cast to the server type enum; any
-            // other value is ignored.
-            if (e.NewValue is long mailTypeValue)
-                {
-                MailAccountSettings = await MailTypeMapping.GetMailAccountSettings((MailServerType)mailTypeValue);
-                }
-            }
-
         private void Editor_KeyDown(object sender, KeyEventArgs e)
             {
             switch (e.Key)

@@ -31,7 +31,7 @@ namespace LanvaNo.Windows.Mail
             teManualOutgoingUserName, teExchangeEmail, teOutlookEmail;
         private PasswordBoxEdit pbeManualSimplePassword, pbeManualDetailPassword;
         private SpinEdit seManualIncomingPort, seManualOutgoingPort;
-        private ComboBoxEdit cbeSharedMailboxHost, cbeGroupMailboxHost, cbeMailServerType;
+        private ComboBoxEdit cbeSharedMailboxHost, cbeGroupMailboxHost;
         private ButtonEdit beMailDirectory;
         private Button btnOk, btnManualTabChange;
         private StackPanel spGroupMailboxSelection;
@@ -39,9 +39,6 @@ namespace LanvaNo.Windows.Mail
         private WebView2 oauthWebBrowser;
         private TextBlock errorText;
         private string momSigninMailbox;
-
-        /// <summary>The known servers of the picked server type.</summary>
-        private IReadOnlyList<MailAccountSetting> MailAccountSettings { get; set; }
 
         private bool IsDisposed => IsClosed;
 
@@ -72,17 +69,12 @@ namespace LanvaNo.Windows.Mail
             TiManualDetail = new DXTabItem { Header = "Detail", Content = Rows(
                 ("Address", teManualDetailEmail = Text("MailAccount.EmailAddress")),
                 ("Password", pbeManualDetailPassword = Password()),
-                ("Known server", cbeMailServerType = new ComboBoxEdit()),
                 ("Incoming server", teManualIncomingServer = Text("MailAccount.IncomingServer.Host")),
                 ("Incoming port", seManualIncomingPort = Spin("MailAccount.IncomingServer.Port")),
                 ("Outgoing server", teManualOutgoingServer = Text("MailAccount.OutgoingServer.Host")),
                 ("Outgoing port", seManualOutgoingPort = Spin("MailAccount.OutgoingServer.Port")),
                 ("Outgoing user", teManualOutgoingUserName = Text("MailAccount.OutgoingServer.UserName"))) };
             ManualTabControl = new DXTabControl { Items = { TiManualSimple, TiManualDetail } };
-            foreach (var value in Enum.GetValues(typeof(MailServerType)))
-                cbeMailServerType.Items.Add((long)(int)value);
-            cbeMailServerType.EditValueChanged += CbeMailServerType_EditValueChanged;
-            cbeMailServerType.PopupClosed += CbeMailServerType_PopupClosed;
             teManualDetailEmail.LostFocus += TeManualDetailEmail_LostFocus;
             foreach (var editor in new BaseEdit[] { teManualSimpleEmail, teManualDetailEmail, teManualIncomingServer, seManualIncomingPort, teManualOutgoingServer, teManualOutgoingUserName })
                 editor.KeyDown += Editor_KeyDown;
@@ -302,19 +294,6 @@ namespace LanvaNo.Windows.Mail
     internal static class CachedObject
     {
         public static IEnumerable<MailAccountVM> MailAccounts => MailStore.Active.Accounts.Select(account => new MailAccountVM(account));
-    }
-
-    internal static class MailTypeMapping
-    {
-        /// <summary>The servers of the kept accounts of that type.</summary>
-        public static Task<IReadOnlyList<MailAccountSetting>> GetMailAccountSettings(MailServerType type)
-        {
-            IReadOnlyList<MailAccountSetting> settings = MailStore.Active.Accounts
-                .Where(account => (int)account.Type == (int)type)
-                .Select(account => new MailAccountSetting { Server = account.IncomingServer.Host, Port = account.IncomingServer.Port, EncryptType = account.IncomingServer.SslMode })
-                .ToList();
-            return Task.FromResult(settings);
-        }
     }
 
     internal static class MailStrings

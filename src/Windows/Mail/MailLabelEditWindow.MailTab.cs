@@ -10,10 +10,6 @@ namespace LanvaNo.Windows.Mail
     /// <summary>The label window as the mail tab's label form: a new label for the given messages.</summary>
     public partial class MailLabelEditWindow
     {
-        public MailLabelEditWindow(MailLabel mailLabel, MailVM viewer, List<MessageBaseVM> messages) : this(mailLabel)
-        {
-        }
-
         public NavigateResult GetNavigateResult() => DialogResult == true ? NavigateResult.Success : NavigateResult.Cancel;
 
         /// <summary>The edited label, kept among the mail labels when it is a new one.</summary>

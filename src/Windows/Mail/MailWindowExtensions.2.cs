@@ -257,7 +257,7 @@ namespace LanvaNo.Windows.Mail
 
         private static async Task<MailLabelEditWindow> ShowLabelFormAsync(Window window, IEnumerable<MessageBaseVM> messages)
         {
-            var window2 = new MailLabelEditWindow(null, MessageDataViewerFactory.CreateWithMail(MailVM), new List<MessageBaseVM>(messages));
+            var window2 = new MailLabelEditWindow(null);
             window.Adapt(window2);
             _ = window2.ShowDialog();
             // A cancelled form gives null, so the caller does not read a label from it.

@@ -61,7 +61,13 @@ namespace DevExpress.Xpf.Grid
             MouseDoubleClick += OnMouseDoubleClick;
             LoadingRow += (s, e) => View?.ApplyRowAppearance(e.Row);
             BeginningEdit += (s, e) => e.Cancel |= View != null && !View.CanShowEditor(e.Column as ColumnBase, e.Row.Item);
-            CellEditEnding += (s, e) => View?.OnEditorHidden(e.Column as ColumnBase, e.Row.Item, e.EditingElement);
+            // As in the grid it stands for, an edit is written to the row before HiddenEditor.
+            CellEditEnding += (s, e) =>
+            {
+                if (e.EditAction == DataGridEditAction.Commit)
+                    (e.EditingElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+                View?.OnEditorHidden(e.Column as ColumnBase, e.Row.Item, e.EditingElement);
+            };
         }
 
         public new object ItemsSource

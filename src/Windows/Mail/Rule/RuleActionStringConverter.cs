@@ -73,13 +73,12 @@ namespace LanvaNo.Windows.Mail.Rule
         /// </summary>
         private bool IsActionEnabled(RuleActionType actionType, MailRuleVM  ruleVM)
         {
-            // ToDictionary throws if two actions share an ActionType, so a rule must hold each
-            // type at most once.
-            var actions = ruleVM.Actions?.ToDictionary(a=>a.ActionType, a=>true);
+            // A rule may hold an action type more than once (a forward action per address).
+            var actions = ruleVM.Actions?.Select(a=>a.ActionType).ToHashSet();
             
                 if (actions != null)
                 {
-                    return actions.ContainsKey(actionType);
+                    return actions.Contains(actionType);
                 }
 
             

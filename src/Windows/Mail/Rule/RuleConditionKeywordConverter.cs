@@ -28,7 +28,7 @@ namespace LanvaNo.Windows.Mail.Rule
                     // SingleOrDefault throws if two filters share the same FilterType, so the
                     // collection must hold at most one per type.
                     MailFilter filter = filters.SingleOrDefault(f => f.FilterType == FilterType);
-                    return filter?.KeyWord ?? string.Empty;
+                    return filter?.Keyword ?? string.Empty;
                 }
             }
 

@@ -42,9 +42,9 @@ namespace LanvaNo.Windows.Mail.Rule
                         bindingFilters.Remove(filter);
                 }
                 else if (filter != null)
-                    filter.KeyWord = text;
+                    filter.Keyword = text;
                 else
-                    bindingFilters.Add(new MailFilter { FilterType = type, KeyWord = text });
+                    bindingFilters.Add(new MailFilter { FilterType = type, Keyword = text });
             }
             return bindingFilters;
         }

@@ -45,6 +45,13 @@ namespace LanvaNo.Windows.Mail.Rule
 
         private async void AddButton_Click(object sender, RoutedEventArgs e)
         {
+            // A rule belongs to an account: without one picked there is nothing to add it to.
+            if (ViewModel.SelectedMailAccountVM is null)
+            {
+                MessageBoxService.Warning(this, "No Selected Account");
+                return;
+            }
+
             await ShowRuleEditWindow(null, false);
         }
         private async void DeleteButton_Click(object sender, RoutedEventArgs e)
