@@ -7,6 +7,13 @@ namespace Jaldevo.App.Helpers
     {
         public static void Warning(Window owner, string message)
             => MessageBox.Show(owner, message, LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Warning);
+
+        public static void ShowMessage(Window owner, string text)
+            => MessageBox.Show(owner, text, LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Information);
+
+        /// <summary>Asks the question; true for yes.</summary>
+        public static bool ShowQuestion(Window owner, string text)
+            => MessageBox.Show(owner, text, LanvaNo.CommonCaption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
     }
 
     public static class TextEditHelpers

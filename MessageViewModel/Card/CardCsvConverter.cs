@@ -13,7 +13,7 @@ namespace LanvaNo.ViewModel
     /// <summary>Cards (tonnage, cargo, TC) as the lines of a CSV file, for the mail analysis' export.</summary>
     public static class CardCsvConverter
     {
-        private static readonly Dictionary<CardType, string[]> Headers = new Dictionary<CardType, string[]>
+        internal static readonly Dictionary<CardType, string[]> Headers = new Dictionary<CardType, string[]>
         {
             [CardType.Tonnage] = new[] { "Vessel", "DWT", "Built", "IMO", "Open area", "Open from", "Open to", "Details" },
             [CardType.Cargo] = new[] { "Cargo", "Quantity min", "Quantity max", "Loading port", "Discharging port", "Lay day", "Cancel day", "Details" },
@@ -32,7 +32,7 @@ namespace LanvaNo.ViewModel
             return lines;
         }
 
-        private static IEnumerable<object> Cells(ICardItem card) => card switch
+        internal static IEnumerable<object> Cells(ICardItem card) => card switch
         {
             TonnageItem t => new object[] { t.VesselName, t.Dwt, t.Built, t.ImoNumber, Areas(t.OpenArea), t.OpenDateStart, t.OpenDateEnd, t.Details },
             CargoItem c => new object[] { c.CargoName, c.QuantityMin, c.QuantityMax, Areas(c.LoadingPort), Areas(c.DischargingPort), c.LayDay, c.CancelDay, c.Details },

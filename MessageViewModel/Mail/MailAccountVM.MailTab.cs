@@ -17,9 +17,6 @@ namespace LanvaNo.ViewModel.Mail
 
         public string Sid => MailAccount.Sid;
 
-        /// <summary>The account's default folder, its inbox.</summary>
-        public MailFolderVM GetDefaultFolderVM() => GetFolder(MailFolderType.Inbox);
-
         public MailFolderVM CurrentFolder() => SelectedFolder;
 
         /// <summary>Moves or copies the messages (without their threads) into the folder.</summary>

@@ -70,7 +70,7 @@ namespace LanvaNo.ViewModel.Mail
             }
             catch (Exception exception)
             {
-                Status = new NodeStatusData { Status = exception is MailKit.Security.AuthenticationException ? NodeStatus.AccountSetting : NodeStatus.ServerAccess, ErrorMessage = exception.Message };
+                SetFailed(exception);
                 return false;
             }
             SubFolders.Clear();

@@ -28,7 +28,7 @@ namespace LanvaNo.ViewModel.Mail
 
         public DateTime? ReceivedDate => MailHeader.ReceivedDate;
 
-        public string From => Message?.From.ToString() ?? MailHeader.From?.Email;
+        public string From => Message?.From.ToString() ?? MailHeader.From?.AddressFull();
 
         public string To => Message?.To.ToString();
 

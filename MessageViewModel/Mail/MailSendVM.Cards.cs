@@ -1,8 +1,11 @@
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel.Card;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
+using System.Net;
 
 namespace LanvaNo.ViewModel.Mail
 {
@@ -38,6 +41,14 @@ namespace LanvaNo.ViewModel.Mail
                 Cards.Remove(item);
             OnContentChanged();
         }
+
+        /// <summary>The cards' content, which the mail carries under its text.</summary>
+        public string CardsHtml => string.Concat(Cards.Select(CardHtml));
+
+        /// <summary>One card's content: its fields under their names (as the card export names them).</summary>
+        public static string CardHtml(ICardItem card) => !CardCsvConverter.Headers.TryGetValue(card.Type, out var names) ? "" :
+            "<table class=\"card\">" + string.Concat(names.Zip(CardCsvConverter.Cells(card), (name, cell) => "<tr><th>" + name + "</th><td>"
+                + WebUtility.HtmlEncode(cell is DateTime day ? day.ToString("yyyy-MM-dd") : Convert.ToString(cell, CultureInfo.InvariantCulture)).Replace("\n", "<br>") + "</td></tr>")) + "</table>";
 
         private void MarkCardsSent()
         {

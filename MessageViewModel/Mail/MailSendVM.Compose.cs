@@ -137,10 +137,13 @@ namespace LanvaNo.ViewModel.Mail
             return Task.CompletedTask;
         }
 
-        /// <summary>The editor's whole text as the mail's body: it already holds the signature and the quoted original.</summary>
+        /// <summary>
+        /// The editor's whole text as the mail's body: it already holds the signature and the quoted
+        /// original; the signature's footer, which the editor does not show, goes under it.
+        /// </summary>
         public void TakeEditorHtml(string html)
         {
-            HtmlContent = html;
+            HtmlContent = html + Signature?.FooterContents;
             signature = null;
             ReferenceHtml = null;
         }
@@ -186,12 +189,6 @@ namespace LanvaNo.ViewModel.Mail
             IsModified = false;
             return Task.CompletedTask;
         }
-    }
-
-    public static class MailSignatureHelper
-    {
-        /// <summary>The default signature (the first of the options' signatures), as HTML.</summary>
-        public static string GetSignatureHtml() => OptionStore.Load<List<Signature>>("Signatures").FirstOrDefault()?.Contents ?? "";
     }
 
     /// <summary>What the send window knew of the mail when it opened it.</summary>

@@ -290,10 +290,13 @@ namespace LanvaNo.ViewModel.Mail
 
         #region Building, drafts and sending
 
-        /// <summary>The body as it is sent: the text, the signature, then the quoted original.</summary>
-        public string BodyHtml => HtmlContent + (UseSignature ? "<div class=\"signature\">" + SignatureText + "</div>" : "") + (ReferenceHtml ?? "");
+        /// <summary>The body but the cards: the text, the signature, the quoted original, then the signature's footer.</summary>
+        public string BodyHtml => BodyWith("");
 
-        /// <summary>The mail as MIME, from what the window holds.</summary>
+        /// <summary>The body with the given HTML (the cards' content) under the text.</summary>
+        private string BodyWith(string cardsHtml) => HtmlContent + cardsHtml + (UseSignature ? "<div class=\"signature\">" + SignatureText + "</div>" : "") + (ReferenceHtml ?? "") + Signature?.FooterContents;
+
+        /// <summary>The mail as MIME, from what the window holds; the cards' content goes under the text.</summary>
         public MimeMessage BuildMessage()
         {
             var message = new MimeMessage { Subject = Subject ?? "" };
@@ -309,7 +312,7 @@ namespace LanvaNo.ViewModel.Mail
                 message.InReplyTo = inReplyTo;
             foreach (var reference in references)
                 message.References.Add(reference);
-            var builder = new BodyBuilder { HtmlBody = BodyHtml };
+            var builder = new BodyBuilder { HtmlBody = BodyWith(CardsHtml) };
             foreach (var file in Attachments)
                 builder.Attachments.Add(file);
             message.Body = builder.ToMessageBody();

@@ -19,9 +19,10 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>
         /// The messages from offset to offset + count of the folder, newest first, and how many
-        /// there are in all; text (anywhere in the message) and since (arrival date) narrow them.
+        /// there are in all; text (anywhere in the message), since (arrival date) and the search
+        /// box's filters (starred, read or unread, a label, arrived before a day) narrow them.
         /// </summary>
-        public Task<(int Total, List<MailMessageHeader> Headers)> GetMessagePageAsync(MailAccount account, string folderFullName, int offset, int count, string text = null, DateTime? since = null)
+        public Task<(int Total, List<MailMessageHeader> Headers)> GetMessagePageAsync(MailAccount account, string folderFullName, int offset, int count, string text = null, DateTime? since = null, IEnumerable<MailFilter> filters = null)
         {
             return WithImapAsync(account, async client =>
             {
@@ -31,6 +32,8 @@ namespace LanvaNo.ViewModel.Mail
                     query = query.And(SearchQuery.MessageContains(text));
                 if (since != null)
                     query = query.And(SearchQuery.DeliveredAfter(since.Value.Date));
+                foreach (var filter in filters ?? Enumerable.Empty<MailFilter>())
+                    query = query.And(ToQuery(filter));
                 // UIDs grow as messages arrive in the folder: the highest is the newest.
                 var uids = (await folder.SearchAsync(query)).Reverse().ToList();
                 var page = uids.Skip(offset).Take(count).ToList();
@@ -41,6 +44,20 @@ namespace LanvaNo.ViewModel.Mail
                 return (uids.Count, headers);
             });
         }
+
+        /// <summary>
+        /// The IMAP condition of one of the search box's filters: the star, the read state ("true":
+        /// read), a label (a keyword), the end day (a tick count, the next day's start); All for
+        /// the others, which the text and the start date cover or the server does not hold.
+        /// </summary>
+        private static SearchQuery ToQuery(MailFilter filter) => filter.FilterType switch
+        {
+            MailFilterType.HasFlag => SearchQuery.Flagged,
+            MailFilterType.HasRead => filter.Text == "true" ? SearchQuery.Seen : SearchQuery.NotSeen,
+            MailFilterType.Label => SearchQuery.HasKeyword(filter.Text),
+            MailFilterType.BeforeTime => SearchQuery.DeliveredBefore(new DateTime(long.Parse(filter.Text))),
+            _ => SearchQuery.All,
+        };
 
         /// <summary>The messages of the folder in the same thread as the given one (by their references), oldest first.</summary>
         public Task<List<MailMessageHeader>> GetThreadAsync(MailAccount account, string folderFullName, string sid)

@@ -65,9 +65,9 @@ namespace LanvaNo.Controls
         /// <summary>Whether the user wrote any text in the editor.</summary>
         public async Task<bool> HasContentInTextBelowSignature() => IsEditorLoaded && !string.IsNullOrWhiteSpace(await GetPlainText());
 
-        /// <summary>Shows the mail's first card in the card block, over the given background.</summary>
+        /// <summary>Shows the mail's first card's content in the card block, over the given background (a view: the mail gets its cards' content when it is built).</summary>
         public Task RefreshCardContent(ICardItem card, string bgColor)
-            => SetBlockHtmlAsync(MailEditorBlock.Card, card == null ? "" : $"<div style=\"background:{bgColor}\">{card.Type} {card.Id}</div>");
+            => SetBlockHtmlAsync(MailEditorBlock.Card, card == null ? "" : $"<div style=\"background:{bgColor}\">{LanvaNo.ViewModel.Mail.MailSendVM.CardHtml(card)}</div>");
 
         /// <summary>Fills the editor with the text once its page is ready.</summary>
         public void When(string html) => contentSet = SetWhenLoadedAsync(html);

@@ -72,9 +72,8 @@ namespace LanvaNo.Controls
 
         public void UpdateScrollBar()
         {
-            // Uses Height, not ActualHeight, so an unset Height (NaN) makes the viewport and
-            // maximum NaN.
-            double visibleItems = gridControl.Height / itemHeight;
+            // The grid's rendered height: its Height is unset (NaN), which a RangeBase refuses.
+            double visibleItems = gridControl.ActualHeight / itemHeight;
 
             if (scrollBar.Track is not null)
             {

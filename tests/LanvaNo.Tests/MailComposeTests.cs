@@ -187,15 +187,23 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task DefaultSignatureGoesUnderTheText()
+        public async Task DefaultSignatureGoesUnderTheTextAndItsFooterAtTheEnd()
         {
-            LanvaNo.Types.Option.OptionStore.Save("Signatures", new List<Signature> { new Signature { Id = 1, Name = "Desk", Contents = "Chartering desk" } });
+            LanvaNo.Types.Option.OptionStore.Save("Signatures", new List<Signature>
+            {
+                new Signature { Id = 1, Name = "Desk", Contents = "Chartering desk" },
+                new Signature { Id = 2, Name = "Legal", Contents = "Ops", FooterContents = "Subject to contract" },
+            });
             var account = await RegisterAsync();
             var compose = new MailSendVM(new List<MailAccountVM> { account }, account);
             compose.HtmlContent = "<p>Hello</p>";
 
             Assert.Equal("Desk", compose.Signature.Name);
             Assert.Matches("Hello.*Chartering desk", compose.BuildMessage().HtmlBody);
+            compose.Signature = compose.Signatures[1];
+            Assert.Matches("Hello.*Ops.*Subject to contract$", compose.BuildMessage().HtmlBody);
+            compose.TakeEditorHtml("<p>Hello</p><div>Ops</div>");
+            Assert.Equal("<p>Hello</p><div>Ops</div>Subject to contract", compose.BuildMessage().HtmlBody);
             compose.Signature = null;
             Assert.DoesNotContain("Chartering desk", compose.BuildMessage().HtmlBody);
         }

@@ -1,4 +1,5 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.BackgroundTask;
 using LanvaNo.ViewModel.Label;
 using LanvaNo.ViewModel.Mail;
 using MimeKit;
@@ -127,6 +128,65 @@ namespace LanvaNo.Tests
 
             Assert.Equal("Cargo", ((MailMessageVM)Assert.Single(folder.ThreadMessages)).Subject);
             Assert.Equal(1, folder.TotalMessageCount);
+        }
+
+        [Fact]
+        public async Task SearchTakesTheSearchBoxsStarReadLabelAndEndDayFilters()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("Starred"), Mail("Read"), Mail("Labelled"));
+            var label = (await new LabelVM().AddAsync(Color.Blue, "Subs")).Label;
+            await folder.LoadMessagesAsync();
+            var messages = folder.ThreadMessages.Cast<MailMessageVM>().ToDictionary(m => m.Subject);
+            await messages["Starred"].SetFlaggedAsync(true);
+            await messages["Read"].SetReadAsync(true);
+            await messages["Labelled"].SetLabelAsync(label, true);
+            async Task<string[]> Found(MailFilterType type, string keyword)
+            {
+                await folder.SearchAsync("", null, new[] { new MailFilter { FilterType = type, Keyword = keyword } });
+                return folder.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject).ToArray();
+            }
+
+            Assert.Equal(new[] { "Starred" }, await Found(MailFilterType.HasFlag, "true"));
+            Assert.Equal(new[] { "Read" }, await Found(MailFilterType.HasRead, "true"));
+            Assert.Equal(new[] { "Labelled", "Starred" }, await Found(MailFilterType.HasRead, "false"));
+            Assert.Equal(new[] { "Labelled" }, await Found(MailFilterType.Label, label.Id));
+            Assert.Empty(await Found(MailFilterType.BeforeTime, DateTime.Today.Ticks.ToString()));
+            Assert.Equal(3, (await Found(MailFilterType.BeforeTime, DateTime.Today.AddDays(1).Ticks.ToString())).Length);
+        }
+
+        [Fact]
+        public async Task SelectingAMailMarksItReadInItsOwnFolderOnly()
+        {
+            var (account, folder) = await FolderWithAsync(Mail("Selected"));
+            var other = await account.CreateFolderAsync("S" + Guid.NewGuid().ToString("N"));
+            await MailService.Instance.AppendAsync(account.MailAccount, other.FullName, Mail("Same UID elsewhere"), read: false);
+            await folder.LoadMessagesAsync();
+            await other.LoadMessagesAsync();
+            var message = (MailMessageVM)folder.ThreadMessages[0];
+            Assert.Equal(message.Sid, ((MailMessageVM)other.ThreadMessages[0]).Sid);
+
+            await message.Folder.SetSeenMessageInProcess(message.MailMessageHeader.GetMessageUID());
+
+            Assert.True(message.IsRead);
+            await other.LoadMessagesAsync();
+            Assert.False(((MailMessageVM)other.ThreadMessages[0]).IsRead);
+        }
+
+        [Fact]
+        public async Task ReceivingPutsNewMailAtTheTopOfTheShownFolderWhichStays()
+        {
+            var (account, folder) = await FolderWithAsync(Mail("Earlier"));
+            account.SelectedFolder = folder;
+            await folder.LoadMessagesAsync();
+            await MailService.Instance.AppendAsync(account.MailAccount, folder.FullName, Mail("Arrived"), read: false);
+
+            var task = account.GetBackgroundTask();
+            await task.RunAsync();
+
+            Assert.Equal(BackgroundTaskStatus.Success, task.Status);
+            Assert.Same(folder, account.GetMailFolderByPath(folder.FullName));
+            Assert.Equal(new[] { "Arrived", "Earlier" }, folder.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject));
+            Assert.Equal((2, 2), (folder.TotalMessageCount, folder.UnreadCount));
         }
 
         [Fact]

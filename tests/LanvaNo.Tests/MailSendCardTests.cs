@@ -52,6 +52,9 @@ namespace LanvaNo.Tests
             await compose.SendMailAsync();
 
             Assert.Equal(new[] { 2 }, manager.GetRecords(CardType.Cargo).Where(r => r.Sent != null).Select(r => r.Id));
+            var sent = account.GetFolder(MailFolderType.Sent);
+            var mail = await MailServersFixture.WaitForAsync(sent, compose.Subject);
+            Assert.Contains("<th>Cargo</th><td>Grain</td>", (await MailService.Instance.GetMessageAsync(account.MailAccount, sent.FullName, mail.Sid)).HtmlBody);
         }
     }
 }

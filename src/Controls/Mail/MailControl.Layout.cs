@@ -87,9 +87,11 @@ namespace LanvaNo.Controls.Mail
             PreviewKeyDown += UcControl_PreviewKeyDown;
         }
 
-        /// <summary>Opens the compose window from the default account (the message, when given, is not used by any caller yet).</summary>
+        /// <summary>Opens the compose window from the default account (the message, when given, is not used by any caller yet); without an account the user is told so.</summary>
         internal async void CommandCreateMail(Window owner, MessageBaseVM messageVM)
         {
+            if (!await MailUtil.CanSendMailwithSyncDelete(owner))
+                return;
             var accounts = viewModel.MailAccounts.ToList();
             var window = await MailSendWindow.OpenAsync(accounts, accounts.FirstOrDefault(x => x.IsDefault) ?? accounts.FirstOrDefault(), owner);
             window.Show();

@@ -32,14 +32,18 @@ namespace LanvaNo.Controls.Mail
 		}
 
         /// <summary>
-        /// Moves the replacement subscription from the old folder to the new one. Before loading
-        /// nothing is done, since the Loaded handler subscribes.
+        /// Reads the new folder's first page, and moves the replacement subscription from the old
+        /// folder to the new one. Before loading no subscription is moved, since the Loaded handler subscribes.
         /// </summary>
         private static void FolderVMChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var currentControl = d as MailItemListControl;
             if (currentControl != null)
             {
+                if (e.NewValue is MailFolderVM folderVM)
+                {
+                    currentControl.LoadFirstPage(folderVM);
+                }
                 bool isLoaded = currentControl.IsLoaded;
                 if (isLoaded)
                 {

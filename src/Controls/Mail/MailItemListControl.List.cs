@@ -19,10 +19,10 @@ namespace LanvaNo.Controls.Mail
     /// </summary>
     public partial class MailItemListControl
     {
-        // The control's properties that the list's XAML binds its cells to: how the user was addressed
-        // (TargetFolder: To, Cc or Bcc), the sender and recipients, subject, schedule, body, priority, the
-        // distribution restriction, attachments, date and read state; the command of a cell's expander and
-        // the row last focused (written by the grid).
+        // The control's properties that the list's XAML binds its cells to (the sender, subject, date and
+        // read state cells bind the row's mail): how the user was addressed (TargetFolder: To, Cc or Bcc),
+        // the recipients, schedule, body, priority, the distribution restriction and attachments; the
+        // command of a cell's expander and the row last focused (written by the grid).
         public static readonly DependencyProperty TargetFolderProperty =
             DependencyProperty.Register(nameof(TargetFolder), typeof(object), typeof(MailItemListControl));
 
@@ -32,15 +32,6 @@ namespace LanvaNo.Controls.Mail
             set => SetValue(TargetFolderProperty, value);
         }
 
-        public static readonly DependencyProperty TargetFromNameProperty =
-            DependencyProperty.Register(nameof(TargetFromName), typeof(string), typeof(MailItemListControl));
-
-        public string TargetFromName
-        {
-            get => (string)GetValue(TargetFromNameProperty);
-            set => SetValue(TargetFromNameProperty, value);
-        }
-
         public static readonly DependencyProperty TargetToNameProperty =
             DependencyProperty.Register(nameof(TargetToName), typeof(string), typeof(MailItemListControl));
 
@@ -48,15 +39,6 @@ namespace LanvaNo.Controls.Mail
         {
             get => (string)GetValue(TargetToNameProperty);
             set => SetValue(TargetToNameProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetSubjectProperty =
-            DependencyProperty.Register(nameof(TargetSubject), typeof(string), typeof(MailItemListControl));
-
-        public string TargetSubject
-        {
-            get => (string)GetValue(TargetSubjectProperty);
-            set => SetValue(TargetSubjectProperty, value);
         }
 
         public static readonly DependencyProperty TargetScheduleProperty =
@@ -104,24 +86,6 @@ namespace LanvaNo.Controls.Mail
             set => SetValue(TargetDirectAttachmentsProperty, value);
         }
 
-        public static readonly DependencyProperty TargetDateProperty =
-            DependencyProperty.Register(nameof(TargetDate), typeof(DateTime?), typeof(MailItemListControl));
-
-        public DateTime? TargetDate
-        {
-            get => (DateTime?)GetValue(TargetDateProperty);
-            set => SetValue(TargetDateProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetIsReadProperty =
-            DependencyProperty.Register(nameof(TargetIsRead), typeof(bool), typeof(MailItemListControl));
-
-        public bool TargetIsRead
-        {
-            get => (bool)GetValue(TargetIsReadProperty);
-            set => SetValue(TargetIsReadProperty, value);
-        }
-
         public static readonly DependencyProperty CellExpandClickCommandProperty =
             DependencyProperty.Register(nameof(CellExpandClickCommand), typeof(ICommand), typeof(MailItemListControl));
 
@@ -138,6 +102,19 @@ namespace LanvaNo.Controls.Mail
         {
             get => (object)GetValue(LastSelectedRowProperty);
             set => SetValue(LastSelectedRowProperty, value);
+        }
+
+        /// <summary>Reads the folder's first page (picking a folder); a failure is shown, naming the folder.</summary>
+        private async void LoadFirstPage(MailFolderVM folderVM)
+        {
+            try
+            {
+                await folderVM.LoadMessagesAsync();
+            }
+            catch (Exception exception)
+            {
+                LanvaNo.Utility.MsgBox.Warning(exception, Code.Header.PopProcessFailed, folderVM.Name);
+            }
         }
 
         /// <summary>The shown folder's messages (the list's rows).</summary>
@@ -210,6 +187,44 @@ namespace LanvaNo.Controls.Mail
             }
             // The user's custom mail menus go after their separator, for the selected messages.
             TvTableView.UpdateCustomMailMenuItems(e, customMailMenuSeparator, bbiCustomizeMenu);
+            MenuInformation.Instance.CurrentMail = new MailMenuInformation { Mail = DataContext as MailVM };
+            UpdateLabelMenus();
+        }
+
+        /// <summary>The label submenus again: every mail label to apply, the selected messages' labels to take off.</summary>
+        private void UpdateLabelMenus()
+        {
+            foreach (var parent in new[] { bsiApplyLabel, bsiRemoveFromLabel })
+                foreach (var item in parent.Items.OfType<BarItem>().Where(item => item.Tag is MailLabel).ToList())
+                    parent.Items.Remove(item);
+            CreateLabelMenuItems(bsiApplyLabel, MailStore.Active.Labels.ToList(), (sender, e) => ApplyLabelButtonItemClick?.Invoke(this, e));
+            CreateLabelMenuItems(bsiRemoveFromLabel, SelectedItems.SelectMany(m => m.Labels).GroupBy(l => l.Id).Select(g => g.First()).ToList(), BbiRemoveFromLabel_ItemClick);
+        }
+
+        /// <summary>
+        /// Builds one menu entry per label, in list order, each tagged with its MailLabel so the shared
+        /// click handler can tell which label was chosen. An empty list adds nothing.
+        /// </summary>
+        internal static void CreateLabelMenuItems(BarSubItem parent, List<MailLabel> labels, ItemClickEventHandler subItemClickEvent)
+        {
+            // A single converter instance serves every label's glyph.
+            var converter = new LabelImageConverter();
+
+            foreach (var label in labels)
+            {
+                var item = new BarButtonItem()
+                {
+                    Glyph = (System.Windows.Media.ImageSource)converter.Convert(label, typeof(System.Windows.Media.ImageSource), null, null),
+                    Content = label.Name,
+                    Tag = label
+                };
+
+                // Each entry forwards to the same handler, so the caller's handler receives the clicked item
+                // as sender.
+                item.ItemClick += (sender, e) => subItemClickEvent(sender, e);
+
+                parent.Items.Add(item);
+            }
         }
 
         /// <summary>The selected messages, for a menu job; false when none is selected.</summary>

@@ -10,6 +10,7 @@ using LanvaNo.Types.Mail;
 using LanvaNo.Types.Option;
 using LanvaNo.ViewModel;
 using LanvaNo.Windows;
+using LanvaNo.Utility;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Bars;
 
@@ -32,12 +33,12 @@ namespace LanvaNo.Controls.Mail
 
             mivcViewer.MailMessageVM = messageVM;
 
-            MailFolderVM srcFolderVM = this.MailVM?.MailAccountVM?.GetDefaultFolderVM();
+            MailFolderVM srcFolderVM = messageVM?.Folder;
             string messageUID = messageVM?.MailMessageHeader?.GetMessageUID();
 
             if (srcFolderVM != null && messageUID != null)
             {
-                // Only runs when both the default folder and the message UID are known. A null
+                // Only runs when both the message's folder and its UID are known. A null
                 // selection or a header without a UID skips it.
                 srcFolderVM.SetSeenMessageInProcess(messageUID);
             }
@@ -106,11 +107,11 @@ namespace LanvaNo.Controls.Mail
 
             // The store call comes first, so the HasRead flags change only if it returns without
             // throwing. A failure leaves the list as it was.
-            bool Action()
+            async Task<bool> Action()
             {
                 // Each item is passed as MessageVM; an item that is not one becomes a null entry
                 // in the list.
-                MailMessageDA.SetMessageRead(items: items?.Select(m => m as MessageBaseVM)?.ToList(), hasRead: hasRead, account: account);
+                await MailMessageDA.SetMessageRead(items: items?.Select(m => m as MessageBaseVM)?.ToList(), hasRead: hasRead, account: account);
 
                 items?.ForEach(item => item.HasRead = hasRead);
 
@@ -121,7 +122,7 @@ namespace LanvaNo.Controls.Mail
             // async void handler.
             try
             {
-                await Action().MetA();
+                await Action();
             }
             catch (Exception exception)
             {

@@ -63,7 +63,7 @@ namespace LanvaNo.Controls.Mail
         private async void MilcList_RemoveFromLabelButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
             var messageVMList = milcList.GetItems();
-            if (await GroupLabelModule.RemoveLabelsDialog(this, messageVMList))
+            if (await GroupLabelModule.RemoveLabelsDialog(this, messageVMList, e.Item?.Tag as LanvaNo.Types.Mail.MailLabel))
             {
                 Refresh();
             }

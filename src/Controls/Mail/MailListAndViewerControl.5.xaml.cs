@@ -1,5 +1,6 @@
 using DevExpress.Data;
 using DevExpress.Xpf.Bars;
+using Jaldevo.App.Helpers;
 using Ical.Net.CalendarComponents;
 using Microsoft.Web.WebView2.Core;
 using LanvaNo.ViewModel;

@@ -32,12 +32,13 @@ namespace LanvaNo.Controls.Mail
 
         private void InitializeComponent()
         {
-            mfleFilter = new MailFilterListEdit();
+            mfleFilter = new MailFilterListEdit { Filters = new System.Collections.ObjectModel.ObservableCollection<MailFilter>() };
             mfleFilter.Search += MfleFilter_Search;
             DockPanel.SetDock(mfleFilter, Dock.Top);
 
             milcList = new MailItemListControl();
             milcList.SetBinding(MailItemListControl.FolderVMProperty, new System.Windows.Data.Binding("SelectedAccount.SelectedFolder"));
+            milcList.SetBinding(MailItemListControl.TotalMessageCountProperty, new System.Windows.Data.Binding("SelectedAccount.SelectedFolder.TotalMessageCount"));
             milcList.MailItemSelected += MilcList_MailItemSelected;
             milcList.CurrentMailItemReplaced += MilcList_CurrentMailItemReplaced;
             milcList.MailItemDoubleClick += MilcList_MailItemDoubleClick;
@@ -131,7 +132,7 @@ namespace LanvaNo.Controls.Mail
 
     public static class MailListAndViewerWindowExtensions
     {
-        /// <summary>Shows the message in its own window.</summary>
-        public static Task OpenMessage(this Window owner, MessageBaseVM messageVM) => MailWindowExtensions.OpenNewWindow(owner, messageVM);
+        /// <summary>Opens the message: a draft in the send window to be edited again, any other in its own window.</summary>
+        public static Task OpenMessage(this Window owner, MessageBaseVM messageVM) => messageVM.DoModal_CreateSaveMailSend(owner);
     }
 }

@@ -1,5 +1,6 @@
 using Jaldevo.App.Classes;
 using LanvaNo.Types.Mail;
+using LanvaNo.Utility;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.Windows.Mail;
@@ -13,31 +14,6 @@ using System.Windows;
 
 namespace LanvaNo.Controls.Mail
 {
-    public enum MessageBoxIcon { None, Information, Question, Warning, Error }
-
-    public enum MessageBoxButtons { OK, YesNo }
-
-    /// <summary>The mail tab's message boxes.</summary>
-    public static class MsgBox
-    {
-        public static bool Custom(string Header, string Content, double Width, MessageBoxIcon Icon, MessageBoxButtons Buttons, DependencyObject Owner)
-        {
-            var image = Icon == MessageBoxIcon.Error ? MessageBoxImage.Error : Icon == MessageBoxIcon.Warning ? MessageBoxImage.Warning
-                : Icon == MessageBoxIcon.Question ? MessageBoxImage.Question : Icon == MessageBoxIcon.Information ? MessageBoxImage.Information : MessageBoxImage.None;
-            var button = Buttons == MessageBoxButtons.YesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
-            var owner = Owner as Window ?? Window.GetWindow(Owner);
-            var result = owner == null ? MessageBox.Show(Content, Header, button, image) : MessageBox.Show(owner, Content, Header, button, image);
-            return result == MessageBoxResult.Yes || result == MessageBoxResult.OK;
-        }
-    }
-
-    public static class MessageBoxService
-    {
-        public static void ShowMessage(Window owner, string text) => MsgBox.Custom("", text, 400.0, MessageBoxIcon.Information, MessageBoxButtons.OK, owner);
-
-        public static bool ShowQuestion(Window owner, string text) => MsgBox.Custom("", text, 400.0, MessageBoxIcon.Question, MessageBoxButtons.YesNo, owner);
-    }
-
     /// <summary>The message box titles, from the program's string table (an absent one reads as its number).</summary>
     public static class Code
     {
@@ -59,23 +35,13 @@ namespace LanvaNo.Controls.Mail
         public static void Log(string message, string source, string kind) => Trace.TraceError("{0} ({1}, {2})", message, source, kind);
     }
 
-    public static class MailTabTaskExtensions
-    {
-        /// <summary>A finished job's result as a task, for the handlers that await it.</summary>
-        public static Task<bool> MetA(this bool result) => Task.FromResult(result);
-    }
-
     /// <summary>Read state of the list's messages, on their servers.</summary>
     public static class MailMessageDA
     {
-        /// <summary>Sets the messages read or unread on their servers, folder by folder; returns once the servers have it.</summary>
-        public static void SetMessageRead(List<MessageBaseVM> items, bool hasRead, string account)
-        {
-            var jobs = items.OfType<MailMessageVM>().GroupBy(m => m.Folder)
-                .Select(folder => MailService.Instance.SetReadAsync(folder.Key.Account.MailAccount, folder.Key.FullName, folder.Select(m => m.Sid).ToList(), hasRead));
-            // Off the UI thread, so that the wait does not hold the connections' continuations.
-            Task.Run(() => Task.WhenAll(jobs)).GetAwaiter().GetResult();
-        }
+        /// <summary>Sets the messages read or unread on their servers, folder by folder; ends once the servers have it.</summary>
+        public static Task SetMessageRead(List<MessageBaseVM> items, bool hasRead, string account) =>
+            Task.WhenAll(items.OfType<MailMessageVM>().GroupBy(m => m.Folder)
+                .Select(folder => MailService.Instance.SetReadAsync(folder.Key.Account.MailAccount, folder.Key.FullName, folder.Select(m => m.Sid).ToList(), hasRead)));
     }
 
     public static class MailViewControlHelper
@@ -131,14 +97,13 @@ namespace LanvaNo.Controls.Mail
             return messages.Count > 0;
         }
 
-        /// <summary>Takes off the labels that all the messages have.</summary>
-        public static async Task<bool> RemoveLabelsDialog(FrameworkElement owner, List<MailMessageVM> messages)
+        /// <summary>Takes the label (the remove menu's item that was clicked) off the messages.</summary>
+        public static async Task<bool> RemoveLabelsDialog(FrameworkElement owner, List<MailMessageVM> messages, MailLabel label)
         {
-            var common = messages.Count == 0 ? new List<MailLabel>()
-                : messages[0].Labels.Where(label => messages.All(m => m.Labels.Any(l => l.Id == label.Id))).ToList();
-            foreach (var label in common)
-                await MessageDataViewerService.RemoveFromLabelAsync(Window.GetWindow(owner), messages, label);
-            return common.Count > 0;
+            if (label == null || messages.Count == 0)
+                return false;
+            await MessageDataViewerService.RemoveFromLabelAsync(Window.GetWindow(owner), messages, label);
+            return true;
         }
     }
 

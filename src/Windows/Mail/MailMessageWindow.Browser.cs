@@ -52,21 +52,17 @@ namespace LanvaNo.Windows.Mail
 
         /// <summary>Shows what went wrong to the user.</summary>
         public static void MsgBox(this Exception exception, string title = null, string source = null)
-            => MessageBox.Show(exception.Message, title ?? Jaldevo.App.LanvaNo.CommonCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+            => LanvaNo.Utility.MsgBox.Custom(title ?? Jaldevo.App.LanvaNo.CommonCaption, exception.Message, 400.0, LanvaNo.Utility.MessageBoxIcon.Error, LanvaNo.Utility.MessageBoxButtons.OK, null);
     }
 
-    /// <summary>The messages open in a window of their own in this program, so a second window for one is known.</summary>
+    /// <summary>The notices that a message's window opened or closed, for other instances of the program: none listens here.</summary>
     public sealed class MessageSenderByInstance
     {
-        private readonly HashSet<MessageBaseVM> open = new HashSet<MessageBaseVM>();
-
         public static MessageSenderByInstance Instance { get; } = new MessageSenderByInstance();
 
-        public void SendMessageBaseOpenCommand(MessageBaseVM message) => open.Add(message);
+        public void SendMessageBaseOpenCommand(MessageBaseVM message) { }
 
-        public void SendMessageBaseCloseCommand(MessageBaseVM message) => open.Remove(message);
-
-        public bool IsOpen(MessageBaseVM message) => open.Contains(message);
+        public void SendMessageBaseCloseCommand(MessageBaseVM message) { }
     }
 }
 

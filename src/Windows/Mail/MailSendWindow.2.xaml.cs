@@ -360,7 +360,7 @@ namespace LanvaNo.Windows.Mail
         private async void SbSend_Click(object sender, RoutedEventArgs e)
         {
             // 送信前の通知
-            if (!this.BeforeSend())
+            if (!this.BeforeSend() || !await this.IsValidSendMailData())
             {
                 return;
             }

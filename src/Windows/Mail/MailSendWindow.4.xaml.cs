@@ -22,9 +22,8 @@ namespace LanvaNo.Windows.Mail
     public partial class MailSendWindow : BaseWindow
     {
         /// <summary>
-        /// Builds one popup button per signature. The buttons are appended to the panel's existing
-        /// children, and nothing here removes them. Returns early when the popup content is not a
-        /// StackPanel.
+        /// Builds one popup button per signature, in place of the ones built before, the chosen one
+        /// checked. Returns early when the popup content is not a StackPanel.
         /// </summary>
         private void FillSignatureItems()
         {
@@ -33,6 +32,7 @@ namespace LanvaNo.Windows.Mail
             {
                 return;
             }
+            basePanel.Children.Clear();
 
             foreach (Signature item in viewModel.Signatures)
             {
@@ -40,22 +40,12 @@ namespace LanvaNo.Windows.Mail
                 {
                     Content = item.Name,
                     Tag = item,
-                    HorizontalAlignment = HorizontalAlignment.Left
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    IsChecked = item.Id == viewModel.Signature?.Id
                 };
                 // Each button carries its Signature in Tag, which SignatureButton_Click reads
                 // back.
                 signatureMenuItem.Click += SignatureButton_Click;
-                MultiBinding bindings = new MultiBinding
-                {
-                    Mode = BindingMode.TwoWay
-                };
-                bindings.Bindings.Add(new Binding("IsAllRecommendMessageUsable"));
-                Binding binding = new Binding("AreTotalRecommendMessagesUsable")
-                {
-                    Source = signatureMenuItem
-                };
-                bindings.Bindings.Add(binding);
-                signatureMenuItem.SetBinding(SimpleButton.IsCheckedProperty, bindings);
                 basePanel.Children.Add(signatureMenuItem);
             }
 
@@ -87,6 +77,8 @@ namespace LanvaNo.Windows.Mail
             // A sender without a Signature tag sets the signature to null.
             Signature signature = selectedSignatureMenuItem?.Tag as Signature;
             viewModel.Signature = signature;
+            foreach (SimpleButton item in (sbSignature.PopupContent as StackPanel)?.Children.OfType<SimpleButton>() ?? Enumerable.Empty<SimpleButton>())
+                item.IsChecked = item.Tag != null && item.Tag == signature;
             sbSignature.IsPopupOpen = false;
         }
 
@@ -148,6 +140,11 @@ namespace LanvaNo.Windows.Mail
             try
             {
                 viewModel.RefreshSignature();
+                // The chosen signature goes into the editor's signature block, once the editor is there.
+                if (mecEditorControl.IsEditorReady)
+                {
+                    await InsertSignatureAsync();
+                }
             }
             catch (Exception exception)
             {

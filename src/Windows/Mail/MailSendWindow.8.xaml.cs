@@ -116,7 +116,7 @@ namespace LanvaNo.Windows.Mail
         {
             // When signatures are off, the signature block is set to an empty string rather than
             // left untouched.
-            await mecEditorControl.SetBlockHtmlAsync(MailEditorBlock.Signature, viewModel.UseSignature ? MailSignatureHelper.GetSignatureHtml() : string.Empty);
+            await mecEditorControl.SetBlockHtmlAsync(MailEditorBlock.Signature, viewModel.UseSignature ? viewModel.SignatureText : string.Empty);
         }
     }
 }

@@ -64,6 +64,7 @@ namespace LanvaNo.Windows.Mail
             cbeFrom = new ComboBoxEdit();
             cbeFrom.CustomDisplayText += CbeFrom_CustomDisplayText;
             cbeFrom.EditValueChanged += CbeFrom_EditValueChanged;
+            cbeFrom.EditValueChanged += ditFrom_EditValueChanged;
             sbFromOption = Button("From...", SbFromOption_Click);
             var fromRow = Row(sbFromOption, cbeFrom);
 

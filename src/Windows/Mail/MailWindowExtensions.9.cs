@@ -93,42 +93,6 @@ namespace LanvaNo.Windows.Mail
             }
         }
 
-        public static async Task DoModal_CreateSaveMailSend(this MessageBaseVM messageVM, Window window)
-        {
-            // The wait cursor stays set across the awaited window creation and the modal loop, and
-            // is reset on any exit.
-            Mouse.OverrideCursor = Cursors.Wait;
-            try
-            {
-                // Only mails in the Draft folder open for editing. Other mail messages fall
-                // through to the read-only view.
-                if (messageVM is MailMessageVM mailVM && mailVM.IsInFolder(MailFolderType.Draft))
-                {
-                    var sendWindow = await MailSendWindow.MakeMailSendWindowModelAsync(window.GetDXWindowImpl(), mailVM, window);
-                    if (sendWindow.ShowModalWithDispatcherFrame() == false)
-                    {
-                        return;
-                    }
-                }
-                else if (messageVM is CirculationDraftMessageVM draftMVM)
-                {
-                    var sendWindow = await MailSendWindow.MakeCirculationSendWindowModelAsync(window.GetDXWindowImpl(), draftMVM, window);
-                    if (sendWindow.ShowModalWithDispatcherFrame() == false)
-                    {
-                        return;
-                    }
-                }
-                else
-                {
-                    PortalWindow.NewModalMailViewWindow(window, messageVM);
-                }
-            }
-            finally
-            {
-                Mouse.OverrideCursor = null;
-            }
-        }
-
         public static async Task DoModal_ViewMail(this CardMailInfo mailInfo, PortalVM portalVM, Window window)
         {
             PortalWindow.NewModalMailViewWindow(window, await MailConvertor.ToMessageBaseVM(mailInfo, portalVM));
