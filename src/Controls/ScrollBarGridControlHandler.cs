@@ -53,8 +53,9 @@ namespace LanvaNo.Controls
 
         private void GridControl_ItemsSourceChanged(object sender, ItemsSourceChangedEventArgs e)
         {
-            // A new source moves to the last row while the scrollbar resets to 0; the reset raises
-            // ValueChanged and can start a fetch.
+            // A new source moves to the last row while the scrollbar resets to 0; a reset from
+            // elsewhere raises ValueChanged and can start a fetch (the first page is the list's own
+            // load, MailItemListControl.FolderVMChanged).
             this.tableView.MoveLastRow();
 
             scrollBar.Value = 0;
