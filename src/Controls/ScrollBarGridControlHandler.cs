@@ -53,8 +53,9 @@ namespace LanvaNo.Controls
 
         private void GridControl_ItemsSourceChanged(object sender, ItemsSourceChangedEventArgs e)
         {
-            // A new source moves to the last row while the scrollbar resets to 0; the reset raises
-            // ValueChanged and can start a fetch.
+            // A new source moves to the last row while the scrollbar resets to 0; a reset from
+            // elsewhere raises ValueChanged and can start a fetch (the first page is the list's own
+            // load, MailItemListControl.FolderVMChanged).
             this.tableView.MoveLastRow();
 
             scrollBar.Value = 0;
@@ -72,9 +73,8 @@ namespace LanvaNo.Controls
 
         public void UpdateScrollBar()
         {
-            // Uses Height, not ActualHeight, so an unset Height (NaN) makes the viewport and
-            // maximum NaN.
-            double visibleItems = gridControl.Height / itemHeight;
+            // The grid's rendered height: its Height is unset (NaN), which a RangeBase refuses.
+            double visibleItems = gridControl.ActualHeight / itemHeight;
 
             if (scrollBar.Track is not null)
             {
