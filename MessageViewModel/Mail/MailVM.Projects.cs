@@ -8,8 +8,8 @@ namespace LanvaNo.ViewModel.Mail
     public partial class MailVM
     {
         /// <summary>
-        /// Keeps the mails in the project (the copy window); the project refers to each mail in
-        /// its folder, so copied or not, the mail stays there.
+        /// Keeps the mails in the project (the copy window): the project keeps a copy of each, and a
+        /// move (not copy) takes them out of their folder.
         /// </summary>
         public Task CopyMessageToProjectFolderAsync(ProjectItemVM target, IEnumerable<MailMessageVM> messages, bool copy, bool includeAttachments) =>
             MailMessageSaveHelper.MoveOrCopyToProject(null, target, messages, !copy, includeAttachments);

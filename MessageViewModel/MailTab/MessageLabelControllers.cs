@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel
 {
-    /// <summary>A label on a message that the program keeps in its lists (not a mail on a server).</summary>
+    /// <summary>A label on a message that the program keeps (not a mail on a server): a project's mail keeps it in the project's store.</summary>
     public static class MessageLabels
     {
         public static void Set(MessageBaseVM message, MailLabel label, bool add)
@@ -18,6 +18,7 @@ namespace LanvaNo.ViewModel
                 message.Labels.Add(label);
             else if (!add && shown != null)
                 message.Labels.Remove(shown);
+            (message as ProjectMessageVM)?.KeepLabels();
         }
     }
 }

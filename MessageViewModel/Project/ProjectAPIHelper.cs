@@ -30,7 +30,7 @@ namespace LanvaNo.ViewModel.Project
         {
             var saved = await SaveAsync(projectItemVM, comment, relatedMessages, null);
             var commentVM = new ProjectCommentVM(projectItemVM.ProjectVM, projectItemVM, saved);
-            var parent = projectItemVM.CommentList.FirstOrDefault(c => c.Id == saved.ParentId && saved.ParentId != 0);
+            var parent = saved.ParentId == 0 ? null : Find(projectItemVM.CommentList, saved.ParentId);
             (parent?.Replies ?? projectItemVM.CommentList).Add(commentVM);
             return commentVM;
         }

@@ -2,6 +2,7 @@ using Jaldevo.App.Web;
 using LanvaNo.Types.Project;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -84,6 +85,9 @@ namespace LanvaNo.ViewModel.Project
         }
 
         public ObservableCollection<ProjectCommentVM> Replies { get; } = new ObservableCollection<ProjectCommentVM>();
+
+        /// <summary>The comment and its replies, theirs too, at every depth.</summary>
+        public IEnumerable<ProjectCommentVM> WithReplies => new[] { this }.Concat(Replies.SelectMany(reply => reply.WithReplies));
 
         /// <summary>The project mails that the comment names.</summary>
         public ObservableCollection<ProjectMessageVM> RelatedMessageList { get; } = new ObservableCollection<ProjectMessageVM>();

@@ -61,7 +61,7 @@ namespace LanvaNo.ViewModel.Project
             await StartProjectCommentEdit();
             await LoadCommentsAsync();
             SearchedCommentVMs.Clear();
-            foreach (var comment in CommentList.SelectMany(c => new[] { c }.Concat(c.Replies)).Where(match))
+            foreach (var comment in CommentList.SelectMany(c => c.WithReplies).Where(match))
                 SearchedCommentVMs.Add(comment);
         }
     }

@@ -1,5 +1,7 @@
 using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Mail;
+using MimeKit;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,6 +18,7 @@ namespace LanvaNo.ViewModel.Project
         {
             var mails = messages.Select(message => new ProjectMail
             {
+                ProjectMessageId = message.Model.ProjectMessageId,
                 AccountId = message.Model.AccountId,
                 FolderName = message.Model.FolderName,
                 Uid = message.Model.Uid,
@@ -35,8 +38,9 @@ namespace LanvaNo.ViewModel.Project
 
     /// <summary>
     /// Puts mails of the mail tab into a project: each message becomes a <see cref="ProjectMail"/>
-    /// that finds it again in its account. The project refers to the mail where it is, so the mail
-    /// stays in its folder whether it is moved or copied.
+    /// that finds it again in its account, and the project keeps its own copy of it (with its
+    /// attachments, or without them). A move then takes the mail out of its folder (to its
+    /// account's Trash).
     /// </summary>
     public static class MailMessageSaveHelper
     {
@@ -55,7 +59,26 @@ namespace LanvaNo.ViewModel.Project
 
         public static async Task MoveOrCopyToProject(object owner, ProjectItemVM target, IEnumerable<MailMessageVM> messages, bool move, bool includeAttachments)
         {
-            await target.ProjectVM.AddMailsAsync(target, messages.Select(ToProjectMail));
+            var list = messages.ToList();
+            var copies = new Dictionary<ProjectMail, MimeMessage>();
+            foreach (var message in list)
+            {
+                var copy = await MailService.Instance.GetMessageAsync(message.Folder.Account.MailAccount, message.Folder.FullName, message.Sid);
+                if (!includeAttachments)
+                    copy.Body = new BodyBuilder { HtmlBody = copy.HtmlBody, TextBody = copy.TextBody }.ToMessageBody();
+                var mail = ToProjectMail(message);
+                mail.MessageId = copy.MessageId;
+                copies[mail] = copy;
+            }
+            var store = target.ProjectVM.Store;
+            foreach (var added in await target.ProjectVM.AddMailsAsync(target, copies.Keys))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(store.MailPath(added.Model)));
+                await copies[added.Model].WriteToAsync(store.MailPath(added.Model));
+            }
+            if (move)
+                foreach (var message in list)
+                    await message.DeleteAsync();
         }
     }
 }

@@ -20,6 +20,8 @@ namespace LanvaNo.ViewModel.Project
         {
             ProjectItemVM = projectItemVM;
             Model = projectMail;
+            foreach (var label in MailStore.Active.Labels.Where(label => projectMail.Labels.Contains(label.Id)))
+                Labels.Add(label);
         }
 
         public ProjectItemVM ProjectItemVM { get; }
@@ -43,11 +45,20 @@ namespace LanvaNo.ViewModel.Project
         public override MailMessageBody MailBody => mailBody;
 
         /// <summary>
-        /// Reads the mail from its folder in its account; a mail in no account of the program (a
-        /// circulation's, or its account removed) has what the project keeps of it.
+        /// Reads the project's own copy of the mail, else the mail from its folder in its account; a
+        /// mail in no account of the program (a circulation's, or its account removed) has what the
+        /// project keeps of it.
         /// </summary>
         public override async Task LoadMailBodyAsync(string charsetName = null)
         {
+            var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
+            if (System.IO.File.Exists(copy))
+            {
+                var kept = new EmlFile.EmlFileVM(copy);
+                await kept.LoadMailBodyAsync(charsetName);
+                mailBody = kept.MailBody;
+                return;
+            }
             var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
             if (account == null)
             {
@@ -81,6 +92,13 @@ namespace LanvaNo.ViewModel.Project
             RaisePropertyChanged(nameof(Starred));
             ProjectItemVM.ProjectVM.Store.Save();
             await RecordAsync(starred ? "Starred" : "Unstarred");
+        }
+
+        /// <summary>Keeps the mail's labels in the project's store (MessageLabels sets them).</summary>
+        internal void KeepLabels()
+        {
+            Model.Labels = Labels.Select(label => label.Id).ToList();
+            ProjectItemVM.ProjectVM.Store.Save();
         }
 
         private async Task RecordAsync(string action)

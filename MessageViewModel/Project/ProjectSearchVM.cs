@@ -65,7 +65,7 @@ namespace LanvaNo.ViewModel.Project
                 if (!terms.Any(f => f.FilterType == ProjectFilterType.Comment) || item.Item.Sharing == SharingStatus.Invited || ProjectVM.CurrentUserId == null)
                     continue;
                 await item.LoadCommentsAsync();
-                foreach (var comment in item.CommentList.SelectMany(c => new[] { c }.Concat(c.Replies)).Where(c => Matches(ProjectFilterType.Comment, c.Comment.PlainText)))
+                foreach (var comment in item.CommentList.SelectMany(c => c.WithReplies).Where(c => Matches(ProjectFilterType.Comment, c.Comment.PlainText)))
                     SearchCommentList.Add(comment);
             }
             RaiseSearchCommentsChanged();

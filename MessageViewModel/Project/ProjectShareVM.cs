@@ -1,5 +1,6 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types.Project;
+using LanvaNo.ViewModel.Contacts;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -39,13 +40,15 @@ namespace LanvaNo.ViewModel.Project
         public string CurrentUserId => ProjectVM.CurrentUserId;
 
         /// <summary>
-        /// The users whom the signed-in user shares his other projects with, and whom this project's
-        /// share list does not hold yet: those he may invite.
+        /// The users whom the signed-in user shares his other projects with, and those of his
+        /// address book (the contact centre's, by their e-mail address), whom this project's share
+        /// list does not hold yet: those he may invite.
         /// </summary>
         public List<ProjectSharedUser> CoworkedUsers => projectVM.ProjectItemVMs
             .Where(vm => vm != projectItemVM)
             .SelectMany(vm => vm.Item.SharedUsers ?? new List<ProjectSharedUser>())
-            .Where(user => user.Id != CurrentUserId && SharedUsers.All(shared => shared.Id != user.Id))
+            .Concat(ContactManager.Instance.Contacts.Select(contact => new ProjectSharedUser { Id = contact.Pid, Name = contact.Name }))
+            .Where(user => !string.IsNullOrEmpty(user.Id) && user.Id != CurrentUserId && SharedUsers.All(shared => shared.Id != user.Id))
             .GroupBy(user => user.Id)
             .Select(group => new ProjectSharedUser { Id = group.Key, Name = group.First().Name })
             .ToList();
@@ -57,10 +60,12 @@ namespace LanvaNo.ViewModel.Project
             RaisePropertyChanged(null);
         }
 
-        /// <summary>Reads the share list from the server.</summary>
+        /// <summary>Reads the share list, and the address book whom the user may invite, from the server.</summary>
         public async Task Refresh()
         {
             var users = HasShareProject ? await Post<List<ProjectSharedUser>>("users") : new List<ProjectSharedUser>();
+            if (HasShareProject)
+                await ContactManager.Instance.LoadAsync();
             Item.SharedUsers = users;
             SharedUsers.Clear();
             foreach (var user in users)

@@ -30,6 +30,9 @@ namespace LanvaNo.ViewModel.Project
             return store;
         }
 
+        /// <summary>Where the project keeps its own copy of a mail put into it from the mail tab.</summary>
+        public string MailPath(ProjectMail mail) => Path.Combine(Folder, "ProjectMails", mail.ProjectMessageId + ".eml");
+
         public void Save()
         {
             Directory.CreateDirectory(Folder);

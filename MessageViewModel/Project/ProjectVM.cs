@@ -86,6 +86,9 @@ namespace LanvaNo.ViewModel.Project
                 }
                 project.OwnerId = (string)share["ownerId"];
                 project.Sharing = (string)share["state"] == "Active" ? SharingStatus.Receiver : SharingStatus.Invited;
+                // An invited user sees the project's mails once he accepts it (AcceptShare).
+                if (project.Sharing == SharingStatus.Invited)
+                    project.Mails.Clear();
                 AddNode(ProjectFolderVM, new ProjectItemVM(this, project));
             }
         }
@@ -160,6 +163,8 @@ namespace LanvaNo.ViewModel.Project
             }
             foreach (var folder in Descendants(node).OfType<ProjectFolderVM>())
                 Store.Folders.Remove(folder.ProjectFolder);
+            if (Descendants(node).Contains(ProjectItemVM))
+                ProjectItemVM = null;
             RemoveNode(node);
             Store.Save();
         }

@@ -136,6 +136,31 @@ namespace LanvaNo.Tests
             var reply = Assert.Single(thread.Replies);
             Assert.Equal(partner, reply.Comment.WriterId);
             Assert.False(reply.CanEdit);
+
+            // A reply to a reply goes under it, and the searches find it there.
+            var answer = await ProjectAPIHelper.CreateProjectCommentAsync(project, new ProjectComment { CommentText = "Noted", ParentId = reply.Id }, null);
+            Assert.Same(answer, Assert.Single(reply.Replies));
+            project.ProjectWorkCommentVM.SearchKeyword = "noted";
+            await project.SearchComments();
+            Assert.Equal(answer.Id, Assert.Single(project.SearchedCommentVMs).Id);
+            await vm.Search.SearchAsync(new[] { new ProjectFilter { FilterType = ProjectFilterType.Comment, Keyword = "noted" } });
+            Assert.Equal(answer.Id, Assert.Single(vm.Search.SearchCommentList).Id);
+        }
+
+        [Fact]
+        public async Task LabelsOfProjectMails_AreKeptInTheStore()
+        {
+            var (_, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Sugar");
+            await vm.AddMailsAsync(project, new[] { Mail(5, "Sugar Santos") });
+            var label = new Types.Mail.MailLabel { Id = "urgent", Name = "Urgent" };
+            Types.Mail.MailStore.Active.Labels.Add(label);
+
+            MessageLabels.Set(project.MessageList[0], label, true);
+
+            var reloaded = new ProjectVM();
+            await reloaded.LoadAsync();
+            Assert.Equal("Urgent", Assert.Single(Assert.Single(reloaded.ProjectItemVMs).MessageList[0].Labels).Name);
         }
 
         [Fact]
@@ -156,6 +181,7 @@ namespace LanvaNo.Tests
             await partnerVM.LoadSharedAsync();
             var offered = Assert.Single(partnerVM.ProjectItemVMs);
             Assert.Equal(SharingStatus.Invited, offered.Item.Sharing);
+            Assert.Empty(offered.MessageList);
             await Assert.ThrowsAsync<WebClientException>(() => ProjectAPIHelper.GetProjectCommentsAsync(offered));
             await partnerVM.ShareAgent.AcceptShare(offered);
             Assert.Equal(SharingStatus.Receiver, offered.Item.Sharing);
@@ -321,23 +347,32 @@ namespace LanvaNo.Tests
             UserProfile.Active.ServerHost = server.Host;
         }
 
-        [Fact]
-        public async Task MailsOfAFolder_AddedToAProject_FindTheirMessagesAgain()
+        /// <summary>A new folder of a new account on Dovecot with the mails (each with a Q88 attached), and a signed-in user's project tab.</summary>
+        private async Task<(Types.Mail.MailAccount Account, MailFolderVM Folder, ProjectVM VM)> FolderWithMails(params string[] subjects)
         {
             var account = new Types.Mail.MailAccount();
             servers.FillIn(account);
             var accountVM = await new MailVM().AddAccountAndApplyMmaAsync(account);
             var folder = await accountVM.CreateFolderAsync("P" + Guid.NewGuid().ToString("N"));
-            foreach (var subject in new[] { "Capesize open Qingdao", "Firm offer" })
+            foreach (var subject in subjects)
             {
-                var mail = new MimeMessage { Subject = subject, Body = new TextPart("plain") { Text = "Open 20 Dec" } };
+                var body = new BodyBuilder { TextBody = "Open 20 Dec" };
+                body.Attachments.Add("q88.pdf", new byte[] { 1, 2, 3 });
+                var mail = new MimeMessage { Subject = subject, Body = body.ToMessageBody() };
                 mail.From.Add(MailboxAddress.Parse("owner@ship.test"));
                 await MailService.Instance.AppendAsync(account, folder.FullName, mail, read: false);
             }
-            var messages = await folder.GetMessagesAsync();
             await server.AuthManager.SignInAsync("broker-" + Guid.NewGuid().ToString("N"), "secret");
             var vm = new ProjectVM();
             await vm.LoadAsync();
+            return (account, folder, vm);
+        }
+
+        [Fact]
+        public async Task MailsOfAFolder_AddedToAProject_FindTheirMessagesAgain()
+        {
+            var (account, folder, vm) = await FolderWithMails("Capesize open Qingdao", "Firm offer");
+            var messages = await folder.GetMessagesAsync();
             var project = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Cape Iron Ore", null));
 
             await MailMessageSaveHelper.MoveOrCopyToProject(null, project, messages, false, false);
@@ -353,6 +388,26 @@ namespace LanvaNo.Tests
             var projectMail = project.MessageList.First();
             await projectMail.LoadMailBody(false);
             Assert.Equal((projectMail.Model.Subject, "Open 20 Dec"), (projectMail.MailBody.Subject, projectMail.MailBody.Html.Trim()));
+        }
+
+        /// <summary>The project keeps its copy of the mail, with its attachments or without; a move takes the mail out of its folder.</summary>
+        [Fact]
+        public async Task MailsMovedIntoAProject_LeaveTheirFolder_AndKeepTheAttachmentsAsChosen()
+        {
+            var (_, folder, vm) = await FolderWithMails("Q88 Ocean Star");
+            var withFiles = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Copied", null));
+            var withoutFiles = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Moved", null));
+
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, withFiles, await folder.GetMessagesAsync(), false, true);
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, withoutFiles, await folder.GetMessagesAsync(), true, false);
+
+            Assert.Empty(await folder.GetMessagesAsync());
+            foreach (var (project, files) in new[] { (withFiles, 1), (withoutFiles, 0) })
+            {
+                var kept = Assert.Single(project.MessageList);
+                await kept.LoadMailBody(false);
+                Assert.Equal(("Open 20 Dec", files), (kept.MailBody.Html.Trim(), kept.MailBody.Attachments.Count));
+            }
         }
     }
 }

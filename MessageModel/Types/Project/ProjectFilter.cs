@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace LanvaNo.Types.Project
 {
     /// <summary>What a project search looks at.</summary>
@@ -21,14 +18,5 @@ namespace LanvaNo.Types.Project
         public string Keyword { get; set; }
 
         public override string ToString() => $"{FilterType}: {Keyword}";
-    }
-
-    public static class EnumerableExtensions
-    {
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
-        {
-            foreach (var item in items)
-                action(item);
-        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace LanvaNo.Types.Project
 {
@@ -30,5 +31,8 @@ namespace LanvaNo.Types.Project
         public bool Seen { get; set; }
 
         public bool Starred { get; set; }
+
+        /// <summary>The ids of the labels the user gave the mail in the project.</summary>
+        public List<string> Labels { get; set; } = new List<string>();
     }
 }

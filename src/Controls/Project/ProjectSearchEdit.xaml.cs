@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
+using LanvaNo.Types.Mail;
 using LanvaNo.Types.Project;
 using System;
 using System.Collections.ObjectModel;
