@@ -77,6 +77,19 @@ namespace LanvaNo.ViewModel.Project
             };
         }
 
+        /// <summary>The mail as the project's copy or its account keeps it (view source); empty for a mail in neither.</summary>
+        public async Task<string> GetSourceAsync()
+        {
+            var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
+            if (System.IO.File.Exists(copy))
+                return await System.IO.File.ReadAllTextAsync(copy);
+            var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
+            if (account == null)
+                return string.Empty;
+            var message = await MailService.Instance.GetMessageAsync(account, Model.FolderName, Model.Uid.ToString());
+            return message.ToString();
+        }
+
         /// <summary>Marks the mail read or unread; the users of a shared project see it in its activity.</summary>
         public async Task SetSeenAsync(bool seen)
         {

@@ -14,14 +14,14 @@ namespace LanvaNo.Windows
         private ProjectTreeControl projectTreeControl;
 
         /// <summary>
-        /// Opens the projects tab on the project of that id (the tree opened down to it); gives
-        /// whether the tree holds one.
+        /// Opens the projects tab on the project of that id (its GUID string, ProjectItemId; the
+        /// tree opened down to it); gives whether the tree holds one.
         /// </summary>
-        public async Task<bool> OpenProjectAsync(int projectId)
+        public async Task<bool> OpenProjectAsync(string projectId)
         {
             TcMain.SelectedItem = TiProject;
             var projectVM = MessageLauncher.ViewModelFactory.GetInstance().ProjectVM;
-            if (!projectVM.SelectProject(projectId.ToString()))
+            if (!projectVM.SelectProject(projectId))
                 return false;
             var path = new List<ProjectTreeBaseVM>();
             for (ProjectTreeBaseVM node = projectVM.ProjectItemVM; node.ParentVM != null; node = node.ParentVM)
@@ -46,6 +46,8 @@ namespace LanvaNo.Windows
             tab.ColumnDefinitions.Add(new ColumnDefinition());
             projectTreeControl = new ProjectTreeControl();
             projectTreeControl.SetTreeDragDropManager(projectVM);
+            projectTreeControl.SetTreeMenu(projectVM);
+            projectTreeControl.NewProjectCreated += (s, item) => projectVM.ProjectItemVM = item;
             void ShowPickedProject(object sender, RoutedEventArgs e)
             {
                 if (projectTreeControl.SelectedItem is ProjectItemVM item)

@@ -126,7 +126,7 @@ namespace LanvaNo.Controls.Circulation
 
                 // When the project opens, nothing else happens; the cleanup below runs only when
                 // opening fails.
-                if (await App.MainWindowInstance.OpenProjectAsync(circulationProjectData.ProjectId))
+                if (await App.MainWindowInstance.OpenProjectAsync(circulationProjectData.ProjectId.ToString()))
                 {
                     return;
                 }

@@ -132,6 +132,8 @@ namespace LanvaNo.Controls.Mail
                     case "ShowCard":
                     case "GoToCardManager":
                         return ShowCardOrManager(param);
+                    case "ShowSharedInformation":
+                        return ShowSharedInformation(param);
                     case "ClosePopupMenu":
                         PopupMenuCloseRequested?.Invoke(this, EventArgs.Empty);
                         return ApiResult.OK;
@@ -169,6 +171,20 @@ namespace LanvaNo.Controls.Mail
                 RunUserAction(() => OpenMemoDialog(message));
             return ApiResult.OK;
         }
+
+        /// <summary>
+        /// As .12's ShowSharedInformation, for a shared project's mail: what the project's users
+        /// did with it (the opener of `.xaml.cs` and `.5.2`); the page has its answer at once.
+        /// </summary>
+        private ApiResult ShowSharedInformation(ApiParams param)
+        {
+            if (FindMessageVM(param) is LanvaNo.ViewModel.Project.ProjectMessageVM projectMessage)
+                RunUserAction(() => ShowSharedUserActivityWindow(projectMessage));
+            return ApiResult.OK;
+        }
+
+        internal void ShowSharedUserActivityWindow(MessageBaseVM messageVm) =>
+            new LanvaNo.Windows.Project.SharedUsersActivityWindow((LanvaNo.ViewModel.Project.ProjectMessageVM)messageVm) { Owner = Window.GetWindow(this) }.ShowDialog();
 
         /// <summary>
         /// As .12's Reply, ReplyAll and Forward: the compose window opens on the page's message

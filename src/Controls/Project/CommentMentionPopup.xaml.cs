@@ -91,7 +91,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            var keyword = match.Groups[1].Value;
+            var keyword = match.Groups[2].Value;
             var candidates = Members.Where(x =>
                 x.Name.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0 ||
                 x.Id.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
@@ -102,7 +102,7 @@ namespace LanvaNo.Controls.Project
                 return;
             }
 
-            mentionStartIndex = match.Groups[1].Index - 1;
+            mentionStartIndex = match.Groups[2].Index - 1;
             lbMember.ItemsSource = candidates;
             pMention.PlacementRectangle = textBox.GetRectFromCharacterIndex(mentionStartIndex);
             pMention.IsOpen = true;

@@ -18,7 +18,8 @@ public partial class ProjectCommentListControl : UserControl
 
 	public static readonly DependencyProperty HighlightKeywordProperty = DependencyProperty.Register("HighlightKeyword", typeof(string), typeof(ProjectCommentListControl));
 
-	public static readonly DependencyProperty ShowProjectNameProperty = DependencyProperty.Register("ShowProjectName", typeof(bool), typeof(ProjectCommentListControl));
+	public static readonly DependencyProperty ShowProjectNameProperty = DependencyProperty.Register("ShowProjectName", typeof(bool), typeof(ProjectCommentListControl),
+		new PropertyMetadata(false, (d, e) => ((ProjectCommentListControl)d).gcProjectName.Visible = (bool)e.NewValue));
 
 	public ObservableCollection<ProjectCommentVM> CommentVMList
 	{

@@ -113,6 +113,8 @@ public partial class ProjectInfoControl
         if (sender is not ProjectInfoControl control)
             return;
 
+        // The user edits and saves his own projects only.
+        control.AllowEdit = control.IsProjectOwner = (e.NewValue as ProjectItemVM)?.CanEdit == true;
         control.LoadSharedMemberNameList();
     }
 

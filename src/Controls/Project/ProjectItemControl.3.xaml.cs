@@ -147,6 +147,58 @@ namespace LanvaNo.Controls.Project
             // The clicked label comes off the selected mails (it set no action at all).
             await Window.GetWindow(this).RemoveFromLabel(e.Item.Tag as MailLabel, pmlcList.SelectedItems);
         }
+        /// <summary>The selected mails leave the project (the user's own), as the search view's delete does.</summary>
+        private async void PmlcList_DeleteButtonItemClick(object sender, EventArgs e)
+        {
+            var messages = pmlcList.SelectedItems;
+            if (await IsEditPossible(true, messages))
+            {
+                await ProjectVM.RemoveMailsAsync(ProjectItemVM, messages);
+            }
+        }
+
+        private async void PmlcList_MarkAsReadButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await System.Threading.Tasks.Task.WhenAll(pmlcList.SelectedItems.Select(m => m.SetSeenAsync(true)));
+        }
+
+        private async void PmlcList_MarkAsUnreadButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await System.Threading.Tasks.Task.WhenAll(pmlcList.SelectedItems.Select(m => m.SetSeenAsync(false)));
+        }
+
+        private async void PmlcList_ReplyButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await MailMessageWindowJobs.OpenReplyAsync(Window.GetWindow(this), pmlcList.SelectedMessageVM, false);
+        }
+
+        private async void PmlcList_ReplyAllButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await MailMessageWindowJobs.OpenReplyAsync(Window.GetWindow(this), pmlcList.SelectedMessageVM, true);
+        }
+
+        private async void PmlcList_ForwardButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await Window.GetWindow(this).ForwardAsync(pmlcList.SelectedMessageVM);
+        }
+
+        /// <summary>The source of the mail the viewer shows (none shown: nothing happens).</summary>
+        private async void PmlcList_ViewSourceButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            await MailWindowExtensions.ViewSource(Window.GetWindow(this), mivcViewer.DataContext as MessageBaseVM);
+        }
+
+        /// <summary>A new comment on the project that names the selected mails.</summary>
+        private void PmlcList_AddCommentButtonItemClick(object sender, ItemClickEventArgs e)
+        {
+            ProjectCommentEditWindow.LoadNewComment(Window.GetWindow(this).ToWindowPosition(WindowStartupLocation.CenterOwner), ProjectItemVM, null, pmlcList.SelectedItems.ToArray()).ShowDialog();
+        }
+
+        private async void PmlcList_MailItemDoubleClick(object sender, ProjectMessageVM messageVM)
+        {
+            await MailWindowExtensions.OpenNewWindow(Window.GetWindow(this), messageVM);
+        }
+
         private void MivcViewer_BackwardButtonClick(object? sender, EventArgs e)
         {
             // The preview is only collapsed, so the viewer instance and its state stay in place

@@ -16,8 +16,8 @@ namespace LanvaNo.Controls.Project
     /// <summary>
     /// The project's elements (the control has no XAML): its information above the Mails and
     /// Comments tabs. The mail tab holds the project's mails and the mail viewer, placed as the
-    /// project layout option says; the comment tab the comment list with the quick comment below
-    /// it, and beside it the comment search.
+    /// project layout option says; the comment tab the comment list over the picked comment's view
+    /// with the quick comment below them, and beside it the comment search.
     /// </summary>
     public partial class ProjectItemControl
     {
@@ -31,6 +31,7 @@ namespace LanvaNo.Controls.Project
         internal MailItemViewControl mivcViewer;
         internal ColumnDefinition ProjectItemListColumnDefinition;
         internal ProjectCommentListControl pclcCommentList;
+        internal ProjectCommentViewControl pcpcCommentPreview;
         internal TextBox gteSimpleComment, gteSearchComment;
         internal CommentMentionPopup cmpSimpleComment;
         internal MailFilterListEdit mfleMailFilter;
@@ -70,6 +71,15 @@ namespace LanvaNo.Controls.Project
             pmlcList.NewLabelButtonItemClick += PmlcList_NewLabelButtonItemClick;
             pmlcList.ApplyLabelButtonItemClick += PmlcList_ApplyLabelButtonItemClick;
             pmlcList.RemoveFromLabelButtonItemClick += PmlcList_RemoveFromLabelButtonItemClick;
+            pmlcList.DeleteButtonItemClick += PmlcList_DeleteButtonItemClick;
+            pmlcList.MarkAsReadButtonItemClick += PmlcList_MarkAsReadButtonItemClick;
+            pmlcList.MarkAsUnreadButtonItemClick += PmlcList_MarkAsUnreadButtonItemClick;
+            pmlcList.ReplyButtonItemClick += PmlcList_ReplyButtonItemClick;
+            pmlcList.ReplyAllButtonItemClick += PmlcList_ReplyAllButtonItemClick;
+            pmlcList.ForwardButtonItemClick += PmlcList_ForwardButtonItemClick;
+            pmlcList.ViewSourceButtonItemClick += PmlcList_ViewSourceButtonItemClick;
+            pmlcList.AddCommentButtonItemClick += PmlcList_AddCommentButtonItemClick;
+            pmlcList.MailItemDoubleClick += PmlcList_MailItemDoubleClick;
             gsMail = new GridSplitter { HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
             gsMail.DragCompleted += GsMail_DragCompleted;
             mivcViewer = new MailItemViewControl { Visibility = Visibility.Collapsed };
@@ -84,6 +94,17 @@ namespace LanvaNo.Controls.Project
             pclcCommentList.RowDoubleClick += PclcCommentList_RowDoubleClick;
             pclcCommentList.DeleteButtonClick += Comment_DeleteButtonClick;
             pclcCommentList.CommentListScrollChanged += PclcCommentList_CommentListScrollChanged;
+            // The comment picked in the list, with its related mails, below the list.
+            pcpcCommentPreview = new ProjectCommentViewControl();
+            pcpcCommentPreview.SetBinding(ProjectCommentViewControl.CommentVMProperty, new Binding(nameof(ProjectCommentListControl.SelectedCommentVM)) { Source = pclcCommentList });
+            pcpcCommentPreview.CommentSaved += PcpcCommentPreview_CommentSaved;
+            pcpcCommentPreview.DeleteButtonClick += Comment_DeleteButtonClick;
+            var listAndPreview = new Grid();
+            listAndPreview.RowDefinitions.Add(new RowDefinition());
+            listAndPreview.RowDefinitions.Add(new RowDefinition());
+            Grid.SetRow(pcpcCommentPreview, 1);
+            listAndPreview.Children.Add(pclcCommentList);
+            listAndPreview.Children.Add(pcpcCommentPreview);
             gteSimpleComment = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap };
             Bind(gteSimpleComment, TextBox.TextProperty, "ProjectItemVM.ProjectWorkCommentVM.SimpleContent");
             gteSimpleComment.GotKeyboardFocus += GteSimpleComment_GotKeyboardFocus;
@@ -103,7 +124,7 @@ namespace LanvaNo.Controls.Project
             var comments = new DockPanel();
             DockPanel.SetDock(simpleComment, Dock.Bottom);
             comments.Children.Add(simpleComment);
-            comments.Children.Add(pclcCommentList);
+            comments.Children.Add(listAndPreview);
 
             mfleMailFilter = new MailFilterListEdit();
             mfleMailFilter.SetBinding(MailFilterListEdit.EditingKeywordProperty, new Binding("ProjectItemVM.ProjectWorkCommentVM.SearchKeyword") { Source = this, Mode = BindingMode.TwoWay });

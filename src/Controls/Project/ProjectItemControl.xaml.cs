@@ -22,7 +22,6 @@ namespace LanvaNo.Controls.Project
     public partial class ProjectItemControl : UserControl
     {
         bool isSearchingCommentWithMail = false;
-        string mentionProjectId = null;
         SimpleButton lastSelectedTab = null;
 
         private EventHandler<ProjectItem> projectItemChangedHandler;
@@ -64,7 +63,17 @@ namespace LanvaNo.Controls.Project
                 // Focusing the quick comment box opens an edit session on the project. If that is
                 // refused, the draft text is cleared so nothing typed can be posted without a
                 // session.
-                await this.ProjectItemVM.StartProjectCommentEdit();
+                var projectItemVM = this.ProjectItemVM;
+                await projectItemVM.StartProjectCommentEdit();
+
+                // The mention list offers the project's members (.cs's job); a list read for a
+                // project no longer shown is dropped.
+                var members = await ProjectAPIHelper.GetMentionMembersAsync(projectItemVM);
+                if (projectItemVM == this.ProjectItemVM)
+                {
+                    this.cmpSimpleComment.Members.Clear();
+                    this.cmpSimpleComment.Members.AddRange(members);
+                }
             }
             catch (InputInvalidException ex)
             {
@@ -75,6 +84,13 @@ namespace LanvaNo.Controls.Project
 
         private async void GteSimpleComment_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
+            // The open mention list takes the key first, so Enter picks a member instead of posting.
+            if (this.cmpSimpleComment.HandleKeyDown(e.Key))
+            {
+                e.Handled = true;
+                return;
+            }
+
             // Enter alone posts the quick comment and Shift+Enter is left to the text box for a
             // new line. The event is only marked handled after the post finishes.
             if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
@@ -104,14 +120,6 @@ namespace LanvaNo.Controls.Project
             {
                 ex.MsgBox();
             }
-        }
-
-        private List<MentionMember> GetPickedMentionMembers()
-        {
-            // Picked members are returned only while the mention list was built for the project
-            // now shown. After a project switch an empty list is returned, so stale picks from
-            // another project are never sent.
-            return (this.mentionProjectId != null) && (this.mentionProjectId == ProjectItemVM.Item.ProjectItemId) ? this.cmpSimpleComment.PickedMembers : new List<MentionMember>();
         }
 
         private void PclcCommentList_RowDoubleClick(object sender, ProjectCommentVM commentVM)

@@ -1,6 +1,7 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using LanvaNo.Types.Project;
+using LanvaNo.ViewModel.Project;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,7 +38,7 @@ namespace LanvaNo.Controls.Project {
 
             // This is null if the clicked row handle is not a ProjectItem row, and listeners
             // receive that null.
-            ProjectItem selectedItem = this.GcGridControl.GetRow(e.HitInfo.RowHandle) as ProjectItem;
+            ProjectItem selectedItem = ItemOf(this.GcGridControl.GetRow(e.HitInfo.RowHandle));
             this.ProjectItemDoubleClick(this, selectedItem);
         }
 
@@ -56,7 +57,7 @@ namespace LanvaNo.Controls.Project {
 
         private void MoveToButton_Click(object sender, RoutedEventArgs e) {
             SimpleButton button = sender as SimpleButton;
-            ProjectItem item = button?.Tag as ProjectItem;
+            ProjectItem item = ItemOf(button?.Tag);
 
             if (item != null) {
                 if (this.MoveToProjectButtonClick == null) {
@@ -81,7 +82,7 @@ namespace LanvaNo.Controls.Project {
             // Returns true only when the new item has status 1 and the user refuses the
             // confirmation. Null items and all other statuses pass without asking.
             bool IsItemAvailable() {
-                ProjectItem item = e.NewItem as ProjectItem;
+                ProjectItem item = ItemOf(e.NewItem);
 
                 if (item == null) {
                     return false;
@@ -118,9 +119,12 @@ namespace LanvaNo.Controls.Project {
                 return;
             }
 
-            this.ProjectItemSelected(this, this.GcGridControl.GetFocusedRow() as ProjectItem);
+            this.ProjectItemSelected(this, ItemOf(this.GcGridControl.GetFocusedRow()));
         }
         #endregion
+
+        /// <summary>The project of a row: the rows are projects' view models (the search's found projects).</summary>
+        private static ProjectItem ItemOf(object row) => (row as ProjectItemVM)?.Item ?? row as ProjectItem;
 
         #region Public Methods
 

@@ -42,6 +42,7 @@ namespace LanvaNo.Controls.Project
             pilcList.GcGridControl.SetBinding(GridControl.ItemsSourceProperty, Found(nameof(SearchVM.SearchResultList)));
             pilcList.NewProjectButtonClick += PilcList_NewProjectButtonClick;
             pilcList.ProjectItemSelected += (s, projectItem) => ProjectVM?.SelectProject(projectItem?.ProjectItemId);
+            pilcList.MoveToProjectButtonClick += (s, projectItem) => ProjectVM?.SelectProject(projectItem?.ProjectItemId);
             pclcCommentList = new ProjectCommentListControl { ShowProjectName = true };
             pclcCommentList.SetBinding(ProjectCommentListControl.CommentVMListProperty, Found(nameof(SearchVM.SearchCommentList)));
             pclcCommentList.RowDoubleClick += PclcCommentList_RowDoubleClick;

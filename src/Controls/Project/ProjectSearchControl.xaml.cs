@@ -272,8 +272,12 @@ namespace LanvaNo.Controls.Project
         {
         }
 
+        /// <summary>
+        /// Marks the selected mails read (.5's MenuMarkAsRead); an empty selection does nothing.
+        /// </summary>
         private async void PmlcList_MarkAsReadButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
+            await Task.WhenAll(this.pmlcList.SelectedItems.Select(m => m.SetSeenAsync(true)));
         }
         #endregion
     }

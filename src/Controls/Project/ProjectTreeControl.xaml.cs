@@ -1,5 +1,7 @@
 using Jaldevo.App.Windows;
+using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows;
 using LanvaNo.Windows.Project;
 using System;
 using System.Collections;
@@ -8,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace LanvaNo.Controls.Project
@@ -104,6 +107,61 @@ namespace LanvaNo.Controls.Project
                 dragDropProjectVM.Move(node, folder);
             }
             catch (InvalidOperationException ex)
+            {
+                MessageBox.Show(Window.GetWindow(this), ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The projects tab's tree menu on the clicked node: a new folder or project in its folder
+        /// (the root when nothing is picked), and rename or delete (a folder with all it holds, once
+        /// the user confirms); a blank name is refused with a message.
+        /// </summary>
+        public void SetTreeMenu(ProjectVM projectVM)
+        {
+            tvProjects.PreviewMouseRightButtonDown += (s, e) =>
+            {
+                var element = e.OriginalSource as DependencyObject;
+                while (element is Visual && element is not TreeViewItem)
+                    element = VisualTreeHelper.GetParent(element);
+                if (element is TreeViewItem item)
+                    item.IsSelected = true;
+            };
+            var newFolder = new MenuItem { Header = "New folder" };
+            newFolder.Click += (s, e) => RunTreeJob(() =>
+            {
+                var name = InputWindow.Show("New folder", owner: Window.GetWindow(this));
+                if (name != null)
+                    (SelectedItem as ProjectFolderVM ?? SelectedItem?.ParentVM ?? projectVM.ProjectFolderVM).CreateFolder(name);
+                return Task.CompletedTask;
+            });
+            var newProject = new MenuItem { Header = "New project" };
+            newProject.Click += (s, e) => CreateNewProject();
+            var rename = new MenuItem { Header = "Rename" };
+            rename.Click += (s, e) => RunTreeJob(async () =>
+            {
+                var name = InputWindow.Show("Rename", text: SelectedItem.Name, owner: Window.GetWindow(this));
+                if (name != null)
+                    await projectVM.RenameAsync(SelectedItem, name);
+            });
+            var delete = new MenuItem { Header = "Delete" };
+            delete.Click += (s, e) => RunTreeJob(async () =>
+            {
+                if (MessageUtils.Confirm(Window.GetWindow(this), $"Delete \"{SelectedItem.Name}\" with all it holds?"))
+                    await projectVM.DeleteAsync(SelectedItem);
+            });
+            var menu = new ContextMenu { Items = { newFolder, newProject, rename, delete } };
+            menu.Opened += (s, e) => rename.IsEnabled = delete.IsEnabled = SelectedItem != null;
+            tvProjects.ContextMenu = menu;
+        }
+
+        private async void RunTreeJob(Func<Task> job)
+        {
+            try
+            {
+                await job();
+            }
+            catch (InputInvalidException ex)
             {
                 MessageBox.Show(Window.GetWindow(this), ex.Message);
             }

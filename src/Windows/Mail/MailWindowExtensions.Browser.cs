@@ -27,6 +27,8 @@ namespace LanvaNo.Windows.Mail
         {
             if (messageVM is MailMessageVM mail)
                 new MailViewSourceWindow(await mail.GetSourceAsync(), messageVM, window).ShowDialog();
+            else if (messageVM is ProjectMessageVM projectMail)
+                new MailViewSourceWindow(await projectMail.GetSourceAsync(), messageVM, window).ShowDialog();
         }
 
         /// <summary>Shows the message in its own window (MailMessageWindow).</summary>

@@ -5,9 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using LanvaNo.Controls;
+using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Circulation;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
 
 namespace LanvaNo.Windows.Project
 {
@@ -49,6 +51,12 @@ namespace LanvaNo.Windows.Project
             {
                 result = await SaveMessagesAsync();
             }
+            catch (InputInvalidException ex)
+            {
+                // Nothing picked (or a project the user may not change): told, and the window stays.
+                ex.MsgBox();
+                return;
+            }
             finally
             {
                 // Reset in finally so a failed save does not leave the window unclosable.
@@ -66,7 +74,7 @@ namespace LanvaNo.Windows.Project
             // A folder that cannot be edited is rejected with the same error as no selection.
             if (!projectFolderVM.CanEdit)
             {
-                throw new InvalidOperationException("선택된 항목이 없습니다.");
+                throw new InputInvalidException("선택된 항목이 없습니다.");
             }
 
             bool copyChildProject = !pmaocAddOption.IsMoveChecked;
@@ -118,7 +126,7 @@ namespace LanvaNo.Windows.Project
                 return (ProjectItemVM)ptcFolders.SelectedItem;
             }
 
-            throw new InvalidOperationException("선택된 항목이 없습니다.");
+            throw new InputInvalidException("선택된 항목이 없습니다.");
         }
 
         private void SbCancel_Click(object sender, RoutedEventArgs e)

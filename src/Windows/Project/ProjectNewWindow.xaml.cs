@@ -4,6 +4,7 @@ using LanvaNo.Types.Project;
 using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Project;
+using LanvaNo.Windows.Mail;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,8 +53,8 @@ public partial class ProjectNewWindow : BaseWindow
 
         try
         {
-            // Throws on an empty or whitespace-only name, which skips creating the item and leaves
-            // the dialog open.
+            // Refuses an empty or whitespace-only name (shown to the user), which skips creating the
+            // item and leaves the dialog open.
             CheckProjectValidity();
 
             ProjectFolderVM projectFolderVM = GetSelectedFolderVM();
@@ -91,6 +92,10 @@ public partial class ProjectNewWindow : BaseWindow
             }
 
             DialogResult = true;
+        }
+        catch (InputInvalidException ex)
+        {
+            ex.MsgBox();
         }
         finally
         {

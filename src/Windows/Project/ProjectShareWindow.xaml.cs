@@ -2,6 +2,7 @@ using DevExpress.Xpf.Grid;
 using Jaldevo.App.Windows;
 using LanvaNo.Converters.Project;
 using LanvaNo.Types.Project;
+using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Project;
 using LanvaNo.Windows.Mail;
 using System;
@@ -196,10 +197,11 @@ namespace LanvaNo.Windows.Project
 
             List<ProjectSharedUser> selectedItems = list;
 
-            //선택된 항목이 없으면 예외
+            //선택된 항목이 없으면 알림
             if (selectedItems.Count == 0)
             {
-                throw new InvalidOperationException(StringResources.ProjectShareWindow_No_Selected_Unshare);
+                new InputInvalidException(StringResources.ProjectShareWindow_No_Selected_Unshare).MsgBox();
+                return;
             }
 
             ProjectUnshareAskWindow askWindow = new ProjectUnshareAskWindow(this.ToWindowPosition(WindowStartupLocation.CenterOwner));
@@ -234,7 +236,8 @@ namespace LanvaNo.Windows.Project
             // one user receives ownership.
             if (gcGridControl.SelectedItems.Count == 0)
             {
-                throw new InvalidOperationException(StringResources.ProjectShareWindow_No_Selected_Transfer);
+                new InputInvalidException(StringResources.ProjectShareWindow_No_Selected_Transfer).MsgBox();
+                return;
             }
 
             ProjectSharedUser user = gcGridControl.SelectedItem as ProjectSharedUser;
@@ -296,7 +299,8 @@ namespace LanvaNo.Windows.Project
 
             if (selectedItems.Count == 0)
             {
-                throw new InvalidOperationException(StringResources.ProjectShareWindow_No_Selected_Is_Single);
+                new InputInvalidException(StringResources.ProjectShareWindow_No_Selected_Is_Single).MsgBox();
+                return;
             }
 
             await loadingDecorator.SetBusyWithAction(() => ViewModel.Invite(selectedItems.Select(x => x.Id).ToList()));
