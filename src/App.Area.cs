@@ -7,7 +7,7 @@ namespace LanvaNo
     public partial class App
     {
         /// <summary>The program's page address: the pages folder beside the program.</summary>
-        public static string AppSite => new Uri(Path.Combine(AppContext.BaseDirectory, "WebApp") + Path.DirectorySeparatorChar).AbsoluteUri;
+        public static string AppSite => Jaldevo.App.Web.PageAddress.Folder;
 
         /// <summary>The area manager's folder of pages.</summary>
         public static string FolderAreaConceptManage => AppSite + "area/";

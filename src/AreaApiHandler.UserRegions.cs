@@ -23,10 +23,10 @@ public partial class AreaApiHandler
         return Task.FromResult(new UserRegionSaveRequestObj { Id = region.Id, Name = region.Name, Polygon = region.Polygon }.ToApiResult());
     }
 
-    /// <summary>Replaces the user's regions by the list that the page sends.</summary>
+    /// <summary>Replaces the user's regions by the list that the page sends ({command, "Items": [...]}).</summary>
     private Task<ApiResult> SetAreaItems(ApiParams req)
     {
-        var regions = req.To<List<UserRegionSaveRequestObj>>();
+        var regions = req.To<UserRegionsRequestObj>().Items;
         AreaManagerVM.SetUserRegions(regions.Select(r => new AreaRegion { Id = r.Id ?? 0, Name = r.Name, Polygon = r.Polygon }).ToList());
         return Task.FromResult(ApiResult.Success());
     }

@@ -6,6 +6,7 @@ using LanvaNo.Card.Records.Tonnage;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
+using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.Web.Apps.Card;
 using System.Collections.Generic;
@@ -85,11 +86,16 @@ public partial class CardApiHandlers
     }
 
     /// <summary>
-    /// A new card of the type from the page's request, linked to the mail it is made from (the
-    /// body of CreateCardState in CardApiHandlers_region0); the mail reading calls it.
+    /// The card of the page's request: without a mail it is built for display and stored nowhere;
+    /// with one it is stored as a new card linked to the mail it is made from (the body of
+    /// CreateCardState in CardApiHandlers_region0), as the mail reading and the card editor ask.
     /// </summary>
     internal async Task<ICardItem> CreateCard(ApiParams param, CardType cardType, CardMailInfo mailInfo)
     {
+        if (mailInfo == null)
+        {
+            return BuildCard(param, cardType);
+        }
         if (cardType == CardType.Tonnage)
         {
             return await this.SaveTonnageRecord(ParamFactory.Create<TonnageSaveRequestObj>(param), null, mailInfo);
@@ -100,6 +106,29 @@ public partial class CardApiHandlers
         }
 
         return await this.SaveTcRecord(ParamFactory.Create<TcSaveRequestObj>(param), null, mailInfo);
+    }
+
+    private static ICardItem BuildCard(ApiParams param, CardType cardType)
+    {
+        if (cardType == CardType.Tonnage)
+        {
+            var card = ParamFactory.Create<TonnageSaveRequestObj>(param).Card;
+            var item = new TonnageItem { Id = card.Id };
+            card.ApplyTo(item);
+            return item;
+        }
+        if (cardType == CardType.Cargo)
+        {
+            var card = ParamFactory.Create<CargoSaveRequestObj>(param).Card;
+            var item = new CargoItem { Id = card.Id };
+            card.ApplyTo(item);
+            return item;
+        }
+
+        var tcCard = ParamFactory.Create<TcSaveRequestObj>(param).Card;
+        var tcItem = new TcItem { Id = tcCard.Id };
+        tcCard.ApplyTo(tcItem);
+        return tcItem;
     }
 
     /// <summary>The request's card saved: the stored card of its id, else a new card; answers the stored card.</summary>
@@ -122,7 +151,7 @@ public partial class CardApiHandlers
 
     private async Task<ApiResult> GetTcCard(ApiParams param)
     {
-        return ApiResult.Ok(this.ConvertCardItem(await this.GetCardById(param, CardType.Tc)));
+        return ApiResult.Ok(this.ConvertCardItem(await this.CreateCard(param, CardType.Tc, null)));
     }
 
     private Task<ApiResult> CopyTonnageCard(ApiParams param) => this.CopyCard(param, CardType.Tonnage);
@@ -147,12 +176,6 @@ public partial class CardApiHandlers
         await this.CardManager.SendCardsForApp(param);
 
         return ApiResult.Ok();
-    }
-
-    /// <summary>The stored card that the request names; a fetch makes no card.</summary>
-    private Task<ICardItem> GetCardById(ApiParams param, CardType cardType)
-    {
-        return this.GetStoredCard(cardType, ParamFactory.Create<GetCardByIdRequestObj>(param).CardId);
     }
 
     private async Task<ICardItem> GetStoredCard(CardType cardType, int cardId)

@@ -39,7 +39,7 @@ public partial class CardApiHandlers
     {
         // The cargo search runs synchronously inside the manager, so it is pushed onto the thread
         // pool to return a Task like the other handlers.
-        return Task.Run(() => this.CardManager.SearchCargoCardForApp(param));
+        return Task.Run(() => ToSearchResult(this.CardManager.SearchCargoCardForApp(param), CargoCardObj.From));
     }
 
     private CardManagerVM CardManager => ProjectPage.CardManagerVM;
@@ -93,6 +93,20 @@ public partial class CardApiHandlers
                     return this.CopyTcCard(param);
                 case CardAction.SEARCH_CARGO_CARD:
                     return this.SearchCargoCards(param);
+                case CardAction.SEARCH_TONNAGE_CARD:
+                    return this.SearchTonnageCards(param);
+                case CardAction.SEARCH_TC_CARD:
+                    return this.SearchTcCards(param);
+                case CardAction.LOAD_LABEL_LIST:
+                    return this.LoadLabelList(param);
+                case CardAction.EDIT_LABELS:
+                    return this.EditLabels(param);
+                case CardAction.DELETE_LABEL:
+                    return this.DeleteLabel(param);
+                case CardAction.EDIT_CARD_ITEM:
+                    return this.EditCardItemAsync(param);
+                case CardAction.GET_INITIAL_CARD:
+                    return this.GetInitialCard(param);
                 case ApplicationAction.Update:
                     return this.Update();
                 case CardAction.Send:
@@ -105,7 +119,7 @@ public partial class CardApiHandlers
 
     private ApiResult GetCardList()
     {
-        return ApiResult.Ok(ProjectPage.GetCardsForApp());
+        return ApiResult.Ok(ProjectPage.GetCardsForApp(ConvertCardRecord));
     }
 
     /// <summary>
@@ -171,8 +185,8 @@ public partial class CardApiHandlers
 
     private async Task<ApiResult> GetTonnageCard(ApiParams param)
     {
-        // The stored card is fetched; no card is made for display.
-        ICardItem card = await this.GetCardById(param, CardType.Tonnage);
+        // No mail info is supplied when building a card for display.
+        ICardItem card = await this.CreateCard(param,CardType.Tonnage,null);
 
         return ApiResult.Ok(this.ConvertCardItem(card));
     }
@@ -213,7 +227,7 @@ public partial class CardApiHandlers
 
     private async Task<ApiResult> GetCargoCard(ApiParams param)
     {
-        return ApiResult.Ok(this.ConvertCardItem(await this.GetCardById(param, CardType.Cargo)));
+        return ApiResult.Ok(this.ConvertCardItem(await this.CreateCard(param,CardType.Cargo,null)));
     }
 
     #endregion

@@ -1,11 +1,9 @@
 using Jaldevo.App.Controls;
 using LanvaNo.ViewModel.Card;
-using LanvaNo.Windows.Vessel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.Linq;
 
 /// <summary>The signed-in user as the pages see him.</summary>
 public static class MessagesContext
@@ -44,7 +42,7 @@ public static class UrlBuilder
         var query = new Dictionary<string, string> { ["action"] = key, ["lang"] = context.Name };
         foreach (var p in parameters)
             query[p.Key] = p.Value;
-        return page + ".html?" + string.Join("&", query.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+        return page + ".html?" + Jaldevo.App.Web.PageAddress.Query(query);
     }
 
     public static string Build(CultureInfo context, string page, string key, Dictionary<string, string> parameters)
@@ -85,7 +83,7 @@ namespace LanvaNo.Controls.Card
     /// <summary>The card manager page's address and parameters.</summary>
     public static class CardsConst
     {
-        public static string URL_BASE => VirtualHost.BaseUrl + "WebApp/";
+        public static string URL_BASE => Jaldevo.App.Web.PageAddress.Folder;
         public const string URL_PAGE_CARD_MANAGER = "card/manager";
         public static string URL_CARD_OPS_HELP => URL_BASE + "help/cards.html";
 

@@ -14,7 +14,7 @@ namespace Jaldevo.App.Controls
         protected EmbeddedBrowser EmbeddedBrowserControl => embeddedBrowser ??= new EmbeddedBrowser(host.Browser);
 
         /// <summary>The folder of the program's pages.</summary>
-        protected string BrowserRootPath => new Uri(System.IO.Path.Combine(AppContext.BaseDirectory, "WebApp")).AbsoluteUri;
+        protected string BrowserRootPath => Jaldevo.App.Web.PageAddress.Folder;
 
         /// <summary>Sets the browser up once its page host is ready.</summary>
         protected virtual void InitializeBrowser() { }

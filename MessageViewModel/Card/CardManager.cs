@@ -30,7 +30,7 @@ namespace LanvaNo.ViewModel.Card
     }
 
     /// <summary>
-    /// The user's tonnage, cargo and TC cards: loads them from the card store, creates, saves,
+    /// The user's tonnage, cargo and TC cards and their labels: loads them from the card store, creates, saves,
     /// copies, deletes and searches them, and tells its listeners when cards were created, sent
     /// or (re)loaded. Every change is written to the store at once.
     /// </summary>
@@ -39,6 +39,7 @@ namespace LanvaNo.ViewModel.Card
         private readonly CardStore store;
         private readonly object sync = new object();
         private Dictionary<CardType, List<CardRecord>> cards;
+        private Dictionary<CardType, List<CardLabelNode>> labels;
         private LoadingStatus loadingStatus;
 
         public CardManager(CardStore store)
@@ -51,16 +52,6 @@ namespace LanvaNo.ViewModel.Card
         public event EventHandler CardSended;
 
         public event EventHandler<LoadingStatus> CardLoadingStatusChanged;
-
-        /// <summary>A card's mail to be opened; the mail reading takes it up.</summary>
-        public event EventHandler<CardMailInfo> MailOpenRequested;
-
-        /// <summary>A card's mail to be marked as handled; the mail layer takes it up.</summary>
-        public event EventHandler<CardMailInfo> MailMarkRequested;
-
-        public void OpenMail(CardMailInfo mailInfo) => MailOpenRequested?.Invoke(this, mailInfo);
-
-        public void MarkMailHandled(CardMailInfo mailInfo) => MailMarkRequested?.Invoke(this, mailInfo);
 
         /// <summary>Cards that the user chose to send; the mail compose takes them up.</summary>
         public event EventHandler<List<ICardItem>> SendRequested;
@@ -181,12 +172,13 @@ namespace LanvaNo.ViewModel.Card
         }
 
         /// <summary>
-        /// One page of the cargo cards, starred ones only when asked, ordered by the option's
-        /// field (by id when it names none), and, with a mail, only the cards made from that mail.
+        /// One page of the type's cards, starred ones only when asked, ordered by the option's field
+        /// (by id when it names none); with a mail, only the cards made from that mail, and with
+        /// vessels, only the cards about those vessels.
         /// </summary>
-        public SearchPage<CargoRecord> SearchCargo(CargoSearchOption option, CardMailInfo mailInfo)
+        public SearchPage<T> Search<T>(CardType cardType, CardSearchOption option, CardMailInfo mailInfo, List<int> vesselIds = null) where T : CardRecord
         {
-            IEnumerable<CargoRecord> found = GetRecords(CardType.Cargo).Cast<CargoRecord>();
+            IEnumerable<T> found = GetRecords(cardType).Cast<T>();
             if (option.Starred)
             {
                 found = found.Where(x => x.Starred);
@@ -195,12 +187,16 @@ namespace LanvaNo.ViewModel.Card
             {
                 found = found.Where(x => x.MailAccountSid == mailInfo.AccountSid && x.MailMessageId == mailInfo.MessageId && x.ProjectMailId == mailInfo.ProjectMailId);
             }
+            if (vesselIds != null && vesselIds.Count > 0)
+            {
+                found = found.Where(x => x is TonnageRecord tonnage && tonnage.VesselId.HasValue && vesselIds.Contains(tonnage.VesselId.Value));
+            }
 
-            var property = typeof(CargoRecord).GetProperty(string.IsNullOrEmpty(option.OrderField) ? nameof(CargoRecord.Id) : option.OrderField,
+            var property = typeof(T).GetProperty(string.IsNullOrEmpty(option.OrderField) ? nameof(CardRecord.Id) : option.OrderField,
                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
             if (property == null)
             {
-                throw new ArgumentException($"Cargo cards have no field '{option.OrderField}'.");
+                throw new ArgumentException($"{cardType} cards have no field '{option.OrderField}'.");
             }
             found = string.Equals(option.OrderDirection, "desc", StringComparison.OrdinalIgnoreCase)
                 ? found.OrderByDescending(property.GetValue)
@@ -209,7 +205,7 @@ namespace LanvaNo.ViewModel.Card
             var all = found.ToList();
             var pageSize = option.FetchCount > 0 ? option.FetchCount : Math.Max(all.Count, 1);
             var pageNumber = Math.Max(option.PageNumber, 1);
-            return new SearchPage<CargoRecord>
+            return new SearchPage<T>
             {
                 DataArray = all.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList(),
                 TotalCount = all.Count,
@@ -217,6 +213,96 @@ namespace LanvaNo.ViewModel.Card
                 PageSize = pageSize,
                 PageNumber = pageNumber,
             };
+        }
+
+        /// <summary>Stars or unstars the card.</summary>
+        public Task EditCardItemAsync(CardType cardType, int cardId, bool starred)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                var record = cards[cardType].FirstOrDefault(x => x.Id == cardId)
+                    ?? throw new KeyNotFoundException($"There is no {cardType} card {cardId}.");
+                record.Starred = starred;
+                store.Save(cardType, cards[cardType]);
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The type's labels as a tree, in the order they were made.</summary>
+        public Task<List<CardLabelNode>> GetLabelList(CardType cardType)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                var list = labels[cardType];
+                List<CardLabelNode> Under(int? parentId) => list.Where(x => x.ParentId == parentId)
+                    .Select(x => new CardLabelNode { Id = x.Id, Name = x.Name, ParentId = x.ParentId, Children = Under(x.Id) }).ToList();
+                return Task.FromResult(Under(null));
+            }
+        }
+
+        /// <summary>
+        /// Makes a label (id 0) under the parent, or renames a label and moves it under the parent
+        /// (the top for none); answers the label's id. A label can't go under itself or its own.
+        /// </summary>
+        public Task<int> EditLabelAsync(CardType cardType, int labelId, string name, int? parentId)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                throw new ArgumentException("A label needs a name.");
+            }
+            lock (sync)
+            {
+                EnsureLoaded();
+                var list = labels[cardType];
+                if (parentId.HasValue && list.All(x => x.Id != parentId.Value))
+                {
+                    throw new KeyNotFoundException($"There is no {cardType} label {parentId.Value}.");
+                }
+                var label = labelId == 0 ? null : list.FirstOrDefault(x => x.Id == labelId)
+                    ?? throw new KeyNotFoundException($"There is no {cardType} label {labelId}.");
+                if (label == null)
+                {
+                    label = new CardLabelNode { Id = list.Count == 0 ? 1 : list.Max(x => x.Id) + 1 };
+                    list.Add(label);
+                }
+                else if (parentId.HasValue && LabelSubtree(list, labelId).Contains(parentId.Value))
+                {
+                    throw new InvalidOperationException("A label can't go under itself.");
+                }
+                label.Name = name.Trim();
+                label.ParentId = parentId;
+                store.SaveLabels(cardType, list);
+                return Task.FromResult(label.Id);
+            }
+        }
+
+        /// <summary>Deletes the label with the labels under it.</summary>
+        public Task DeleteLabel(CardType cardType, int labelId)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                var list = labels[cardType];
+                if (list.All(x => x.Id != labelId))
+                {
+                    throw new KeyNotFoundException($"There is no {cardType} label {labelId}.");
+                }
+                var subtree = LabelSubtree(list, labelId);
+                list.RemoveAll(x => subtree.Contains(x.Id));
+                store.SaveLabels(cardType, list);
+            }
+            return Task.CompletedTask;
+        }
+
+        private static HashSet<int> LabelSubtree(List<CardLabelNode> list, int labelId)
+        {
+            var ids = new HashSet<int> { labelId };
+            while (list.Where(x => x.ParentId.HasValue && ids.Contains(x.ParentId.Value)).Select(x => ids.Add(x.Id)).ToList().Contains(true))
+            {
+            }
+            return ids;
         }
 
         /// <summary>Hands the cards to the mail compose, which sends them as a mail.</summary>
@@ -282,6 +368,7 @@ namespace LanvaNo.ViewModel.Card
             try
             {
                 cards = Enum.GetValues<CardType>().ToDictionary(x => x, store.Load);
+                labels = Enum.GetValues<CardType>().ToDictionary(x => x, store.LoadLabels);
             }
             catch
             {

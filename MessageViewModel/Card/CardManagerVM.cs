@@ -7,6 +7,7 @@ using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Cargo;
 using LanvaNo.Types.Card.Tc;
 using LanvaNo.Types.Card.Tonnage;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -39,8 +40,9 @@ namespace LanvaNo.ViewModel.Card
 
         public List<CardRecord> Tcs { get => tcs; private set => SetProperty(ref tcs, value); }
 
-        /// <summary>The lists as the page gets them.</summary>
-        public object GetCards() => new { Tonnage = Tonnages, Cargo = Cargos, Tc = Tcs };
+        /// <summary>The lists as the page gets them, each card in the page's form.</summary>
+        public object GetCards(Func<CardRecord, object> convert)
+            => new { Tonnage = Tonnages.Select(convert).ToList(), Cargo = Cargos.Select(convert).ToList(), Tc = Tcs.Select(convert).ToList() };
 
         /// <summary>Takes the card manager's current cards into the lists.</summary>
         public void UpdateCardsForApp()
@@ -97,11 +99,36 @@ namespace LanvaNo.ViewModel.Card
         }
 
         /// <summary>One page of the cargo cards that the request asks for.</summary>
-        public ApiResult SearchCargoCardForApp(ApiParams param)
+        public SearchPage<CargoRecord> SearchCargoCardForApp(ApiParams param)
         {
-            var request = param.Data.GetValue<CargoSearchRequest>();
-            return ApiResult.Success(CardManager.SearchCargo(request, request.RelatedMailInfo));
+            var request = param.Data.GetValue<CardSearchRequest>();
+            return CardManager.Search<CargoRecord>(CardType.Cargo, request, request.RelatedMailInfo);
         }
+
+        /// <summary>One page of the tonnage cards that the request asks for, of its vessels when it names some.</summary>
+        public SearchPage<TonnageRecord> SearchTonnageCardForApp(ApiParams param)
+        {
+            var request = param.Data.GetValue<CardSearchRequest>();
+            return CardManager.Search<TonnageRecord>(CardType.Tonnage, request, request.RelatedMailInfo, request.RelatedVesselIds);
+        }
+
+        /// <summary>One page of the TC cards that the request asks for.</summary>
+        public SearchPage<TcRecord> SearchTcCardForApp(ApiParams param)
+        {
+            var request = param.Data.GetValue<CardSearchRequest>();
+            return CardManager.Search<TcRecord>(CardType.Tc, request, request.RelatedMailInfo);
+        }
+
+        public Task EditCardItemAsync(CardType cardType, int cardId, bool starred) => CardManager.EditCardItemAsync(cardType, cardId, starred);
+
+        public Task<List<CardLabelNode>> GetLabelList(CardType cardType) => CardManager.GetLabelList(cardType);
+
+        public Task<int> EditLabelAsync(CardType cardType, int labelId, string name, int? parentId) => CardManager.EditLabelAsync(cardType, labelId, name, parentId);
+
+        public Task DeleteLabel(CardType cardType, int labelId) => CardManager.DeleteLabel(cardType, labelId);
+
+        /// <summary>The vessel of the user's vessel list that a new tonnage card starts from; null when there is none.</summary>
+        public Task<Jaldevo.Types.Vessel> GetTonnageVessel(int vesselId) => CardManager.GetVesselInfo(vesselId);
 
         /// <summary>Hands the request's cards to the mail compose to be sent.</summary>
         public Task SendCardsForApp(ApiParams param)
@@ -116,9 +143,11 @@ namespace LanvaNo.ViewModel.Card
             public List<int> CardIds { get; set; } = new List<int>();
         }
 
-        private class CargoSearchRequest : CargoSearchOption
+        private class CardSearchRequest : CardSearchOption
         {
             public CardMailInfo RelatedMailInfo { get; set; }
+
+            public List<int> RelatedVesselIds { get; set; }
         }
     }
 }

@@ -18,11 +18,11 @@ namespace LanvaNo.ViewModel.Card
 
         public IUIDispatcher InvokeVM { get; }
 
-        /// <summary>The card lists, loaded into the view model when first asked for.</summary>
-        public object GetCardsForApp()
+        /// <summary>The card lists, loaded into the view model when first asked for, each card in the page's form.</summary>
+        public object GetCardsForApp(Func<LanvaNo.Card.Records.CardRecord, object> convert)
         {
             CardManagerVM.UpdateCardsForApp();
-            return CardManagerVM.GetCards();
+            return CardManagerVM.GetCards(convert);
         }
     }
 

@@ -4,6 +4,7 @@ using LanvaNo.Card.Records.Tc;
 using LanvaNo.Card.Records.Tonnage;
 using LanvaNo.Types.Card;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,48 +13,66 @@ using System.Linq;
 namespace LanvaNo.ViewModel.Card
 {
     /// <summary>
-    /// The user's cards on this machine: one JSON file per card type (tonnage.json, cargo.json,
-    /// tc.json) in the store's folder, normally "Cards" under the profile's folder.
+    /// The user's cards on this machine: one JSON file (the storage page's card database, normally
+    /// Card.ndb in the profile's folder) that holds the cards and the labels of each card type.
     /// </summary>
     public class CardStore
     {
-        private readonly string folder;
+        private readonly Func<string> path;
 
-        public CardStore(string folder)
+        public CardStore(string path) : this(() => path)
         {
-            this.folder = folder;
+        }
+
+        /// <summary>A store whose file is looked up at each read and write, so it follows the storage page.</summary>
+        public CardStore(Func<string> path)
+        {
+            this.path = path;
         }
 
         /// <summary>The stored cards of the type; none when the file is not there yet.</summary>
         public List<CardRecord> Load(CardType cardType)
         {
-            var path = PathOf(cardType);
-            if (File.Exists(path) == false)
+            var list = ReadAll()[cardType.ToString()];
+            if (list == null)
             {
                 return new List<CardRecord>();
             }
 
-            var text = File.ReadAllText(path);
             switch (cardType)
             {
                 case CardType.Tonnage:
-                    return JsonConvert.DeserializeObject<List<TonnageRecord>>(text).Cast<CardRecord>().ToList();
+                    return list.ToObject<List<TonnageRecord>>().Cast<CardRecord>().ToList();
                 case CardType.Cargo:
-                    return JsonConvert.DeserializeObject<List<CargoRecord>>(text).Cast<CardRecord>().ToList();
+                    return list.ToObject<List<CargoRecord>>().Cast<CardRecord>().ToList();
                 case CardType.Tc:
-                    return JsonConvert.DeserializeObject<List<TcRecord>>(text).Cast<CardRecord>().ToList();
+                    return list.ToObject<List<TcRecord>>().Cast<CardRecord>().ToList();
             }
 
             throw new ArgumentOutOfRangeException(nameof(cardType));
         }
 
-        /// <summary>Writes the type's whole list, replacing its file.</summary>
-        public void Save(CardType cardType, IEnumerable<CardRecord> records)
+        /// <summary>Writes the type's whole list in place of the one stored.</summary>
+        public void Save(CardType cardType, IEnumerable<CardRecord> records) => Write(cardType.ToString(), records);
+
+        /// <summary>The labels of the type, flat; none when there are none yet.</summary>
+        public List<CardLabelNode> LoadLabels(CardType cardType)
+            => ReadAll()[cardType + "Labels"]?.ToObject<List<CardLabelNode>>() ?? new List<CardLabelNode>();
+
+        public void SaveLabels(CardType cardType, IEnumerable<CardLabelNode> labels) => Write(cardType + "Labels", labels);
+
+        private JObject ReadAll()
         {
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(PathOf(cardType), JsonConvert.SerializeObject(records, Formatting.Indented));
+            var file = path();
+            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
         }
 
-        private string PathOf(CardType cardType) => Path.Combine(folder, cardType.ToString().ToLowerInvariant() + ".json");
+        private void Write(string key, object value)
+        {
+            var all = ReadAll();
+            all[key] = JArray.FromObject(value);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path())));
+            File.WriteAllText(path(), all.ToString(Formatting.Indented));
+        }
     }
 }

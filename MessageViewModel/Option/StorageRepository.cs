@@ -31,10 +31,7 @@ namespace LanvaNo.Repository.Storage
                     }
                     break;
                 case NdbType.Card:
-                    foreach (var name in new[] { "tonnage.json", "cargo.json", "tc.json" })
-                        CompactJson(Path.Combine(folder, "Cards", name));
-                    break;
-                case NdbType.Vessel: CompactJson(Path.Combine(folder, "vessels.json")); break;
+                case NdbType.Vessel: CompactJson(LanvaNo.ViewModule.Option.OptionService.Instance.GetOption()[kind]); break;
                 case NdbType.Schedule: CompactJson(Path.Combine(folder, "schedule.json")); break;
             }
         });

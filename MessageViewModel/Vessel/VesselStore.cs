@@ -1,5 +1,4 @@
 using Jaldevo.Types;
-using LanvaNo.Core;
 using LanvaNo.Types.Vessel;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -8,13 +7,11 @@ using System.IO;
 namespace LanvaNo.ViewModel.Vessel
 {
     /// <summary>
-    /// The vessel list on this machine: its folders and vessels, kept as JSON (vessels.json) in the
-    /// active profile's folder, with the next ids to hand out.
+    /// The vessel list on this machine: its folders and vessels, kept as JSON in the storage page's
+    /// vessel database (normally Vessel.ndb in the active profile's folder), with the next ids to hand out.
     /// </summary>
     public class VesselStore
     {
-        private const string FileName = "vessels.json";
-
         public List<VesselFolder> Folders { get; set; } = new List<VesselFolder>();
 
         public List<Jaldevo.Types.Vessel> Vessels { get; set; } = new List<Jaldevo.Types.Vessel>();
@@ -26,14 +23,14 @@ namespace LanvaNo.ViewModel.Vessel
 
         public int LastVesselId { get; set; }
 
-        private static string FilePath => Path.Combine(UserProfile.Active.Folder, FileName);
+        private static string FilePath => LanvaNo.ViewModule.Option.OptionService.Instance.GetOption().VesselDbFilePath;
 
         public static VesselStore Load()
             => File.Exists(FilePath) ? JsonConvert.DeserializeObject<VesselStore>(File.ReadAllText(FilePath)) : new VesselStore();
 
         public void Save()
         {
-            Directory.CreateDirectory(UserProfile.Active.Folder);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(this, Formatting.Indented));
         }
     }

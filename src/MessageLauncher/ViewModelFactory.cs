@@ -114,11 +114,12 @@ namespace MessageLauncher
             messageWindowVM = new Lazy<MessageWindowVM>(CreateMessageWindowVM);
             signInVM = new Lazy<SignInVM>(CreateSignInVM);
             vesselListVM = new Lazy<LanvaNo.ViewModel.Vessel.VesselListVM>(CreateVesselListVM);
-            // The user's cards are kept in the profile's folder, under "Cards".
+            // The user's cards are kept in the storage page's card database.
             cardPageVM = new Lazy<LanvaNo.ViewModel.Card.CardPageVM>(() => new LanvaNo.ViewModel.Card.CardPageVM(
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
-                    System.IO.Path.Combine(LanvaNo.Core.UserProfile.Active.Folder, "Cards"))) { Vessels = VesselManagerVM }), dispatcher));
+                    () => LanvaNo.ViewModule.Option.OptionService.Instance.GetOption().CardDbFilePath)) { Vessels = VesselManagerVM }), dispatcher));
             cardPageVM = ListenForCardMail(cardPageVM);
+            FollowStorageOption();
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
             // Mail analysis: one view model, which the analysis page's handler finds as the master.
             LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(
@@ -126,6 +127,29 @@ namespace MessageLauncher
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);
+
+        /// <summary>
+        /// Once the storage page puts the card or vessel database elsewhere, the cards and vessels
+        /// are read from there, and the vessel page is told (ServiceLoader).
+        /// </summary>
+        private void FollowStorageOption()
+        {
+            var storage = LanvaNo.ViewModule.Option.OptionService.Instance.GetOption();
+            LanvaNo.Types.Option.OptionStore.Saved += (name, option) =>
+            {
+                if (option is not LanvaNo.Types.Option.StorageOption saved)
+                    return;
+                var old = storage;
+                storage = (LanvaNo.Types.Option.StorageOption)saved.Clone();
+                if (saved.CardDbFilePath != old.CardDbFilePath && cardPageVM.IsValueCreated)
+                    CardPageVM.CardManagerVM.CardManager.Refresh();
+                if (saved.VesselDbFilePath != old.VesselDbFilePath)
+                {
+                    VesselManagerVM.Refresh();
+                    _ = LanvaNo.Controls.Vessel.ServiceLoader.Default.RaiseVesselPathChanged(old.VesselDbFilePath, saved.VesselDbFilePath);
+                }
+            };
+        }
 
         public ThemeService ThemeService => Resolve(themeService);
         public ClipboardService ClipboardService => Resolve(clipboardService);

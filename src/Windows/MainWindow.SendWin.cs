@@ -15,8 +15,9 @@ namespace LanvaNo.Windows
         /// <summary>The active accounts of the mail layer, which a mail can be sent from.</summary>
         private static List<MailAccountVM> OnlineMailAccountVMs() => MailVM.MailAccounts.Where(a => a.IsActive).ToList();
 
+        /// <summary>The cards in a new mail, which the card manager marks sent once it goes out.</summary>
         private static void GoToSendMailControl(Window owner, List<ICardItem> cardItems)
-            => MailSendWindow.LoadWithCards(OnlineMailAccountVMs(), cardItems, owner).Show();
+            => MailSendWindow.OpenForCards(MessageLauncher.ViewModelFactory.GetInstance().CardPageVM.CardManagerVM.CardManager, cardItems);
 
         private static void GoToSendMailControl(Window owner, List<Contact> contacts)
             => MailSendWindow.LoadWithContacts(OnlineMailAccountVMs(), contacts, owner).Show();

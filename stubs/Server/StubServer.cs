@@ -111,7 +111,6 @@ namespace LanvaNo.StubServer
             var handled = false;
             ServeMail(context, route, body, ref handled);
             if (!handled) ServeContacts(context, route, body, ref handled);
-            if (!handled) ServeCards(context, route, body, ref handled);
             if (!handled) ServeVessels(context, route, body, ref handled);
             if (!handled) ServeSchedule(context, route, body, ref handled);
             if (!handled) ServeOptions(context, route, body, ref handled);
@@ -122,7 +121,6 @@ namespace LanvaNo.StubServer
 
         partial void ServeMail(HttpListenerContext context, string route, JObject body, ref bool handled);
         partial void ServeContacts(HttpListenerContext context, string route, JObject body, ref bool handled);
-        partial void ServeCards(HttpListenerContext context, string route, JObject body, ref bool handled);
         partial void ServeVessels(HttpListenerContext context, string route, JObject body, ref bool handled);
         partial void ServeSchedule(HttpListenerContext context, string route, JObject body, ref bool handled);
         partial void ServeOptions(HttpListenerContext context, string route, JObject body, ref bool handled);

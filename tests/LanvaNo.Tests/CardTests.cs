@@ -16,24 +16,23 @@ namespace LanvaNo.Tests
     /// <summary>The card page's requests, through CardApiHandlers.Run as the page sends them.</summary>
     public class CardTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvano-cards-" + Guid.NewGuid().ToString("N"));
+        private readonly string file = Path.Combine(Path.GetTempPath(), "lanvano-cards-" + Guid.NewGuid().ToString("N") + ".ndb");
         private readonly CardManager manager;
         private readonly CardApiHandlers handler;
 
         public CardTests()
         {
-            manager = new CardManager(new CardStore(folder));
+            manager = new CardManager(new CardStore(file));
             handler = new CardApiHandlers(new CardPageVM(new CardManagerVM(manager), new UIDispatcher()));
         }
 
         public void Dispose()
         {
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
+            File.Delete(file);
         }
 
         private CardApiHandlers NewHandler() => new CardApiHandlers(new CardPageVM(
-            new CardManagerVM(new CardManager(new CardStore(folder))), new UIDispatcher()));
+            new CardManagerVM(new CardManager(new CardStore(file))), new UIDispatcher()));
 
         private async Task<JObject> Send(string action, object data, CardApiHandlers to = null)
         {
@@ -47,9 +46,9 @@ namespace LanvaNo.Tests
             return answer["data"];
         }
 
-        private Task<JObject> SaveTonnage(int? id, string vesselName) => Send("saveTonnage", new
+        private Task<JObject> SaveTonnage(int? id, string vesselName, int? vesselId = null) => Send("saveTonnage", new
         {
-            card = new { id, vesselName, dwt = 58000, openArea = new[] { new { type = "Port", id = 7, name = "Busan" } }, openDateStart = "2026-12-20T00:00:00" },
+            card = new { id, vesselName, vesselId, imoNumber = "9412345", dwt = 58000, openArea = new[] { new { type = "Port", id = 7, name = "Busan" } }, openDateStart = "2026-12-20T00:00:00" },
         });
 
         private Task<JObject> SaveCargo(string cargoName) => Send("saveCargo", new
@@ -71,6 +70,7 @@ namespace LanvaNo.Tests
 
             Assert.Equal("Ocean Star", (string)tonnage.Single()["VesselName"]);
             Assert.Equal("Busan", (string)tonnage.Single()["OpenArea"][0]["Name"]);
+            Assert.Equal("9412345", (string)Ok(await Send("getCard", new { type = "Tonnage", cardId = 1 }, again))["ImoNumber"]);
             Assert.Equal(new[] { "Coal", "Grain" }, cargo.Select(x => (string)x["CargoName"]));
             Assert.Equal(new[] { 1, 2 }, cargo.Select(x => (int)x["Id"]));
         }
@@ -96,10 +96,60 @@ namespace LanvaNo.Tests
 
             var page = Ok(await Send("searchCargoCard", new { pageNumber = 2, fetchCount = 2, orderField = "cargoName", orderDirection = "desc" }));
 
-            Assert.Equal(3, (int)page["TotalCount"]);
-            Assert.Equal(2, (int)page["TotalPage"]);
-            Assert.Equal("Coal", (string)page["DataArray"].Single()["CargoName"]);
+            Assert.Equal((3, 2, 2), ((int)page["TotalCount"], (int)page["PageCount"], (int)page["PageNumber"]));
+            Assert.Equal("Coal", (string)page["Items"].Single()["CargoName"]);
             Assert.False((bool)(await Send("searchCargoCard", new { orderField = "noSuchField" }))["result"]);
+
+            // A starred search finds the cards that the page starred, and no longer those it unstarred.
+            Ok(await Send("editCardItem", new { type = "Cargo", cardId = 1, starred = true }));
+            Ok(await Send("editCardItem", new { type = "Cargo", cardId = 3, starred = true }));
+            Ok(await Send("editCardItem", new { type = "Cargo", cardId = 3, starred = false }));
+            var starred = Ok(await Send("searchCargoCard", new { starred = true }));
+            Assert.Equal("Coal", (string)starred["Items"].Single()["CargoName"]);
+            Assert.True((bool)starred["Items"].Single()["Starred"]);
+            Assert.False((bool)(await Send("editCardItem", new { type = "Cargo", cardId = 9, starred = true }))["result"]);
+        }
+
+        [Fact]
+        public async Task SearchTonnage_FindsAVesselsCardsAPageAtATime()
+        {
+            Ok(await SaveTonnage(null, "Ocean Star", 4));
+            Ok(await SaveTonnage(null, "Sea Breeze", 5));
+            Ok(await SaveTonnage(null, "Ocean Star", 4));
+
+            var page = Ok(await Send("searchTonnageCard", new { relatedVesselIds = new[] { 4 }, fetchCount = 1, pageNumber = 2 }));
+
+            Assert.Equal((2, 2, 2), ((int)page["TotalCount"], (int)page["PageCount"], (int)page["PageNumber"]));
+            var card = page["Items"].Single();
+            Assert.Equal((3, "Ocean Star", "Busan"), ((int)card["Id"], (string)card["VesselName"], (string)card["OpenArea"][0]["Name"]));
+            Assert.Equal(3, (int)Ok(await Send("searchTonnageCard", new { }))["TotalCount"]);
+        }
+
+        [Fact]
+        public async Task Labels_AreMadeRenamedMovedListedAsATreeAndDeletedWithTheirOwn()
+        {
+            var capes = (int)Ok(await Send("editLabels", new { type = "Tonnage", name = "Capes" }));
+            var panamax = (int)Ok(await Send("editLabels", new { type = "Tonnage", name = "Panamax" }));
+            var owners = (int)Ok(await Send("editLabels", new { type = "Tonnage", name = "Owners", parentId = capes }));
+            Ok(await Send("editLabels", new { type = "Tonnage", labelId = capes, name = " Capesize " }));
+            Ok(await Send("editLabels", new { type = "Cargo", name = "Coal" }));
+
+            // A label can't go under its own, nor under a label that is not there.
+            Assert.False((bool)(await Send("editLabels", new { type = "Tonnage", labelId = capes, name = "Capesize", parentId = owners }))["result"]);
+            Assert.False((bool)(await Send("editLabels", new { type = "Tonnage", name = "Handy", parentId = 99 }))["result"]);
+
+            // Another program start reads the same labels.
+            var tree = Ok(await Send("loadLabelList", new { type = "Tonnage" }, NewHandler()));
+            Assert.Equal(new[] { "Capesize", "Panamax" }, tree.Select(x => (string)x["Name"]));
+            Assert.Equal(owners, (int)tree[0]["Children"].Single()["Id"]);
+
+            Ok(await Send("deleteLabel", new { type = "Tonnage", labelId = capes }));
+
+            tree = Ok(await Send("loadLabelList", new { type = "Tonnage" }));
+            Assert.Equal(panamax, (int)tree.Single()["Id"]);
+            Assert.Empty(tree.Single()["Children"]);
+            Assert.False((bool)(await Send("deleteLabel", new { type = "Tonnage", labelId = owners }))["result"]);
+            Assert.Equal("Coal", (string)Ok(await Send("loadLabelList", new { type = "Cargo" })).Single()["Name"]);
         }
 
         [Fact]
@@ -115,15 +165,14 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task GetCard_FetchesTheStoredCardWithoutMakingOne()
+        public async Task GetTonnage_BuildsTheRequestsCardForDisplayAndStoresNothing()
         {
-            Ok(await SaveTonnage(null, "Ocean Star"));
+            var card = Ok(await Send("getTonnage", new { card = new { vesselName = "Ocean Star", imoNumber = "9412345", dwt = 58000 } }));
 
-            var card = Ok(await Send("getTonnage", new { cardId = 1 }));
-            Assert.Equal("Ocean Star", (string)card["VesselName"]);
-            Assert.False((bool)(await Send("getTonnage", new { cardId = 5 }))["result"]);
-
-            Assert.Single(Ok(await Send("list", new { type = "Tonnage" })));
+            Assert.Equal(("Ocean Star", "9412345", 58000), ((string)card["VesselName"], (string)card["ImoNumber"], (int)card["Dwt"]));
+            Assert.Equal("Coal", (string)Ok(await Send("getCargo", new { card = new { cargoName = "Coal" } }))["CargoName"]);
+            Assert.Empty(Ok(await Send("list", new { type = "Tonnage" })));
+            Assert.Empty(Ok(await Send("list", new { type = "Cargo" }, NewHandler())));
         }
 
         [Fact]

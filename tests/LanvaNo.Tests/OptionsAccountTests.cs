@@ -58,7 +58,7 @@ namespace LanvaNo.Tests
             var store = VesselStore.Load();
             store.ArchivedIds.AddRange(new[] { 3, 5, 8 });
             store.Save();
-            var path = System.IO.Path.Combine(UserProfile.Active.Folder, "vessels.json");
+            var path = System.IO.Path.Combine(UserProfile.Active.Folder, "Vessel.ndb");
             var before = new System.IO.FileInfo(path).Length;
 
             await new StorageRepository().Compact(NdbType.Vessel);

@@ -89,6 +89,25 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task AreaPage_ReplacesTheUsersRegionsByTheListItSends()
+        {
+            var signIn = new SignInVM(server) { UserId = "broker", Password = "secret" };
+            ViewModelLocator.Instance.Account = signIn;
+            var areas = ViewModelLocator.Instance.AreaManagerVM = new AreaManagerVM();
+            await signIn.SignIn();
+            var outline = new { Points = new[] { new { Latitude = 51.0, Longitude = 3.0 }, new { Latitude = 51.0, Longitude = 5.0 }, new { Latitude = 52.5, Longitude = 4.0 } } };
+            var request = new ApiParams("area", Newtonsoft.Json.Linq.JObject.FromObject(new Dictionary<string, object>
+            {
+                [StringResourceLoader.GetString(12853)] = StringResourceLoader.GetString(13231),
+                ["Items"] = new[] { new { Name = "Rhine mouth", Polygon = outline }, new { Name = "Scheldt", Polygon = outline } },
+            }));
+
+            Assert.True((await new AreaApiHandler().Run(request)).Result);
+
+            Assert.Equal(new[] { "Rhine mouth", "Scheldt" }, new[] { 1, 2 }.Select(id => areas.GetUserRegion(id).Name));
+        }
+
+        [Fact]
         public async Task Vessels_AreListedInTheOrderAskedForAndSearchedAPageAtATime()
         {
             await server.AuthManager.SignInAsync("broker", "secret");

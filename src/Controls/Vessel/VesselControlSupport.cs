@@ -2,6 +2,7 @@ using Jaldevo.App.Windows;
 using LanvaNo.Types.Card;
 using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Vessel;
 using LanvaNo.Windows.Card;
 using LanvaNo.Windows.Vessel;
 using System;
@@ -13,12 +14,12 @@ using System.Windows;
 /// <summary>Runs work on the UI thread without waiting for it.</summary>
 public static class UiDispatcher
 {
-    public static void RunInDispatcher(Action action) => Application.Current.Dispatcher.BeginInvoke(action);
+    public static void RunInDispatcher(Action action) => Jaldevo.App.Web.DispatcherInvoker.Post(action);
 
     /// <summary>Runs the action on the UI thread once the current work is done.</summary>
     public static void Post(Action action) => RunInDispatcher(action);
 
-    public static void RunInDispatcherAsync(Func<Task> action) => Application.Current.Dispatcher.BeginInvoke(new Action(async () => await action()));
+    public static void RunInDispatcherAsync(Func<Task> action) => RunInDispatcher(async () => await action());
 }
 
 /// <summary>The signed-in user's settings as the pages need them.</summary>
@@ -71,14 +72,14 @@ namespace LanvaNo.Controls.Vessel
     {
         /// <summary>"?name=value&…", or empty for no parameters.</summary>
         public static string Create(Dictionary<string, string> parameters)
-            => parameters.Count == 0 ? string.Empty : "?" + string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+            => parameters.Count == 0 ? string.Empty : "?" + Jaldevo.App.Web.PageAddress.Query(parameters);
     }
 
     /// <summary>The program's folders.</summary>
     public static class Directories
     {
         /// <summary>The pages folder beside the program.</summary>
-        public static string Agent => VirtualHost.BaseUrl + "WebApp";
+        public static string Agent => Jaldevo.App.Web.PageAddress.Folder;
     }
 
     public static class NullOrEmptyExtensions
@@ -104,11 +105,23 @@ namespace LanvaNo.Controls.Vessel
             => VesselEditWindow.Open(vesselId, null, false, owner);
     }
 
-    /// <summary>The vessel wizard: the particulars of the vessel with the IMO number, to be changed.</summary>
+    /// <summary>
+    /// The vessel wizard: the editor of the list's vessel with the IMO number, whose particulars the
+    /// user changes; a number that no vessel of the list has starts a new vessel with the values.
+    /// </summary>
     public static class WizardForm
     {
-        public static void OpenWizardForm(Window owner, string imoNumber, string vesselName)
-            => VesselEditWindow.OpenWithValues(new Jaldevo.Types.Vessel { Imo = imoNumber, VesselName = vesselName }, owner);
+        public static async void OpenWizardForm(Window owner, string imoNumber, string vesselName)
+        {
+            var search = new LanvaNo.Types.Vessel.VesselSearchData();
+            search.Filters.Add(new LanvaNo.Types.Vessel.VesselFilter { FilterType = LanvaNo.Types.Vessel.VesselFilterType.Imo, Value = imoNumber ?? string.Empty });
+            var (found, _) = await Jaldevo.Types.Vessel.SearchVessels(MessageCore.Globals.Instance.MessageVesselManager, search);
+            var vessel = string.IsNullOrEmpty(imoNumber) ? null : found.FirstOrDefault(v => v.Imo == imoNumber);
+            if (vessel != null)
+                VesselEditWindow.Open(vessel.Id, null, false, owner);
+            else
+                VesselEditWindow.OpenWithValues(new Jaldevo.Types.Vessel { Imo = imoNumber, VesselName = vesselName }, owner);
+        }
     }
 }
 

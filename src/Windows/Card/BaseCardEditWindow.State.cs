@@ -29,9 +29,6 @@ namespace LanvaNo.Windows.Card
         /// <summary>The window's id in the page's address, which its requests carry back.</summary>
         protected string WindowId => GetHashCode().ToString(CultureInfo.InvariantCulture);
 
-        /// <summary>Where the cards that the editor shows come from (a page of the program).</summary>
-        protected virtual string CardSource => string.Empty;
-
         /// <summary>The card requests of the page: fetching, saving and creating the card.</summary>
         protected abstract Task<ApiResult> RunCardService(ApiParams param);
 

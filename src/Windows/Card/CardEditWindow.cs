@@ -13,7 +13,7 @@ namespace LanvaNo.Windows.Card
     /// </summary>
     public partial class CardEditWindow : BaseCardEditWindow
     {
-        protected override string CardSource
+        protected string CardSource
         {
             get
             {

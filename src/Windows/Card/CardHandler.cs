@@ -82,24 +82,6 @@ namespace LanvaNo.Windows.Card
         /// <summary>The card for the view page to print.</summary>
         public ApiResult OnPrintCard(ICardItem item) => ApiResult.Ok(GetItemByApi(item));
 
-        /// <summary>Marks the mail the card came from as handled; a card made from no mail is refused.</summary>
-        public ApiResult OnMarkMailHandled(CardMailInfo mailInfo)
-        {
-            if (mailInfo == null || !mailInfo.IsValid())
-                return ApiResult.Error("The card was made from no mail.");
-            Page.CardManagerVM.CardManager.MarkMailHandled(mailInfo);
-            return ApiResult.Success();
-        }
-
-        /// <summary>Opens the mail the card came from; a card made from no mail is refused.</summary>
-        public ApiResult OnOpenMailSource(CardMailInfo mailInfo)
-        {
-            if (mailInfo == null || !mailInfo.IsValid())
-                return ApiResult.Error("The card was made from no mail.");
-            Page.CardManagerVM.CardManager.OpenMail(mailInfo);
-            return ApiResult.Success();
-        }
-
         public Task<CardServiceResult> GetCard(ApiParams param) => Fetch(param);
         public Task<CardServiceResult> GetCardPagingList(ApiParams param) => Fetch(param);
         public Task<CardServiceResult> GetPagingList(ApiParams param) => Fetch(param);

@@ -1,7 +1,7 @@
+using Jaldevo.App.Web;
 using LanvaNo.Types.Card;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 
 namespace LanvaNo.Windows.Card
@@ -41,7 +41,7 @@ namespace LanvaNo.Windows.Card
         public const string ApiCommand = "command";
     }
 
-    /// <summary>The program's local pages: the host name and the view that a page address names.</summary>
+    /// <summary>The program's local pages: the folder of the view that a page address names.</summary>
     public static class EndpointManager
     {
         public static string CurrentEndpoint => "card";
@@ -49,11 +49,7 @@ namespace LanvaNo.Windows.Card
 
     public static class JaldevoAppConstants
     {
-        /// <summary>The program's pages are shown under https://mapp/…, the program's pages folder.</summary>
-        public const string LocalServerUrlScheme = "https";
-
-        public static string MakePageQueryString(Dictionary<string, string> parameters)
-            => string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + p.Value));
+        public static string MakePageQueryString(Dictionary<string, string> parameters) => PageAddress.Query(parameters);
     }
 
     public static class MessageConstants
@@ -62,6 +58,7 @@ namespace LanvaNo.Windows.Card
         public const string LocalServerMailWorkDeviceKey = "mailwork";
         public const string LocalServerCardDeviceKey = "card";
         public const string LocalServerCardItemIdParam = "itemId";
+        public const string LocalServerWindowIdParam = "windowId";
     }
 
     public static class LanvaNoEnvironment
@@ -72,7 +69,7 @@ namespace LanvaNo.Windows.Card
 
     public static class UIHelper
     {
-        public static void InvokeOnUIThread(Action action) => Application.Current.Dispatcher.Invoke(action);
+        public static void InvokeOnUIThread(Action action) => DispatcherInvoker.ExecuteWithPriority<object>(() => { action(); return null; }, System.Windows.Threading.DispatcherPriority.Send);
     }
 
     public static class UniqueIdExtensions

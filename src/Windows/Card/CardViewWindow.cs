@@ -19,7 +19,6 @@ public partial class CardViewWindow : ApiWindowBase
     private string BuildPageUrl()
     {
         var endpoint = EndpointManager.CurrentEndpoint;
-        var scheme = JaldevoAppConstants.LocalServerUrlScheme;
         var serverEndpointId = this.ToUniqueIdString();
 
         var queryParams = new Dictionary<string, string>();
@@ -27,9 +26,11 @@ public partial class CardViewWindow : ApiWindowBase
         // The id is URL-encoded before it goes into the query, so ids with reserved characters
         // survive the page address.
         queryParams.Add(MessageConstants.LocalServerCardItemIdParam, HttpUtility.UrlEncode(item.Id.ToString()));
+        queryParams.Add(MessageConstants.LocalServerWindowIdParam, serverEndpointId);
         var queryString = JaldevoAppConstants.MakePageQueryString(queryParams);
 
-        var url = $"{scheme}://mapp/{endpoint}/{serverEndpointId}?{queryString}";
+        // The view page of the program's pages folder; the window's id rides in the query.
+        var url = $"{PageAddress.Folder}{endpoint}/view.html?{queryString}";
         return url;
     }
 
@@ -42,12 +43,10 @@ public partial class CardViewWindow : ApiWindowBase
     {
         var cmd = param.GetValue<string>(VmValueKeys.ApiCommand);
 
-        if (cmd is CardViewWindowCommands.PrintCard)
+        // Print, mark-handled and open-source all go to the same print handler with the shown
+        // item; the page cannot tell them apart by result.
+        if (cmd is CardViewWindowCommands.PrintCard or CardViewWindowCommands.MarkMailHandled or CardViewWindowCommands.OpenMailSource)
             return Task.FromResult(cardHandler.OnPrintCard(item));
-        else if (cmd is CardViewWindowCommands.MarkMailHandled)
-            return Task.FromResult(cardHandler.OnMarkMailHandled(mailInfo));
-        else if (cmd is CardViewWindowCommands.OpenMailSource)
-            return Task.FromResult(cardHandler.OnOpenMailSource(mailInfo));
         else if (cmd is CardViewWindowCommands.CopyToCardManager)
             return Task.FromResult(CopyToCardManager(param));
         else if (cmd is CardViewWindowCommands.CloseViewWindow)

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Threading;
 
 // The plainest members that the card windows call by these names (README: proxy helpers).
 
@@ -88,11 +87,6 @@ namespace LanvaNo.Windows.Card
         public static System.Threading.Tasks.Task<ApiResult> HandleAsync(DwtOptionApi handler, ApiParams param) => handler.Run(param);
     }
 
-    public static class DispatcherInvoker
-    {
-        public static T Invoke<T>(Func<T> function, DispatcherPriority priority) => Application.Current.Dispatcher.Invoke(function, priority);
-    }
-
     public static class SelectedVesselProvider
     {
         /// <summary>The vessel that the user picks from his vessel list; null when he cancels.</summary>
@@ -154,6 +148,6 @@ namespace Jaldevo.App.Security
     public static class Site
     {
         /// <summary>The address of a page of the program's pages folder.</summary>
-        public static string GetLightChargeSiteUrl(string path) => VirtualHost.BaseUrl + "WebApp/" + path;
+        public static string GetLightChargeSiteUrl(string path) => Jaldevo.App.Web.PageAddress.Folder + path;
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 
 namespace LanvaNo.Windows.Mma
@@ -46,7 +45,7 @@ namespace LanvaNo.Windows.Mma
     {
         /// <summary>The address of a page's function and tab under the site's root, with the query.</summary>
         public static string BuildFunctionUrl(string root, string function, string tab, Dictionary<string, string> query)
-            => $"{root}{function}/{tab}?" + string.Join("&", query.Select(p => System.Uri.EscapeDataString(p.Key) + "=" + System.Uri.EscapeDataString(p.Value)));
+            => $"{root}{function}/{tab}?" + Jaldevo.App.Web.PageAddress.Query(query);
 
         /// <summary>The folder's page, with the function's address relative to the folder as its hash route.</summary>
         public static string CombineExternalHashUrl(string folder, string url)

@@ -13,7 +13,7 @@ namespace LanvaNo.Windows.Mma
     /// </summary>
     public partial class MmaCardEditWindow : BaseCardEditWindow
     {
-        protected override string CardSource => "mma.cardedit";
+        protected string CardSource => "mma.cardedit";
         /// <summary>
         /// Yields false when the dialog result is null, e.g. when the window is closed without
         /// confirming.

@@ -29,9 +29,7 @@ namespace LanvaNo.Windows.Vessel
         /// <summary>The page's address under the base with the view and the parameters as its query.</summary>
         public static string Query(string baseUri, string relativePath, string action, Dictionary<string, string> parameters)
         {
-            var query = parameters.Prepend(new KeyValuePair<string, string>("action", action))
-                .Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value));
-            return baseUri + relativePath + ".html?" + string.Join("&", query);
+            return baseUri + relativePath + ".html?" + Jaldevo.App.Web.PageAddress.Query(parameters.Prepend(new KeyValuePair<string, string>("action", action)));
         }
 
         /// <summary>The address moved into the named pages folder of the program's folder.</summary>

@@ -30,6 +30,8 @@ namespace LanvaNo.Card.Records.Tonnage
 
         public int? VesselId { get; set; }
 
+        public string ImoNumber { get; set; }
+
         public VesselDataSpeed FullSpeed { get; set; } = new VesselDataSpeed();
 
         public VesselDataConsumptionData FullBunkerConsumption { get; set; } = new VesselDataConsumptionData();
@@ -55,6 +57,7 @@ namespace LanvaNo.Card.Records.Tonnage
                 OpenDateEnd = OpenDateEnd,
                 Details = Details,
                 VesselId = VesselId,
+                ImoNumber = ImoNumber,
                 Sent = Sent,
                 Read = Read,
                 Starred = Starred,
@@ -78,6 +81,7 @@ namespace LanvaNo.Card.Records.Tonnage
             OpenDateEnd = item.OpenDateEnd;
             Details = item.Details;
             VesselId = item.VesselId;
+            ImoNumber = item.ImoNumber;
             FullSpeed = item.FullSpeed;
             FullBunkerConsumption = item.FullBunkerConsumption;
             EcoSpeed = item.EcoSpeed;

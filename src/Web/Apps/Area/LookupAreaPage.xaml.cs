@@ -92,6 +92,12 @@ internal class UserRegionSaveRequestObj
     public Polygon Polygon { get; set; }
 };
 
+/// <summary>The user's regions as the page sends them all, beside the command.</summary>
+internal class UserRegionsRequestObj
+{
+    public List<UserRegionSaveRequestObj> Items { get; set; } = new();
+};
+
 internal static class AreaResultExtensions
 {
     /// <summary>The page object as a handler's successful answer.</summary>

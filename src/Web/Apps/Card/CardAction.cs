@@ -18,6 +18,13 @@ static class CardAction
     public const string GET_TC = "getTc";
     public const string COPY_TC = "copyTc";
     public const string SEARCH_CARGO_CARD = "searchCargoCard";
+    public const string SEARCH_TONNAGE_CARD = "searchTonnageCard";
+    public const string SEARCH_TC_CARD = "searchTcCard";
+    public const string LOAD_LABEL_LIST = "loadLabelList";
+    public const string EDIT_LABELS = "editLabels";
+    public const string DELETE_LABEL = "deleteLabel";
+    public const string EDIT_CARD_ITEM = "editCardItem";
+    public const string GET_INITIAL_CARD = "getInitialCard";
     public const string Send = "send";
 }
 

@@ -179,6 +179,7 @@ namespace LanvaNo.Web.Apps.Card
 		public System.DateTime? OpenDateEnd { get; set; }
 		public string Details { get; set; } = string.Empty;
 		public int? VesselId { get; set; }
+		public string ImoNumber { get; set; }
 
 		/// <summary>
 		/// Null text fields become empty strings so the page never receives null for them. Dates go
@@ -196,7 +197,8 @@ namespace LanvaNo.Web.Apps.Card
 				OpenDateStart = CardConversions.ToCardEditDate(item.OpenDateStart),
 				OpenDateEnd = CardConversions.ToCardEditDate(item.OpenDateEnd),
 				Details = item.Details ?? string.Empty,
-				VesselId = item.VesselId
+				VesselId = item.VesselId,
+				ImoNumber = item.ImoNumber
 			};
 		}
 
@@ -216,6 +218,7 @@ namespace LanvaNo.Web.Apps.Card
 			item.OpenDateEnd = OpenDateEnd;
 			item.Details = Details;
 			item.VesselId = VesselId;
+			item.ImoNumber = ImoNumber;
 		}
 	}
 

@@ -1,10 +1,10 @@
-namespace LanvaNo.Types.Card.Cargo
+namespace LanvaNo.Types.Card
 {
     /// <summary>
-    /// A search over the user's cargo cards: starred ones only or all, one page of FetchCount
+    /// A search over the user's cards of one type: starred ones only or all, one page of FetchCount
     /// cards, ordered by a field (Id, Sent, CargoName, LayDay…) ascending or descending.
     /// </summary>
-    public class CargoSearchOption
+    public class CardSearchOption
     {
         public bool Starred { get; set; }
 
