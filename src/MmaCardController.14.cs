@@ -25,7 +25,7 @@ public partial class MmaCardController : AppWebController
     /// </summary>
     public async Task<ApiResult> GetTcFilter(ApiParams reqParams)
     {
-        MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
+        MmaFilterRequestObj request = reqParams.ParseFirstParameter<MmaFilterRequestObj>();
         TcFilter result = await base.ManagerVM<MmaManagerVM>().GetTcFilter(request.FilterId.Value);
         // The cast to object picks the single-object Result overload, so the filter is sent as it
         // is rather than mapped.
@@ -61,7 +61,7 @@ public partial class MmaCardController : AppWebController
 
     public async Task<ApiResult> GetMmaTonnageFilter(ApiParams reqParams)
     {
-        MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
+        MmaFilterRequestObj request = reqParams.ParseFirstParameter<MmaFilterRequestObj>();
         MmaTonnageFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageFilter(request.FilterId.Value);
         return Result((object)result);
     }
@@ -97,7 +97,7 @@ public partial class MmaCardController : AppWebController
 
     public async Task<ApiResult> GetMmaTonnageRankingFilter(ApiParams reqParams)
     {
-        MmaFilterRequestObj request = reqParams.ToBody<MmaFilterRequestObj>();
+        MmaFilterRequestObj request = reqParams.ParseFirstParameter<MmaFilterRequestObj>();
         // Ranking filters share the request body of the other single-filter lookups and need its
         // FilterId the same way.
         MmaTonnageRankingFilter result = await base.ManagerVM<MmaManagerVM>().GetMmaTonnageRankingFilter(request.FilterId.Value);

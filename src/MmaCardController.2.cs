@@ -26,7 +26,7 @@ public partial class MmaCardController
     {
         // The null-forgiving operator only silences the compiler; a null request is not checked
         // here.
-        var req = x.GetValueToObject<MmaCargoSearchRequestObj>()!;
+        var req = x.ParseFirstParameter<MmaCargoSearchRequestObj>()!;
         var option = req.Filter?.ToCargoFilter();
         return await SearchCargoCards(option, req);
     }
@@ -65,7 +65,7 @@ public partial class MmaCardController
     #region load
     async Task<ApiResult> LoadCargoFilter(ApiParams x)
     {
-        var index = x.GetValueToObject<int>()!;
+        var index = x.ParseFirstParameter<int>()!;
         var result = await LoadCargoFilterAsync(index);
         return ApiResult.Success(result);
     }
@@ -79,14 +79,14 @@ public partial class MmaCardController
     #region edit
     async Task<ApiResult> CreateCargoFilter(ApiParams x)
     {
-        var parentIndex = x.GetValueToObject<int>()!;
+        var parentIndex = x.ParseFirstParameter<int>()!;
         var new_id = await CreateCargoFilterAsync(parentIndex);
         return ApiResult.Success(new_id);
     }
 
     async Task<ApiResult> SaveCargoFilter(ApiParams x)
     {
-        var obj = x.GetValueToObject<MmaSaveCargoFilterRequestObj>()!;
+        var obj = x.ParseFirstParameter<MmaSaveCargoFilterRequestObj>()!;
         var filter = obj.Filter?.ToCargoFilter() ?? new CargoFilter();
         filter.Name = obj.Name ?? filter.Name;
         // A filter without an id is a new one (at the root); the id returned here is what the
@@ -97,7 +97,7 @@ public partial class MmaCardController
 
     async Task<ApiResult> RenameCargoFilter(ApiParams x)
     {
-        var arg = x.GetValueToObject<MmaFilterNameRequestObj>()!;
+        var arg = x.ParseFirstParameter<MmaFilterNameRequestObj>()!;
         var index = arg.FilterId;
         var name = arg.Name!;
         await RenameCargoFilterAsync(index, name);
@@ -106,14 +106,14 @@ public partial class MmaCardController
 
     async Task<ApiResult> DeleteCargoFilter(ApiParams x)
     {
-        var index = x.GetValueToObject<int>()!;
+        var index = x.ParseFirstParameter<int>()!;
         await DeleteCargoFilterAsync(index);
         return ApiResult.Success(true);
     }
 
     async Task<ApiResult> MoveCargoFilter(ApiParams x)
     {
-        var obj = x.GetValueToObject<MmaMoveFilterRequestObj>()!;
+        var obj = x.ParseFirstParameter<MmaMoveFilterRequestObj>()!;
         // The target is the filter's new parent (none: the root); the tree keeps no order among a
         // parent's filters, so InsertBefore has nothing to place.
         await MoveCargoFilterAsync(obj.FilterId, obj.TargetFilterId);
@@ -124,7 +124,7 @@ public partial class MmaCardController
     #region control
     async Task<ApiResult> SetCargoFilterUseAlarm(ApiParams x)
     {
-        var obj = x.GetValueToObject<MmaFilterAlarmRequestObj>()!;
+        var obj = x.ParseFirstParameter<MmaFilterAlarmRequestObj>()!;
         var index = obj.FilterId;
         var useAlarm = obj.UseAlarm is true;
         await SetCargoFilterNodeUseAlarm(index, useAlarm);
@@ -134,7 +134,7 @@ public partial class MmaCardController
     #region data
     async Task<ApiResult> GetCargoCardItem(ApiParams x)
     {
-        var index = x.GetValueToObject<int>()!;
+        var index = x.ParseFirstParameter<int>()!;
         var card = await MmaManager.Manager.Service.GetCardAsync<MmaCargoRecordWithMail>(CargoKey, index);
         // A missing card is still a success whose value is false, so the client must check the
         // value's type, not the success flag.
@@ -148,7 +148,7 @@ public partial class MmaCardController
     {
         // The index is nullable and a null (all cargo cards) is passed through unchanged to
         // ClearCargoNewCardAsync.
-        var index = x.GetValueToObject<int?>();
+        var index = x.ParseFirstParameter<int?>();
         await ClearCargoNewCardAsync(index);
         return ApiResult.Success();
     }

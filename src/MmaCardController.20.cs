@@ -20,18 +20,6 @@ using System.Windows;
 
 public partial class MmaCardController {
 
-	/// <summary>
-	/// Each handler deserializes the request, awaits the card manager, then returns the plain
-	/// success result, so any exception from the manager propagates instead of a failure result.
-	/// </summary>
-	public async Task<ApiResult> CargoCardDelete(ApiParams apiParams) {
-		var param					= apiParams.ToObject<MmaCardsDeletedRequestObj>();
-		// Delete passes UserProjectId through GetUserModelFromData rather than reading .Value, so
-		// a missing id is not rejected here.
-		await _mmaManagerVM.CargoCardDelete(GetUserModelFromData(param.UserProjectId), param.CardIds);
-		return GetApiResult();
-	}
-
 	public async Task<ApiResult> CargoAlarmSetFilter(ApiParams apiParams) {
 		var param					= apiParams.ToObject<MmaFilterAlarmRequestObj>();
 		await _mmaManagerVM.CargoAlarmSetFilter(param.UserProjectId.Value, param.IsOnlyAlarm);

@@ -18,12 +18,6 @@ public partial class MmaCardController
     }
 
     internal void Refresh() => mmaMainCore.Refresh();
-    /// <summary>
-    /// Despite the name, this answers whether message-account polling is active for the given
-    /// timestamp.
-    /// </summary>
-    internal bool IsModifiedSince(System.DateTime? lastUpdated) => mmaMainCore.IsMsgAccountPollingActive(lastUpdated);
-    private string GetDisplayName(string id) => mmaMainCore.CheckMessageSubject(id);
     private System.Collections.Generic.List<(int Id, bool CanAddNewCard)> ToCardFlags(System.Collections.Generic.List<MmaCardRefObj> cards) => cards.Select(t => (t.Id, t.CanAddNewCard)).ToList();
 
     private async Task<ApiResult> GetTonnageCard(ApiParams apiParams)
@@ -96,6 +90,7 @@ public partial class MmaCardController
             MailAccounts = mailAccounts,
             DwtPresets = dwtPresets,
             Status = BuildStatus(),
+            Analysis = BuildAnalysis(),
             CurrentCardId = mmaMainCore?.CurrentCardId,
             HasLocalData = mmaMainCore?.GetAllLocalMessageHead() != null
         };
@@ -137,16 +132,6 @@ public partial class MmaCardController
     {
         var result = await (mmaMainCore?.GetMatchingCard() ?? Task.FromResult(new MmaMatchingResultObj()));
         return new ApiResult(result);
-    }
-
-    private async Task<MmaMatchingCardObj?> FindMatchingCard(string id, int relationType)
-    {
-        // relationType arrives as an int and is cast unchecked, so values outside RelationType
-        // pass through as-is. Returns null when the core is missing or finds no card.
-        var cardObj = mmaMainCore == null ? null : await mmaMainCore.GetMatchingCard(id, (RelationType)relationType);
-        if (cardObj == null)
-            return null;
-        return cardObj;
     }
 
     private async Task<ApiResult> SearchMatchedCargoCards(ApiParams apiParams)

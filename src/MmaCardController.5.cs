@@ -22,7 +22,7 @@ public partial class MmaCardController
             var rows = await MatchedTonnage(req);
             var cards = BuildTonnageCardsById(rows);
 
-            return Wrap(cards.Values.ToList());
+            return Result(cards.Values.ToList());
         });
     }
 
@@ -37,7 +37,6 @@ public partial class MmaCardController
     /// <summary>The ports whose positions the ranking measures between.</summary>
     private static AreaManagerVM Areas => ViewModelLocator.Instance.AreaManagerVM;
 
-    private static ApiResult Wrap(object data) => Result(data);
 
     private ApiResult GetRankingRouteOptions (ApiParams apiParams)
     {
@@ -45,7 +44,7 @@ public partial class MmaCardController
         // same entry.
         MmaSaveRankingRouteOptionsRequestObj res = new MmaSaveRankingRouteOptionsRequestObj { RouteOptions = MmaManager.RankingRouteOptions };
 
-        return Wrap(res);
+        return Result(res);
     }
 
     private ApiResult SaveRankingRouteOptions (ApiParams apiParams)
@@ -73,7 +72,7 @@ public partial class MmaCardController
             // The check answers why the cargo card's voyage ranks no tonnage, or no reason.
             MmaRankingBlockCheckObj result = new MmaRankingBlockCheckObj { BlockReason = MmaManager.GetRankingBlockReason(await CargoVoyage(param), Areas) };
 
-            return Wrap(result);
+            return Result(result);
         });
     }
 
@@ -95,14 +94,14 @@ public partial class MmaCardController
             // result is returned with no cards.
             if (MmaManager.GetRankingBlockReason(voyage, Areas) != null)
             {
-                return Wrap(res);
+                return Result(res);
             }
 
             // The matched tonnage cards are ranked against the cargo card's voyage.
             var rows = await MatchedTonnage(param);
             res = MmaRankingResultObj.From(MmaManager.RankTonnage(voyage, rows, Areas), BuildTonnageCardsById(rows), new List<string>());
 
-            return Wrap(res);
+            return Result(res);
         });
     }
 
@@ -120,7 +119,7 @@ public partial class MmaCardController
 
             MmaRankingBlockCheckObj result = new MmaRankingBlockCheckObj { BlockReason = MmaManager.GetRankingBlockReason(MmaManagerVM.RankingVoyage.From(param.Filter.ToRankingFilter()), Areas) };
 
-            return Wrap(result);
+            return Result(result);
         });
     }
 
@@ -141,7 +140,7 @@ public partial class MmaCardController
 
             if (MmaManager.GetRankingBlockReason(voyage, Areas) != null)
             {
-                return Wrap(res);
+                return Result(res);
             }
 
             // The cards are the ones the filter admits, ranked against the filter's own voyage, so
@@ -149,7 +148,7 @@ public partial class MmaCardController
             var rows = await MmaManager.GetRankingFilterTonnageCards(filter, param.Starred, param.HasMemo);
             res = MmaRankingResultObj.From(MmaManager.RankTonnage(voyage, rows, Areas), BuildTonnageCardsById(rows), new List<string>());
 
-            return Wrap(res);
+            return Result(res);
         });
     }
 
@@ -232,7 +231,7 @@ public partial class MmaCardController
         foreach (var id in (positions ?? new List<RankPosition>()).Select(p => p.CardId).Append(cardId.Value).Distinct())
             rows.Add(await MmaManager.Manager.Service.GetCardAsync<MmaTonnageRecordWithMail>(TonnageKey, id) ?? throw new InvalidOperationException("The card no longer exists."));
         var recalculation = MmaManager.RecalculateRankingCard(voyage, rows, cardId.Value, Areas);
-        return Wrap(MmaRankingCardRecalculationObj.From(recalculation, BuildTonnageCardsById(rows)[cardId.Value], new List<string>()));
+        return Result(MmaRankingCardRecalculationObj.From(recalculation, BuildTonnageCardsById(rows)[cardId.Value], new List<string>()));
     }
 
     private async Task<ApiResult> LoadTcFilter(ApiParams apiParams)

@@ -151,7 +151,7 @@ public partial class MmaCardController
     /// </summary>
     private Task<ApiResult> SearchTcCards(ApiParams p)
     {
-        var searchObj = p.GetValueToObject<MmaTcSearchRequestObj>();
+        var searchObj = p.ParseFirstParameter<MmaTcSearchRequestObj>();
         var filterObj = searchObj.Filter;
 
         return SearchTcCards(filterObj.ToTcFilter(), searchObj);

@@ -56,16 +56,6 @@ public partial class MmaCardController
         option.Keyword = req.Keyword;
     }
 
-    private async Task<ApiResult> GetTonnageCardItem(ApiParams p)
-    {
-        return await _controller.GetTonnageCardItem(p);
-    }
-
-    private async Task<ApiResult> GetTonnageCardContent(ApiParams p)
-    {
-        return await _controller.GetTonnageCardContent(p);
-    }
-
     private List<(int ConditionId, bool IsExcude, TonnageThreadCriteria? Criteria)> BuildThreadCriteria(
         List<MmaCardRefObj> thread)
     {
@@ -120,11 +110,6 @@ public partial class MmaCardController
         }
 
         return ApiResult.ResultOk();
-    }
-
-    private async Task<ApiResult> DeleteTonnageCardsFromFilter(ApiParams p)
-    {
-        return await _controller.DeleteTonnageCardsFromFilter(p);
     }
 
     #endregion

@@ -16,37 +16,11 @@ public partial class MmaCardController
 		return ApiResultFactory.Create();
 	}
 
-	public async Task<ApiResult> DeleteTonnageFilterCards(ApiParams parameters)
-	{
-		MmaCardsRequestObj data = RequestBinder.GetPageResult<MmaCardsRequestObj>(ApiParamsMapper.Map(parameters));
-		int? filterId = data.filter_id;
-		// A missing filter_id becomes 0 through GetValueOrDefault, so the manager is called with 0
-		// rather than the request being rejected.
-		await Manager.DeleteTonnageFilterCardsAsync(filterId.GetValueOrDefault(), ParseCardIds(data.card_ids));
-		return ApiResultFactory.Create();
-	}
-
 	public async Task<ApiResult> DeleteTonnageFilter(ApiParams parameters)
 	{
 		MmaFilterRequestObj data = RequestBinder.GetPageResult<MmaFilterRequestObj>(ApiParamsMapper.Map(parameters));
 		int? filterId = data.filter_id;
 		await Manager.DeleteTonnageFilterAsync(filterId.GetValueOrDefault());
-		return ApiResultFactory.Create();
-	}
-
-	public async Task<ApiResult> DeleteTonnageRankingFilterCards(ApiParams parameters)
-	{
-		MmaCardsRequestObj data = RequestBinder.GetPageResult<MmaCardsRequestObj>(ApiParamsMapper.Map(parameters));
-		int? filterId = data.filter_id;
-		await Manager.DeleteTonnageRankingFilterCardsAsync(filterId.GetValueOrDefault(), ParseCardIds(data.card_ids));
-		return ApiResultFactory.Create();
-	}
-
-	public async Task<ApiResult> DeleteTonnageRankingFilter(ApiParams parameters)
-	{
-		MmaFilterRequestObj data = RequestBinder.GetPageResult<MmaFilterRequestObj>(ApiParamsMapper.Map(parameters));
-		int? filterId = data.filter_id;
-		await Manager.DeleteTonnageRankingFilterAsync(filterId.GetValueOrDefault());
 		return ApiResultFactory.Create();
 	}
 
@@ -60,15 +34,4 @@ public partial class MmaCardController
 		return ApiResultWrapper.Wrap(ToCardData(item));
 	}
 
-	public async Task<ApiResult> GetCargoCardContent(ApiParams parameters)
-	{
-		MmaCardRequestObj card = RequestBinder.GetPageResult<MmaCardRequestObj>(ApiParamsMapper.Map(parameters));
-		int? cardId = card.card_id;
-		(string netOffice, string email) netOfficeAndMail = await Manager.GetCargoCardContactAsync(cardId.GetValueOrDefault());
-		return ApiResultWrapper.Wrap(new MmaCardContentObj
-		{
-			SNETPOFFICE = netOfficeAndMail.netOffice,
-			SEMAIL = netOfficeAndMail.email
-		});
-	}
 }

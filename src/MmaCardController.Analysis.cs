@@ -37,9 +37,9 @@ public partial class MmaCardController
     /// </summary>
     private async Task<ApiResult> RunAisSearch(ApiParams a, bool fullMap)
     {
-        var filter = fullMap ? null : a.GetValueToObject<MmaAisSearchRequestObj>().Filter;
+        var filter = fullMap ? null : a.ParseFirstParameter<MmaAisSearchRequestObj>().Filter;
         var type = filter?.ToAisFilter().VesselType;
-        var vessels = (await WebClient.GetInstance().PostAsync<List<AisVessel>>("api/mma/ais/search", new { Filter = filter }))
+        var vessels = (await ReportedAisVessels(filter))
             .Where(v => type == null || MmaManager.GetAisVesselTypeGroup(v.MarketType) == type).ToList();
         return ApiResult.Success(new MmaAisSearchResultObj
         {
@@ -47,4 +47,13 @@ public partial class MmaCardController
             Items = vessels.Select(v => MmaAisVesselObj.From(v, false, null)).ToList(),
         });
     }
+
+    /// <summary>The AIS vessels that the server reports whose name holds the text (all, without one).</summary>
+    internal async Task<List<AisVessel>> SearchTonnageVessels(string vesselName)
+        => (await ReportedAisVessels(null))
+            .Where(v => string.IsNullOrEmpty(vesselName) || (v.VesselName ?? string.Empty).IndexOf(vesselName, System.StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+
+    /// <summary>The AIS vessels that the server reports within the filter's DWT range (all, without a filter).</summary>
+    private static Task<List<AisVessel>> ReportedAisVessels(MmaAisFilterObj filter)
+        => WebClient.GetInstance().PostAsync<List<AisVessel>>("api/mma/ais/search", new { Filter = filter });
 }

@@ -77,11 +77,11 @@ public partial class MmaCardController
 
     private async Task<ApiResult> LoadTonnageRankingFilter(ApiParams p)
     {
-        return await _controller.LoadTonnageRankingFilter(p);
+        return await mmaMainCore.LoadTonnageRankingFilter(p);
     }
 
     private async Task<ApiResult> LoadTonnageRankingFilters(ApiParams p)
     {
-        return await _controller.LoadTonnageRankingFilters(p);
+        return await mmaMainCore.LoadTonnageRankingFilters(p);
     }
 }

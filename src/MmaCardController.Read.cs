@@ -1,47 +1,137 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Jaldevo.App.Web;
 using LanvaNo.ViewModel.Mma;
 using LanvaNo.Web.Apps.Mma;
 
-// A tonnage or cargo card read and starred, and a tonnage card's memo; a mail that waits for the
-// analysis: the handlers moved here from MmaCardController.8, .20 and .12 (which stay out of the
-// build, written against other models).
+// A tonnage or cargo card read, starred, given a memo or deleted; a tonnage card's item and
+// content; ranking filters deleted; a mail that waits for the analysis: the handlers moved here
+// from MmaCardController.8, .9, .12, .20 and .21 (which stay out of the build, written against
+// other models).
 public partial class MmaCardController
 {
     private async Task<ApiResult> GetTonnageCardDetails(ApiParams p)
     {
-        return await _controller.GetTonnageCardDetails(p);
+        return await mmaMainCore.GetTonnageCardDetails(p);
     }
 
     private async Task<ApiResult> SetTonnageCardRead(ApiParams p)
     {
-        return await _controller.SetTonnageCardRead(p);
+        return await mmaMainCore.SetTonnageCardRead(p);
     }
 
     private async Task<ApiResult> SetTonnageCardStarred(ApiParams p)
     {
-        return await _controller.SetTonnageCardStarred(p);
+        return await mmaMainCore.SetTonnageCardStarred(p);
     }
 
     private async Task<ApiResult> SetTonnageCardMemo(ApiParams p)
     {
-        return await _controller.SetTonnageCardMemo(p);
+        return await mmaMainCore.SetTonnageCardMemo(p);
     }
 
+    private async Task<ApiResult> GetTonnageCardItem(ApiParams p)
+    {
+        return await mmaMainCore.GetTonnageCardItem(p);
+    }
+
+    private async Task<ApiResult> GetTonnageCardContent(ApiParams p)
+    {
+        return await mmaMainCore.GetTonnageCardContent(p);
+    }
+
+    private async Task<ApiResult> DeleteTonnageCardsFromFilter(ApiParams p)
+    {
+        return await mmaMainCore.DeleteTonnageCardsFromFilter(p);
+    }
+
+	public async Task<ApiResult> DeleteTonnageFilterCards(ApiParams parameters)
+	{
+		MmaCardsRequestObj data = parameters.ParseFirstParameter<MmaCardsRequestObj>();
+		await MmaManager.DeleteTonnageCardsAsync(ParseCardIds(data.Cards));
+		return NewApiResult();
+	}
+
+	public async Task<ApiResult> DeleteTonnageRankingFilterCards(ApiParams parameters)
+	{
+		MmaCardsRequestObj data = parameters.ParseFirstParameter<MmaCardsRequestObj>();
+		await MmaManager.DeleteTonnageCardsAsync(ParseCardIds(data.Cards));
+		return NewApiResult();
+	}
+
+	public async Task<ApiResult> DeleteTonnageRankingFilter(ApiParams parameters)
+	{
+		MmaFilterRequestObj data = parameters.ParseFirstParameter<MmaFilterRequestObj>();
+		int? filterId = data.FilterId;
+		await MmaManager.DeleteTonnageRankingFilterAsync(filterId.GetValueOrDefault());
+		return NewApiResult();
+	}
+
+	public async Task<ApiResult> GetCargoCardContent(ApiParams parameters)
+	{
+		MmaCardRequestObj card = parameters.ParseFirstParameter<MmaCardRequestObj>();
+		int? cardId = card.CardId;
+		// An absent CardId is passed as 0; the handler does no existence check and relies on the
+		// manager's handling of that id.
+		(string details, string memo) content = await MmaManager.GetCargoCardContentAsync(cardId.GetValueOrDefault());
+		return Result(new MmaCardContentObj
+		{
+			Details = content.details,
+			Memo = content.memo
+		});
+	}
+
+	/// <summary>The ids of the cards that the page names.</summary>
+	private static List<int> ParseCardIds(List<MmaCardRefObj> cards) => (cards ?? new List<MmaCardRefObj>()).Select(card => card.Id).ToList();
+
 	public async Task<ApiResult> CargoCardStarredUpdate(ApiParams apiParams) {
-		var param					= apiParams.ToBody<MmaCardStarredRequestObj>();
+		var param					= apiParams.ParseFirstParameter<MmaCardStarredRequestObj>();
 		// CardId is nullable; .Value throws InvalidOperationException when the request
 		// omits it, before any manager call runs.
-		await _mmaManagerVM.CargoCardStarredUpdate(param.CardId.Value, param.Starred);
-		return GetApiResult();
+		await MmaManager.CargoCardStarredUpdate(param.CardId.Value, param.Starred);
+		return NewApiResult();
 	}
+
+	/// <summary>
+	/// Each handler deserializes the request, awaits the card manager, then returns the plain
+	/// success result, so any exception from the manager propagates instead of a failure result.
+	/// </summary>
+	public async Task<ApiResult> CargoCardDelete(ApiParams apiParams) {
+		var param					= apiParams.ParseFirstParameter<MmaCardsDeletedRequestObj>();
+		await MmaManager.CargoCardDelete(ParseCardIds(param.Cards), param.Deleted);
+		return NewApiResult();
+	}
+
+    /// <summary>
+    /// Each handler deserializes the page's JSON, hands it to the shared MmaManagerVM and reports
+    /// success once the view model's task completes.
+    /// </summary>
+    public async Task<ApiResult> CreateCardMemo(ApiParams apiParams)
+    {
+        var obj = apiParams.ParseFirstParameter<MmaCardMemoRequestObj>();
+        var vm = MmaManager;
+        // CardId.Value throws when the request carries no CardId, so the page must always send one.
+        await vm.CreateCardMemo(obj.CardId.Value, obj.Memo);
+
+        return NewApiResult();
+    }
+
+    public async Task<ApiResult> RestoreCardsDeleted(ApiParams apiParams)
+    {
+        var obj = apiParams.ParseFirstParameter<MmaCardsDeletedRequestObj>();
+        var vm = MmaManager;
+        await vm.RestoreCardsDeleted(ParseCardIds(obj.Cards));
+
+        return NewApiResult();
+    }
 
     /// <summary>
     /// 메일 미분석 뷰 내용
     /// </summary>
     public async Task<Jaldevo.App.Web.ApiResult> MmaUnanalyzedMail(Jaldevo.App.Web.ApiParams _params)
     {
-        MmaUnanalyzedMailRequestObj a = _params.ToBody<MmaUnanalyzedMailRequestObj>();
+        MmaUnanalyzedMailRequestObj a = _params.ParseFirstParameter<MmaUnanalyzedMailRequestObj>();
 
         string result;
 
@@ -53,11 +143,4 @@ public partial class MmaCardController
 
         return ApiResult.Ok(obj);
     }
-
-    /// <summary>What the tonnage card handlers hand their requests to: the analysis that the page works on.</summary>
-    private MmaMainCore _controller => mmaMainCore ?? throw new System.InvalidOperationException("The mail analysis has not started.");
-
-    private MmaManagerVM _mmaManagerVM => MmaManager;
-
-    private static ApiResult GetApiResult() => NewApiResult();
 }

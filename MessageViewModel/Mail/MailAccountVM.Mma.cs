@@ -1,3 +1,4 @@
+using LanvaNo.Types.Option;
 using LanvaNo.ViewModel.Mma;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +11,7 @@ namespace LanvaNo.ViewModel.Mail
     {
         /// <summary>
         /// Hands the mails of the chosen folders (full names) to the analysis and starts it; with
-        /// saveIfApplied the account stays one of the analysis accounts. The analysis reads the
+        /// saveIfApplied the account stays one of the analysis accounts (the options' page keeps it). The analysis reads the
         /// mails only when the licence server allows it; otherwise they wait. False when the
         /// analysis didn't start.
         /// </summary>
@@ -21,6 +22,12 @@ namespace LanvaNo.ViewModel.Mail
                 return false;
             if (saveIfApplied && !manager.AccountSids.Contains(MailAccount.Sid))
                 manager.AccountSids.Add(MailAccount.Sid);
+            var option = OptionStore.Load<MmaAccountOption>(MmaManagerVM.AccountOptionName);
+            if (saveIfApplied && !option.AnalyzedAccounts.Contains(MailAccount.Sid))
+            {
+                option.AnalyzedAccounts.Add(MailAccount.Sid);
+                OptionStore.Save(MmaManagerVM.AccountOptionName, option);
+            }
             foreach (var mail in await ReadMmaMailsAsync(folders))
                 await manager.AddMailAsync(mail);
             return await manager.StartAnalysisAsync();

@@ -40,9 +40,6 @@ namespace LanvaNo.ViewModel.Mma
         /// <summary>The subjects of the mails analysed so far, by message id.</summary>
         public Dictionary<string, string> AnalyzedSubjects { get; } = new Dictionary<string, string>();
 
-        /// <summary>When a mail was last read into cards.</summary>
-        public DateTime? LastAnalyzed { get; private set; }
-
         /// <summary>Raised after a mail was read into cards.</summary>
         public event EventHandler<MmaAnalysisResult> CardsAnalyzed;
 
@@ -81,7 +78,6 @@ namespace LanvaNo.ViewModel.Mma
             var result = await Service.AnalyzeAsync(mail);
             MessageCount++;
             AnalyzedSubjects[mail.MessageId ?? string.Empty] = mail.Subject;
-            LastAnalyzed = DateTime.Now;
             CardsAnalyzed?.Invoke(this, result);
             return result;
         }

@@ -87,7 +87,11 @@ namespace LanvaNo.ViewModel.Mma
                         ready.Add((card.Id, days));
                 }
                 if (reasons.Count > 0)
-                    result.Unavailable.Add(new UnavailableCard { CardId = card.Id, BlockReasons = reasons });
+                    result.Unavailable.Add(new UnavailableCard
+                    {
+                        CardId = card.Id, BlockReasons = reasons,
+                        SpeedTypeFailures = new RankingSpeedTypeFailures { Full = !(card.FullSpeed?.Ballast > 0), Eco = !(card.EcoSpeed?.Ballast > 0) },
+                    });
             }
             var best = ready.Select(r => r.Days).DefaultIfEmpty(0).Min();
             result.Ranked = ready.OrderBy(r => r.Days).ThenBy(r => r.CardId).Select((r, i) => new RankPosition

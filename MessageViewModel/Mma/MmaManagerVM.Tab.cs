@@ -39,11 +39,6 @@ namespace LanvaNo.ViewModel.Mma
             public JObject Card { get; set; }
         }
 
-        /// <summary>The AIS filter that the full map shows, and the period chosen for it.</summary>
-        public object AisArrFilterFullMap { get; set; }
-
-        public int SelectedAisPeriodIndex { get; set; }
-
         /// <summary>The analysis' channel to the server: connected while the analysis runs.</summary>
         public MmaChannelInfo ChannelInfo => new MmaChannelInfo { IsConnected = Manager.IsAnalyzing };
 
@@ -125,11 +120,11 @@ namespace LanvaNo.ViewModel.Mma
             return Task.CompletedTask;
         }
 
-        /// <summary>On the tab's first opening without an applied account, asks the host's page to offer the import of the analysis' data.</summary>
+        /// <summary>On the tab's first opening without an applied account, asks the host to offer the import of the analysis' data.</summary>
         public Task CheckFirstOpen(IMmaPageHost host)
         {
             if (Manager.AccountSids.Count == 0)
-                host.PostMessage("showImportMma");
+                host.AskImportMma();
             return Task.CompletedTask;
         }
 
@@ -145,6 +140,7 @@ namespace LanvaNo.ViewModel.Mma
             foreach (var sid in backup["AccountSids"]?.ToObject<List<string>>() ?? new List<string>())
                 if (!Manager.AccountSids.Contains(sid))
                     Manager.AccountSids.Add(sid);
+            RaisePropertyChanged(DbRenewed);
             return Task.CompletedTask;
         }
 
@@ -171,9 +167,9 @@ namespace LanvaNo.ViewModel.Mma
         }
     }
 
-    /// <summary>The MMA tab, as the analysis asks it to tell its page something.</summary>
+    /// <summary>The MMA tab, as the analysis asks it to offer the import on its page.</summary>
     public interface IMmaPageHost
     {
-        void PostMessage(string message, object data = null);
+        void AskImportMma();
     }
 }

@@ -16,7 +16,11 @@ namespace LanvaNo.ViewModel.Mma
         public MmaManagerVM(MmaManager manager)
         {
             Manager = manager;
+            Manager.CardsAnalyzed += (sender, result) => RaisePropertyChanged(AnalysisResultReady);
         }
+
+        /// <summary>The changes that the tab tells its page of: cards read from a mail, the analysis stopped, its data imported.</summary>
+        public const string AnalysisResultReady = "AnalysisResultReady", AnalysisFinished = "AnalysisFinished", DbRenewed = "DbRenewed";
 
         /// <summary>An analysis view model of its own, on the same server (a window's, not the master one).</summary>
         public MmaManagerVM() : this(new MmaManager(new MmaService()))
@@ -24,6 +28,30 @@ namespace LanvaNo.ViewModel.Mma
         }
 
         public MmaManager Manager { get; }
+
+        /// <summary>The options' page of the analysis accounts (MmaAccountOption), as the option store names it.</summary>
+        public const string AccountOptionName = "MmaAccount";
+
+        /// <summary>
+        /// The analysis takes the accounts that the options' page keeps: now, and each time the
+        /// page is saved.
+        /// </summary>
+        public MmaManagerVM FollowAnalyzedAccounts()
+        {
+            UseAnalyzedAccounts(LanvaNo.Types.Option.OptionStore.Load<LanvaNo.Types.Option.MmaAccountOption>(AccountOptionName));
+            LanvaNo.Types.Option.OptionStore.Saved += (name, option) =>
+            {
+                if (name == AccountOptionName)
+                    UseAnalyzedAccounts((LanvaNo.Types.Option.MmaAccountOption)option);
+            };
+            return this;
+        }
+
+        private void UseAnalyzedAccounts(LanvaNo.Types.Option.MmaAccountOption option)
+        {
+            Manager.AccountSids.Clear();
+            Manager.AccountSids.AddRange(option.AnalyzedAccounts.Distinct());
+        }
 
         /// <summary>The master analysis view model of the program.</summary>
         public static MmaManagerVM Instance => ViewModelSource.GetMasterViewModel<MmaManagerVM>();
@@ -140,6 +168,8 @@ namespace LanvaNo.ViewModel.Mma
         {
             var started = await Manager.StartAnalysisAsync();
             RaisePropertyChanged(nameof(MessagesAnalysisVM));
+            if (!started)
+                RaisePropertyChanged(AnalysisFinished);
             return started;
         }
 
@@ -147,6 +177,7 @@ namespace LanvaNo.ViewModel.Mma
         {
             Manager.PauseAnalysis();
             RaisePropertyChanged(nameof(MessagesAnalysisVM));
+            RaisePropertyChanged(AnalysisFinished);
         }
     }
 

@@ -102,35 +102,6 @@ namespace LanvaNo.Windows
 
         #endregion MMA related
 
-        #region MMA promotion
-
-        private MmaPromotionControl GetMmaPromotionControl()
-        {
-            // Like the MMA control, this is created lazily through QueueAction, and the first call
-            // may return null.
-            if (TiMmaPromotion.Content == null)
-            {
-                this.QueueAction(() =>
-                {
-                    var promotionControl = new MmaPromotionControl();
-                    promotionControl.BindingContext = viewModel;
-                    promotionControl.FreeTrialGot += PromotionControl_FreeTrialGot;
-                    TiMmaPromotion.Content = promotionControl;
-                });
-            }
-
-            return TiMmaPromotion.Content as MmaPromotionControl;
-        }
-        private void PromotionControl_FreeTrialGot(object sender, EventArgs e)
-        {
-            // The message is read before RequestLicense so that it reflects the state before the
-            // request.
-            var message = viewModel.LicenseSupport.FreeTrialMessage;
-            viewModel.LicenseSupport.RequestLicense();
-            ClientMessageArea.ShowFormInMsgBox(this, message);
-        }
-
-        #endregion
 
     }
 }

@@ -50,6 +50,7 @@ namespace LanvaNo.Windows
                     mmaControl.OnShowMail += MmaControl_OnShowMail;
                     TiMailAnalyzer.Content = mmaControl;
                     mmaControl.ReplyToCardContactClicked += MmaControl_ReplyToCardContactClicked;
+                    viewModel.MmaVM.PropertyChanged += MmaVM_PropertyChanged;
                 });
             }
 
@@ -194,5 +195,47 @@ namespace LanvaNo.Windows
         }
 
         #endregion MMA related
+
+        #region MMA promotion
+
+        private MmaPromotionControl GetMmaPromotionControl()
+        {
+            // Like the MMA control, this is made once, on the UI thread; later calls return the
+            // same control.
+            if (TiMmaPromotion.Content == null)
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    var promotionControl = new MmaPromotionControl();
+                    promotionControl.DataContext = viewModel;
+                    promotionControl.FreeTrialGot += PromotionControl_FreeTrialGot;
+                    TiMmaPromotion.Content = promotionControl;
+                });
+            }
+
+            return TiMmaPromotion.Content as MmaPromotionControl;
+        }
+
+        /// <summary>A free trial was granted: the analysis asks the licence server again.</summary>
+        private async void PromotionControl_FreeTrialGot(object sender, EventArgs e)
+        {
+            await viewModel.MmaVM.StartAnalysisAsync();
+        }
+
+        /// <summary>The licence server refused the analysis: the promotion tab shows the licence's state (the free trial, the purchase page).</summary>
+        private void MmaVM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            var analysis = viewModel.MmaVM.Manager;
+            if (e.PropertyName != LanvaNo.ViewModel.Mma.MmaManagerVM.AnalysisFinished || analysis.IsLicensed || analysis.StatusMessage == null)
+                return;
+            Dispatcher.InvokeAsync(async () =>
+            {
+                var promotionControl = GetMmaPromotionControl();
+                ShowTab(TiMmaPromotion);
+                await promotionControl.Refresh();
+            });
+        }
+
+        #endregion
     }
 }

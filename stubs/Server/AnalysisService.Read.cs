@@ -1,5 +1,6 @@
 // Stand-in for the card database's procedures that mark a tonnage or cargo card (read, starred,
-// memo), on the mail analysis stand-in's state (AnalysisService.cs), as its TC card procedures do.
+// memo, deleted) and delete tonnage cards, on the mail analysis stand-in's state
+// (AnalysisService.cs), as its TC card procedures do.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
@@ -34,6 +35,25 @@ namespace LanvaNo.StubServer
         {
             CardOf(state, "Cargo", p["UID_CGC"])["Starred"] = (bool?)p["FG_STARRED"] ?? false;
             return new { };
+        }
+    
+        private static object CallSetCargoCardMemo(AnalysisState state, JObject p)
+        {
+            CardOf(state, "Cargo", p["UID_CGC"])["Memo"] = (string)p["MEMO"];
+            return new { };
+        }
+
+        private static object CallSetCargoCardsDeleted(AnalysisState state, JObject p)
+        {
+            foreach (var id in p["UID_CGCS"] as JArray ?? new JArray())
+                CardOf(state, "Cargo", id)["Deleted"] = (bool?)p["FG_DELETED"] ?? true;
+            return new { };
+        }
+
+        private static object CallDeleteTonnageCards(AnalysisState state, JObject p)
+        {
+            var ids = (p["UID_TNCS"] as JArray ?? new JArray()).Select(t => (int)t).ToList();
+            return new { Res = state.Cards["Tonnage"].RemoveAll(c => ids.Contains((int)c["Id"])) };
         }
     }
 }

@@ -111,8 +111,8 @@ namespace LanvaNo.StubServer
 
         /// <summary>
         /// Reads the mail's subject and body: a vessel (MV and its name in capitals) with its DWT
-        /// makes a tonnage card (with the port and date it opens), a quantity with a loading port
-        /// a cargo card, delivery and redelivery in a TC mail a TC card.
+        /// makes a tonnage card (with its build year, the port and date it opens), a quantity with
+        /// a loading port a cargo card, delivery and redelivery in a TC mail a TC card.
         /// </summary>
         private static JObject Analyze(AnalysisState state, JObject mail)
         {
@@ -136,6 +136,9 @@ namespace LanvaNo.StubServer
                 var card = Card("Tonnage");
                 card["VesselName"] = vessel.Groups[1].Value.Trim();
                 card["Dwt"] = Number(dwt.Groups[1].Value);
+                var built = Regex.Match(text, @"\bbuilt\s*(?:in\s*)?(\d{4})\b", Text);
+                if (built.Success)
+                    card["Built"] = int.Parse(built.Groups[1].Value);
                 var open = Regex.Match(text, @"\bopen\s+(?:at\s+)?([A-Za-z][A-Za-z ]*?)\s+(\d{4}-\d{2}-\d{2}|\d{1,2}(?:\s*-\s*\d{1,2})?\s+[A-Za-z]{3})", Text);
                 if (open.Success)
                 {
@@ -190,7 +193,14 @@ namespace LanvaNo.StubServer
 
         private static int Number(string text) => int.Parse(text.Replace(",", ""), CultureInfo.InvariantCulture);
 
-        private static JObject Port(string name) => new JObject { ["Type"] = "Port", ["Name"] = name.Trim() };
+        /// <summary>A port named in a mail, with its id among the program's ports (AreaData.json) when it is one of them.</summary>
+        private static JObject Port(string name)
+        {
+            var known = ((JArray)KnownAreas.Value["Ports"]).FirstOrDefault(p => string.Equals((string)p["Name"], name.Trim(), StringComparison.OrdinalIgnoreCase));
+            return new JObject { ["Type"] = "Port", ["Id"] = known?["Id"], ["Name"] = (string)known?["Name"] ?? name.Trim() };
+        }
+
+        private static readonly Lazy<JObject> KnownAreas = new Lazy<JObject>(() => JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "AreaData.json"))));
 
         /// <summary>"2026-12-20", "20 Dec" or "20-25 Dec" (in the year of the mail, or the next when already past).</summary>
         private static (DateTime, DateTime) Dates(string text, DateTime sent)
@@ -289,7 +299,8 @@ namespace LanvaNo.StubServer
                     for (var i = 0; i < gone.Count; i++)
                         gone.AddRange(filters.Where(f => (int?)f["ParentId"] == (int)gone[i]["Id"]));
                     filters.RemoveAll(gone.Contains);
-                    return new { TableAdp = new { WorkingTable = new { TableName = FilterTables.First(t => t.Value == kind).Key } } };
+                    // The ranking filters have no tree table: their answer names none.
+                    return new { TableAdp = new { WorkingTable = new { TableName = FilterTables.FirstOrDefault(t => t.Value == kind).Key } } };
                 case "CallMoveFilter":
                     var moved = Filter(p["UID_FLT"]);
                     var parent = (int?)p["UID_FLT_PRT"];

@@ -1,5 +1,6 @@
 using Jaldevo.App.Web;
 using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel;
 using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Mma;
 using MimeKit;
@@ -161,13 +162,23 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task TheTabsAnalyze_IsRefusedWithoutAnAppliedAccount_ThenByTheLicenceServer()
+        public async Task TheTabsAnalyze_IsRefusedWithoutAnAppliedAccount_ThenForTheAccountCheckedInTheOptions_ByTheLicenceServer()
         {
+            viewModel.FollowAnalyzedAccounts();
             await Assert.ThrowsAsync<MmaManagerVM.NoAnalyzableAccountsException>(() => viewModel.MmaCardAnalyze(true));
 
-            viewModel.Manager.AccountSids.Add("chartering");
+            MailStore.Active.Accounts.Add(new MailAccount { EmailAddress = "chartering@localhost", IsNew = false });
+            var options = new OptionVM(new MailVM(), null);
+            await options.Load();
+            var account = options.AnalyzerAccounts.Single();
+            account.IsChecked = true;
+            options.SelectionChecked_Click(account);
+            await options.SaveMmaAccountOption();
+
             Assert.False(await viewModel.MmaCardAnalyze(true));
-            Assert.Null(viewModel.MessagesAnalysisVM);
+            var initial = await Ok("getInitialData");
+            Assert.Equal((account.Sid, "Refused"), ((string)initial["MailAccounts"].Single()["Sid"], (string)initial["Status"]["Code"]));
+            Assert.False((bool)initial["Analysis"]["HasValue"]);
         }
 
         [Fact]

@@ -18,15 +18,9 @@ namespace Jaldevo.App.Web
             return value == null || value.Type == JTokenType.Null ? defaultValue : value.Bind<T>();
         }
 
-        /// <summary>The whole parameter object as a T.</summary>
-        public static T GetValueToObject<T>(this ApiParams p) => p.Data.Bind<T>();
-
         /// <summary>The first parameter, where the page sends a list, else the parameter object, as a T.</summary>
         public static T ParseFirstParameter<T>(this ApiParams p)
             => (p.Data is JArray list ? list.First : p.Data) is JToken first && first.Type != JTokenType.Null ? first.Bind<T>() : default;
-
-        /// <summary>The request's body (its parameter object) as a T.</summary>
-        public static T ToBody<T>(this ApiParams p) => p.Data.Bind<T>();
 
         /// <summary>The JSON as a T.</summary>
         public static T To<T>(this JToken data) => data.Bind<T>();

@@ -17,4 +17,10 @@ namespace LanvaNo.Types.Mma
     public class CallTonnageRankingGetFiltersProcObj
     {
     }
+
+    public class CallTonnageRankingDeleteFilterProcObj
+    {
+        public string UID_PERSON { get; set; }
+        public int? UID_FLT { get; set; }
+    }
 }

@@ -60,14 +60,13 @@ namespace LanvaNo.Controls.Mma
         {
             var body = param.To<AisFullMapRequestObj>();
 
-            // Both values are assigned together on the UI thread; the page gets OK before they are
-            // applied.
+            // The full map opens on the UI thread over the tab with the request's filter (no AIS
+            // filter is stored, so a FilterId names none); the page gets OK before it opens.
             DispatcherHelper.BeginInvoke(() => {
-                MmaManagerVM.Instance.AisArrFilterFullMap = body.Filter;
-                MmaManagerVM.Instance.SelectedAisPeriodIndex = body.SelectedAisPeriodIndex;
+                MmaAisFullMapWindow.OpenAsDialog(WindowPosition.CenterParent, body.Filter);
             }); 
 
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
 
@@ -85,14 +84,14 @@ namespace LanvaNo.Controls.Mma
             var body = param.To<CardRequestObj>();
 
             // id is read with .Value, so a request without an id throws InvalidOperationException.
-            return MmaViewModel.LoadCard(body.CardType, body.CardId.Value);
+            return MmaViewModel.LoadCard(NormalizeCardType(body.CardType), body.CardId.Value);
         }
 
         
         private async Task<List<MmaManagerVM.MmaCardData>> LoadRequestedCards(ApiParams param)
         {
             var body = param.To<CardsRequestObj>();
-            var data = await MmaViewModel.LoadCards(body.CardType, body.CardIds);
+            var data = await MmaViewModel.LoadCards(NormalizeCardType(body.CardType), body.CardIds);
 
             return data;
         }
@@ -105,7 +104,7 @@ namespace LanvaNo.Controls.Mma
                 Clipboard.SetText(body.Text);
             });
 
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult OpenLink(ApiParams param)
@@ -133,7 +132,7 @@ namespace LanvaNo.Controls.Mma
                 });
             }
 
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
 
@@ -170,10 +169,7 @@ namespace LanvaNo.Controls.Mma
             { 
                 // The emit is queued onto the UI thread because PropertyChanged may be raised from
                 // another thread.
-                DispatcherHelper.BeginInvoke(() =>
-                {
-                    Emit(MmaVM_1_6_Measure.Events.MmaHandler_PropChanged, mmaHandler);
-                });
+                DispatcherHelper.BeginInvoke(RefreshMmaHandler);
             }
         }
 
@@ -199,7 +195,7 @@ namespace LanvaNo.Controls.Mma
         {
             var t = pendingFilter;
             pendingFilter = null;
-            return ApiResults.OK(t);
+            return ApiResult.Ok(t);
         }
 
         private ApiResult StartAnalysis(ApiParams param)
@@ -209,7 +205,7 @@ namespace LanvaNo.Controls.Mma
             DispatcherHelper.BeginInvoke(async () => {
                 await MmaViewModel.StartAnalysisSelectedTrees();
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult PauseAnalysis(ApiParams param)
@@ -221,7 +217,7 @@ namespace LanvaNo.Controls.Mma
                 await MmaViewModel.PauseAnalysisSelectedTrees(body.Minutes);
             });
 
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         /// <summary>
@@ -232,7 +228,7 @@ namespace LanvaNo.Controls.Mma
             DispatcherHelper.BeginInvoke(() => {
                 AreaManagerWindow.ShowWindow(true, host);
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult OpenTonnageOpenHistory(ApiParams param)
@@ -240,13 +236,13 @@ namespace LanvaNo.Controls.Mma
             DispatcherHelper.BeginInvoke(() => {
                 MmaTonnageHistoryWindow.OpenAsDialog(WindowPosition.CenterParent);
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult OpenMmaSettings(ApiParams param)
         {
             DispatcherHelper.BeginInvoke(ShowMmaSettingWindow);
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
 
@@ -255,7 +251,7 @@ namespace LanvaNo.Controls.Mma
             DispatcherHelper.BeginInvoke(() => {
                 WpfUtil.OpenBrowser(Jaldevo.App.Business.AppSettings.Help);
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult OpenRankingHelp(ApiParams param)
@@ -263,7 +259,7 @@ namespace LanvaNo.Controls.Mma
             DispatcherHelper.BeginInvoke(() => {
                 WpfUtil.OpenBrowser(Jaldevo.App.Business.AppSettings.Help);
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         private ApiResult ImportMma(ApiParams param)
@@ -281,13 +277,13 @@ namespace LanvaNo.Controls.Mma
                     return;
 
                 // Each flag is true only when its choice came back as "Y".
-                ImportMmaData(
+                await ImportMmaData(body.FileName,
                     messageResult.ResultSet[0] == "Y",
                     messageResult.ResultSet[1] == "Y",
                     messageResult.ResultSet[2] == "Y",
                     messageResult.ResultSet[3] == "Y");
             });
-            return ApiResults.OK();
+            return ApiResult.Ok();
         }
 
         public Task CheckFirstOpen()
@@ -308,7 +304,7 @@ namespace LanvaNo.Controls.Mma
             if (MmaViewModel.IsProcessing())
                 return;
 
-            MmaManagerCommon.ShowImportModal(this); 
+            ShowImportMmaDialog();
         }
 
         internal void ShowImportMmaDialog()
@@ -325,7 +321,7 @@ namespace LanvaNo.Controls.Mma
         {
             var e = pendingShowImportMma;
             pendingShowImportMma = false;
-            return ApiResults.OK(e);
+            return ApiResult.Ok(e);
         }
 
         private async Task ShowMmaSettingWindow()
@@ -334,11 +330,9 @@ namespace LanvaNo.Controls.Mma
         }
 
 
-        private async Task ImportMmaData(bool mailAccount, bool cardFilter, bool aisFilter, bool userArea)
+        private async Task ImportMmaData(string mmaDbBackupFile, bool mailAccount, bool cardFilter, bool aisFilter, bool userArea)
         {
-            // The wait runs before BatchMma is cleared and before the import starts, so the import
-            // follows the delay.
-            await MmaViewModel.ImportMmaData(mmaDbBackupFile: null, mailAccount, cardFilter, aisFilter, userArea);
+            await MmaViewModel.ImportMmaData(mmaDbBackupFile, mailAccount, cardFilter, aisFilter, userArea);
         }
 
         private void RegisterMmaHandler()
@@ -350,14 +344,14 @@ namespace LanvaNo.Controls.Mma
         {
             // The alias card type is treated as the default type; every other value passes through
             // unchanged, including null.
-            if (cardType == MmaCardTypes.Alias)
-                return MmaCardTypes.Default;
+            if (cardType == MmaCardController.TonnageRankingFilterType)
+                return MmaCardController.TonnageKey;
             return cardType;
         }
 
         private void RefreshMmaHandler()
         {
-            Emit(MmaVM_1_6_Measure.Events.MmaHandler_PropChanged, mmaHandler);
+            Emit(Events.StatusChanged, mmaHandler.BuildStatus());
         }
     }
 }

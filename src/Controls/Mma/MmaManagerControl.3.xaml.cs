@@ -35,11 +35,12 @@ namespace LanvaNo.Controls.Mma
             }
         }
 
-        private void ShowManagerWindow()
+        private ApiResult ShowManagerWindow()
         {
             // The window is centred on the window that hosts this control. If the control is not
             // in a window yet, GetWindow returns null.
             MmaManagerWindow.ShowWindow(new ShowOption(Window.GetWindow(this), WindowStartupLocation.CenterOwner), null);
+            return ApiResult.Ok();
         }
 
         private async Task OpenAccountOptionsAsync()

@@ -54,7 +54,18 @@ namespace LanvaNo.Controls.Mma
                 ViewModel.BunkerPricesChanged += ViewModel_BunkerPricesChanged;
                 ViewModel.TonnageThreadCriteriaChanged += ViewModel_TonnageThreadCriteriaChanged;
             }
+            SubscribeAnalysis();
+            if (!firstOpenChecked)
+            {
+                firstOpenChecked = true;
+                _ = CheckFirstOpen();
+            }
         }
+
+        /// <summary>Whether the tab has been opened: the import is offered on the first opening only.</summary>
+        private bool firstOpenChecked;
+
+        void IMmaPageHost.AskImportMma() => AskImportMma();
 
         protected override void DetachCardEvents()
         {
@@ -66,11 +77,12 @@ namespace LanvaNo.Controls.Mma
                 ViewModel.BunkerPricesChanged -= ViewModel_BunkerPricesChanged;
                 ViewModel.TonnageThreadCriteriaChanged -= ViewModel_TonnageThreadCriteriaChanged;
             }
+            UnsubscribeAnalysis();
         }
 
         /// <summary>The analysis' card that the request names, with its mail and sender; null without one.</summary>
         private async Task<LanvaNo.Card.Records.CardRecord> LoadRequestedRecord(CardRequestObj card)
-            => card?.CardId is int id ? await ViewModel.LoadCardRecord(card.CardType, id) : null;
+            => card?.CardId is int id ? await ViewModel.LoadCardRecord(NormalizeCardType(card.CardType), id) : null;
 
         /// <summary>Raises the tab's event for the card that the request names with the mail it was read from; false without such a card or mail.</summary>
         private async Task<ApiResult> RaiseCardMailEvent(CardRequestObj cardKey, EventHandler<(CardMailInfo info, ICardItem item)> handler)
@@ -97,14 +109,32 @@ namespace LanvaNo.Controls.Mma
 
         public override Task<ApiResult> DispatchAsync(ApiParams param) => ExecuteApiRequest(param);
 
+        /// <summary>The first dispatch's action names (MmaManagerControl.Out.cs's Run), before the methods they reach.</summary>
+        private static readonly Dictionary<string, string> FirstActionNames = new Dictionary<string, string>
+        {
+            ["Open Option"] = nameof(OpenDwtOption),
+            ["Select Area"] = nameof(SelectArea),
+            ["Select Vessel"] = nameof(SelectVessel),
+            ["Consume Area"] = nameof(ConsumePendingArea),
+            ["Match Cards"] = nameof(MatchCards),
+            ["Select Card"] = nameof(SelectCard),
+            ["Close Matching Window"] = nameof(CloseMatchingWindow),
+            ["Action @tonnage-ranking"] = nameof(TonnageRankingFilterToEstimator),
+            ["Action @tonnage@"] = nameof(TonnageFilterToEstimator),
+            ["Action @cargo@"] = nameof(CargoFilterToEstimator),
+            ["Action @tc"] = nameof(TcFilterToEstimator),
+        };
+
         /// <summary>
-        /// Runs the control's method that the action names (in any case; it takes the request, the
-        /// request and the host, or nothing), else hands the request to the MMA page's handler.
+        /// Runs the control's method that the action names (a first dispatch's name, or the
+        /// method's own in any case; it takes the request, the request and the host, or nothing),
+        /// else hands the request to the MMA page's handler.
         /// </summary>
         private async Task<ApiResult> PostApplicationApiAsync(ApiParams param, IMessageHost host)
         {
+            var action = FirstActionNames.TryGetValue(param.Action ?? string.Empty, out var name) ? name : param.Action;
             var method = GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
-                .FirstOrDefault(m => string.Equals(m.Name, param.Action, StringComparison.OrdinalIgnoreCase)
+                .FirstOrDefault(m => string.Equals(m.Name, action, StringComparison.OrdinalIgnoreCase)
                     && m.Name != nameof(ExecuteApiRequest) && m.Name != nameof(DispatchAsync) && m.Name != nameof(PostApplicationApiAsync)
                     && (m.ReturnType == typeof(ApiResult) || typeof(Task).IsAssignableFrom(m.ReturnType))
                     && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(

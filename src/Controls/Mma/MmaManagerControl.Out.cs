@@ -114,10 +114,10 @@ namespace LanvaNo.Controls.Mma
     }
 
     /// <summary>
-    /// Moved out of .cs: its page dispatch (Run, a second one beside MmaManagerControl.Mma.cs), whose
-    /// other actions (buoys, codes, limits, markets, tickets, estimations, TC hire…) and area-handler
-    /// first refusal belong to a voyage estimator and ticketing program that no file holds, and the
-    /// vessel selection on its seal window; out of the build.
+    /// Moved out of .cs: its page dispatch (Run, a second one beside MmaManagerControl.Mma.cs, which
+    /// takes its names of the tab's own actions), whose other actions (buoys, codes, limits,
+    /// markets, tickets, estimations, TC hire…) and area-handler first refusal belong to a voyage
+    /// estimator and ticketing program that no file holds; out of the build.
     /// </summary>
     public partial class MmaManagerControl
     {
@@ -216,18 +216,5 @@ namespace LanvaNo.Controls.Mma
             }
         }
 
-        private ApiResult SelectVessel(IMessageHost host)
-        {
-            // Unlike the other dialogs, this one runs synchronously through SealWindow.Dispatch.
-            // The request returns the dialog's own Result, whatever that is after ShowDialog
-            // closes.
-            return SealWindow.Dispatch<ApiResult>(delegate
-            {
-                var w = new VesselSelectionDialog(host);
-
-                w.ShowDialog();
-                return w.Result;
-            });
-        }
     }
 }

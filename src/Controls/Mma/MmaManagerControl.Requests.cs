@@ -25,6 +25,8 @@ namespace LanvaNo.Controls.Mma
             public const string FilterSelected = MmaCardController.FilterSelectedMessage;
             public const string ShowImportMmaDialog = MmaCardController.ShowImportMmaMessage;
             public const string MmaHandlerRegistered = "mmaHandlerRegistered";
+            /// <summary>The analysis' state changed: the page gets its status.</summary>
+            public const string StatusChanged = MmaCardController.StatusMessage;
         }
 
         /// <summary>Sends the page a message with its data.</summary>
@@ -62,8 +64,6 @@ namespace LanvaNo.Controls.Mma
     /// <summary>Answers for the MMA tab's requests.</summary>
     internal static class ApiResults
     {
-        public static ApiResult OK(object data = null) => ApiResult.Success(data);
-
         /// <summary>Runs the work; its failure goes back to the page as the error's message.</summary>
         public static async Task<ApiResult> RunAsync(Func<object, Task> work)
         {
@@ -90,28 +90,6 @@ namespace LanvaNo.Controls.Mma
     internal static class WpfUtil
     {
         public static void OpenBrowser(string url) => Jaldevo.App.Business.AppBusiness.OpenUri(url, Application.Current?.MainWindow);
-    }
-
-    /// <summary>The MMA tab's import prompt.</summary>
-    internal static class MmaManagerCommon
-    {
-        public static void ShowImportModal(MmaManagerControl control) => control.ShowImportMmaDialog();
-    }
-
-    /// <summary>The card type that the page names by its other name, and the one it stands for.</summary>
-    internal static class MmaCardTypes
-    {
-        public const string Alias = "Palette";
-        public const string Default = "Map";
-    }
-
-    internal static class MmaVM_1_6_Measure
-    {
-        public static class Events
-        {
-            /// <summary>The analysis' state changed: the page reads the status again.</summary>
-            public const string MmaHandler_PropChanged = MmaCardController.StatusMessage;
-        }
     }
 
     /// <summary>The user's choice of each of the named parts: "Y" or "N" by part; not OK when cancelled.</summary>

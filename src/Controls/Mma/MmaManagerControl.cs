@@ -8,6 +8,7 @@ using LanvaNo.Properties;
 using LanvaNo.Web.Apps.Area;
 using LanvaNo.Web.Apps.Mma;
 using LanvaNo.Windows.Mma;
+using LanvaNo.Windows.Vessel;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -29,6 +30,12 @@ namespace LanvaNo.Controls.Mma
             });
 
             return ApiResult.Success();
+        }
+
+        /// <summary>The user picks one of his vessels (the vessel list over the host's window); the page gets it, or nothing when he cancels.</summary>
+        private ApiResult SelectVessel(ApiParams param, IMessageHost host)
+        {
+            return ApiResult.Ok(VesselListWindow.Select(host.HostWindow));
         }
 
         private ApiResult SelectArea(ApiParams param,  IMessageHost host)

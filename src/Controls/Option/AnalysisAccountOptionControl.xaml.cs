@@ -1,6 +1,7 @@
 using DevExpress.Xpf.Editors;
 using LanvaNo.Types;
 using LanvaNo.ViewModel;
+using LanvaNo.Windows.Mail;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -25,7 +26,7 @@ namespace LanvaNo.Controls.Option
             InitializeComponent();
         }
 
-        private void AccountListCheckBox_Click(object sender, RoutedEventArgs e)
+        private async void AccountListCheckBox_Click(object sender, RoutedEventArgs e)
         {
             var checkBoxControl = sender as CheckBox;
             // Only clicks on a checkbox whose row is an AnalyzerSettingAccountViewItem reach the
@@ -33,6 +34,10 @@ namespace LanvaNo.Controls.Option
             if (checkBoxControl?.DataContext is AnalyzerSettingAccountViewItem dataControl)
             {
                 viewModel.SelectionChecked_Click(dataControl);
+                // A checked account is applied to the analysis with the folders that the user
+                // chooses (the licence server decides whether the analysis starts).
+                if (dataControl.IsChecked)
+                    await this.AskAndApplyToMmaIfLicensed(dataControl.AccountVM, busy => IsEnabled = !busy);
             }
         }
     }

@@ -90,9 +90,6 @@ namespace LanvaNo.Windows.Mma
             ["dwt"] = item.Dwt.ToString(CultureInfo.InvariantCulture),
             ["built"] = item.Built?.ToString(CultureInfo.InvariantCulture) ?? string.Empty,
         };
-
-        /// <summary>The vessel as a report file carries it.</summary>
-        public static object ToMmaDto(this AisVessel vessel) => vessel;
     }
 }
 

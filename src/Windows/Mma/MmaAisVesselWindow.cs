@@ -147,7 +147,7 @@ namespace LanvaNo.Windows.Mma
                 if (programInfo != null)
                 {
                     var rdmlData = new RdmlData();
-                    rdmlData.AddAisVessel((AisVessel)aisVessel.ToMmaDto());
+                    rdmlData.AddAisVessel(aisVessel);
                     var exportPath = BuildExportFilePath("JaldevoOpenVessel", "rdml");
                     rdmlData.MakeFile(exportPath, false);
                     _ = Processes.FindByFile(programInfo, exportPath, false);

@@ -57,6 +57,26 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task ATonnageCardThatThePageGivesItsSpeeds_IsRanked_AndTheRouteOptionsReadBackAsSaved()
+        {
+            var id = await Vessel("MV OCEAN STAR 58,000 DWT open Hong Kong 2026-12-20", 0);
+            var card = (JObject)await Ok("getTonnageCard", new { CardId = id });
+            var consumption = new { Normal = new object[0], Eca = new object[0] };
+            card["SpeedConsumptions"] = JArray.FromObject(new[] { new { Name = "Full", Ballast = 12.5, Laden = 11.0, Main = consumption, Sub = consumption } });
+            await Ok("saveTonnageCard", card);
+
+            var ranking = await Ok("runTonnageRankingFilter", new { Filter = new
+            {
+                Name = "Singapore coal", LayDay = new DateTime(2026, 12, 24), CancelDay = new DateTime(2026, 12, 31),
+                LoadingPort = new[] { new { Type = "Port", Id = 10, Name = "Singapore" } },
+            } });
+            Assert.Equal((id, 12.5), ((int)ranking["Ranked"].Single()["Card"]["Id"], (double)ranking["Ranked"][0]["Card"]["SpeedConsumptions"][0]["Ballast"]));
+
+            await Ok("saveRankingRouteOptions", new { RouteOptions = new { AvoidSuez = true } });
+            Assert.True((bool)(await Ok("getRankingRouteOptions"))["RouteOptions"]["AvoidSuez"]);
+        }
+
+        [Fact]
         public async Task ASavedRankingFilter_ListsItsRankedCards_APageAtATime()
         {
             var jebelAli = await Vessel("MV GOLDEN BAY 61,000 DWT open Jebel Ali 2026-12-18", 12);

@@ -2,12 +2,13 @@ using Jaldevo.App.Web;
 using LanvaNo.ViewModel.Mma;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>A card's marks through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
+    /// <summary>A card's marks and deletes through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
     public class ReadTests : MmaPageTests
     {
         public ReadTests(ServerFixture server) : base(server)
@@ -42,6 +43,42 @@ namespace LanvaNo.Tests
             await Ok("cargoCardStarredUpdate", new { CardId = cargo.Id, Starred = true });
 
             Assert.True((bool)(await Ok("getCargoCard", new { CardId = cargo.Id }))["Starred"]);
+        }
+
+        private async Task<int> Tonnage(string text)
+            => (await viewModel.Manager.AnalyzeAsync(new MmaMail { MessageId = Guid.NewGuid().ToString("N"), Subject = text, Body = text, Date = new DateTime(2026, 12, 14) })).Tonnage[0].Id;
+
+        [Fact]
+        public async Task TonnageCards_AreDeletedByTheirIdsOrByTheirFilter_AndARankingFilterIsDeleted()
+        {
+            var alpha = await Tonnage("MV ALPHA 40,000 DWT open Ulsan 1 Jan");
+            await Tonnage("MV BETA 60,000 DWT open Busan 2 Jan");
+            var gamma = await Tonnage("MV GAMMA 75,000 DWT open Busan 3 Jan");
+
+            await Ok("deleteTonnageFilterCards", new { FilterId = 1, Cards = new[] { new { Id = alpha } } });
+            Assert.Equal(1, (int)(await Ok("deleteTonnageCardsFromFilter", new { filter = new { DwtMin = 50000, DwtMax = 70000 } }))["count"]);
+            Assert.Equal(gamma, (int)((JArray)(await Ok("searchTonnageCards", new { }))["Items"]).Single()["Id"]);
+
+            var ranking = await Ok("saveTonnageRankingFilter", new { Filter = new { Name = "Coal" } });
+            await Ok("deleteTonnageRankingFilter", new { FilterId = (int)ranking["Id"] });
+            Assert.Empty((JArray)(await Ok("loadTonnageRankingFilters", new { }))["filters"]);
+        }
+
+        [Fact]
+        public async Task CargoCards_AreDeletedAndRestored_AndGivenAMemo()
+        {
+            var mail = new MmaMail { MessageId = "<coal-3@ship.test>", Subject = "Coal", Body = "55,000 mt coal, loading Newcastle, laycan 19-23 Dec", Date = new DateTime(2026, 12, 14) };
+            var cargo = (await viewModel.Manager.AnalyzeAsync(mail)).Cargo[0].Id;
+            var cards = new { Cards = new[] { new { Id = cargo } }, Deleted = true };
+
+            await Ok("cargoCardDelete", cards);
+            Assert.Equal(0, (int)(await Ok("searchCargoCards", new { }))["TotalCount"]);
+            await Ok("restoreCardsDeleted", cards);
+            Assert.Equal(1, (int)(await Ok("searchCargoCards", new { }))["TotalCount"]);
+
+            await Ok("createCardMemo", new { CardId = cargo, Memo = "Charterers' last" });
+            var content = await Ok("getCargoCardContent", new { CardId = cargo });
+            Assert.Equal(("Charterers' last", mail.Body), ((string)content["Memo"], (string)content["Details"]));
         }
 
         [Fact]

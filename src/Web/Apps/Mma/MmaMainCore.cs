@@ -12,14 +12,6 @@ using LanvaNo.Web.Apps.Area;
 
 namespace LanvaNo.Web.Apps.Mma;
 
-/// <summary>The kind of card that a matching request names.</summary>
-internal enum RelationType
-{
-    Tonnage,
-    Cargo,
-    Tc,
-}
-
 /// <summary>A card asked for by the page; ReleaseCard lets go of it as the current card.</summary>
 internal class MmaDataRequestObj
 {
@@ -99,13 +91,6 @@ internal partial class MmaMainCore
 
     public void Refresh() => CurrentCardId = null;
 
-    /// <summary>Whether the analysis runs and has read a mail since the given time.</summary>
-    public bool IsMsgAccountPollingActive(DateTime? lastUpdated)
-        => Manager.IsAnalyzing && (lastUpdated == null || Manager.LastAnalyzed > lastUpdated);
-
-    public string? CheckMessageSubject(string id)
-        => Manager.AnalyzedSubjects.TryGetValue(id ?? string.Empty, out var subject) ? subject : null;
-
     public List<string> GetMailAccounts() => Manager.AccountSids;
 
     /// <summary>The analysed mails' ids, or null when none was analysed here.</summary>
@@ -146,6 +131,9 @@ internal partial class MmaMainCore
             r.OpenArea = card.OpenArea.Select(a => a.ToAreaItem()).ToList();
             r.OpenDateStart = card.OpenDateStart;
             r.OpenDateEnd = card.OpenDateEnd;
+            // The rows as the card gives them: full first, eco second (MmaTonnageCardObj.From).
+            card.SpeedConsumptions.ElementAtOrDefault(0)?.ApplyTo(r.FullSpeed, r.FullBunkerConsumption);
+            card.SpeedConsumptions.ElementAtOrDefault(1)?.ApplyTo(r.EcoSpeed, r.EcoBunkerConsumption);
         }, MmaTonnageCardObj.From);
 
     public Task<MmaCargoCardObj> SaveCargoCard(MmaCargoCardObj card)
@@ -253,27 +241,6 @@ internal partial class MmaMainCore
     public Task<MmaMatchingResultObj> GetMatchingCard()
         => CurrentCardId == null ? Task.FromResult(new MmaMatchingResultObj())
             : SearchMatchedCardList(new VesselSearchParams { CardId = CurrentCardId }, CargoKey);
-
-    /// <summary>A card as the matching window shows it; a card without DWT or quantity can't be matched.</summary>
-    public async Task<MmaMatchingCardObj?> GetMatchingCard(string id, RelationType relationType)
-    {
-        if (!int.TryParse(id, out var cardId))
-            return null;
-        switch (relationType)
-        {
-            case RelationType.Tonnage:
-                var tonnage = await Service.GetCardAsync<MmaTonnageRecordWithMail>(TonnageKey, cardId);
-                return tonnage == null ? null : ToMatchingCard(TonnageKey, tonnage.VesselName, MmaTonnageCardObj.From(tonnage), tonnage.Dwt > 0);
-            case RelationType.Cargo:
-                var cargo = await Service.GetCardAsync<MmaCargoRecordWithMail>(CargoKey, cardId);
-                return cargo == null ? null : ToMatchingCard(CargoKey, cargo.CargoName, MmaCargoCardObj.From(cargo), cargo.QuantityMax > 0);
-            case RelationType.Tc:
-                var tc = await Service.GetCardAsync<MmaTcRecordWithMail>(TcKey, cardId);
-                return tc == null ? null : ToMatchingCard(TcKey, tc.Account, MmaTcCardObj.From(tc), tc.QuantityMax > 0);
-            default:
-                return null;
-        }
-    }
 
     /// <summary>The cards of the target kind (cargo or TC) that match the search's tonnage card.</summary>
     public async Task<MmaMatchingResultObj> SearchMatchedCardList(VesselSearchParams search, string target = CargoKey)
