@@ -28,7 +28,7 @@ namespace LanvaNo.Controls.Vessel
         /// <summary>
         /// Vue.js 페이지 상대경로
         /// </summary>
-        protected override string VuePageRelativePath => "Controls/Vessel/Vessel.js";
+        protected override string VuePageRelativePath => "Controls/Vessel/Vessel.html";
 
         /// <summary>
         /// 선박 선택 미리보기 이벤트
