@@ -2,6 +2,7 @@ using Jaldevo.App.Web;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System;
+using System.IO;
 using System.Threading.Tasks;
 
 namespace Jaldevo.App.Controls
@@ -25,6 +26,8 @@ namespace Jaldevo.App.Controls
         public async Task NavigateAsync(string url)
         {
             await Browser.EnsureCoreWebView2Async();
+            // Pages addressed at http://localhost/… (the contact windows' view/) are the pages folder's files.
+            Browser.CoreWebView2.SetVirtualHostNameToFolderMapping("localhost", Path.Combine(AppContext.BaseDirectory, "WebApp"), CoreWebView2HostResourceAccessKind.Allow);
             Browser.CoreWebView2.Navigate(url);
         }
 

@@ -51,7 +51,7 @@ public partial class AddressBookEditWindow : ApiWindowBase
         
         // The leading slash makes the path replace the base path, so only the scheme, host and
         // port survive from the builder; the query is carried over explicitly.
-        return new Uri(sb.Uri, $"/view/{sb.Uri.Query}#/contact").ToString();
+        return new Uri(sb.Uri, $"/view/index.html{sb.Uri.Query}#/contact").ToString();
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ public partial class ContactGroupMemberListWindow : ApiWindowBase
 
         // The fragment selects the member-list view; the leading slash drops the builder's base
         // path and query, so the query is carried over explicitly.
-        return new Uri(sb.Uri, $"/view/{sb.Uri.Query}#/group/member-list").ToString();
+        return new Uri(sb.Uri, $"/view/index.html{sb.Uri.Query}#/group/member-list").ToString();
     }
 
     /// <summary>
