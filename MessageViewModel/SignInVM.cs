@@ -126,6 +126,7 @@ namespace LanvaNo.ViewModel
                 UserId = result.UserId;
                 IsSignedIn = true;
                 IsEverSignedIn = true;
+                await Contacts.ContactManager.Instance.LoadAfterSignInAsync();
                 SignedIn?.Invoke(this, EventArgs.Empty);
             }
             finally

@@ -8,12 +8,17 @@ using LanvaNo.Types;
 using LanvaNo.Types.Contacts;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.Web.Apps.Contacts;
+using ApiParamsMapper = LanvaNo.Windows.Card.ApiParamsMapper;
+using ApiParamsReader = LanvaNo.Windows.Card.ApiParamsReader;
+using ApiResultFactory = LanvaNo.Windows.Card.ApiResultFactory;
+using ApiResultWrapper = LanvaNo.Windows.Card.ApiResultWrapper;
+using ParamReader = LanvaNo.Windows.Card.ParamReader;
 
-public class ContactWebHandler
+public partial class ContactWebHandler
 {
     private AddressBookVM AddressBookVM
     {
-        get { return ewa.acxm(ViewModelLocator.vts()); }
+        get { return ewa.acxm(ViewModelLocator.Instance); }
     }
 
     public Task<ApiResult> Run(ApiParams parameters)
@@ -21,11 +26,11 @@ public class ContactWebHandler
         // Marshals the whole request onto the UI dispatcher at Render priority, so the
         // address-book view model is only touched from the dispatcher thread; the returned task is
         // the inner task, not yet finished work.
-        return DispatcherInvoker.__nd3bff2f46df9d97c71c9e1e2<Task<ApiResult>>(new Func<Task<ApiResult>>(() =>
+        return DispatcherInvoker.ExecuteWithPriority<Task<ApiResult>>(new Func<Task<ApiResult>>(() =>
         {
             // The action name is read before the access check because CheckAccess needs it to
             // decide whether the address book must be prepared.
-            string action = ParamReader.wvm(ApiParamsReader.wvk(parameters), StringResourceLoader.GetString(11914));
+            string action = ParamReader.GetValue(ApiParamsReader.GetParams(parameters), StringResourceLoader.GetString(11914));
             // Runs before any branch, so every action, including the status actions answered
             // below, is refused when the check fails.
             CheckAccess(action);
@@ -49,7 +54,7 @@ public class ContactWebHandler
     /// </summary>
     internal void CheckAccess(string action)
     {
-        bool allowed = AccessChecker2.xjo(ConfigValueReader.vtu(ViewModelLocator.vts()));
+        bool allowed = AccessChecker2.xjo(ConfigValueReader.vtu(ViewModelLocator.Instance));
         if (!allowed)
         {
             throw ExceptionFactory6.adlu();
@@ -78,13 +83,13 @@ public class ContactWebHandler
 
     private ApiResult GetStatus()
     {
-        return ApiResultWrapper.wvu(BuildStatus());
+        return ApiResultWrapper.Wrap(BuildStatus());
     }
 
     private ApiResult RefreshAddressBook()
     {
         SelfInstanceHolder164.ahlm(AddressBookVM);
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     /// <summary>
@@ -94,7 +99,7 @@ public class ContactWebHandler
     /// </summary>
     private async Task<ApiResult> DispatchRequest(ApiParams parameters)
     {
-        string method = ParamReader.wvm(ApiParamsReader.wvk(parameters), StringResourceLoader.GetString(11799));
+        string method = ParamReader.GetValue(ApiParamsReader.GetParams(parameters), StringResourceLoader.GetString(11799));
         if (method == StringResourceLoader.GetString(12275))
         {
             return await SelfInstanceHolder233.ahqu(this, parameters);
@@ -162,44 +167,44 @@ public class ContactWebHandler
     {
         return Task.Run(async () =>
         {
-            var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactSearchRequestObj>(ApiParamsMapper.wvw(parameters));
+            var request = RequestBinder.Bind<ContactSearchRequestObj>(ApiParamsMapper.GetData(parameters));
             ContactSearchOption option = BuildSearchOption(request);
             ContactSearchResult found = await SelfInstanceHolder193.ahns(AddressBookVM, option, SelfInstanceHolder190.ahnm(request), SelfInstanceHolder191.ahno(request), SelfInstanceHolder192.ahnq(request));
             var result = new ContactsResultObj();
             SelfInstanceHolder199.ahoe(result, SelfInstanceHolder198.ahoc(found));
             SelfInstanceHolder201.ahoi(result, SelfInstanceHolder200.ahog(found));
-            return ApiResultWrapper.wvu(result);
+            return ApiResultWrapper.Wrap(result);
         });
     }
 
     private async Task<ApiResult> GetContact(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactEditRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactEditRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
         int? contactId = SelfInstanceHolder227.ahqi(request);
         // The nullable id is passed by reference to the helper, which produces the value handed to
         // the lookup.
         Contact contact = await SelfInstanceHolder228.ahqk(addressBook, NullableValueHelper.yay(ref contactId));
-        return ApiResultWrapper.wvu(contact);
+        return ApiResultWrapper.Wrap(contact);
     }
 
     private ApiResult GetSettings(ApiParams parameters)
     {
-        return ApiResultWrapper.wvu(cdq.xmw());
+        return ApiResultWrapper.Wrap(cdq.xmw());
     }
 
     private async Task<ApiResult> CreateContact(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactSaveRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactSaveRequestObj>(ApiParamsMapper.GetData(parameters));
         Contact contact = await SelfInstanceHolder211.ahpc(AddressBookVM, SelfInstanceHolder209.ahoy(request), SelfInstanceHolder210.ahpa(request));
-        return ApiResultWrapper.wvu(contact);
+        return ApiResultWrapper.Wrap(contact);
     }
 
     private async Task<ApiResult> UpdateContact(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactSaveRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactSaveRequestObj>(ApiParamsMapper.GetData(parameters));
         Contact contact = await SelfInstanceHolder246.ahru(AddressBookVM, SelfInstanceHolder209.ahoy(request));
-        return ApiResultWrapper.wvu(contact);
+        return ApiResultWrapper.Wrap(contact);
     }
 
     /// <summary>
@@ -207,40 +212,40 @@ public class ContactWebHandler
     /// </summary>
     private async Task<ApiResult> DeleteContacts(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactIdsRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
         await SelfInstanceHolder220.ahpu(AddressBookVM, SelfInstanceHolder206.ahos(request));
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     private async Task<ApiResult> CheckEmailExists(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<EmailRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<EmailRequestObj>(ApiParamsMapper.GetData(parameters));
         bool exists = await SelfInstanceHolder224.ahqc(AddressBookVM, SelfInstanceHolder223.ahqa(request));
         var result = new ExistsResultObj();
         SelfInstanceHolder226.ahqg(result, exists);
-        return ApiResultWrapper.wvu(result);
+        return ApiResultWrapper.Wrap(result);
     }
 
     private async Task<ApiResult> AddContactsToGroup(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactIdsRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
         List<int> contactIds = SelfInstanceHolder206.ahos(request);
         int? groupId = SelfInstanceHolder207.ahou(request);
         // Differs from MoveContacts only in the address-book call; both take the same id list and
         // group id from the same request type.
         await SelfInstanceHolder208.ahow(addressBook, contactIds, NullableValueHelper.yay(ref groupId));
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     private async Task<ApiResult> MoveContacts(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<ContactIdsRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
         List<int> contactIds = SelfInstanceHolder206.ahos(request);
         int? groupId = SelfInstanceHolder207.ahou(request);
         await SelfInstanceHolder231.ahqq(addressBook, contactIds, NullableValueHelper.yay(ref groupId));
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     private async Task<ApiResult> GetGroups(ApiParams parameters)
@@ -248,7 +253,7 @@ public class ContactWebHandler
         // Each group count is mapped to a GroupItemObj; its first two fields come from the group
         // of that item and the third from the item itself.
         List<ContactGroupCount> groups = await SelfInstanceHolder229.ahqm(AddressBookVM);
-        return ApiResultWrapper.wvu(groups.Select(item =>
+        return ApiResultWrapper.Wrap(groups.Select(item =>
         {
             var groupItem = new GroupItemObj();
             SelfInstanceHolder185.ahnc(groupItem, evy.acxi(SelfInstanceHolder184.ahna(item)));
@@ -260,7 +265,7 @@ public class ContactWebHandler
 
     private async Task<ApiResult> CreateGroup(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<GroupRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
         ContactGroup group = await SelfInstanceHolder216.ahpm(AddressBookVM, SelfInstanceHolder215.ahpk(request));
         var groupItem = new GroupItemObj();
         SelfInstanceHolder185.ahnc(groupItem, evy.acxi(group));
@@ -268,25 +273,25 @@ public class ContactWebHandler
         // A group that was just created is reported with a count of 0 instead of querying the
         // address book again.
         SelfInstanceHolder188.ahni(groupItem, 0);
-        return ApiResultWrapper.wvu(groupItem);
+        return ApiResultWrapper.Wrap(groupItem);
     }
 
     private async Task<ApiResult> RenameGroup(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<GroupRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
         int? groupId = SelfInstanceHolder221.ahpw(request);
         await SelfInstanceHolder232.ahqs(addressBook, NullableValueHelper.yay(ref groupId), SelfInstanceHolder215.ahpk(request));
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     private async Task<ApiResult> DeleteGroup(ApiParams parameters)
     {
-        var request = RequestBinder.__nd3bff2f46df9d97c71c9e1e2<GroupRequestObj>(ApiParamsMapper.wvw(parameters));
+        var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
         int? groupId = SelfInstanceHolder221.ahpw(request);
         await SelfInstanceHolder222.ahpy(addressBook, NullableValueHelper.yay(ref groupId));
-        return ApiResultFactory.wwc();
+        return ApiResultFactory.Empty();
     }
 
     /// <summary>

@@ -115,7 +115,8 @@ namespace LanvaNo.ViewModel.Circulation
         /// <summary>Lists the next circulations from the given position of the folder's list.</summary>
         public Task LoadMore(int offset)
         {
-            var circulations = owner.Manager.GetCirculations(Folder.id);
+            var circulations = owner.Manager.GetCirculations(Folder.id)
+                .Where(c => owner.Matches(c.From, c.Members.SelectMany(m => new[] { m.Email, m.Name }), c.Subject, c.Body, c.Created)).ToList();
             TotalCirculationCount = circulations.Count;
             foreach (var circulation in circulations.Skip(offset).Take(PageSize))
                 CirculationList.Add(new CirculationItemVM(this, circulation));
@@ -161,7 +162,7 @@ namespace LanvaNo.ViewModel.Circulation
         public Task FetchMoreMessages(int count)
         {
             DraftMessageMgr.IsFetchingMessages = true;
-            var drafts = owner.Manager.GetDrafts(Folder.id);
+            var drafts = owner.Manager.GetDrafts(Folder.id).Where(d => owner.Matches(d.From, d.To, d.Subject, d.Body, d.Saved)).ToList();
             DraftMessageMgr.TotalMessageCount = drafts.Count;
             foreach (var draft in drafts.Skip(DraftMessageMgr.MessageCount).Take(count))
                 DraftMessageMgr.Messages.Add(new CirculationDraftMessageVM(this, draft));

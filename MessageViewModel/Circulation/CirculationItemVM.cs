@@ -24,7 +24,7 @@ namespace LanvaNo.ViewModel.Circulation
             Circulation = circulation;
             isAutoReceiveMail = circulation.IsAutoReceiveMail;
             foreach (var member in circulation.Members)
-                Members.Add(new CirculationMemberVM(member));
+                Members.Add(new CirculationMemberVM(member, this));
             LoadProjectDatasAsync();
         }
 
@@ -56,7 +56,7 @@ namespace LanvaNo.ViewModel.Circulation
                     continue;
                 var member = new CirculationMember { Email = contact.Pid, Name = contact.Name };
                 Circulation.Members.Add(member);
-                Members.Add(new CirculationMemberVM(member));
+                Members.Add(new CirculationMemberVM(member, this));
             }
             Manager.SaveCirculation(Circulation);
         }
@@ -99,10 +99,11 @@ namespace LanvaNo.ViewModel.Circulation
             return Task.CompletedTask;
         }
 
-        /// <summary>Links the circulation to a project (0 for none).</summary>
-        public Task LinkProjectAsync(int projectId)
+        /// <summary>Links the circulation to a project, by the project's id (null for none) and name.</summary>
+        public Task LinkProjectAsync(string projectId, string projectName)
         {
             Circulation.ProjectId = projectId;
+            Circulation.ProjectName = projectName;
             Manager.SaveCirculation(Circulation);
             return LoadProjectDatasAsync();
         }
@@ -113,14 +114,30 @@ namespace LanvaNo.ViewModel.Circulation
         /// <summary>The mails the circulation sent, one a member a round.</summary>
         public List<CirculationMessageVM> Messages => Circulation.History.Select(h => new CirculationMessageVM(Circulation, h)).ToList();
 
-        /// <summary>The members' replies to the circulation; none are received into it.</summary>
-        public Task<List<MessageBaseVM>> GetReplyMessagesAsync() => Task.FromResult(new List<MessageBaseVM>());
+        /// <summary>The members' replies to the circulation, read from the mail server (MailCirculationManager.ReplyPath), the oldest first.</summary>
+        public async Task<List<MessageBaseVM>> GetReplyMessagesAsync() =>
+            (await folderVM.Owner.Mail.GetRepliesAsync(Circulation)).Select(reply => (MessageBaseVM)ReplyMessage(reply)).ToList();
+
+        /// <summary>A member's reply, under his last send record (the round it answers).</summary>
+        private CirculationMessageVM ReplyMessage(Types.Mail.MailMessageHeader reply)
+        {
+            var sent = Circulation.History.LastOrDefault(h => string.Equals(h.Email, reply.From.Email, StringComparison.OrdinalIgnoreCase))
+                ?? new CirculationSendData { Email = reply.From.Email, Name = reply.From.DisplayName };
+            return new CirculationMessageVM(Circulation, sent, reply);
+        }
+
+        /// <summary>The mails sent to the member and his replies, by date.</summary>
+        internal async Task<List<CirculationMessageVM>> GetMemberMessagesAsync(CirculationMemberVM member)
+        {
+            var replies = (await folderVM.Owner.Mail.GetRepliesAsync(Circulation)).Where(r => string.Equals(r.From.Email, member.UserMail, StringComparison.OrdinalIgnoreCase));
+            return Messages.Where(m => m.To == member.UserMail).Concat(replies.Select(ReplyMessage)).OrderBy(m => m.SentAt).ToList();
+        }
 
         public Task LoadProjectDatasAsync()
         {
             ProjectDatas.Clear();
-            if (Circulation.ProjectId != 0)
-                ProjectDatas.Add(new CirculationProjectData { ProjectId = Circulation.ProjectId });
+            if (!string.IsNullOrEmpty(Circulation.ProjectId))
+                ProjectDatas.Add(new CirculationProjectData { ProjectId = Circulation.ProjectId, ProjectName = Circulation.ProjectName });
             return Task.CompletedTask;
         }
 

@@ -91,10 +91,10 @@ namespace LanvaNo.ViewModel.Bridge
         }
 
         /// <summary>Takes the project off every circulation linked to it.</summary>
-        public void UnlinkProject(int projectId)
+        public void UnlinkProject(string projectId)
         {
             foreach (var circulation in data.Circulations.Where(c => c.ProjectId == projectId))
-                circulation.ProjectId = 0;
+                circulation.ProjectId = circulation.ProjectName = null;
             Save();
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Circulation
@@ -5,7 +6,7 @@ namespace LanvaNo.ViewModel.Circulation
     /// <summary>The member's mails as the message view shows them (CirculationRefreshData).</summary>
     public partial class CirculationMemberVM
     {
-        /// <summary>The mails of the circulation to this member, as the circulation tab adds them.</summary>
+        /// <summary>The mails of the circulation to this member and his replies, as FetchRows reads them.</summary>
         public SortedObservableCollection<MessageBaseVM> MessageList { get; } = new SortedObservableCollection<MessageBaseVM>();
 
         /// <summary>How many of the member's mails there are.</summary>
@@ -13,7 +14,12 @@ namespace LanvaNo.ViewModel.Circulation
 
         public string Email => UserMail;
 
-        /// <summary>The list holds all of the member's mails, so there are no more rows to read.</summary>
-        public Task FetchRows(int count) => Task.CompletedTask;
+        /// <summary>Adds up to count more of the member's mails (sent to him, and his replies from the mail server) to the list, by date.</summary>
+        public async Task FetchRows(int count)
+        {
+            var messages = await circulation.GetMemberMessagesAsync(this);
+            foreach (var message in messages.Skip(MessageList.Count).Take(count))
+                MessageList.Add(message);
+        }
     }
 }

@@ -5,9 +5,12 @@ namespace LanvaNo.ViewModel.Circulation
     /// <summary>A member of a circulation, a row of the member tabs.</summary>
     public partial class CirculationMemberVM : ViewModelBase
     {
-        public CirculationMemberVM(CirculationMember member)
+        private readonly CirculationItemVM circulation;
+
+        public CirculationMemberVM(CirculationMember member, CirculationItemVM circulation)
         {
             Member = member;
+            this.circulation = circulation;
         }
 
         public CirculationMember Member { get; }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Bridge;
 
 namespace LanvaNo.ViewModel.Circulation
@@ -86,8 +87,47 @@ namespace LanvaNo.ViewModel.Circulation
             return Task.CompletedTask;
         }
 
-        /// <summary>Lists the focused folder's circulations and drafts again, as the filter's search asks.</summary>
-        public Task LoadCirculationMessages(bool keepSelection, bool reload) => SetFocusedFolderVM(FocusedFolderVM);
+        /// <summary>
+        /// The tab's filter (its filter edit changes it): a circulation or draft is listed when it
+        /// holds each keyword (in its sender, recipients, subject or text, or the one the filter
+        /// names) and was made within the dates.
+        /// </summary>
+        public ObservableCollection<MailFilter> Filters { get; } = new ObservableCollection<MailFilter>();
+
+        /// <summary>
+        /// Lists the focused folder's circulations and drafts again, those that meet the filter, as
+        /// its search asks; with keepSelection a circulation selected before stays selected when it is
+        /// listed still. The store is read on each listing, so reload asks for nothing more.
+        /// </summary>
+        public async Task LoadCirculationMessages(bool keepSelection, bool reload)
+        {
+            var selectedId = FocusedFolderVM?.SelectedCirculation?.Circulation.Id;
+            await SetFocusedFolderVM(FocusedFolderVM);
+            if (keepSelection && selectedId != null)
+                FocusedFolderVM.SelectedCirculation = FocusedFolderVM.CirculationList.FirstOrDefault(i => i.Circulation.Id == selectedId);
+        }
+
+        internal bool Matches(string from, IEnumerable<string> to, string subject, string body, DateTime made)
+        {
+            foreach (var filter in Filters.Where(f => !string.IsNullOrWhiteSpace(f.Keyword)))
+            {
+                bool In(string text) => text != null && text.IndexOf(filter.Keyword.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+                bool holds = filter.FilterType switch
+                {
+                    MailFilterType.From => In(from),
+                    MailFilterType.To => to.Any(In),
+                    MailFilterType.Subject => In(subject),
+                    MailFilterType.Body => In(body),
+                    MailFilterType.All => In(from) || to.Any(In) || In(subject) || In(body),
+                    MailFilterType.AfterTime => made >= new DateTime(long.Parse(filter.Keyword)),
+                    MailFilterType.BeforeTime => made <= new DateTime(long.Parse(filter.Keyword)),
+                    _ => true,
+                };
+                if (!holds)
+                    return false;
+            }
+            return true;
+        }
 
         public void ClearSelectedItems()
         {

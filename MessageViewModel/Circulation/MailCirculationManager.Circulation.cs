@@ -3,6 +3,7 @@ using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.Mail;
 using MimeKit;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -27,6 +28,20 @@ namespace LanvaNo.ViewModel.Bridge
                 await body.Attachments.AddAsync(path);
             message.Body = body.ToMessageBody();
             await MailService.Instance.SendAsync(account, message);
+        }
+
+        /// <summary>
+        /// The mail layer's reading of replies: the mails in the INBOX of the account that the
+        /// circulation was sent from whose sender is a member and which hold the circulation's subject.
+        /// </summary>
+        public static async Task<List<MailMessageHeader>> ReadRepliesThroughAccountAsync(Types.Circulation.Circulation circulation)
+        {
+            var account = MailStore.Active.Accounts.FirstOrDefault(a => string.Equals(a.EmailAddress, circulation.From, StringComparison.OrdinalIgnoreCase));
+            if (account == null)
+                return new List<MailMessageHeader>();
+            var (_, headers) = await MailService.Instance.GetMessagePageAsync(account, "INBOX", 0, int.MaxValue, circulation.Subject);
+            return headers.Where(h => circulation.Members.Any(m => string.Equals(m.Email, h.From.Email, StringComparison.OrdinalIgnoreCase)))
+                .OrderBy(h => h.ReceivedDate).ToList();
         }
     }
 }

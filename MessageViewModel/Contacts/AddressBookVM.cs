@@ -3,6 +3,7 @@ using LanvaNo.Types.Contacts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Contacts
@@ -61,16 +62,36 @@ namespace LanvaNo.ViewModel.Contacts
         }
 
         /// <summary>
-        /// The contacts of the group (or address book) whose name, e-mail address, company or phone
-        /// holds the keyword, ignoring case; an empty keyword lists them all.
+        /// The contacts of the group (or address book) that meet every filter, sorted as the option
+        /// says, from skip on and fetch of them (all when null), with how many were found in all.
         /// </summary>
-        public async Task<List<Contact>> SearchContacts(int? groupId, string keyword)
+        public async Task<ContactSearchResult> SearchContacts(ContactSearchOption option, int? groupId, int? skip, int? fetch)
         {
-            var contacts = await GetContacts(groupId);
-            if (string.IsNullOrWhiteSpace(keyword))
-                return contacts;
-            bool Holds(string text) => text != null && text.IndexOf(keyword.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
-            return contacts.Where(c => Holds(c.Name) || Holds(c.Pid) || Holds(c.Company) || Holds(c.Phone)).ToList();
+            IEnumerable<Contact> contacts = await GetContacts(groupId);
+            foreach (var filter in option.Filters.Where(f => !string.IsNullOrWhiteSpace(f.Keyword)))
+                contacts = contacts.Where(contact => Holds(contact, filter)).ToList();
+            var order = string.IsNullOrEmpty(option.OrderBy) ? null
+                : typeof(Contact).GetProperty(option.OrderBy, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            if (order != null)
+                contacts = string.Equals(option.OrderDir, "desc", StringComparison.OrdinalIgnoreCase)
+                    ? contacts.OrderByDescending(order.GetValue)
+                    : contacts.OrderBy(order.GetValue);
+            var found = contacts.ToList();
+            var page = found.Skip(skip ?? 0);
+            return new ContactSearchResult { Total = found.Count, Items = (fetch.HasValue ? page.Take(fetch.Value) : page).ToList() };
+        }
+
+        private static bool Holds(Contact contact, ContactFilter filter)
+        {
+            bool In(string text) => text != null && text.IndexOf(filter.Keyword.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+            return filter.Type switch
+            {
+                ContactFilterType.Name => In(contact.Name),
+                ContactFilterType.Email => In(contact.Pid),
+                ContactFilterType.Company => In(contact.Company),
+                ContactFilterType.Phone => In(contact.Phone),
+                _ => In(contact.Name) || In(contact.Pid) || In(contact.Company) || In(contact.Phone),
+            };
         }
 
         public async Task<Contact> GetContact(int contactId)

@@ -22,6 +22,9 @@ namespace LanvaNo.ViewModel.Contacts
 
         private AddressBookData data = new AddressBookData();
 
+        /// <summary>The user whose address book data holds.</summary>
+        private string loadedFor;
+
         public static ContactManager Instance { get; } = new ContactManager();
 
         public event EventHandler<LoadingStatus> ContactLoadingStatusChanged;
@@ -36,11 +39,20 @@ namespace LanvaNo.ViewModel.Contacts
 
         private static WebClient Client => WebClient.GetInstance();
 
-        /// <summary>Loads the address book from the contact centre; once loaded, only a reload asks again.</summary>
+        /// <summary>
+        /// Loads the signed-in user's address book from the contact centre; once loaded, only a
+        /// reload or another user's sign-in asks again, and another user's book is dropped at once.
+        /// </summary>
         public async Task LoadAsync(bool reload = false)
         {
-            if (Status == LoadingStatus.Loaded && !reload)
+            var user = MessageCore.User.Current?.UserLoginID;
+            if (Status == LoadingStatus.Loaded && !reload && user == loadedFor)
                 return;
+            if (user != loadedFor)
+            {
+                data = new AddressBookData();
+                loadedFor = user;
+            }
             SetStatus(LoadingStatus.Loading);
             try
             {
@@ -52,6 +64,22 @@ namespace LanvaNo.ViewModel.Contacts
                 throw;
             }
             SetStatus(LoadingStatus.Loaded);
+        }
+
+        /// <summary>
+        /// Reads the book of the user who signed in, so that the address editors offer his contacts;
+        /// a failure leaves it to be read when the address book is opened.
+        /// </summary>
+        public async Task LoadAfterSignInAsync()
+        {
+            try
+            {
+                await LoadAsync();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceWarning("The address book could not be read: " + ex.Message);
+            }
         }
 
         /// <summary>Adds the contact (Id 0) or updates it, and puts a new one into the group.</summary>

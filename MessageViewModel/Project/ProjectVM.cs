@@ -206,7 +206,7 @@ namespace LanvaNo.ViewModel.Project
         public Task<List<ProjectMessageVM>> AddCirculationMessagesAsync(ProjectItemVM target, IEnumerable<Circulation.CirculationMessageVM> messages, bool includeAttachments) =>
             AddMailsAsync(target, messages.Select(message => new ProjectMail
             {
-                MessageId = $"circulation/{message.Circulation.Id}/{message.SendData.Round}/{message.To}",
+                MessageId = message.MessageId,
                 Subject = message.Subject,
                 Sender = message.From,
                 Date = message.SentAt,

@@ -49,7 +49,11 @@ namespace MessageLauncher
         private readonly Lazy<LanvaNo.ViewModel.Bridge.CirculationManager> circulationManager = new Lazy<LanvaNo.ViewModel.Bridge.CirculationManager>();
         private readonly Lazy<OptionService> optionService = new Lazy<OptionService>();
         private readonly Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager> mailCirculationManager = new Lazy<LanvaNo.ViewModel.Bridge.MailCirculationManager>(
-            () => new LanvaNo.ViewModel.Bridge.MailCirculationManager { SendPath = LanvaNo.ViewModel.Bridge.MailCirculationManager.SendThroughAccountAsync });
+            () => new LanvaNo.ViewModel.Bridge.MailCirculationManager
+            {
+                SendPath = LanvaNo.ViewModel.Bridge.MailCirculationManager.SendThroughAccountAsync,
+                ReplyPath = LanvaNo.ViewModel.Bridge.MailCirculationManager.ReadRepliesThroughAccountAsync,
+            });
         private readonly Lazy<LanvaNo.ViewModule.Option.OptionService> moduleOptionService = new Lazy<LanvaNo.ViewModule.Option.OptionService>();
         private readonly Lazy<SettingsService> settingsService = new Lazy<SettingsService>();
         private readonly Lazy<LanvaNo.ViewModel.Mail.MailAccountManager> mailAccountManager = new Lazy<LanvaNo.ViewModel.Mail.MailAccountManager>();

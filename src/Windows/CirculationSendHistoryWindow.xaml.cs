@@ -30,8 +30,8 @@ namespace LanvaNo.Windows
         //关闭窗口
         private void SbClose_Click(object sender, RoutedEventArgs e)
         {
-            // Closing always reports success to the caller.
-            DialogResult = true;
+            // The window is opened with Show (not as a dialog), so it is closed, not given a result.
+            Close();
         }
 
         private async void TvSendData_RowDoubleClick(object sender, RowDoubleClickEventArgs e)

@@ -17,11 +17,11 @@ namespace LanvaNo.Windows
         /// Opens the projects tab on the project of that id (the tree opened down to it); gives
         /// whether the tree holds one.
         /// </summary>
-        public async Task<bool> OpenProjectAsync(int projectId)
+        public async Task<bool> OpenProjectAsync(string projectId)
         {
             TcMain.SelectedItem = TiProject;
             var projectVM = MessageLauncher.ViewModelFactory.GetInstance().ProjectVM;
-            if (!projectVM.SelectProject(projectId.ToString()))
+            if (!projectVM.SelectProject(projectId))
                 return false;
             var path = new List<ProjectTreeBaseVM>();
             for (ProjectTreeBaseVM node = projectVM.ProjectItemVM; node.ParentVM != null; node = node.ParentVM)

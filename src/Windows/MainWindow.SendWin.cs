@@ -13,7 +13,7 @@ namespace LanvaNo.Windows
     public partial class MainWindow
     {
         /// <summary>The active accounts of the mail layer, which a mail can be sent from.</summary>
-        private static List<MailAccountVM> OnlineMailAccountVMs() => MailVM.MailAccounts.Where(a => a.IsActive).ToList();
+        private static List<MailAccountVM> OnlineMailAccountVMs() => MessageClientVM.GetDefaultMailAccount(null).Where(a => a.IsActive).ToList();
 
         private static void GoToSendMailControl(Window owner, List<ICardItem> cardItems)
             => MailSendWindow.LoadWithCards(OnlineMailAccountVMs(), cardItems, owner).Show();
@@ -28,6 +28,10 @@ namespace LanvaNo.Windows
 
         private static async void GoToCirculationMailControl(Window owner, ContactGroup group, List<Contact> contacts) => await OpenCirculationAsync(owner, contacts, group);
 
+        /// <summary>The cards in the compose window, as a new circulation's draft under the circulation tab's focused folder (else its base folder).</summary>
+        private static async void GoToCirculationMailControl(Window owner, List<ICardItem> cardItems)
+            => (await MailSendWindow.LoadAsCirculation(OnlineMailAccountVMs(), cardItems, owner, CirculationFolderId())).Show();
+
         /// <summary>
         /// The compose window as a new circulation under the circulation tab's focused folder (else
         /// its base folder), with the contacts, or the group's contacts, as its members.
@@ -35,10 +39,14 @@ namespace LanvaNo.Windows
         private static async Task OpenCirculationAsync(Window owner, List<Contact> contacts, ContactGroup group)
         {
             var accounts = OnlineMailAccountVMs();
-            var circulationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM;
-            var folder = circulationVM.FocusedFolderVM ?? circulationVM.BaseFolderVM;
-            var window = await MailSendWindow.OpenAsync(accounts, MailVM.ActiveAccount ?? accounts.FirstOrDefault(), owner, folder?.Id, contacts, group);
+            var window = await MailSendWindow.OpenAsync(accounts, MailVM.ActiveAccount ?? accounts.FirstOrDefault(), owner, CirculationFolderId(), contacts, group);
             window.Show();
+        }
+
+        private static int? CirculationFolderId()
+        {
+            var circulationVM = MessageLauncher.ViewModelFactory.GetInstance().CirculationVM;
+            return (circulationVM.FocusedFolderVM ?? circulationVM.BaseFolderVM)?.Id;
         }
 
         private void OpenMailToLink(string link)

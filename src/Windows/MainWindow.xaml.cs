@@ -89,9 +89,7 @@ namespace LanvaNo.Windows {
                 return;
             }
 
-#if CIRCULATIONCONTROL
             GoToCirculationMailControl(this, selectedCardItemList);
-#endif
         }
 
         async void CardManagerControl_OnShowSentCardMail(object sender, CardMailItem cardMailItem) {

@@ -118,13 +118,13 @@ namespace LanvaNo.Tests
             Assert.Equal(new[] { "a@example.test" }, item.SelectedCirculationMessageVM.MailHeader.To.Addresses.Select(a => a.Address)
                 .Concat(item.SelectedCirculationMessageVM.MailHeader.Cc.Addresses.Select(a => a.Address)).Intersect(item.Members.Select(m => m.UserMail)));
             item.RemoveMembers(new[] { item.Members[2] });
-            await item.LinkProjectAsync(42);
+            await item.LinkProjectAsync("7f3a", "Coal tender");
 
             var reopened = OpenTab();
             await reopened.SetFocusedFolderVM(reopened.BaseFolderVM);
             var kept = reopened.FocusedFolderVM.CirculationList.Single();
             Assert.Equal(new[] { "c@example.test", "a@example.test" }, kept.Members.Select(m => m.UserMail));
-            Assert.Equal(42, kept.ProjectDatas.Single().ProjectId);
+            Assert.Equal(("7f3a", "Coal tender"), (kept.ProjectDatas.Single().ProjectId, kept.ProjectDatas.Single().ProjectName));
         }
 
         [Fact]

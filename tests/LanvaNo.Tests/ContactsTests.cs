@@ -1,4 +1,5 @@
 using LanvaNo.Controls.Contacts;
+using LanvaNo.Types;
 using LanvaNo.Types.Contacts;
 using LanvaNo.ViewModel;
 using LanvaNo.Types.Mail;
@@ -104,7 +105,7 @@ namespace LanvaNo.Tests
             await importer.Import();
 
             Assert.Equal((4, 1, 1, 2), (importer.TotalContactCount, importer.SuccessCount, importer.FailedCount, importer.DuplicatedCount));
-            Assert.Equal("Carl Dahl", (await book.SearchContacts(null, "CARL")).Single().Name);
+            Assert.Equal("Carl Dahl", (await book.GetContacts(null)).Single(c => c.Pid == "carl@owners.example").Name);
         }
 
         [Fact]
@@ -229,6 +230,73 @@ namespace LanvaNo.Tests
 
             var refused = Request("POST", new { contactIds = new[] { carl.Id } });
             await Assert.ThrowsAsync<ArgumentException>(() => handler.EditContactGroupAsync(refused));
+        }
+        /// <summary>
+        /// A request of the address book page as AddressBookControl hands it on (a method that the
+        /// control has none for): the method travels under the key that the program's string table names.
+        /// </summary>
+        private static ApiParams PageRequest(int method, object data = null)
+        {
+            var json = data == null ? new JObject() : JObject.FromObject(data);
+            json[StringResourceLoader.GetString(11799)] = StringResourceLoader.GetString(method);
+            return new ApiParams("AddressBook", json);
+        }
+
+        [Fact]
+        public async Task AddressBookPage_ListsSearchesAndGroupsContactsThroughItsHandler()
+        {
+            var signIn = new SignInVM(server) { UserId = "broker-" + Guid.NewGuid().ToString("N"), Password = "secret" };
+            ViewModelLocator.Instance.Account = signIn;
+            ViewModelLocator.Instance.ContactVM = book;
+            var handler = new ContactWebHandler();
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => handler.Run(PageRequest(11335)));
+            await signIn.SignIn();
+
+            // The methods by their ids: 11284 CreateGroup, 12111 CreateContact, 11397 RenameGroup,
+            // 12978 MoveContacts, 11335 GetGroups, 12275 SearchContacts.
+            var group = (GroupItemObj)(await handler.Run(PageRequest(11284, new { groupName = "Owners" }))).Data;
+            var anna = (Contact)(await handler.Run(PageRequest(12111, new { contact = new { pid = "anna@owners.example", name = "Anna Berg", company = "Berg AS" }, groupId = group.Id }))).Data;
+            var carl = (Contact)(await handler.Run(PageRequest(12111, new { contact = new { pid = "carl@charter.example", name = "Carl Dahl" } }))).Data;
+            await handler.Run(PageRequest(11397, new { groupId = group.Id, groupName = "Ship owners" }));
+            await handler.Run(PageRequest(12978, new { contactIds = new[] { carl.Id }, folderId = group.Id }));
+            var groups = (List<GroupItemObj>)(await handler.Run(PageRequest(11335))).Data;
+            Assert.Equal(("Ship owners", 2), (groups.Single().GroupName, groups.Single().Count));
+
+            var page = (ContactsResultObj)(await handler.Run(PageRequest(12275, new { orderBy = "Name", orderDir = "desc", fetch = 1 }))).Data;
+            Assert.Equal((2, carl.Id), (page.Total, page.Items.Single().Id));
+            var found = (ContactsResultObj)(await handler.Run(PageRequest(12275, new { groupId = group.Id, filters = new[] { new { type = "Company", keyword = "berg" } } }))).Data;
+            Assert.Equal(anna.Id, found.Items.Single().Id);
+
+            // The status action (under its own key) tells how the book was read; a method the handler doesn't know is refused.
+            var status = (ContactStatusMessageObj)(await handler.Run(new ApiParams("AddressBook", new JObject { [StringResourceLoader.GetString(11914)] = StringResourceLoader.GetString(11878) }))).Data;
+            Assert.Equal(((int)LoadingStatus.Loaded).ToString(), status.Code);
+            await Assert.ThrowsAsync<NotSupportedException>(() => handler.Run(PageRequest(1)));
+        }
+
+        [Fact]
+        public async Task PickedContact_IsFoundAmongTheAddressEditorsItems()
+        {
+            await SignInAsNewUser();
+            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+
+            // As the address editor adds picked contacts: by the address of an item, to a new instance.
+            var picked = new Contact { Pid = "Anna@Owners.example", Name = "Anna Berg" }.ToMailAddress();
+            Assert.Single(MailAddressListVM.Instance.AddressEditItems, item => !item.IsContactGroup && Equals(item.MailAddress.First(), picked));
+        }
+
+        [Fact]
+        public async Task NextUsersSignIn_ShowsHisAddressBookNotTheLastUsers()
+        {
+            var first = new SignInVM(server) { UserId = "broker-" + Guid.NewGuid().ToString("N"), Password = "secret" };
+            await first.SignIn();
+            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+            Assert.NotEmpty(MailAddressListVM.Instance.AddressEditItems);
+            first.SignOut();
+
+            var next = new SignInVM(server) { UserId = "broker-" + Guid.NewGuid().ToString("N"), Password = "secret" };
+            await next.SignIn();
+            Assert.Empty(MailAddressListVM.Instance.AddressEditItems);
+            Assert.Empty(await book.GetContacts(null));
         }
     }
 

@@ -5,7 +5,7 @@ namespace LanvaNo.Types.Circulation
 {
     /// <summary>
     /// A serial mailing: one message sent to each of its members, one mail a member, in the
-    /// members' order. ProjectId links it to a project (0 for none).
+    /// members' order. ProjectId links it to a project (null for none).
     /// </summary>
     public class Circulation
     {
@@ -23,7 +23,9 @@ namespace LanvaNo.Types.Circulation
 
         public List<CirculationMember> Members { get; set; } = new List<CirculationMember>();
 
-        public int ProjectId { get; set; }
+        public string ProjectId { get; set; }
+
+        public string ProjectName { get; set; }
 
         public bool IsAutoReceiveMail { get; set; }
 
@@ -63,7 +65,9 @@ namespace LanvaNo.Types.Circulation
     /// <summary>The project that a circulation is linked to, as the information card shows it.</summary>
     public class CirculationProjectData
     {
-        public int ProjectId { get; set; }
+        public string ProjectId { get; set; }
+
+        public string ProjectName { get; set; }
     }
 
     /// <summary>

@@ -23,5 +23,16 @@ namespace LanvaNo.Types.Mail
         {
             return string.IsNullOrWhiteSpace(DisplayName) ? Email : DisplayName + " <" + Email + ">";
         }
+
+        /// <summary>Two mail addresses are the same when their addresses are, ignoring case; the names shown don't count.</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is MailAddress other && string.Equals(Email, other.Email, System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        public override int GetHashCode()
+        {
+            return System.StringComparer.OrdinalIgnoreCase.GetHashCode(Email ?? string.Empty);
+        }
     }
 }

@@ -15,7 +15,13 @@ public partial class CirculationControl
         if (messageVM == null)
             return;
         mivcDraftView.Show(messageVM);
-        tcTab.SelectedItem = tiDraft;
+        ShowTab(tiDraft);
+    }
+
+    /// <summary>Selects the tab; in the Single layout the tabs take the list's place.</summary>
+    private void ShowTab(DevExpress.Xpf.Core.DXTabItem tab)
+    {
+        tcTab.SelectedItem = tab;
         if (currentLayoutOption == LayoutOption.Single)
         {
             gCirculationListLayout.Visibility = Visibility.Collapsed;

@@ -72,8 +72,13 @@ public partial class CirculationControl : UserControl
         gTab.Visibility = Visibility.Collapsed;
     }
 
-    private void CirculationItemListControl_FocusedRowChanged(object sender, FocusedRowHandleChangedEventArgs e) =>
+    private void CirculationItemListControl_FocusedRowChanged(object sender, FocusedRowHandleChangedEventArgs e)
+    {
         cmlcMemberList.MemberList_GetSummarySource();
+        // The picked circulation is shown in its tab, as a picked draft is in the draft tab.
+        if (e.RowData.Row is CirculationItemVM)
+            ShowTab(tiCirculation);
+    }
 
     private async void SbMakeCirculation_Click(object sender, RoutedEventArgs e)
     {
@@ -83,9 +88,9 @@ public partial class CirculationControl : UserControl
         var window = this.GetWin();
         var accounts = MailAccountHelper.GetAccounts(window);
         var account = MailAccountHelper.GetDefaultAccount(window, null);
-        var gcf = vm.SelectedFolderVM?.Folder;
-        // folderId stays null when no folder is selected, and the send window is opened without a
-        // target folder.
+        // With no folder focused the circulation is written under the base folder, as the address
+        // book's new circulation is.
+        var gcf = (vm.SelectedFolderVM ?? vm.BaseFolderVM)?.Folder;
         int? folderId = gcf?.id;
 
         var result = await MailUtils.ShowSendWindow(accounts, account, window, folderId);

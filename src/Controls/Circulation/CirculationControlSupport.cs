@@ -54,7 +54,7 @@ namespace LanvaNo.Controls.Circulation
     /// <summary>The program's mail accounts, which the compose window sends from.</summary>
     public static class MailAccountHelper
     {
-        public static List<MailAccountVM> GetAccounts(Window owner) => ViewModelFactory.GetInstance().MailVM.MailAccounts.ToList();
+        public static List<MailAccountVM> GetAccounts(Window owner) => MessageClientVM.GetDefaultMailAccount(owner).ToList();
 
         /// <summary>The account with that address (or id), else the first account; null when there is none.</summary>
         public static MailAccountVM GetDefaultAccount(Window owner, string address)
@@ -75,7 +75,7 @@ namespace LanvaNo.Controls.Circulation
         public static PortalProjectManager Instance { get; } = new PortalProjectManager();
 
         /// <summary>Takes a project that can't be opened off the circulations linked to it.</summary>
-        public Task RemoveConnectedProjectAsync(int projectId)
+        public Task RemoveConnectedProjectAsync(string projectId)
         {
             ViewModelFactory.GetInstance().CirculationVM.Manager.UnlinkProject(projectId);
             return Task.CompletedTask;

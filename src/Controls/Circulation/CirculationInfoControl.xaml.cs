@@ -96,9 +96,11 @@ namespace LanvaNo.Controls.Circulation
                     messageVMs.AddRange(replyMessageVMs);
                 }
 
-                Window projectCopyWindow = new LanvaNo.Windows.Project.CopyToProjectWindow(ViewModelLocator.Instance.PortalProject, messageVMs, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
+                var projectCopyWindow = new LanvaNo.Windows.Project.CopyToProjectWindow(ViewModelLocator.Instance.PortalProject, messageVMs, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
                 // Shown modally, unlike the history and compose windows, which are modeless.
-                projectCopyWindow.ShowDialog();
+                // The project that the mails went into is the one the circulation is linked to.
+                if (projectCopyWindow.ShowDialog() == true && projectCopyWindow.ptcFolders.SelectedItem is LanvaNo.ViewModel.Project.ProjectItemVM project)
+                    await this.CirculationVM.CurrentItem.LinkProjectAsync(project.Item.ProjectItemId, project.Item.Name);
             }
         }
 

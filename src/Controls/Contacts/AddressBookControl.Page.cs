@@ -15,6 +15,9 @@ namespace LanvaNo.Controls.Contacts
             Unloaded += (s, e) => UnregisterContactManagerEvents();
         }
 
+        /// <summary>Answers the page's requests that the control has no method for.</summary>
+        private readonly ContactWebHandler contactWebHandler = new ContactWebHandler();
+
         protected override string PageUrl => BuildPageUrl();
 
         private static string ResourceVersion => typeof(AddressBookControl).Assembly.GetName().Version.ToString();

@@ -73,9 +73,9 @@ namespace LanvaNo.Controls.Contacts
         private Dictionary<string, string> GetUrlParams()
         {
             var urlParams = new Dictionary<string, string>();
-            // The current culture's language name; an empty or null name falls back to "en".
-            var languageName = Util.GetLanguageName(Web.Asset.AssetLoader.Culture);
-            Util.AddKeyValue(urlParams, "culture", !Util.IsNullOrEmpty(languageName) ? languageName : "en");
+            // Any non-empty language name for the current culture selects "zh"; an empty or null
+            // name falls back to "en".
+            Util.AddKeyValue(urlParams, "culture", !Util.IsNullOrEmpty(Util.GetLanguageName(Web.Asset.AssetLoader.Culture)) ? "zh" : "en");
             // In selection mode the page opens read-only, and the add-group control is hidden only
             // when group selection is not allowed.
             if (SelectionMode)
@@ -235,10 +235,10 @@ namespace LanvaNo.Controls.Contacts
         {
             Func<ApiParams, Task<ApiResult>> controlMethod = FindControlMethod(param.Params.GetString(Definition.ApiParam_Method));
 
-            // Unknown method names are reported back to the page instead of throwing.
+            // The address book's data requests (list, search, groups, status...) go to its handler.
             if (controlMethod == null)
             {
-                return Util.MethodNotFound(addressBookHandler, param);
+                return contactWebHandler.Run(param);
             }
 
             // Each handler runs through the dispatcher at Normal priority, so handlers that touch

@@ -13,9 +13,7 @@ namespace Jaldevo.Core
         /// <summary>The page's address relative to the program's folder, with its version and parameters as the query.</summary>
         public string ResourceUrl(string page, string version, Dictionary<string, string> urlParams)
         {
-            var query = new[] { new KeyValuePair<string, string>("v", version) }.Concat(urlParams)
-                .Select(pair => System.Uri.EscapeDataString(pair.Key) + "=" + System.Uri.EscapeDataString(pair.Value ?? string.Empty));
-            return page + "?" + string.Join("&", query);
+            return page + "?" + global::LanvaNo.Windows.Contacts.UriQueryExtensions.ToQueryString(new[] { new KeyValuePair<string, string>("v", version) }.Concat(urlParams));
         }
     }
 }

@@ -51,9 +51,6 @@ namespace Jaldevo.Core
 
         public static ApiResult GetEmptyApiResult() => ApiResult.Success();
 
-        public static Task<ApiResult> MethodNotFound(string handler, ApiParams param)
-            => Task.FromResult(ApiResult.Error($"{handler} has no method '{param.Params.GetString(Definition.ApiParam_Method)}'."));
-
         public static void Log(string handler, string method) => Trace.TraceInformation("{0}: {1}", handler, method);
 
         public static string DoubleQuotes(string text) => "\"" + text + "\"";

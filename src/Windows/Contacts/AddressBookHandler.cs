@@ -2,10 +2,7 @@ using Jaldevo.App.Web;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.Web.Apps.Contacts;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace LanvaNo.Windows.Contacts
@@ -53,15 +50,8 @@ namespace LanvaNo.Windows.Contacts
                 return ApiResult.Success();
             }
             var search = RequestBinder.FromJson<ContactSearchRequestObj>(param.Body);
-            var contacts = await addressBook.GetContacts(search.GroupId);
-            foreach (var filter in search.Filters ?? new List<FilterItemObj>())
-                contacts = contacts.Intersect(await addressBook.SearchContacts(search.GroupId, filter.Keyword)).ToList();
-            var page = contacts.Skip(search.Skip ?? 0);
-            return ApiResult.Success(new ContactsResultObj
-            {
-                Total = contacts.Count,
-                Items = (search.Fetch.HasValue ? page.Take(search.Fetch.Value) : page).ToList(),
-            });
+            var found = await addressBook.SearchContacts(ContactWebHandler.BuildSearchOption(search), search.GroupId, search.Skip, search.Fetch);
+            return ApiResult.Success(new ContactsResultObj { Total = found.Total, Items = found.Items });
         }
     }
 }

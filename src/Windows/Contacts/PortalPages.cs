@@ -21,9 +21,7 @@ namespace Jaldevo.App.Web
         /// <summary>The page's path under its segment, with the app that asks for it and the query.</summary>
         public static string BuildWebUri(string segment, string url, string appName, Dictionary<string, string> query)
         {
-            var pairs = new[] { new KeyValuePair<string, string>("app", appName) }.Concat(query)
-                .Select(pair => Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value ?? string.Empty));
-            return segment + "/" + url + "?" + string.Join("&", pairs);
+            return segment + "/" + url + "?" + global::LanvaNo.Windows.Contacts.UriQueryExtensions.ToQueryString(new[] { new KeyValuePair<string, string>("app", appName) }.Concat(query));
         }
 
         /// <summary>The page's address in the web app's folder of the program.</summary>

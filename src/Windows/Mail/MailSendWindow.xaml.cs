@@ -301,14 +301,14 @@ public partial class MailSendWindow : BaseWindow
 	/// Starts a draft circulation for card items, owned by the first online account. An empty
 	/// account list throws at the index below.
 	/// </summary>
-	public static async Task<MailSendWindow> LoadAsCirculation(List<MailAccountVM> onlineAccountVMList, List<ICardItem> cardItems, Window owner)
+	public static async Task<MailSendWindow> LoadAsCirculation(List<MailAccountVM> onlineAccountVMList, List<ICardItem> cardItems, Window owner, int? parentFolderId = null)
 	{
 		List<MailAccountVM> loadedOnlineAccountVMList = new List<MailAccountVM>(onlineAccountVMList);
 		MailAccountVM ownerAccountVM = loadedOnlineAccountVMList[0];
 		MailSendVM mailSendVM = new MailSendVM(loadedOnlineAccountVMList, ownerAccountVM);
 		LoadingDecorator decorator = new LoadingDecorator();
 		MailSendWindow result = CreateWindow(mailSendVM, null, null, null, isCloseModalOnExitVisible: true);
-		await result.LoadAsync(mailSendVM, owner, null, null, null, null, isCircuationDraft: true, null, null);
+		await result.LoadAsync(mailSendVM, owner, null, null, null, null, isCircuationDraft: true, parentFolderId, null);
 		await CirculationObjectService.PrepareCirculationObject(ownerAccountVM.MailAccount, mailSendVM.CirculationObject, isDraft: true, enableExchange: true);
 		// One fresh id is used as the message, communication and communication group id, so the
 		// new draft starts its own thread.
