@@ -126,11 +126,11 @@ namespace LanvaNo.ViewModel.Circulation
             return new CirculationMessageVM(Circulation, sent, reply);
         }
 
-        /// <summary>The mails sent to the member and his replies, by date.</summary>
+        /// <summary>The mails sent to the member, each round's followed by his replies to it.</summary>
         internal async Task<List<CirculationMessageVM>> GetMemberMessagesAsync(CirculationMemberVM member)
         {
             var replies = (await folderVM.Owner.Mail.GetRepliesAsync(Circulation)).Where(r => string.Equals(r.From.Email, member.UserMail, StringComparison.OrdinalIgnoreCase));
-            return Messages.Where(m => m.To == member.UserMail).Concat(replies.Select(ReplyMessage)).OrderBy(m => m.SentAt).ToList();
+            return Messages.Where(m => m.To == member.UserMail).Concat(replies.Select(ReplyMessage)).OrderBy(m => m.SendData.Round).ThenBy(m => m.Reply != null).ThenBy(m => m.SentAt).ToList();
         }
 
         public Task LoadProjectDatasAsync()

@@ -14,7 +14,7 @@ namespace LanvaNo.ViewModel.Circulation
 
         public string Email => UserMail;
 
-        /// <summary>Adds up to count more of the member's mails (sent to him, and his replies from the mail server) to the list, by date.</summary>
+        /// <summary>Adds up to count more of the member's mails (sent to him, and his replies from the mail server) to the list, each round's mail before his replies to it.</summary>
         public async Task FetchRows(int count)
         {
             var messages = await circulation.GetMemberMessagesAsync(this);

@@ -38,7 +38,7 @@ namespace LanvaNo.ViewModel.Circulation
 
         public string Body => Reply == null ? Circulation.Body : null;
 
-        public DateTime SentAt => Reply?.ReceivedDate ?? SendData.SentAt;
+        public DateTime SentAt => Reply?.ReceivedDate?.ToLocalTime() ?? SendData.SentAt;
 
         /// <summary>A circulation's mail goes out from the program to the member; his reply comes in.</summary>
         public MessageDirectionEnum Direction => Reply == null ? MessageDirectionEnum.Outbound : MessageDirectionEnum.Inbound;

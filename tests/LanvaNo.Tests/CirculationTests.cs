@@ -234,6 +234,31 @@ namespace LanvaNo.Tests
             Assert.False(tab.IsCirculationLoadingFailed);
             Assert.Equal(Types.NodeStatus.None, tab.BaseFolderVM.Node.Status);
         }
+
+        [Fact]
+        public async Task FilterListsTheCirculationsAndDraftsThatMeetIt()
+        {
+            var tab = OpenTab();
+            await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Open tonnage", "MV Alpha", null, Contacts("anna@owners.test"));
+            var spot = await tab.BaseFolderVM.SendNewCirculationAsync("me@example.test", "Spot cargo", "Coal", null, Contacts("carl@charter.test"));
+            await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Spot cargo again", To = { "dora@charter.test" } });
+            await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = "Tonnage list" });
+            await tab.SetFocusedFolderVM(tab.BaseFolderVM);
+            tab.FocusedFolderVM.SelectedCirculation = tab.FocusedFolderVM.CirculationList.Single(i => i.Circulation.Id == spot.Circulation.Id);
+
+            // As the tab's filter edit sets it and its search asks: a keyword in any field, the selection kept.
+            tab.Filters.Add(new MailFilter { FilterType = MailFilterType.All, Keyword = "CHARTER" });
+            await tab.LoadCirculationMessages(true, true);
+            Assert.Equal(new[] { "Spot cargo" }, tab.FocusedFolderVM.CirculationList.Select(i => i.Circulation.Subject));
+            Assert.Equal(1, tab.FocusedFolderVM.TotalCirculationCount);
+            Assert.Equal(new[] { "Spot cargo again" }, tab.FocusedFolderVM.DraftMessageMgr.Messages.Select(m => m.Subject));
+            Assert.Equal(spot.Circulation.Id, tab.FocusedFolderVM.SelectedCirculation.Circulation.Id);
+
+            tab.Filters.Add(new MailFilter { FilterType = MailFilterType.AfterTime, Keyword = DateTime.Now.AddDays(1).Ticks.ToString() });
+            await tab.LoadCirculationMessages(false, true);
+            Assert.Empty(tab.FocusedFolderVM.CirculationList);
+            Assert.Null(tab.FocusedFolderVM.SelectedCirculation);
+        }
     }
 
     /// <summary>The circulation's send path as the factory plugs it in, against Dovecot and aiosmtpd on this machine.</summary>
@@ -275,6 +300,41 @@ namespace LanvaNo.Tests
             // From an address that no account of the program has, no member's mail goes out.
             var stray = await tab.FocusedFolderVM.SendNewCirculationAsync("nobody@else.test", "s", "b", null, members.Take(1));
             Assert.Contains("nobody@else.test", stray.Circulation.History.Single().Error);
+        }
+
+        [Fact]
+        public async Task MembersRepliesAreReadFromTheMailServer()
+        {
+            var account = new MailAccount();
+            servers.FillIn(account);
+            MailStore.Active.Accounts.Add(account);
+            var tab = new CirculationVM(new CirculationManager(LanvaNo.Core.UserProfile.Active.Folder), new MailCirculationManager
+            {
+                SendPath = MailCirculationManager.SendThroughAccountAsync,
+                ReplyPath = MailCirculationManager.ReadRepliesThroughAccountAsync,
+            });
+            var members = new[] { "anna@owners.test", "carl@owners.test" }.Select(a => new Contact { Pid = a, Name = a.Split('@')[0] }).ToList();
+            var item = await tab.BaseFolderVM.SendNewCirculationAsync(MailServersFixture.User, "Open tonnage 21 Dec", "<p>MV Beta</p>", null, members);
+
+            // Anna answers; a mail of someone who isn't a member is no reply.
+            foreach (var from in new[] { "Anna <anna@owners.test>", "dora@else.test" })
+            {
+                var mail = new MimeKit.MimeMessage { Subject = "Re: Open tonnage 21 Dec", Body = new MimeKit.TextPart("plain") { Text = "Interested" } };
+                mail.From.Add(MimeKit.MailboxAddress.Parse(from));
+                mail.To.Add(MimeKit.MailboxAddress.Parse(MailServersFixture.User));
+                await MailService.Instance.SendAsync(account, mail);
+            }
+            List<ViewModel.MessageBaseVM> replies = null;
+            for (var i = 0; i < 50 && replies?.Count != 1; i++, await Task.Delay(100))
+                replies = await item.GetReplyMessagesAsync();
+            var reply = Assert.IsType<CirculationMessageVM>(Assert.Single(replies));
+            Assert.Equal(("anna@owners.test", Types.Enums.MessageDirectionEnum.Inbound, 1), (reply.From, reply.Direction, reply.SendData.Round));
+
+            // The member's mails: the one sent to her, then her reply to it.
+            var anna = item.Members.Single(m => m.UserMail == "anna@owners.test");
+            await anna.FetchRows(1800);
+            Assert.Equal(new[] { Types.Enums.MessageDirectionEnum.Outbound, Types.Enums.MessageDirectionEnum.Inbound },
+                anna.MessageList.Cast<CirculationMessageVM>().Select(m => m.Direction));
         }
     }
 }

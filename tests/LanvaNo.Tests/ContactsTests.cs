@@ -277,10 +277,10 @@ namespace LanvaNo.Tests
         public async Task PickedContact_IsFoundAmongTheAddressEditorsItems()
         {
             await SignInAsNewUser();
-            await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
+            var anna = await book.CreateContact(new Contact { Pid = "anna@owners.example", Name = "Anna" }, null);
 
-            // As the address editor adds picked contacts: by the address of an item, to a new instance.
-            var picked = new Contact { Pid = "Anna@Owners.example", Name = "Anna Berg" }.ToMailAddress();
+            // As the address editor adds contacts picked in the address book: the item whose address equals the contact's.
+            var picked = (await book.GetContact(anna.Id)).ToMailAddress();
             Assert.Single(MailAddressListVM.Instance.AddressEditItems, item => !item.IsContactGroup && Equals(item.MailAddress.First(), picked));
         }
 

@@ -24,10 +24,10 @@ namespace LanvaNo.Types.Mail
             return string.IsNullOrWhiteSpace(DisplayName) ? Email : DisplayName + " <" + Email + ">";
         }
 
-        /// <summary>Two mail addresses are the same when their addresses are, ignoring case; the names shown don't count.</summary>
+        /// <summary>Two mail addresses are the same when their addresses are (ignoring case) and their names shown.</summary>
         public override bool Equals(object obj)
         {
-            return obj is MailAddress other && string.Equals(Email, other.Email, System.StringComparison.OrdinalIgnoreCase);
+            return obj is MailAddress other && string.Equals(Email, other.Email, System.StringComparison.OrdinalIgnoreCase) && DisplayName == other.DisplayName;
         }
 
         public override int GetHashCode()
