@@ -23,5 +23,16 @@ namespace LanvaNo.Types.Mail
         {
             return string.IsNullOrWhiteSpace(DisplayName) ? Email : DisplayName + " <" + Email + ">";
         }
+
+        /// <summary>Two mail addresses are the same when their addresses are (ignoring case) and their names shown.</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is MailAddress other && string.Equals(Email, other.Email, System.StringComparison.OrdinalIgnoreCase) && DisplayName == other.DisplayName;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.StringComparer.OrdinalIgnoreCase.GetHashCode(Email ?? string.Empty);
+        }
     }
 }
