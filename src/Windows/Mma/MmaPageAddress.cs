@@ -74,12 +74,12 @@ namespace LanvaNo.Windows.Mma
         }
     }
 
-    /// <summary>The mail analysis' web apps, by the path of their pages.</summary>
+    /// <summary>The mail analysis' web apps, by their page files (the browser shows a local file without .html as text).</summary>
     internal static class AisNodePackages
     {
         public static class AisFullMap
         {
-            public const string Host = "mma/ais-full-map";
+            public const string Host = "mma/ais-full-map.html";
         }
     }
 
@@ -87,7 +87,7 @@ namespace LanvaNo.Windows.Mma
     {
         public static class MmaManager
         {
-            public const string Host = "mma/manager";
+            public const string Host = "mma/manager.html";
         }
     }
 
