@@ -40,7 +40,9 @@ namespace Jaldevo.App.Web
             JObject json;
             try
             {
-                json = JObject.Parse(request);
+                // Dates stay as the text the page sent: the handlers read them in their own formats.
+                using var reader = new JsonTextReader(new System.IO.StringReader(request)) { DateParseHandling = DateParseHandling.None };
+                json = JObject.Load(reader);
             }
             catch (JsonException ex)
             {

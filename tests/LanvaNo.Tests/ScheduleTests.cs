@@ -54,8 +54,15 @@ namespace LanvaNo.Tests
             return (bool)result.Data;
         }
 
-        private static Task<JToken> List(string start, string end)
-            => Call("loadoccurrence3", new { Start = start, End = end });
+        /// <summary>Lists the occurrences with the request as the page sends it: JSON text whose dates are text.</summary>
+        private static async Task<JToken> List(string start, string end)
+        {
+            var request = new JObject { ["id"] = "1", ["action"] = "loadoccurrence3", ["data"] = new JObject { ["Start"] = start, ["End"] = end } };
+            var reply = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(await ApiRequestDispatcher.DispatchAsync(request.ToString(), new ScheduleApi().Run),
+                new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None });
+            Assert.True((bool)reply["result"], (string)reply["message"]);
+            return reply["data"];
+        }
 
         [Fact]
         public async Task Calendar_MadeInAGroup_StandsInTheTree_AndStaysInTheStore()
