@@ -46,7 +46,20 @@ namespace LanvaNo
             var argument = startArgument;
             startArgument = null;
             if (argument != null)
-                _ = window.OpenStartArgumentAsync(argument);
+                OpenStartArgument(window, argument);
+        }
+
+        /// <summary>What the command line names, opened in the window; a file that can't be opened is shown as a message.</summary>
+        private static async void OpenStartArgument(MainWindow window, StartArgument argument)
+        {
+            try
+            {
+                await window.OpenStartArgumentAsync(argument);
+            }
+            catch (System.Exception exception)
+            {
+                System.Windows.MessageBox.Show(window, exception.Message, Jaldevo.App.LanvaNo.CommonCaption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
         }
     }
 }

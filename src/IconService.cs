@@ -75,7 +75,7 @@ public static class IconService
 
         File.WriteAllBytes(sfd.FileName, GetContent(source));
         // Opens the folder that holds the saved file.
-        Process.Start(Path.GetDirectoryName(sfd.FileName));
+        Process.Start(new ProcessStartInfo(Path.GetDirectoryName(sfd.FileName)) { UseShellExecute = true });
     }
 
     private static IconSource GetIconSource(string path)

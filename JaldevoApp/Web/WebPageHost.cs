@@ -3,6 +3,7 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Jaldevo.App.Controls
@@ -34,9 +35,14 @@ namespace Jaldevo.App.Controls
         /// <summary>Sends a message to the page, a JSON text.</summary>
         public void PostMessage(string json) => Browser.CoreWebView2?.PostWebMessageAsJson(json);
 
-        private async void Browser_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
+        /// <summary>
+        /// WebView2 runs no nested message loop inside its events (a dialog that a handler opens there
+        /// would hang): the request is handled on the UI thread once the event has returned.
+        /// </summary>
+        private void Browser_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            PostMessage(await ApiRequestDispatcher.DispatchAsync(e.WebMessageAsJson, handler));
+            var request = e.WebMessageAsJson;
+            SynchronizationContext.Current.Post(async _ => PostMessage(await ApiRequestDispatcher.DispatchAsync(request, handler)), null);
         }
     }
 }

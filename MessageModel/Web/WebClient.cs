@@ -33,7 +33,11 @@ namespace Jaldevo.App.Web
 
         private async Task<T> SendAsync<T>(HttpMethod method, string path, object body, string host)
         {
-            var request = new HttpRequestMessage(method, new Uri(new Uri(host ?? UserProfile.Active.ServerHost), path));
+            // A host that is no web address (empty, or without http://) fails as the server's refusals do.
+            host ??= UserProfile.Active.ServerHost;
+            if (!Uri.TryCreate(host, UriKind.Absolute, out var hostUri) || (hostUri.Scheme != Uri.UriSchemeHttp && hostUri.Scheme != Uri.UriSchemeHttps))
+                throw new WebClientException($"The server host \"{host}\" is not an http:// or https:// address.");
+            var request = new HttpRequestMessage(method, new Uri(hostUri, path));
             if (body != null)
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
             if (SessionToken != null)

@@ -28,13 +28,9 @@ namespace LanvaNo.Windows
 
         bool isClosed = false;
         bool isMailLoaded;
-        Action ReadyForMessagesHandler;
         Action DateChangedHandler;
 
-        DispatcherTimer oldCardsDeleteTimer;
-
         bool isNoticeReceived = false;
-        private DispatcherTimer statisticsTimer;
         private System.Windows.Forms.NotifyIcon trayIcon;
         private bool isTrayQuit;
 

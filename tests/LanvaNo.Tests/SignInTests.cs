@@ -1,3 +1,4 @@
+using Jaldevo.App.Web;
 using LanvaNo.Core;
 using LanvaNo.ViewModel;
 using System.Threading.Tasks;
@@ -52,6 +53,18 @@ namespace LanvaNo.Tests
             await Assert.ThrowsAsync<SignInException>(() => signIn.SignIn(null));
             Assert.False(signIn.IsSignedIn);
             Assert.False(signIn.IsBusy);
+        }
+
+        [Fact]
+        public async Task SignInSettings_AHostThatIsNoWebAddress_FailsAsTheServersRefusals_OnTestAndOnceSaved()
+        {
+            var settings = new OptionVM(UserProfile.Active) { ServerHost = "" };
+            await Assert.ThrowsAsync<WebClientException>(settings.RequestAccountAsync);
+
+            settings.ServerHost = "localhost:8765";
+            await settings.SaveHostAsync();
+            var signIn = new SignInVM(server) { UserId = "broker", Password = "secret" };
+            await Assert.ThrowsAsync<WebClientException>(() => signIn.SignIn(null));
         }
     }
 }

@@ -19,7 +19,6 @@ namespace LanvaNo.Types.Option
         public string FirewallUser { get; set; }
         public string FirewallPassword { get; set; }
         public bool ServerAutoDetect { get; set; } = true;
-        public string ServerType { get; set; }
         public string CustomServerHost { get; set; }
         public int NetworkTimeout { get; set; } = 60;
     }

@@ -135,13 +135,20 @@ public partial class MailItemListControl : UserControl, IDataItemModel
 
     /// <summary>
     /// Gives every cell the background colour from the string resource, overriding the grid's
-    /// default.
+    /// default; a text that is no colour leaves the grid's own background.
     /// </summary>
     private void TvTableView_CustomCellAppearance(object sender, CustomCellAppearanceEventArgs e)
     {
         if (e.Property == TextBlock.BackgroundProperty)
         {
-            e.Result = new BrushConverter().ConvertFromString(StringResourceLoader.GetString(49223));
+            try
+            {
+                e.Result = new BrushConverter().ConvertFromString(StringResourceLoader.GetString(49223));
+            }
+            catch (System.FormatException)
+            {
+                return;
+            }
             // Only the focused row marks the event handled, so its background stays the resource
             // colour; other rows leave the event unhandled for the grid's own appearance handling
             // to continue.

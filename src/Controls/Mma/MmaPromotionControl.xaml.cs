@@ -97,7 +97,7 @@ namespace LanvaNo.Controls.Mma {
             if (!IsWebUrl(url))
                 return;
 
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
         private static bool IsWebUrl(string url) {

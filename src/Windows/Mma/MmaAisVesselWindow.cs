@@ -176,13 +176,13 @@ namespace LanvaNo.Windows.Mma
             if (programInfo is null)
             {
                 Message.Views.CustomMessageBox.Show(this, $"{productName}이 설치되어있지 않아 부가기능을 실행할수 없습니다.");
-                System.Diagnostics.Process.Start(Message.Helper.Constants.DownloadSiteUrl);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Message.Helper.Constants.DownloadSiteUrl) { UseShellExecute = true });
             }
             else if (programInfo.BuildNumber < minimumBuildNumber)
             {
                 if (Message.Views.CustomMessageBox.Show(this, $"{productName}이 {programInfo.ProgramVersion}로 설치되어있어 부가기능 실행시 오류가 날수 있습니다.\n최신버전으로 업그레이드 하시겠습니까?") == MessageBoxResult.Yes)
                 {
-                    System.Diagnostics.Process.Start(Message.Helper.Constants.DownloadSiteUrl);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Message.Helper.Constants.DownloadSiteUrl) { UseShellExecute = true });
                 }
 
                 // Dropping programInfo here keeps an outdated build from being started with the
