@@ -8,8 +8,9 @@ using System.Linq;
 using System.Threading.Tasks;
 
 /// <summary>
-/// The card page's labels, stars, new tonnage card and tonnage and TC searches: the members of
-/// CardApiHandlers.2, .3, .4 and .6 that the main line lacked, on the main line's names.
+/// The card page's labels (and the cards under them), stars, new tonnage card and tonnage and TC
+/// searches: the members of CardApiHandlers.2, .3, .4 and .6 that the main line lacked, on the main
+/// line's names.
 /// </summary>
 public partial class CardApiHandlers
 {
@@ -19,6 +20,14 @@ public partial class CardApiHandlers
         // A request without a labelId is not rejected here; GetValueOrDefault passes 0 on to
         // DeleteLabel, which finds no such label.
         await CardManager.DeleteLabel(this.ParseCardType(request.Type), request.LabelId.GetValueOrDefault());
+        return ApiResult.Ok();
+    }
+
+    /// <summary>Files the request's cards under its label, or under none when it names none.</summary>
+    private async Task<ApiResult> LabelCards(ApiParams ajaxParams)
+    {
+        var request = ParamFactory.Create<LabelCardsRequestObj>(ajaxParams);
+        await CardManager.SetLabel(this.ParseCardType(request.Type), request.CardIds ?? new List<int>(), request.LabelId);
         return ApiResult.Ok();
     }
 

@@ -74,7 +74,7 @@ public partial class CardApiHandlers
         CargoItem item = new CargoItem();
         obj.Card.ApplyTo(item);
 
-        return this.CardManager.SaveCargoForApp(item, index, cardMailInfo);
+        return this.CardManager.SaveCargoForApp(item, index, cardMailInfo, obj.LabelId);
     }
 
     private Task<TcRecord> SaveTcRecord(TcSaveRequestObj obj, int? index, CardMailInfo cardMailInfo = null)
@@ -82,7 +82,7 @@ public partial class CardApiHandlers
         TcItem item = new TcItem();
         obj.Card.ApplyTo(item);
 
-        return this.CardManager.SaveTcForApp(item, index, cardMailInfo);
+        return this.CardManager.SaveTcForApp(item, index, cardMailInfo, obj.LabelId);
     }
 
     /// <summary>

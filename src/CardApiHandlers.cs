@@ -103,6 +103,8 @@ public partial class CardApiHandlers
                     return this.EditLabels(param);
                 case CardAction.DELETE_LABEL:
                     return this.DeleteLabel(param);
+                case CardAction.LABEL_CARDS:
+                    return this.LabelCards(param);
                 case CardAction.EDIT_CARD_ITEM:
                     return this.EditCardItemAsync(param);
                 case CardAction.GET_INITIAL_CARD:
@@ -201,7 +203,7 @@ public partial class CardApiHandlers
         TonnageItem item = new TonnageItem();
         obj.Card.ApplyTo(item);
 
-        return this.CardManager.SaveTonnageForApp(item, index,cardMailInfo);
+        return this.CardManager.SaveTonnageForApp(item, index,cardMailInfo, obj.LabelId);
     }
 
     private async Task<ApiResult> SaveTonnageCard(ApiParams param)

@@ -116,19 +116,19 @@ namespace LanvaNo.ViewModel.Card
             }
         }
 
-        public Task<TonnageRecord> SaveTonnage(TonnageItem item, int? cardId, CardMailInfo mailInfo)
+        public Task<TonnageRecord> SaveTonnage(TonnageItem item, int? cardId, CardMailInfo mailInfo, int? labelId = null)
         {
-            return Task.FromResult(Save<TonnageRecord>(CardType.Tonnage, cardId, mailInfo, x => x.CopyFrom(item)));
+            return Task.FromResult(Save<TonnageRecord>(CardType.Tonnage, cardId, mailInfo, labelId, x => x.CopyFrom(item)));
         }
 
-        public Task<CargoRecord> SaveCargo(CargoItem item, int? cardId, CardMailInfo mailInfo)
+        public Task<CargoRecord> SaveCargo(CargoItem item, int? cardId, CardMailInfo mailInfo, int? labelId = null)
         {
-            return Task.FromResult(Save<CargoRecord>(CardType.Cargo, cardId, mailInfo, x => x.CopyFrom(item)));
+            return Task.FromResult(Save<CargoRecord>(CardType.Cargo, cardId, mailInfo, labelId, x => x.CopyFrom(item)));
         }
 
-        public Task<TcRecord> SaveTc(TcItem item, int? cardId, CardMailInfo mailInfo)
+        public Task<TcRecord> SaveTc(TcItem item, int? cardId, CardMailInfo mailInfo, int? labelId = null)
         {
-            return Task.FromResult(Save<TcRecord>(CardType.Tc, cardId, mailInfo, x => x.CopyFrom(item)));
+            return Task.FromResult(Save<TcRecord>(CardType.Tc, cardId, mailInfo, labelId, x => x.CopyFrom(item)));
         }
 
         /// <summary>
@@ -172,9 +172,10 @@ namespace LanvaNo.ViewModel.Card
         }
 
         /// <summary>
-        /// One page of the type's cards, starred ones only when asked, ordered by the option's field
-        /// (by id when it names none); with a mail, only the cards made from that mail, and with
-        /// vessels, only the cards about those vessels.
+        /// One page of the type's cards, starred ones only when asked, those under the option's label
+        /// (and the labels under it) when it names one, ordered by the option's field (by id when it
+        /// names none); with a mail, only the cards made from that mail, and with vessels, only the
+        /// cards about those vessels.
         /// </summary>
         public SearchPage<T> Search<T>(CardType cardType, CardSearchOption option, CardMailInfo mailInfo, List<int> vesselIds = null) where T : CardRecord
         {
@@ -182,6 +183,15 @@ namespace LanvaNo.ViewModel.Card
             if (option.Starred)
             {
                 found = found.Where(x => x.Starred);
+            }
+            if (option.LabelId > 0)
+            {
+                HashSet<int> labelIds;
+                lock (sync)
+                {
+                    labelIds = LabelSubtree(labels[cardType], option.LabelId.Value);
+                }
+                found = found.Where(x => x.LabelId.HasValue && labelIds.Contains(x.LabelId.Value));
             }
             if (mailInfo != null && mailInfo.IsValid())
             {
@@ -243,8 +253,9 @@ namespace LanvaNo.ViewModel.Card
         }
 
         /// <summary>
-        /// Makes a label (id 0) under the parent, or renames a label and moves it under the parent
-        /// (the top for none); answers the label's id. A label can't go under itself or its own.
+        /// Makes a label (id 0) under the parent (the top for none), or renames a label and moves it
+        /// under the parent when one is named (without one it keeps its place); answers the label's
+        /// id. A label can't go under itself or its own.
         /// </summary>
         public Task<int> EditLabelAsync(CardType cardType, int labelId, string name, int? parentId)
         {
@@ -256,9 +267,9 @@ namespace LanvaNo.ViewModel.Card
             {
                 EnsureLoaded();
                 var list = labels[cardType];
-                if (parentId.HasValue && list.All(x => x.Id != parentId.Value))
+                if (parentId.HasValue)
                 {
-                    throw new KeyNotFoundException($"There is no {cardType} label {parentId.Value}.");
+                    CheckLabel(cardType, parentId.Value);
                 }
                 var label = labelId == 0 ? null : list.FirstOrDefault(x => x.Id == labelId)
                     ?? throw new KeyNotFoundException($"There is no {cardType} label {labelId}.");
@@ -272,28 +283,57 @@ namespace LanvaNo.ViewModel.Card
                     throw new InvalidOperationException("A label can't go under itself.");
                 }
                 label.Name = name.Trim();
-                label.ParentId = parentId;
+                label.ParentId = parentId ?? label.ParentId;
                 store.SaveLabels(cardType, list);
                 return Task.FromResult(label.Id);
             }
         }
 
-        /// <summary>Deletes the label with the labels under it.</summary>
+        /// <summary>Deletes the label with the labels under it; their cards are left under none.</summary>
         public Task DeleteLabel(CardType cardType, int labelId)
         {
             lock (sync)
             {
                 EnsureLoaded();
                 var list = labels[cardType];
-                if (list.All(x => x.Id != labelId))
-                {
-                    throw new KeyNotFoundException($"There is no {cardType} label {labelId}.");
-                }
+                CheckLabel(cardType, labelId);
                 var subtree = LabelSubtree(list, labelId);
                 list.RemoveAll(x => subtree.Contains(x.Id));
                 store.SaveLabels(cardType, list);
+                foreach (var record in cards[cardType].Where(x => x.LabelId.HasValue && subtree.Contains(x.LabelId.Value)))
+                {
+                    record.LabelId = null;
+                }
+                store.Save(cardType, cards[cardType]);
             }
             return Task.CompletedTask;
+        }
+
+        /// <summary>Files the cards under the label, or under none for null or 0; ids of no card are passed over.</summary>
+        public Task SetLabel(CardType cardType, List<int> cardIds, int? labelId)
+        {
+            lock (sync)
+            {
+                EnsureLoaded();
+                if (labelId > 0)
+                {
+                    CheckLabel(cardType, labelId.Value);
+                }
+                foreach (var record in cards[cardType].Where(x => cardIds.Contains(x.Id)))
+                {
+                    record.LabelId = labelId > 0 ? labelId : null;
+                }
+                store.Save(cardType, cards[cardType]);
+            }
+            return Task.CompletedTask;
+        }
+
+        private void CheckLabel(CardType cardType, int labelId)
+        {
+            if (labels[cardType].All(x => x.Id != labelId))
+            {
+                throw new KeyNotFoundException($"There is no {cardType} label {labelId}.");
+            }
         }
 
         private static HashSet<int> LabelSubtree(List<CardLabelNode> list, int labelId)
@@ -327,13 +367,18 @@ namespace LanvaNo.ViewModel.Card
             CardSended?.Invoke(this, EventArgs.Empty);
         }
 
-        private T Save<T>(CardType cardType, int? cardId, CardMailInfo mailInfo, Action<T> apply) where T : CardRecord, new()
+        /// <summary>A label (above 0) files the card under it; without one the card keeps its label.</summary>
+        private T Save<T>(CardType cardType, int? cardId, CardMailInfo mailInfo, int? labelId, Action<T> apply) where T : CardRecord, new()
         {
             T record;
             bool created = false;
             lock (sync)
             {
                 EnsureLoaded();
+                if (labelId > 0)
+                {
+                    CheckLabel(cardType, labelId.Value);
+                }
                 var list = cards[cardType];
                 if (cardId.HasValue)
                 {
@@ -347,6 +392,7 @@ namespace LanvaNo.ViewModel.Card
                     created = true;
                 }
                 apply(record);
+                record.LabelId = labelId > 0 ? labelId : record.LabelId;
                 record.SetCardMailInfo(mailInfo);
                 store.Save(cardType, list);
             }

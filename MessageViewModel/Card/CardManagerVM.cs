@@ -63,14 +63,14 @@ namespace LanvaNo.ViewModel.Card
 
         public Task<ICardItem> GetCardForApp(CardType cardType, int cardId) => CardManager.GetItem(cardType, cardId);
 
-        public Task<TonnageRecord> SaveTonnageForApp(TonnageItem item, int? index, CardMailInfo cardMailInfo)
-            => CardManager.SaveTonnage(item, index, cardMailInfo);
+        public Task<TonnageRecord> SaveTonnageForApp(TonnageItem item, int? index, CardMailInfo cardMailInfo, int? labelId = null)
+            => CardManager.SaveTonnage(item, index, cardMailInfo, labelId);
 
-        public Task<CargoRecord> SaveCargoForApp(CargoItem item, int? index, CardMailInfo cardMailInfo)
-            => CardManager.SaveCargo(item, index, cardMailInfo);
+        public Task<CargoRecord> SaveCargoForApp(CargoItem item, int? index, CardMailInfo cardMailInfo, int? labelId = null)
+            => CardManager.SaveCargo(item, index, cardMailInfo, labelId);
 
-        public Task<TcRecord> SaveTcForApp(TcItem item, int? index, CardMailInfo cardMailInfo)
-            => CardManager.SaveTc(item, index, cardMailInfo);
+        public Task<TcRecord> SaveTcForApp(TcItem item, int? index, CardMailInfo cardMailInfo, int? labelId = null)
+            => CardManager.SaveTc(item, index, cardMailInfo, labelId);
 
         /// <summary>Deletes the request's cards; answers how many were deleted.</summary>
         public async Task<object> DeleteCardsForApp(ApiParams param)
@@ -126,6 +126,8 @@ namespace LanvaNo.ViewModel.Card
         public Task<int> EditLabelAsync(CardType cardType, int labelId, string name, int? parentId) => CardManager.EditLabelAsync(cardType, labelId, name, parentId);
 
         public Task DeleteLabel(CardType cardType, int labelId) => CardManager.DeleteLabel(cardType, labelId);
+
+        public Task SetLabel(CardType cardType, List<int> cardIds, int? labelId) => CardManager.SetLabel(cardType, cardIds, labelId);
 
         /// <summary>The vessel of the user's vessel list that a new tonnage card starts from; null when there is none.</summary>
         public Task<Jaldevo.Types.Vessel> GetTonnageVessel(int vesselId) => CardManager.GetVesselInfo(vesselId);

@@ -173,6 +173,20 @@ namespace LanvaNo.ViewModel.Vessel
                     return Task.FromResult(FindVessel(vm, vesselId));
             }
 
+            /// <summary>
+            /// The list's vessel that a tonnage card is about: the vessel of the card's id, else the
+            /// one with the card's IMO number; null when there is none.
+            /// </summary>
+            public static Task<VesselData> FindCardVessel(VesselManagerVM vm, int? vesselId, string imoNumber)
+            {
+                lock (vm.StoreLock)
+                {
+                    var listed = vm.Store.Vessels.Where(v => !vm.Store.ArchivedIds.Contains(v.Id)).ToList();
+                    return Task.FromResult(listed.FirstOrDefault(v => v.Id == vesselId)
+                        ?? (string.IsNullOrEmpty(imoNumber) ? null : listed.FirstOrDefault(v => v.Imo == imoNumber)));
+                }
+            }
+
             /// <summary>Replaces the stored vessel of the same id; it stays in its folder.</summary>
             public static Task UpdateVessel(VesselManagerVM vm, VesselData vessel)
             {

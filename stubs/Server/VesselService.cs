@@ -1,7 +1,8 @@
 // Stand-in for the back-end server's vessel sharing: a user shares the vessels of his list for
 // some days and gets a link; a user who opens the link (with his session) takes the vessels, and
 // retrieves them afterwards among the vessels shared with him until the share ends or the owner
-// releases him. The shares are kept in memory.
+// releases him. Opened in a browser (without a session), the link is a page where the user signs
+// in and then takes the vessels. The shares are kept in memory.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -24,12 +25,31 @@ namespace LanvaNo.StubServer
             public ConcurrentDictionary<string, HashSet<int>> Users = new ConcurrentDictionary<string, HashSet<int>>();
         }
 
+        /// <summary>
+        /// The share link's page in a browser: the user signs in as the program does, and the page
+        /// opens the link again with that session, which takes the vessels for him.
+        /// </summary>
+        private string ShareSignInPage => "<html><body><p>Sign in to take the vessels shared with you.</p>"
+            + "<form id=\"form\">ID <input id=\"userId\"> Password <input id=\"password\" type=\"password\"> <button>Sign in</button></form><p id=\"answer\"></p><script>"
+            + "var form = document.getElementById('form'), answer = document.getElementById('answer'), userId = document.getElementById('userId'), password = document.getElementById('password');"
+            + "form.onsubmit = async function (e) { e.preventDefault();"
+            + " var signIn = await fetch('" + prefix + "api/auth/signin', { method: 'POST', body: JSON.stringify({ userId: userId.value, password: password.value }) });"
+            + " var session = await signIn.json(); if (!signIn.ok) { answer.textContent = session.error; return; }"
+            + " var share = await fetch(location.href, { headers: { 'X-Session-Token': session.token } }); var vessels = await share.json();"
+            + " answer.textContent = share.ok ? 'Taken: ' + vessels.map(function (v) { return v.VesselName; }).join(', ') : vessels.error; };"
+            + "</script></body></html>";
+
         partial void ServeVessels(HttpListenerContext context, string route, JObject body, ref bool handled)
         {
             if (!route.Contains(" /api/vessels/"))
                 return;
             handled = true;
             var user = SessionUser(context);
+            if (user == null && route.StartsWith("GET /api/vessels/share/"))
+            {
+                ReplyText(context, 200, "text/html", ShareSignInPage);
+                return;
+            }
             if (user == null)
             {
                 Reply(context, 401, new { error = "Sign in first." });

@@ -133,6 +133,8 @@ namespace LanvaNo.Tests
             var owners = (int)Ok(await Send("editLabels", new { type = "Tonnage", name = "Owners", parentId = capes }));
             Ok(await Send("editLabels", new { type = "Tonnage", labelId = capes, name = " Capesize " }));
             Ok(await Send("editLabels", new { type = "Cargo", name = "Coal" }));
+            // The page's Rename sends no parent: the label keeps its place.
+            Ok(await Send("editLabels", new { type = "Tonnage", labelId = owners, name = "Owners'" }));
 
             // A label can't go under its own, nor under a label that is not there.
             Assert.False((bool)(await Send("editLabels", new { type = "Tonnage", labelId = capes, name = "Capesize", parentId = owners }))["result"]);
@@ -141,7 +143,7 @@ namespace LanvaNo.Tests
             // Another program start reads the same labels.
             var tree = Ok(await Send("loadLabelList", new { type = "Tonnage" }, NewHandler()));
             Assert.Equal(new[] { "Capesize", "Panamax" }, tree.Select(x => (string)x["Name"]));
-            Assert.Equal(owners, (int)tree[0]["Children"].Single()["Id"]);
+            Assert.Equal((owners, "Owners'"), ((int)tree[0]["Children"].Single()["Id"], (string)tree[0]["Children"].Single()["Name"]));
 
             Ok(await Send("deleteLabel", new { type = "Tonnage", labelId = capes }));
 
@@ -150,6 +152,33 @@ namespace LanvaNo.Tests
             Assert.Empty(tree.Single()["Children"]);
             Assert.False((bool)(await Send("deleteLabel", new { type = "Tonnage", labelId = owners }))["result"]);
             Assert.Equal("Coal", (string)Ok(await Send("loadLabelList", new { type = "Cargo" })).Single()["Name"]);
+        }
+
+        [Fact]
+        public async Task Labels_HoldTheCardsSavedOrPutUnderThem()
+        {
+            var capes = (int)Ok(await Send("editLabels", new { type = "Cargo", name = "Capes" }));
+            var owners = (int)Ok(await Send("editLabels", new { type = "Cargo", name = "Owners", parentId = capes }));
+            var panamax = (int)Ok(await Send("editLabels", new { type = "Cargo", name = "Panamax" }));
+            Ok(await Send("saveCargo", new { card = new { cargoName = "Coal", loadingPort = new object[0], dischargingPort = new object[0] }, labelId = owners }));
+            Ok(await SaveCargo("Grain"));
+            Ok(await Send("saveCargo", new { card = new { cargoName = "Ore", loadingPort = new object[0], dischargingPort = new object[0] }, labelId = panamax }));
+            async Task<string[]> Under(int? labelId) => Ok(await Send("searchCargoCard", new { labelId }))["Items"].Select(x => (string)x["CargoName"]).ToArray();
+
+            // A label shows its cards and those of the labels under it; no label shows all.
+            Assert.Equal(new[] { "Coal" }, await Under(capes));
+            Assert.Equal(3, (await Under(null)).Length);
+
+            Ok(await Send("labelCards", new { type = "Cargo", cardIds = new[] { 2 }, labelId = capes }));
+            Ok(await Send("labelCards", new { type = "Cargo", cardIds = new[] { 1 }, labelId = (int?)null }));
+            Assert.Equal(new[] { "Grain" }, await Under(capes));
+            Assert.False((bool)(await Send("labelCards", new { type = "Cargo", cardIds = new[] { 1 }, labelId = 99 }))["result"]);
+            Assert.False((bool)(await Send("saveCargo", new { card = new { cargoName = "Salt", loadingPort = new object[0], dischargingPort = new object[0] }, labelId = 99 }))["result"]);
+
+            // A deleted label's cards are under none, and a new label that takes its id holds none of them.
+            Ok(await Send("deleteLabel", new { type = "Cargo", labelId = panamax }));
+            Assert.Equal(panamax, (int)Ok(await Send("editLabels", new { type = "Cargo", name = "Handy" })));
+            Assert.Empty(await Under(panamax));
         }
 
         [Fact]

@@ -133,6 +133,20 @@ namespace LanvaNo.Tests
         private async Task<ItemsResultObj> Search(object request) => (ItemsResultObj)(await Page("SearchVessels", request)).Data;
 
         [Fact]
+        public async Task Wizard_EditsTheCardsVesselEvenWithoutOrWithAChangedImo()
+        {
+            await server.AuthManager.SignInAsync("broker", "secret");
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "Ocean Star", Imo = "9400001" } });
+            await Page("AddVessel", new { Vessel = new Vessel { VesselName = "No Number" } });
+
+            Assert.Equal("No Number", (await Vessel.FindCardVessel(vm, 2, null)).VesselName);
+            Assert.Equal("Ocean Star", (await Vessel.FindCardVessel(vm, 1, "9499999")).VesselName);
+            // A card about no vessel of the list is found by its IMO number, or not at all.
+            Assert.Equal("Ocean Star", (await Vessel.FindCardVessel(vm, null, "9400001")).VesselName);
+            Assert.Null(await Vessel.FindCardVessel(vm, null, null));
+        }
+
+        [Fact]
         public async Task Import_LeavesOutTheBadRowAndActsOnDuplicatesAsAsked()
         {
             await server.AuthManager.SignInAsync("broker", "secret");

@@ -24,6 +24,9 @@ namespace LanvaNo.Card.Records
 
         public bool Starred { get; set; }
 
+        /// <summary>The label the card is filed under; null for none.</summary>
+        public int? LabelId { get; set; }
+
         public string Memo { get; set; }
 
         public int ThreadCount { get; set; }

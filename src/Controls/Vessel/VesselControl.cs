@@ -235,7 +235,8 @@ namespace LanvaNo.Controls.Vessel
                     WizardForm.OpenWizardForm(
                         MainWindowProvider.GetMainWindow(),
                         vessel.ImoNumber,
-                        vessel.VesselNameKrEn);
+                        vessel.VesselNameKrEn,
+                        vessel.VesselId);
                 }
             }
         }

@@ -106,17 +106,15 @@ namespace LanvaNo.Controls.Vessel
     }
 
     /// <summary>
-    /// The vessel wizard: the editor of the list's vessel with the IMO number, whose particulars the
-    /// user changes; a number that no vessel of the list has starts a new vessel with the values.
+    /// The vessel wizard: the editor of the list's vessel that the card is about (by the card's
+    /// vessel id, else by its IMO number), whose particulars the user changes; a card about no
+    /// vessel of the list starts a new vessel with the values.
     /// </summary>
     public static class WizardForm
     {
-        public static async void OpenWizardForm(Window owner, string imoNumber, string vesselName)
+        public static async void OpenWizardForm(Window owner, string imoNumber, string vesselName, int? vesselId)
         {
-            var search = new LanvaNo.Types.Vessel.VesselSearchData();
-            search.Filters.Add(new LanvaNo.Types.Vessel.VesselFilter { FilterType = LanvaNo.Types.Vessel.VesselFilterType.Imo, Value = imoNumber ?? string.Empty });
-            var (found, _) = await Jaldevo.Types.Vessel.SearchVessels(MessageCore.Globals.Instance.MessageVesselManager, search);
-            var vessel = string.IsNullOrEmpty(imoNumber) ? null : found.FirstOrDefault(v => v.Imo == imoNumber);
+            var vessel = await Jaldevo.Types.Vessel.FindCardVessel(MessageCore.Globals.Instance.MessageVesselManager, vesselId, imoNumber);
             if (vessel != null)
                 VesselEditWindow.Open(vessel.Id, null, false, owner);
             else

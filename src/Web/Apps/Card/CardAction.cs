@@ -23,6 +23,7 @@ static class CardAction
     public const string LOAD_LABEL_LIST = "loadLabelList";
     public const string EDIT_LABELS = "editLabels";
     public const string DELETE_LABEL = "deleteLabel";
+    public const string LABEL_CARDS = "labelCards";
     public const string EDIT_CARD_ITEM = "editCardItem";
     public const string GET_INITIAL_CARD = "getInitialCard";
     public const string Send = "send";
