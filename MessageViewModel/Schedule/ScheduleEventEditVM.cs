@@ -80,7 +80,8 @@ namespace LanvaNo.ViewModel.Schedule
             data = new EditData
             {
                 Id = e.Id, Title = e.Title, Content = e.Content, IsAllDay = e.IsAllDay, CalendarId = e.CalendarId,
-                Start = whole ? e.Start : editing.Start, End = whole ? e.End : editing.End,
+                Start = whole ? e.Start : ScheduleRecurrence.FromLocal(editing.Start, e.StartTimeZoneId),
+                End = whole ? e.End : ScheduleRecurrence.FromLocal(editing.End, e.EndTimeZoneId),
                 StartTimeZoneId = e.StartTimeZoneId, EndTimeZoneId = e.EndTimeZoneId, LabelIds = e.LabelIds.ToList(),
                 Recurrence = whole && e.RecurrenceRule != null ? ScheduleRecurrence.FromRRule(e.RecurrenceRule) : null,
             };
@@ -126,12 +127,15 @@ namespace LanvaNo.ViewModel.Schedule
         }
 
         /// <summary>
-        /// Saves the form. It is refused (false) when the event is read-only, ends before it starts
-        /// or its calendar can't take events.
+        /// Saves the form; its times are wall times of their zones (none: this machine's). It is
+        /// refused (false) when the event is read-only, ends before it starts, repeats until a day
+        /// before its start (or none), or its calendar can't take events.
         /// </summary>
         public bool Save(EditData changed)
         {
-            if (IsReadOnly || changed.End < changed.Start || !Calendars.Any(c => c.Id == changed.CalendarId))
+            if (IsReadOnly || ScheduleRecurrence.ToLocal(changed.End, changed.EndTimeZoneId) < ScheduleRecurrence.ToLocal(changed.Start, changed.StartTimeZoneId)
+                || (changed.Recurrence?.Range == RecurrenceRange.EndByDate && changed.Recurrence.End < changed.Start.Date)
+                || !Calendars.Any(c => c.Id == changed.CalendarId))
                 return false;
             ScheduleEvent e;
             if (editing == null)

@@ -53,13 +53,23 @@ namespace LanvaNo.ViewModel.Calendar
                 var path = Path.Combine(folder, FileName);
                 data = File.Exists(path) ? JsonConvert.DeserializeObject<Data>(File.ReadAllText(path)) : new Data();
                 if (!data.Groups.Any())
-                {
-                    var group = new ScheduleGroup { Id = NewId(), Name = "My calendars", Type = ScheduleGroupType.Connected, IsDefaultGroup = true };
-                    data.Groups.Add(group);
-                    data.Calendars.Add(new ScheduleCalendar { Id = NewId(), Name = "Calendar", Color = System.Drawing.Color.SteelBlue, IsVisible = true, GroupId = group.Id, IsDefaultCalendar = true });
-                }
+                    AddDefaultCalendar();
                 return data;
             }
+        }
+
+        /// <summary>A new default calendar, in the default group (made anew when there is none).</summary>
+        public ScheduleCalendar AddDefaultCalendar()
+        {
+            var group = Current.Groups.FirstOrDefault(g => g.IsDefaultGroup);
+            if (group == null)
+            {
+                group = new ScheduleGroup { Id = NewId(), Name = "My calendars", Type = ScheduleGroupType.Connected, IsDefaultGroup = true };
+                data.Groups.Add(group);
+            }
+            var calendar = new ScheduleCalendar { Id = NewId(), Name = "Calendar", Color = System.Drawing.Color.SteelBlue, IsVisible = true, GroupId = group.Id, IsDefaultCalendar = true };
+            data.Calendars.Add(calendar);
+            return calendar;
         }
 
         /// <summary>How often the subscribed calendars are fetched: the calendar subscription option.</summary>

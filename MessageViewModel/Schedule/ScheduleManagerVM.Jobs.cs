@@ -153,6 +153,8 @@ namespace LanvaNo.ViewModel.Schedule
         /// <summary>A subscribed calendar: a read-only calendar of the subscription group that keeps its feed's address.</summary>
         public Task SaveSubscriptionAsync(string url, Color color, string name)
         {
+            if (string.IsNullOrWhiteSpace(url))
+                throw new InputInvalidException("Enter the calendar's address.");
             var group = Data.Groups.FirstOrDefault(g => g.Type == ScheduleGroupType.Subscription);
             if (group == null)
             {
@@ -217,15 +219,23 @@ namespace LanvaNo.ViewModel.Schedule
             return Task.FromResult(list);
         }
 
+        /// <summary>The occurrences (this machine's times) that begin before the given time.</summary>
         private IEnumerable<EventOccurrence> Occurrences(ScheduleEvent e, DateTime before)
         {
+            var duration = Duration(e);
             if (e.RecurrenceRule == null)
-                return new[] { new EventOccurrence { Event = e, Start = e.Start, End = e.End, PatternId = e.PatternId, OccurrenceIndex = e.OccurrenceIndex, LabelIds = e.LabelIds } };
-            var duration = e.End - e.Start;
+            {
+                var start = ScheduleRecurrence.ToLocal(e.Start, e.StartTimeZoneId);
+                return new[] { new EventOccurrence { Event = e, Start = start, End = start + duration, PatternId = e.PatternId, OccurrenceIndex = e.OccurrenceIndex, LabelIds = e.LabelIds } };
+            }
             return ScheduleRecurrence.Occurrences(e, before)
                 .Where(o => !e.ExcludedIndexes.Contains(o.Index))
                 .Select(o => new EventOccurrence { Event = e, Start = o.Start, End = o.Start + duration, PatternId = e.Id, OccurrenceIndex = o.Index, LabelIds = e.LabelIds });
         }
+
+        /// <summary>How long the event (each occurrence of a series) lasts, its start and end each read in its zone.</summary>
+        private static TimeSpan Duration(ScheduleEvent e)
+            => ScheduleRecurrence.ToLocal(e.End, e.EndTimeZoneId) - ScheduleRecurrence.ToLocal(e.Start, e.StartTimeZoneId);
 
         internal ScheduleEvent GetEvent(int eventId)
             => Data.Events.FirstOrDefault(e => e.Id == eventId) ?? throw new InvalidOperationException($"No schedule event {eventId}.");
@@ -235,12 +245,12 @@ namespace LanvaNo.ViewModel.Schedule
         {
             var e = GetEvent(target.Id);
             if (e.RecurrenceRule == null || target.OccurrenceIndex == null)
-                return Task.FromResult(Occurrences(e, e.End.AddTicks(1)).First());
+                return Task.FromResult(Occurrences(e, ScheduleRecurrence.ToLocal(e.End, e.EndTimeZoneId).AddTicks(1)).First());
             var index = target.OccurrenceIndex.Value;
             var start = ScheduleRecurrence.Occurrences(e, null).TakeWhile(o => o.Index <= index).Where(o => o.Index == index).Select(o => o.Start).FirstOrDefault();
             if (start == default || e.ExcludedIndexes.Contains(index))
                 throw new InvalidOperationException($"Event {e.Id} has no occurrence {index}.");
-            return Task.FromResult(new EventOccurrence { Event = e, Start = start, End = start + (e.End - e.Start), PatternId = e.Id, OccurrenceIndex = index, LabelIds = e.LabelIds });
+            return Task.FromResult(new EventOccurrence { Event = e, Start = start, End = start + Duration(e), PatternId = e.Id, OccurrenceIndex = index, LabelIds = e.LabelIds });
         }
 
         private static bool IsOneOccurrence(ScheduleEvent e, EventTarget target, bool allSeries)
@@ -255,8 +265,8 @@ namespace LanvaNo.ViewModel.Schedule
             var series = occurrence.Event;
             series.ExcludedIndexes.Add(occurrence.OccurrenceIndex.Value);
             var single = Copy(series);
-            single.Start = occurrence.Start;
-            single.End = occurrence.End;
+            single.Start = ScheduleRecurrence.FromLocal(occurrence.Start, series.StartTimeZoneId);
+            single.End = ScheduleRecurrence.FromLocal(occurrence.End, series.EndTimeZoneId);
             single.PatternId = series.Id;
             single.OccurrenceIndex = occurrence.OccurrenceIndex;
             Data.Events.Add(single);
@@ -278,12 +288,21 @@ namespace LanvaNo.ViewModel.Schedule
         {
             var occurrence = await GetEventOccurrenceAsync(target);
             var e = IsOneOccurrence(occurrence.Event, target, allSeries) ? DetachOccurrence(occurrence) : occurrence.Event;
+            Place(e, occurrence, start, end);
+            Save(true);
+        }
+
+        /// <summary>
+        /// Shifts the event so that its occurrence starts and ends at the given times (this machine's):
+        /// a whole series by that occurrence's move, its rule taken along.
+        /// </summary>
+        private static void Place(ScheduleEvent e, EventOccurrence occurrence, DateTime start, DateTime end)
+        {
             var from = e.Start;
-            e.Start += start - occurrence.Start;
-            e.End = e.Start + (end - start);
+            e.Start += ScheduleRecurrence.FromLocal(start, e.StartTimeZoneId) - ScheduleRecurrence.FromLocal(occurrence.Start, e.StartTimeZoneId);
+            e.End = ScheduleRecurrence.FromLocal(ScheduleRecurrence.ToLocal(e.Start, e.StartTimeZoneId) + (end - start), e.EndTimeZoneId);
             if (e.RecurrenceRule != null)
                 e.RecurrenceRule = ScheduleRecurrence.Shift(e.RecurrenceRule, from, e.Start);
-            Save(true);
         }
 
         /// <summary>Deletes one occurrence of a series, or the event (a whole series with the occurrences taken out of it).</summary>
@@ -316,20 +335,15 @@ namespace LanvaNo.ViewModel.Schedule
             var occurrence = await GetEventOccurrenceAsync(target);
             var copy = Copy(occurrence.Event);
             if (IsOneOccurrence(occurrence.Event, target, allSeries))
-            {
-                copy.Start = occurrence.Start;
-                copy.End = occurrence.End;
-            }
+                copy.Start = ScheduleRecurrence.FromLocal(occurrence.Start, copy.StartTimeZoneId);
             else if (occurrence.Event.RecurrenceRule != null)
             {
                 copy.RecurrenceRule = occurrence.Event.RecurrenceRule;
                 copy.EventType = ScheduleEventType.Recurring;
             }
-            var shift = (start ?? copy.Start) - copy.Start;
-            copy.Start += shift;
-            copy.End = end ?? copy.End + shift;
-            if (copy.RecurrenceRule != null)
-                copy.RecurrenceRule = ScheduleRecurrence.Shift(copy.RecurrenceRule, occurrence.Event.Start, copy.Start);
+            // The copy of the chosen occurrence starts at the given time, and a copied series with it.
+            var to = start ?? occurrence.Start;
+            Place(copy, occurrence, to, end ?? to + (occurrence.End - occurrence.Start));
             Data.Events.Add(copy);
             Save(true);
             return copy;
@@ -350,10 +364,25 @@ namespace LanvaNo.ViewModel.Schedule
             Data.Events.RemoveAll(x => x.PatternId == series.Id);
         }
 
-        /// <summary>An accepted invitation's event, put in the default calendar.</summary>
+        /// <summary>
+        /// An accepted invitation's event, put in the default calendar (else the first that takes
+        /// events, else a new default calendar). An updated invitation (the same UID) takes the
+        /// place of the event, or of the series' occurrence, that it updates.
+        /// </summary>
         internal void AddInvitation(Ical.Net.CalendarComponents.CalendarEvent invitation)
         {
-            Add(ToEvent(invitation, (Data.Calendars.FirstOrDefault(c => c.IsDefaultCalendar) ?? Data.Calendars.First()).Id));
+            var calendars = Data.Calendars.Where(c => !c.IsReadOnly).ToList();
+            var e = ToEvent(invitation, (calendars.FirstOrDefault(c => c.IsDefaultCalendar) ?? calendars.FirstOrDefault() ?? store.AddDefaultCalendar()).Id);
+            e.Id = store.NewId();
+            var earlier = Data.Events.FirstOrDefault(x => e.Uid != null && x.Uid == e.Uid && x.PatternId == null && calendars.Any(c => c.Id == x.CalendarId));
+            if (invitation.RecurrenceIdentifier != null)
+                PutInSeries(e, invitation.RecurrenceIdentifier.StartTime, Data.Events);
+            else if (earlier != null)
+            {
+                e.CalendarId = earlier.CalendarId;
+                Data.Events.RemoveAll(x => x == earlier || x.PatternId == earlier.Id);
+            }
+            Data.Events.Add(e);
             Save(true);
         }
 

@@ -89,20 +89,37 @@ namespace LanvaNo.ViewModel.Schedule
 
         /// <summary>
         /// The starts of a recurring event's occurrences that begin before the given time (null: no
-        /// bound), with their index in the series (deleted and moved ones included).
+        /// bound), with their index in the series (deleted and moved ones included). The series
+        /// repeats its start's wall time in its zone; the starts and the bound are this machine's time.
         /// </summary>
         public static IEnumerable<(int Index, DateTime Start)> Occurrences(ScheduleEvent e, DateTime? before)
         {
             var calendarEvent = new CalendarEvent
             {
                 DtStart = new CalDateTime(e.Start),
-                DtEnd = new CalDateTime(e.End),
                 RecurrenceRule = new RecurrencePattern(e.RecurrenceRule),
             };
             var occurrences = calendarEvent.GetOccurrences();
             if (before.HasValue)
-                occurrences = occurrences.TakeWhileBefore(new CalDateTime(before.Value));
-            return occurrences.Select((o, i) => (i, o.Period.StartTime.Value));
+                occurrences = occurrences.TakeWhileBefore(new CalDateTime(FromLocal(before.Value, e.StartTimeZoneId)));
+            return occurrences.Select((o, i) => (i, ToLocal(o.Period.StartTime.Value, e.StartTimeZoneId)));
+        }
+
+        /// <summary>A wall time of the zone (null: this machine's) as this machine's wall time.</summary>
+        public static DateTime ToLocal(DateTime time, string zoneId)
+            => zoneId == null ? time : Convert(time, TimeZoneInfo.FindSystemTimeZoneById(zoneId), TimeZoneInfo.Local);
+
+        /// <summary>This machine's wall time as a wall time of the zone (null: this machine's).</summary>
+        public static DateTime FromLocal(DateTime time, string zoneId)
+            => zoneId == null ? time : Convert(time, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById(zoneId));
+
+        /// <summary>A time that the first zone skips (its clocks go forward) is read an hour later, as iCalendar reads it.</summary>
+        private static DateTime Convert(DateTime time, TimeZoneInfo from, TimeZoneInfo to)
+        {
+            time = DateTime.SpecifyKind(time, DateTimeKind.Unspecified);
+            if (from.IsInvalidTime(time))
+                time = time.AddHours(1);
+            return DateTime.SpecifyKind(TimeZoneInfo.ConvertTime(time, from, to), DateTimeKind.Unspecified);
         }
     }
 }

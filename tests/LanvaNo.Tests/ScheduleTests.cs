@@ -145,9 +145,15 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task Editor_RefusesAnEventThatEndsBeforeItStarts()
+        public async Task Editor_RefusesAnEventThatEndsBeforeItStarts_OrRepeatsUntilNoDay()
         {
             Assert.False(await SaveInEditor(new { Title = "Backwards", Start = "2026-01-05T10:00:00", End = "2026-01-05T09:00:00" }));
+            // The page sends no date when "until" is left empty.
+            Assert.False(await SaveInEditor(new
+            {
+                Title = "Until", Start = "2026-01-05T09:00:00", End = "2026-01-05T10:00:00",
+                Recurrence = new { Type = "Daily", Periodicity = 1, WeekOfMonth = "None", Range = "EndByDate", End = (string)null },
+            }));
             Assert.Empty(await List("2026-01-01T00:00:00", "2026-02-01T00:00:00"));
         }
 
@@ -356,7 +362,8 @@ namespace LanvaNo.Tests
             var id = (int)(await List("2026-06-01T00:00:00", "2026-06-02T00:00:00")).Single()["Id"];
 
             await Call("moveevent", new { Target = new { Id = id, CalendarId = 0, OccurrenceIndex = 1 }, AllSeries = true, Start = "2026-06-09T09:00:00", End = "2026-06-09T10:00:00" });
-            await Call("copyevent", new { Target = new { Id = id, CalendarId = 0 }, AllSeries = true, Start = "2026-07-02T09:00:00", End = "2026-07-02T10:00:00" });
+            // Copied from its third occurrence, which the copy puts on July 16.
+            await Call("copyevent", new { Target = new { Id = id, CalendarId = 0, OccurrenceIndex = 2 }, AllSeries = true, Start = "2026-07-16T09:00:00", End = "2026-07-16T10:00:00" });
 
             Assert.Equal(new[] { "2026-06-02T09:00:00", "2026-06-09T09:00:00", "2026-06-16T09:00:00", "2026-06-23T09:00:00" },
                 (await List("2026-06-01T00:00:00", "2026-07-01T00:00:00")).Select(o => (string)o["Start"]));
@@ -398,6 +405,61 @@ namespace LanvaNo.Tests
             VMLocator.ScheduleManager = new ScheduleManagerVM(new ScheduleManager(folder));
             var occurrence = (await List("2026-06-09T00:00:00", "2026-06-12T00:00:00")).Single();
             Assert.Equal(("Fixture call", Local(10, 6)), ((string)occurrence["Title"], (string)occurrence["Start"]));
+        }
+
+        /// <summary>A wall time of New York in March 2026 (its clocks go forward on the 8th) as this machine's, in the page's format.</summary>
+        private static string NewYork(int day, int hour)
+            => TimeZoneInfo.ConvertTime(new DateTime(2026, 3, day, hour, 0, 0), TimeZoneInfo.FindSystemTimeZoneById("America/New_York"), TimeZoneInfo.Local).ToString("yyyy-MM-ddTHH:mm:ss");
+
+        [Fact]
+        public async Task ZonedSeriesFromTheEditor_ListsAtLocalTimeOverAClockChange_AndIsExportedInItsZone()
+        {
+            Assert.True(await SaveInEditor(new
+            {
+                Title = "New York call", Start = "2026-03-02T09:00:00", End = "2026-03-02T10:00:00", StartTimeZoneId = "America/New_York", EndTimeZoneId = "America/New_York",
+                Recurrence = new { Type = "Weekly", Periodicity = 1, WeekDays = 2, WeekOfMonth = "None", Range = "OccurrenceCount", OccurrenceCount = 3 },
+            }));
+            var occurrences = await List("2026-03-01T00:00:00", "2026-04-01T00:00:00");
+            Assert.Equal(new[] { NewYork(2, 9), NewYork(9, 9), NewYork(16, 9) }, occurrences.Select(o => (string)o["Start"]));
+
+            var file = Path.Combine(folder, "export.ics");
+            await VMLocator.ScheduleManager.ScheduleSave(VMLocator.ScheduleManager.GetCalendar((int)occurrences[0]["CalendarId"]), file);
+            Assert.Contains("DTSTART;TZID=America/New_York:20260302T090000", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public async Task ImportedMovedOccurrence_TakesItsOriginalsPlaceInTheZonedSeries()
+        {
+            var file = Path.Combine(folder, "moved.ics");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\n"
+                + "BEGIN:VEVENT\r\nUID:s1\r\nSUMMARY:Moved call\r\nRECURRENCE-ID;TZID=America/New_York:20260309T090000\r\n"
+                + "DTSTART;TZID=America/New_York:20260310T110000\r\nDTEND;TZID=America/New_York:20260310T120000\r\nEND:VEVENT\r\n"
+                + "BEGIN:VEVENT\r\nUID:s1\r\nSUMMARY:Call\r\nDTSTART;TZID=America/New_York:20260302T090000\r\n"
+                + "DTEND;TZID=America/New_York:20260302T100000\r\nRRULE:FREQ=WEEKLY;COUNT=3\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            await VMLocator.ScheduleManager.ScheduleImport((int)(await Call("loadtree"))[0]["Calendars"][0]["Id"], file);
+
+            var occurrences = await List("2026-03-01T00:00:00", "2026-04-01T00:00:00");
+            Assert.Equal(new[] { NewYork(2, 9), NewYork(10, 11), NewYork(16, 9) }, occurrences.Select(o => (string)o["Start"]));
+            Assert.All(occurrences, o => Assert.Equal((int)occurrences[0]["Id"], (int)o["PatternId"]));
+        }
+
+        [Fact]
+        public async Task InvitationAccepted_WithOnlyASubscribedCalendarLeft_GoesToANewCalendar_AndItsUpdateReplacesIt()
+        {
+            static Ical.Net.Calendar Invitation(int hour, int sequence) => Ical.Net.Calendar.Load("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:test\r\nMETHOD:REQUEST\r\nBEGIN:VEVENT\r\nUID:inv-2\r\n"
+                + $"SEQUENCE:{sequence}\r\nSUMMARY:Fixture call\r\nORGANIZER:mailto:owner@127.0.0.1\r\nDTSTART:20260610T{hour:00}0000Z\r\nDTEND:20260610T{hour + 1:00}0000Z\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            await Call("sendsubscriptionrequest", new { Name = "Holidays", Color = "#AA0000", Url = "http://127.0.0.1/holidays.ics" });
+            await Call("deletecalendar", new { CalendarId = (int)(await Call("loadtree"))[0]["Calendars"][0]["Id"] });
+
+            // As the message view's accept does after each answer went out.
+            await LanvaNo.ViewModel.Mail.MailMessageAgendaReplyUtility.CommitToScheduleAsync(Invitation(6, 0));
+            await LanvaNo.ViewModel.Mail.MailMessageAgendaReplyUtility.CommitToScheduleAsync(Invitation(8, 1));
+
+            var occurrence = (await List("2026-06-09T00:00:00", "2026-06-12T00:00:00")).Single();
+            Assert.Equal(("Fixture call", Local(10, 8)), ((string)occurrence["Title"], (string)occurrence["Start"]));
+            var calendar = (await Call("loadtree")).SelectMany(g => g["Calendars"]).Single(c => (int)c["Id"] == (int)occurrence["CalendarId"]);
+            Assert.False((bool)calendar["IsReadOnly"]);
         }
 
         [Fact]

@@ -12,6 +12,9 @@ namespace LanvaNo.Types.Schedule
 
         public int CalendarId { get; set; }
 
+        /// <summary>The iCalendar UID of an imported, subscribed or accepted event (its updates name it).</summary>
+        public string Uid { get; set; }
+
         public string Title { get; set; }
 
         public bool IsAllDay { get; set; }
