@@ -6,7 +6,7 @@ using LanvaNo.ViewModel.Mma;
 using LanvaNo.Web.Apps.Mma;
 
 // A tonnage or cargo card read, starred, given a memo or deleted; a tonnage card's item and
-// content; ranking filters deleted; a mail that waits for the analysis: the handlers moved here
+// content; ranking filters deleted; the mails that wait for the analysis: the handlers moved here
 // from MmaCardController.8, .9, .12, .20 and .21 (which stay out of the build, written against
 // other models).
 public partial class MmaCardController
@@ -142,5 +142,20 @@ public partial class MmaCardController
         obj.Details = result;
 
         return ApiResult.Ok(obj);
+    }
+
+    /// <summary>
+    /// The account's mails that wait for the analysis, newest first: FetchCount of them (all
+    /// without it) that arrived before BeforeReceivedDate when it is given, and how many wait.
+    /// </summary>
+    public ApiResult SearchUnanalyzedMails(ApiParams _params)
+    {
+        var a = _params.ParseFirstParameter<MmaUnanalyzedMailSearchRequestObj>();
+        var waiting = MmaManager.Manager.FindPendingMails(a.AccountSid);
+        var result = new MmaUnanalyzedMailSearchResultObj { TotalCount = waiting.Count };
+        result.Items.AddRange(waiting.Where(m => a.BeforeReceivedDate == null || m.Date < a.BeforeReceivedDate)
+            .OrderByDescending(m => m.Date).Take(a.FetchCount > 0 ? a.FetchCount : waiting.Count)
+            .Select(m => MmaUnanalyzedMailObj.Create(new LanvaNo.Types.Mail.MailMessageHeader { Sid = m.MessageId, Subject = m.Subject, From = new LanvaNo.Types.Mail.MailAddress { Email = m.Sender }, ReceivedDate = m.Date })));
+        return ApiResult.Ok(result);
     }
 }

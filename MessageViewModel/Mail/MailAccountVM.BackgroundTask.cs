@@ -20,12 +20,13 @@ namespace LanvaNo.ViewModel.Mail
         /// <summary>
         /// Reads the folders' unread counts from the server into the tree's folders, which stay as
         /// they are (the first time, the folders are read), and puts the new mail at the top of
-        /// the shown folder's list. A failure sets Status with the server's message.
+        /// the shown folder's list; an analysis account's new mail goes to the analysis. A failure
+        /// sets Status with the server's message.
         /// </summary>
         public async Task<bool> ReceiveAsync()
         {
-            if (!SubFolders.Any())
-                return await LoadFoldersAsync();
+            if (!SubFolders.Any() && !await LoadFoldersAsync())
+                return false;
             try
             {
                 var folders = (await MailService.Instance.GetFoldersAsync(MailAccount)).ToDictionary(folder => folder.FullName);
@@ -33,6 +34,7 @@ namespace LanvaNo.ViewModel.Mail
                     folderVM.UnreadCount = folders[folderVM.FullName].UnreadCount;
                 if (SelectedFolder != null)
                     await SelectedFolder.ReceiveNewMessagesAsync();
+                await HandNewMailToMmaAsync();
             }
             catch (Exception exception)
             {

@@ -28,8 +28,12 @@ namespace LanvaNo.ViewModel.Mail
 
         public MailAccountVM SelectedAccount { get => selectedAccount; set => SetProperty(ref selectedAccount, value); }
 
-        /// <summary>Reads every account's folders from its server.</summary>
-        public Task LoadAsync() => Task.WhenAll(MailAccounts.Select(account => account.LoadFoldersAsync()));
+        /// <summary>Reads every account's folders from its server; an analysis account's mail then goes to the analysis.</summary>
+        public Task LoadAsync() => Task.WhenAll(MailAccounts.Select(async account =>
+        {
+            if (await account.LoadFoldersAsync())
+                await account.HandNewMailToMmaAsync();
+        }));
 
         /// <summary>
         /// Keeps a registered account in the store, adds it to the tree and reads its folders

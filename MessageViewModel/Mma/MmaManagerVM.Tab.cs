@@ -9,6 +9,13 @@ using LanvaNo.Types.Card;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Contacts;
 using LanvaNo.Types.Contacts;
+using LanvaNo.Types;
+using LanvaNo.Types.Area;
+using LanvaNo.Types.Card.Cargo;
+using LanvaNo.Types.Card.Tc;
+using LanvaNo.Types.Mma;
+using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Area;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -129,19 +136,56 @@ namespace LanvaNo.ViewModel.Mma
         }
 
         /// <summary>
-        /// Imports the analysis' data from a backup (a JSON file: its accounts as AccountSids); the
-        /// accounts join the analysis when chosen. Without a backup there is nothing to read.
+        /// Imports the analysis' data from a backup, a JSON file, taking the parts chosen:
+        /// AccountSids (the accounts join the analysis and the options' account page, so that they
+        /// last), CardFilters (by kind, Tc, Tonnage, Cargo or TonnageRanking, each filter with
+        /// its Id and its parent's, ParentId) and UserAreas (the regions that the user drew, added
+        /// to the areas). The program keeps no AIS filter, so that part has nothing to go to. A
+        /// file that can't be read throws with why.
         /// </summary>
-        public Task ImportMmaData(string mmaDbBackupFile, bool mailAccount, bool cardFilter, bool aisFilter, bool userArea)
+        public async Task ImportMmaData(string mmaDbBackupFile, bool mailAccount, bool cardFilter, bool aisFilter, bool userArea, AreaManagerVM areas)
         {
-            if (mmaDbBackupFile == null || !mailAccount)
-                return Task.CompletedTask;
-            var backup = JObject.Parse(File.ReadAllText(mmaDbBackupFile));
-            foreach (var sid in backup["AccountSids"]?.ToObject<List<string>>() ?? new List<string>())
-                if (!Manager.AccountSids.Contains(sid))
-                    Manager.AccountSids.Add(sid);
+            var backup = JObject.Parse(File.ReadAllText(mmaDbBackupFile ?? throw new FileNotFoundException("No backup file was named.")));
+            if (mailAccount)
+            {
+                var option = OptionStore.Load<MmaAccountOption>(AccountOptionName);
+                foreach (var sid in backup["AccountSids"]?.ToObject<List<string>>() ?? new List<string>())
+                {
+                    if (!option.AnalyzedAccounts.Contains(sid))
+                        option.AnalyzedAccounts.Add(sid);
+                    if (!Manager.AccountSids.Contains(sid))
+                        Manager.AccountSids.Add(sid);
+                }
+                OptionStore.Save(AccountOptionName, option);
+            }
+            if (cardFilter)
+                await ImportCardFilters(backup["CardFilters"] as JObject ?? new JObject());
+            if (userArea)
+                foreach (var region in backup["UserAreas"]?.ToObject<List<AreaRegion>>() ?? new List<AreaRegion>())
+                    areas.SaveUserRegion(null, region.Name, region.Polygon);
             RaisePropertyChanged(DbRenewed);
-            return Task.CompletedTask;
+        }
+
+        /// <summary>Each kind's filters as new filters of the card database, under the parents that the backup names.</summary>
+        private static async Task ImportCardFilters(JObject filters)
+        {
+            var user = MessageCore.User.Current?.UserLoginID;
+            var kinds = new (string Kind, Func<string, object> Insert, Func<int, int, object> Move)[]
+            {
+                ("Tc", json => new CallTcInsertFilterProcObj { UID_PERSON = user, FILTER = json }, (id, parent) => new CallTcMoveFilterProcObj { UID_FLT = id, UID_FLT_PRT = parent }),
+                ("Tonnage", json => new CallTonnageInsertFilterProcObj { UID_PERSON = user, FILTER = json }, (id, parent) => new CallTonnageMoveFilterProcObj { UID_FLT = id, UID_FLT_PRT = parent }),
+                ("Cargo", json => new CallCargoInsertFilterProcObj { UID_PERSON = user, FILTER = json }, (id, parent) => new CallCargoMoveFilterProcObj { UID_FLT = id, UID_FLT_PRT = parent }),
+                ("TonnageRanking", json => new CallTonnageRankingInsertFilterProcObj { UID_PERSON = user, FILTER = json }, null),
+            };
+            foreach (var (kind, insert, move) in kinds)
+            {
+                var imported = (filters[kind] as JArray ?? new JArray()).OfType<JObject>().ToList();
+                var newIds = new Dictionary<int, int>();
+                foreach (var filter in imported)
+                    newIds[(int?)filter["Id"] ?? 0] = (int)(await JaldevoDb.ExecProcsync<JObject>(insert(filter.ToString(Formatting.None))))["Res"]["Id"];
+                foreach (var filter in imported.Where(f => move != null && (int?)f["ParentId"] is int parent && newIds.ContainsKey(parent)))
+                    await JaldevoDb.ExecProcAsync(move(newIds[(int?)filter["Id"] ?? 0], newIds[(int)filter["ParentId"]]));
+            }
         }
 
         /// <summary>

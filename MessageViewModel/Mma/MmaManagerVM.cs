@@ -53,6 +53,36 @@ namespace LanvaNo.ViewModel.Mma
             Manager.AccountSids.AddRange(option.AnalyzedAccounts.Distinct());
         }
 
+        /// <summary>The options' pages of the analysis' operation (AnalysisOption) and of the matching (MatchingOption).</summary>
+        public const string OperationOptionName = "MmaOperation", MatchingOptionName = "MmaMatching";
+
+        /// <summary>
+        /// The tab and the matching window are told (TonnageThreadCriteriaChanged) each time the
+        /// options' operation page is saved with another criterion for threading tonnage cards.
+        /// </summary>
+        public MmaManagerVM FollowThreadCriteria()
+        {
+            var criteria = LanvaNo.Types.Option.OptionStore.Load<LanvaNo.Types.Option.AnalysisOption>(OperationOptionName).TonnageThreadCriteria;
+            LanvaNo.Types.Option.OptionStore.Saved += (name, option) =>
+            {
+                if (name != OperationOptionName || option is not LanvaNo.Types.Option.AnalysisOption saved || saved.TonnageThreadCriteria == criteria)
+                    return;
+                criteria = saved.TonnageThreadCriteria;
+                TonnageThreadCriteriaChanged?.Invoke(this, EventArgs.Empty);
+            };
+            return this;
+        }
+
+        /// <summary>
+        /// The ranges that the matching starts from, as the options' matching page keeps them: the
+        /// DWT or quantity range in tonnes (the page's in thousands) and the date range in days.
+        /// </summary>
+        public (int DwtOrQuantityRange, int DateRange) GetMatchingRanges()
+        {
+            var option = LanvaNo.Types.Option.OptionStore.Load<LanvaNo.Types.Option.MatchingOption>(MatchingOptionName);
+            return (option.DwtOrQuantityRange * 1000, option.DateRange);
+        }
+
         /// <summary>The master analysis view model of the program.</summary>
         public static MmaManagerVM Instance => ViewModelSource.GetMasterViewModel<MmaManagerVM>();
 

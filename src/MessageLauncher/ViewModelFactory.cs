@@ -127,7 +127,7 @@ namespace MessageLauncher
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
             // Mail analysis: one view model, which the analysis page's handler finds as the master.
             LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(
-                new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService())).FollowAnalyzedAccounts());
+                new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService())).FollowAnalyzedAccounts().FollowThreadCriteria());
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);

@@ -36,25 +36,30 @@ namespace LanvaNo.Windows
                 Dispatcher.Invoke(() =>
                 {
                     var mmaControl = new MmaManagerControl();
-
-                    mmaControl.ReplyButtonClicked += MmaControl_ReplyButtonClicked;
-                    mmaControl.NewVesselButtonClicked += MmaManagerControl_NewVesselButtonClicked;
-                    mmaControl.ExportToCsvButtonClicked += MmaControl_ExportToCsvButtonClicked;
-#if MMAMANAGERCONTROL
-                    mmaControl.SaveToAddressBookButtonClicked += MmaControl_SaveToAddressBookButtonClicked;
-#endif
-                    mmaControl.ForwardButtonClicked += MmaControl_ForwardButtonClicked;
-#if MMAMANAGERCONTROL
-                    mmaControl.NewCardButtonClicked += MmaControl_NewCardButtonClicked;
-#endif
-                    mmaControl.OnShowMail += MmaControl_OnShowMail;
+                    JoinMmaControl(mmaControl);
                     TiMailAnalyzer.Content = mmaControl;
-                    mmaControl.ReplyToCardContactClicked += MmaControl_ReplyToCardContactClicked;
                     viewModel.MmaVM.PropertyChanged += MmaVM_PropertyChanged;
                 });
             }
 
             return TiMailAnalyzer.Content as MmaManagerControl;
+        }
+
+        /// <summary>The analysis control's card events to the handlers below: the tab's, and the tab's in its own window (MmaManagerWindow).</summary>
+        internal void JoinMmaControl(MmaManagerControl mmaControl)
+        {
+            mmaControl.ReplyButtonClicked += MmaControl_ReplyButtonClicked;
+            mmaControl.NewVesselButtonClicked += MmaManagerControl_NewVesselButtonClicked;
+            mmaControl.ExportToCsvButtonClicked += MmaControl_ExportToCsvButtonClicked;
+#if MMAMANAGERCONTROL
+            mmaControl.SaveToAddressBookButtonClicked += MmaControl_SaveToAddressBookButtonClicked;
+#endif
+            mmaControl.ForwardButtonClicked += MmaControl_ForwardButtonClicked;
+#if MMAMANAGERCONTROL
+            mmaControl.NewCardButtonClicked += MmaControl_NewCardButtonClicked;
+#endif
+            mmaControl.OnShowMail += MmaControl_OnShowMail;
+            mmaControl.ReplyToCardContactClicked += MmaControl_ReplyToCardContactClicked;
         }
 
         private async void MmaControl_OnShowMail(object sender, (CardMailInfo Mail, ICardItem Card) e)

@@ -2,7 +2,8 @@
 // server. It keeps its state in memory per user: a mail's text is read by plain rules into
 // tonnage, cargo and TC cards; tonnage and cargo cards are matched by DWT, quantity and dates;
 // the card database's named procedures (TC filters, TC cards) run on that state; AIS vessels are
-// those reported to it. The licence server always refuses.
+// those reported to it. The licence server always refuses; the billing server's purchase page
+// always answers unpaid.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,12 @@ namespace LanvaNo.StubServer
             {
                 handled = true;
                 Reply(context, 403, new { error = "No licence for this user." });
+                return;
+            }
+            if (route == "GET /purchase/mma")
+            {
+                handled = true;
+                ReplyText(context, 200, "text/html", "<html><body><p>The mail analysis is not paid for: this stand-in takes no payment.</p></body></html>");
                 return;
             }
             if (!route.StartsWith("POST /api/mma/"))
@@ -112,10 +119,15 @@ namespace LanvaNo.StubServer
         /// <summary>
         /// Reads the mail's subject and body: a vessel (MV and its name in capitals) with its DWT
         /// makes a tonnage card (with its build year, the port and date it opens), a quantity with
-        /// a loading port a cargo card, delivery and redelivery in a TC mail a TC card.
+        /// a loading port a cargo card, delivery and redelivery in a TC mail a TC card. A mail read
+        /// before (by its message id) gives the cards that it gave then.
         /// </summary>
         private static JObject Analyze(AnalysisState state, JObject mail)
         {
+            var earlier = JObject.FromObject(state.Cards.ToDictionary(kind => kind.Key,
+                kind => kind.Value.Where(c => mail["MessageId"] != null && (string)c["MailMessageId"] == (string)mail["MessageId"]).ToList()));
+            if (earlier.Properties().Any(kind => kind.Value.HasValues))
+                return earlier;
             var text = (string)mail["Subject"] + "\n" + (string)mail["Body"];
             var sent = (DateTime?)mail["Date"] ?? DateTime.Now;
             var result = new JObject { ["Tonnage"] = new JArray(), ["Cargo"] = new JArray(), ["Tc"] = new JArray() };
@@ -221,7 +233,7 @@ namespace LanvaNo.StubServer
         /// least its largest quantity (and at most dwtRange above it, when given); a TC fits a
         /// vessel whose DWT lies within its quantity (widened by dwtRange above); in both, the
         /// vessel's open date must lie within the laycan widened by dateRange days, where both
-        /// dates are known.
+        /// dates are known. Deleted cargo and TC cards fit none.
         /// </summary>
         private static List<JObject> Match(AnalysisState state, string type, int id, string target, int? dwtRange, int dateRange)
         {
@@ -247,8 +259,8 @@ namespace LanvaNo.StubServer
             target ??= type == "Cargo" ? "Tonnage" : "Cargo";
             return (type, target) switch
             {
-                ("Tonnage", "Cargo") => state.Cards["Cargo"].Where(c => Fits(card, c, false)).ToList(),
-                ("Tonnage", "Tc") => state.Cards["Tc"].Where(c => Fits(card, c, true)).ToList(),
+                ("Tonnage", "Cargo") => state.Cards["Cargo"].Where(c => (bool?)c["Deleted"] != true && Fits(card, c, false)).ToList(),
+                ("Tonnage", "Tc") => state.Cards["Tc"].Where(c => (bool?)c["Deleted"] != true && Fits(card, c, true)).ToList(),
                 ("Cargo", "Tonnage") => state.Cards["Tonnage"].Where(t => Fits(t, card, false)).ToList(),
                 ("Tc", "Tonnage") => state.Cards["Tonnage"].Where(t => Fits(t, card, true)).ToList(),
                 _ => throw new ArgumentException($"{type} cards are not matched with {target} cards."),

@@ -50,8 +50,11 @@ namespace LanvaNo.Tests
                 await MailService.Instance.AppendAsync(account.MailAccount, inbox, message);
             }
 
+            var told = new List<string>();
+            viewModel.PropertyChanged += (sender, e) => told.Add(e.PropertyName);
             Assert.False(await account.AppyExtensionToMmaIfLicensed(saveIfApplied: true, new List<string> { inbox }));
             Assert.Equal((account.MailAccount.Sid, 4, 0), (viewModel.Manager.AccountSids.Single(), viewModel.IncomingMessageCount, viewModel.MessageCount));
+            Assert.Contains(MmaManagerVM.AnalysisFinished, told);
 
             // Behind the licence check: the analysis reads the account's mails as it takes them.
             var results = new Dictionary<string, MmaAnalysisResult>();
@@ -179,6 +182,27 @@ namespace LanvaNo.Tests
             var initial = await Ok("getInitialData");
             Assert.Equal((account.Sid, "Refused"), ((string)initial["MailAccounts"].Single()["Sid"], (string)initial["Status"]["Code"]));
             Assert.False((bool)initial["Analysis"]["HasValue"]);
+        }
+
+        [Fact]
+        public async Task TheOptionsThreadCriterion_IsToldWhenItChanges_AndTheMatchingStartsFromTheOptionsRanges()
+        {
+            viewModel.FollowThreadCriteria();
+            var told = 0;
+            viewModel.TonnageThreadCriteriaChanged += (sender, e) => told++;
+            var options = new OptionVM(new MailVM(), null);
+            await options.Load();
+
+            options.AnalysisOption.TonnageThreadCriteria = LanvaNo.Types.Mma.TonnageThreadCriteria.VesselNameAndOpenDate;
+            await options.SaveMmaOperationOption();
+            options.AnalysisOption.CardSavingPeriod = 24;
+            await options.SaveMmaOperationOption();
+            Assert.Equal(1, told);
+
+            options.MatchingOption.DwtOrQuantityRange = 5;
+            options.MatchingOption.DateRange = 7;
+            await options.SaveMmaMatchingOption();
+            Assert.Equal((5000, 7), viewModel.GetMatchingRanges());
         }
 
         [Fact]

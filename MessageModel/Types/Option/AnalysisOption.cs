@@ -16,14 +16,13 @@ namespace LanvaNo.Types.Option
     }
 
     /// <summary>
-    /// The matching page: how far a card's DWT or quantity (1 to 12) and its dates (1 to 13) may
-    /// stray from another's, and which cards are matched.
+    /// The matching page: how far a card's DWT or quantity (1 to 12 thousand tonnes) and its dates
+    /// (1 to 13 days) may stray from another's, the ranges that the matching window starts from.
     /// </summary>
     public class MatchingOption
     {
         public int DwtOrQuantityRange { get; set; } = 3;
         public int DateRange { get; set; } = 3;
-        public int MatchingRange { get; set; }
     }
 
     /// <summary>The mail analysis account page: the mail accounts whose mails are analysed.</summary>

@@ -330,9 +330,17 @@ namespace LanvaNo.Controls.Mma
         }
 
 
+        /// <summary>Imports the chosen parts of the backup; why a file can't be read or imported is shown in a message.</summary>
         private async Task ImportMmaData(string mmaDbBackupFile, bool mailAccount, bool cardFilter, bool aisFilter, bool userArea)
         {
-            await MmaViewModel.ImportMmaData(mmaDbBackupFile, mailAccount, cardFilter, aisFilter, userArea);
+            try
+            {
+                await MmaViewModel.ImportMmaData(mmaDbBackupFile, mailAccount, cardFilter, aisFilter, userArea, ViewModelLocator.Instance.AreaManagerVM);
+            }
+            catch (Exception ex)
+            {
+                ShowHelpers.ShowError(this, ex.Message);
+            }
         }
 
         private void RegisterMmaHandler()

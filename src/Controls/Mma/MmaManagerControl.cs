@@ -22,11 +22,12 @@ namespace LanvaNo.Controls.Mma
     {
         private ApiResult OpenDwtOption(ApiParams param, IMessageHost host)
         {
-            // BeginInvoke queues the dialog and returns OK straight away. The page learns nothing
-            // about what the user did in the option dialog.
+            // BeginInvoke queues the dialog and returns OK straight away; once the dialog closes,
+            // the page is told to read its data again (the presets saved there).
             Dispatcher.CurrentDispatcher.BeginInvoke((Action)delegate
             {
                 MmaDwtOptionWindow.OpenAsDialog(host.HostWindow);
+                Emit(MmaCardController.RefreshInitialDataMessage, null);
             });
 
             return ApiResult.Success();

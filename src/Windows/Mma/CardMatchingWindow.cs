@@ -205,7 +205,7 @@ namespace LanvaNo.Windows.Mma
 
 		/// <summary>
 		/// Answers the page's ready signal by sending it the current card, covering a card set
-		/// before the page could receive messages.
+		/// before the page could receive messages, and the matching ranges of the options.
 		/// </summary>
 		private Task<ApiResult> MatchingCardReady()
 		{
@@ -216,7 +216,8 @@ namespace LanvaNo.Windows.Mma
 					CardType = cardType,
 					CardId = cardId
 				});
-			return Task.FromResult(ApiResult.Success());
+			var ranges = ViewModel.GetMatchingRanges();
+			return Task.FromResult(ApiResult.Success(new MmaMatchingCardObj { CardType = cardType, DwtOrQuantityRange = ranges.DwtOrQuantityRange, DateRange = ranges.DateRange }));
 		}
 
 		private Task<ApiResult> ToEstimator(ApiParams param)

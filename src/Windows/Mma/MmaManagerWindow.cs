@@ -24,6 +24,7 @@ namespace LanvaNo.Windows.Mma
             var control = new MmaManagerControl();
             if (dataContext != null)
                 control.DataContext = dataContext;
+            (Application.Current.MainWindow as MainWindow)?.JoinMmaControl(control);
             new MmaManagerWindow { Content = control, Owner = option.Owner, WindowStartupLocation = option.Location, Width = 1200, Height = 800 }.Show();
         }
     }

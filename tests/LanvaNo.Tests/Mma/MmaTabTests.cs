@@ -2,6 +2,12 @@ using LanvaNo.Card.Records.Tonnage;
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Mma;
+using LanvaNo.Types.Area;
+using LanvaNo.ViewModel;
+using LanvaNo.ViewModel.Area;
+using LanvaNo.ViewModel.Mail;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
 using System.Linq;
@@ -10,7 +16,7 @@ using Xunit;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>The MMA tab's card commands (MmaManagerControl.2) on the analysis, on the stand-in server.</summary>
+    /// <summary>The MMA tab's card commands (MmaManagerControl.2) and its import on the analysis, on the stand-in server.</summary>
     public class MmaTabTests : MmaPageTests
     {
         public MmaTabTests(ServerFixture server) : base(server)
@@ -32,6 +38,35 @@ namespace LanvaNo.Tests
             Assert.Equal((created, "OCEAN STAR", 58000), ((int?)saved.Id, saved.VesselName, saved.Dwt));
             Assert.Equal(("chartering", "<open-1@ship.test>"), (saved.MailAccountSid, saved.MailMessageId));
             Assert.Empty(manager.GetRecords(CardType.Cargo));
+        }
+
+        [Fact]
+        public async Task AnImport_KeepsItsAccountsThroughTheNextOptionsSave_AndAddsItsFiltersAndRegions_ABadPathThrows()
+        {
+            viewModel.FollowAnalyzedAccounts();
+            var outline = new { Points = new[] { new { Latitude = 51.0, Longitude = 3.0 }, new { Latitude = 51.0, Longitude = 5.0 }, new { Latitude = 52.5, Longitude = 4.0 } } };
+            var file = Path.Combine(Path.GetTempPath(), "lanvano-mma-backup-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(new
+            {
+                AccountSids = new[] { "acc-1", "acc-2" },
+                CardFilters = new { Tc = new object[] { new { Id = 8, Name = "Japan", ParentId = 7 }, new { Id = 7, Name = "Pacific" } }, TonnageRanking = new[] { new { Id = 3, Name = "Coal" } } },
+                UserAreas = new[] { new { Name = "Rhine mouth", Polygon = outline } },
+            }));
+            var areas = new AreaManagerVM();
+
+            await viewModel.ImportMmaData(file, true, true, false, true, areas);
+
+            // The options' page, saved next, keeps them.
+            var options = new OptionVM(new MailVM(), null);
+            await options.Load();
+            await options.SaveMmaAccountOption();
+            Assert.Equal(new[] { "acc-1", "acc-2" }, viewModel.Manager.AccountSids);
+
+            var tree = (await viewModel.GetAllTcFilters()).ToDictionary(f => f.Name);
+            Assert.Equal(tree["Pacific"].Id, tree["Japan"].ParentId);
+            Assert.Equal("Coal", (string)((JArray)(await Ok("loadTonnageRankingFilters", new { }))["filters"]).Single()["Name"]);
+            Assert.Contains((await areas.GetInitialData()).SearchItems, i => i.Type == AreaType.UserRegion && i.Name == "Rhine mouth");
+            await Assert.ThrowsAsync<FileNotFoundException>(() => viewModel.ImportMmaData(file + ".gone", true, true, true, true, areas));
         }
     }
 }

@@ -1,5 +1,9 @@
 using Jaldevo.App.Web;
+using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Mail;
 using LanvaNo.ViewModel.Mma;
+using MimeKit;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
@@ -8,11 +12,14 @@ using Xunit;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>A card's marks and deletes through MmaCardController.Run with the MMA page's requests, on the stand-in server.</summary>
-    public class ReadTests : MmaPageTests
+    /// <summary>A card's marks and deletes, and the mails that wait for the analysis, through MmaCardController.Run with the MMA page's requests, on the stand-in server (the mails on Dovecot).</summary>
+    public class ReadTests : MmaPageTests, IClassFixture<MailServersFixture>
     {
-        public ReadTests(ServerFixture server) : base(server)
+        private readonly MailServersFixture mailServers;
+
+        public ReadTests(ServerFixture server, MailServersFixture mailServers) : base(server)
         {
+            this.mailServers = mailServers;
         }
 
         [Fact]
@@ -82,13 +89,47 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task AMailThatWaitsForTheAnalysis_IsShownByItsAccountAndId()
+        public async Task TheMailsThatWaitForTheAnalysis_AreListedByAccountNewestFirst_AndShownByTheirId()
         {
-            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "<wait-1@ship.test>", AccountSid = "chartering", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan" });
+            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "<wait-1@ship.test>", AccountSid = "chartering", Subject = "MV ALPHA", Body = "MV ALPHA 40,000 DWT open Ulsan 1 Jan", Sender = "owner@ship.test", Date = new DateTime(2026, 12, 14) });
+            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "<wait-2@ship.test>", AccountSid = "chartering", Subject = "MV BETA", Date = new DateTime(2026, 12, 15) });
+            await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = "<wait-3@ship.test>", AccountSid = "operations", Subject = "MV GAMMA", Date = new DateTime(2026, 12, 16) });
 
-            var mail = await Ok("mmaUnanalyzedMail", new { AccountSid = "chartering", MailSid = "<wait-1@ship.test>" });
+            var listed = await Ok("searchUnanalyzedMails", new { AccountSid = "chartering", FetchCount = 1 });
+            Assert.Equal((2, "<wait-2@ship.test>"), ((int)listed["TotalCount"], (string)((JArray)listed["Items"]).Single()["Sid"]));
+            var older = (JArray)(await Ok("searchUnanalyzedMails", new { AccountSid = "chartering", FetchCount = 1, BeforeReceivedDate = listed["Items"][0]["ReceivedDate"] }))["Items"];
+            Assert.Equal(("MV ALPHA", "owner@ship.test"), ((string)older.Single()["Subject"], (string)older[0]["FromEmail"]));
+
+            var mail = await Ok("mmaUnanalyzedMail", new { AccountSid = "chartering", MailSid = (string)older[0]["Sid"] });
             Assert.Equal("MV ALPHA 40,000 DWT open Ulsan 1 Jan", (string)mail["Details"]);
             Assert.Null((string)(await Ok("mmaUnanalyzedMail", new { AccountSid = "operations", MailSid = "<wait-1@ship.test>" }))["Details"]);
+        }
+
+        [Fact]
+        public async Task TheInboxOfAnAccountRestoredAtStart_AndItsNewMail_WaitForTheAnalysis_EachMailOnce()
+        {
+            var account = new MailAccount();
+            mailServers.FillIn(account);
+            var inbox = (await new MailVM().AddAccountAndApplyMmaAsync(account)).GetFolder(MailFolderType.Inbox).FullName;
+            async Task Deliver(string subject)
+            {
+                var message = new MimeMessage { Subject = subject, Body = new TextPart("plain") { Text = subject + " 40,000 DWT" } };
+                message.From.Add(MailboxAddress.Parse("owner@ship.test"));
+                await MailService.Instance.AppendAsync(account, inbox, message);
+            }
+            await Deliver("MV ALPHA");
+            OptionStore.Save(MmaManagerVM.AccountOptionName, new MmaAccountOption { AnalyzedAccounts = { account.Sid } });
+
+            // The program starts again: the options restore the account, and the mail is read.
+            viewModel.FollowAnalyzedAccounts();
+            var mail = new MailVM();
+            await mail.LoadAsync();
+            Assert.Equal("MV ALPHA", viewModel.Manager.FindPendingMails(account.Sid).Single().Subject);
+
+            await Deliver("MV BETA");
+            Assert.True(await mail.MailAccounts.Single().ReceiveAsync());
+            Assert.True(await mail.MailAccounts.Single().ReceiveAsync());
+            Assert.Equal(new[] { "MV ALPHA", "MV BETA" }, viewModel.Manager.FindPendingMails(account.Sid).Select(m => m.Subject));
         }
     }
 }

@@ -361,7 +361,12 @@ namespace LanvaNo.Web.Apps.Mma
     {
         public MmaMailAccountObj() { }
 
-        public MmaMailAccountObj(string sid) => Sid = sid;
+        /// <summary>The analysis account of that id, with its address as the mail accounts hold it (none for an account they don't hold).</summary>
+        public MmaMailAccountObj(string sid)
+        {
+            Sid = sid;
+            Email = LanvaNo.Types.Mail.MailStore.Active.Accounts.FirstOrDefault(account => account.Sid == sid)?.EmailAddress;
+        }
 
         /// <summary>
         /// Required (.NET API Mail AccountSid)
