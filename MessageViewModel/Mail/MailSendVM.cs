@@ -207,8 +207,8 @@ namespace LanvaNo.ViewModel.Mail
         public async Task Reply(MessageBaseVM messageVM, bool replyAll)
         {
             var message = messageVM as MailMessageVM;
-            var original = await MailService.Instance.GetMessageAsync(message.Folder.Account.MailAccount, message.Folder.FullName, message.Sid);
-            if (!senderGiven)
+            var original = await GetOriginalAsync(messageVM);
+            if (!senderGiven && message != null)
                 Sender = SenderFor(message.Folder.Account);
             var self = Sender?.EmailAddress;
             var replyTo = original.ReplyTo.Mailboxes.Any() ? original.ReplyTo.Mailboxes : original.From.Mailboxes;
@@ -232,14 +232,19 @@ namespace LanvaNo.ViewModel.Mail
         public async Task Forward(MessageBaseVM messageVM)
         {
             var message = messageVM as MailMessageVM;
-            var original = await MailService.Instance.GetMessageAsync(message.Folder.Account.MailAccount, message.Folder.FullName, message.Sid);
-            if (!senderGiven)
+            var original = await GetOriginalAsync(messageVM);
+            if (!senderGiven && message != null)
                 Sender = SenderFor(message.Folder.Account);
             Subject = Prefixed("FW: ", original.Subject);
             ReferenceHtml = Quote(original);
             AddAttachments(await SaveAttachmentsAsync(original));
             IsModified = false;
         }
+
+        /// <summary>The original of a reply or forward: an account's message from its folder, a project's mail as the project keeps it.</summary>
+        private static Task<MimeMessage> GetOriginalAsync(MessageBaseVM messageVM) => messageVM is MailMessageVM message
+            ? MailService.Instance.GetMessageAsync(message.Folder.Account.MailAccount, message.Folder.FullName, message.Sid)
+            : ((Project.ProjectMessageVM)messageVM).GetMessageAsync();
 
         private static void Add(ICollection<MailAddress> list, IEnumerable<MailboxAddress> mailboxes, string except)
         {

@@ -20,7 +20,15 @@ namespace LanvaNo.ViewModel.Project
         public ProjectItemVM(ProjectItem projectItem)
         {
             ProjectItem = projectItem;
-            projectItem.PropertyChanged += (sender, e) => RaisePropertyChanged(e.PropertyName);
+            projectItem.PropertyChanged += (sender, e) =>
+            {
+                RaisePropertyChanged(e.PropertyName);
+                if (e.PropertyName == nameof(SharingStatus))
+                {
+                    RaisePropertyChanged(nameof(IsInvited));
+                    RaisePropertyChanged(nameof(IsReceived));
+                }
+            };
             foreach (var mail in projectItem.Mails)
                 MessageList.Add(new ProjectMessageVM(this, mail));
         }
@@ -59,6 +67,17 @@ namespace LanvaNo.ViewModel.Project
 
         /// <summary>The signed-in user may change the project: it is his own.</summary>
         public bool CanEdit => ProjectItem.OwnerId == null;
+
+        /// <summary>The project is offered to the user, who has not accepted or refused it yet.</summary>
+        public bool IsInvited => ProjectItem.Sharing == SharingStatus.Invited;
+
+        /// <summary>The project is shared with the user by its owner; he may leave it.</summary>
+        public bool IsReceived => ProjectItem.Sharing == SharingStatus.Receiver;
+
+        private bool isOwnerOffered;
+
+        /// <summary>The project's owner offers it to the user, who has not answered yet.</summary>
+        public bool IsOwnerOffered { get => isOwnerOffered; set => SetProperty(ref isOwnerOffered, value); }
 
         /// <summary>
         /// The name of the user in the project's share list with the given id (compared ignoring
@@ -110,11 +129,23 @@ namespace LanvaNo.ViewModel.Project
             }
         }
 
-        /// <summary>Sends the owner's copy of a shared project to the server, for the users it is shared with.</summary>
+        /// <summary>
+        /// Sends the owner's copy of a shared project to the server, for the users it is shared
+        /// with, and then each of its mails that the server has not had yet (as the project's copy
+        /// or the owner's account keeps it), for them to read.
+        /// </summary>
         internal async Task PublishAsync()
         {
-            if (ProjectItem.Sharing == SharingStatus.Sender)
-                await WebClient.GetInstance().PostAsync<JObject>("api/projects/share", new { projectId = ProjectItem.ProjectItemId, project = ProjectItem });
+            if (ProjectItem.Sharing != SharingStatus.Sender)
+                return;
+            var answer = await WebClient.GetInstance().PostAsync<JObject>("api/projects/share", new { projectId = ProjectItem.ProjectItemId, project = ProjectItem });
+            var missing = answer["missing"]?.Values<string>().ToList() ?? new List<string>();
+            foreach (var message in MessageList.Where(m => missing.Contains(m.Model.ProjectMessageId)).ToList())
+            {
+                using var content = new System.IO.MemoryStream();
+                await (await message.GetMessageAsync()).WriteToAsync(content);
+                await WebClient.GetInstance().PostAsync<JObject>("api/projects/mails/upload", new { projectId = ProjectItem.ProjectItemId, messageId = message.Model.ProjectMessageId, content = Convert.ToBase64String(content.ToArray()) });
+            }
         }
     }
 }

@@ -70,12 +70,16 @@ namespace LanvaNo.ViewModel.Project
                 mail.MessageId = copy.MessageId;
                 copies[mail] = copy;
             }
+            // The copies are written first: a shared project sends them on to the server as it adds them.
             var store = target.ProjectVM.Store;
-            foreach (var added in await target.ProjectVM.AddMailsAsync(target, copies.Keys))
+            foreach (var (mail, copy) in copies)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(store.MailPath(added.Model)));
-                await copies[added.Model].WriteToAsync(store.MailPath(added.Model));
+                Directory.CreateDirectory(Path.GetDirectoryName(store.MailPath(mail)));
+                await copy.WriteToAsync(store.MailPath(mail));
             }
+            var added = await target.ProjectVM.AddMailsAsync(target, copies.Keys);
+            foreach (var mail in copies.Keys.Where(mail => added.All(message => message.Model != mail)))
+                File.Delete(store.MailPath(mail));
             if (move)
                 foreach (var message in list)
                     await message.DeleteAsync();

@@ -51,7 +51,7 @@ namespace LanvaNo.ViewModel.Project
         /// </summary>
         public override async Task LoadMailBodyAsync(string charsetName = null)
         {
-            var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
+            var copy = await CopyAsync();
             if (System.IO.File.Exists(copy))
             {
                 var kept = new EmlFile.EmlFileVM(copy);
@@ -59,7 +59,7 @@ namespace LanvaNo.ViewModel.Project
                 mailBody = kept.MailBody;
                 return;
             }
-            var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
+            var account = Account;
             if (account == null)
             {
                 mailBody = new MailMessageBody { From = Model.Sender, Subject = Model.Subject, Html = "", IsHtml = false };
@@ -80,14 +80,54 @@ namespace LanvaNo.ViewModel.Project
         /// <summary>The mail as the project's copy or its account keeps it (view source); empty for a mail in neither.</summary>
         public async Task<string> GetSourceAsync()
         {
-            var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
+            var copy = await CopyAsync();
             if (System.IO.File.Exists(copy))
                 return await System.IO.File.ReadAllTextAsync(copy);
-            var account = MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
+            var account = Account;
             if (account == null)
                 return string.Empty;
             var message = await MailService.Instance.GetMessageAsync(account, Model.FolderName, Model.Uid.ToString());
             return message.ToString();
+        }
+
+        /// <summary>
+        /// The whole mail, as the project's copy or its account keeps it (a reply or forward quotes
+        /// it); for a mail in neither, what the project keeps of it.
+        /// </summary>
+        public async Task<MimeMessage> GetMessageAsync()
+        {
+            var copy = await CopyAsync();
+            if (System.IO.File.Exists(copy))
+                return await MimeMessage.LoadAsync(copy);
+            var account = Account;
+            if (account != null)
+                return await MailService.Instance.GetMessageAsync(account, Model.FolderName, Model.Uid.ToString());
+            var kept = new MimeMessage { Subject = Model.Subject, Date = Model.Date };
+            if (MailboxAddress.TryParse(Model.Sender ?? "", out var sender))
+                kept.From.Add(sender);
+            return kept;
+        }
+
+        /// <summary>The account of the user's that holds the mail; null when none does.</summary>
+        private MailAccount Account => MailStore.Active.Accounts.FirstOrDefault(a => a.Sid == Model.AccountId);
+
+        /// <summary>
+        /// Where the project keeps its copy of the mail. A shared project's mail that no account of
+        /// the user holds is read from the server (the owner's client sent it there when the
+        /// project was shared, <see cref="ProjectItemVM.PublishAsync"/>) and kept as the copy.
+        /// </summary>
+        private async Task<string> CopyAsync()
+        {
+            var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
+            if (System.IO.File.Exists(copy) || Account != null || ProjectItemVM.Item.Sharing == SharingStatus.None)
+                return copy;
+            var content = await WebClient.GetInstance().PostAsync<string>("api/projects/mails", new { projectId = ProjectItemVM.Item.ProjectItemId, messageId = Model.ProjectMessageId });
+            if (content != null)
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+                await System.IO.File.WriteAllBytesAsync(copy, System.Convert.FromBase64String(content));
+            }
+            return copy;
         }
 
         /// <summary>Marks the mail read or unread; the users of a shared project see it in its activity.</summary>

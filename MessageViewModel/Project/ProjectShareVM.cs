@@ -113,7 +113,11 @@ namespace LanvaNo.ViewModel.Project
             await projectVM.LoadSharedAsync();
         }
 
-        public Task AutoRejectChangingProjectOwner() => Post<JObject>("owner/reject");
+        public async Task AutoRejectChangingProjectOwner()
+        {
+            await Post<JObject>("owner/reject");
+            projectItemVM.IsOwnerOffered = false;
+        }
 
         public Task AutoReject() => RejectShare();
 

@@ -89,7 +89,7 @@ namespace LanvaNo.ViewModel.Project
                 // An invited user sees the project's mails once he accepts it (AcceptShare).
                 if (project.Sharing == SharingStatus.Invited)
                     project.Mails.Clear();
-                AddNode(ProjectFolderVM, new ProjectItemVM(this, project));
+                AddNode(ProjectFolderVM, new ProjectItemVM(this, project) { IsOwnerOffered = (bool?)share["ownerOffer"] == true });
             }
         }
 
@@ -117,10 +117,12 @@ namespace LanvaNo.ViewModel.Project
                 RemoveNode(child);
         }
 
-        /// <summary>Renames a folder or one of the user's own projects; a blank name is refused.</summary>
+        /// <summary>Renames a folder or one of the user's own projects; a blank name, or a project shared with him, is refused.</summary>
         public async Task RenameAsync(ProjectTreeBaseVM node, string name)
         {
             CheckName(name);
+            if (node is ProjectItemVM { CanEdit: false })
+                throw new InputInvalidException("Only the project's owner can rename it.");
             if (node is ProjectFolderVM folder)
             {
                 folder.ProjectFolder.Name = name;
@@ -159,6 +161,8 @@ namespace LanvaNo.ViewModel.Project
                     await WebClient.GetInstance().PostAsync<JObject>("api/projects/stop", new { projectId = item.Item.ProjectItemId });
                 else if (item.Item.Sharing == SharingStatus.Receiver)
                     await WebClient.GetInstance().PostAsync<JObject>("api/projects/leave", new { projectId = item.Item.ProjectItemId });
+                else if (item.Item.Sharing == SharingStatus.Invited)
+                    await WebClient.GetInstance().PostAsync<JObject>("api/projects/reject", new { projectId = item.Item.ProjectItemId });
                 Store.Projects.Remove(item.Item);
             }
             foreach (var folder in Descendants(node).OfType<ProjectFolderVM>())

@@ -1,7 +1,8 @@
 // Stand-in for the back-end server's project services: a project's comments, its sharing with
 // other users (invited, accepted, refused, let go, left) and what the users did with its mails.
 // A project is known to the server from its owner's first request about it; the owner's copy
-// (name and mails) is kept while it is shared, so that the users it is shared with see it.
+// (name and mails) is kept while it is shared, with the content of each mail as the owner's
+// client sends it, so that the users it is shared with see it and read its mails.
 // Everything is kept in memory.
 using Newtonsoft.Json.Linq;
 using System;
@@ -24,6 +25,8 @@ namespace LanvaNo.StubServer
             public string OwnerOffer;
             public string ShareUrl;
             public JObject Project;
+            /// <summary>Per mail of the project (its ProjectMessageId), the whole mail (MIME, base64) as the owner's client sent it.</summary>
+            public readonly Dictionary<string, string> Mails = new Dictionary<string, string>();
             public readonly Dictionary<string, (string State, bool Message)> Members = new Dictionary<string, (string, bool)>();
             public long LastCommentId;
             public readonly SortedDictionary<long, JObject> Comments = new SortedDictionary<long, JObject>();
@@ -51,11 +54,12 @@ namespace LanvaNo.StubServer
             if (action == "shared")
             {
                 // The shared projects that the user is invited to or takes part in,
+                // with whether their owner offers him the project,
                 var offered = projects.Values.Where(p => p.Shared && p.Members.TryGetValue(user, out var m) && (m.State == "Wait" || m.State == "Active"))
-                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = p.Members[user].State }).ToList();
+                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = p.Members[user].State, ownerOffer = p.OwnerOffer == user }).ToList();
                 // And those handed over to him, which he keeps as his own.
                 offered.AddRange(projects.Values.Where(p => p.Shared && p.Transferred && p.Owner == user)
-                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = "Owner" }));
+                    .Select(p => new { project = p.Project, ownerId = p.Owner, state = "Owner", ownerOffer = false }));
                 Reply(context, 200, offered);
                 return;
             }
@@ -89,6 +93,7 @@ namespace LanvaNo.StubServer
                     case "invite":
                     case "unshare":
                     case "owner":
+                    case "mails/upload":
                         if (!isOwner)
                         {
                             Reply(context, 403, new { error = "Only the project's owner can do that." });
@@ -97,12 +102,18 @@ namespace LanvaNo.StubServer
                         ServeShareByOwner(context, action, project, body);
                         return;
                     case "accept":
-                        project.Members[user] = ("Active", false);
+                    case "reject":
+                        // Only the user it is offered to (invited, not yet answered) accepts or refuses it.
+                        if (isOwner || project.Members[user].State != "Wait")
+                        {
+                            Reply(context, 403, new { error = "The project is not offered to you." });
+                            return;
+                        }
+                        project.Members[user] = (action == "accept" ? "Active" : "Reject", false);
+                        if (action == "reject")
+                            break;
                         Reply(context, 200, new { project = project.Project, ownerId = project.Owner });
                         return;
-                    case "reject":
-                        project.Members[user] = ("Reject", false);
-                        break;
                     case "owner/accept":
                     case "owner/reject":
                         if (project.OwnerOffer != user)
@@ -120,8 +131,16 @@ namespace LanvaNo.StubServer
                         project.Transferred = true;
                         break;
                     case "leave":
+                        if (isOwner)
+                        {
+                            Reply(context, 403, new { error = "The owner can't leave his project; he stops sharing it." });
+                            return;
+                        }
                         project.Members[user] = ("Cancel", false);
                         break;
+                    case "mails":
+                        Reply(context, 200, project.Mails.TryGetValue((string)body["messageId"] ?? "", out var mail) ? mail : null);
+                        return;
                     case "users":
                         var users = new List<object> { new { id = project.Owner, name = project.Owner, isOwner = true, userState = "Active" } };
                         users.AddRange(project.Members.Select(m => new { id = m.Key, name = m.Key, isOwner = false, userState = m.Value.State, shareEndMessage = m.Value.Message }));
@@ -201,10 +220,15 @@ namespace LanvaNo.StubServer
             switch (action)
             {
                 case "share":
-                    // Starts the share, or brings the shared copy up to date.
+                    // Starts the share, or brings the shared copy up to date; answers the mails whose content it lacks.
                     project.Project = (JObject)body["project"];
                     project.ShareUrl ??= prefix + "projects/" + Guid.NewGuid().ToString("N");
                     project.Shared = true;
+                    var missing = (project.Project["Mails"] ?? new JArray()).Select(m => (string)m["ProjectMessageId"]).Where(id => !project.Mails.ContainsKey(id));
+                    Reply(context, 200, new { shareUrl = project.ShareUrl, missing });
+                    return;
+                case "mails/upload":
+                    project.Mails[(string)body["messageId"]] = (string)body["content"];
                     break;
                 case "link":
                     project.ShareUrl = prefix + "projects/" + Guid.NewGuid().ToString("N");

@@ -211,6 +211,62 @@ namespace LanvaNo.Tests
             Assert.Empty(partnerVM.ProjectItemVMs);
         }
 
+        /// <summary>Only the invited user accepts or refuses a shared project, and only a user it is shared with leaves it: its owner is refused and keeps it.</summary>
+        [Fact]
+        public async Task ShareAnswers_AreTheInvitedUsersOnly()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var project = await NewProject(vm, "Clinker");
+            var share = vm.ProjectShareVM;
+            share.Initialize(project);
+            await Assert.ThrowsAsync<WebClientException>(() => share.AcceptShare(project));
+            await share.ShareStart();
+            await Assert.ThrowsAsync<WebClientException>(() => share.AcceptShare(project));
+            await Assert.ThrowsAsync<WebClientException>(() => share.RejectShare());
+            await Assert.ThrowsAsync<WebClientException>(() => share.LeaveShare());
+            Assert.Equal((SharingStatus.Sender, project), (project.Item.Sharing, Assert.Single(vm.ProjectItemVMs)));
+            await share.Refresh();
+            Assert.Equal(owner, Assert.Single(share.SharedUsers).Id);
+
+            var (partner, partnerVM) = await SignInAsNewUser();
+            await SignInAs(owner);
+            await share.Invite(new() { partner });
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            var offered = Assert.Single(partnerVM.ProjectItemVMs);
+            Assert.Equal((true, false), (offered.IsInvited, offered.IsReceived));
+            await partnerVM.ShareAgent.AcceptShare(offered);
+            Assert.Equal((false, true), (offered.IsInvited, offered.IsReceived));
+            partnerVM.ShareAgent.Initialize(offered);
+            await Assert.ThrowsAsync<WebClientException>(() => partnerVM.ShareAgent.RejectShare());
+        }
+
+        /// <summary>A project shared with the user is not his to rename; deleting one, accepted or only offered, lasts past the next load.</summary>
+        [Fact]
+        public async Task ProjectsSharedWithTheUser_AreNotRenamed_AndStayDeleted()
+        {
+            var (owner, vm) = await SignInAsNewUser();
+            var (partner, partnerVM) = await SignInAsNewUser();
+            await SignInAs(owner);
+            foreach (var name in new[] { "Accepted", "Offered" })
+            {
+                vm.ProjectShareVM.Initialize(await NewProject(vm, name));
+                await vm.ProjectShareVM.ShareStart();
+                await vm.ProjectShareVM.Invite(new() { partner });
+            }
+            await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
+            var accepted = partnerVM.ProjectItemVMs.Single(p => p.Name == "Accepted");
+            await partnerVM.ShareAgent.AcceptShare(accepted);
+
+            await Assert.ThrowsAsync<InputInvalidException>(() => partnerVM.RenameAsync(accepted, "Mine"));
+            foreach (var project in partnerVM.ProjectItemVMs.ToList())
+                await partnerVM.DeleteAsync(project);
+            await partnerVM.LoadSharedAsync();
+
+            Assert.Empty(partnerVM.ProjectItemVMs);
+        }
+
         [Fact]
         public async Task SharedProject_HandedOverToAnActiveUser_IsHisOwn()
         {
@@ -233,11 +289,14 @@ namespace LanvaNo.Tests
             await share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner));
             Assert.Single(vm.Store.Projects);
 
-            // The owner's offer: the heir refuses it once (it is then gone), then accepts a new one.
+            // The owner's offer, shown to the heir: he refuses it once (it is then gone), then accepts a new one.
             await SignInAs(partner);
+            await partnerVM.LoadSharedAsync();
             var heirShare = partnerVM.ShareAgent;
             heirShare.Initialize(Assert.Single(partnerVM.ProjectItemVMs));
+            Assert.True(heirShare.ProjectItemVM.IsOwnerOffered);
             await heirShare.AutoRejectChangingProjectOwner();
+            Assert.False(heirShare.ProjectItemVM.IsOwnerOffered);
             await Assert.ThrowsAsync<WebClientException>(() => heirShare.AutoAcceptChangingProjectOwner());
             await SignInAs(owner);
             await share.ChangeSharedUserState(share.SharedUsers.Single(u => u.Id == partner));
@@ -332,6 +391,7 @@ namespace LanvaNo.Tests
     using LanvaNo.Core;
     using LanvaNo.ViewModel.Mail;
     using MimeKit;
+    using System.Collections.Generic;
 
     /// <summary>Mails of an account put into a project as the new project and copy windows do.</summary>
     public class ProjectMailTests : IClassFixture<MailServersFixture>, IClassFixture<ServerFixture>
@@ -408,6 +468,37 @@ namespace LanvaNo.Tests
                 await kept.LoadMailBody(false);
                 Assert.Equal(("Open 20 Dec", files), (kept.MailBody.Html.Trim(), kept.MailBody.Attachments.Count));
             }
+        }
+
+        /// <summary>A user of a shared project, with no account of the mail's, reads it (its Q88 too), replies to it and forwards it.</summary>
+        [Fact]
+        public async Task MailOfASharedProject_IsReadRepliedToAndForwardedByItsUser()
+        {
+            var (_, folder, vm) = await FolderWithMails("Q88 Ocean Star");
+            var project = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Ocean Star", null));
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, project, await folder.GetMessagesAsync(), false, true);
+            vm.ProjectShareVM.Initialize(project);
+            await vm.ProjectShareVM.ShareStart();
+            await ProjectTask.PostSyncAdd(project, ProjectTask.ProjectSyncType.Share);
+            var partner = "broker-" + Guid.NewGuid().ToString("N");
+            await vm.ProjectShareVM.Invite(new() { partner });
+            server.NewProfile();
+            await server.AuthManager.SignInAsync(partner, "secret");
+            var partnerVM = new ProjectVM();
+            await partnerVM.LoadAsync();
+            await partnerVM.ShareAgent.AcceptShare(Assert.Single(partnerVM.ProjectItemVMs));
+
+            var mail = Assert.Single(Assert.Single(partnerVM.ProjectItemVMs).MessageList);
+            await mail.LoadMailBody(false);
+            var reply = new MailSendVM(new List<MailAccountVM>(), null);
+            await reply.Reply(mail, true);
+            var forward = new MailSendVM(new List<MailAccountVM>(), null);
+            await forward.Forward(mail);
+
+            Assert.Equal(("Open 20 Dec", "q88.pdf"), (mail.MailBody.Html.Trim(), Assert.Single(mail.MailBody.Attachments).Name));
+            Assert.Equal(("owner@ship.test", "RE: Q88 Ocean Star"), (Assert.Single(reply.MailTo).Email, reply.Subject));
+            Assert.Contains("Open 20 Dec", reply.ReferenceHtml);
+            Assert.Equal(("FW: Q88 Ocean Star", "q88.pdf"), (forward.Subject, Path.GetFileName(Assert.Single(forward.Attachments))));
         }
     }
 }

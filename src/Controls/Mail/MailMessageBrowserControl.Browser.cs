@@ -302,12 +302,12 @@ namespace LanvaNo.Controls.Mail
             {
                 Id = threadContext,
                 MessageType = messageVM.GetType().Name,
-                Subject = mail?.Subject,
-                From = mail?.From,
+                Subject = messageVM.Subject,
+                From = mail?.From ?? body?.From,
                 FromDetail = ConvertToMessageMailFrom(this, messageVM),
                 To = mail?.To,
                 Cc = mail?.Cc,
-                Date = mail?.ReceivedDate?.ToString("yyyy-MM-dd HH:mm"),
+                Date = (mail?.ReceivedDate ?? (messageVM as LanvaNo.ViewModel.Project.ProjectMessageVM)?.Model.Date)?.ToString("yyyy-MM-dd HH:mm"),
                 Starred = mail?.Flagged ?? false,
                 HasRead = mail?.IsRead ?? true,
                 HasAttachments = body?.Attachments.Count > 0,
@@ -359,7 +359,9 @@ namespace LanvaNo.Controls.Mail
         private static MessageFromResponseObj ConvertToMessageMailFrom(MailMessageBrowserControl control, MessageBaseVM messageVM)
         {
             var mail = messageVM as MailMessageVM;
-            var from = mail?.Message?.From.Mailboxes.FirstOrDefault();
+            // A project's mail has its sender in the body it was read with.
+            var from = mail != null ? mail.Message?.From.Mailboxes.FirstOrDefault()
+                : MimeKit.InternetAddressList.TryParse(messageVM.MailBody?.From ?? "", out var list) ? list.Mailboxes.FirstOrDefault() : null;
             return new MessageFromResponseObj
             {
                 DisplayName = from?.Name ?? mail?.MailHeader.From?.DisplayName,

@@ -25,7 +25,8 @@ namespace LanvaNo.Controls.Project
     public partial class ProjectItemControl : UserControl
     {
         [SuppressMessage("", "CA2211:필드가 상수가 아니면 비공개 정적 필드로 만듭니다.")]
-        public static DependencyProperty ProjectItemVMProperty = DependencyProperty.Register(nameof(ProjectItemVM), typeof(ProjectItemVM), typeof(ProjectItemControl));
+        public static DependencyProperty ProjectItemVMProperty = DependencyProperty.Register(nameof(ProjectItemVM), typeof(ProjectItemVM), typeof(ProjectItemControl)
+            ,new PropertyMetadata(ProjectItemVMChanged));
 
         public static DependencyProperty RegistrySuffixProperty = DependencyProperty.Register(nameof(RegistrySuffix), typeof(string), typeof(ProjectItemControl));
 

@@ -193,6 +193,16 @@ namespace LanvaNo.Controls.Project
             }
         }
 
+        /// <summary>
+        /// A project picked: its comments are read for the list at once (the list's scrolling reads
+        /// them only when it scrolls, which an empty list before it need not do).
+        /// </summary>
+        private static async void ProjectItemVMChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue is ProjectItemVM projectItemVM)
+                await projectItemVM.LoadOldComments(0, 0, 0);
+        }
+
         private void GsComment_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
             // Ayraç taşıma işlemi bitirilir.

@@ -123,12 +123,12 @@ namespace LanvaNo.Controls.Project
         public void BindingColumns(double actualWidth) =>
             SetWideMode((actualWidth > 0 ? actualWidth : TvTableView.ActualWidth) >= (ShowOwner ? MinWideModeWidthWithOwner : MinWideModeWidth));
 
-        /// <summary>The labels that the project's mails carry, each to put on the selected mails.</summary>
+        /// <summary>The user's labels (as the mail tab offers them), each to put on the selected mails.</summary>
         private void UpdateApplyLabelMenu()
         {
             bsiApplyLabel.Items.Clear();
             bsiApplyLabel.Items.Add(bbiNewLabel);
-            PopulateLabelMenu(bsiApplyLabel, DistinctLabels(MessageList ?? Enumerable.Empty<ProjectMessageVM>()), ApplyLabelButtonItemClick);
+            PopulateLabelMenu(bsiApplyLabel, Types.Mail.MailStore.Active.Labels.ToList(), ApplyLabelButtonItemClick);
         }
 
         /// <summary>The labels that the selected mails carry, each to take off them.</summary>

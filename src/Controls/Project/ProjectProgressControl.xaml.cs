@@ -135,9 +135,8 @@ namespace LanvaNo.Controls.Project
         }
 
         /// <summary>
-        /// Maps a time onto the 0–100 scale of a 100‑pixel bar, measured from the planned start;
-        /// e.g. 3 days into a 10‑day plan gives 30. Results outside the range are clamped, and if
-        /// the end equals the planned start the division is by zero days.
+        /// Maps a time onto the 0–100 scale of a 100‑pixel bar, measured from the plan's start;
+        /// e.g. 3 days into a 10‑day plan gives 30. Results outside the range are clamped.
         /// </summary>
         private double GetProgressPercent(DateTime startUtcDateTime, DateTime endUtcDateTime)
         {
@@ -145,15 +144,18 @@ namespace LanvaNo.Controls.Project
 
             // Only whole units are produced, so the segment widths and the label agree with each
             // other.
-            var span = (endUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays;
+            var span = (endUtcDateTime - this.PlanStart.ToUtcIfEmpty()).TotalDays;
             // A plan that ends where it starts has no span: a time at or past its end is all of it.
             if (span <= 0)
             {
                 return startUtcDateTime >= endUtcDateTime ? px : 0;
             }
-            var pos = Math.Round((px * (startUtcDateTime - this.ProjectItem.PlanStartDateTime.ToUtcIfEmpty()).TotalDays) / span);
+            var pos = Math.Round((px * (startUtcDateTime - this.PlanStart.ToUtcIfEmpty()).TotalDays) / span);
             return Math.Max(0, Math.Min(px, pos));
         }
+
+        /// <summary>The plan runs from its planned start, or else (no editor sets one) from when the project was made.</summary>
+        private DateTime? PlanStart => this.ProjectItem.PlanStartDateTime ?? this.ProjectItem.CreatedDate;
     
         /// <summary>Not started yet: the bar shows how much of the planned time has gone.</summary>
         private void SetPlanProgress()
@@ -182,7 +184,7 @@ namespace LanvaNo.Controls.Project
 
         private void SetTimeLabels(DateTime? markUtcDateTime)
         {
-            this.lblStartTime.Text = this.ProjectItem.PlanStartDateTime?.ToString("d") ?? "";
+            this.lblStartTime.Text = this.PlanStart?.ToString("d") ?? "";
             this.lblEndTime.Text = this.ProjectItem.PlanEndDateTime?.ToString("d") ?? "";
             this.lblMarkTime.Text = markUtcDateTime?.ToLocalTime().ToString("d") ?? "";
         }

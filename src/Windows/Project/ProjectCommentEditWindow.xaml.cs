@@ -150,9 +150,8 @@ namespace LanvaNo.Windows.Project
         }
 
         /// <summary>
-        /// The editor text is read before the splash is shown. The finally hides the splash again
-        /// even when the empty-comment check throws, and that exception leaves this async void
-        /// handler.
+        /// The editor text is read before the splash is shown. An empty comment is told to the
+        /// user and nothing is saved; the finally hides the splash again.
         /// </summary>
         private async void SbSave_Click(object sender, RoutedEventArgs e)
         {
@@ -164,7 +163,10 @@ namespace LanvaNo.Windows.Project
                 // A comment must have either plain text or at least one attachment. HTML with no
                 // visible text counts as empty.
                 if (!Comment.Attachments.Any() && string.IsNullOrEmpty(Comment.PlainText))
-                    throw new Exception(Resource.Msg_Project_Comment_No_Text);
+                {
+                    new InputInvalidException(Resource.Msg_Project_Comment_No_Text).MsgBox();
+                    return;
+                }
 
                 // With a target message the comment is saved against that message, otherwise
                 // against the project item. The add and remove lists are sent as the change set of

@@ -40,7 +40,7 @@ namespace DevExpress.Xpf.Grid
         public static new readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register(
             nameof(SelectionMode), typeof(MultiSelectMode), typeof(DataControlBase),
             new PropertyMetadata(MultiSelectMode.None, (d, e) =>
-                ((DataGrid)d).SelectionMode = (MultiSelectMode)e.NewValue == MultiSelectMode.MultipleRow ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single));
+                ((DataGrid)d).SelectionMode = (MultiSelectMode)e.NewValue == MultiSelectMode.None ? DataGridSelectionMode.Single : DataGridSelectionMode.Extended));
 
         public static new readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register(
             nameof(AutoGenerateColumns), typeof(AutoGenerateColumnsMode), typeof(DataControlBase),
