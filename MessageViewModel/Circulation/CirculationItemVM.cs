@@ -15,7 +15,6 @@ namespace LanvaNo.ViewModel.Circulation
     {
         private readonly CirculationFolderVM folderVM;
         private CirculationMemberVM selectedMemberItem;
-        private CirculationMessageVM selectedCirculationMessageVM;
         private bool isAutoReceiveMail;
 
         public CirculationItemVM(CirculationFolderVM folderVM, Types.Circulation.Circulation circulation)
@@ -38,9 +37,6 @@ namespace LanvaNo.ViewModel.Circulation
 
         public CirculationMemberVM SelectedMemberItem { get => selectedMemberItem; private set => SetProperty(ref selectedMemberItem, value); }
 
-        /// <summary>The last mail sent to the selected member, or null when none went out.</summary>
-        public CirculationMessageVM SelectedCirculationMessageVM { get => selectedCirculationMessageVM; private set => SetProperty(ref selectedCirculationMessageVM, value); }
-
         public bool IsAutoReceiveMail { get => isAutoReceiveMail; set => SetProperty(ref isAutoReceiveMail, value); }
 
         public ObservableCollection<CirculationProjectData> ProjectDatas { get; } = new ObservableCollection<CirculationProjectData>();
@@ -61,16 +57,6 @@ namespace LanvaNo.ViewModel.Circulation
             Manager.SaveCirculation(Circulation);
         }
 
-        public void RemoveMembers(IEnumerable<CirculationMemberVM> members)
-        {
-            foreach (var member in members.ToList())
-            {
-                Circulation.Members.Remove(member.Member);
-                Members.Remove(member);
-            }
-            Manager.SaveCirculation(Circulation);
-        }
-
         /// <summary>Moves the member at one position of the order to another.</summary>
         public Task SetMemberOrderNoAsync(int fromIndex, int toIndex)
         {
@@ -85,8 +71,6 @@ namespace LanvaNo.ViewModel.Circulation
         public Task SetCurrentCirculationMemberAsync(CirculationMemberVM member)
         {
             SelectedMemberItem = member;
-            var sent = member == null ? null : Circulation.History.LastOrDefault(h => h.Email == member.UserMail);
-            SelectedCirculationMessageVM = sent == null ? null : new CirculationMessageVM(Circulation, sent);
             MemberSelected?.Invoke(this, EventArgs.Empty);
             return Task.CompletedTask;
         }

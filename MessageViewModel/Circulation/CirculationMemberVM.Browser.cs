@@ -12,8 +12,6 @@ namespace LanvaNo.ViewModel.Circulation
         /// <summary>How many of the member's mails there are.</summary>
         public int MessageRowId => MessageList.Count;
 
-        public string Email => UserMail;
-
         /// <summary>Adds up to count more of the member's mails (sent to him, and his replies from the mail server) to the list, each round's mail before his replies to it.</summary>
         public async Task FetchRows(int count)
         {

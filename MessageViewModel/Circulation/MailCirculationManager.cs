@@ -17,9 +17,9 @@ namespace LanvaNo.ViewModel.Bridge
 
         public Func<Types.Circulation.Circulation, Task<List<MailMessageHeader>>> ReplyPath { get; set; }
 
-        /// <summary>The members' replies to the circulation, the oldest first.</summary>
+        /// <summary>The members' replies to the circulation, the oldest first; none while its "Receive replies" switch is off.</summary>
         public async Task<List<MailMessageHeader>> GetRepliesAsync(Types.Circulation.Circulation circulation)
-            => ReplyPath == null ? new List<MailMessageHeader>() : await ReplyPath(circulation);
+            => ReplyPath == null || !circulation.IsAutoReceiveMail ? new List<MailMessageHeader>() : await ReplyPath(circulation);
 
         public Task SendAsync(CirculationMail mail)
         {

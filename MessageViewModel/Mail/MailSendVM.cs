@@ -397,10 +397,7 @@ namespace LanvaNo.ViewModel.Mail
                 var sent = SenderAccount.GetFolder(MailFolderType.Sent);
                 if (sent != null)
                     await MailService.Instance.AppendAsync(SenderAccount.MailAccount, sent.FullName, message);
-                var drafts = SenderAccount.GetFolder(MailFolderType.Drafts);
-                if (DraftSid != null && drafts != null)
-                    await MailService.Instance.DeleteMessagesAsync(SenderAccount.MailAccount, drafts.FullName, new[] { DraftSid });
-                DraftSid = null;
+                await DeleteDraftAsync();
                 MarkCardsSent();
                 IsModified = false;
             }
@@ -408,6 +405,15 @@ namespace LanvaNo.ViewModel.Mail
             {
                 IsSending = false;
             }
+        }
+
+        /// <summary>Takes the mail's saved draft out of the account's Drafts folder, once the mail went out.</summary>
+        public async Task DeleteDraftAsync()
+        {
+            var drafts = SenderAccount?.GetFolder(MailFolderType.Drafts);
+            if (DraftSid != null && drafts != null)
+                await MailService.Instance.DeleteMessagesAsync(SenderAccount.MailAccount, drafts.FullName, new[] { DraftSid });
+            DraftSid = null;
         }
 
         #endregion

@@ -30,7 +30,9 @@ namespace LanvaNo.Windows
             tab.ColumnDefinitions.Add(new ColumnDefinition());
             var control = new CirculationControl();
             Grid.SetColumn(control, 1);
-            tab.Children.Add(new CirculationTreeControl());
+            var tree = new CirculationTreeControl();
+            tree.FocusedRowChanged += control.SetCirculationDocumentList;
+            tab.Children.Add(tree);
             tab.Children.Add(control);
             return tab;
         }

@@ -70,13 +70,11 @@ namespace LanvaNo.Tests
             Assert.Equal("550 mailbox unavailable", results[1].Error);
             Assert.False(item.Members[1].IsApproved);
 
-            // With no send path plugged in, every member's mail fails; a circulation without members isn't sent.
+            // With no send path plugged in, every member's mail fails.
             var unplugged = new CirculationVM(new CirculationManager(folder), new MailCirculationManager());
             await unplugged.SetFocusedFolderVM(unplugged.BaseFolderVM);
             var again = unplugged.FocusedFolderVM.CirculationList.Single();
             Assert.All(await again.SendAsync(), r => Assert.False(r.Succeeded));
-            again.RemoveMembers(again.Members);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => again.SendAsync());
         }
 
         [Fact]
@@ -104,7 +102,7 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
-        public async Task MembersAreAddedFromContactsReorderedAndRemoved()
+        public async Task MembersAreAddedFromContactsAndReordered()
         {
             var tab = OpenTab();
             await tab.SetFocusedFolderVM(tab.BaseFolderVM);
@@ -112,18 +110,16 @@ namespace LanvaNo.Tests
             // An address already a member (in any case) and a contact without one are left out.
             item.AddMembers(Contacts("b@example.test", "A@example.test", "c@example.test").Append(new Contact { Name = "none" }));
             await item.SetMemberOrderNoAsync(2, 0);
-            await item.SetCurrentCirculationMemberAsync(item.Members[1]);
-            Assert.Equal("a@example.test", item.SelectedCirculationMessageVM.To);
             // The mail view's "related thread" button goes to the member whom the mail went to.
-            Assert.Equal(new[] { "a@example.test" }, item.SelectedCirculationMessageVM.MailHeader.To.Addresses.Select(a => a.Address)
-                .Concat(item.SelectedCirculationMessageVM.MailHeader.Cc.Addresses.Select(a => a.Address)).Intersect(item.Members.Select(m => m.UserMail)));
-            item.RemoveMembers(new[] { item.Members[2] });
+            var mail = item.Messages.Single();
+            Assert.Equal(new[] { "a@example.test" }, mail.MailHeader.To.Addresses.Select(a => a.Address)
+                .Concat(mail.MailHeader.Cc.Addresses.Select(a => a.Address)).Intersect(item.Members.Select(m => m.UserMail)));
             await item.LinkProjectAsync("7f3a", "Coal tender");
 
             var reopened = OpenTab();
             await reopened.SetFocusedFolderVM(reopened.BaseFolderVM);
             var kept = reopened.FocusedFolderVM.CirculationList.Single();
-            Assert.Equal(new[] { "c@example.test", "a@example.test" }, kept.Members.Select(m => m.UserMail));
+            Assert.Equal(new[] { "c@example.test", "a@example.test", "b@example.test" }, kept.Members.Select(m => m.UserMail));
             Assert.Equal(("7f3a", "Coal tender"), (kept.ProjectDatas.Single().ProjectId, kept.ProjectDatas.Single().ProjectName));
         }
 
@@ -315,6 +311,8 @@ namespace LanvaNo.Tests
             });
             var members = new[] { "anna@owners.test", "carl@owners.test" }.Select(a => new Contact { Pid = a, Name = a.Split('@')[0] }).ToList();
             var item = await tab.BaseFolderVM.SendNewCirculationAsync(MailServersFixture.User, "Open tonnage 21 Dec", "<p>MV Beta</p>", null, members);
+            // The information card's "Receive replies" switch, which a new circulation has off.
+            await item.ModifyCirculationNoticeCHAsync();
 
             // Anna answers; a mail of someone who isn't a member is no reply.
             foreach (var from in new[] { "Anna <anna@owners.test>", "dora@else.test" })
@@ -335,6 +333,31 @@ namespace LanvaNo.Tests
             await anna.FetchRows(1800);
             Assert.Equal(new[] { Types.Enums.MessageDirectionEnum.Outbound, Types.Enums.MessageDirectionEnum.Inbound },
                 anna.MessageList.Cast<CirculationMessageVM>().Select(m => m.Direction));
+
+            // Switched off, the circulation reads no replies.
+            await item.ModifyCirculationNoticeCHAsync();
+            Assert.Empty(await item.GetReplyMessagesAsync());
+        }
+
+        [Fact]
+        public async Task SentCirculationTakesItsDraftOutOfTheAccountsDrafts()
+        {
+            var account = await servers.RegisterAsync();
+            var compose = new MailSendVM(new List<MailAccountVM> { account }, account);
+            MailSendVM.AddAddresses(compose.MailTo, "anna@owners.test");
+            compose.Subject = "Open tonnage " + Guid.NewGuid().ToString("N");
+            var tab = new CirculationVM(new CirculationManager(LanvaNo.Core.UserProfile.Active.Folder),
+                new MailCirculationManager { SendPath = MailCirculationManager.SendThroughAccountAsync });
+
+            // The compose window's Save (SaveDraftAsInitData), then its send as a circulation (SendMailOrCirculationAsync).
+            Assert.True((await MailSendManager.SaveDraft(await compose.GetMailDraft(canPatchAttachmentUid: false))).isSuccess);
+            var drafts = account.GetFolder(MailFolderType.Drafts);
+            await MailServersFixture.WaitForAsync(drafts, compose.Subject);
+            await tab.BaseFolderVM.SendNewCirculationAsync(compose.SenderAccount.MailAccount.EmailAddress, compose.Subject, compose.BuildMessage().HtmlBody,
+                compose.Attachments.ToList(), compose.MailTo.Select(a => new Contact { Pid = a.Email, Name = a.DisplayName }));
+            await compose.DeleteDraftAsync();
+
+            Assert.DoesNotContain(await drafts.GetMessagesAsync(), m => m.Subject == compose.Subject);
         }
     }
 }

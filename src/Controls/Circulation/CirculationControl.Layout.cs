@@ -18,6 +18,16 @@ public partial class CirculationControl
         ShowTab(tiDraft);
     }
 
+    /// <summary>In the Single layout the tabs' Back button gives the list its place again.</summary>
+    private void SbBack_Click(object sender, RoutedEventArgs e) => HandleBackButton();
+
+    /// <summary>The tree picked another folder: its list shows, and the tabs go back to the logo.</summary>
+    public void SetCirculationDocumentList()
+    {
+        tcTab.SelectedItem = tiLogo;
+        HandleBackButton();
+    }
+
     /// <summary>Selects the tab; in the Single layout the tabs take the list's place.</summary>
     private void ShowTab(DevExpress.Xpf.Core.DXTabItem tab)
     {
@@ -45,6 +55,7 @@ public partial class CirculationControl
         gSplitter.Visibility = single ? Visibility.Collapsed : Visibility.Visible;
         gCirculationListLayout.Visibility = Visibility.Visible;
         gTab.Visibility = single ? Visibility.Collapsed : Visibility.Visible;
+        sbBack.Visibility = single ? Visibility.Visible : Visibility.Collapsed;
         SetGridCell(bCirculationList, 0, 0);
         if (single)
         {

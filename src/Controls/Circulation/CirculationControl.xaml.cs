@@ -86,6 +86,9 @@ public partial class CirculationControl : UserControl
             return;
 
         var window = this.GetWin();
+        // Without a mail account to send from, the user is told so and no window opens.
+        if (!await Mail.MailUtil.CanSendMailwithSyncDelete(window))
+            return;
         var accounts = MailAccountHelper.GetAccounts(window);
         var account = MailAccountHelper.GetDefaultAccount(window, null);
         // With no folder focused the circulation is written under the base folder, as the address

@@ -56,6 +56,9 @@ namespace LanvaNo.Controls.Circulation
         /// </summary>
         private async void ResendingButton_Click(object sender, RoutedEventArgs e)
         {
+            // With no circulation shown (another folder was picked) the buttons do nothing.
+            if (this.CirculationVM == null)
+                return;
             var lastWindow = Window.GetWindow(this);
 
             // 메일 쓰기 Window 띄움.
@@ -73,6 +76,8 @@ namespace LanvaNo.Controls.Circulation
         /// </summary>
         private void SendHistory_Click(object sender, RoutedEventArgs e)
         {
+            if (this.CirculationVM == null)
+                return;
             LanvaNo.Windows.CirculationSendHistoryWindow circulationHistoryWindow = new LanvaNo.Windows.CirculationSendHistoryWindow(this.CirculationVM, Jaldevo.App.Windows.WindowPosition.CenterParent) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
             circulationHistoryWindow.Show();
         }
@@ -82,9 +87,9 @@ namespace LanvaNo.Controls.Circulation
         /// </summary>
         private async void SbConnectProject_Click(object sender, RoutedEventArgs e)
         {
-            // The null-conditional makes a missing CurrentItem compare as null, which is not
+            // The null-conditionals make a missing circulation compare as null, which is not
             // greater than zero, so the button does nothing.
-            if (this.CirculationVM.CurrentItem?.Messages.Count > 0)
+            if (this.CirculationVM?.CurrentItem?.Messages.Count > 0)
             {
                 List<MessageBaseVM> messageVMs = this.CirculationVM.CurrentItem.Messages.ToList<MessageBaseVM>();
 

@@ -44,18 +44,25 @@ namespace LanvaNo.Controls.Circulation
             newVM.MemberSelected += c.ItemVM_MemberSelected;
 
             // A null selection leaves the message view showing whatever it had before.
-            if (newVM.SelectedCirculationMessageVM != null)
-                c.mivcControl.CurrentMessageVM = newVM.SelectedCirculationMessageVM;
+            c.ItemVM_MemberSelected(newVM, EventArgs.Empty);
         }
 
         /// <summary>
-        /// Keeps the message view in step with the member chosen in the view model; a null selected
-        /// message changes nothing.
+        /// Keeps the message view in step with the member chosen in the view model: his mails and
+        /// his replies; no member selected changes nothing.
         /// </summary>
-        private void ItemVM_MemberSelected(object sender, EventArgs e)
+        private async void ItemVM_MemberSelected(object sender, EventArgs e)
         {
-            if (CirculationVM.SelectedCirculationMessageVM != null)
-                mivcControl.CurrentMessageVM = CirculationVM.SelectedCirculationMessageVM;
+            if (CirculationVM?.SelectedMemberItem is not CirculationMemberVM member)
+                return;
+            try
+            {
+                await mivcControl.Refresh(member);
+            }
+            catch (Exception ex)
+            {
+                MessageBoxUtils.ShowIntegratedErrorMessageBox(this, ex);
+            }
         }
 
         /// <summary>

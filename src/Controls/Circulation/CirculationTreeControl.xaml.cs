@@ -295,11 +295,12 @@ namespace LanvaNo.Controls.Circulation
 
             //선택된 목록 없음
             if (selectedFolder == null) return;
+            // The base folder has no parent to be deleted from, so it stays (as it is not dragged).
+            if (selectedFolder.IsBaseFolder) return;
             //삭제 확인
             if (!MessageHelper.Confirm(this, Strings.RS_disableDelete)) return;
 
-            // Assumes the focused folder has a parent. Deletion is carried out by the parent
-            // folder view model.
+            // Deletion is carried out by the parent folder view model.
             await selectedFolder.ParentFolderVM.DeleteFolder(selectedFolder);
         }
         async void NewCirculationButton_ItemClick(object sender, ItemClickEventArgs e) => await NewCirculation(this);
@@ -313,6 +314,8 @@ namespace LanvaNo.Controls.Circulation
             if (circulationFolder == null) return;
 
             Window ownerWindow = Window.GetWindow(source);
+            // Without a mail account to send from, the user is told so and no window opens.
+            if (!await Mail.MailUtil.CanSendMailwithSyncDelete(ownerWindow)) return;
             List<MailAccountVM> accountList = MailAccountHelper.GetAccounts(ownerWindow);
             MailAccountVM account = MailAccountHelper.GetDefaultAccount(ownerWindow, null);
             CirculationFolder folder = circulationFolder.Folder;

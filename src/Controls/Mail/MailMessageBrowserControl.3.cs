@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Jaldevo.App.Controls;
 using LanvaNo.Types.Card;
 using LanvaNo.ViewModel;
@@ -87,10 +88,13 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>
-        /// A member with no messages shows the logo page instead of an empty document.
+        /// Shows the member's mails (those sent to him and his replies), read first while his list
+        /// is empty; a member with no messages shows the logo page instead of an empty document.
         /// </summary>
-        public void Refresh(CirculationMemberVM memberVM)
+        public async Task Refresh(CirculationMemberVM memberVM)
         {
+            if (!GetMessageBaseVMs(memberVM).Any())
+                await memberVM.FetchRows(1800);
             if (GetMessageBaseVMs(memberVM).Any())
             {
                 var data = GetRefreshData(memberVM);

@@ -135,9 +135,9 @@ public partial class MailMessageControl : UserControl
         messageBrowser.Refresh(messageVM, enableTheradView, menuMode);
     }
 
-    public void Refresh(CirculationMemberVM memberVM)
+    public Task Refresh(CirculationMemberVM memberVM)
     {
-        messageBrowser.Refresh(memberVM);
+        return messageBrowser.Refresh(memberVM);
     }
 
     public void Print(MessageBaseVM messageVM)

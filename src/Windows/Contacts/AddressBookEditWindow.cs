@@ -108,9 +108,9 @@ public partial class AddressBookEditWindow : ApiWindowBase
             return CloseEditWindow(param);
         }
 
-        // When an initial contact was supplied, saves return it without calling the handler, and
-        // SavedContact stays unset.
-        if (initialContact != null && (method == HttpMethod.Post.Method || method == HttpMethod.Put.Method))
+        // When an initial contact was supplied, the page's read gets it, so the new contact's
+        // fields start from its name and address; saving goes to the handler as any other.
+        if (initialContact != null && string.IsNullOrEmpty(method))
         {
             return ApiResult.Success(initialContact);
         }

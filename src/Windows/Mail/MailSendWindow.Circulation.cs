@@ -26,7 +26,8 @@ namespace LanvaNo.Windows.Mail
             var folderVM = CirculationFolder(folderId);
             var recipients = Recipients().Select(a => new Contact { Pid = a.Email, Name = a.DisplayName });
             await folderVM.SendNewCirculationAsync(viewModel.SenderAccount.MailAccount.EmailAddress, viewModel.Subject, viewModel.BuildMessage().HtmlBody, viewModel.Attachments.ToList(), recipients);
-            // The circulation's draft went out with it.
+            // The circulation's drafts went out with it: the one in the account's Drafts and the folder's.
+            await viewModel.DeleteDraftAsync();
             var sentDraft = folderVM.DraftMessageMgr.Messages.FirstOrDefault(d => d.Draft.Id == circulationDraft?.Id);
             if (sentDraft != null)
                 await sentDraft.MoveToForeverDelete();
