@@ -84,6 +84,7 @@ namespace LanvaNo.ViewModel.Mail
             }
             Status = new NodeStatusData();
             RaisePropertyChanged(nameof(UnreadCount));
+            RaiseFavoritesChanged();
             return true;
         }
 
@@ -96,6 +97,7 @@ namespace LanvaNo.ViewModel.Mail
             MailAccount.DisplayName = newName;
             Name = newName;
             MailStore.Active.Save();
+            RaiseFavoritesChanged();
             return Task.CompletedTask;
         }
 
@@ -113,10 +115,14 @@ namespace LanvaNo.ViewModel.Mail
                 favorites.Remove(key);
             MailStore.Active.Save();
             folder.IsFavorite = favorite;
+            RaiseFavoritesChanged();
         }
 
         /// <summary>The account's favourite folders.</summary>
         public IEnumerable<MailFolderVM> Favorites => Descendants().Where(folder => folder.IsFavorite);
+
+        /// <summary>Tells the tree's favourites that the account's favourite folders (or their names) changed.</summary>
+        internal void RaiseFavoritesChanged() => RaisePropertyChanged(nameof(Favorites));
 
         #endregion
 

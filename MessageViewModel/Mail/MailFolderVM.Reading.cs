@@ -18,17 +18,17 @@ namespace LanvaNo.ViewModel.Mail
 
         private int totalMessageCount;
         private bool isFetching;
-        private string searchText;
-        private DateTime? searchSince;
-        private List<MailFilter> searchFilters = new List<MailFilter>();
+        private protected string searchText;
+        private protected DateTime? searchSince;
+        private protected List<MailFilter> searchFilters = new List<MailFilter>();
 
         /// <summary>The messages fetched so far, newest first.</summary>
         public ObservableCollection<MessageBaseVM> ThreadMessages { get; } = new ObservableCollection<MessageBaseVM>();
 
         /// <summary>How many messages the list has in all (those that meet the search in search mode).</summary>
-        public int TotalMessageCount { get => totalMessageCount; private set => SetProperty(ref totalMessageCount, value); }
+        public int TotalMessageCount { get => totalMessageCount; private protected set => SetProperty(ref totalMessageCount, value); }
 
-        public bool IsFetching { get => isFetching; private set => SetProperty(ref isFetching, value); }
+        public bool IsFetching { get => isFetching; private protected set => SetProperty(ref isFetching, value); }
 
         public bool IsSearchMode => !string.IsNullOrEmpty(searchText) || searchSince != null || searchFilters.Any();
 
@@ -41,7 +41,7 @@ namespace LanvaNo.ViewModel.Mail
         }
 
         /// <summary>Adds the next count messages to the list.</summary>
-        public async Task FetchMoreMessages(int count)
+        public virtual async Task FetchMoreMessages(int count)
         {
             if (IsFetching)
                 return;
@@ -76,7 +76,7 @@ namespace LanvaNo.ViewModel.Mail
         public Task UnsetSearchMode() => SearchAsync(null, null);
 
         /// <summary>Puts the messages that arrived since the list was read at its top (receiving mail).</summary>
-        public async Task ReceiveNewMessagesAsync()
+        public virtual async Task ReceiveNewMessagesAsync()
         {
             if (IsFetching)
                 return;
@@ -96,6 +96,9 @@ namespace LanvaNo.ViewModel.Mail
             }
         }
 
+        /// <summary>Raised when a message of the folder leaves it (the favourites' lists that show it follow).</summary>
+        internal event Action<MailMessageVM> MessageRemoved;
+
         /// <summary>Takes a message off the list (moved, deleted).</summary>
         internal void RemoveMessage(MailMessageVM message)
         {
@@ -103,6 +106,7 @@ namespace LanvaNo.ViewModel.Mail
                 TotalMessageCount--;
             if (!message.MailHeader.Read)
                 UnreadCount = Math.Max(0, UnreadCount - 1);
+            MessageRemoved?.Invoke(message);
         }
     }
 }

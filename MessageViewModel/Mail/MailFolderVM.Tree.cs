@@ -42,12 +42,20 @@ namespace LanvaNo.ViewModel.Mail
 
         public Task Refresh(bool force) => Refresh();
 
-        /// <summary>Moves the folder, with the folders under it, under another folder of its account or to its top; the account's tree is read again.</summary>
+        /// <summary>
+        /// Moves the folder, with the folders under it, under another folder of its account or to
+        /// its top; the account's tree is read again, and the folder of the account that the list
+        /// showed is shown again (under its new name when it moved).
+        /// </summary>
         public async Task MoveToAsync(MailTreeBaseVM target)
         {
             var moved = await MailService.Instance.MoveFolderAsync(Account.MailAccount, FullName, (target as MailFolderVM)?.FullName);
+            var shown = Account.Descendants().Contains(Account.SelectedFolder) ? Account.SelectedFolder : null;
+            var shownName = shown == this || shown?.IsDescendantOf(this) == true ? moved.FullName + shown.FullName.Substring(FullName.Length) : shown?.FullName;
             KeepStoredNames(moved.FullName);
             await Account.LoadFoldersAsync();
+            if (shown != null)
+                Account.SelectedFolder = Account.GetMailFolderByPath(shownName);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace LanvaNo.ViewModel.Mail
             Parent = parent;
             Name = folder.Name;
             unreadCount = folder.UnreadCount;
-            isFavorite = Account.IsFavorite(folder.FullName);
+            isFavorite = Account?.IsFavorite(folder.FullName) == true;
         }
 
         public MailFolder Folder { get; private set; }
@@ -60,6 +60,7 @@ namespace LanvaNo.ViewModel.Mail
             Folder = renamed;
             Name = renamed.Name;
             RaisePropertyChanged(nameof(FullName));
+            Account.RaiseFavoritesChanged();
         }
 
         /// <summary>
@@ -93,13 +94,18 @@ namespace LanvaNo.ViewModel.Mail
         {
             await MailService.Instance.EmptyFolderAsync(Account.MailAccount, FullName);
             UnreadCount = 0;
+            await RefreshShownListAsync();
         }
 
         public async Task MarkAllAsRead()
         {
             await MailService.Instance.MarkAllAsReadAsync(Account.MailAccount, FullName);
             UnreadCount = 0;
+            await RefreshShownListAsync();
         }
+
+        /// <summary>Reads the list again when it shows this folder (after a job that changed its messages).</summary>
+        internal Task RefreshShownListAsync() => Account.SelectedFolder == this ? LoadMessagesAsync() : Task.CompletedTask;
 
         /// <summary>Reads the folder's unread count again.</summary>
         public async Task Refresh()

@@ -1,4 +1,7 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Mma;
+using LanvaNo.ViewModel.Project;
 using MimeKit;
 using System;
 using System.Collections.Generic;
@@ -9,7 +12,8 @@ namespace LanvaNo.ViewModel.Mail
 {
     /// <summary>
     /// What a mail rule does: which messages meet all its conditions, and its actions on them
-    /// through the account's servers. A failed action is kept in the store's failed rules.
+    /// through the account's servers, the projects and the custom mail menus. A failed action is
+    /// kept in the store's failed rules.
     /// </summary>
     public static class MailRuleEngine
     {
@@ -41,7 +45,7 @@ namespace LanvaNo.ViewModel.Mail
             return result;
         }
 
-        /// <summary>Does the rule's actions on the messages; returns how many it acted on.</summary>
+        /// <summary>Does the rule's actions on the messages; returns how many it acted on. The list that shows the folder is read again.</summary>
         public static async Task<int> ApplyAsync(MailAccountVM account, MailRule rule, MailFolderVM folder, List<MailMessageVM> messages)
         {
             if (messages.Count == 0)
@@ -51,7 +55,7 @@ namespace LanvaNo.ViewModel.Mail
             try
             {
                 // The message leaves the folder last: moving or deleting comes after the other actions.
-                foreach (var action in rule.Actions.OrderBy(action => action.ActionType is RuleActionType.MoveMessageToFolder or RuleActionType.DeleteMessage))
+                foreach (var action in rule.Actions.OrderBy(action => action.ActionType is RuleActionType.MoveMessageToFolder or RuleActionType.DeleteMessage or RuleActionType.MoveMessageToJunk))
                 {
                     switch (action.ActionType)
                     {
@@ -76,6 +80,25 @@ namespace LanvaNo.ViewModel.Mail
                             foreach (var sid in sids)
                                 await SendOnAsync(mail, folder.FullName, sid, action);
                             break;
+                        case RuleActionType.CopyMessageToProject:
+                            // The project keeps a copy of each mail, with its attachments.
+                            var project = ViewModelSource.GetMasterViewModel<ProjectVM>()?.ProjectItemVMs.FirstOrDefault(item => item.Item.ProjectItemId == action.Value)
+                                ?? throw new InvalidOperationException("The rule's project is not among the projects.");
+                            await MailMessageSaveHelper.MoveOrCopyToProject(null, project, messages, false, true);
+                            break;
+                        case RuleActionType.RunCustomMailMenu:
+                            var menu = MailMenuCache.DeepCloneCustomMailMenu(ProjectManager.CurrentProject).FirstOrDefault(item => item.Id.ToString() == action.Value)
+                                ?? throw new InvalidOperationException("The rule's custom mail menu is not among the menus.");
+                            await CustomMailMenuRunner.RunAsync(menu, messages);
+                            break;
+                        case RuleActionType.FlagMessage:
+                            await MailService.Instance.SetFlagsAsync(mail, folder.FullName, sids, true, MailKit.MessageFlags.Flagged);
+                            break;
+                        case RuleActionType.MoveMessageToJunk:
+                            var junk = account.GetSpamFolder() ?? throw new InvalidOperationException("The account has no Junk folder.");
+                            if (junk.FullName != folder.FullName)
+                                await MailService.Instance.MoveAsync(mail, folder.FullName, sids, junk.FullName);
+                            break;
                         default:
                             throw new NotSupportedException(action.ActionType.ToString());
                     }
@@ -95,6 +118,10 @@ namespace LanvaNo.ViewModel.Mail
                 }));
                 store.Save();
                 return 0;
+            }
+            finally
+            {
+                await folder.RefreshShownListAsync();
             }
         }
 

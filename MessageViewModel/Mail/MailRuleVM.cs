@@ -1,4 +1,7 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
+using LanvaNo.ViewModel.Mma;
+using LanvaNo.ViewModel.Project;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -8,13 +11,15 @@ namespace LanvaNo.ViewModel.Mail
 {
     /// <summary>
     /// One mail rule of an account as the rule windows edit it: its conditions, its actions (the
-    /// folder it moves to and the label it gives stand as actions), the messages of the inbox that
-    /// it finds, and saving it.
+    /// folder it moves to, the label it gives, the project it keeps mails in and the custom mail
+    /// menu it runs stand as actions), the messages of the inbox that it finds, and saving it.
     /// </summary>
     public class MailRuleVM : ViewModelBase
     {
         private MailLabel selectedMailLabel;
         private MailFolder selectedFolder;
+        private ProjectItemVM selectedProjectVM;
+        private CustomMailMenu customMailMenu;
         private bool applyImmediately;
 
         public MailRuleVM(PortalVM appContext, MailRule mailRule, MailAccountVM mailAccountVM)
@@ -32,6 +37,12 @@ namespace LanvaNo.ViewModel.Mail
             var label = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.ApplyCategory);
             if (label != null)
                 selectedMailLabel = MailStore.Active.Labels.FirstOrDefault(item => item.Id == label.Value);
+            var project = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.CopyMessageToProject);
+            if (project != null)
+                selectedProjectVM = ViewModelSource.GetMasterViewModel<ProjectVM>()?.ProjectItemVMs.FirstOrDefault(item => item.Item.ProjectItemId == project.Value);
+            var menu = Actions.FirstOrDefault(action => action.ActionType == RuleActionType.RunCustomMailMenu);
+            if (menu != null)
+                customMailMenu = MailMenuCache.DeepCloneCustomMailMenu(ProjectManager.CurrentProject).FirstOrDefault(item => item.Id.ToString() == menu.Value);
             foreach (var filter in MailFilterList)
                 FilterCheckedMap[filter.FilterType] = true;
             foreach (var action in Actions)
@@ -51,7 +62,7 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>
         /// The edit window's action boxes: an action whose box is unchecked is left out; marking
-        /// read and deleting, which need no value, stand by their box alone.
+        /// read, starring, moving to Junk and deleting, which need no value, stand by their box alone.
         /// </summary>
         public Dictionary<RuleActionType, bool> ActionCheckedMap { get; set; } = new Dictionary<RuleActionType, bool>();
 
@@ -69,11 +80,27 @@ namespace LanvaNo.ViewModel.Mail
             }
         }
 
-        /// <summary>The project the edit window chose; rules keep no project action, so it is not saved.</summary>
-        public Project.ProjectItemVM SelectedProjectVM { get; set; }
+        /// <summary>The project the rule keeps the messages in.</summary>
+        public ProjectItemVM SelectedProjectVM
+        {
+            get => selectedProjectVM;
+            set
+            {
+                if (SetProperty(ref selectedProjectVM, value))
+                    SetAction(RuleActionType.CopyMessageToProject, value?.Item.ProjectItemId);
+            }
+        }
 
-        /// <summary>The custom mail menu the edit window chose; rules keep no menu action, so it is not saved.</summary>
-        public Types.Option.CustomMailMenu CustomMailMenu { get; set; }
+        /// <summary>The custom mail menu the rule runs on the messages.</summary>
+        public CustomMailMenu CustomMailMenu
+        {
+            get => customMailMenu;
+            set
+            {
+                if (SetProperty(ref customMailMenu, value))
+                    SetAction(RuleActionType.RunCustomMailMenu, value?.Id.ToString());
+            }
+        }
 
         public IEnumerable<MailFilter> MailFilter => MailFilterList;
 
@@ -155,7 +182,7 @@ namespace LanvaNo.ViewModel.Mail
         /// </summary>
         public async Task<bool> SaveAsync()
         {
-            foreach (var flag in new[] { RuleActionType.MarkAsRead, RuleActionType.DeleteMessage })
+            foreach (var flag in new[] { RuleActionType.MarkAsRead, RuleActionType.FlagMessage, RuleActionType.MoveMessageToJunk, RuleActionType.DeleteMessage })
                 if (ActionCheckedMap.TryGetValue(flag, out var isChecked))
                     SetAction(flag, isChecked ? flag.ToString() : null);
             var filters = CheckedFilters();

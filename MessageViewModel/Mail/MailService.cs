@@ -250,14 +250,18 @@ namespace LanvaNo.ViewModel.Mail
             });
         }
 
+        /// <summary>Deletes the folder with the folders under it (IMAP would keep a parent's name while it has children).</summary>
         public Task DeleteFolderAsync(MailAccount account, string fullName)
         {
-            return WithImapAsync(account, async client =>
-            {
-                var folder = await client.GetFolderAsync(fullName);
-                await folder.UnsubscribeAsync();
-                await folder.DeleteAsync();
-            });
+            return WithImapAsync(account, async client => await DeleteWithSubfoldersAsync(await client.GetFolderAsync(fullName)));
+        }
+
+        private static async Task DeleteWithSubfoldersAsync(IMailFolder folder)
+        {
+            foreach (var child in await folder.GetSubfoldersAsync(false))
+                await DeleteWithSubfoldersAsync(child);
+            await folder.UnsubscribeAsync();
+            await folder.DeleteAsync();
         }
 
         /// <summary>Deletes every message of the folder.</summary>

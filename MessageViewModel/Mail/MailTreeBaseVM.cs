@@ -45,8 +45,12 @@ namespace LanvaNo.ViewModel.Mail
         public async Task DeleteFolderAsync(MailFolderVM folder)
         {
             await MailService.Instance.DeleteFolderAsync(Account.MailAccount, folder.FullName);
-            foreach (var deleted in new[] { folder }.Concat(folder.Descendants()).ToList())
+            var deletedFolders = new[] { folder }.Concat(folder.Descendants()).ToList();
+            foreach (var deleted in deletedFolders)
                 Account.SetFavorite(deleted, false);
+            // The list no longer shows a folder that is gone (receiving would look for it).
+            if (deletedFolders.Contains(Account.SelectedFolder))
+                Account.SelectedFolder = null;
             SubFolders.Remove(folder);
         }
 

@@ -22,6 +22,7 @@ namespace LanvaNo.ViewModel.Mail
             if (MailAccounts.Count > 0)
                 MailAccounts[0].IsDefault = true;
             MessageClientVM.Current = client;
+            FollowAccounts();
         }
 
         public ObservableCollection<MailAccountVM> MailAccounts => client.MailAccounts;

@@ -128,6 +128,8 @@ namespace MessageLauncher
             // Mail analysis: one view model, which the analysis page's handler finds as the master.
             LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(new LanvaNo.ViewModel.Mma.MmaManagerVM(
                 new LanvaNo.ViewModel.Mma.MmaManager(new LanvaNo.ViewModel.Mma.MmaService())).FollowAnalyzedAccounts());
+            // The projects, found the same way by the mail rules that keep mails in a project.
+            LanvaNo.ViewModel.Mma.ViewModelSource.SetMasterViewModel(ProjectVM);
         }
 
         public LanvaNo.ViewModel.Card.CardPageVM CardPageVM => Resolve(cardPageVM);

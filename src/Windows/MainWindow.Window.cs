@@ -100,6 +100,7 @@ namespace LanvaNo.Windows
             InitializeNoticeManager();
             ActivateDefaultTab();
             await viewModel.LoadMailAsync();
+            await InitializeMailControlAsync();
             isMailLoaded = true;
         }
 

@@ -1,9 +1,14 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Option;
+using LanvaNo.Types.Project;
 using LanvaNo.ViewModel.Label;
 using LanvaNo.ViewModel.Mail;
+using LanvaNo.ViewModel.Mma;
+using LanvaNo.ViewModel.Project;
 using MimeKit;
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -189,6 +194,43 @@ namespace LanvaNo.Tests
             var manager = new MailRuleManagerVM(new() { account }) { SelectedMailAccountVM = account };
             await manager.InitMailRuleAsync();
             Assert.Single(manager.MailRuleVMList);
+        }
+
+        [Fact]
+        public async Task RuleKeepsItsProjectMenuStarAndJunkActionsAndDoesThem()
+        {
+            var (_, account) = await RegisterAsync();
+            var token = Guid.NewGuid().ToString("N").Substring(0, 8);
+            await SendAsync(account, "Fixture " + token);
+            // The user's own projects, as the program has them (signed out: none shared).
+            MessageCore.User.Current = null;
+            var projects = new ProjectVM();
+            await projects.LoadAsync();
+            ViewModelSource.SetMasterViewModel(projects);
+            var project = await projects.ProjectFolderVM.CreateNewItem(new ProjectItem("Rules " + token, null));
+            var copies = Directory.CreateTempSubdirectory().FullName;
+            MailMenuCache.UpdateCustomMenu(ProjectManager.CurrentProject, new() { new CustomMailMenu { Name = "Keep", ProgramPath = "/bin/cp", Arguments = "{0} \"" + copies + "\"" } });
+
+            var rule = new MailRuleVM(null, new MailRule(), account);
+            rule.MailFilterList.Add(new MailFilter { FilterType = MailFilterType.Subject, Text = token });
+            rule.SelectedProjectVM = project;
+            rule.CustomMailMenu = MailMenuCache.DeepCloneCustomMailMenu(ProjectManager.CurrentProject).Single();
+            rule.ActionCheckedMap[RuleActionType.FlagMessage] = true;
+            rule.ActionCheckedMap[RuleActionType.MoveMessageToJunk] = true;
+            Assert.True(await rule.SaveAsync());
+            var reopened = new MailRuleVM(null, Assert.Single(account.Rules), account);
+            Assert.Same(project, reopened.SelectedProjectVM);
+            Assert.Equal("Keep", reopened.CustomMailMenu.Name);
+
+            var inbox = account.GetFolder(MailFolderType.Inbox);
+            await account.ApplyRulesAsync(inbox);
+
+            Assert.DoesNotContain(await inbox.GetMessagesAsync(), m => m.Subject == "Fixture " + token);
+            Assert.True(Assert.Single(await account.GetSpamFolder().GetMessagesAsync(), m => m.Subject == "Fixture " + token).MailHeader.Flagged);
+            Assert.Equal("Fixture " + token, Assert.Single(project.MessageList).Title);
+            for (var i = 0; i < 50 && Directory.GetFiles(copies, "*.eml").Length == 0; i++)
+                await Task.Delay(100);
+            Assert.Contains("Fixture " + token, File.ReadAllText(Assert.Single(Directory.GetFiles(copies, "*.eml"))));
         }
 
         [Fact]

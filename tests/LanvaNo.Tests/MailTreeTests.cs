@@ -66,6 +66,29 @@ namespace LanvaNo.Tests
         }
 
         [Fact]
+        public async Task ShownFolderDraggedAwayOrDeletedWithItsSubfoldersLeavesTheAccountReceiving()
+        {
+            var account = await servers.RegisterAsync();
+            var name = "Shown" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var target = await account.CreateFolderAsync(name + "A");
+            var shown = await account.CreateFolderAsync(name + "B");
+            await shown.CreateFolderAsync("Sub");
+            account.SelectedFolder = shown;
+
+            await shown.MoveToAsync(target);
+
+            Assert.Equal(name + "A/" + name + "B", account.SelectedFolder.FullName);
+            Assert.True(await account.ReceiveAsync());
+
+            await account.GetMailFolderByPath(name + "A").DeleteAsync();
+
+            Assert.Null(account.SelectedFolder);
+            Assert.True(await account.ReceiveAsync());
+            await account.LoadFoldersAsync();
+            Assert.DoesNotContain(account.Descendants(), folder => folder.FullName.StartsWith(name));
+        }
+
+        [Fact]
         public async Task InboxIsListedFirstAndAnExistingNameGivesNoSecondFolder()
         {
             var account = await servers.RegisterAsync();

@@ -20,7 +20,7 @@ namespace LanvaNo.Types.Mail
         public List<RuleAction> Actions { get; set; } = new List<RuleAction>();
     }
 
-    /// <summary>One action of a rule; Value is the folder, label id or address it needs.</summary>
+    /// <summary>One action of a rule; Value is the folder, label id, address, project id or custom mail menu id it needs.</summary>
     public class RuleAction
     {
         public RuleActionType ActionType { get; set; }
@@ -39,6 +39,12 @@ namespace LanvaNo.Types.Mail
         DeleteMessage,
         ReplyMessage,
         ApplyCategory,
+        // The rule window's other actions: the mail kept in a project, a custom mail menu run on
+        // it, a star (IMAP \Flagged), a move to the account's Junk folder.
+        CopyMessageToProject,
+        RunCustomMailMenu,
+        FlagMessage,
+        MoveMessageToJunk,
     }
 
     /// <summary>A rule that failed on a message, kept until the user applies or ignores it again.</summary>

@@ -86,8 +86,9 @@ namespace LanvaNo.Controls.Mail
             {
                 await vm.DeleteAsync();
             }
-            catch (MailException ex)
+            catch (Exception ex)
             {
+                // The server's refusal is shown to the user.
                 Utility.ShowError(ex);
             }
         }
@@ -107,8 +108,9 @@ namespace LanvaNo.Controls.Mail
             {
                 await vm.EmptyAsync();
             }
-            catch (MailException ex)
+            catch (Exception ex)
             {
+                // The server's refusal is shown to the user.
                 Utility.ShowError(ex);
             }
         }
@@ -190,9 +192,9 @@ namespace LanvaNo.Controls.Mail
 
         public bool FocusToFirstAccountInbox()
         {
-            // This assumes the top-level nodes are accounts and that the first child of an account
-            // is its inbox. An account with no children returns false and changes no focus.
-            var firstAccount = treeListView.AllNodes.FirstOrDefault();
+            // The first child of an account is its inbox (the favourites' node, above the accounts,
+            // is passed over). An account with no children returns false and changes no focus.
+            var firstAccount = treeListView.AllNodes.FirstOrDefault(node => node.Content is MailAccountVM);
             if (firstAccount == null)
                 return false;
 
@@ -275,7 +277,7 @@ namespace LanvaNo.Controls.Mail
         {
             // The loading-error button carries its account in Tag. A button without a
             // MailAccountVM tag does nothing.
-            if (sender is Button btn && btn.Tag is MailAccountVM vm)
+            if (sender is FrameworkElement btn && btn.Tag is MailAccountVM vm)
                 await Reconnect(vm);
         }
 

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace LanvaNo.Controls.Mail
@@ -44,10 +45,13 @@ namespace LanvaNo.Controls.Mail
             treeListDragDropManager.DragOver += TreeListDragDropManager_DragOver;
             treeListDragDropManager.Drop += treeListView_Drop;
 
-            // The accounts, each with its folders under it, by their names.
+            // The favourites, then the accounts, each with its folders under it, by their names; then
+            // each row's unread count and, on an account that doesn't reach its server, the button
+            // that connects it again (its tooltip the server's answer).
             treeListControl = new TreeListControl { View = treeListView };
             treeListControl.Columns.Add(new TreeListColumn { FieldName = nameof(MailTreeBaseVM.Name) });
-            treeListControl.SetBinding(DataControlBase.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(MailVM.MailAccounts)));
+            treeListControl.Columns.Add(new TreeListColumn { AllowEditing = false, CellTemplate = CreateCountAndStatusTemplate() });
+            treeListControl.SetBinding(DataControlBase.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(MailVM.TreeNodes)));
             Interaction.GetBehaviors(treeListControl).Add(treeListDragDropManager);
 
             bciChangeVisibleAllInbox = CreateFavoriteFolderItem("Inbox");
@@ -91,6 +95,29 @@ namespace LanvaNo.Controls.Mail
             Resources["AccountLoadingErrorButtonStyle"] = accountLoadingErrorButtonStyle;
 
             Content = treeListControl;
+        }
+
+        private static DataTemplate CreateCountAndStatusTemplate()
+        {
+            var unreadCount = new MultiBinding { Converter = new UnreadCountDisplayConverter() };
+            unreadCount.Bindings.Add(new Binding("Row.UnreadCount"));
+            var count = new FrameworkElementFactory(typeof(TextBlock));
+            count.SetBinding(TextBlock.TextProperty, unreadCount);
+            var error = new FrameworkElementFactory(typeof(SimpleButton), "error");
+            error.SetResourceReference(StyleProperty, "AccountLoadingErrorButtonStyle");
+            error.SetValue(ContentControl.ContentProperty, "Reconnect");
+            error.SetValue(VisibilityProperty, Visibility.Collapsed);
+            error.SetBinding(TagProperty, new Binding("Row"));
+            error.SetBinding(ToolTipProperty, new Binding("Row.Status.ErrorMessage"));
+            var panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            panel.AppendChild(count);
+            panel.AppendChild(error);
+            var template = new DataTemplate { VisualTree = panel };
+            var inactive = new DataTrigger { Binding = new Binding("Row.IsActive"), Value = false };
+            inactive.Setters.Add(new Setter(VisibilityProperty, Visibility.Visible, "error"));
+            template.Triggers.Add(inactive);
+            return template;
         }
 
         private BarCheckItem CreateFavoriteFolderItem(string caption)

@@ -59,10 +59,14 @@ namespace LanvaNo.Controls.Mail
 
         private static bool GetIsFavoriteAllFolder(MailFolderType type) => MailVM.GetIsFavoriteAllFolder(type);
 
+        /// <summary>The name that the account keeps: its display name, else its address.</summary>
+        private static string KeptAccountName(MailAccountVM account) =>
+            string.IsNullOrEmpty(account.MailAccount.DisplayName) ? account.MailAccount.EmailAddress : account.MailAccount.DisplayName;
+
         private void ChangeVisibleFavoriteFolder(MailFolderType type, bool visible)
         {
             MailVM.SetFavoriteAllFolder(type, visible);
-            treeListControl.RefreshData();
+            ViewModel.LoadFavorites();
         }
 
         private void TreeListView_CustomNodeFilter(object sender, TreeListNodeFilterEventArgs e)
@@ -70,6 +74,12 @@ namespace LanvaNo.Controls.Mail
             if (e.Node.Content is MailFolderVM folderVM)
             {
                 e.Visible = folderVM.IsVisible || HasAnyVisibleSubfolder(folderVM);
+                e.Handled = true;
+            }
+            // The favourites' node shows while it holds a favourite.
+            else if (e.Node.Content is MailFavoritesVM favorites)
+            {
+                e.Visible = favorites.SubFolders.Count > 0;
                 e.Handled = true;
             }
         }
@@ -83,13 +93,19 @@ namespace LanvaNo.Controls.Mail
 
         private void LoadMailFolders(TreeListControl tree, string data, bool refresh) => tree.RefreshData();
 
-        /// <summary>A focused account or folder becomes the selected one, and the list follows.</summary>
+        /// <summary>A focused account, folder or favourite becomes the selected one, and the list follows.</summary>
         private Task TreeListControlView_FocusedNodeChangedAsync(object row)
         {
             if (row is MailTreeBaseVM node)
             {
                 ViewModel.SelectedAccount = node.Account;
                 node.Account.SelectedFolder = row as MailFolderVM;
+            }
+            // A favourite opens its folder (one of all the accounts' shows as the first account's).
+            else if (row is MailFavoriteVM favorite && favorite.Folder.Account != null)
+            {
+                ViewModel.SelectedAccount = favorite.Folder.Account;
+                favorite.Folder.Account.SelectedFolder = favorite.Folder;
             }
             return SelectRow(row);
         }

@@ -194,7 +194,7 @@ namespace LanvaNo.Controls.Mail
 				// An active account row can only be focused while the tree holds at most four
 				// items; beyond that, focus is pushed back to the previous row instead of
 				// selecting it.
-				if (accountVM.IsActive && treeListControl.ItemsSource is ICollection accounts && accounts.Count > 4)
+				if (accountVM.IsActive && ViewModel.MailAccounts is ICollection accounts && accounts.Count > 4)
 				{
 					treeListView.MovePrevRow();
 					return Task.CompletedTask;
@@ -217,9 +217,10 @@ namespace LanvaNo.Controls.Mail
 		#region TreeListView_ShowingEditor
 		private void TreeListView_ShowingEditor(object sender, TreeListShowingEditorEventArgs e)
 		{
-			// Folder rows are edited in place only from the Rename menu item; every other row type
-			// turns the in-place editor back on, because the flag is shared by the whole view.
-			if (e.Row is MailFolderVM && !renamingFolder)
+			// Folder rows are edited in place only from the Rename menu item, favourites not at all;
+			// an account row turns the in-place editor back on, because the flag is shared by the
+			// whole view.
+			if (e.Row is not MailAccountVM && !renamingFolder)
 			{
 				treeListView.ShowInplaceEditor = false;
 				e.AllowEditing = false;
@@ -235,15 +236,17 @@ namespace LanvaNo.Controls.Mail
 		#region TreeListView_HiddenEditor
 		private async void TreeListView_HiddenEditor(object sender, TreeListEditorEventArgs e)
 		{
-			// Only the account name column is persisted; other columns return without a prompt.
-			if (e.Column.FieldName is not "AccountName")
+			// Only the name column is persisted; other columns return without a prompt.
+			if (e.Column.FieldName is not nameof(MailTreeBaseVM.Name))
 			{
 				return;
 			}
 
-			// An unchanged name, or a row that is not a tree node, needs no confirmation.
-			if (e.Row is not MailTreeBaseVM oldNode
-				|| oldNode.Name == treeListView.EditValue as string)
+			// The edited text is already in the row, so an account's name is compared with the one
+			// it keeps; an unchanged name needs no confirmation. Folders are renamed by
+			// TreeListControlView_CellValueChanging.
+			if (e.Row is not MailTreeBaseVM oldNode || oldNode is not MailAccountVM account
+				|| oldNode.Name == KeptAccountName(account))
 			{
 				return;
 			}
@@ -252,10 +255,10 @@ namespace LanvaNo.Controls.Mail
 
 			if (MessageBoxHelper.ResultInformation(MessageBoxButton.OKCancel, ResultBoxIconType.Question, message) == false)
 			{
+				// Declined: the tree shows the kept name again.
+				oldNode.SetNameWithoutUpdate(KeptAccountName(account));
 				return;
 			}
-
-			oldNode.Name = treeListView.EditValue as string;
 
 			// The save task is discarded, so a failed update is not reported here; a node of any
 			// other type gets no update.

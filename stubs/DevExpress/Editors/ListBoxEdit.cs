@@ -17,8 +17,7 @@ namespace DevExpress.Xpf.Editors
 
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(
             nameof(SelectedIndex), typeof(int), typeof(ListBoxEdit),
-            new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((ListBoxEdit)d).RaiseEvent(new RoutedEventArgs(SelectedIndexChangedEvent, d))));
+            new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register(
             nameof(DisplayMember), typeof(string), typeof(ListBoxEdit));
@@ -38,6 +37,12 @@ namespace DevExpress.Xpf.Editors
             list.SetBinding(ItemsControl.DisplayMemberPathProperty, new Binding(nameof(DisplayMember)) { Source = this });
             list.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding(nameof(SelectedItem)) { Source = this, Mode = BindingMode.TwoWay });
             list.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedIndexProperty, new Binding(nameof(SelectedIndex)) { Source = this, Mode = BindingMode.TwoWay });
+            // The list sets its index before its item: the event is raised once both have changed.
+            list.SelectionChanged += (s, e) =>
+            {
+                if (e.OriginalSource == list)
+                    RaiseEvent(new RoutedEventArgs(SelectedIndexChangedEvent, this));
+            };
         }
 
         public System.Collections.IEnumerable ItemsSource
