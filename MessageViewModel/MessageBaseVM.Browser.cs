@@ -93,14 +93,16 @@ namespace LanvaNo.ViewModel
 
         public virtual string Memo => null;
 
-        /// <summary>The cards made from this message.</summary>
+        /// <summary>The cards made from this message, as the program keeps them (Card.CardManager.Current).</summary>
         public ObservableCollection<ICardItem> CardItems
         {
             get
             {
                 if (cardItems == null)
                 {
-                    cardItems = new ObservableCollection<ICardItem>();
+                    var mailInfo = CreateCardMailInfo();
+                    var kept = mailInfo?.IsValid() == true ? Card.CardManager.Current?.Invoke()?.GetMailRecords(mailInfo) : null;
+                    cardItems = new ObservableCollection<ICardItem>(kept?.Select(Card.CardManager.ToCardItem) ?? Enumerable.Empty<ICardItem>());
                     cardItems.CollectionChanged += (s, e) => CardItemChanged?.Invoke(this, e);
                 }
                 return cardItems;

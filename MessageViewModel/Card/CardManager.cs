@@ -68,6 +68,14 @@ namespace LanvaNo.ViewModel.Card
             }
         }
 
+        /// <summary>Finds the program's card manager (the card tab's), where the mail list and view read the cards made from mails; null before the program names it.</summary>
+        public static Func<CardManager> Current { get; set; }
+
+        /// <summary>The tonnage, cargo and TC cards made from the mail; with no message id, from any mail of its account.</summary>
+        public List<CardRecord> GetMailRecords(CardMailInfo mailInfo)
+            => new[] { CardType.Tonnage, CardType.Cargo, CardType.Tc }.SelectMany(GetRecords)
+                .Where(x => x.MailAccountSid == mailInfo.AccountSid && (mailInfo.MessageId == null || x.MailMessageId == mailInfo.MessageId) && x.ProjectMailId == mailInfo.ProjectMailId).ToList();
+
         /// <summary>Reads all cards from the store again.</summary>
         public void Refresh()
         {

@@ -52,7 +52,7 @@ namespace LanvaNo.ViewModel.Mail
         public override CardMailInfo CreateCardMailInfo() => new CardMailInfo
         {
             AccountSid = Folder.Account.MailAccount.Sid,
-            MessageId = Message?.MessageId ?? MailHeader.Sid,
+            MessageId = Message?.MessageId ?? MailHeader.MessageId ?? MailHeader.Sid,
         };
     }
 }

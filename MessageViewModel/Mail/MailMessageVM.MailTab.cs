@@ -1,5 +1,6 @@
 using LanvaNo.Types.Mail;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace LanvaNo.ViewModel.Mail
@@ -18,6 +19,12 @@ namespace LanvaNo.ViewModel.Mail
         public int AutoCompleteAsTaskStatus { get; set; }
 
         public MailMessageHeader MailMessageHeader => MailHeader;
+
+        /// <summary>The attachments as the list shows them (by their names).</summary>
+        public IEnumerable<MailAttachment> DirectAttachments => MailHeader.AttachmentNames.Select(name => new MailAttachment { Name = name });
+
+        /// <summary>The importance as the list marks it (High, Low, Normal and the like).</summary>
+        public string Priority => MailHeader.Priority;
 
         public Task AddMessageBody() => LoadMailBodyAsync();
 

@@ -1,4 +1,6 @@
 using LanvaNo.Types.Mail;
+using LanvaNo.Types.Schedule;
+using LanvaNo.ViewModel.Schedule;
 using MimeKit;
 using System;
 using System.Collections.Generic;
@@ -30,7 +32,7 @@ namespace LanvaNo.ViewModel.Mail
 
         public string From => Message?.From.ToString() ?? MailHeader.From?.AddressFull();
 
-        public string To => Message?.To.ToString();
+        public string To => Message?.To.ToString() ?? string.Join(", ", MailHeader.To.Select(to => to.AddressFull()));
 
         public string Cc => Message?.Cc.ToString();
 
@@ -39,6 +41,10 @@ namespace LanvaNo.ViewModel.Mail
         public bool IsHtmlBody { get => isHtmlBody; private set => SetProperty(ref isHtmlBody, value); }
 
         public ObservableCollection<MailAttachment> Attachments { get; } = new ObservableCollection<MailAttachment>();
+
+        /// <summary>The invitation the message carries (its calendar part's first event) once read; null without one.</summary>
+        public ScheduleEvent Schedule => MailMessageAgendaReplyUtility.ParseSchedule(MailBody)?.Events.FirstOrDefault() is { } invitation
+            ? ScheduleManagerVM.ToEvent(invitation, 0) : null;
 
         /// <summary>The messages of the folder in this message's thread, oldest first.</summary>
         public SortedObservableCollection<MessageBaseVM> ThreadMessageCollection { get; } = new SortedObservableCollection<MessageBaseVM>();
@@ -75,6 +81,7 @@ namespace LanvaNo.ViewModel.Mail
             RaisePropertyChanged(nameof(From));
             RaisePropertyChanged(nameof(To));
             RaisePropertyChanged(nameof(Cc));
+            RaisePropertyChanged(nameof(Schedule));
             if (!IsRead)
                 await SetReadAsync(true);
         }
@@ -125,6 +132,7 @@ namespace LanvaNo.ViewModel.Mail
                 Labels.Add(label);
             else if (!add && shown != null)
                 Labels.Remove(shown);
+            RaisePropertyChanged(nameof(Labels));
         }
 
         /// <summary>Moves the message into the other folder and takes it off this folder's list.</summary>

@@ -296,8 +296,11 @@ namespace LanvaNo.ViewModel.Mail
         /// <summary>The body with the given HTML (the cards' content) under the text.</summary>
         private string BodyWith(string cardsHtml) => HtmlContent + cardsHtml + (UseSignature ? "<div class=\"signature\">" + SignatureText + "</div>" : "") + (ReferenceHtml ?? "") + Signature?.FooterContents;
 
-        /// <summary>The mail as MIME, from what the window holds; the cards' content goes under the text.</summary>
-        public MimeMessage BuildMessage()
+        /// <summary>
+        /// The mail as MIME, from what the window holds; the cards' content goes under the text.
+        /// Given the editor's whole text (its signature and quote in it), that is the body.
+        /// </summary>
+        public MimeMessage BuildMessage(string editorHtml = null)
         {
             var message = new MimeMessage { Subject = Subject ?? "" };
             if (From != null)
@@ -312,7 +315,7 @@ namespace LanvaNo.ViewModel.Mail
                 message.InReplyTo = inReplyTo;
             foreach (var reference in references)
                 message.References.Add(reference);
-            var builder = new BodyBuilder { HtmlBody = BodyWith(CardsHtml) };
+            var builder = new BodyBuilder { HtmlBody = editorHtml == null ? BodyWith(CardsHtml) : editorHtml + Signature?.FooterContents + CardsHtml };
             foreach (var file in Attachments)
                 builder.Attachments.Add(file);
             message.Body = builder.ToMessageBody();
@@ -324,14 +327,15 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>
         /// Saves the mail in the account's Drafts folder, in place of the draft it was saved as
-        /// before. Returns false when there is no account or no Drafts folder.
+        /// before, with what the editor holds (GetHtml) when the window hands it in. Returns false
+        /// when there is no account or no Drafts folder.
         /// </summary>
         public async Task<bool> SaveDraftMailAsync(CancellationToken cancellationToken = default)
         {
             var drafts = SenderAccount?.GetFolder(MailFolderType.Drafts);
             if (drafts == null)
                 return false;
-            var message = BuildMessage();
+            var message = BuildMessage(GetHtml == null ? null : await GetHtml());
             cancellationToken.ThrowIfCancellationRequested();
             var sid = await MailService.Instance.AppendAsync(SenderAccount.MailAccount, drafts.FullName, message);
             if (DraftSid != null)

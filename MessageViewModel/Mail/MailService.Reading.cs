@@ -1,6 +1,9 @@
+using LanvaNo.Types.Card;
 using LanvaNo.Types.Mail;
+using LanvaNo.ViewModel.Card;
 using MailKit;
 using MailKit.Search;
+using MimeKit;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,10 +20,14 @@ namespace LanvaNo.ViewModel.Mail
         private const MessageSummaryItems HeaderItems = MessageSummaryItems.UniqueId | MessageSummaryItems.Envelope
             | MessageSummaryItems.Flags | MessageSummaryItems.InternalDate | MessageSummaryItems.BodyStructure;
 
+        /// <summary>The list's rows: the header items and the headers that tell a message's importance.</summary>
+        private static readonly FetchRequest ListRequest = new FetchRequest(HeaderItems, new[] { HeaderId.Importance, HeaderId.XPriority });
+
         /// <summary>
         /// The messages from offset to offset + count of the folder, newest first, and how many
         /// there are in all; text (anywhere in the message), since (arrival date) and the search
-        /// box's filters (starred, read or unread, a label, arrived before a day) narrow them.
+        /// box's filters (its words, starred, read or unread, a memo, cards, a label, arrived
+        /// before a day) narrow them.
         /// </summary>
         public Task<(int Total, List<MailMessageHeader> Headers)> GetMessagePageAsync(MailAccount account, string folderFullName, int offset, int count, string text = null, DateTime? since = null, IEnumerable<MailFilter> filters = null)
         {
@@ -33,31 +40,68 @@ namespace LanvaNo.ViewModel.Mail
                 if (since != null)
                     query = query.And(SearchQuery.DeliveredAfter(since.Value.Date));
                 foreach (var filter in filters ?? Enumerable.Empty<MailFilter>())
-                    query = query.And(ToQuery(filter));
+                    query = query.And(ToQuery(filter, account, folderFullName));
                 // UIDs grow as messages arrive in the folder: the highest is the newest.
                 var uids = (await folder.SearchAsync(query)).Reverse().ToList();
                 var page = uids.Skip(offset).Take(count).ToList();
                 if (page.Count == 0)
                     return (uids.Count, new List<MailMessageHeader>());
-                var summaries = await folder.FetchAsync(page, HeaderItems);
+                var summaries = await folder.FetchAsync(page, ListRequest);
                 var headers = summaries.OrderBy(summary => page.IndexOf(summary.UniqueId)).Select(ToHeader).ToList();
                 return (uids.Count, headers);
             });
         }
 
         /// <summary>
-        /// The IMAP condition of one of the search box's filters: the star, the read state ("true":
-        /// read), a label (a keyword), the end day (a tick count, the next day's start); All for
-        /// the others, which the text and the start date cover or the server does not hold.
+        /// The IMAP condition of one of the search box's filters: each of its words in the message
+        /// (or in its sender, recipients, subject or body), the star, the read state ("true":
+        /// read), a memo or a card that this program keeps for the message, a label (a keyword),
+        /// the end day (a tick count, the next day's start); All for the others, which the start
+        /// date covers or nothing holds.
         /// </summary>
-        private static SearchQuery ToQuery(MailFilter filter) => filter.FilterType switch
+        private static SearchQuery ToQuery(MailFilter filter, MailAccount account, string folderFullName) => filter.FilterType switch
         {
+            MailFilterType.All => EachWord(filter.Text, SearchQuery.MessageContains),
+            MailFilterType.From => EachWord(filter.Text, SearchQuery.FromContains),
+            MailFilterType.To => EachWord(filter.Text, SearchQuery.ToContains),
+            MailFilterType.Subject => EachWord(filter.Text, SearchQuery.SubjectContains),
+            MailFilterType.Body => EachWord(filter.Text, SearchQuery.BodyContains),
             MailFilterType.HasFlag => SearchQuery.Flagged,
             MailFilterType.HasRead => filter.Text == "true" ? SearchQuery.Seen : SearchQuery.NotSeen,
+            MailFilterType.HasMemo => WithMemo(account, folderFullName),
+            MailFilterType.HasCards => AnyOf(CardManager.Current?.Invoke()?.GetMailRecords(new CardMailInfo { AccountSid = account.Sid })
+                .Select(card => card.MailMessageId).Distinct().Select(id => SearchQuery.HeaderContains("Message-ID", id)) ?? Enumerable.Empty<SearchQuery>()),
             MailFilterType.Label => SearchQuery.HasKeyword(filter.Text),
             MailFilterType.BeforeTime => SearchQuery.DeliveredBefore(new DateTime(long.Parse(filter.Text))),
             _ => SearchQuery.All,
         };
+
+        private static SearchQuery EachWord(string text, Func<string, SearchQuery> contains)
+            => (text ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Aggregate(SearchQuery.All, (query, word) => query.And(contains(word)));
+
+        /// <summary>No message.</summary>
+        private static readonly SearchQuery None = SearchQuery.Not(SearchQuery.All);
+
+        /// <summary>Any of the conditions; none: no message.</summary>
+        private static SearchQuery AnyOf(IEnumerable<SearchQuery> queries) => queries.DefaultIfEmpty(None).Aggregate((any, query) => any.Or(query));
+
+        /// <summary>The folder's messages that have a memo (kept by account, folder and message id: MailMessageVM.GetHappenNo).</summary>
+        private static SearchQuery WithMemo(MailAccount account, string folderFullName)
+        {
+            var prefix = account.Sid + "/" + folderFullName + "/";
+            var uids = Types.Mail.MailStore.Active.Memos.Keys.Where(key => key.StartsWith(prefix, StringComparison.Ordinal))
+                .Select(key => uint.TryParse(key.Substring(prefix.Length), out var uid) ? uid : 0).Where(uid => uid > 0).Select(uid => new UniqueId(uid)).ToList();
+            return uids.Count == 0 ? None : SearchQuery.Uids(uids);
+        }
+
+        /// <summary>The importance that the list marks: the Importance header's, else the X-Priority's (Highest to Lowest).</summary>
+        private static string PriorityOf(HeaderList headers)
+        {
+            var message = new MimeMessage();
+            foreach (var header in headers ?? new HeaderList())
+                message.Headers.Add(header.Id, header.Value);
+            return message.Importance != MessageImportance.Normal ? message.Importance.ToString() : message.XPriority.ToString();
+        }
 
         /// <summary>The messages of the folder in the same thread as the given one (by their references), oldest first.</summary>
         public Task<List<MailMessageHeader>> GetThreadAsync(MailAccount account, string folderFullName, string sid)

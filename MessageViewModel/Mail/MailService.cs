@@ -307,6 +307,9 @@ namespace LanvaNo.ViewModel.Mail
                 Read = summary.Flags?.HasFlag(MessageFlags.Seen) ?? false,
                 Flagged = summary.Flags?.HasFlag(MessageFlags.Flagged) ?? false,
                 HasAttachments = summary.Attachments.Any(),
+                AttachmentNames = summary.Attachments.Select(attachment => attachment.FileName).ToList(),
+                MessageId = summary.Envelope.MessageId,
+                Priority = PriorityOf(summary.Headers),
                 Labels = summary.Keywords?.ToList() ?? new List<string>(),
             };
         }

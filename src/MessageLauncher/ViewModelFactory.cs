@@ -123,6 +123,8 @@ namespace MessageLauncher
                 new LanvaNo.ViewModel.Card.CardManagerVM(new LanvaNo.ViewModel.Card.CardManager(new LanvaNo.ViewModel.Card.CardStore(
                     () => LanvaNo.ViewModule.Option.OptionService.Instance.GetOption().CardDbFilePath)) { Vessels = VesselManagerVM }), dispatcher));
             cardPageVM = ListenForCardMail(cardPageVM);
+            // The mail list and view read the cards made from mails from the card tab's manager.
+            LanvaNo.ViewModel.Card.CardManager.Current = () => CardPageVM.CardManagerVM.CardManager;
             FollowStorageOption();
             VMLocator.ScheduleManager = new LanvaNo.ViewModel.Schedule.ScheduleManagerVM(ScheduleManager);
             // Mail analysis: one view model, which the analysis page's handler finds as the master.

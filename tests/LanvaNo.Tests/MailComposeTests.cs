@@ -129,7 +129,7 @@ namespace LanvaNo.Tests
             compose.Subject = "Draft " + Guid.NewGuid().ToString("N");
             compose.HtmlContent = "<p>first</p>";
             Assert.True(await compose.SaveDraftMailAsync());
-            compose.HtmlContent = "<p>second</p>";
+            compose.GetHtml = () => Task.FromResult("<p>second, typed in the editor</p>");
             Assert.True(await compose.SaveDraftMailAsync());
 
             var drafts = account.GetFolder(MailFolderType.Drafts);
@@ -137,7 +137,7 @@ namespace LanvaNo.Tests
             var reopened = new MailSendVM(new List<MailAccountVM> { account }, null);
             await reopened.LoadDraftAsync(draft);
 
-            Assert.Contains("second", reopened.HtmlContent);
+            Assert.Contains("second, typed in the editor", reopened.HtmlContent);
             Assert.Equal("agent@port.test", Assert.Single(reopened.MailCc).Email);
             Assert.False(reopened.IsModified);
         }

@@ -1,5 +1,7 @@
+using LanvaNo.Types.Card.Tonnage;
 using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel.BackgroundTask;
+using LanvaNo.ViewModel.Card;
 using LanvaNo.ViewModel.Label;
 using LanvaNo.ViewModel.Mail;
 using MimeKit;
@@ -152,6 +154,30 @@ namespace LanvaNo.Tests
             Assert.Equal(new[] { "Labelled" }, await Found(MailFilterType.Label, label.Id));
             Assert.Empty(await Found(MailFilterType.BeforeTime, DateTime.Today.Ticks.ToString()));
             Assert.Equal(3, (await Found(MailFilterType.BeforeTime, DateTime.Today.AddDays(1).Ticks.ToString())).Length);
+        }
+
+        [Fact]
+        public async Task SearchMatchesEachWordAndTheMemosAndCardsKeptHere()
+        {
+            var (_, folder) = await FolderWithAsync(Mail("Words", "Supramax open Singapore"), Mail("Memo", "Singapore only"), Mail("Carded", "Handysize open"));
+            await folder.LoadMessagesAsync();
+            var messages = folder.ThreadMessages.Cast<MailMessageVM>().ToDictionary(m => m.Subject);
+            await messages["Memo"].SaveMemoAsync("Call owners");
+            await messages["Carded"].LoadMailBody(false);
+            var cards = new CardManager(new CardStore(Path.Combine(Path.GetTempPath(), "lanvano-mailcards-" + Guid.NewGuid().ToString("N"))));
+            await cards.SaveTonnage(new TonnageItem { VesselName = "Fixture Star" }, null, messages["Carded"].CreateCardMailInfo());
+            CardManager.Current = () => cards;
+            async Task<string[]> Found(MailFilterType type, string keyword)
+            {
+                await folder.SearchAsync(null, null, new[] { new MailFilter { FilterType = type, Keyword = keyword } });
+                return folder.ThreadMessages.Cast<MailMessageVM>().Select(m => m.Subject).ToArray();
+            }
+
+            Assert.Equal(new[] { "Words" }, await Found(MailFilterType.All, "Singapore Supramax"));
+            Assert.Equal(new[] { "Memo" }, await Found(MailFilterType.HasMemo, "true"));
+            Assert.Equal(new[] { "Carded" }, await Found(MailFilterType.HasCards, "true"));
+            var card = Assert.Single(((MailMessageVM)folder.ThreadMessages.Single()).CardItems);
+            Assert.Equal("Fixture Star", Assert.IsType<TonnageItem>(card).VesselName);
         }
 
         [Fact]

@@ -5,7 +5,7 @@ namespace LanvaNo.Types.Mail
 {
     /// <summary>
     /// What a mail list shows of a message: its id, subject, sender, when it arrived, whether it
-    /// was read, whether it has attachments, is flagged, and its labels.
+    /// was read, its attachments, whether it is flagged, its labels and its importance.
     /// </summary>
     public class MailMessageHeader
     {
@@ -22,6 +22,15 @@ namespace LanvaNo.Types.Mail
         public bool Read { get; set; }
 
         public bool HasAttachments { get; set; }
+
+        /// <summary>The attachments' file names.</summary>
+        public List<string> AttachmentNames { get; set; } = new List<string>();
+
+        /// <summary>Its Message-ID, which a card made from it names.</summary>
+        public string MessageId { get; set; }
+
+        /// <summary>Its importance as its headers give it (High, Low, Normal and the like).</summary>
+        public string Priority { get; set; }
 
         public bool Flagged { get; set; }
 

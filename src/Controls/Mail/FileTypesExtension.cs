@@ -12,7 +12,7 @@ namespace LanvaNo.Types.Extensions
         public const string TargetFromName = "From";
         public const string TargetSubject = "Subject";
         public const string TargetSchedule = "Schedule";
-        public const string TargetBody = "Body";
+        public const string TargetBody = "Alarm";
         public const string TargetHighPriority = "Priority";
         public const string TargetMailLabels = "Labels";
         public const string TargetDate = "ReceivedDate";

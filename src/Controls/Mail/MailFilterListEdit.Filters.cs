@@ -11,9 +11,7 @@ namespace LanvaNo.Controls.Mail
     /// <summary>The filter box's conditions: on/off buttons, the label menu and the date bounds.</summary>
     public partial class MailFilterListEdit
     {
-        /// <summary>The text of the keyword filters, and the start date of the search (null: none).</summary>
-        public string SearchText => string.Join(" ", Filters?.Where(f => f.SearchTargetFilter && !string.IsNullOrWhiteSpace(f.Keyword)).Select(f => f.Keyword) ?? Enumerable.Empty<string>());
-
+        /// <summary>The start date of the search (null: none); the keyword filters' words are searched each as a filter.</summary>
         public DateTime? SearchSince => GetFilterDate(MailFilterType.AfterTime);
 
         private void SetTypeFilter(MailFilterType filterType)

@@ -681,12 +681,12 @@ namespace LanvaNo.Controls.Mail
 				MailFilter? existingFilter = list.FirstOrDefault((MailFilter f) => f.FilterType == newFilter?.FilterType);
 				if (existingFilter != null)
 				{
-					// Two keyword filters of the same type are merged into one by concatenating
-					// their keywords with an empty separator, so typing "a" then "b" as free text
-					// yields a single All filter with keyword "ab". When the value is neither a
-					// target filter nor non-blank text, newFilter stays null; a match only happens
-					// if a list entry has a null FilterType, which an enum property cannot have.
-					existingFilter.Keyword = existingFilter.Keyword + "" + newFilter!.Keyword;
+					// Two keyword filters of the same type are merged into one, their keywords
+					// kept as separate words, so typing "a" then "b" as free text yields a single
+					// All filter with keyword "a b" (each word is searched). When the value is
+					// neither a target filter nor non-blank text, newFilter stays null; a match only
+					// happens if a list entry has a null FilterType, which an enum property cannot have.
+					existingFilter.Keyword = existingFilter.Keyword + " " + newFilter!.Keyword;
 				}
 				else if (newFilter != null)
 				{

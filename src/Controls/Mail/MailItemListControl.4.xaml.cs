@@ -83,6 +83,9 @@ namespace LanvaNo.Controls.Mail
             // The handler drives the custom scroll bar by row height and uses this control as its
             // item source.
             this.scrollBarHandler = new ScrollBarGridControlHandler(ScrollBar, GcGridControl, MailUtil.ItemHeight, wiLoading, this);
+            // The toolbar's label submenus are filled as they open.
+            this.bsiApplyLabel.SubmenuOpened += (sender, e) => UpdateLabelMenus();
+            this.bsiRemoveFromLabel.SubmenuOpened += (sender, e) => UpdateLabelMenus();
         }
         #endregion
         private void UcControl_Loaded(object sender, RoutedEventArgs e)

@@ -19,10 +19,9 @@ namespace LanvaNo.Controls.Mail
     /// </summary>
     public partial class MailItemListControl
     {
-        // The control's properties that the list's XAML binds its cells to (the sender, subject, date and
-        // read state cells bind the row's mail): how the user was addressed (TargetFolder: To, Cc or Bcc),
-        // the recipients, schedule, body, priority, the distribution restriction and attachments; the
-        // command of a cell's expander and the row last focused (written by the grid).
+        // The control's properties that the list's XAML binds its cells to (the other cells bind the row's
+        // mail): how the user was addressed (TargetFolder: To, Cc or Bcc) and the distribution restriction,
+        // which nothing keeps; the command of a cell's expander and the row last focused (written by the grid).
         public static readonly DependencyProperty TargetFolderProperty =
             DependencyProperty.Register(nameof(TargetFolder), typeof(object), typeof(MailItemListControl));
 
@@ -32,42 +31,6 @@ namespace LanvaNo.Controls.Mail
             set => SetValue(TargetFolderProperty, value);
         }
 
-        public static readonly DependencyProperty TargetToNameProperty =
-            DependencyProperty.Register(nameof(TargetToName), typeof(string), typeof(MailItemListControl));
-
-        public string TargetToName
-        {
-            get => (string)GetValue(TargetToNameProperty);
-            set => SetValue(TargetToNameProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetScheduleProperty =
-            DependencyProperty.Register(nameof(TargetSchedule), typeof(ScheduleEvent), typeof(MailItemListControl));
-
-        public ScheduleEvent TargetSchedule
-        {
-            get => (ScheduleEvent)GetValue(TargetScheduleProperty);
-            set => SetValue(TargetScheduleProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetBodyProperty =
-            DependencyProperty.Register(nameof(TargetBody), typeof(string), typeof(MailItemListControl));
-
-        public string TargetBody
-        {
-            get => (string)GetValue(TargetBodyProperty);
-            set => SetValue(TargetBodyProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetHighPriorityProperty =
-            DependencyProperty.Register(nameof(TargetHighPriority), typeof(MailHighPriorityType), typeof(MailItemListControl));
-
-        public MailHighPriorityType TargetHighPriority
-        {
-            get => (MailHighPriorityType)GetValue(TargetHighPriorityProperty);
-            set => SetValue(TargetHighPriorityProperty, value);
-        }
-
         public static readonly DependencyProperty TargetDcRestrictYnProperty =
             DependencyProperty.Register(nameof(TargetDcRestrictYn), typeof(bool), typeof(MailItemListControl));
 
@@ -75,15 +38,6 @@ namespace LanvaNo.Controls.Mail
         {
             get => (bool)GetValue(TargetDcRestrictYnProperty);
             set => SetValue(TargetDcRestrictYnProperty, value);
-        }
-
-        public static readonly DependencyProperty TargetDirectAttachmentsProperty =
-            DependencyProperty.Register(nameof(TargetDirectAttachments), typeof(IEnumerable<MailAttachment>), typeof(MailItemListControl));
-
-        public IEnumerable<MailAttachment> TargetDirectAttachments
-        {
-            get => (IEnumerable<MailAttachment>)GetValue(TargetDirectAttachmentsProperty);
-            set => SetValue(TargetDirectAttachmentsProperty, value);
         }
 
         public static readonly DependencyProperty CellExpandClickCommandProperty =
@@ -150,7 +104,7 @@ namespace LanvaNo.Controls.Mail
 
         private async void DiStarred_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!ReadOnly && (sender as FrameworkElement)?.DataContext is MailMessageVM message)
+            if (!ReadOnly && (sender as FrameworkElement)?.DataContext is EditGridCellData { Row: MailMessageVM message })
             {
                 e.Handled = true;
                 await message.SetFlaggedAsync(!message.Flagged);

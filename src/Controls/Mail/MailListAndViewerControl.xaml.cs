@@ -173,6 +173,6 @@ public partial class MailListAndViewerControl : UserControl
 
     async Task Search()
     {
-        await (milcList.FolderVM?.SearchAsync(mfleFilter.SearchText, mfleFilter.SearchSince, mfleFilter.Filters) ?? Task.CompletedTask);
+        await (milcList.FolderVM?.SearchAsync(null, mfleFilter.SearchSince, mfleFilter.Filters) ?? Task.CompletedTask);
     }
 }

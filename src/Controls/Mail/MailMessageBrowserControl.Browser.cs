@@ -157,10 +157,15 @@ namespace LanvaNo.Controls.Mail
             return new ApiResult(BuildContextResponseData(GetSectionId(messageVM), messageVM, true, refreshData.MenuMode));
         }
 
-        /// <summary>The rest of the thread, which reaches the page through the thread's collection.</summary>
+        /// <summary>
+        /// The rest of the thread, which reaches the page through the thread's collection: a
+        /// message's thread is read on the first ask (whole), a member's mails a batch at a time.
+        /// </summary>
         private async Task<ApiResult> LoadMoreThreadMessages()
         {
-            if (currentData != null)
+            if (currentData?.HasThreadMessages() == false)
+                await currentData.LoadThreadMessages();
+            else if (currentData != null)
                 await currentData.FetchMoreThreadMessages();
             return ApiResult.OK;
         }
@@ -373,7 +378,9 @@ namespace LanvaNo.Controls.Mail
         {
             Type = card.Type.ToString(),
             VesselName = (card as Types.Card.Tonnage.TonnageItem)?.VesselName,
-            Details = card.ToString(),
+            CargoName = (card as Types.Card.Cargo.CargoItem)?.CargoName,
+            Account = (card as Types.Card.Tc.TcItem)?.Account,
+            Details = (card as Types.Card.Tonnage.TonnageItem)?.Details ?? (card as Types.Card.Cargo.CargoItem)?.Details ?? (card as Types.Card.Tc.TcItem)?.Details,
         };
 
         /// <summary>A zoom kept as a percentage (the layout's) as the browser's factor.</summary>

@@ -37,9 +37,11 @@ namespace LanvaNo.Controls.Mail
             var mailInfo = messageVM.CreateCardMailInfo();
             if (mailInfo == null || !mailInfo.IsValid())
                 throw new InvalidOperationException("No card can be made from this message.");
+            // The message's kept cards are read before the new one is kept, which then goes in once.
+            var cardItems = messageVM.CardItems;
             var handlers = new CardApiHandlers(MessagesExtension.GetService<CardPageVM>());
             var card = await handlers.CreateCard(new ApiParams(nameof(CardApiHandlers.CreateCard), JToken.Parse(string.IsNullOrEmpty(cardArgsJson) ? "{}" : cardArgsJson)), cardType, mailInfo);
-            messageVM.CardItems.Add(card);
+            cardItems.Add(card);
             return card;
         }
     }

@@ -1,6 +1,9 @@
+using DevExpress.Xpf.Bars;
 using Jaldevo.App.Windows;
+using LanvaNo.Types.Mail;
 using LanvaNo.ViewModel;
 using LanvaNo.Windows.Mail;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -10,11 +13,27 @@ namespace LanvaNo.Controls.Mail
 {
     public partial class MailMessageControl
     {
-        /// <summary>Before the message's menu opens: its encoding entry checked for a message that has been read.</summary>
+        /// <summary>Before the message's menu opens: its label submenus filled, its encoding entry checked for a message that has been read.</summary>
         private void PmOption_Opening(object sender, CancelEventArgs e)
         {
-            if (PmOption.DataContext is MessageBaseVM message && message.MailBody != null)
+            if (PmOption.DataContext is not MessageBaseVM message)
+                return;
+            UpdateLabelMenus(message);
+            if (message.MailBody != null)
                 UpdateEncodingMenuCheck(message);
+        }
+
+        /// <summary>The labels the message lacks, to apply; the labels it has, to take off.</summary>
+        private void UpdateLabelMenus(MessageBaseVM message)
+        {
+            foreach (var parent in new[] { bsiApplyLabel, bsiRemoveFromLabel })
+                foreach (var item in parent.Items.OfType<BarItem>().Where(item => item.Tag is MailLabel).ToList())
+                    parent.Items.Remove(item);
+            var messages = new List<MessageBaseVM> { message };
+            BuildLabelMenu(bsiApplyLabel, MailStore.Active.Labels.Where(label => message.Labels.All(own => own.Id != label.Id)).ToList(),
+                item => MailWindowExtensions.ApplyLabel(Window.GetWindow(this), messages, (MailLabel)item.Tag));
+            BuildLabelMenu(bsiRemoveFromLabel, message.Labels.ToList(),
+                item => MailWindowExtensions.RemoveFromLabel(Window.GetWindow(this), (MailLabel)item.Tag, messages));
         }
     }
 

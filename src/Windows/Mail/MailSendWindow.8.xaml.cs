@@ -59,8 +59,9 @@ namespace LanvaNo.Windows.Mail
             await InsertReferenceHtmlAsync();
             await InsertHeaderHtmlAsync();
 
-            // The signature is inserted only when the content does not already match this pattern.
-            if (!Regex.Match(viewModel.HtmlContent, "<unreadable>").Success)
+            // The signature is inserted only when the content does not already match this pattern;
+            // a reopened draft's text already holds its signature block.
+            if (viewModel.DraftSid == null && !Regex.Match(viewModel.HtmlContent, "<unreadable>").Success)
             {
                 await InsertSignatureAsync();
             }

@@ -171,8 +171,8 @@ namespace LanvaNo.Windows.Mail
             ResumeAutoSave();
         }
 
-        /// <summary>The editor's text; the view model's own while the editor page is not loaded.</summary>
-        private Task<string> GetHtml() => mecEditorControl.IsEditorReady ? mecEditorControl.GetHtmlContent() : Task.FromResult(viewModel.HtmlContent);
+        /// <summary>The editor's text; null while the editor page is not loaded (the view model's own text then).</summary>
+        private Task<string> GetHtml() => mecEditorControl.IsEditorReady ? mecEditorControl.GetHtmlContent() : Task.FromResult<string>(null);
 
         #endregion
 
