@@ -109,7 +109,10 @@ namespace LanvaNo.ViewModel.Mail
                 total += sourceTotal;
                 messages.AddRange(headers.Select(header => new MailMessageVM(header, source)));
                 if (followed.Add(source))
+                {
                     source.MessageRemoved += Source_MessageRemoved;
+                    source.GatheredBy.Add(this);
+                }
             }
             return (total, messages.OrderByDescending(message => message.MailHeader.ReceivedDate).Take(count).ToList());
         }

@@ -104,8 +104,11 @@ namespace LanvaNo.ViewModel.Mail
             await RefreshShownListAsync();
         }
 
-        /// <summary>Reads the list again when it shows this folder (after a job that changed its messages).</summary>
-        internal Task RefreshShownListAsync() => Account.SelectedFolder == this ? LoadMessagesAsync() : Task.CompletedTask;
+        /// <summary>The favourites that gather this folder's messages with other folders'.</summary>
+        internal HashSet<MailFolderVM> GatheredBy { get; } = new HashSet<MailFolderVM>();
+
+        /// <summary>Reads the list again where it is shown, as this folder or in a favourite that gathers it (after a job that changed its messages).</summary>
+        internal Task RefreshShownListAsync() => Task.WhenAll(GatheredBy.Append(this).Where(list => list.Account?.SelectedFolder == list).Select(list => list.LoadMessagesAsync()));
 
         /// <summary>Reads the folder's unread count again.</summary>
         public async Task Refresh()

@@ -139,12 +139,12 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>
         /// The editor's whole text as the mail's body: it already holds the signature and the quoted
-        /// original; the signature's footer, which the editor does not show, goes under it.
+        /// original; the signature's footer, which the editor does not show, still goes under it.
         /// </summary>
         public void TakeEditorHtml(string html)
         {
-            HtmlContent = html + Signature?.FooterContents;
-            signature = null;
+            HtmlContent = html;
+            signatureInContent = true;
             ReferenceHtml = null;
         }
 

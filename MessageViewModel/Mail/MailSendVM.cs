@@ -29,6 +29,8 @@ namespace LanvaNo.ViewModel.Mail
         private string htmlContent = "";
         private ImportanceType importanceType;
         private Signature signature;
+        /// <summary>Whether HtmlContent is the editor's text, which holds the signature (TakeEditorHtml).</summary>
+        private bool signatureInContent;
         private bool isSending;
 
         public MailSendVM(List<MailAccountVM> onlineAccountVMList, MailAccountVM accountVM)
@@ -299,7 +301,7 @@ namespace LanvaNo.ViewModel.Mail
         public string BodyHtml => BodyWith("");
 
         /// <summary>The body with the given HTML (the cards' content) under the text.</summary>
-        private string BodyWith(string cardsHtml) => HtmlContent + cardsHtml + (UseSignature ? "<div class=\"signature\">" + SignatureText + "</div>" : "") + (ReferenceHtml ?? "") + Signature?.FooterContents;
+        private string BodyWith(string cardsHtml) => HtmlContent + cardsHtml + (UseSignature && !signatureInContent ? "<div class=\"signature\">" + SignatureText + "</div>" : "") + (ReferenceHtml ?? "") + Signature?.FooterContents;
 
         /// <summary>
         /// The mail as MIME, from what the window holds; the cards' content goes under the text.

@@ -54,7 +54,8 @@ namespace LanvaNo.ViewModel.Mail
 
         /// <summary>
         /// The IMAP condition of one of the search box's filters: each of its words in the message
-        /// (or in its sender, recipients, subject or body), the star, the read state ("true":
+        /// (or in its sender, recipients, subject or body), none of them in its subject or body
+        /// (Exclusion, as a rule reads it), the star, the read state ("true":
         /// read), a memo or a card that this program keeps for the message, a label (a keyword),
         /// the end day (a tick count, the next day's start); All for the others, which the start
         /// date covers or nothing holds.
@@ -66,6 +67,7 @@ namespace LanvaNo.ViewModel.Mail
             MailFilterType.To => EachWord(filter.Text, SearchQuery.ToContains),
             MailFilterType.Subject => EachWord(filter.Text, SearchQuery.SubjectContains),
             MailFilterType.Body => EachWord(filter.Text, SearchQuery.BodyContains),
+            MailFilterType.Exclusion => EachWord(filter.Text, word => SearchQuery.Not(SearchQuery.SubjectContains(word).Or(SearchQuery.BodyContains(word)))),
             MailFilterType.HasFlag => SearchQuery.Flagged,
             MailFilterType.HasRead => filter.Text == "true" ? SearchQuery.Seen : SearchQuery.NotSeen,
             MailFilterType.HasMemo => WithMemo(account, folderFullName),

@@ -204,6 +204,13 @@ namespace LanvaNo.Tests
             Assert.Matches("Hello.*Ops.*Subject to contract$", compose.BuildMessage().HtmlBody);
             compose.TakeEditorHtml("<p>Hello</p><div>Ops</div>");
             Assert.Equal("<p>Hello</p><div>Ops</div>Subject to contract", compose.BuildMessage().HtmlBody);
+            // Saved as a draft on closing, or taken again for a send tried again: the footer stays.
+            compose.GetHtml = () => Task.FromResult("<p>Hello</p><div>Ops</div>");
+            compose.Subject = "Footer " + Guid.NewGuid().ToString("N");
+            Assert.True(await compose.SaveDraftMailAsync());
+            Assert.EndsWith("Subject to contract", (await ReadAsync(account.GetFolder(MailFolderType.Drafts), compose.Subject)).HtmlBody.Trim());
+            compose.TakeEditorHtml("<p>Hello</p><div>Ops</div>");
+            Assert.Equal("<p>Hello</p><div>Ops</div>Subject to contract", compose.BuildMessage().HtmlBody);
             compose.Signature = null;
             Assert.DoesNotContain("Chartering desk", compose.BuildMessage().HtmlBody);
         }

@@ -174,6 +174,7 @@ namespace LanvaNo.Tests
             }
 
             Assert.Equal(new[] { "Words" }, await Found(MailFilterType.All, "Singapore Supramax"));
+            Assert.Equal(new[] { "Carded" }, await Found(MailFilterType.Exclusion, "Singapore"));
             Assert.Equal(new[] { "Memo" }, await Found(MailFilterType.HasMemo, "true"));
             Assert.Equal(new[] { "Carded" }, await Found(MailFilterType.HasCards, "true"));
             var card = Assert.Single(((MailMessageVM)folder.ThreadMessages.Single()).CardItems);

@@ -92,5 +92,24 @@ namespace LanvaNo.Tests
             Assert.Equal(new[] { "Fixture" }, await SubjectsAsync(target));
             Assert.Equal(3, (await SubjectsAsync(source)).Length);
         }
+
+        /// <summary>Mark all as read on a folder that a shown favourite of all accounts gathers: the favourite's list is read again.</summary>
+        [Fact]
+        public async Task ShownAllInboxesFavouriteFollowsMarkAllAsRead()
+        {
+            var (mailVM, _, _) = await FoldersAsync();
+            var account = mailVM.MailAccounts.Single();
+            var inbox = account.GetFolder(MailFolderType.Inbox);
+            await MailService.Instance.AppendAsync(account.MailAccount, inbox.FullName, Mail("Unread", "<u1@ship.test>"), read: false);
+            var favourite = new MailAllAccountsFolderVM(mailVM, MailFolderType.Inbox, "Inbox");
+            account.SelectedFolder = favourite;
+            await favourite.LoadMessagesAsync();
+            Assert.Contains(favourite.ThreadMessages.Cast<MailMessageVM>(), m => !m.IsRead);
+
+            await inbox.MarkAllAsRead();
+
+            Assert.NotEmpty(favourite.ThreadMessages);
+            Assert.All(favourite.ThreadMessages.Cast<MailMessageVM>(), m => Assert.True(m.IsRead));
+        }
     }
 }

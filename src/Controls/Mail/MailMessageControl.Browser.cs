@@ -13,12 +13,13 @@ namespace LanvaNo.Controls.Mail
 {
     public partial class MailMessageControl
     {
-        /// <summary>Before the message's menu opens: its label submenus filled, its encoding entry checked for a message that has been read.</summary>
+        /// <summary>Before the message's menu opens: its label submenus and the user's custom mail menus filled, its encoding entry checked for a message that has been read.</summary>
         private void PmOption_Opening(object sender, CancelEventArgs e)
         {
             if (PmOption.DataContext is not MessageBaseVM message)
                 return;
             UpdateLabelMenus(message);
+            PmOption.UpdateCustomMailMenuItems(this, message, bbiCustomizeMenu);
             if (message.MailBody != null)
                 UpdateEncodingMenuCheck(message);
         }

@@ -2,6 +2,8 @@
 // Glyph (or GlyphTemplate) and raises ItemClick when clicked, in a menu, a popup menu or a bar.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace DevExpress.Xpf.Bars
@@ -102,10 +104,46 @@ namespace DevExpress.Xpf.Bars
         }
     }
 
-    /// <summary>An item that opens its Items as a submenu.</summary>
+    /// <summary>
+    /// An item that opens its Items as a submenu. WPF opens a menu item's submenu only under a
+    /// menu or another menu item, so in a bar (a tool bar) a click opens it here; a click on one of
+    /// its items, or outside it, closes it.
+    /// </summary>
     public class BarSubItem : BarItem
     {
+        public BarSubItem()
+        {
+            AddHandler(ClickEvent, new RoutedEventHandler((s, e) =>
+            {
+                if (e.OriginalSource != this && !InMenu)
+                    IsSubmenuOpen = false;
+            }));
+        }
+
         public ItemCollection ItemLinks => Items;
+
+        private bool InMenu => ItemsControlFromItemContainer(this) is MenuBase or MenuItem;
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (!InMenu && GetTemplateChild("PART_Popup") is Popup popup)
+            {
+                popup.StaysOpen = false;
+                popup.Closed += (s, e) => IsSubmenuOpen = false;
+            }
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (InMenu)
+            {
+                base.OnMouseLeftButtonDown(e);
+                return;
+            }
+            IsSubmenuOpen = true;
+            e.Handled = true;
+        }
     }
 
     /// <summary>A group of items shown as one entry of the menu that holds it.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for DevExpress WPF: grid views. A view holds the display options of its grid and
 // stands in the grid's visual tree around the rows, so its mouse, size and scroll events come
 // from the rows. It moves the focus by row handle, raises RowDoubleClick, filters the rows by
-// SearchString and opens RowCellMenuCustomizations as the row context menu (after ShowGridMenu).
+// SearchString and opens RowCellMenuCustomizations, with what ShowGridMenu adds, as the row context menu.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -203,11 +203,9 @@ namespace DevExpress.Xpf.Grid
 
         private protected virtual void OnShowGridMenu(GridMenuEventArgs e) { }
 
-        /// <summary>Opens RowCellMenuCustomizations for the row under the mouse; false when there is none.</summary>
+        /// <summary>Opens RowCellMenuCustomizations and what ShowGridMenu adds for the row under the mouse; false when the menu is empty.</summary>
         internal bool ShowRowMenu(TableViewHitInfo hit)
         {
-            if (RowCellMenuCustomizations.Count == 0)
-                return false;
             if (rowMenu == null)
             {
                 rowMenu = new PopupMenu();
@@ -223,6 +221,8 @@ namespace DevExpress.Xpf.Grid
             foreach (var action in args.Customizations)
                 if (action.Apply(rowMenu.Items))
                     insertedItems.Add(action.NewItem);
+            if (rowMenu.Items.Count == 0)
+                return false;
             rowMenu.DataContext = info;
             rowMenu.PlacementTarget = dataControl;
             rowMenu.Placement = PlacementMode.MousePoint;
