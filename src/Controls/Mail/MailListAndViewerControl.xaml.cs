@@ -133,6 +133,25 @@ public partial class MailListAndViewerControl : UserControl
             // list from the viewer below.
             bMailList.Margin = new Thickness(21, 21, 21, 6);
         }
+        else if (option == LayoutOption.Single)
+        {
+            // One column: the list and the viewer take turns in one cell (MilcList_MailItemSelected),
+            // the list first.
+            bMailList.Visibility = Visibility.Visible;
+            mivcViewer.Visibility = Visibility.Visible;
+            gSplitter.Visibility = Visibility.Collapsed;
+            bMailViewer.Visibility = Visibility.Collapsed;
+
+            bMailList.Margin = new Thickness(21, 21, 21, 21);
+        }
+
+        // The split layouts show the list, the splitter and the viewer that an earlier layout hid.
+        if (option == LayoutOption.Split_Vertical || option == LayoutOption.Split_Horizontal)
+        {
+            bMailList.Visibility = Visibility.Visible;
+            gSplitter.Visibility = Visibility.Visible;
+            bMailViewer.Visibility = Visibility.Visible;
+        }
 
         // This is set only after the grid is rebuilt, because LoadGridLength branches on it.
         currentLayoutOption = option;
