@@ -74,6 +74,9 @@ namespace LanvaNo.ViewModel.Project
 
                 if (item.Sharing == SharingStatus.Receiver)
                 {
+                    // Its mails are read from the server while the share lasts: the user's own copy keeps them.
+                    foreach (var message in projectItemVM.MessageList)
+                        await message.CopyAsync();
                     var shareVM = projectItemVM.ProjectVM.ProjectShareVM;
                     shareVM.Initialize(projectItemVM);
                     await shareVM.LeaveShare();

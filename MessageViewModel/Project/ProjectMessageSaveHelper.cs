@@ -16,6 +16,9 @@ namespace LanvaNo.ViewModel.Project
     {
         public static async Task MoveOrCopyToProject(ProjectVM projectVM, ProjectItemVM target, List<ProjectMessageVM> messages, bool move, bool includeAttachments)
         {
+            // A shared project's mail is read from the server first: the target may not read it there.
+            foreach (var message in messages)
+                await message.CopyAsync();
             var mails = messages.Select(message => new ProjectMail
             {
                 ProjectMessageId = message.Model.ProjectMessageId,

@@ -116,7 +116,7 @@ namespace LanvaNo.ViewModel.Project
         /// the user holds is read from the server (the owner's client sent it there when the
         /// project was shared, <see cref="ProjectItemVM.PublishAsync"/>) and kept as the copy.
         /// </summary>
-        private async Task<string> CopyAsync()
+        internal async Task<string> CopyAsync()
         {
             var copy = ProjectItemVM.ProjectVM.Store.MailPath(Model);
             if (System.IO.File.Exists(copy) || Account != null || ProjectItemVM.Item.Sharing == SharingStatus.None)

@@ -91,6 +91,9 @@ namespace LanvaNo.ViewModel.Project
                     project.Mails.Clear();
                 AddNode(ProjectFolderVM, new ProjectItemVM(this, project) { IsOwnerOffered = (bool?)share["ownerOffer"] == true });
             }
+            // The project shown is shown as the tree now holds it (one handed over is the user's own now).
+            if (ProjectItemVM != null && !ProjectItemVMs.Contains(ProjectItemVM))
+                ProjectItemVM = ProjectItemVMs.FirstOrDefault(p => p.Item.ProjectItemId == ProjectItemVM.Item.ProjectItemId);
         }
 
         internal static void CheckName(string name)

@@ -470,9 +470,8 @@ namespace LanvaNo.Tests
             }
         }
 
-        /// <summary>A user of a shared project, with no account of the mail's, reads it (its Q88 too), replies to it and forwards it.</summary>
-        [Fact]
-        public async Task MailOfASharedProject_IsReadRepliedToAndForwardedByItsUser()
+        /// <summary>A folder's mail in a shared project, accepted by a user of a new profile, with no account of the mail's, who has not opened it.</summary>
+        private async Task<(ProjectVM VM, ProjectItemVM Received)> ReceivedByPartner()
         {
             var (_, folder, vm) = await FolderWithMails("Q88 Ocean Star");
             var project = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Ocean Star", null));
@@ -487,8 +486,16 @@ namespace LanvaNo.Tests
             var partnerVM = new ProjectVM();
             await partnerVM.LoadAsync();
             await partnerVM.ShareAgent.AcceptShare(Assert.Single(partnerVM.ProjectItemVMs));
+            return (partnerVM, Assert.Single(partnerVM.ProjectItemVMs));
+        }
 
-            var mail = Assert.Single(Assert.Single(partnerVM.ProjectItemVMs).MessageList);
+        /// <summary>A user of a shared project, with no account of the mail's, reads it (its Q88 too), replies to it and forwards it.</summary>
+        [Fact]
+        public async Task MailOfASharedProject_IsReadRepliedToAndForwardedByItsUser()
+        {
+            var (_, received) = await ReceivedByPartner();
+
+            var mail = Assert.Single(received.MessageList);
             await mail.LoadMailBody(false);
             var reply = new MailSendVM(new List<MailAccountVM>(), null);
             await reply.Reply(mail, true);
@@ -499,6 +506,33 @@ namespace LanvaNo.Tests
             Assert.Equal(("owner@ship.test", "RE: Q88 Ocean Star"), (Assert.Single(reply.MailTo).Email, reply.Subject));
             Assert.Contains("Open 20 Dec", reply.ReferenceHtml);
             Assert.Equal(("FW: Q88 Ocean Star", "q88.pdf"), (forward.Subject, Path.GetFileName(Assert.Single(forward.Attachments))));
+        }
+
+        /// <summary>The unopened mail of a received project, copied into the user's own project, keeps its body.</summary>
+        [Fact]
+        public async Task UnopenedMailOfAReceivedProject_CopiedToOwnProject_KeepsItsBody()
+        {
+            var (partnerVM, received) = await ReceivedByPartner();
+            var own = await partnerVM.ProjectFolderVM.CreateNewItem(new ProjectItem("Mine", null));
+
+            await partnerVM.MoveMessagesToFolderAsync(own, received.MessageList.ToList(), true, false);
+
+            var mail = Assert.Single(own.MessageList);
+            await mail.LoadMailBody(false);
+            Assert.Equal("Open 20 Dec", mail.MailBody.Html.Trim());
+        }
+
+        /// <summary>A backup of a received project keeps its unopened mail's body in the user's own copy.</summary>
+        [Fact]
+        public async Task BackupOfAReceivedProject_KeepsItsUnopenedMailsBody()
+        {
+            var (partnerVM, received) = await ReceivedByPartner();
+
+            await new ProjectBackupVM(received).ExecuteAsync();
+
+            var mail = Assert.Single(Assert.Single(partnerVM.ProjectItemVMs).MessageList);
+            await mail.LoadMailBody(false);
+            Assert.Equal("Open 20 Dec", mail.MailBody.Html.Trim());
         }
     }
 }
