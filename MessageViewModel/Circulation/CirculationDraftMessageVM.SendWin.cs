@@ -27,6 +27,7 @@ namespace LanvaNo.ViewModel.Circulation
             Subject = Draft.Subject,
             Body = Draft.Body,
             Attachments = Draft.Attachments.ToList(),
+            DraftUid = Draft.DraftUid,
             CirculationSubject = CirculationSubject.DRAFT.ToString(),
         };
     }

@@ -56,6 +56,7 @@ namespace LanvaNo.ViewModel.Circulation
         {
             CirculationMessage = message ?? new CirculationMessage();
             CirculationMessage.CirculationSubject = subject.ToString();
+            owner.DraftSid = CirculationMessage.DraftUid;
             Subject = subject;
             CirculationMeetingVM.Load(meeting);
             return Task.CompletedTask;

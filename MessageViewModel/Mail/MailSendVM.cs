@@ -142,7 +142,7 @@ namespace LanvaNo.ViewModel.Mail
         public bool IsSending { get => isSending; set => SetProperty(ref isSending, value); }
 
         /// <summary>The draft this mail was last saved as (its IMAP id in the Drafts folder).</summary>
-        public string DraftSid { get; private set; }
+        public string DraftSid { get; internal set; }
 
         /// <summary>The recipients that are no mail address, found by the last check before sending.</summary>
         public List<string> InvalidAddresses { get; private set; } = new List<string>();

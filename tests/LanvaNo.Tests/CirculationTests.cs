@@ -359,5 +359,25 @@ namespace LanvaNo.Tests
 
             Assert.DoesNotContain(await drafts.GetMessagesAsync(), m => m.Subject == compose.Subject);
         }
+
+        /// <summary>A circulation draft saved, reopened from the tab's draft list, saved again and sent leaves none of its saves in the account's Drafts.</summary>
+        [Fact]
+        public async Task ReopenedCirculationDraftReplacesItsSaveInTheAccountsDrafts()
+        {
+            var account = await servers.RegisterAsync();
+            var compose = new MailSendVM(new List<MailAccountVM> { account }, account) { Subject = "Cargo wanted " + Guid.NewGuid().ToString("N") };
+            var tab = new CirculationVM(new CirculationManager(LanvaNo.Core.UserProfile.Active.Folder), new MailCirculationManager());
+
+            // The compose window's Save (SaveDraftAsInitData, KeepCirculationDraftAsync), then the draft list's reopen (MakeCirculationSendWindowModelAsync), Save and send.
+            await MailSendManager.SaveDraft(await compose.GetMailDraft(canPatchAttachmentUid: false));
+            var kept = await tab.BaseFolderVM.KeepDraftAsync(new CirculationDraftMessage { Subject = compose.Subject, DraftUid = compose.DraftSid });
+            var reopened = new MailSendVM(new List<MailAccountVM> { account }, account);
+            await reopened.CirculationObject.LoadFromMessage(kept.CirculationMessage, account.MailAccount, CirculationSubject.DRAFT, deepCopyFiles: true, isDraftRejectRemarkNeeded: false, clearCirculationBoxids: false, isResend: false, null);
+            await reopened.CirculationObject.UpdateMessageFromCirculation(reopened, account.MailAccount, isUpdateAttachments: true, isUpdateExchangeNote: true);
+            await MailSendManager.SaveDraft(await reopened.GetMailDraft(canPatchAttachmentUid: false));
+            await reopened.DeleteDraftAsync();
+
+            Assert.DoesNotContain(await account.GetFolder(MailFolderType.Drafts).GetMessagesAsync(), m => m.Subject == compose.Subject);
+        }
     }
 }

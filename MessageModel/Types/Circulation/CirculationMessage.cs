@@ -20,6 +20,9 @@ namespace LanvaNo.Types.Circulation
         public string Body { get; set; }
         public List<string> Attachments { get; set; } = new List<string>();
 
+        /// <summary>The draft's last save in its account's Drafts folder (its IMAP id), for a circulation draft opened again.</summary>
+        public string DraftUid { get; set; }
+
         /// <summary>Whether it is a draft or was sent (CirculationSubject's names).</summary>
         public string CirculationSubject { get; set; }
 

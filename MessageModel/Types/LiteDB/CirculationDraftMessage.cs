@@ -24,6 +24,9 @@ namespace LanvaNo.Types.LiteDB
 
         public bool IsStarred { get; set; }
 
+        /// <summary>The mail's last save in its account's Drafts folder (its IMAP id).</summary>
+        public string DraftUid { get; set; }
+
         public DateTime Saved { get; set; }
     }
 }

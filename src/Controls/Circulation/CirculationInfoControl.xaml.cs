@@ -60,6 +60,9 @@ namespace LanvaNo.Controls.Circulation
             if (this.CirculationVM == null)
                 return;
             var lastWindow = Window.GetWindow(this);
+            // Without a mail account to send from, the user is told so and no window opens.
+            if (!await MailUtil.CanSendMailwithSyncDelete(lastWindow))
+                return;
 
             // 메일 쓰기 Window 띄움.
             var circulationMessage = await this.CirculationVM.GetCirculationMessageAsync();

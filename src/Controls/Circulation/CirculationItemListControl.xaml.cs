@@ -180,6 +180,9 @@ namespace LanvaNo.Controls.Circulation
             if (item != null)
             {
                 Window? window = Window.GetWindow(this);
+                // Without a mail account to send from, the user is told so and no window opens.
+                if (!await Mail.MailUtil.CanSendMailwithSyncDelete(window!))
+                    return;
                 var circulationInfo = await item.GetCirculationMessageAsync();
                 // The composer gets all accounts and uses the message's own account as the default
                 // sender.

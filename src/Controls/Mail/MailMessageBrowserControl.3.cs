@@ -88,13 +88,13 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>
-        /// Shows the member's mails (those sent to him and his replies), read first while his list
-        /// is empty; a member with no messages shows the logo page instead of an empty document.
+        /// Shows the member's mails (those sent to him and his replies), read again each time he is
+        /// picked; a member with no messages shows the logo page instead of an empty document.
         /// </summary>
         public async Task Refresh(CirculationMemberVM memberVM)
         {
-            if (!GetMessageBaseVMs(memberVM).Any())
-                await memberVM.FetchRows(1800);
+            memberVM.MessageList.Clear();
+            await memberVM.FetchRows(1800);
             if (GetMessageBaseVMs(memberVM).Any())
             {
                 var data = GetRefreshData(memberVM);

@@ -57,6 +57,7 @@ namespace LanvaNo.Windows.Mail
             circulationDraft.Subject = viewModel.Subject;
             circulationDraft.Body = viewModel.BuildMessage().HtmlBody;
             circulationDraft.Attachments = viewModel.Attachments.ToList();
+            circulationDraft.DraftUid = viewModel.DraftSid;
             await CirculationFolder(folderId).KeepDraftAsync(circulationDraft);
         }
 
