@@ -146,15 +146,16 @@ public partial class MmaCardController
 
     /// <summary>
     /// The account's mails that wait for the analysis, newest first: FetchCount of them (all
-    /// without it) that arrived before BeforeReceivedDate when it is given, and how many wait.
+    /// without it) that come after the mail listed last (BeforeReceivedDate, BeforeSid) when it is
+    /// given, and how many wait.
     /// </summary>
     public ApiResult SearchUnanalyzedMails(ApiParams _params)
     {
         var a = _params.ParseFirstParameter<MmaUnanalyzedMailSearchRequestObj>();
         var waiting = MmaManager.Manager.FindPendingMails(a.AccountSid);
         var result = new MmaUnanalyzedMailSearchResultObj { TotalCount = waiting.Count };
-        result.Items.AddRange(waiting.Where(m => a.BeforeReceivedDate == null || m.Date < a.BeforeReceivedDate)
-            .OrderByDescending(m => m.Date).Take(a.FetchCount > 0 ? a.FetchCount : waiting.Count)
+        result.Items.AddRange(waiting.Where(m => a.BeforeReceivedDate == null || m.Date < a.BeforeReceivedDate || (m.Date == a.BeforeReceivedDate && string.CompareOrdinal(m.MessageId, a.BeforeSid) < 0))
+            .OrderByDescending(m => m.Date).ThenByDescending(m => m.MessageId, System.StringComparer.Ordinal).Take(a.FetchCount > 0 ? a.FetchCount : waiting.Count)
             .Select(m => MmaUnanalyzedMailObj.Create(new LanvaNo.Types.Mail.MailMessageHeader { Sid = m.MessageId, Subject = m.Subject, From = new LanvaNo.Types.Mail.MailAddress { Email = m.Sender }, ReceivedDate = m.Date })));
         return ApiResult.Ok(result);
     }

@@ -105,6 +105,19 @@ namespace LanvaNo.Tests
             Assert.Null((string)(await Ok("mmaUnanalyzedMail", new { AccountSid = "operations", MailSid = "<wait-1@ship.test>" }))["Details"]);
         }
 
+        /// <summary>Two waiting mails of one date, a page of one: Older lists the other.</summary>
+        [Fact]
+        public async Task WaitingMailsOfOneDate_AreEachListedByOlder()
+        {
+            foreach (var id in new[] { "<same-1@ship.test>", "<same-2@ship.test>" })
+                await viewModel.Manager.AddMailAsync(new MmaMail { MessageId = id, AccountSid = "brokers", Subject = id, Date = new DateTime(2026, 12, 14, 9, 0, 0) });
+
+            var first = (JArray)(await Ok("searchUnanalyzedMails", new { AccountSid = "brokers", FetchCount = 1 }))["Items"];
+            var older = (JArray)(await Ok("searchUnanalyzedMails", new { AccountSid = "brokers", FetchCount = 1, BeforeReceivedDate = first[0]["ReceivedDate"], BeforeSid = first[0]["Sid"] }))["Items"];
+
+            Assert.Equal(new[] { "<same-1@ship.test>", "<same-2@ship.test>" }, first.Concat(older).Select(m => (string)m["Sid"]).OrderBy(s => s));
+        }
+
         [Fact]
         public async Task TheInboxOfAnAccountRestoredAtStart_AndItsNewMail_WaitForTheAnalysis_EachMailOnce()
         {

@@ -237,6 +237,8 @@ namespace LanvaNo.Web.Apps.Mma
         public string AccountSid { get; set; }
         public int FetchCount { get; set; }
         public DateTime? BeforeReceivedDate { get; set; }
+        /// <summary>The last mail listed (its Sid): those of its date listed after it come next.</summary>
+        public string BeforeSid { get; set; }
     }
 
     internal class MmaUnanalyzedMailRequestObj
