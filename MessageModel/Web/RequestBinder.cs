@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Jaldevo.App.Web
@@ -7,7 +8,11 @@ namespace Jaldevo.App.Web
     {
         public static T Bind<T>(JToken data) => data.Bind<T>();
 
-        /// <summary>Binds parameters sent as JSON text.</summary>
-        public static T FromJson<T>(string json) => JToken.Parse(json).Bind<T>();
+        /// <summary>Binds parameters sent as JSON text; dates stay as the text the page sent, as in <see cref="ApiParams.Parse"/>.</summary>
+        public static T FromJson<T>(string json)
+        {
+            using var reader = new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None };
+            return JToken.Load(reader).Bind<T>();
+        }
     }
 }

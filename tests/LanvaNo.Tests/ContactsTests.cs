@@ -231,6 +231,17 @@ namespace LanvaNo.Tests
             var refused = Request("POST", new { contactIds = new[] { carl.Id } });
             await Assert.ThrowsAsync<ArgumentException>(() => handler.EditContactGroupAsync(refused));
         }
+
+        [Fact]
+        public async Task EditPage_KeepsARemarkThatLooksLikeADateAsWritten()
+        {
+            await SignInAsNewUser();
+            var handler = new AddressBookHandler(book);
+
+            var added = (Contact)(await handler.EditContactAsync(Request("POST", new { contact = new { pid = "anna@brokers.example", name = "Anna", remark = "2026-01-05T09:00:00" } }))).Data;
+
+            Assert.Equal("2026-01-05T09:00:00", (await book.GetContact(added.Id)).Remark);
+        }
         /// <summary>
         /// A request of the address book page as AddressBookControl hands it on (a method that the
         /// control has none for): the method travels under the key that the program's string table names.
