@@ -106,11 +106,13 @@ namespace DevExpress.Xpf.Bars
 
     /// <summary>
     /// An item that opens its Items as a submenu. WPF opens a menu item's submenu only under a
-    /// menu or another menu item, so in a bar (a tool bar) a click opens it here; a click on one of
-    /// its items, or outside it, closes it.
+    /// menu or another menu item, so in a bar (a tool bar) it opens here on the release of a press
+    /// that began on the item; a click on one of its items, or outside it, closes it.
     /// </summary>
     public class BarSubItem : BarItem
     {
+        private bool pressed;
+
         public BarSubItem()
         {
             AddHandler(ClickEvent, new RoutedEventHandler((s, e) =>
@@ -141,8 +143,28 @@ namespace DevExpress.Xpf.Bars
                 base.OnMouseLeftButtonDown(e);
                 return;
             }
-            IsSubmenuOpen = true;
+            pressed = true;
             e.Handled = true;
+        }
+
+        /// <summary>Opens on the release, so that the open popup does not take this click as one outside it.</summary>
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            if (InMenu)
+            {
+                base.OnMouseLeftButtonUp(e);
+                return;
+            }
+            if (pressed)
+                IsSubmenuOpen = true;
+            pressed = false;
+            e.Handled = true;
+        }
+
+        protected override void OnMouseLeave(MouseEventArgs e)
+        {
+            base.OnMouseLeave(e);
+            pressed = false;
         }
     }
 

@@ -1,11 +1,14 @@
 // Stand-in for DevExpress WPF: menus and bars. A PopupMenu is a WPF ContextMenu of bar items
-// (Opening may cancel its opening); BarManager.DXContextMenu makes one an element's context menu;
+// (Opening may cancel its opening); one placed in a panel shows only when it opens, in a popup
+// below the panel; BarManager.DXContextMenu makes one an element's context menu;
 // a BarManager lays out its Bars (tool bars) at the sides named by their DockInfo.
+using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace DevExpress.Xpf.Bars
 {
@@ -14,6 +17,18 @@ namespace DevExpress.Xpf.Bars
         static PopupMenu()
         {
             IsOpenProperty.OverrideMetadata(typeof(PopupMenu), new FrameworkPropertyMetadata(false, null, CoerceIsOpen));
+        }
+
+        /// <summary>The popup that shows the menu in place of a panel's child, which a ContextMenu can't open as.</summary>
+        private Popup host;
+
+        public PopupMenu()
+        {
+            AddHandler(MenuItem.ClickEvent, new RoutedEventHandler((s, e) =>
+            {
+                if (host != null)
+                    host.IsOpen = false;
+            }));
         }
 
         /// <summary>Raised before the menu opens; setting Cancel keeps it closed.</summary>
@@ -25,14 +40,37 @@ namespace DevExpress.Xpf.Bars
             set => IsOpen = value;
         }
 
+        protected override void OnVisualParentChanged(DependencyObject oldParent)
+        {
+            base.OnVisualParentChanged(oldParent);
+            if (VisualParent is Panel panel)
+                Dispatcher.BeginInvoke(new Action(() => MoveIntoPopup(panel)));
+        }
+
+        private void MoveIntoPopup(Panel panel)
+        {
+            int index = panel.Children.IndexOf(this);
+            if (index < 0)
+                return;
+            panel.Children.RemoveAt(index);
+            host = new Popup { Child = this, StaysOpen = false, Placement = PlacementMode.Bottom };
+            panel.Children.Insert(index, host);
+        }
+
         private static object CoerceIsOpen(DependencyObject d, object value)
         {
             var menu = (PopupMenu)d;
-            if (!(bool)value || menu.IsOpen)
-                return value;
-            var args = new CancelEventArgs();
-            menu.Opening?.Invoke(menu, args);
-            return !args.Cancel;
+            bool open = (bool)value;
+            if (open && !menu.IsOpen && menu.host?.IsOpen != true)
+            {
+                var args = new CancelEventArgs();
+                menu.Opening?.Invoke(menu, args);
+                open = !args.Cancel;
+            }
+            if (menu.host == null)
+                return open;
+            menu.host.IsOpen = open;
+            return false;
         }
     }
 
