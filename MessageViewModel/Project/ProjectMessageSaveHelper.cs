@@ -9,28 +9,44 @@ using System.Threading.Tasks;
 namespace LanvaNo.ViewModel.Project
 {
     /// <summary>
-    /// Puts the mails of a project into another project (the new project window, the copy window);
-    /// moving takes them out of the project they came from.
+    /// Puts the mails of a project into another project (the new project window, the copy window):
+    /// with their attachments the target reads the same copy of each, without them each gets its
+    /// own id and its own copy without attachments; moving takes them out of the project they came from.
     /// </summary>
     public static class ProjectMessageSaveHelper
     {
         public static async Task MoveOrCopyToProject(ProjectVM projectVM, ProjectItemVM target, List<ProjectMessageVM> messages, bool move, bool includeAttachments)
         {
-            // A shared project's mail is read from the server first: the target may not read it there.
+            var mails = new List<ProjectMail>();
             foreach (var message in messages)
-                await message.CopyAsync();
-            var mails = messages.Select(message => new ProjectMail
             {
-                ProjectMessageId = message.Model.ProjectMessageId,
-                AccountId = message.Model.AccountId,
-                FolderName = message.Model.FolderName,
-                Uid = message.Model.Uid,
-                MessageId = message.Model.MessageId,
-                Subject = message.Model.Subject,
-                Sender = message.Model.Sender,
-                Date = message.Model.Date,
-            });
-            await projectVM.AddMailsAsync(target, mails);
+                // A shared project's mail is read from the server first: the target may not read it there.
+                await message.CopyAsync();
+                var mail = new ProjectMail
+                {
+                    AccountId = message.Model.AccountId,
+                    FolderName = message.Model.FolderName,
+                    Uid = message.Model.Uid,
+                    MessageId = message.Model.MessageId,
+                    Subject = message.Model.Subject,
+                    Sender = message.Model.Sender,
+                    Date = message.Model.Date,
+                };
+                if (includeAttachments)
+                    mail.ProjectMessageId = message.Model.ProjectMessageId;
+                else
+                {
+                    var copy = await message.GetMessageAsync();
+                    copy.Body = new BodyBuilder { HtmlBody = copy.HtmlBody, TextBody = copy.TextBody }.ToMessageBody();
+                    Directory.CreateDirectory(Path.GetDirectoryName(projectVM.Store.MailPath(mail)));
+                    await copy.WriteToAsync(projectVM.Store.MailPath(mail));
+                }
+                mails.Add(mail);
+            }
+            var added = await projectVM.AddMailsAsync(target, mails);
+            if (!includeAttachments)
+                foreach (var mail in mails.Where(mail => added.All(message => message.Model != mail)))
+                    File.Delete(projectVM.Store.MailPath(mail));
             if (move)
             {
                 foreach (var group in messages.Where(message => message.ProjectItemVM != target).GroupBy(message => message.ProjectItemVM))

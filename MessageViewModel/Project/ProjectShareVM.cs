@@ -167,6 +167,8 @@ namespace LanvaNo.ViewModel.Project
         {
             projectItemVM.ParentVM?.Children.Remove(projectItemVM);
             projectVM.ProjectItemVMs.Remove(projectItemVM);
+            if (projectVM.ProjectItemVM == projectItemVM)
+                projectVM.ProjectItemVM = null;
         }
 
         private Task<T> Post<T>(string action, object body = null) =>

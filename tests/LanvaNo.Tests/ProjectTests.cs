@@ -350,6 +350,7 @@ namespace LanvaNo.Tests
             await partnerVM.LoadSharedAsync();
             var received = Assert.Single(partnerVM.ProjectItemVMs);
             await partnerVM.ShareAgent.AcceptShare(received);
+            partnerVM.ProjectItemVM = received;
 
             var backup = new ProjectBackupVM(received);
             await backup.ExecuteAsync();
@@ -358,6 +359,7 @@ namespace LanvaNo.Tests
             Assert.False(backup.Executing);
             Assert.Contains("Owners' terms", File.ReadAllText(backup.BackupPath));
             Assert.Equal(SharingStatus.Personal, received.Item.Sharing);
+            Assert.Null(partnerVM.ProjectItemVM);
             var own = Assert.Single(partnerVM.ProjectItemVMs);
             Assert.NotSame(received, own);
             Assert.Equal(("Steel coils", "Coils Antwerp"), (own.Name, Assert.Single(own.MessageList).Title));
@@ -463,6 +465,27 @@ namespace LanvaNo.Tests
 
             Assert.Empty(await folder.GetMessagesAsync());
             foreach (var (project, files) in new[] { (withFiles, 1), (withoutFiles, 0) })
+            {
+                var kept = Assert.Single(project.MessageList);
+                await kept.LoadMailBody(false);
+                Assert.Equal(("Open 20 Dec", files), (kept.MailBody.Html.Trim(), kept.MailBody.Attachments.Count));
+            }
+        }
+
+        /// <summary>The copy window between projects: the target keeps the mail's attachments or not, as chosen; the source keeps its own.</summary>
+        [Fact]
+        public async Task ProjectMailsCopiedToAnotherProject_KeepTheAttachmentsAsChosen()
+        {
+            var (_, folder, vm) = await FolderWithMails("Q88 Ocean Star");
+            var source = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Ocean Star", null));
+            var withFiles = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Copied", null));
+            var withoutFiles = await vm.ProjectFolderVM.CreateNewItem(new ProjectItem("Without files", null));
+            await MailMessageSaveHelper.MoveOrCopyToProject(null, source, await folder.GetMessagesAsync(), false, true);
+
+            await vm.MoveMessagesToFolderAsync(withFiles, source.MessageList.ToList(), true, true);
+            await vm.MoveMessagesToFolderAsync(withoutFiles, source.MessageList.ToList(), true, false);
+
+            foreach (var (project, files) in new[] { (source, 1), (withFiles, 1), (withoutFiles, 0) })
             {
                 var kept = Assert.Single(project.MessageList);
                 await kept.LoadMailBody(false);
