@@ -17,7 +17,7 @@ namespace LanvaNo.ViewModel.Project
     {
         public static async Task MoveOrCopyToProject(ProjectVM projectVM, ProjectItemVM target, List<ProjectMessageVM> messages, bool move, bool includeAttachments)
         {
-            var mails = new List<ProjectMail>();
+            var mails = new Dictionary<ProjectMail, MimeMessage>();
             foreach (var message in messages)
             {
                 // A shared project's mail is read from the server first: the target may not read it there.
@@ -34,19 +34,12 @@ namespace LanvaNo.ViewModel.Project
                 };
                 if (includeAttachments)
                     mail.ProjectMessageId = message.Model.ProjectMessageId;
-                else
-                {
-                    var copy = await message.GetMessageAsync();
-                    copy.Body = new BodyBuilder { HtmlBody = copy.HtmlBody, TextBody = copy.TextBody }.ToMessageBody();
-                    Directory.CreateDirectory(Path.GetDirectoryName(projectVM.Store.MailPath(mail)));
-                    await copy.WriteToAsync(projectVM.Store.MailPath(mail));
-                }
-                mails.Add(mail);
+                mails[mail] = includeAttachments ? null : await message.GetMessageAsync();
             }
-            var added = await projectVM.AddMailsAsync(target, mails);
-            if (!includeAttachments)
-                foreach (var mail in mails.Where(mail => added.All(message => message.Model != mail)))
-                    File.Delete(projectVM.Store.MailPath(mail));
+            if (includeAttachments)
+                await projectVM.AddMailsAsync(target, mails.Keys);
+            else
+                await MailMessageSaveHelper.AddWithCopiesAsync(target, mails, false);
             if (move)
             {
                 foreach (var group in messages.Where(message => message.ProjectItemVM != target).GroupBy(message => message.ProjectItemVM))
@@ -83,25 +76,34 @@ namespace LanvaNo.ViewModel.Project
             foreach (var message in list)
             {
                 var copy = await MailService.Instance.GetMessageAsync(message.Folder.Account.MailAccount, message.Folder.FullName, message.Sid);
-                if (!includeAttachments)
-                    copy.Body = new BodyBuilder { HtmlBody = copy.HtmlBody, TextBody = copy.TextBody }.ToMessageBody();
                 var mail = ToProjectMail(message);
                 mail.MessageId = copy.MessageId;
                 copies[mail] = copy;
             }
+            await AddWithCopiesAsync(target, copies, includeAttachments);
+            if (move)
+                foreach (var message in list)
+                    await message.DeleteAsync();
+        }
+
+        /// <summary>
+        /// Adds the mails to the project with its own copy of each, without attachments unless
+        /// they are included; the copy of a mail that the project holds already is dropped.
+        /// </summary>
+        internal static async Task AddWithCopiesAsync(ProjectItemVM target, Dictionary<ProjectMail, MimeMessage> copies, bool includeAttachments)
+        {
             // The copies are written first: a shared project sends them on to the server as it adds them.
             var store = target.ProjectVM.Store;
             foreach (var (mail, copy) in copies)
             {
+                if (!includeAttachments)
+                    copy.Body = new BodyBuilder { HtmlBody = copy.HtmlBody, TextBody = copy.TextBody }.ToMessageBody();
                 Directory.CreateDirectory(Path.GetDirectoryName(store.MailPath(mail)));
                 await copy.WriteToAsync(store.MailPath(mail));
             }
             var added = await target.ProjectVM.AddMailsAsync(target, copies.Keys);
             foreach (var mail in copies.Keys.Where(mail => added.All(message => message.Model != mail)))
                 File.Delete(store.MailPath(mail));
-            if (move)
-                foreach (var message in list)
-                    await message.DeleteAsync();
         }
     }
 }
