@@ -252,12 +252,12 @@ namespace LanvaNo.Controls.Card
         }
 
         /// <summary>
-        /// The page is told only that the loading status changed. The status value itself is not
-        /// forwarded; the message carries cardHandler.
+        /// The page is told that the loading status changed, and the message carries the new
+        /// status.
         /// </summary>
         private void CardManager_CardLoadingStatusChanged(object sender, LoadingStatus status)
         {
-            var message = new { cardHandler };
+            var message = new { status };
 
             RunOnMainWindow(() => _ = App.PostEvent(this, MessagesConst.CARD_CLD_EVENT_CARD_LOADING_STATUS_CHANGED, message));
         }
