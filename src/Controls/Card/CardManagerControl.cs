@@ -121,7 +121,7 @@ namespace LanvaNo.Controls.Card
                 }
 
                 PostSelect(select);
-            });
+            }).ContinueWith(t => ErrorRecorder.RecordException(t.Exception.GetBaseException(), "CardManagerControl.SelectCardWithVessel failed", null), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

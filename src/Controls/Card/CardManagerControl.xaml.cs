@@ -273,9 +273,8 @@ namespace LanvaNo.Controls.Card
             Task.Run(async () =>
             {
                 var select = new CardSelectMessageObj();
-                // The card type is fixed to Invoice here and sent as nameof, which is PascalCase,
-                // not camelized like the other messages.
-                select.CardType = nameof(CardType.Invoice);
+                // The card type is fixed to Invoice here and camelized like the other messages.
+                select.CardType = CardType.Invoice.ToString().Camelize();
                 select.CardId = cardId;
                 if (vesselId.HasValue)
                 {
@@ -293,7 +292,7 @@ namespace LanvaNo.Controls.Card
                 }
 
                 PostSelect(select);
-            });
+            }).ContinueWith(t => ExceptionHelper.HandleException(t.Exception.GetBaseException(), ProjectInfo.MessageProjectName, this.LayoutControl), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void SelectCardWithMailInfo(CardType cardType, int? cardId, CardMailInfo mailInfo, string mailSubject)
