@@ -152,9 +152,9 @@ namespace LanvaNo.Controls.Mail
 
             if (lightweightCellEditor != null)
             {
-                // The editor reports a list index, which must become a row handle before it can be
-                // compared with the focused row.
-                int rowHandle = treeListControl.GetRowHandleByListIndex(LightweightCellEditor.GetOwnerRowData(lightweightCellEditor).RowHandle.Value);
+                // The editor reports a row handle, which can be compared with the focused row
+                // directly.
+                int rowHandle = LightweightCellEditor.GetOwnerRowData(lightweightCellEditor).RowHandle.Value;
                 // Only clicks on the row that already has focus raise the handlers.
                 if (rowHandle == treeListControl.FocusedRowHandle)
                 {
