@@ -97,6 +97,10 @@ namespace LanvaNo.Controls.Mail
             {
                 return;
             }
+            if (SelectedAddresses != null)
+            {
+                UpdateAddresses();
+            }
             if (EditValue != null)
             {
                 UpdateItemsSource();
@@ -234,7 +238,7 @@ namespace LanvaNo.Controls.Mail
         {
             // A search text equal to an existing address is ignored; only a well-formed address
             // not already in itemsSource becomes a new token.
-            string searchText = EditText.Trim();
+            string searchText = EditText?.Trim();
             // Set while AddEmails runs, so validation triggered by its own selection change does
             // not add the typed text a second time.
             if (isValidating)
