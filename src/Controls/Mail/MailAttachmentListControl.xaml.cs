@@ -130,7 +130,7 @@ namespace LanvaNo.Controls.Mail
         {
             if (SelectedAttachment != null)
             {
-                if (e.Key == Key.Enter)
+                if (e.Key == Key.Delete)
                 {
                     if (AllowEdit)
                     {
