@@ -269,7 +269,8 @@ namespace LanvaNo.Controls.Mail
                         // item.
                         var selectedProjectComments = pcProjectControl.lstProjectCommentReplyList.ItemsSource as IList<ProjectCommentVM>;
                         var selectedProjectComment = selectedProjectComments.FirstOrDefault(x => !string.IsNullOrEmpty(JsonConvertService.ConvertFromJson<CommentReferenceInfoVM>(x.ProjectCommentInfo).ProjectCommentMailAddress) && JsonConvertService.ConvertFromJson<CommentReferenceInfoVM>(x.ProjectCommentInfo).ProjectCommentMailAddress == mailGuid);
-                        projectTask = await pcProjectControl.GetProjectTask(selectedProjectComment.ResourceId);
+                        if (selectedProjectComment != null)
+                            projectTask = await pcProjectControl.GetProjectTask(selectedProjectComment.ResourceId);
                         projectTaskId = selectedProjectTaskVM.ProjectTaskGuid;
                         #endregion
                         break;
@@ -299,8 +300,11 @@ namespace LanvaNo.Controls.Mail
                 {
                     var selectedProjectComments = pcProjectControl.lstProjectCommentReplyList.ItemsSource as IList<ProjectCommentVM>;
                     var selectedProjectComment = selectedProjectComments.FirstOrDefault(x => !string.IsNullOrEmpty(JsonConvertService.ConvertFromJson<CommentReferenceInfoVM>(x.ProjectCommentInfo).ProjectCommentMailAddress) && JsonConvertService.ConvertFromJson<CommentReferenceInfoVM>(x.ProjectCommentInfo).ProjectCommentMailAddress == mailGuid);
-                    projectTask = await pcProjectControl.GetProjectTask(selectedProjectComment.ResourceId);
-                    projectTaskId = projectTask.ProjectTaskGuid;
+                    if (selectedProjectComment != null)
+                    {
+                        projectTask = await pcProjectControl.GetProjectTask(selectedProjectComment.ResourceId);
+                        projectTaskId = projectTask.ProjectTaskGuid;
+                    }
                 }
                 #endregion
                 #endregion
