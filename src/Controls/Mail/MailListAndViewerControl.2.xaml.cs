@@ -45,9 +45,9 @@ namespace LanvaNo.Controls.Mail
         }
         private void MilcList_CurrentMailItemReplaced(object sender, MailMessageVM messageVM)
         {
-            // While the viewer is showing, a replaced item does not change what is on screen. Only
-            // a hidden viewer is updated through the normal selection path.
-            if (bMailViewer.IsVisible == false)
+            // While the viewer is showing, a replaced item is shown through the normal selection
+            // path. A hidden viewer is left as it is.
+            if (bMailViewer.IsVisible == true)
             {
                 this.MilcList_MailItemSelected(sender, messageVM);
             }
