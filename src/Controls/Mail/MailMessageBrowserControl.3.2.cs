@@ -52,11 +52,11 @@ namespace LanvaNo.Controls.Mail
 					// The script returns a JSON array of strings, one string per row, and each
 					// string is itself a row's JSON. A null or empty reply leaves no rows, so data
 					// stays null.
-					List<string> rowsJsonList = JsonConvert.DeserializeObject<List<string>>(rowsJsonStr)!;
+					List<string> rowsJsonList = string.IsNullOrEmpty(rowsJsonStr) ? new List<string>() : JsonConvert.DeserializeObject<List<string>>(rowsJsonStr) ?? new List<string>();
 
 					foreach (string rowJsonStr in rowsJsonList)
 					{
-						data = new RefreshData(this, messageVM);
+						data ??= new RefreshData(this, messageVM);
 
 						// Rows that FindLineObject already knows are skipped, so a row is never
 						// added twice as a card item.
@@ -92,7 +92,7 @@ namespace LanvaNo.Controls.Mail
 					}
 
 					return RefreshContentCard(data);
-				});
+				}).Unwrap();
 		}
 
 		internal Task CreateCargoCardFromContent(MessageBaseVM messageVM, string content)
@@ -103,11 +103,11 @@ namespace LanvaNo.Controls.Mail
 				.ContinueWith(x =>
 				{
 					string rowsJsonStr = x.Result;
-					List<string> rowJsonList = JsonConvert.DeserializeObject<List<string>>(rowsJsonStr)!;
+					List<string> rowJsonList = string.IsNullOrEmpty(rowsJsonStr) ? new List<string>() : JsonConvert.DeserializeObject<List<string>>(rowsJsonStr) ?? new List<string>();
 
 					foreach (string rowJsonStr in rowJsonList)
 					{
-						data = new RefreshData(this, messageVM);
+						data ??= new RefreshData(this, messageVM);
 
 						if (data.FindLineObject(rowJsonStr) == null) 
 						{
@@ -134,7 +134,7 @@ namespace LanvaNo.Controls.Mail
 					data.HashData = new CardHashData(TonnageContentManager.GetContentHashData(mailCardHashContent), mailCardHashContent.GetHashData());
 
 					return RefreshContentCard(data);
-				});
+				}).Unwrap();
 		}
 		internal Task CreateTcCardFromContent(MessageBaseVM messageVM, string content)
 		{
@@ -143,10 +143,10 @@ namespace LanvaNo.Controls.Mail
 				.ContinueWith(x =>
 				{
 					string rowsJsonStr = x.Result;
-					List<string> rowJsonList = JsonConvert.DeserializeObject<List<string>>(rowsJsonStr)!;
+					List<string> rowJsonList = string.IsNullOrEmpty(rowsJsonStr) ? new List<string>() : JsonConvert.DeserializeObject<List<string>>(rowsJsonStr) ?? new List<string>();
 					foreach (string rowJsonStr in rowJsonList)
 					{
-						data = new RefreshData(this, messageVM);
+						data ??= new RefreshData(this, messageVM);
 						if (data.FindLineObject(rowJsonStr) == null)
 						{
 							string json = content ?? rowJsonStr;
@@ -172,7 +172,7 @@ namespace LanvaNo.Controls.Mail
 					data.HashData = new CardHashData(TonnageContentManager.GetContentHashData(mailCardHashContent), mailCardHashContent.GetHashData());
 
 					return RefreshContentCard(data);
-				});
+				}).Unwrap();
 		}
 
 
