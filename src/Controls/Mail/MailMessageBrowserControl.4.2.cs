@@ -238,13 +238,8 @@ public partial class MailMessageBrowserControl : MailMessageBrowserControlProxyB
 
 	private void Data_MessagePropertyChanged(MessageBaseVM messageVM, PropertyChangedEventArgs e)
 	{
-		// flagProperties is checked before "Flags", so a name found in that set shows the error
-		// page instead of sending a flag update.
-		if (flagProperties.Contains(e.PropertyName))
-		{
-			InvokeCommand("ShowErrorPage", GetErrorPageMessage(messageVM));
-		}
-		else if (e.PropertyName == "Flags")
+		// "Flags" and any name found in flagProperties send a flag update to the page.
+		if (e.PropertyName == "Flags" || flagProperties.Contains(e.PropertyName))
 		{
 			MessageMemoResponseObj message = new MessageMemoResponseObj
 			{
