@@ -72,11 +72,11 @@ namespace LanvaNo.Controls.Mail
 			var start = calendarEvent.DtStart.Value.ToLocalTime();
 			var end = calendarEvent.DtEnd.Value.ToLocalTime();
 
-			// The hh format is the 12-hour clock and has no AM/PM marker, so 09:00 and 21:00 both
-			// print as 09:00.
+			// The HH format is the 24-hour clock, so 09:00 and 21:00 print as different
+			// times.
 			return start.Date == end.Date
-				? string.Format( "{0:yyyy. MM. dd} {1:hh:mm} ~ {2:hh:mm} {3}", start.Date, start, end, TimeZoneInfo.Local.DisplayName )
-				: string.Format( "{0:yyyy. MM. dd} {1:hh:mm} ~ {2:yyyy. MM. dd} {3:hh:mm} {4}", start.Date, start, end.Date, end, TimeZoneInfo.Local.DisplayName );
+				? string.Format( "{0:yyyy. MM. dd} {1:HH:mm} ~ {2:HH:mm} {3}", start.Date, start, end, TimeZoneInfo.Local.DisplayName )
+				: string.Format( "{0:yyyy. MM. dd} {1:HH:mm} ~ {2:yyyy. MM. dd} {3:HH:mm} {4}", start.Date, start, end.Date, end, TimeZoneInfo.Local.DisplayName );
 		}
 		internal static string AsScheduleAlarm( CalendarEvent calendarEvent )
 		{
