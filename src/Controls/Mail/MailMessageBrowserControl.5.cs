@@ -96,7 +96,7 @@ public partial class MailMessageBrowserControl : BrowserControlBase
     {
         var filePath = await attachmentSet.Value.Item2.DownloadToTempAsync();
         if (filePath != null)
-            WindowsProcessCreator.Start("", "" + filePath, false);
+            WindowsProcessCreator.Start(filePath, "", false);
     }
 
     void SaveAttachmentAs((MessageBaseVM, MailAttachment)? attachmentSet)
