@@ -157,15 +157,15 @@ namespace LanvaNo.Controls.Mail {
         }
 
         /// <summary>
-        /// Because of operator precedence, this reads as (schedule present AND summary contains
-        /// "Shared: ") OR (shared users enabled AND the message was not sent by the owner). The
-        /// second branch holds even when schedule is null.
+        /// Replying is allowed only when a schedule is present, its summary does not contain
+        /// "Shared: ", and it is not the case that shared users are enabled AND the message was
+        /// not sent by the owner.
         /// </summary>
         private bool CanReplyScheduleEvent(MessageBaseVM message, Ical.Net.Calendar schedule) {
             // 공유 일정은 참석자가 본인이라도 수락/거절/대기중이 되면 안됨
             return schedule != null
-                   && schedule.GetSummary().IndexOf("Shared: ", StringComparison.OrdinalIgnoreCase) >= 0
-                   || (AppCache.UseShareUser && !this.IsSentByOwner(message));
+                   && !(schedule.GetSummary().IndexOf("Shared: ", StringComparison.OrdinalIgnoreCase) >= 0
+                   || (AppCache.UseShareUser && !this.IsSentByOwner(message)));
         }
 
         private bool IsSentByOwner(MessageBaseVM message) {
@@ -223,9 +223,8 @@ namespace LanvaNo.Controls.Mail {
                 proc.StartInfo = startInfo;
                 proc.Start();
 
-                // The selected message is removed from the list, and then the view is refreshed.
+                // The view is refreshed.
                 // The selection is then forced back to the same instance if the refresh moved it.
-                messageVM.Remove();
                 MessageList.Instance.Messages.Refresh();
 
                 if (MessageList.Instance.SelectedItem != messageVM) {
