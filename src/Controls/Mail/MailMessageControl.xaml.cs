@@ -114,10 +114,16 @@ public partial class MailMessageControl : UserControl
     private void MessageBrowser_DropdownMenuRequested(object sender, MessageBaseVM messageVM)
     {
         var cursor = System.Windows.Forms.Cursor.Position;
+        var position = new Point(cursor.X, cursor.Y);
+        var source = PresentationSource.FromVisual(this);
+        if (source?.CompositionTarget != null)
+        {
+            position = source.CompositionTarget.TransformFromDevice.Transform(position);
+        }
 
         // The 6-pixel offset places the menu just below and to the right of the cursor rather than
         // directly under it.
-        TogglePopupMenu(messageVM, new Point(cursor.X + 6, cursor.Y + 6));
+        TogglePopupMenu(messageVM, new Point(position.X + 6, position.Y + 6));
     }
 
     internal async Task OpenMemoDialog(MessageBaseVM message)
