@@ -291,10 +291,9 @@ namespace LanvaNo.Controls.Mma {
                 var mmaManagerControl = GetActiveMmaControl();
                 var blankControl = mmaManagerControl as BlankMmaManagerControl;
                 var mmaEstimatorControl = mmaManagerControl.GetActiveMmaEstimatorControl();
-                if (mmaEstimatorControl != null && body.CardAssignTo.HasValue) {
-                    // blankControl comes from an "as" cast, so this line assumes the active
-                    // manager is a BlankMmaManagerControl whenever an estimator is active and an
-                    // assignment was sent.
+                if (mmaEstimatorControl != null && blankControl != null && body.CardAssignTo.HasValue) {
+                    // blankControl comes from an "as" cast, so the assignment is recorded only
+                    // when the active manager is a BlankMmaManagerControl.
                     var mmaGeneralWebInput = blankControl.GetCardScopedGeneralWebInputMutate();                    
                     // Keeps at most one matching result per assignment: any earlier card with the
                     // same Assign value is dropped before the new one is added.
