@@ -89,9 +89,8 @@ namespace LanvaNo.Controls.Option
 
                 viewModel.InitializeHeaderFooterOption();
 
-                // Focus moves to the first row in the current sorted and filtered order, not to
-                // the row the user clicked.
-                var firstHandle = tlcSignatureList.DataController.GetAllFilteredAndSortedRowHandles().FirstOrDefault();
+                // Focus moves to the row of the signature the user selected.
+                var firstHandle = viewModel.Signatures.IndexOf(viewModel.SelectedSignature);
                 var firstRowHandle = tlcSignatureList.GetRowHandleByListIndex(firstHandle);
 
                 tlcSignatureList.View.SetFocusedRowHandle(firstRowHandle);
@@ -139,11 +138,10 @@ namespace LanvaNo.Controls.Option
         {
             if (originContent != null && originContent.Contains("</div>"))
             {
-                // When "<div>" appears anywhere, the first five characters are dropped on the
-                // assumption that the text opens with that bare tag, which is then replaced by the
-                // styled opening tag. For example, "<div>Hi</div>" becomes the styled div plus
-                // "Hi</div>".
-                if (originContent.Contains("<div>"))
+                // When the text opens with "<div>", the first five characters are dropped and
+                // that bare tag is replaced by the styled opening tag. For example, "<div>Hi</div>"
+                // becomes the styled div plus "Hi</div>".
+                if (originContent.StartsWith("<div>"))
                     return GetDivWithFontStyle() + originContent.Substring(5);
 
                 // Full HTML documents containing a head section are returned unchanged and are not
