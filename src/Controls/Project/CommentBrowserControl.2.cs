@@ -135,7 +135,7 @@ namespace LanvaNo.Controls.Project
         private string BuildPageUrl()
         {
             string urlParams = $"?{Concat(GetUrlParams()).TrimEnd('&')}";
-            return string.Format("{0}{1}/{2}", HtmlPath, HtmlName, urlParams);
+            return string.Format("{0}/{1}", HtmlName, urlParams);
         }
 
         // URL 파라미터를 만듭니다.
@@ -200,12 +200,12 @@ namespace LanvaNo.Controls.Project
                 case "getcomment_context_p":
                     return GetCommentContext();
 
-                // Here the key has only two segments, which happens when one of the parts is
-                // empty; "savescrolltop__p" would not match.
-                case "savescrolltop_p":
+                // Here the key has an empty middle segment, which happens when RPart is
+                // empty; "savescrolltop_p" would not match.
+                case "savescrolltop__p":
                     return SaveScrollTop(param);
 
-                case "copytext_p":
+                case "copytext__p":
                     return CopyText(param);
 
                 case "savecomment_savecomment_p":
