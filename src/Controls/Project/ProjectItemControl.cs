@@ -84,7 +84,7 @@ public partial class ProjectItemControl : UserControl
 
         // The mail filter is cleared before the search, so this search is not limited to one
         // message.
-        ProjectSearch.Filter.SetMail(null, null);
+        ProjectSearch?.Filter.SetMail(null, null);
         await SearchCommentsAsync();
 
         if (sbComment.IsChecked is not true)
