@@ -104,12 +104,12 @@ namespace LanvaNo.Controls.Project {
                 // ItemsSource does not implement IList, this cast throws.
                 int index = ((IList)this.GcGridControl.ItemsSource).IndexOf(e.OldItem);
 
-                Dispatcher.CurrentDispatcher.Invoke(delegate {
+                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(delegate {
                     this.GcGridControl.CurrentItemChanged -= GcGridControl_CurrentItemChanged;
                     this.GcGridControl.CurrentItem = e.OldItem;
                     this.GcGridControl.SelectedItem = e.OldItem;
                     this.GcGridControl.CurrentItemChanged += GcGridControl_CurrentItemChanged;
-                }, DispatcherPriority.ContextIdle);
+                }), DispatcherPriority.ContextIdle);
 
                 this.GcGridControl.SelectItem(index);
                 return;
