@@ -110,11 +110,12 @@ namespace LanvaNo.Controls.Project
             List<ProjectMessageVM> messages = await CollectSelectedMessages(selectedItems);
             // Only messages that GetDeletableMessages returns are passed to DeleteProjectMessages.
             List<ProjectMessageVM> dataList = await ProjectListVM.GetDeletableMessages(messages);
-            // When none of the selected messages can be deleted, this throws instead of showing a
-            // notice; because MenuDelete is async void, the exception is not caught here.
+            // When none of the selected messages can be deleted, a notice is shown and nothing is
+            // deleted.
             if (!dataList.Any())
             {
-                throw new Exception("请选择邮件");
+                WindowHelper.ShowMessageBox(window, "请选择邮件");
+                return;
             }
 
             await MainWindow.Instance.GetProjectService().DeleteProjectMessages(ProjectListVM, dataList);
