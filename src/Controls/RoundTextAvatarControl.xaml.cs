@@ -21,17 +21,17 @@ namespace LanvaNo.Controls
         public RoundTextAvatarControl()
         {
             InitializeComponent();
+            SizeChanged += (s, e) => Update(Text);
         }
 
         private void Update(string text)
         {
             ImageSource? imageSource = null;
 
-            if (!string.IsNullOrWhiteSpace(text))
+            if (!string.IsNullOrWhiteSpace(text) && this.ActualWidth > 0 && this.ActualHeight > 0)
             {
-                // The image is sized from ActualWidth and ActualHeight, so a Text set before
-                // layout gives a zero-sized image; the image is not rebuilt when the size changes
-                // later.
+                // The image is sized from ActualWidth and ActualHeight, so it is built once the
+                // control has a size and rebuilt whenever the size changes.
                 imageSource = Utility.UIUtility.CreateFirstLetterImage(text, null, null,
                     (int)this.ActualWidth, (int)this.ActualHeight);
 
@@ -39,8 +39,8 @@ namespace LanvaNo.Controls
             }
             else
             {
-                // Empty, null or whitespace text clears the avatar instead of keeping the previous
-                // image.
+                // Empty, null or whitespace text, or a control not yet laid out, clears the avatar
+                // instead of keeping the previous image.
                 bRound.Background = Brushes.Transparent;
             }
         }
