@@ -177,15 +177,18 @@ namespace LanvaNo.Controls.Vessel
             async Task OpenTonnageCardEditor(int vesselId)
             {
                 var currentTonnage = await TonnageApi.GetCurrentTonnageByVesselId(ConnectInfo.Default(), vesselId);
-                var tonnage = CardCreateHelper.ShowCardEditDialog(currentTonnage, Window.GetWindow(this)) as TonnageItem;
-                if (tonnage == null)
-                    return;
-                // The message view opens only when the card-created dialog returns true; closing
-                // or cancelling it returns false or null.
-                if (new CardCreatedDialog(Window.GetWindow(this), tonnage.TONNAGE_NM, tonnage.Uid).ShowDialog() == true)
+                mainthread(() =>
                 {
-                    MessageViewHelper.OpenForVessel(MainWindow.Instance, tonnage.SHIP_UID, tonnage.Uid);
-                }
+                    var tonnage = CardCreateHelper.ShowCardEditDialog(currentTonnage, Window.GetWindow(this)) as TonnageItem;
+                    if (tonnage == null)
+                        return;
+                    // The message view opens only when the card-created dialog returns true; closing
+                    // or cancelling it returns false or null.
+                    if (new CardCreatedDialog(Window.GetWindow(this), tonnage.TONNAGE_NM, tonnage.Uid).ShowDialog() == true)
+                    {
+                        MessageViewHelper.OpenForVessel(MainWindow.Instance, tonnage.SHIP_UID, tonnage.Uid);
+                    }
+                });
             }
         }
     }
