@@ -48,8 +48,8 @@ public static class ImageLoader
         ImageRequest request = new ImageRequest();
         request.ResourcePath = GetResourcePath(resource);
         request.Size = size;
-        // Cached by path alone: the size of the first request wins for every later size.
-        return GetCached(request.ResourcePath, request.CreateImage);
+        // Cached by path and size, so each requested size gets its own entry.
+        return GetCached(string.Concat(request.ResourcePath, ";", request.Size?.ToString()), request.CreateImage);
     }
 
     public static ImageSource GetImage(string resource, System.Drawing.Color color, string paletteKey = "CustomColor") =>
@@ -72,9 +72,9 @@ public static class ImageLoader
         // Example: opaque orange FD6300 gives "#FFFD6300", so the same colour with a different
         // alpha gets its own cache entry.
         string colorKey = string.Format("#{0:X8}", request.Color.ToArgb());
-        // The key holds path and colour but not size or palette key, so a later call with another
-        // size or palette key returns the first image cached.
-        return GetCached(string.Concat(request.ResourcePath, ";", colorKey), request.CreateImage);
+        // The key holds path, colour, palette key and size, so each combination gets its own entry.
+        return GetCached(string.Concat(request.ResourcePath, ";", colorKey, ";", request.ColorName, ";",
+            request.Size?.ToString()), request.CreateImage);
     }
 
     public static ImageSource GetImage(
