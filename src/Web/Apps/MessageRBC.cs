@@ -154,7 +154,8 @@ namespace LanvaNo.Web.Apps;
 
         private bool IsSecureOrigin()
         {
-            return GetScheme(requestData.GetParameter("origin")) == "https";
+            string origin = requestData.GetParameter("origin");
+            return origin != null && GetScheme(origin) == "https";
         }
 
         private static bool IsScheme(string scheme, string url)
