@@ -56,7 +56,9 @@ namespace LanvaNo.Windows.BackgroundTask
             }
 
             // Every call that gets past the toggle creates a new window with a new view model; any
-            // earlier instance is only hidden, not reused.
+            // earlier instance is closed, not reused.
+            if (window?.IsLoaded == true)
+                window.Close();
             window = new BackgroundTaskManagerWindow() { Owner = owner };
             window.Show();
         }
