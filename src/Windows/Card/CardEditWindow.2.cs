@@ -103,9 +103,9 @@ namespace LanvaNo.Windows.Card
                 return new ApiResult(cardHandler.CreateCardData(initialItem));
             }
 
-            // Only create requests made during an in-memory edit go past this point; every other
-            // request goes to the card service.
-            if (!inMemoryEdit || !IsCardCreate(apiMethod))
+            // Only create requests, and save requests when mail info is given, made during an
+            // in-memory edit go past this point; every other request goes to the card service.
+            if (!inMemoryEdit || !(IsCardCreate(apiMethod) || (saveMailInfo != null && IsCardSave(apiMethod))))
             {
                 return await cardHandler.RunCardService(param);
             }
