@@ -168,7 +168,7 @@ namespace LanvaNo.Windows.Mail
         {
             // Show the window while the first display is still pending.
             if (firstDisplay.Task.Status == TaskStatus.WaitingForActivation)
-                Show();
+                DisplayWindow();
         }
     }
 }
