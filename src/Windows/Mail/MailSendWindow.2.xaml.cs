@@ -424,7 +424,13 @@ namespace LanvaNo.Windows.Mail
                 // The draft save is polled in 500 ms waits until it is faulted or completed. The
                 // task is then checked again so that Result is only read when the task has not
                 // faulted.
-                await this.saveDraftTask.TimeoutAsync(500, StringResourceLoader.GetString(22995));
+                try
+                {
+                    await this.saveDraftTask.TimeoutAsync(500, StringResourceLoader.GetString(22995));
+                }
+                catch (TimeoutException)
+                {
+                }
             }
 
             // 失敗する場合があるのでその場合はReasultを取得しない
