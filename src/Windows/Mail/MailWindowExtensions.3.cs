@@ -41,6 +41,7 @@ namespace LanvaNo.Windows.Mail {
             // Begin returns false when the progress indicator cannot start, in which case no
             // message is processed.
             if (owner.waitprogress().Begin()) {
+                try {
                 foreach (var message in messages) {
                     // Only mail messages are handled; other message kinds in the selection are
                     // skipped silently.
@@ -48,10 +49,10 @@ namespace LanvaNo.Windows.Mail {
 
                     switch (menu.Action) {
                         case CustomMailMenuType.MoveToTrash:
-                            // POP messages go through TryMoveMessageAsync, which picks the trash
+                            // Non-POP messages go through TryMoveMessageAsync, which picks the trash
                             // flag from the message's current folder instead of always passing
                             // true.
-                            if(mailMessageVM.FolderType == MailFolderType.Pop) {
+                            if(mailMessageVM.FolderType != MailFolderType.Pop) {
                                 await owner.TryMoveMessageAsync(mailMessageVM);
                             } else {
                                 await owner.MoveMessageOrTrashAsync(mailMessageVM, true);
@@ -82,9 +83,10 @@ namespace LanvaNo.Windows.Mail {
                             break;
                     }
                 }
-                // End is reached only after every message has been awaited; an exception thrown by
-                // any action skips it.
+                } finally {
+                // End is reached after every message has been awaited, or when an action throws.
                 owner.waitprogress().End();
+                }
             }
         }
 
