@@ -47,7 +47,7 @@ namespace LanvaNo.Windows.Mail
 
         public static async Task OpenMailSendWindowAsync(this Window window, MessageBaseVM messageVM, bool replyAll)
         {
-            var mailWindow = await MailSendWindow.OpenNewWindowAsync(window.Dispatcher, messageVM, replyAll, window);
+            var mailWindow = await global::LanvaNo.Windows.Mail.MailSendWindow.OpenNewWindowAsync(window.Dispatcher, messageVM, replyAll, window);
             mailWindow.Show();
         }
 
@@ -69,7 +69,7 @@ namespace LanvaNo.Windows.Mail
         {
             var messageEx = await EwayBNSMessageCore.GetMessageAsync(mailInfo, portalVM);
 
-            var mailWindow = await MailSendWindow.OpenNewWindowAsync(window.Dispatcher, messageEx, contactInfo, window);
+            var mailWindow = await global::LanvaNo.Windows.Mail.MailSendWindow.OpenNewWindowAsync(window.Dispatcher, messageEx, contactInfo, window);
             mailWindow.Show();
         }
     }
