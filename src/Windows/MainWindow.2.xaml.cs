@@ -179,9 +179,9 @@ namespace LanvaNo.Windows
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // While the background sign-out work is still running, closing is refused so that work
-            // is not cut short.
-            if (signOutWaitTask != null && signOutWaitTask.IsCompleted == false)
+            // Except for a sign-out close, closing is refused while the background sign-out work is
+            // still running so that work is not cut short.
+            if (isSignOutClosing == false && signOutWaitTask != null && signOutWaitTask.IsCompleted == false)
             {
                 e.Cancel = true;
                 return;
