@@ -216,11 +216,17 @@ namespace LanvaNo.Windows
         /// <param name="taskFunction"></param>
         internal static async Task RunUserControlTaskAsync(UserControl userControl, Func<Task> taskFunction)
         {
-            // SetCurrentValue keeps any binding on IsEnabled in place. If taskFunction throws, the
-            // control is not re-enabled because there is no finally.
+            // SetCurrentValue keeps any binding on IsEnabled in place. The control is re-enabled
+            // even if taskFunction throws.
             userControl.SetCurrentValue(IsEnabledProperty, false);
-            await taskFunction();
-            userControl.SetCurrentValue(IsEnabledProperty, true);
+            try
+            {
+                await taskFunction();
+            }
+            finally
+            {
+                userControl.SetCurrentValue(IsEnabledProperty, true);
+            }
         }
 
         /// <summary>
@@ -244,8 +250,12 @@ namespace LanvaNo.Windows
         /// <param name="args"></param>
         private void OnTrayOpenClicked(object sender, EventArgs args)
         {
-            // Activate brings the window forward but does not change its visibility or window
-            // state. A hidden or minimized window may still need to be shown separately.
+            // A hidden or minimized window is shown and restored before being brought forward.
+            this.Show();
+            if (this.WindowState == WindowState.Minimized)
+            {
+                this.WindowState = WindowState.Normal;
+            }
             this.Activate();
         }
 
