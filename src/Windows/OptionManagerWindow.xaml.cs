@@ -49,13 +49,13 @@ namespace LanvaNo.Windows
       try
       {
         // Waits until the mail state has an online account, checking every 100 ms; the loop also
-        // exits if the owner is a main window that is still open.
+        // exits if the owner is a main window that has been closed.
         await WindowTaskRunner2.RunAsync(owner, (Func<Task>) (async () =>
         {
           while (!mailVM.HasOnlineAccount && !IsMainWindowOwner())
             await Task.Delay(100);
         }), null);
-        // The dialog opens only when the owner is not a main window that is still open.
+        // The dialog opens only when the owner is not a main window that has been closed.
         if (!IsMainWindowOwner())
           new OptionManagerWindow(mailVM, accountVM, owner, page).ShowDialog();
       }
@@ -69,7 +69,7 @@ namespace LanvaNo.Windows
       {
         MainWindow mainWindow = owner as MainWindow;
         if (mainWindow != null)
-          return !mainWindow.IsClosed;
+          return mainWindow.IsClosed;
         return false;
       }
     }
