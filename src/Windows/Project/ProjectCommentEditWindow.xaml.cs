@@ -252,7 +252,8 @@ namespace LanvaNo.Windows.Project
 
                 RemoveRelation(removeRelatedMessageList, relatedMessage);
 
-                if (addRelatedMessageList.Any(x => x.ProjectMessageId == relatedMessage.ProjectMessageId))
+                if (addRelatedMessageList.Any(x => x.ProjectMessageId == relatedMessage.ProjectMessageId)
+                    || RelatedMessageList.Any(x => x.Model.ProjectMessageId == relatedMessage.ProjectMessageId))
                     continue;
 
                 addRelatedMessageList.Add(relatedMessage);
