@@ -94,9 +94,16 @@ namespace LanvaNo.Windows.Schedule
 		/// <param name="e"></param>
 		private async void Gmail_Click(object sender, RoutedEventArgs e)
 		{
-			// MoveToGmail catches only cancellation, so any other sign-in or save error escapes
-			// this async void handler.
-			await this.MoveToGmail();
+			// MoveToGmail catches only cancellation, so any other sign-in or save error is shown
+			// here through ExceptionDispatchBehavior.
+			try
+			{
+				await this.MoveToGmail();
+			}
+			catch (Exception exception)
+			{
+				this.ExceptionDispatchBehavior(exception);
+			}
 		}
 		
 		/// <summary>
