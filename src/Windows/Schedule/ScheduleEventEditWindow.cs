@@ -48,9 +48,9 @@ namespace LanvaNo.Windows.Schedule
 
         private static ScheduleEventEditWindow FindOpenedEditWindow(ScheduleOpenEventObj request)
         {
-            // A request without an event (a new event) never matches an open window, so each one
-            // gets its own editor.
-            if (!request.HasEvent)
+            // A request without an event, or for a new event such as a duplicate, never matches an
+            // open window, so each one gets its own editor.
+            if (!request.HasEvent || request.IsNewEvent)
                 return null;
 
             var target = request.Target.ToEventTarget();
