@@ -12,7 +12,7 @@ namespace LanvaNo.Windows
     /// <summary>
     /// 制作印章
     /// </summary>
-    public class SignatureWindow : ApiWindowBase
+    public partial class SignatureWindow : ApiWindowBase
     {
         /// <summary>
         /// 获取制作完的印章Id
