@@ -52,11 +52,11 @@ namespace LanvaNo.Windows
         // exits if the owner is a main window that has been closed.
         await WindowTaskRunner2.RunAsync(owner, (Func<Task>) (async () =>
         {
-          while (!mailVM.HasOnlineAccount && !IsMainWindowOwner())
+          while (!mailVM.HasOnlineAccount && !IsOwnerMainWindowClosed())
             await Task.Delay(100);
         }), null);
         // The dialog opens only when the owner is not a main window that has been closed.
-        if (!IsMainWindowOwner())
+        if (!IsOwnerMainWindowClosed())
           new OptionManagerWindow(mailVM, accountVM, owner, page).ShowDialog();
       }
       finally
@@ -65,7 +65,7 @@ namespace LanvaNo.Windows
         OptionManagerWindow.isLoading = false;
       }
 
-      bool IsMainWindowOwner()
+      bool IsOwnerMainWindowClosed()
       {
         MainWindow mainWindow = owner as MainWindow;
         if (mainWindow != null)

@@ -90,10 +90,10 @@ namespace LanvaNo.Controls.Option
                 viewModel.InitializeHeaderFooterOption();
 
                 // Focus moves to the row of the signature the user selected.
-                var firstHandle = viewModel.Signatures.IndexOf(viewModel.SelectedSignature);
-                var firstRowHandle = tlcSignatureList.GetRowHandleByListIndex(firstHandle);
+                var selectedIndex = viewModel.Signatures.IndexOf(viewModel.SelectedSignature);
+                var selectedRowHandle = tlcSignatureList.GetRowHandleByListIndex(selectedIndex);
 
-                tlcSignatureList.View.SetFocusedRowHandle(firstRowHandle);
+                tlcSignatureList.View.SetFocusedRowHandle(selectedRowHandle);
             }
         }
 
