@@ -41,7 +41,7 @@ namespace LanvaNo
             }
 
             // The server's feeds start once the user is signed in.
-            ResourceLoader2.GetInstance().Start();
+            PageImageLoader.GetInstance().Start();
             _ = Jaldevo.App.SettingsManager.Setting.RefreshAsync();
 
             ShowMainWindow(portalVM);

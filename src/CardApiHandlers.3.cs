@@ -346,13 +346,13 @@ public partial class CardApiHandlers {
             string scheduler = ParamReader.GetValue(ApiParamsReader.Read(this.Request), StringResourceLoader.GetString(12252));
             string text = scheduler;
 
-            if (StringMatcher2.Matches(text, StringResourceLoader.GetString(12202))) {
+            if (OrdinalStringMatcher.Matches(text, StringResourceLoader.GetString(12202))) {
                 // These two paths finish synchronously, so their results are wrapped in completed
                 // tasks to keep one Task-returning signature.
                 return Task.FromResult<Jaldevo.App.Web.ApiResult>(SelfInstanceHolder349.Invoke(this.Owner));
             }
 
-            if (StringMatcher2.Matches(text, StringResourceLoader.GetString(11718))) {
+            if (OrdinalStringMatcher.Matches(text, StringResourceLoader.GetString(11718))) {
                 return Task.FromResult<Jaldevo.App.Web.ApiResult>(SelfInstanceHolder350.Invoke(this.Owner));
             }
 

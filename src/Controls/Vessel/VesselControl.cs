@@ -222,7 +222,7 @@ namespace LanvaNo.Controls.Vessel
         {
             var svc = MessagesExtension.GetService<LanvaNo.ViewModel.Vessel.VesselManagerVM>();
             var loaded = await svc.GetVessel(vesselId);
-            TonnageItem vessel = CardItemFactory2.Create(loaded, OwnerWindowResolver.Resolve(this)) as TonnageItem;
+            TonnageItem vessel = VesselTonnageCardFactory.Create(loaded, OwnerWindowResolver.Resolve(this)) as TonnageItem;
 
             // A null here means the factory produced nothing or something other than a tonnage
             // item; in that case no prompt and no wizard appear.

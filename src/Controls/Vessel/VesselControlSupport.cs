@@ -38,7 +38,7 @@ public static class MainWindowProvider
 }
 
 /// <summary>Makes a tonnage card for a vessel of the list: the card editor opens with the vessel's particulars.</summary>
-public static class CardItemFactory2
+public static class VesselTonnageCardFactory
 {
     public static ICardItem Create(Jaldevo.Types.Vessel vessel, Window owner)
     {

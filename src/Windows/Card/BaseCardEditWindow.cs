@@ -52,11 +52,11 @@ namespace LanvaNo.Windows.Card
             ApiResult rslt;
 
             string op = ParamReader.GetValue(ApiParamsReader.GetParams(param), StringResourceLoader.GetString(23486));
-            if (StringMatcher2.AreEqual(op, StringResourceLoader.GetString(23978)))
+            if (OrdinalStringMatcher.AreEqual(op, StringResourceLoader.GetString(23978)))
             {
                 rslt = CloseEditWindow(param);
             }
-            else if (StringMatcher2.AreEqual(op, StringResourceLoader.GetString(23962)))
+            else if (OrdinalStringMatcher.AreEqual(op, StringResourceLoader.GetString(23962)))
             {
                 rslt = await SelectVessel(param);
             }
@@ -104,7 +104,7 @@ namespace LanvaNo.Windows.Card
                 // one specific action value.
                 if (ModalWindowChecker.IsModal(this))
                 {
-                    DialogResultSetter.Set(this, StringMatcher2.AreEqual(CloseRequestReader.GetAction(body), StringResourceLoader.GetString(23542)));
+                    DialogResultSetter.Set(this, OrdinalStringMatcher.AreEqual(CloseRequestReader.GetAction(body), StringResourceLoader.GetString(23542)));
                 }
                 else
                 {

@@ -61,7 +61,7 @@ namespace LanvaNo.Windows.Card
         public static Newtonsoft.Json.Linq.JToken GetData(ApiParams param) => param.Data;
     }
 
-    public static class StringMatcher2
+    public static class OrdinalStringMatcher
     {
         public static bool AreEqual(string a, string b) => string.Equals(a, b, StringComparison.Ordinal);
     }

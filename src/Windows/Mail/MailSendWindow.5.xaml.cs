@@ -31,19 +31,19 @@ namespace LanvaNo.Windows.Mail
                     var result = MessageDialog.Show(StringResourceLoader.GetString(19072), this, MessageDialogType.Question, StringResourceLoader.GetString(18995), Orientation.Horizontal)
                         ?? StringResourceLoader.GetString(18978);
 
-                    if (StringMatcher2.AreEqual(result, StringResourceLoader.GetString(18682)))
+                    if (OrdinalStringMatcher.AreEqual(result, StringResourceLoader.GetString(18682)))
                     {
                         // If saving fails, the window is brought back to the front and left open
                         // rather than closing with the draft lost.
                         if (!await DraftCloseSaver.SaveAsync(this))
                         {
-                            WindowActivator2.Run(this);
+                            WindowRaiser.Run(this);
                             return;
                         }
                     }
-                    else if (StringMatcher2.AreEqual(result, StringResourceLoader.GetString(18978)))
+                    else if (OrdinalStringMatcher.AreEqual(result, StringResourceLoader.GetString(18978)))
                     {
-                        WindowActivator2.Run(this);
+                        WindowRaiser.Run(this);
                         return;
                     }
                 }
@@ -87,7 +87,7 @@ namespace LanvaNo.Windows.Mail
             TonnageTextWriter.Write(tonnage, VesselTextReader.Read(vessel));
 
             // The card is added only when the factory returns an item; a null result adds nothing.
-            ICardItem cardItem = CardItemFactory2.Create(tonnage, this);
+            ICardItem cardItem = EditedCardFactory.Create(tonnage, this);
 
             if (cardItem != null)
             {

@@ -78,7 +78,7 @@ namespace LanvaNo.Windows.Mail
         public static ICardItem Draw(ICardItem cardItem, Window owner) => CardEditWindow.OpenWithItemAsDialog(cardItem, owner);
     }
 
-    internal static class CardItemFactory2
+    internal static class EditedCardFactory
     {
         public static ICardItem Create(ICardItem cardItem, Window owner) => CardEditWindow.OpenWithItemAsDialog(cardItem, owner);
     }
@@ -128,7 +128,7 @@ namespace LanvaNo.Windows.Mail
         public static Task Create(int requestKind) => Task.CompletedTask;
     }
 
-    internal static class WindowActivator2
+    internal static class WindowRaiser
     {
         public static void Run(Window window)
         {
@@ -137,7 +137,7 @@ namespace LanvaNo.Windows.Mail
         }
     }
 
-    internal static class StringMatcher2
+    internal static class OrdinalStringMatcher
     {
         public static bool AreEqual(string a, string b) => string.Equals(a, b, StringComparison.Ordinal);
     }

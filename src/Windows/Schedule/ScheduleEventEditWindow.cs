@@ -20,7 +20,7 @@ namespace LanvaNo.Windows.Schedule
             get
             {
                 string page = StringResourceLoader.GetString(29602);
-                ResourceLoader2 web = ContextFactory.Create();
+                PageImageLoader web = ContextFactory.Create();
                 string route = StringResourceLoader.GetString(29527);
                 string windowId = ControllerName.GetWindowId(this);
                 var query = new Dictionary<string, string>();

@@ -8,7 +8,7 @@ using System.Net.Http;
 /// The images that the program's pages ask for: inline data, the program's resources, or images
 /// from the network, which are kept until the server's settings change.
 /// </summary>
-public partial class ResourceLoader2
+public partial class PageImageLoader
 {
     private static readonly HttpClient http = new HttpClient();
     private readonly ConcurrentDictionary<string, byte[]> networkImages = new ConcurrentDictionary<string, byte[]>();

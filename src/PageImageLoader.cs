@@ -4,18 +4,18 @@ using System.IO;
 using System.Linq;
 using Jaldevo.App;
 
-public partial class ResourceLoader2
+public partial class PageImageLoader
 {
     #region Properties
     public string ResourcePath { get; private set; }
     #endregion
     #region Constructors
-    private static readonly ResourceLoader2 instance = new ResourceLoader2();
-    public static ResourceLoader2 GetInstance()
+    private static readonly PageImageLoader instance = new PageImageLoader();
+    public static PageImageLoader GetInstance()
     {
         return instance;
     }
-    private ResourceLoader2() { }
+    private PageImageLoader() { }
     #endregion
     #region Methods
     public void Start()
