@@ -18,7 +18,7 @@ public partial class ContactWebHandler
 {
     private AddressBookVM AddressBookVM
     {
-        get { return ewa.acxm(ViewModelLocator.Instance); }
+        get { return ViewModelLocator.Instance.ContactVM; }
     }
 
     public Task<ApiResult> Run(ApiParams parameters)
@@ -36,11 +36,11 @@ public partial class ContactWebHandler
             CheckAccess(action);
             if (action == StringResourceLoader.GetString(11878))
             {
-                return Task.FromResult(SelfInstanceHolder203.ahom(this));
+                return Task.FromResult(GetStatus());
             }
             if (action == StringResourceLoader.GetString(11808))
             {
-                return Task.FromResult(SelfInstanceHolder204.ahoo(this));
+                return Task.FromResult(RefreshAddressBook());
             }
             // Any other action falls through to method dispatch; an unknown method ends in the
             // exception thrown at the end of DispatchRequest.
@@ -54,10 +54,10 @@ public partial class ContactWebHandler
     /// </summary>
     internal void CheckAccess(string action)
     {
-        bool allowed = AccessChecker2.xjo(ConfigValueReader.vtu(ViewModelLocator.Instance));
+        bool allowed = ViewModelLocator.Instance.Account?.IsSignedIn == true;
         if (!allowed)
         {
-            throw ExceptionFactory6.adlu();
+            throw new UnauthorizedAccessException("Sign in to use the address book.");
         }
         // These two actions stop here, after the permission test, so they never run the
         // address-book step that follows.
@@ -65,7 +65,7 @@ public partial class ContactWebHandler
         {
             return;
         }
-        SelfInstanceHolder165.ahlo(AddressBookVM);
+        _ = AddressBookVM.LoadGroupAsync(null);
     }
 
     /// <summary>
@@ -74,10 +74,10 @@ public partial class ContactWebHandler
     /// </summary>
     internal ContactStatusMessageObj BuildStatus()
     {
-        LoadingStatus status = SelfInstanceHolder160.ahle(AddressBookVM);
+        LoadingStatus status = AddressBookVM.LoadingStatus;
         var message = new ContactStatusMessageObj();
-        SelfInstanceHolder162.ahli(message, fba.adhm(status).ToString());
-        SelfInstanceHolder163.ahlk(message, fbc.adhq(status));
+        message.Code = ((int)status).ToString();
+        message.Message = status.GetDescription();
         return message;
     }
 
@@ -88,7 +88,7 @@ public partial class ContactWebHandler
 
     private ApiResult RefreshAddressBook()
     {
-        SelfInstanceHolder164.ahlm(AddressBookVM);
+        _ = AddressBookVM.RefreshAsync();
         return ApiResultFactory.Empty();
     }
 
@@ -102,27 +102,27 @@ public partial class ContactWebHandler
         string method = ParamReader.GetValue(ApiParamsReader.GetParams(parameters), StringResourceLoader.GetString(11799));
         if (method == StringResourceLoader.GetString(12275))
         {
-            return await SelfInstanceHolder233.ahqu(this, parameters);
+            return await SearchContacts(parameters);
         }
         if (method == StringResourceLoader.GetString(12151))
         {
-            return await SelfInstanceHolder234.ahqw(this, parameters);
+            return await GetContact(parameters);
         }
         if (method == StringResourceLoader.GetString(12111))
         {
-            return await SelfInstanceHolder235.ahqy(this, parameters);
+            return await CreateContact(parameters);
         }
         if (method == StringResourceLoader.GetString(12076))
         {
-            return await SelfInstanceHolder236.ahra(this, parameters);
+            return await UpdateContact(parameters);
         }
         if (method == StringResourceLoader.GetString(11446))
         {
-            return await SelfInstanceHolder237.ahrc(this, parameters);
+            return await DeleteContacts(parameters);
         }
         if (method == StringResourceLoader.GetString(12172))
         {
-            return await SelfInstanceHolder238.ahre(this, parameters);
+            return await CheckEmailExists(parameters);
         }
         if (method == StringResourceLoader.GetString(11380))
         {
@@ -132,30 +132,30 @@ public partial class ContactWebHandler
         }
         if (method == StringResourceLoader.GetString(11335))
         {
-            return await SelfInstanceHolder240.ahri(this, parameters);
+            return await GetGroups(parameters);
         }
         if (method == StringResourceLoader.GetString(11284))
         {
-            return await SelfInstanceHolder241.ahrk(this, parameters);
+            return await CreateGroup(parameters);
         }
         if (method == StringResourceLoader.GetString(11397))
         {
-            return await SelfInstanceHolder242.ahrm(this, parameters);
+            return await RenameGroup(parameters);
         }
         if (method == StringResourceLoader.GetString(11773))
         {
-            return await SelfInstanceHolder243.ahro(this, parameters);
+            return await DeleteGroup(parameters);
         }
         if (method == StringResourceLoader.GetString(13020))
         {
-            return await SelfInstanceHolder244.ahrq(this, parameters);
+            return await AddContactsToGroup(parameters);
         }
         if (method == StringResourceLoader.GetString(12978))
         {
-            return await SelfInstanceHolder245.ahrs(this, parameters);
+            return await MoveContacts(parameters);
         }
         // Reached for a missing or unrecognised method name.
-        throw ExceptionFactory4.aans();
+        throw new NotSupportedException("The address book has no such method.");
     }
 
     /// <summary>
@@ -169,10 +169,10 @@ public partial class ContactWebHandler
         {
             var request = RequestBinder.Bind<ContactSearchRequestObj>(ApiParamsMapper.GetData(parameters));
             ContactSearchOption option = BuildSearchOption(request);
-            ContactSearchResult found = await SelfInstanceHolder193.ahns(AddressBookVM, option, SelfInstanceHolder190.ahnm(request), SelfInstanceHolder191.ahno(request), SelfInstanceHolder192.ahnq(request));
+            ContactSearchResult found = await AddressBookVM.SearchContacts(option, request.GroupId, request.Skip, request.Fetch);
             var result = new ContactsResultObj();
-            SelfInstanceHolder199.ahoe(result, SelfInstanceHolder198.ahoc(found));
-            SelfInstanceHolder201.ahoi(result, SelfInstanceHolder200.ahog(found));
+            result.Total = found.Total;
+            result.Items = found.Items;
             return ApiResultWrapper.Wrap(result);
         });
     }
@@ -181,29 +181,29 @@ public partial class ContactWebHandler
     {
         var request = RequestBinder.Bind<ContactEditRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
-        int? contactId = SelfInstanceHolder227.ahqi(request);
-        // The nullable id is passed by reference to the helper, which produces the value handed to
-        // the lookup.
-        Contact contact = await SelfInstanceHolder228.ahqk(addressBook, NullableValueHelper.yay(ref contactId));
+        int? contactId = request.contactId;
+        // The nullable id's value is handed to the lookup; a request without an id throws
+        // InvalidOperationException here.
+        Contact contact = await addressBook.GetContact(contactId.Value);
         return ApiResultWrapper.Wrap(contact);
     }
 
     private ApiResult GetSettings(ApiParams parameters)
     {
-        return ApiResultWrapper.Wrap(cdq.xmw());
+        return ApiResultWrapper.Wrap(new { TranslationTypes = Enum.GetNames<ContactTranslationType>(), FilterTypes = Enum.GetNames<ContactFilterType>() });
     }
 
     private async Task<ApiResult> CreateContact(ApiParams parameters)
     {
         var request = RequestBinder.Bind<ContactSaveRequestObj>(ApiParamsMapper.GetData(parameters));
-        Contact contact = await SelfInstanceHolder211.ahpc(AddressBookVM, SelfInstanceHolder209.ahoy(request), SelfInstanceHolder210.ahpa(request));
+        Contact contact = await AddressBookVM.CreateContact(request.Contact, request.GroupId);
         return ApiResultWrapper.Wrap(contact);
     }
 
     private async Task<ApiResult> UpdateContact(ApiParams parameters)
     {
         var request = RequestBinder.Bind<ContactSaveRequestObj>(ApiParamsMapper.GetData(parameters));
-        Contact contact = await SelfInstanceHolder246.ahru(AddressBookVM, SelfInstanceHolder209.ahoy(request));
+        Contact contact = await AddressBookVM.UpdateContact(request.Contact);
         return ApiResultWrapper.Wrap(contact);
     }
 
@@ -213,16 +213,16 @@ public partial class ContactWebHandler
     private async Task<ApiResult> DeleteContacts(ApiParams parameters)
     {
         var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
-        await SelfInstanceHolder220.ahpu(AddressBookVM, SelfInstanceHolder206.ahos(request));
+        await AddressBookVM.DeleteContacts(request.contactIds);
         return ApiResultFactory.Empty();
     }
 
     private async Task<ApiResult> CheckEmailExists(ApiParams parameters)
     {
         var request = RequestBinder.Bind<EmailRequestObj>(ApiParamsMapper.GetData(parameters));
-        bool exists = await SelfInstanceHolder224.ahqc(AddressBookVM, SelfInstanceHolder223.ahqa(request));
+        bool exists = await AddressBookVM.ExistsEmail(request.Email, 0);
         var result = new ExistsResultObj();
-        SelfInstanceHolder226.ahqg(result, exists);
+        result.Exists = exists;
         return ApiResultWrapper.Wrap(result);
     }
 
@@ -230,11 +230,11 @@ public partial class ContactWebHandler
     {
         var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
-        List<int> contactIds = SelfInstanceHolder206.ahos(request);
-        int? groupId = SelfInstanceHolder207.ahou(request);
+        List<int> contactIds = request.contactIds;
+        int? groupId = request.folderId;
         // Differs from MoveContacts only in the address-book call; both take the same id list and
         // group id from the same request type.
-        await SelfInstanceHolder208.ahow(addressBook, contactIds, NullableValueHelper.yay(ref groupId));
+        await addressBook.AddContactsToGroup(contactIds, groupId.Value);
         return ApiResultFactory.Empty();
     }
 
@@ -242,9 +242,9 @@ public partial class ContactWebHandler
     {
         var request = RequestBinder.Bind<ContactIdsRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
-        List<int> contactIds = SelfInstanceHolder206.ahos(request);
-        int? groupId = SelfInstanceHolder207.ahou(request);
-        await SelfInstanceHolder231.ahqq(addressBook, contactIds, NullableValueHelper.yay(ref groupId));
+        List<int> contactIds = request.contactIds;
+        int? groupId = request.folderId;
+        await addressBook.MoveContacts(contactIds, groupId.Value);
         return ApiResultFactory.Empty();
     }
 
@@ -252,13 +252,13 @@ public partial class ContactWebHandler
     {
         // Each group count is mapped to a GroupItemObj; its first two fields come from the group
         // of that item and the third from the item itself.
-        List<ContactGroupCount> groups = await SelfInstanceHolder229.ahqm(AddressBookVM);
+        List<ContactGroupCount> groups = await AddressBookVM.GetGroups();
         return ApiResultWrapper.Wrap(groups.Select(item =>
         {
             var groupItem = new GroupItemObj();
-            SelfInstanceHolder185.ahnc(groupItem, evy.acxi(SelfInstanceHolder184.ahna(item)));
-            SelfInstanceHolder186.ahne(groupItem, evz.acxk(SelfInstanceHolder184.ahna(item)));
-            SelfInstanceHolder188.ahni(groupItem, SelfInstanceHolder187.ahng(item));
+            groupItem.Id = item.Group.Id;
+            groupItem.GroupName = item.Group.Name;
+            groupItem.Count = item.Count;
             return groupItem;
         }).ToList());
     }
@@ -266,13 +266,13 @@ public partial class ContactWebHandler
     private async Task<ApiResult> CreateGroup(ApiParams parameters)
     {
         var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
-        ContactGroup group = await SelfInstanceHolder216.ahpm(AddressBookVM, SelfInstanceHolder215.ahpk(request));
+        ContactGroup group = await AddressBookVM.CreateGroup(request.GroupName);
         var groupItem = new GroupItemObj();
-        SelfInstanceHolder185.ahnc(groupItem, evy.acxi(group));
-        SelfInstanceHolder186.ahne(groupItem, evz.acxk(group));
+        groupItem.Id = group.Id;
+        groupItem.GroupName = group.Name;
         // A group that was just created is reported with a count of 0 instead of querying the
         // address book again.
-        SelfInstanceHolder188.ahni(groupItem, 0);
+        groupItem.Count = 0;
         return ApiResultWrapper.Wrap(groupItem);
     }
 
@@ -280,8 +280,8 @@ public partial class ContactWebHandler
     {
         var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
-        int? groupId = SelfInstanceHolder221.ahpw(request);
-        await SelfInstanceHolder232.ahqs(addressBook, NullableValueHelper.yay(ref groupId), SelfInstanceHolder215.ahpk(request));
+        int? groupId = request.GroupId;
+        await addressBook.RenameGroup(groupId.Value, request.GroupName);
         return ApiResultFactory.Empty();
     }
 
@@ -289,8 +289,8 @@ public partial class ContactWebHandler
     {
         var request = RequestBinder.Bind<GroupRequestObj>(ApiParamsMapper.GetData(parameters));
         var addressBook = AddressBookVM;
-        int? groupId = SelfInstanceHolder221.ahpw(request);
-        await SelfInstanceHolder222.ahpy(addressBook, NullableValueHelper.yay(ref groupId));
+        int? groupId = request.GroupId;
+        await addressBook.DeleteGroup(groupId.Value);
         return ApiResultFactory.Empty();
     }
 
@@ -301,21 +301,21 @@ public partial class ContactWebHandler
     internal static ContactSearchOption BuildSearchOption(ContactSearchRequestObj request)
     {
         var option = new ContactSearchOption();
-        SelfInstanceHolder168.ahlu(option, SelfInstanceHolder167.ahls(request));
-        SelfInstanceHolder170.ahly(option, SelfInstanceHolder169.ahlw(request));
-        foreach (FilterItemObj item in SelfInstanceHolder171.ahma(request))
+        option.OrderBy = request.OrderBy;
+        option.OrderDir = request.OrderDir;
+        foreach (FilterItemObj item in request.Filters ?? new List<FilterItemObj>())
         {
             // Enum.Parse is case-sensitive here and throws ArgumentException for a name that is
             // not a ContactFilterType member, or ArgumentNullException for null, so one bad filter
             // makes the whole search fail. Numeric strings are accepted even when they match no
             // defined member.
-            var filterType = (ContactFilterType)Enum.Parse(typeof(ContactFilterType), SelfInstanceHolder174.ahmg(item));
+            var filterType = (ContactFilterType)Enum.Parse(typeof(ContactFilterType), item.Type);
             // Filters are added to the list held by the option, so the option must supply a
             // non-null list before this loop runs.
-            var filters = SelfInstanceHolder175.ahmi(option);
+            var filters = option.Filters;
             var filter = new ContactFilter();
-            SelfInstanceHolder177.ahmm(filter, filterType);
-            SelfInstanceHolder179.ahmq(filter, SelfInstanceHolder178.ahmo(item));
+            filter.Type = filterType;
+            filter.Keyword = item.Keyword;
             filters.Add(filter);
         }
         return option;
