@@ -20,6 +20,4 @@ public static class ConstantProvider
     public static double GetDouble(int id) => table.Value.TryGetValue(id, out var value) ? value : 0;
 
     public static int GetValue(int id) => (int)GetDouble(id);
-
-    public static double asdh(int id) => GetDouble(id);
 }

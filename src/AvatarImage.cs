@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using LanvaNo.Core;
 using LanvaNo.Types.Mail;
 
 /// <summary>邮箱账户头像 —— 按邮箱域名获取头像并缓存（内存 + 本地文件）.</summary>
@@ -75,7 +77,7 @@ internal sealed class AvatarImage
         ImageSource source = image;
         if (source == null)
         {
-            source = ImageLoader2.vwy(sourcePath, null);
+            source = ImageLoader.GetImage(sourcePath);
         }
         return source;
     }
@@ -85,13 +87,13 @@ internal sealed class AvatarImage
     ///<returns>A Task to compute "AvatarImage".</returns>
     public static async Task<AvatarImage> GetAccountAvatarAsync(MailAccount account)
     {
-        if (SelfHolder063.aitk(account))
+        if (account.IsGroupMailBox())
         {
             return new AvatarImage(StringResourceLoader.GetString(12453));
         }
         // A null domain (IP address or unparsable host) skips the fixed icons and the download and
         // falls through to the account type switch.
-        var domain = GetDomainKey(AccountEmailReader.abag(account));
+        var domain = GetDomainKey(account.EmailAddress);
         if (domain == StringResourceLoader.GetString(12437))
         {
             return new AvatarImage(StringResourceLoader.GetString(12375));
@@ -122,7 +124,7 @@ internal sealed class AvatarImage
         }
         // Reached when the domain is null, the download failed, or no cached file could be read,
         // so the account type still picks an icon.
-        switch (SelfHolder069.aitw(account))
+        switch (account.Type)
         {
             case MailAccountType.Gmail:
                 return new AvatarImage(StringResourceLoader.GetString(12375));
@@ -143,7 +145,7 @@ internal sealed class AvatarImage
     {
         try
         {
-            var host = HostNormalizer.wfm(SelfHolder046.aisc(email));
+            var host = new IdnMapping().GetAscii(GetEmailHost(email));
             // Only DNS-style or basic host names are downloaded for; IPv4 and IPv6 addresses give
             // null.
             var hostType = Uri.CheckHostName(host);
@@ -151,15 +153,18 @@ internal sealed class AvatarImage
             {
                 // The key becomes part of a file name, so it is passed through the file-name
                 // sanitizer first.
-                return FileNameSanitizer.aczk(host);
+                return LanvaNo.Windows.Card.FileNameSanitizer.Sanitize(host);
             }
         }
         catch (ArgumentException ex)
         {
-            ErrorReporter.vro(ex, StringResourceLoader.GetString(15973), StringResourceLoader.GetString(15601));
+            ErrorLog.Logger.Error(ex, StringResourceLoader.GetString(15973) + " " + StringResourceLoader.GetString(15601));
         }
         return null;
     }
+
+    /// <summary>The host part of an address (after its last '@'), or null for no address.</summary>
+    private static String GetEmailHost(String email) => email?.Substring(email.LastIndexOf('@') + 1);
 
     /// <summary>先读本地缓存文件，没有就下载并保存.</summary>
     ///<param name="domain">The domain</param>
@@ -168,7 +173,7 @@ internal sealed class AvatarImage
     {
         try
         {
-            var filePath = Path.Combine(SelfHolder073.aiue(false), StringResourceLoader.GetString(14073), StringResourceLoader.GetString(14049), domain + StringResourceLoader.GetString(14042));
+            var filePath = Path.Combine(LanvaNo.Windows.Mma.Folder.Local, StringResourceLoader.GetString(14073), StringResourceLoader.GetString(14049), domain + StringResourceLoader.GetString(14042));
             // A readable disk copy avoids any network request; an empty or unreadable file counts
             // as missing.
             var cached = ReadCachedAvatar(filePath);
@@ -185,7 +190,7 @@ internal sealed class AvatarImage
         }
         catch (Exception ex)
         {
-            ErrorReporter.vro(ex, StringResourceLoader.GetString(14010), StringResourceLoader.GetString(13923));
+            ErrorLog.Logger.Error(ex, StringResourceLoader.GetString(14010) + " " + StringResourceLoader.GetString(13923));
             return null;
         }
     }
@@ -204,7 +209,7 @@ internal sealed class AvatarImage
         }
         catch (Exception ex)
         {
-            ErrorReporter.vro(ex, StringResourceLoader.GetString(15439), StringResourceLoader.GetString(2190));
+            ErrorLog.Logger.Error(ex, StringResourceLoader.GetString(15439) + " " + StringResourceLoader.GetString(2190));
         }
         return null;
     }
@@ -232,7 +237,7 @@ internal sealed class AvatarImage
         }
         catch (Exception ex)
         {
-            ErrorReporter.vro(ex, StringResourceLoader.GetString(2432), StringResourceLoader.GetString(2377));
+            ErrorLog.Logger.Error(ex, StringResourceLoader.GetString(2432) + " " + StringResourceLoader.GetString(2377));
             // Removes the partial temporary file; File.Delete does not throw when the file is
             // absent.
             File.Delete(tempPath);
@@ -260,7 +265,7 @@ internal sealed class AvatarImage
         // entry.
         cacheByDomain = new ConcurrentDictionary<String, Lazy<Task<AvatarImage>>>(StringComparer.OrdinalIgnoreCase);
         var httpClient = new HttpClient();
-        httpClient.Timeout = TimeSpanProvider.xeo(ConstantProvider.asdh(12));
+        httpClient.Timeout = TimeSpan.FromSeconds(ConstantProvider.GetDouble(12));
         client = httpClient;
     }
 }

@@ -6,9 +6,9 @@ using System.Windows.Media;
 /// </summary>
 public static class IconHelper
 {
-    /// <summary>The icon with the name, one of the named images (see ImageLoader2).</summary>
+    /// <summary>The icon with the name, one of the named images (see NamedImages).</summary>
     public static ImageSource FindIconSvg(string name, Size? size)
     {
-        return ImageLoader2.LoadImage(name, size);
+        return NamedImages.LoadImage(name, size);
     }
 }

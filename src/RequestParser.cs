@@ -62,7 +62,7 @@ public partial class RequestParser
         string cleaned = Regex.Replace(text, StringResourceLoader.GetString(25071), string.Empty, RegexOptions.IgnoreCase);
         try
         {
-            JObject jobject = JObject.Parse(LanvaNo.Controls.TreeListDragDropManagerDraggingActionConverter.hc(cleaned, false, default(int?), true));
+            JObject jobject = JObject.Parse(Uri.UnescapeDataString(cleaned).Trim());
             return new RequestParser(text, cleaned, jobject);
         }
         catch

@@ -34,18 +34,5 @@ namespace LanvaNo.Controls
 		{
 			return this;
 		}
-
-        /// <summary>
-        /// Decodes a URL-escaped text: %XX escapes become their characters, '+' becomes a space when
-        /// plusAsSpace is set; the result is cut to maxLength characters when given, then trimmed
-        /// when trim is set.
-        /// </summary>
-        public static string hc(string text, bool plusAsSpace, int? maxLength, bool trim)
-        {
-            string decoded = Uri.UnescapeDataString(plusAsSpace ? text.Replace('+', ' ') : text);
-            if (maxLength.HasValue && decoded.Length > maxLength.Value)
-                decoded = decoded.Substring(0, maxLength.Value);
-            return trim ? decoded.Trim() : decoded;
-        }
     }
 }

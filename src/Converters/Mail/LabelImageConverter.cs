@@ -18,12 +18,12 @@ namespace LanvaNo.Converters.Mail
 
             if (mailLabel != null)
             {
-                return InstanceHolder048.LoadTintedImage("LabelTagImage", mailLabel.Color, StringResourceLoader.GetString(12627));
+                return NamedImages.LoadTintedImage("LabelTagImage", mailLabel.Color, StringResourceLoader.GetString(12627));
             }
             else
             {
                 // Without a label, the untinted tag image is loaded with a null size argument.
-                return ImageLoader2.LoadImage("LabelTagImage", null);
+                return NamedImages.LoadImage("LabelTagImage", null);
             }            
         }
 

@@ -37,14 +37,14 @@ namespace LanvaNo.Converters.Project
                 case SharingStatus.Invited:
                 case SharingStatus.Receiver:
                     {
-                        return ImageLoader2.LoadImage("ReceiverProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
+                        return NamedImages.LoadImage("ReceiverProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
 
                     }
                 case SharingStatus.Sender:
                     {
                         // Only the sender icon is tinted, using the PrimaryDarken08 resource cast
                         // to Color, so that resource must resolve to a Color or the cast throws.
-                        return SelfInstanceHolder520.LoadTintedImage("SenderProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)), (Color)BrushResolver.Resolve("PrimaryDarken08", null), StringResourceLoader.GetString(12709));
+                        return NamedImages.LoadTintedImage("SenderProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)), (Color)BrushResolver.Resolve("PrimaryDarken08", null), StringResourceLoader.GetString(12709));
                     }
 
                 // No icon for any other status, including unshared projects.
@@ -65,10 +65,10 @@ namespace LanvaNo.Converters.Project
 
             if (isSignIn && isOwner && isSharedWithUser)
             {
-                return ImageLoader2.LoadImage("PrimaryProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
+                return NamedImages.LoadImage("PrimaryProjectShareImage", new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
             }
 
-            return ImageLoader2.LoadImage(StringResourceLoader.GetString(12559), new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
+            return NamedImages.LoadImage(StringResourceLoader.GetString(12559), new Size(ConstantProvider.GetDouble(57), ConstantProvider.GetDouble(57)));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
