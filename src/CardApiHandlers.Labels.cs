@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// The card page's labels (and the cards under them), stars, new tonnage card and tonnage and TC
-/// searches: the members of CardApiHandlers.2, .3, .4 and .6 that the main line lacked, on the main
-/// line's names.
+/// searches: the members of CardApiHandlers.Records, .SearchHandlers, .CardLookups and .Edits that the
+/// main line lacked, on the main line's names.
 /// </summary>
 public partial class CardApiHandlers
 {

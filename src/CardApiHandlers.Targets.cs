@@ -88,7 +88,7 @@ public partial class CardApiHandlers
     /// <summary>
     /// The card of the page's request: without a mail it is built for display and stored nowhere;
     /// with one it is stored as a new card linked to the mail it is made from (the body of
-    /// CreateCardState in CardApiHandlers_region0), as the mail reading and the card editor ask.
+    /// CreateCardState in CardApiHandlers.StateMachines), as the mail reading and the card editor ask.
     /// </summary>
     internal async Task<ICardItem> CreateCard(ApiParams param, CardType cardType, CardMailInfo mailInfo)
     {

@@ -7,8 +7,8 @@ using LanvaNo.Web.Apps.Mma;
 using Newtonsoft.Json;
 
 /// <summary>
-/// The cargo filters that `.2`'s handlers work on, kept in the card database through its
-/// procedures (JaldevoDb) as `.6` and `.7` keep the TC and tonnage filters.
+/// The cargo filters that `.CargoSearch`'s handlers work on, kept in the card database through its
+/// procedures (JaldevoDb) as `.TcFilters` and `.TonnageFilters` keep the TC and tonnage filters.
 /// </summary>
 public partial class MmaCardController
 {

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using LanvaNo.Web.Apps.Mma;
 
 /// <summary>
-/// Members moved out of MmaCardController.4 that nothing calls and no page action reaches (a
+/// Members moved out of MmaCardController.Cards that nothing calls and no page action reaches (a
 /// poll of the analysis since a time, a mail's subject by its id, a card found by its id as text
 /// and a relation kind); out of the build.
 /// </summary>

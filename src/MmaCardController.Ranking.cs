@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 // The ranking's pages (a saved or sent ranking filter's ranked cards, a page of them), the ranking
 // filters saved and loaded, and the cargo card's block check: the handlers moved here from
-// MmaCardController.16, .18, .8 and .11 (which stay out of the build, written against other models).
+// MmaCardController.FilterMoves, .FilterSearch, .TonnageSearch and .TonnageHistory (which stay out of the build, written against other models).
 public partial class MmaCardController
 {
     public async Task<ApiResult> GetRankingCardListUsingFilter(ApiParams request)

@@ -7,7 +7,7 @@ using LanvaNo.Web.Apps.Mma;
 
 // A tonnage or cargo card read, starred, given a memo or deleted; a tonnage card's item and
 // content; ranking filters deleted; the mails that wait for the analysis: the handlers moved here
-// from MmaCardController.8, .9, .12, .20 and .21 (which stay out of the build, written against
+// from MmaCardController.TonnageSearch, .Deletes, .AisFilters, .TcUpdates and .CardUpdates (which stay out of the build, written against
 // other models).
 public partial class MmaCardController
 {

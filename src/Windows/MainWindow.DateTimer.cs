@@ -3,7 +3,7 @@ using System.Windows.Threading;
 
 namespace LanvaNo.Windows
 {
-    /// <summary>The day change: a timer that fires just after each midnight (moved from the .2 piece).</summary>
+    /// <summary>The day change: a timer that fires just after each midnight (moved from MainWindow.Lifecycle).</summary>
     public partial class MainWindow
     {
         private void StartDateUpdateTimer()

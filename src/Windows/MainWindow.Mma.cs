@@ -17,7 +17,7 @@ using System.Windows.Controls;
 namespace LanvaNo.Windows
 {
     /// <summary>
-    /// The mail analysis tab's control and the handlers of its events (moved from .5): its card's
+    /// The mail analysis tab's control and the handlers of its events (moved from .NewCards): its card's
     /// mail shown, replied to, forwarded, its sender replied to, the card exported to CSV, a new
     /// vessel from a tonnage card.
     /// </summary>

@@ -15,7 +15,7 @@ namespace LanvaNo.Windows;
 /// Out of the build: members of the main window that nothing calls and that stand on what no file
 /// holds (a contact control with a record filter, a project control base, the portal's URL scheme
 /// with secret keys and project links) or on what .NET no longer has (Windows Forms' MenuItem);
-/// and .5's UpdateNotice, which nothing calls (the notices are read once, on load).
+/// and .NewCards' UpdateNotice, which nothing calls (the notices are read once, on load).
 /// </summary>
 public partial class MainWindow : BaseWindow
 {

@@ -6,7 +6,7 @@ using System.Windows;
 
 namespace LanvaNo.Windows
 {
-    /// <summary>Sign-out: the other windows close, the session ends and the window closes (moved from the .2 piece).</summary>
+    /// <summary>Sign-out: the other windows close, the session ends and the window closes (moved from MainWindow.Lifecycle).</summary>
     public partial class MainWindow
     {
         /// <summary>True while the window closes for a sign-out; the program then shows the sign-in window again.</summary>

@@ -342,7 +342,7 @@ namespace LanvaNo.Controls.Mail
 
         /// <summary>
         /// The rules manager on the accounts, the one selected in the tree chosen, else the first
-        /// (MailControl.2's ShowRuleManager, which stays out, on this program's names).
+        /// (MailControl.TreeFocus' ShowRuleManager, which stays out, on this program's names).
         /// </summary>
         private void OpenRuleManagerWindow()
         {
@@ -353,7 +353,7 @@ namespace LanvaNo.Controls.Mail
         }
 
         // The list's menu: the selected mails into a new project or a project, and a rule made from
-        // a mail (MailControl.2's handlers, on this program's windows).
+        // a mail (MailControl.TreeFocus' handlers, on this program's windows).
         private void MvcMailListAndViewerControl_CopyToNewProjectButtonItemClick(object sender, List<MailMessageVM> list)
         {
             var project = App.GlobalVM.ProjectVM;

@@ -138,7 +138,7 @@ namespace LanvaNo.Controls.Mail
                         PopupMenuCloseRequested?.Invoke(this, EventArgs.Empty);
                         return ApiResult.OK;
                 }
-                // As the page's own dispatch (.12's RaiseEvent): an action no handler takes gets no data, not a failure.
+                // As the page's own dispatch (.PageDispatch's RaiseEvent): an action no handler takes gets no data, not a failure.
                 return null;
             }, DispatcherPriority.ApplicationIdle);
         }
@@ -178,8 +178,8 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>
-        /// As .12's ShowSharedInformation, for a shared project's mail: what the project's users
-        /// did with it (the opener of `.xaml.cs` and `.5.2`); the page has its answer at once.
+        /// As .PageDispatch's ShowSharedInformation, for a shared project's mail: what the project's users
+        /// did with it (the opener of `.xaml.cs` and `.ProjectMail`); the page has its answer at once.
         /// </summary>
         private ApiResult ShowSharedInformation(ApiParams param)
         {
@@ -192,8 +192,8 @@ namespace LanvaNo.Controls.Mail
             new LanvaNo.Windows.Project.SharedUsersActivityWindow((LanvaNo.ViewModel.Project.ProjectMessageVM)messageVm) { Owner = Window.GetWindow(this) }.ShowDialog();
 
         /// <summary>
-        /// As .12's Reply, ReplyAll and Forward: the compose window opens on the page's message
-        /// (.9's ReplyMessage and ForwardMessage); the page has its answer at once.
+        /// As .PageDispatch's Reply, ReplyAll and Forward: the compose window opens on the page's message
+        /// (.ReplyForward's ReplyMessage and ForwardMessage); the page has its answer at once.
         /// </summary>
         private ApiResult ReplyOrForward(ApiParams param)
         {
@@ -210,8 +210,8 @@ namespace LanvaNo.Controls.Mail
         }
 
         /// <summary>
-        /// A card made from the page's message in its own window (.2's ShowCardWindow), or the card
-        /// tab on the message's cards (.2's GoToCardManager); the page has its answer at once.
+        /// A card made from the page's message in its own window (.Cards' ShowCardWindow), or the card
+        /// tab on the message's cards (.Cards' GoToCardManager); the page has its answer at once.
         /// </summary>
         private ApiResult ShowCardOrManager(ApiParams param)
         {

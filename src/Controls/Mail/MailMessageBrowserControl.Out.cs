@@ -14,7 +14,7 @@ using LanvaNo.ViewModel.Schedule;
 using LanvaNo.Windows;
 
 namespace LanvaNo.Controls.Mail;
-/// <summary>Members moved out of .9 and .2 that nothing calls, on types no file holds; out of the build.</summary>
+/// <summary>Members moved out of .ReplyForward and .Cards that nothing calls, on types no file holds; out of the build.</summary>
 public partial class MailMessageBrowserControl
 {
     private async Task AddScheduleItemToCalendar()
@@ -154,7 +154,7 @@ public partial class MailMessageBrowserControl
         _ = Task.Run(() => CommandActions.RunExecuteApplication(linkUrl));
     }
 
-    // Moved out of .2: nothing calls them, and they read a card summary and card terms that no card record holds.
+    // Moved out of .Cards: nothing calls them, and they read a card summary and card terms that no card record holds.
     private async Task<ApiResult> GetMessageContext()
     {
         var messageVM = GetCurrentMessageVM();

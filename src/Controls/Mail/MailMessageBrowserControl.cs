@@ -92,7 +92,7 @@ namespace LanvaNo.Controls.Mail
             // The reply targets the message named in the request, not the cached one, so a stale
             // page request finds nothing and does nothing.
             var replyMessageVM = currentData != null ? FindMessageVM(currentData, request) : null;
-            // An answer (accepted, tentative, declined) goes to the organizer through .7's
+            // An answer (accepted, tentative, declined) goes to the organizer through .ScheduleReply's
             // ReplyScheduleAsync; any other request asks for another time.
             if (replyMessageVM is MailMessageVM mail && Enum.TryParse(request.Status, true, out ScheduleReplyStatus status) && status != ScheduleReplyStatus.None)
             {

@@ -7,7 +7,7 @@ using System.Windows;
 namespace LanvaNo.Controls.Mma
 {
     /// <summary>
-    /// Members moved out of .2 that nothing here can serve: the report mail with its weather routing
+    /// Members moved out of .CardActions that nothing here can serve: the report mail with its weather routing
     /// and office data, and the unanalysed cards and mails sent as data tables, on a mail command and
     /// transaction model that no file holds; out of the build.
     /// </summary>

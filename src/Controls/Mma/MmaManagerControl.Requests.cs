@@ -7,7 +7,7 @@ using System.Windows;
 
 namespace LanvaNo.Controls.Mma
 {
-    /// <summary>What the MMA tab's own requests (.3, .3.xaml) keep and send: the page's pending choices, its messages, the requests' shapes.</summary>
+    /// <summary>What the MMA tab's own requests (.PageActions, .RequestObjects) keep and send: the page's pending choices, its messages, the requests' shapes.</summary>
     public partial class MmaManagerControl
     {
         /// <summary>The filter chosen outside the page, until the page fetches it (ConsumePendingFilter).</summary>

@@ -273,7 +273,7 @@ namespace LanvaNo.Controls.Project
         }
 
         /// <summary>
-        /// Marks the selected mails read (.5's MenuMarkAsRead); an empty selection does nothing.
+        /// Marks the selected mails read (.Workbox's MenuMarkAsRead); an empty selection does nothing.
         /// </summary>
         private async void PmlcList_MarkAsReadButtonItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {

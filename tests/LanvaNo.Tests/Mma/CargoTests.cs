@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
-// MmaCardController.2 (linked) names the DevExpress namespaces of the program's side.
+// MmaCardController.CargoSearch (linked) names the DevExpress namespaces of the program's side.
 namespace DevExpress.Data { }
 namespace DevExpress.Mvvm { }
 namespace DevExpress.Xpf.Core { }
@@ -14,7 +14,7 @@ namespace DevExpress.Xpf.Grid { }
 
 namespace LanvaNo.Tests
 {
-    /// <summary>The cargo filters (MmaCardController.2) through Run with the MMA page's requests, on the stand-in server.</summary>
+    /// <summary>The cargo filters (MmaCardController.CargoSearch) through Run with the MMA page's requests, on the stand-in server.</summary>
     public class CargoTests : MmaPageTests
     {
         public CargoTests(ServerFixture server) : base(server)

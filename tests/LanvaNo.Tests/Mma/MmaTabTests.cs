@@ -16,7 +16,7 @@ using Xunit;
 
 namespace LanvaNo.Tests
 {
-    /// <summary>The MMA tab's card commands (MmaManagerControl.2) and its import on the analysis, on the stand-in server.</summary>
+    /// <summary>The MMA tab's card commands (MmaManagerControl.CardActions) and its import on the analysis, on the stand-in server.</summary>
     public class MmaTabTests : MmaPageTests
     {
         public MmaTabTests(ServerFixture server) : base(server)

@@ -7,7 +7,7 @@ using LanvaNo.Types.Mma;
 
 namespace LanvaNo.Web.Apps.Mma;
 
-/// <summary>The ranking filters read, as the tonnage filters are (MmaCardController.7): through the card database's procedures.</summary>
+/// <summary>The ranking filters read, as the tonnage filters are (MmaCardController.TonnageFilters): through the card database's procedures.</summary>
 internal partial class MmaMainCore
 {
     public async Task<ApiResult> LoadTonnageRankingFilter(ApiParams p)

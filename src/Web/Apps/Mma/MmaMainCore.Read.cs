@@ -11,7 +11,7 @@ namespace LanvaNo.Web.Apps.Mma;
 
 /// <summary>
 /// A tonnage card's details, item and content, the card read, starred and given a memo, and a
-/// filter's cards deleted, as the TC cards are (MmaCardController.6, .7): the marks and deletes
+/// filter's cards deleted, as the TC cards are (MmaCardController.TcFilters, .TonnageFilters): the marks and deletes
 /// through the card database's procedures.
 /// </summary>
 internal partial class MmaMainCore
