@@ -19,16 +19,13 @@ public static class IconService
         // Icons are cached by lower-cased extension, so "A.PDF" and "b.pdf" share one entry and
         // the first file's icon is reused.
         string extension = Path.GetExtension(path)?.ToLower();
-        bool flag1 = !string.IsNullOrEmpty(extension);
-        if (!flag1)
+        if (string.IsNullOrEmpty(extension))
         {
             // No extension means no icon; nothing is cached for it.
             return null;
         }
 
-        byte[] data;
-        bool flag2 = IconCache.TryGetValue(extension, out data);
-        if (flag2)
+        if (IconCache.TryGetValue(extension, out byte[] data))
         {
             return data;
         }
@@ -66,9 +63,7 @@ public static class IconService
             sfd.FilterIndex = 2;
         }
 
-        DialogResult val = sfd.ShowDialog();
-        bool flag = val != DialogResult.OK;
-        if (flag)
+        if (sfd.ShowDialog() != DialogResult.OK)
         {
             return;
         }
@@ -85,19 +80,15 @@ public static class IconService
             throw new ArgumentException("Path is empty.", nameof(path));
         }
 
-        Uri uri;
-        bool flag1 =
-            Uri.TryCreate(path, UriKind.Absolute, out uri) &&
-            (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
-        if (flag1)
+        if (Uri.TryCreate(path, UriKind.Absolute, out Uri uri) &&
+            (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
         {
             return new IconSource(GetFileName(uri), uri);
         }
 
         Match match =
             Regex.Match(path, "^data:[^/;]*/(?<extension>[\\w.+-]+);base64,", RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
-        bool flag2 = !match.Success;
-        if (flag2)
+        if (!match.Success)
         {
             throw new ArgumentException("Invalid path string.");
         }
@@ -130,8 +121,7 @@ public static class IconService
 
     private static byte[] GetContent(IconSource source)
     {
-        bool flag = source.Uri != null;
-        if (!flag)
+        if (source.Uri == null)
         {
             return source.Data;
         }
@@ -177,8 +167,8 @@ public static class IconService
         public static Icon GetFileIcon(string path, IconSize size, bool useFileAttributes)
         {
             NativeMethods.ShellFileInfo shInfo = default(NativeMethods.ShellFileInfo);
-            // 256 is ShgfiIcon; large size adds nothing since ShgfiLargeIcon is 0.
-            uint flags = 256;
+            // Large size adds nothing since ShgfiLargeIcon is 0.
+            uint flags = NativeMethods.ShgfiIcon;
             if (useFileAttributes)
             {
                 flags = flags | NativeMethods.ShgfiUseFileAttributes;
@@ -186,7 +176,7 @@ public static class IconService
 
             if (size == IconSize.Small)
             {
-                flags = flags | 1U;
+                flags = flags | NativeMethods.ShgfiSmallIcon;
             }
 
             // Calls to SHGetFileInfo are serialised through one lock.

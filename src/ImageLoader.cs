@@ -106,9 +106,7 @@ public static class ImageLoader
     /// </summary>
     private static ImageSource GetCached(string key, Func<ImageSource> createImage)
     {
-        ImageSource imageSource;
-        bool flag = Cache.TryGetValue(key, out imageSource);
-        if (flag)
+        if (Cache.TryGetValue(key, out ImageSource imageSource))
         {
             return imageSource;
         }

@@ -272,7 +272,7 @@ namespace LanvaNo.Controls.Mail
 		/// </summary>
 		private void UpdateFilterEditor()
 		{
-			bool flag = isChanging;
+			bool wasChanging = isChanging;
 			isChanging = true;
 			try
 			{
@@ -285,7 +285,7 @@ namespace LanvaNo.Controls.Mail
 			}
 			finally
 			{
-				isChanging = flag;
+				isChanging = wasChanging;
 			}
 		}
 

@@ -155,12 +155,9 @@ namespace LanvaNo.Controls.Mail
         //表示対象を取得中かどうか
         public bool IsFetchingItems()
         {
-            var folderVM = this.FolderVM;
-            bool? flag = ((folderVM != null) ? new bool?(folderVM.IsFetching) : null);
             // Without a folder this reports fetching in progress, which keeps the scroll handler
             // from requesting more items.
-            bool flag2 = flag ?? true;
-            return flag2;
+            return this.FolderVM?.IsFetching ?? true;
         }
         private void MailItemListControl_DateChanged()
         {
@@ -238,15 +235,11 @@ namespace LanvaNo.Controls.Mail
             {
                 return;
             }
-            var option = this.MessageLayoutOption;
-            LayoutOption layoutOption = LayoutOption.Split_Vertical;
-            bool flag = option == layoutOption;
             // In the vertical layout a non-null new item is not reported here; selection there is
             // reported on mouse-up instead, and only clearing the item passes through.
-            if (flag)
+            if (this.MessageLayoutOption == LayoutOption.Split_Vertical)
             {
-                bool flag2 = eventState.EventArgs.NewItem != null;
-                if (flag2)
+                if (eventState.EventArgs.NewItem != null)
                 {
                     return;
                 }
@@ -265,14 +258,11 @@ namespace LanvaNo.Controls.Mail
             var selectedMessages = this.SelectedItems;
             // Membership is checked before the current item changes, because moving the current
             // item can change the grid's selection.
-            bool flag = selectedMessages.Contains(e.Item1);
+            bool wasSelected = selectedMessages.Contains(e.Item1);
             if (this.GcGridControl.CurrentItem == e.Item1)
             {
                 this.GcGridControl.CurrentItem = e.Item2;
-                var option = this.MessageLayoutOption;
-                var value = LayoutOption.Split_Vertical;
-                bool flag2 = option == value;
-                if (flag2)
+                if (this.MessageLayoutOption == LayoutOption.Split_Vertical)
                 {
                     // Only the vertical layout is told about the replacement, matching the
                     // selection handler, which in that layout leaves reporting to other paths.
@@ -283,7 +273,7 @@ namespace LanvaNo.Controls.Mail
                     }
                 }
             }
-            if (flag)
+            if (wasSelected)
             {
                 // The old instance stays in the list; FindRow will not find it once it is
                 // replaced, so only the new one ends up selected.
@@ -312,11 +302,8 @@ namespace LanvaNo.Controls.Mail
         }
         private void GcGridControl_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            Key key = e.Key;
-            var flag = key == Key.Delete;
-			
             // Delete raises the delete action only when at least one message is selected.
-            if ((!flag ? 0 : (this.SelectedItems.Any()? 1 : 0)) != 0)
+            if (e.Key == Key.Delete && this.SelectedItems.Any())
             {
                 EventHandler deleteButtonItemClick = this.PlainEventHandler;
                 if (deleteButtonItemClick != null)
@@ -341,19 +328,15 @@ namespace LanvaNo.Controls.Mail
                 }
             }
 
-            var option = this.MessageLayoutOption;
-            var value = LayoutOption.Split_Vertical;
-            bool flag = option != value;
             // In the vertical layout the click on a message is reported and marked handled so the
             // grid does no further processing of it.
-            if (!flag)
+            if (this.MessageLayoutOption == LayoutOption.Split_Vertical)
             {
                 var mailMessageVM = this.GcGridControl.GetFocusedRow() as MailMessageVM;
                 if (mailMessageVM != null)
                 {
                     EventHandler<MailMessageVM> mailItemSelected = this.MailItemSelectedHandler;
-                    var flag2 = mailItemSelected != null;
-                    if (flag2)
+                    if (mailItemSelected != null)
                     {
                         mailItemSelected(this, mailMessageVM);
                     }
@@ -377,8 +360,7 @@ namespace LanvaNo.Controls.Mail
         {
             // A double-click is reported only when the row is a full selection; the row may not be
             // a message, so the argument can be null.
-            bool flag = CommonUtil.IsNotAllSelect(GcGridControl , e.HitInfo.RowHandle);
-            if (!flag)
+            if (!CommonUtil.IsNotAllSelect(GcGridControl, e.HitInfo.RowHandle))
             {
                 EventHandler<MailMessageVM> eventHandler = this.MailItemDoubleClickHandler;
                 if (eventHandler != null)

@@ -15,8 +15,8 @@ namespace LanvaNo.Converters.Mail
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = value is bool b && b;
-            return string.Equals(parameter as string, "True", StringComparison.OrdinalIgnoreCase) ? !flag : flag;
+            bool isSet = value is bool b && b;
+            return string.Equals(parameter as string, "True", StringComparison.OrdinalIgnoreCase) ? !isSet : isSet;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
