@@ -225,9 +225,8 @@ namespace LanvaNo.Controls
         }
 
         /// <summary>
-        /// Walks up from the parent of the given object and returns the nearest ancestor that is a
-        /// direct child of this panel. The starting object itself is never tested. Returns null if
-        /// no ancestor is a child.
+        /// Walks up from the given object and returns the first one, itself included, that is a
+        /// direct child of this panel. Returns null if none is a child.
         /// </summary>
         private FrameworkElement FindElement(DependencyObject dependencyObject)
         {
@@ -236,8 +235,6 @@ namespace LanvaNo.Controls
                 DependencyObject parent;
                 FrameworkElement elem;
 
-                parent = VisualTreeHelper.GetParent(dependencyObject);
-                dependencyObject = parent;
                 elem = dependencyObject as FrameworkElement;
                 if (elem != null)
                 {
@@ -246,6 +243,8 @@ namespace LanvaNo.Controls
                         return elem;
                     }
                 }
+                parent = VisualTreeHelper.GetParent(dependencyObject);
+                dependencyObject = parent;
             }
 
             return null;

@@ -43,9 +43,9 @@ public partial class MailAccountFolderListDialog : BaseWindow
     #region Events
     private void BtnOk_Click(object sender, RoutedEventArgs e)
     {
-        // Every folder in the tree is taken, not just highlighted rows.
-        SelectedFolders = EnumerateFolderItems(MailFolderActions.GetEntityFolders(accountItem)).Select(i => i.FolderVM).ToList();
-        // An empty tree leaves the dialog open with a warning; DialogResult stays unset.
+        // The folders picked (highlighted) in the tree are taken.
+        SelectedFolders = tlcFolderTree.SelectedItems.Cast<AnalyzerSettingFolderViewItem>().Select(i => i.FolderVM).ToList();
+        // No folder picked leaves the dialog open with a warning; DialogResult stays unset.
         if (!SelectedFolders.Any())
         {
             this.ShowMessageBox("MessageBox_DonotSelectedFolders");

@@ -389,9 +389,10 @@ namespace LanvaNo.Controls.Circulation
                 return;
             }
 
-            // In FIT layout a click on a row re-raises the selection even when the row is already
-            // focused, so the draft opens again.
+            // In FIT layout a click on the row that is already focused re-raises the selection, so
+            // the draft opens again; a click on another row is left to the grid.
             if (MessageLayoutOption == LayoutOption.Single
+                && TvTableView.GetRowHandleByMouseEventArgs(e) == TvTableView.FocusedRowHandle
                 && GcGridControl.GetFocusedRow() is CirculationDraftMessageVM vm)
             {
                 MailItemSelected?.Invoke(this, vm);

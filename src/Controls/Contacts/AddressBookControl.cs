@@ -73,9 +73,8 @@ namespace LanvaNo.Controls.Contacts
         private Dictionary<string, string> GetUrlParams()
         {
             var urlParams = new Dictionary<string, string>();
-            // Any non-empty language name for the current culture selects "zh"; an empty or null
-            // name falls back to "en".
-            Util.AddKeyValue(urlParams, "culture", !Util.IsNullOrEmpty(Util.GetLanguageName(Web.Asset.AssetLoader.Culture)) ? "zh" : "en");
+            // A Chinese culture selects "zh"; any other, or none, falls back to "en".
+            Util.AddKeyValue(urlParams, "culture", Util.GetLanguageName(Web.Asset.AssetLoader.Culture) == "zh" ? "zh" : "en");
             // In selection mode the page opens read-only, and the add-group control is hidden only
             // when group selection is not allowed.
             if (SelectionMode)

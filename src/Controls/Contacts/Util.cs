@@ -26,8 +26,6 @@ namespace Jaldevo.Core
 
         public static void AddKeyValue(Dictionary<string, string> values, string key, string value) => values[key] = value;
 
-        public static bool IsNullOrEmpty(string text) => string.IsNullOrEmpty(text);
-
         /// <summary>The two-letter language name of the culture ("en", "zh", "ko"); empty for the invariant culture.</summary>
         public static string GetLanguageName(CultureInfo culture)
             => culture == null || culture.Equals(CultureInfo.InvariantCulture) ? string.Empty : culture.TwoLetterISOLanguageName;

@@ -36,12 +36,12 @@ namespace LanvaNo.Controls.Project
         private async void GteSearchComment_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Enter alone runs the search, while Shift+Enter falls through so the box can still
-            // take a line break. Marking the event handled after the await keeps Enter from
+            // take a line break. Marking the event handled before the await keeps Enter from
             // reaching the text box.
             if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
             {
-                await this.ProjectItemVM.SearchComments();
                 e.Handled = true;
+                await this.ProjectItemVM.SearchComments();
             }
         }
 
@@ -92,11 +92,11 @@ namespace LanvaNo.Controls.Project
             }
 
             // Enter alone posts the quick comment and Shift+Enter is left to the text box for a
-            // new line. The event is only marked handled after the post finishes.
+            // new line. The event is marked handled before the post, while it is still routed.
             if ((e.Key == System.Windows.Input.Key.Enter) && (Keyboard.Modifiers != ModifierKeys.Shift))
             {
-                await this.CreateSimpleComment();
                 e.Handled = true;
+                await this.CreateSimpleComment();
             }
         }
 

@@ -117,9 +117,8 @@ namespace LanvaNo.Controls.Project
                 newValue.CollectionChanged += FilterCollectionChanged;
         
             // Re-syncs the selection at once so the editor reflects a collection that was swapped
-            // in, not only later changes to it.
-            if (Filters != null)
-                UpdateFilter();
+            // in, or cleared when none is, not only later changes to it.
+            UpdateFilter();
         }
 
         private void BtnSearch_Click(object sender, RoutedEventArgs e)

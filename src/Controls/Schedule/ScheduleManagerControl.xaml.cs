@@ -510,7 +510,14 @@ public partial class ScheduleManagerControl : DataBrowser
         // Setting Interval on a running DispatcherTimer restarts its countdown, so the next sync
         // comes one full period after this tick starts, not after the previous due time.
         this.subscriptionCalendarsSynchronizeTimer.Interval = this.GetSubscribeIntervalTimeSpan();
-        await this.ScheduleVM.SynchronizeSubscriptionCalendarsAsync();
+        try
+        {
+            await this.ScheduleVM.SynchronizeSubscriptionCalendarsAsync();
+        }
+        catch (Exception ex)
+        {
+            Log.Write(ex, "Schedule", "SubscriptionCalendarsSynchronizeTimer_Tick");
+        }
     }
 
     /// <summary>
@@ -541,15 +548,15 @@ public partial class ScheduleManagerControl : DataBrowser
             case ScheduleSubscribeInterval.OneMinute:
                 return TimeSpan.FromMinutes(1);
             case ScheduleSubscribeInterval.OneHour:
-                return TimeSpan.FromMinutes(30);
-            case ScheduleSubscribeInterval.TwoHours:
                 return TimeSpan.FromHours(1);
-            case ScheduleSubscribeInterval.FourHours:
+            case ScheduleSubscribeInterval.TwoHours:
                 return TimeSpan.FromHours(2);
-            case ScheduleSubscribeInterval.EightHours:
+            case ScheduleSubscribeInterval.FourHours:
                 return TimeSpan.FromHours(4);
-            case ScheduleSubscribeInterval.TwentyFourHours:
+            case ScheduleSubscribeInterval.EightHours:
                 return TimeSpan.FromHours(8);
+            case ScheduleSubscribeInterval.TwentyFourHours:
+                return TimeSpan.FromHours(24);
             default:
                 return TimeSpan.FromHours(2);
         }

@@ -228,8 +228,8 @@ namespace LanvaNo.Controls.Vessel
             // item; in that case no prompt and no wizard appear.
             if (vessel is not null)
             {
-                // Both answers keep going only on a confirmed answer; declining the prompt opens
-                // no wizard, despite what the prompt text says.
+                // Both answers go on to the wizard: Yes with the card's particulars, No with the
+                // vessel's original ones, as the prompt says.
                 if (MessageBoxDialogHelper.Confirm(OwnerWindowResolver.Resolve(this), "현재 선박제원을 선사에서 받은 제원으로 변경 후 사용하시겠습니까?\r\n\r\n아니요를 누르시면 원래 제원으로 진행합니다."))
                 {
                     WizardForm.OpenWizardForm(
@@ -237,6 +237,10 @@ namespace LanvaNo.Controls.Vessel
                         vessel.ImoNumber,
                         vessel.VesselNameKrEn,
                         vessel.VesselId);
+                }
+                else
+                {
+                    WizardForm.OpenWizardForm(MainWindowProvider.GetMainWindow(), loaded.Imo, loaded.VesselName, loaded.Id);
                 }
             }
         }

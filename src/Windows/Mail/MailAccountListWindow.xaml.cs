@@ -17,10 +17,10 @@ namespace LanvaNo.Windows.Mail
         public MailAccountListWindow(IList<MailAccountVM> mailAccountVMList)
         {
             InitializeComponent();
-            // The first account is preselected so OK works without a click when the list is
-            // non-empty.
-            AccountListBox.SelectedIndex = 0;
+            // The first account is preselected, once the items are there, so OK works without a
+            // click when the list is non-empty.
             AccountListBox.ItemsSource = mailAccountVMList;
+            AccountListBox.SelectedIndex = 0;
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

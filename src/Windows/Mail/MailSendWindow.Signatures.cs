@@ -62,7 +62,7 @@ namespace LanvaNo.Windows.Mail
                 Content = "mn_nonSignature",
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            nonSignatureMenuItem.Click += SbSignature_Click;
+            nonSignatureMenuItem.Click += SbNonSignature_Click;
             basePanel.Children.Add(nonSignatureMenuItem);
         }
 

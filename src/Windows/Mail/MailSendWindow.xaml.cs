@@ -321,7 +321,7 @@ public partial class MailSendWindow : BaseWindow
 		// If that single entry is null, reading item.Project throws.
 		if (cardItems.Count == 1 && (item == null || (!item.IsParent(CardType.Containers) && !item.IsParent(CardType.Shipments))))
 		{
-			CirculationMessage.FromFile(mailSendVM.CirculationObject.CirculationMessage.MessageFilePath).ProjectInfo = item.Project;
+			mailSendVM.CirculationObject.CirculationMessage.ProjectInfo = item.Project;
 		}
 		mailSendVM.CirculationObject.CirculationDocuments = null;
 		mailSendVM.CirculationObject.CirculationCards = cardItems;

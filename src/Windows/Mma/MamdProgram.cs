@@ -98,7 +98,7 @@ namespace LanvaNo.Windows.Mma
             {
                 if (Dialog.Confirm(owner, Display.XInstalledConfirm, GetNameForConfirmation()))
                 {
-                    AppProcess.Start(new InstallMamdProgram(programInfo.Name));
+                    AppProcess.Start(new InstallMamdProgram(Name));
                     // Returning true lets the caller go on while the installer runs in a separate
                     // process.
                     return true;
