@@ -69,7 +69,7 @@ namespace LanvaNo.Windows
         }
 
         /// <summary>The card's mail selected in its folder of the mail tab; a mail its account no longer holds shows nothing.</summary>
-        private async Task ShowMailAsync(CardMailInfo mail)
+        internal async Task ShowMailAsync(CardMailInfo mail)
         {
             if (await MailVM.FindCardMailAsync(mail) is MailMessageVM message)
             {

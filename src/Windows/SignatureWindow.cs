@@ -60,8 +60,9 @@ namespace LanvaNo.Windows
             // before the window closes.
             var ret = await this.handler(param);
             // Setting DialogResult must run on the UI thread and closes the modal window, so the
-            // caller sees true only after a successful apply.
-            Application.Current.Dispatcher.Invoke(() => this.DialogResult = true);
+            // caller sees true only after a successful apply; a failed one leaves the window open.
+            if (ret.Result)
+                Application.Current.Dispatcher.Invoke(() => this.DialogResult = true);
             return ret;
         }
 

@@ -382,6 +382,7 @@ namespace LanvaNo.Controls.Mail
             mailAccountSynchronizeTimer.Interval = TimeSpan.FromSeconds(10);
             mailAccountSynchronizeTimer.Tick += MailAccountSynchronizeTimer_Tick;
             mailAccountSynchronizeTimer.Start();
+            projectRelatedDataCheckedTime = DateTime.Now;
             projectRelatedDataSynchronizeTimer = new DispatcherTimer();
             projectRelatedDataSynchronizeTimer.Interval = TimeSpan.FromSeconds(10);
             projectRelatedDataSynchronizeTimer.Tick += ProjectRelatedDataSynchronizeTimer_Tick;
@@ -395,24 +396,25 @@ namespace LanvaNo.Controls.Mail
         async void MailAccountSynchronizeTimer_Tick(object sender, EventArgs e)
         {
         }
+        /// <summary>The time up to which project changes have been flagged.</summary>
+        DateTime projectRelatedDataCheckedTime;
+
         /// <summary>
-        /// Runs every 10 seconds. A project is flagged for update only when its UpdateDate or
-        /// TaskUpdateDate is no more than 10 seconds older than this tick. Example: a tick at
-        /// 12:00:20 flags a project updated at 12:00:11, but not one updated at 12:00:09. Any
-        /// change older than the window is not picked up by a later tick.
+        /// Runs every 10 seconds. A project is flagged for update when its UpdateDate or
+        /// TaskUpdateDate is at or after the last pass that checked the projects, so a change
+        /// made while a tick was late or skipped is flagged by the next pass.
         /// </summary>
         void ProjectRelatedDataSynchronizeTimer_Tick(object sender, EventArgs e)
         {
             if (!Projects.Any())
                 return;
-            // Resets the interval every tick, keeping it at 10 seconds so the 10-second look-back
-            // window below matches the spacing between ticks.
+            // Resets the interval every tick, keeping it at 10 seconds.
             projectRelatedDataSynchronizeTimer.Interval = TimeSpan.FromSeconds(10);
             if (!ProjectSyncChecker.CanSynchronize(SelectedAccount))
                 return;
 
-            // One timestamp is taken for the whole pass, so every project is compared against the
-            // same instant.
+            // One timestamp is taken for the whole pass; the next pass flags what changed from
+            // this instant on.
             var updateTime = DateTime.Now;
             mtmcBackgroundTask.SetProjectList(Projects);
             // Iterates a snapshot from ToList, so the loop does not enumerate Projects directly
@@ -421,11 +423,12 @@ namespace LanvaNo.Controls.Mail
             {
                 // The project and its tasks are checked separately, so a task-only change sets
                 // only the task sync type.
-                if (project.UpdateDate.AddSeconds(10) >= updateTime)
+                if (project.UpdateDate >= projectRelatedDataCheckedTime)
                     mtmcBackgroundTask.SetSyncType(project, ProjectSyncType.Update);
-                if (project.TaskUpdateDate.AddSeconds(10) >= updateTime)
+                if (project.TaskUpdateDate >= projectRelatedDataCheckedTime)
                     mtmcBackgroundTask.SetTaskSyncType(project, ProjectSyncType.Update);
             }
+            projectRelatedDataCheckedTime = updateTime;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace LanvaNo.Controls.Mail
         {
             RunUserAction(() =>
             {
-                ShowCardWindow(messageVM, index: -1);
+                CardEditWindow.OpenWithItemAsDialog(new TonnageItem { Details = content }, GetCardMailInfo(messageVM), true, Window.GetWindow(this));
             });
         }
 
@@ -47,7 +47,7 @@ namespace LanvaNo.Controls.Mail
         {
             RunUserAction(() =>
             {
-                ShowCardWindow(messageVM, index: -1);
+                CardEditWindow.OpenWithItemAsDialog(new CargoItem { Details = content }, GetCardMailInfo(messageVM), true, Window.GetWindow(this));
             });
         }
 
@@ -55,7 +55,7 @@ namespace LanvaNo.Controls.Mail
         {
             RunUserAction(() =>
             {
-                ShowCardWindow(messageVM, index: -1);
+                CardEditWindow.OpenWithItemAsDialog(new TcItem { Details = content }, GetCardMailInfo(messageVM), true, Window.GetWindow(this));
             });
         }
 

@@ -173,12 +173,13 @@ namespace LanvaNo.Controls.Option
         {
             object obj = null;
 
-            // The position in Signatures is used directly as the grid's row handle.
-            int selectedRowHandle = viewModel.Signatures.IndexOf(viewModel.SelectedSignature);
+            // The position in Signatures is a list index; the grid's row handle is looked up from
+            // it, as sorting or filtering may put the signature on another row.
+            int selectedIndex = viewModel.Signatures.IndexOf(viewModel.SelectedSignature);
 
-            if (selectedRowHandle > -1)
+            if (selectedIndex > -1)
             {
-                obj = tlcSignatureList.GetItem(selectedRowHandle);
+                obj = tlcSignatureList.GetRow(tlcSignatureList.GetRowHandleByListIndex(selectedIndex));
 
                 tlcSignatureList.SelectedItem = obj;
                 tlcSignatureList.CurrentItem = obj;

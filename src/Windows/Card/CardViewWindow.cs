@@ -43,10 +43,12 @@ public partial class CardViewWindow : ApiWindowBase
     {
         var cmd = param.GetValue<string>(VmValueKeys.ApiCommand);
 
-        // Print, mark-handled and open-source all go to the same print handler with the shown
-        // item; the page cannot tell them apart by result.
-        if (cmd is CardViewWindowCommands.PrintCard or CardViewWindowCommands.MarkMailHandled or CardViewWindowCommands.OpenMailSource)
+        // Print and mark-handled go to the same print handler with the shown item; the page
+        // cannot tell them apart by result.
+        if (cmd is CardViewWindowCommands.PrintCard or CardViewWindowCommands.MarkMailHandled)
             return Task.FromResult(cardHandler.OnPrintCard(item));
+        else if (cmd is CardViewWindowCommands.OpenMailSource)
+            return Task.FromResult(OpenMailSource(param));
         else if (cmd is CardViewWindowCommands.CopyToCardManager)
             return Task.FromResult(CopyToCardManager(param));
         else if (cmd is CardViewWindowCommands.CloseViewWindow)
@@ -67,6 +69,14 @@ public partial class CardViewWindow : ApiWindowBase
             CardEditWindow.OpenWithItemAsDialog(item, mailInfo, false, owner);
             WindowHelper.Close(this);
         });
+
+        return ApiResult.Success();
+    }
+
+    /// <summary>The mail tab selects the mail that the card came from.</summary>
+    private ApiResult OpenMailSource(ApiParams param)
+    {
+        UIHelper.InvokeOnUIThread(() => _ = ((MainWindow)Application.Current.MainWindow).ShowMailAsync(mailInfo));
 
         return ApiResult.Success();
     }

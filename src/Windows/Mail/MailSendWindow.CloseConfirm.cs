@@ -18,8 +18,9 @@ namespace LanvaNo.Windows.Mail
             try
             {
                 // A draft save still running is awaited first, so closing never races it and the
-                // later prompt sees the finished state.
-                await saveDraftTask;
+                // later prompt sees the finished state. Before any save there is none to wait for,
+                // and a save that failed was handled by its own caller.
+                await Task.WhenAny(saveDraftTask ?? Task.CompletedTask);
                 await PendingWorkWaiter.WaitAsync(this);
 
                 // The keep-draft prompt only appears when this check passes; otherwise the window

@@ -196,6 +196,11 @@ public partial class MailSendWindow : BaseWindow
                 viewModel.LazyRefreshMailContent();
             }
         }
+        else
+        {
+            // An unsaved draft faults the save, so SaveDraft's callers do not get true.
+            throw new InvalidOperationException("存草稿发生错误");
+        }
     }
 
     private void MecEditorControl_ContentChanged(object sender, EventArgs e)

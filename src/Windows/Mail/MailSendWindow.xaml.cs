@@ -214,12 +214,17 @@ public partial class MailSendWindow : BaseWindow
 	}
 
 	/// <summary>
-	/// Clears the pause flag, but it does not re-subscribe ContentChanged after PauseAutoSave
-	/// removed it.
+	/// Clears the pause flag and attaches the edit handler again that PauseAutoSave removed; it is
+	/// removed first, so it stays attached once after StartAutoSave.
 	/// </summary>
 	private void ResumeAutoSave()
 	{
 		isAutoSavePaused = false;
+		if (isAutoSaveStarted)
+		{
+			viewModel.ContentChanged -= ViewModel_ContentChanged;
+			viewModel.ContentChanged += ViewModel_ContentChanged;
+		}
 		// The timer is restarted only when auto-save is still started and changes were recorded
 		// before the pause.
 		if (isAutoSaveStarted && HasUnsavedChanges)
